@@ -1,0 +1,25 @@
+using MongoDB.Bson;
+using System;
+using Lanmerel.Keep.WebApi.Model;
+
+namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
+{
+    /// <summary>
+    /// Plain carrier of one event's details; every member is settable and nothing is validated or
+    /// defaulted here.
+    /// </summary>
+    public class EventParams
+    {
+        public FolderInfo Instance { get; set; }
+
+        public string AppKey { get; set; }
+
+        public MonikerItem Moniker { get; set; }
+
+        public DateTime OccuredOn { get; set; }
+
+        public object Data { get; set; }
+
+        public ObjectLinkItem[] LinkedObjects { get; set; }
+    }
+}

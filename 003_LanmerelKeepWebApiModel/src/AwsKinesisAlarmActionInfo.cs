@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanmerel.Keep.WebApi.Model
+{
+    /// <summary>
+    /// Sends alarms to the named Kinesis stream.
+    /// </summary>
+    public class AwsKinesisAlarmActionInfo : AwsAlarmActionInfo
+    {
+        public String StreamName { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Lanmerel.Keep.WebApi.Model
+{
+    /// <summary>
+    /// Has the same fields as IsonasRCInfo; only the type differs.
+    /// </summary>
+    public class IsonasIPBridge2Info : IsonasRCInfo
+    {
+
+    }
+}

@@ -1,0 +1,12 @@
+using System.Runtime.ConstrainedExecution;
+
+namespace Lanmerel.Keep.WebApi.Model
+{
+    /// <summary>
+    /// Has the same fields as IsonasRCInfo; only the type differs.
+    /// </summary>
+    public class IsonasIPBridge3Info : IsonasRCInfo
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lanmerel.Keep.WebApi.Model
+{
+    /// <summary>
+    /// Adds no fields to its base.
+    /// </summary>
+    public class Lp3202Info : DorveviaControllerInfo
+	{
+	}
+}

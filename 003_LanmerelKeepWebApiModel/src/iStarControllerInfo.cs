@@ -1,0 +1,10 @@
+namespace Lanmerel.Keep.WebApi.Model
+{
+    /// <summary>
+    /// Adds the heartbeat frequency; no unit is stated.
+    /// </summary>
+    public class iStarControllerInfo : ControllerInfo
+    {
+        public int HeartbeatFrequency { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Lanmerel.Keep.WebApi.Wrapper
+{
+    public enum ReaderPeripheralTypes
+    {
+        Rex,
+        Contact,
+        Strike,
+        Slave
+    }
+}

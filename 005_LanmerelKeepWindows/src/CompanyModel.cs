@@ -1,0 +1,10 @@
+namespace Lanmerel.Keep.Windows
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class CompanyModel
+    {
+      
+    }
+}

@@ -1,0 +1,10 @@
+namespace Lanmerel.Keep.Windows
+{
+    /// <summary>
+    /// Metadata that is held only in encrypted form.
+    /// </summary>
+    public class EncryptedMetadataModel
+    {
+        public byte[] EncryptedValues { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using DevExpress.Mvvm.UI;
+using Lanmerel.Keep.Windows.DevExpress;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Lanmerel.Keep.Windows
+{
+    public partial class ErrorLogsView : UserControl
+    {
+        public ErrorLogsView()
+        {
+            // Loads the XAML layout; named elements stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using DevExpress.Mvvm;
+using DevExpress.Xpf.Bars;
+using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.Windows.Contracts.VideoPlayer;
+
+namespace Lanmerel.Keep.Windows
+{
+    public partial class FolderExplorerView : UserControl
+    {
+        public FolderExplorerView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Adds one import entry per installed video plugin to the sender, which must be a
+        /// BarSubItem.
+        /// </summary>
+        private void ImportCamerasButtonLoaded(object sender, RoutedEventArgs e)
+        {
+            foreach (var videoPlayerPlugin in GlobalContext.VideoPlayerPlugins)
+            {
+                var items = ((BarSubItem)sender).Items;
+                items.Add(new BarButtonItem()
+                {
+                    Content = videoPlayerPlugin.PluginName,
+                    Glyph = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Lanmerel.Keep.Windows;component/Images/16/camera.png")),
+                    Command = new DelegateCommand(() =>
+                    {
+                        // CurrentFolder is read when the entry is clicked, not when the menu is
+                        // built. The key combines the view-model name with that folder's key, so
+                        // each folder gets its own document key.
+                        Messenger.Default.Send(new ShowDocumentRequest()
+                        {
+                            Key = nameof(ImportCamerasViewModel) + GlobalContext.CurrentFolder.Key,
+                            ViewModelFactory = async () => await ImportCamerasViewModel.Create(GlobalContext.CurrentFolder, videoPlayerPlugin)
+                        });
+                    })
+                });
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using DevExpress.Xpf.Core;
+
+namespace Lanmerel.Keep.Windows
+{
+    public class HolidayTemplateBuilderItemViewModel
+    {
+        public virtual string CommonName { get; set; }
+    }
+}

@@ -1,0 +1,93 @@
+#region
+
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using DevExpress.Mvvm;
+using DevExpress.Mvvm.POCO;
+using DevExpress.Xpf.Core;
+using Lanmerel.Keep.Windows.Properties;
+using Lanmerel.Keep.WebApi.Model;
+
+#endregion
+
+namespace Lanmerel.Keep.Windows
+{
+	public class HolidaysContainerNodeViewModel : ContainerNodeViewModel
+	{
+		public HolidaysContainerNodeViewModel(FolderInfo folder) : base(folder)
+		{
+			CommonName = Resources.Holidays;
+			// A placeholder child lets the tree show an expander before any data is loaded;
+			// ExpandingAsync removes it.
+			Nodes.Add(new DummyNodeViewModel());
+
+			Messenger.Default.Register<RefreshRequired>(this, async x =>
+			{
+				// Only refreshes for this folder and holidays reload the node; it is expanded
+				// first so the result is visible.
+				if (x.FolderKey == Folder.Key && x.ForType == typeof(HolidayInfo))
+				{
+					IsExpanded = true;
+					await ExpandingAsync();
+				}
+			});
+		}
+
+		public static HolidaysContainerNodeViewModel Create(FolderInfo folder)
+		{
+			return ViewModelSource.Create(() => new HolidaysContainerNodeViewModel(folder));
+		}
+
+		public override async Task ExpandingAsync()
+		{
+			try
+			{
+				ClearDummyNode();
+
+				var holidays = await GlobalContext.Client.GetHolidaysAsync(Folder);
+				// Replaces the whole collection rather than adding, so a reload never duplicates
+				// entries; items are sorted by name.
+				Nodes = new ObservableCollection<NodeViewModel>(holidays.OrderBy(x => x.CommonName).Select(x => HolidaysItemNodeViewModel.Create(Folder, x)));
+			}
+			catch (Exception ex)
+			{
+				DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(FolderExplorerViewModel), nameof(ExpandingAsync)), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+				// On failure the node collapses and gets its placeholder back, so expanding again
+				// retries the load.
+				IsExpanded = false;
+				Nodes.Add(new DummyNodeViewModel());
+			}
+		}
+
+		public virtual void DoubleClick()
+		{
+			Messenger.Default.Send(new ShowDocumentRequest
+			{
+				Key = nameof(HolidaysListViewModel) + Folder.Key,
+				ViewModelFactory = async () => await HolidaysListViewModel.Create(Folder)
+			});
+		}
+
+		public void AddHoliday()
+		{
+			Messenger.Default.Send(new ShowDocumentRequest
+			{
+				Key = Id,
+				ViewModelFactory = async () => await HolidayViewModel.Create(Folder)
+			});
+		}
+
+		public void HolidayGenerator()
+		{
+			Messenger.Default.Send(new ShowDocumentRequest
+			{
+				Key = nameof(HolidayGeneratorViewModel) + Folder.Key,
+				ViewModelFactory = async () =>
+					await HolidayGeneratorViewModel.Create(Folder)
+			});
+		}
+	}
+}

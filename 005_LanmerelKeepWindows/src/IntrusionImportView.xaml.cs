@@ -1,0 +1,44 @@
+using System.Windows;
+using Lanmerel.Keep.Windows.Utility;
+using DevExpress.Mvvm;
+using DevExpress.Xpf.Docking;
+using Lanmerel.Keep.Converters;
+using Environment = System.Environment;
+using DevExpress.XtraPrinting;
+
+namespace Lanmerel.Keep.Windows
+{
+    public partial class IntrusionImportView : DialogWindow
+    {
+        private IntrusionImportViewModel IntrusionImportViewModel { get; set; }
+
+        public IntrusionImportView()
+        {
+            InitializeComponent();
+
+            DataContextChanged += OnDataContextChanged;
+            Closed += OnClosed;
+
+            // DataContext must be a PanelViewModel when the window loads and unloads, or these
+            // casts throw.
+            Loaded += async (sender, e) => await ((PanelViewModel) DataContext).Loaded();
+            Unloaded += (sender, e) => ((PanelViewModel) DataContext).Unloaded();
+        }
+
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // Cached so OnClosed can reach the view model even if DataContext has changed or been
+            // cleared by then.
+            IntrusionImportViewModel = (IntrusionImportViewModel)DataContext;
+        }
+
+        private void OnClosed(object sender, System.EventArgs e)
+        {
+            // Unsubscribe before detaching, while the panel link still exists; clearing
+            // IntrusionImport releases the panel's hold on this dialog.
+            IntrusionImportViewModel.UnSubscribe();
+
+            IntrusionImportViewModel.IntrusionPanel.IntrusionImport = null;
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Lanmerel.Keep.Windows;
+using System.ComponentModel;
+using Lanmerel.Keep.WebApi.Model;
+using System.Windows;
+using System.Linq.Expressions;
+
+namespace Lanmerel.Keep.Windows
+{
+    /// <summary>
+    /// This is the viewmodel that represents the schedule item
+    /// </summary>
+	public class SkedItemViewModel : BaseViewModel<BoschSkedInfo>, INotifyDataErrorInfo
+    {
+        private bool isSubmitting;
+
+        /// <summary>
+        /// Key has no setter here, so a caller that changes it must call this to refresh HasKey.
+        /// </summary>
+        public void OnKeyChanged()
+        {
+            RaisePropertyChanged(() => HasKey);
+        }
+
+        public bool HasKey => Key != null;
+
+        public int Index
+        {
+            get => GetItemProperty(() => Index);
+            set => SetItemProperty(() => Index, value);
+        }
+
+        public SkedItemViewModel(BoschSkedInfo item = null) : base(item)
+        {
+        }
+
+        public bool IsSubmitting
+        {
+            get => isSubmitting;
+            set
+            {
+                // Raising CommonName makes the binding query GetErrors again, so the name error
+                // tracks the submit state.
+                isSubmitting = value;
+                RaisePropertyChanged(() => IsSubmitting);
+                RaisePropertyChanged(() => CommonName);
+            }
+        }
+
+        public IEnumerable GetErrors(string propertyName)
+        {
+            // A null name means whole-object validation, which HasErrors uses. Before submitting,
+            // an empty name is not an error.
+            if (propertyName == null || propertyName == nameof(CommonName))
+            {
+                if (IsSubmitting && string.IsNullOrEmpty(CommonName))
+                {
+                    return new[] { Properties.Resources.Please_enter_a_display_name };
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Gets whether the ViewModel has validation errors.
+        /// </summary>
+        public bool HasErrors => GetErrors(null) != null;
+
+        /// <summary>
+        /// Implement INotifyDataErrorInfo.ErrorsChanged.
+        /// </summary>
+        public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
+
+        /// <summary>
+        /// Notifies that the errors for the specified property changed.
+        /// </summary>
+        private void RaiseErrorsChanged(string propertyName)
+        {
+            ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(propertyName));
+        }
+    }
+}

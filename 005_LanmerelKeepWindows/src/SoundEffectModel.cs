@@ -1,0 +1,10 @@
+namespace Lanmerel.Keep.Windows {
+    /// <summary>
+    /// Holds a sound effect's common name.
+    /// </summary>
+    public class SoundEffectModel {
+
+        // Properties
+        public string CommonName { get; set; }
+    }
+}

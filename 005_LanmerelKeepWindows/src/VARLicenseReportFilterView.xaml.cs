@@ -1,0 +1,39 @@
+using DevExpress.Xpf.Editors;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Lanmerel.Keep.Windows
+{
+    /// <summary>
+    /// Interaction logic for VARLicenseReportFilterView.xaml
+    /// </summary>
+    public partial class VARLicenseReportFilterView : UserControl
+    {
+        public VARLicenseReportFilterView()
+        {
+            InitializeComponent();
+
+            Loaded += async (sender, e) => await ((PanelViewModel)DataContext).Loaded();
+
+            Unloaded += (sender, e) => ((PanelViewModel)DataContext).Unloaded();
+        }
+
+        private async void ReportFilterLoaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            await ((VARLicenseReportFilterViewModel)DataContext).Loaded();
+        }
+
+        private void OnEditorActivated(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var editor = sender as TextEdit;
+
+            if (editor != null)
+            {
+                if (editor.Name == "DisplayName")
+                {
+                    ((VARLicenseReportFilterViewModel)DataContext).ErrorEvent = editor;
+                }
+            }
+        }
+    }
+}

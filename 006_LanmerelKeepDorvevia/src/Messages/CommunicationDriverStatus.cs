@@ -1,0 +1,6 @@
+namespace Lanmerel.Keep.Dorvevia.Messages
+{
+    public class CommunicationDriverStatus : Message
+    {
+    }
+}

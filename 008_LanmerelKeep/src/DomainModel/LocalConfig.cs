@@ -1,0 +1,48 @@
+using Serilog;
+using Lanmerel.Configuration;
+using System.Linq;
+
+namespace Lanmerel.Keep.DomainModel
+{
+    public static class LocalConfig
+    {
+        /// <summary>
+        /// This checks both settings once at first use and logs a fatal entry on failure without
+        /// rethrowing. A later read of the properties can then throw.
+        /// </summary>
+        static LocalConfig()
+        {
+            try
+            {
+                var val = Lanmerel.Configuration.Config.Global.ConnectionString;
+            }
+            catch
+            {
+                Log.Fatal("Unable to get connectionString from configuration");
+            }
+            try
+            {
+                var val = Lanmerel.Configuration.Config.Global.DatabaseName;
+            }
+            catch
+            {
+                Log.Fatal("Unable to get databaseName from configuration");
+            }
+        }
+        public static string ConnectionString
+        {
+            get
+            {
+                // The setting is read fresh on every access, not cached.
+                return Lanmerel.Configuration.Config.Global.ConnectionString;
+            }
+        }
+        public static string DatabaseName
+        {
+            get
+            {
+                return Lanmerel.Configuration.Config.Global.DatabaseName;
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace Lanmerel.Keep.DomainModel
+{
+    /// <summary>
+    /// Output-only board: 16 outputs; readers and inputs get 0.
+    /// </summary>
+    public class Pro32Out : DorveviaDownstream
+    {
+         public override int GetMaxPeripheral (Type type)
+        {
+            if  (typeof(DorveviaOutput).IsAssignableFrom (type))
+            {
+                return 16;
+            }
+            return 0;            
+        }
+
+
+    }
+}

@@ -1,0 +1,17 @@
+using Lanmerel.Keep.Interfaces.Models;
+using System;
+using System.Threading.Tasks;
+
+namespace Lanmerel.Keep.DomainModel
+{
+    /// <summary>
+    /// Hands out a repository bound to the given user id.
+    /// </summary>
+    public class RepositoryFactory : IRepositoryFactory
+    {
+        public async Task<IRepository> Create(string userId)
+        {
+            return await Repository.GetRepositoryForUserAsync(userId);
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using AutoMapper;
+using MongoDB.Bson;
+using Serilog;
+using System;
+
+namespace Lanmerel.Keep.WebApi.AutomapperConfig
+{
+    public static class ConfigAutoMapper
+    {
+        /// <summary>
+        /// Builds a new configuration on every call, so callers should create the mapper once and
+        /// share it.
+        /// </summary>
+        public static IMapper Configure()
+        {
+            try
+            {
+                var config = new MapperConfiguration(cfg =>
+                {
+                    // Any string mapped to an ObjectId goes through ObjectId.Parse, so a null or
+                    // malformed id makes the mapping throw instead of producing an empty id.
+                    cfg.CreateMap<String, ObjectId>().ConvertUsing(ObjectId.Parse);
+
+                    //Create Profiles for each controller
+                    cfg.AddProfile<KeepObjectMapperProfile>();
+                    cfg.AddProfile<FolderMapperProfile>();
+                    cfg.AddProfile<EventMapperProfile>();
+                    cfg.AddProfile<InstanceSettingsMapperProfile>();
+                    cfg.AddProfile<UserMapperProfile>();
+                    cfg.AddProfile<PersonMapperProfile>();
+                    cfg.AddProfile<ControllerMapperProfile>();
+                    cfg.AddProfile<PeripheralMapperProfile>();
+                    cfg.AddProfile<AccessStructuresMapperProfile>();
+                    cfg.AddProfile<AppsMapperProfile>();
+                    cfg.AddProfile<VisitMapperProfile>();
+                    cfg.AddProfile<ImageMapperProfile>();
+                    cfg.AddProfile<NotificationsMapperProfile>();
+                    cfg.AddProfile<AlarmActionMapperProfile>();
+                    cfg.AddProfile<HgProgrammingMapperProfile>();
+                    cfg.AddProfile<BoschMapperProfile>();
+                    cfg.AddProfile<IntegrationsMapperProfile>();
+                    cfg.AddProfile<MobileAppMapperProfile>();
+                    cfg.AddProfile<LdapMapperProfile>();
+                    cfg.AddProfile<AllegionMapperProfile>();
+                    cfg.AddProfile<SmtpProfile>();
+                    cfg.AddProfile<OrigoConfigurationMapperProfile>();
+                });
+                // Validation runs once here so an unmapped destination member in any profile fails
+                // at startup rather than on the first request that uses it.
+                config.AssertConfigurationIsValid();
+                return config.CreateMapper();
+            }
+            catch(Exception ex)
+            {
+                // Logged as fatal and rethrown because the web interface cannot map any request
+                // without a valid configuration.
+                Log.Fatal(ex,"Unable to configure Automapper");
+                throw;
+            }
+        }
+    }
+}

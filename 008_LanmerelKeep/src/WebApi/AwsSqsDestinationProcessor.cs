@@ -1,0 +1,113 @@
+using Amazon.SQS;
+using Amazon.SQS.Model;
+using Lanmerel.Keep.DomainModel;
+using MongoDB.Bson;
+using Serilog;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Lanmerel.Keep.WebApi
+{
+    /// <summary>
+    /// Collects events into one SQS batch request and sends it when the body size or entry count
+    /// passes a limit, or when Submit is called by the timer.
+    /// </summary>
+    class AwsSqsDestinationProcessor : CustomEventDestinationProcessor
+    {
+        SendMessageBatchRequest Buffer = new SendMessageBatchRequest();
+        public override void Initialize()
+        {
+            base.Initialize();
+            Buffer.QueueUrl = ((AwsSqsEventDestination)Destination).QueueUri;
+        }
+
+        public override async Task Post(EventMessagePayload item)
+        {
+            // Checks the bytes already buffered, not counting the new item, so a batch can go past
+            // 1048576 by up to one message before it is flushed.
+            if (Buffer.Entries
+                .Sum(x => x.MessageBody.Length) > 1048576)
+            {
+                await Submit(byTimer: false);
+            }
+
+            // The check runs before the add, so a batch can hold MaxBatchSize + 1 entries. A
+            // MaxBatchSize of zero or less flushes before every add, which sends each message in a
+            // batch of its own.
+            if (Buffer.Entries.Count > Destination.MaxBatchSize || Destination.MaxBatchSize <= 0)
+            {
+                await Submit(byTimer: false);
+            }
+
+            // The Id is the entry's position in the buffer, which keeps it unique within the
+            // batch. It is also the key for matching entries in the Failed list.
+            Buffer.Entries.Add(new SendMessageBatchRequestEntry()
+            {
+                DelaySeconds = 0, Id = Buffer.Entries.Count.ToString(), MessageBody = item.ToJson()
+            });
+        }
+
+        public override async Task Submit(bool byTimer = true)
+        {
+            Guid batchId = Guid.NewGuid();
+            try
+            {
+                using (var l = await _mutex.LockAsync())
+                {
+                    // An empty buffer returns without a call. The finally-free return also skips
+                    // the buffer reset below, which is harmless because the buffer is already
+                    // empty.
+                    if (Buffer.Entries.Count == 0)
+                    {
+                        return;
+                    }
+
+                    Log.Information(
+                        "{module} Posting {count} messages to SQS Queue {destination} byTimer:{byTimer} batchId {batchId}",
+                        "PollForEventDestinationProcessing",
+                        Buffer.Entries.Count, Destination.CommonName, byTimer, batchId.ToString());
+
+                    var r = await ((AmazonSQSClient) DestinationClient).SendMessageBatchAsync(Buffer);
+                    // Only the failed entries are sent again, each with its original Id. The loop
+                    // has no attempt limit, so it keeps going for as long as SQS reports failures.
+                    while (r.Failed.Count() > 0)
+                    {
+                        Buffer = new SendMessageBatchRequest();
+                        Buffer.QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri;
+                        foreach (var i in r.Failed)
+                        {
+                            Buffer.Entries.Add(new SendMessageBatchRequestEntry()
+                            {
+                                DelaySeconds = 0, Id = i.Id, MessageBody = i.Message
+                            });
+                        }
+
+                        Log.Information(
+                            "{module} Retry posting {count} messages to SQS Queue {destination} batchId {batchId}",
+                            "PollForEventDestinationProcessing",
+                            Buffer.Entries.Count, Destination.CommonName, batchId.ToString());
+                        r = await ((AmazonSQSClient) DestinationClient).SendMessageBatchAsync(Buffer);
+                    }
+                }
+
+                // A new request replaces the one just sent so the next batch starts empty. This
+                // runs after the lock is released.
+                Buffer = new SendMessageBatchRequest()
+                {
+                    QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
+                };
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "{module} Unexpected error in Submit", nameof(AwsSqsDestinationProcessor));
+                // On an exception the whole buffer is dropped, including entries that were never
+                // sent, so the next Post starts a clean batch.
+                Buffer = new SendMessageBatchRequest()
+                {
+                    QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
+                };
+            }
+        }
+    }
+}

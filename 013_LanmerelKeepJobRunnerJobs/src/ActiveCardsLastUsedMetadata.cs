@@ -1,0 +1,24 @@
+namespace Lanmerel.Keep.JobRunner.Jobs
+{
+    /// <summary>
+    /// Options for the report on active cards and when they were last used.
+    /// </summary>
+    public class ActiveCardsLastUsedMetadata : ReportMetadataBase
+    {
+        public ActiveCardsLastUsedFilters FilterBy { get; set; }
+        public string[] FilterByKeys { get; set; }
+        /// <summary>
+        /// A default of 30 applies when no value is supplied. An explicit 0 replaces it.
+        /// </summary>
+        public int DaysNotUsed { get; set; } = 30; // default if none provided
+        public bool IncludeChildFolders { get; set; }
+        public bool HidePersonalInfo { get; set; }
+    }
+
+    public enum ActiveCardsLastUsedFilters
+    {
+        Person,
+        AccessLevel,
+        BadgeType,
+    }
+}
