@@ -15,7 +15,25 @@ namespace Lanmerel.Keep.WebApi.EventSubscriberWrapper
         {
             KeepWebApiClient = keepWebApiClient;
         }
+
+        /// <summary>
+        /// For callers that hold no Client: the hub is reached at baseAddress, each event is handed
+        /// to onEventData, and name goes to the server as the clientAppId of the connection.
+        /// </summary>
+        public Subscriber(string baseAddress, Action<EventDataEventArgs> onEventData, string name)
+        {
+            _baseAddress = baseAddress;
+            _clientAppId = name;
+            ReceiveEventData += (sender, e) =>
+            {
+                onEventData(e);
+                return Task.CompletedTask;
+            };
+        }
         #endregion
+
+        string _baseAddress;
+        string _clientAppId;
         #region Proerties
         public HubConnection HubConnection { get; set; }
         public IHubProxy HubProxy { get; set; }
@@ -30,13 +48,19 @@ namespace Lanmerel.Keep.WebApi.EventSubscriberWrapper
         #region PUBLIC
         public async Task<bool> ConnectForSignalAsync(string hubName, string instanceFilter, string appFilter, TextWriter traceOutput = null)
         {
+            // TokenResponse must already be set on the client.
+            return await ConnectForSignalAsync(hubName, instanceFilter, appFilter, KeepWebApiClient.TokenResponse.access_token, traceOutput);
+        }
+
+        public async Task<bool> ConnectForSignalAsync(string hubName, string instanceFilter, string appFilter, string bearerToken, TextWriter traceOutput)
+        {
             // The token and filters travel as query-string values on every request; null filters
-            // and ClientAppId become empty strings, but TokenResponse must already be set.
-            HubConnection = new HubConnection(KeepWebApiClient.BaseAddress, new Dictionary<string, string> {
-                    {"bearerToken", KeepWebApiClient.TokenResponse.access_token },
+            // and ClientAppId become empty strings.
+            HubConnection = new HubConnection(KeepWebApiClient?.BaseAddress ?? _baseAddress, new Dictionary<string, string> {
+                    {"bearerToken", bearerToken },
                     {"instanceFilter", instanceFilter ?? String.Empty },
                     {"appFilter", appFilter ?? String.Empty },
-                    {"clientAppId", KeepWebApiClient.ClientAppId ?? String.Empty }
+                    {"clientAppId", (KeepWebApiClient != null ? KeepWebApiClient.ClientAppId : _clientAppId) ?? String.Empty }
             });
 
             if (traceOutput != null)

@@ -16,7 +16,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 			// Single throws if the folder has no "SpcPanels" link or has more than one, and it
 			// does so before any request is sent. The same holds for every link lookup by relation
 			// in this class.
-			return await Get<IEnumerable<SpcPanelInfo>>(folder.Href, folder.Links.Single(x => x.Relation == "SpcPanels").Href);
+			return await Get<IEnumerable<SpcPanelInfo>>(folder.Href, folder.Links.Single(x => x.Relation == "SpcPanels").Anchor.Href);
 		}
 
 		/// <summary>
@@ -31,13 +31,13 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 				// The false argument stops Flurl from treating RegistrationId as already encoded,
 				// so reserved characters in it are escaped in the query string.
 				return await BaseAddress.AppendPathSegment(folder.Href)
-										.AppendPathSegment(folder.Links.Single(x => x.Relation == "SpcPanels").Href)
+										.AppendPathSegment(folder.Links.Single(x => x.Relation == "SpcPanels").Anchor.Href)
 										.SetQueryParam("RegistrationId", RegistrationId, false, NullValueHandling.Ignore)
 										.WithClient(FlurlClient).GetJsonAsync<SpcPanelInfo>();
 			}
 			catch (FlurlHttpException fhe)
 			{
-				throw new FailedOutcomeException(fhe, methodName: nameof(GetSpcPanelByRegistrationIdAsync));
+				throw new FailedOutcomeException(fhe, inFunction: nameof(GetSpcPanelByRegistrationIdAsync));
 			}
 		}
 
@@ -50,19 +50,19 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 			try
 			{
 				return await BaseAddress.AppendPathSegment(folder.Href)
-										.AppendPathSegment(folder.Links.Single(x => x.Relation == "SpcPanels").Href)
+										.AppendPathSegment(folder.Links.Single(x => x.Relation == "SpcPanels").Anchor.Href)
 										.SetQueryParam("SessionId", SessionId, NullValueHandling.Ignore)
 										.WithClient(FlurlClient).GetJsonAsync<SpcPanelInfo>();
 			}
 			catch (FlurlHttpException fhe)
 			{
-				throw new FailedOutcomeException(fhe, methodName: nameof(GetSpcPanelBySessionIdAsync));
+				throw new FailedOutcomeException(fhe, inFunction: nameof(GetSpcPanelBySessionIdAsync));
 			}
 		}
 
 		public async System.Threading.Tasks.Task UpdateSpcPanelStatusAsync(SpcPanelInfo spcPanel, SpcPanelStatusItem Status)
 		{
-			await Put(Status, spcPanel.Href, spcPanel.Links.Single(l => l.Relation == "Status").Href);
+			await Put(Status, spcPanel.Href, spcPanel.Links.Single(l => l.Relation == "Status").Anchor.Href);
 		}
 
 		/// <summary>
@@ -70,7 +70,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		/// </summary>
 		public async System.Threading.Tasks.Task ResetSpcPanelEncKeyAsync(SpcPanelInfo spcPanel)
 		{
-			await Put(spcPanel.Href, spcPanel.Links.Single(l => l.Relation == "ResetEnc").Href);
+			await Put(spcPanel.Href, spcPanel.Links.Single(l => l.Relation == "ResetEnc").Anchor.Href);
 		}
 
 		/// <summary>
@@ -78,17 +78,17 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		/// </summary>
 		public async System.Threading.Tasks.Task UpdateSpcPanelEncKeyAsync(SpcPanelInfo spcPanel, byte[] EncKeyBin)
 		{
-			await Put(EncKeyBin, spcPanel.Href, spcPanel.Links.Single(l => l.Relation == "EncKey").Href);
+			await Put(EncKeyBin, spcPanel.Href, spcPanel.Links.Single(l => l.Relation == "EncKey").Anchor.Href);
 		}
 
 		public async System.Threading.Tasks.Task UpdateSpcPanelEncIVAsync(SpcPanelInfo spcPanel, byte[] EncIv)
 		{
-			await Put(EncIv, spcPanel.Href, spcPanel.Links.Single(l => l.Relation == "EncIV").Href);
+			await Put(EncIv, spcPanel.Href, spcPanel.Links.Single(l => l.Relation == "EncIV").Anchor.Href);
 		}
 
 		public async System.Threading.Tasks.Task<SpcPanelInfo> AddSpcPanelAsync(FolderInfo folder, SpcPanelInfo spcPanel)
 		{
-			return await Post(spcPanel, folder.Href, folder.Links.Single(x => x.Relation == "SpcPanels").Href);
+			return await Post(spcPanel, folder.Href, folder.Links.Single(x => x.Relation == "SpcPanels").Anchor.Href);
 		}
 
 		/// <summary>
@@ -111,7 +111,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		/// </summary>
 		public async System.Threading.Tasks.Task UpdateSpcPanelLastPollAsync(SpcPanelInfo spcPanel)
 		{
-			await Put(String.Empty, spcPanel.Href, spcPanel.Links.Single(x => x.Relation == "LastPoll").Href);
+			await Put(String.Empty, spcPanel.Href, spcPanel.Links.Single(x => x.Relation == "LastPoll").Anchor.Href);
 		}
 
 		/// <summary>
@@ -119,7 +119,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		/// </summary>
 		public async System.Threading.Tasks.Task UpdateSpcPanelLastEventAsync(SpcPanelInfo spcPanel)
 		{
-			await Put(String.Empty, spcPanel.Href, spcPanel.Links.Single(x => x.Relation == "LastEvent").Href);
+			await Put(String.Empty, spcPanel.Href, spcPanel.Links.Single(x => x.Relation == "LastEvent").Anchor.Href);
 		}
 
 		/// <summary>
@@ -127,27 +127,27 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		/// </summary>
 		public async System.Threading.Tasks.Task UpdateSpcPanelLastNetworkEventAsync(SpcPanelInfo spcPanel)
 		{
-			await Put(String.Empty, spcPanel.Href, spcPanel.Links.Single(x => x.Relation == "LastNetworkEvent").Href);
+			await Put(String.Empty, spcPanel.Href, spcPanel.Links.Single(x => x.Relation == "LastNetworkEvent").Anchor.Href);
 		}
 		#endregion
 
 		#region SpcPanelUser Methods
 		public async System.Threading.Tasks.Task<IEnumerable<SpcPanelUserInfo>> GetSpcPanelUsersAsync(FolderInfo folder)
 		{
-			return await Get<IEnumerable<SpcPanelUserInfo>>(folder.Href, folder.Links.Single(x => x.Relation == "SpcUsers").Href);
+			return await Get<IEnumerable<SpcPanelUserInfo>>(folder.Href, folder.Links.Single(x => x.Relation == "SpcUsers").Anchor.Href);
 		}
 		public async System.Threading.Tasks.Task<SpcPanelUserInfo> GetSpcPanelUserByPersonIdAsync(FolderInfo folder, string PersonId)
 		{
 			try
 			{
 				return await BaseAddress.AppendPathSegment(folder.Href)
-										.AppendPathSegment(folder.Links.Single(x => x.Relation == "SpcUsers").Href)
+										.AppendPathSegment(folder.Links.Single(x => x.Relation == "SpcUsers").Anchor.Href)
 										.SetQueryParam("PersonId", PersonId, false, NullValueHandling.Ignore)
 										.WithClient(FlurlClient).GetJsonAsync<SpcPanelUserInfo>();
 			}
 			catch (FlurlHttpException fhe)
 			{
-				throw new FailedOutcomeException(fhe, methodName: nameof(GetSpcPanelUserByPersonIdAsync));
+				throw new FailedOutcomeException(fhe, inFunction: nameof(GetSpcPanelUserByPersonIdAsync));
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		/// </summary>
 		public async System.Threading.Tasks.Task<SpcPanelUserInfo> AddSpcPanelUserAsync(FolderInfo folder, SpcPanelUserInfo SpcPanelUser, PersonInfo person)
 		{
-			return await PostWithParams(SpcPanelUser, new { PersonKey = person.Key }, folder.Href, folder.Links.Single(x => x.Relation == "SpcUsers").Href);
+			return await PostWithParams(SpcPanelUser, new { PersonKey = person.Key }, folder.Href, folder.Links.Single(x => x.Relation == "SpcUsers").Anchor.Href);
 
 		}
 
@@ -175,7 +175,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		#region SpcPanelUserProfile Methods
 		public async System.Threading.Tasks.Task<IEnumerable<SpcPanelUserProfileInfo>> GetSpcPanelUserProfilesAsync(FolderInfo folder)
 		{
-			return await Get<IEnumerable<SpcPanelUserProfileInfo>>(folder.Href, folder.Links.Single(x => x.Relation == "SpcUserProfiles").Href);
+			return await Get<IEnumerable<SpcPanelUserProfileInfo>>(folder.Href, folder.Links.Single(x => x.Relation == "SpcUserProfiles").Anchor.Href);
 		}
 
 		public async System.Threading.Tasks.Task<SpcPanelUserProfileInfo> GetSpcPanelUserProfileByAccessLevelIdAsync(FolderInfo folder, string AccessLevelId)
@@ -183,13 +183,13 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 			try
 			{
 				return await BaseAddress.AppendPathSegment(folder.Href)
-										.AppendPathSegment(folder.Links.Single(x => x.Relation == "SpcUserProfiles").Href)
+										.AppendPathSegment(folder.Links.Single(x => x.Relation == "SpcUserProfiles").Anchor.Href)
 										.SetQueryParam("AccessLevelId", AccessLevelId, false, NullValueHandling.Ignore)
 										.WithClient(FlurlClient).GetJsonAsync<SpcPanelUserProfileInfo>();
 			}
 			catch (FlurlHttpException fhe)
 			{
-				throw new FailedOutcomeException(fhe, methodName: nameof(GetSpcPanelUserProfileByAccessLevelIdAsync));
+				throw new FailedOutcomeException(fhe, inFunction: nameof(GetSpcPanelUserProfileByAccessLevelIdAsync));
 			}
 		}
 
@@ -199,7 +199,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		/// </summary>
 		public async System.Threading.Tasks.Task<SpcPanelUserProfileInfo> AddSpcPanelUserProfileAsync(FolderInfo folder, SpcPanelUserProfileInfo SpcPanelUserProfile, AccessLevelInfo AccessLevel)
 		{
-			return await PostWithParams(SpcPanelUserProfile, new { AccessLevelKey = AccessLevel.Key }, folder.Href, folder.Links.Single(x => x.Relation == "SpcUserProfiles").Href);
+			return await PostWithParams(SpcPanelUserProfile, new { AccessLevelKey = AccessLevel.Key }, folder.Href, folder.Links.Single(x => x.Relation == "SpcUserProfiles").Anchor.Href);
 
 		}
 
@@ -253,12 +253,12 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		#region SpcPanelCalendar Methods
 		public async System.Threading.Tasks.Task<IEnumerable<SpcPanelCalendarInfo>> GetSpcPanelCalendarsAsync(FolderInfo folder)
 		{
-			return await Get<IEnumerable<SpcPanelCalendarInfo>>(folder.Href, folder.Links.Single(x => x.Relation == "SpcCalendars").Href);
+			return await Get<IEnumerable<SpcPanelCalendarInfo>>(folder.Href, folder.Links.Single(x => x.Relation == "SpcCalendars").Anchor.Href);
 		}
 
 		public async System.Threading.Tasks.Task<SpcPanelCalendarInfo> AddSpcPanelCalendarAsync(FolderInfo folder, SpcPanelCalendarInfo SpcPanelCalendar)
 		{
-			return await Post(SpcPanelCalendar, folder.Href, folder.Links.Single(x => x.Relation == "SpcCalendars").Href);
+			return await Post(SpcPanelCalendar, folder.Href, folder.Links.Single(x => x.Relation == "SpcCalendars").Anchor.Href);
 
 		}
 
@@ -276,12 +276,12 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		#region SpcPanelArea Methods
 		public async System.Threading.Tasks.Task<IEnumerable<SpcPanelAreaInfo>> GetSpcPanelAreasAsync(SpcPanelInfo SpcPanel)
 		{
-			return await Get<IEnumerable<SpcPanelAreaInfo>>(SpcPanel.Href, SpcPanel.Links.Single(x => x.Relation == "SpcAreas").Href);
+			return await Get<IEnumerable<SpcPanelAreaInfo>>(SpcPanel.Href, SpcPanel.Links.Single(x => x.Relation == "SpcAreas").Anchor.Href);
 		}
 
 		public async System.Threading.Tasks.Task<SpcPanelAreaInfo> AddSpcPanelAreaAsync(SpcPanelInfo SpcPanel, SpcPanelAreaInfo SpcPanelArea)
 		{
-			return await Post(SpcPanelArea, SpcPanel.Href, SpcPanel.Links.Single(x => x.Relation == "SpcAreas").Href);
+			return await Post(SpcPanelArea, SpcPanel.Href, SpcPanel.Links.Single(x => x.Relation == "SpcAreas").Anchor.Href);
 
 		}
 
@@ -295,7 +295,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		/// </summary>
 		public async System.Threading.Tasks.Task UpdateSpcPanelAreaModeAsync(SpcPanelAreaInfo SpcPanelArea, SpcPanelAreaMode mode)
 		{
-			await Put(mode, SpcPanelArea.Href, SpcPanelArea.Links.Single(l => l.Relation == "Mode").Href);
+			await Put(mode, SpcPanelArea.Href, SpcPanelArea.Links.Single(l => l.Relation == "Mode").Anchor.Href);
 		}
 
 		public async System.Threading.Tasks.Task DeleteSpcPanelAreaAsync(SpcPanelAreaInfo SpcPanelArea)
@@ -307,7 +307,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		#region SpcPanelZone Methods
 		public async System.Threading.Tasks.Task<IEnumerable<SpcPanelZoneInfo>> GetSpcPanelZonesAsync(SpcPanelInfo SpcPanel)
 		{
-			return await Get<IEnumerable<SpcPanelZoneInfo>>(SpcPanel.Href, SpcPanel.Links.Single(x => x.Relation == "SpcZones").Href);
+			return await Get<IEnumerable<SpcPanelZoneInfo>>(SpcPanel.Href, SpcPanel.Links.Single(x => x.Relation == "SpcZones").Anchor.Href);
 		}
 
 		/// <summary>
@@ -316,7 +316,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		/// </summary>
 		public async System.Threading.Tasks.Task<SpcPanelZoneInfo> AddSpcPanelZoneAsync(SpcPanelInfo SpcPanel, string areaObjectId, SpcPanelZoneInfo SpcPanelZone)
 		{
-			return await PostWithParams(SpcPanelZone, new { areaObjectId }, SpcPanel.Href, SpcPanel.Links.Single(x => x.Relation == "SpcZones").Href);
+			return await PostWithParams(SpcPanelZone, new { areaObjectId }, SpcPanel.Href, SpcPanel.Links.Single(x => x.Relation == "SpcZones").Anchor.Href);
 
 		}
 
@@ -327,7 +327,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 
 		public async System.Threading.Tasks.Task UpdateSpcPanelZoneStatusAsync(SpcPanelZoneInfo SpcPanelZone, SpcPanelZoneStatus status)
 		{
-			await Put(status, SpcPanelZone.Href, SpcPanelZone.Links.Single(l => l.Relation == "Status").Href);
+			await Put(status, SpcPanelZone.Href, SpcPanelZone.Links.Single(l => l.Relation == "Status").Anchor.Href);
 		}
 
 		public async System.Threading.Tasks.Task DeleteSpcPanelZoneAsync(SpcPanelZoneInfo SpcPanelZone)

@@ -40,7 +40,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(SetIdentifierAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(SetIdentifierAsync));
             }
         }
 
@@ -60,7 +60,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(DeleteMonikerAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(DeleteMonikerAsync));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(GetByMonikerAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(GetByMonikerAsync));
             }
         }
 
@@ -118,7 +118,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(DeleteImageAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(DeleteImageAsync));
             }
         }
 
@@ -135,7 +135,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(GetImageByCategoryAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(GetImageByCategoryAsync));
             }
         }
 
@@ -150,7 +150,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         /// Links the connected object to target under the given relation. isOneToOne is passed to
         /// the server, which decides how existing links for that relation are treated.
         /// </summary>
-        public async Task AssignConnectedObjectAsync(BaseInfo target, BaseInfo connectedObject, string relation, bool isOneToOne, object metaData = null)
+        public async Task AssignConnectedObjectAsync(BaseInfo target, BaseInfo connectedObject, string relation, bool isOneToOne = false, object metaData = null)
         {
             // Serialized to BSON before any argument check, so a metaData value that cannot be
             // converted fails here even when target or connectedObject is invalid. Null metaData
@@ -179,7 +179,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(AssignConnectedObjectAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(AssignConnectedObjectAsync));
             }
         }
 
@@ -241,7 +241,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(GetByMonikersAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(GetByMonikersAsync));
             }
         }
 
@@ -282,7 +282,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(AddTagAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(AddTagAsync));
             }
         }
 
@@ -302,7 +302,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(RemoveTagAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(RemoveTagAsync));
             }
         }
 
@@ -322,7 +322,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(RemoveTag2Async));
+                throw new FailedOutcomeException(e, inFunction: nameof(RemoveTag2Async));
             }
         }
 
@@ -341,7 +341,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(ReplaceTagAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(ReplaceTagAsync));
             }
         }
 
@@ -358,7 +358,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(ReplaceTag2Async));
+                throw new FailedOutcomeException(e, inFunction: nameof(ReplaceTag2Async));
             }
         }
         #endregion
@@ -389,7 +389,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
             catch (FlurlHttpException e)
             {
-                throw new FailedOutcomeException(e, method: nameof(SetPermissionsAsync));
+                throw new FailedOutcomeException(e, inFunction: nameof(SetPermissionsAsync));
             }
         }
 

@@ -11,13 +11,13 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         #region BoschPanel
         public async Task<BoschPanelInfo> AddBoschPanelAsync(FolderInfo folder, BoschServiceInfo service, BoschPanelInfo item)
         {
-            // Unlike the other Add methods, this one passes the service key through the parameter
-            // callback. The callback ignores its argument and always yields service.Key, so the
-            // panel is created under the service that was passed in, inside the given folder.
+            // Unlike the other Add methods, this one passes the service key as the serviceId query
+            // parameter, so the panel is created under the service that was passed in, inside the
+            // given folder.
             return await PostWithParams<BoschPanelInfo>
                 (
                 item,
-                _ => { return service.Key; },
+                new { serviceId = service.Key },
                 folder.Href,
                 folder.Links.Single(x => x.Relation == "BoschPanels")
                 );
@@ -36,7 +36,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
                 await PutWithParams<BoschPanelInfo>
                     (
                     item,
-                    _ => { return key; },
+                    new { serviceId = key },
                     item.Href
                     );
         }

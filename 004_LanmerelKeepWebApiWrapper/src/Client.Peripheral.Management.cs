@@ -282,17 +282,17 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         #region DownstreamLinking
 
         /// <summary>
-        /// assignRepeatedly is true for every downstream link here, so one target may hold several
+        /// isOneToOne is false for every downstream link here, so one target may hold several
         /// next input downstreams.
         /// </summary>
         public async Task AddNextInputDownstreamAsync(DorveviaDownstreamInfo target, DorveviaDownstreamInfo nextDownstream)
         {
-            await AssignConnectedObjectAsync(target, nextDownstream, "NextInputDownstream", assignRepeatedly: true);
+            await AssignConnectedObjectAsync(target, nextDownstream, "NextInputDownstream", isOneToOne: false);
         }
 
         public async Task AddNextOutputDownstreamAsync(DorveviaDownstreamInfo target, DorveviaDownstreamInfo nextDownstream)
         {
-            await AssignConnectedObjectAsync(target, nextDownstream, "NextOutputDownstream", assignRepeatedly: true);
+            await AssignConnectedObjectAsync(target, nextDownstream, "NextOutputDownstream", isOneToOne: false);
         }
 
 
@@ -316,7 +316,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         /// </summary>
         public async Task AddElevatorInputDownstreamAsync(DorveviaReaderInfo reader, DorveviaDownstreamInfo downstream, ElevatorInputMeta elevatorInputMeta)
         {
-            await AssignConnectedObjectAsync(reader, downstream, "ElevatorInputDownstream", assignRepeatedly: true, linkMetaObject: elevatorInputMeta);
+            await AssignConnectedObjectAsync(reader, downstream, "ElevatorInputDownstream", isOneToOne: false, metaData: elevatorInputMeta);
         }
 
         /// <summary>
@@ -324,7 +324,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         /// </summary>
         public async Task AddElevatorOutputDownstreamAsync(DorveviaReaderInfo reader, DorveviaDownstreamInfo downstream, ElevatorOutputMeta elevatorOutputMeta)
         {
-            await AssignConnectedObjectAsync(reader, downstream, "ElevatorOutputDownstream", assignRepeatedly: true, linkMetaObject: elevatorOutputMeta);
+            await AssignConnectedObjectAsync(reader, downstream, "ElevatorOutputDownstream", isOneToOne: false, metaData: elevatorOutputMeta);
         }
 
 

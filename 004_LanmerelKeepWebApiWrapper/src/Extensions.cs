@@ -74,13 +74,13 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 
         public static GenericInfo ToGeneric(this GenericInfo derivedInstance)
         {
-            return JsonConvert.DeserializeObject<GenericInfo>(JsonConvert.SerializeObject(derivedInstance));
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<GenericInfo>(Newtonsoft.Json.JsonConvert.SerializeObject(derivedInstance));
         }
 
         public static T To<T>(this GenericInfo genericInfo)
             where T : GenericInfo
         {
-            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(genericInfo));
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Newtonsoft.Json.JsonConvert.SerializeObject(genericInfo));
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 using DevExpress.Xpf.Grid;
 using DevExpress.Mvvm;
 using System;

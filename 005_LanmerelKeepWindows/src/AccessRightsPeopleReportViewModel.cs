@@ -4,8 +4,6 @@ namespace Lanmerel.Keep.Windows
     using DevExpress.Xpf.Core;
     using Lanmerel.Keep.WebApi.Model;
     using Lanmerel.Keep.WebApi.Wrapper;
-    using Lanmerel.Keep.Windows.Views;
-    using Keep_JobRunner.Jobs.Metadata;
     using Newtonsoft.Json;
     using Reports.ReportItemModel;
     using Reports.ReportLogic;

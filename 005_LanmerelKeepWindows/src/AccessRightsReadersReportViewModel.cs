@@ -5,13 +5,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
-using Lanmerel.Keep.Windows.Reports.ReportLogic;
+using Reports.ReportItemModel;
+using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Model;
 using System.Windows;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Lanmerel.Keep.Windows.Properties;
-using Lanmerel.Keep.WebApi.Model.Dto;
 using Newtonsoft.Json;
 
 namespace Lanmerel.Keep.Windows

@@ -1,11 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Grid;
-using Lanmerel.Keep.WCF.JobRunner.ServiceResultsContracts;
-using Lanmerel.Keep.WCF.Metadata;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
-using Lanmerel.Keep.WinRT.EndpointModels;
-using Lanmerel.Keep.WinRT.ExtensionMethods;
-using Lanmerel.Keep.WinRT.Helpers;
+using Reports.ReportItemModel;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

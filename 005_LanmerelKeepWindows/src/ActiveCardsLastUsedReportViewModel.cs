@@ -1,7 +1,7 @@
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Reports.ReportItemModel;
-using Lanmerel.Keep.Reports.ReportLogic;
+using Reports.ReportItemModel;
+using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Lanmerel.Keep.Windows;

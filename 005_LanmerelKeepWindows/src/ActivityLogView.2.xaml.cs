@@ -1,6 +1,4 @@
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Windows.SearchTokens;
-using Lanmerel.Keep.Windows.Tools;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -3,7 +3,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.JobRunner.Jobs;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.Windows.Helpers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.WebApi.Client;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Windows.Properties;
 

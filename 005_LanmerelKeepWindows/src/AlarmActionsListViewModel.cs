@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.WebApi.Client;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Windows.Properties;
 using System.Windows.Media.Imaging;

@@ -9,7 +9,6 @@ using System.Windows;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
-using Lanmerel.Keep.WebApi.Client;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Windows.Properties;
 

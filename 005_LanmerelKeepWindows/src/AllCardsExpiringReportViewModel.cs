@@ -1,7 +1,7 @@
 using Lanmerel.Keep.JobRunner.Jobs;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
-using Lanmerel.Keep.Windows.Reports.ReportLogic;
+using Reports.ReportItemModel;
+using Reports.ReportLogic;
 using DevExpress.Mvvm.POCO;
 using System;
 using System.Collections.Generic;

@@ -3,13 +3,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Lanmerel.Keep.UI.Models;
 using System.Windows;
 using Lanmerel.Keep.WebApi.Model;
 using DevExpress.Mvvm.POCO;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Windows.Reports.ReportLogic;
+using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Lanmerel.Keep.Windows.Properties;
 

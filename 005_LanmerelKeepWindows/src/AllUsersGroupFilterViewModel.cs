@@ -7,9 +7,7 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using Reports.ReportLogic;
-using Lanmerel.Keep.WebApi.Model.Interfaces;
 using Lanmerel.Keep.JobRunner.Jobs;
-using Lanmerel.Keep.JobRunner.Jobs.Interfaces;
 using DevExpress.Xpf.Grid;
 using CsvHelper.Configuration;
 using CsvHelper;
@@ -19,7 +17,6 @@ using Reports.ReportItemModel;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Office.Utils;
-using Lanmerel.Keep.Godel.Domain.Banzai;
 using Reports;
 
 namespace Lanmerel.Keep.Windows

@@ -6,7 +6,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
 using Lanmerel.Keep.WebApi.Model;
 using Reports.ReportItemModel;
-using Lanmerel.Keep.WebApi.Model.Interfaces;
 using DevExpress.Mvvm.POCO;
 using System.Threading.Tasks;
 using Lanmerel.Keep.WebApi.Wrapper;

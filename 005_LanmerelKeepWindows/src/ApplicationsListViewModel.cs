@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.WebApi.Client;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Windows.Properties;
 using DevExpress.Mvvm.POCO;

@@ -8,10 +8,9 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Office.Model;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Lanmerel.Keep.Windows.Reports.ReportData;
-using Lanmerel.Keep.Windows.Reports.ReportLogic;
+using Reports.ReportLogic;
 
 namespace Lanmerel.Keep.Windows
 {

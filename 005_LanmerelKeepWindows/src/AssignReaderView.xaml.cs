@@ -1,5 +1,4 @@
 using System.Windows;
-using Lanmerel.Keep.Windows.Helpers;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -7,7 +7,7 @@ using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.RichEdit;
 using DevExpress.XtraPrinting;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 using DevExpress.Xpf.Core;
 
 namespace Lanmerel.Keep.Windows

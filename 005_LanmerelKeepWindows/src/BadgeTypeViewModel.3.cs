@@ -1,5 +1,4 @@
 using Lanmerel.Keep.Windows.Contracts;
-using Lanmerel.Keep.Windows.Messages;
 using Lanmerel.Keep.Windows.Properties;
 using Lanmerel.Keep.WebApi.Model;
 using DevExpress.Mvvm;

@@ -13,7 +13,7 @@ using Lanmerel.Keep.WebApi.Model;
 
 namespace Lanmerel.Keep.Windows
 {
-    public class BadgeTypeViewModel : DocumentViewModel<BadgeTypeInfo>, INotifyDataErrorInfo
+    public partial class BadgeTypeViewModel : DocumentViewModel<BadgeTypeInfo>, INotifyDataErrorInfo
     {
         public async void SaveAndCopy()
         {

@@ -9,7 +9,7 @@ using System.Windows;
 
 namespace Lanmerel.Keep.Windows
 {
-    public class BadgeTypeViewModel : DocumentViewModel<BadgeTypeInfo>, INotifyDataErrorInfo
+    public partial class BadgeTypeViewModel : DocumentViewModel<BadgeTypeInfo>, INotifyDataErrorInfo
     {
         /// <summary>
         /// This is async void, so callers cannot await it or see its failures. Every exception is

@@ -2,7 +2,6 @@ using CsvHelper;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using Lanmerel.Keep.UI;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Microsoft.Win32;

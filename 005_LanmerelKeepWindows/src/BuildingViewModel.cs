@@ -12,7 +12,6 @@ using Lanmerel.Keep.WebApi.EventSubscriberWrapper;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Windows.Extensions;
 using Lanmerel.Keep.Windows.Properties;
 
 namespace Lanmerel.Keep.Windows

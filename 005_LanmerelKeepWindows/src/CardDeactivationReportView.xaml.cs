@@ -1,12 +1,11 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Printing;
-using Lanmerel.Keep.Windows.Reports;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -6,13 +6,13 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
-using Lanmerel.Keep.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Lanmerel.Keep.Windows.Properties;
 using System.Windows;
 using Lanmerel.Keep.JobRunner.Jobs;
-using Lanmerel.Keep.Reports.ReportLogic;
+using Reports.ReportLogic;
 using DevExpress.Xpf.Core;
 
 namespace Lanmerel.Keep.Windows

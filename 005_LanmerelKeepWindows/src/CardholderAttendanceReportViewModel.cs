@@ -3,9 +3,7 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.JobRunner.Jobs;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.JobRunner.Jobs.Constants;
-using Lanmerel.Keep.Windows.Constants.Report;
-using Lanmerel.Keep.Windows.Reports.ReportLogic;
+using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Flurl;
 using Flurl.Http;
@@ -15,7 +13,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 
 namespace Lanmerel.Keep.Windows
 {
@@ -155,7 +153,7 @@ namespace Lanmerel.Keep.Windows
                     var FilterBy = (await GlobalContext.Client.GetByIdsAsync(ReportItem.FilterByKeys)).Select(x => new AssociationViewModel(x, true));
                     // CardholderOnly maps to the Cardholder filter type; CardholderAndFolder maps
                     // to Visitor.
-                    var Filters = await GlobalContext.ConvertPersonFilters(ReportItem.FilterBy == CardholderAttendanceFilters.CardholderOnly ? Constants.Report.PeopleFilterType.Cardholder : Constants.Report.PeopleFilterType.Visitor, FilterBy, Folder);
+                    var Filters = await GlobalContext.ConvertPersonFilters(ReportItem.FilterBy == CardholderAttendanceFilters.CardholderOnly ? PeopleFilterType.Cardholder : PeopleFilterType.Visitor, FilterBy, Folder);
                     // The local variable shadows the property, so "this." is needed to assign the
                     // converted filters to the report.
                     this.Filters = Filters;

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Grid;
 using Lanmerel.Keep.Windows.Properties;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 
 namespace Lanmerel.Keep.Windows
 {

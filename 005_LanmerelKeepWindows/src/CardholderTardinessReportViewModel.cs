@@ -9,8 +9,8 @@ using Lanmerel.Keep.WebApi.Wrapper;
 using DevExpress.Xpf.Core;
 using DevExpress.Mvvm.POCO;
 using Lanmerel.Keep.Windows.Properties;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
-using Lanmerel.Keep.Windows.Reports.ReportLogic;
+using Reports.ReportItemModel;
+using Reports.ReportLogic;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
-using Lanmerel.Keep.Windows.Actions;
 using Lanmerel.Keep.WebApi.Model;
 using System;
 using System.Collections.ObjectModel;

@@ -1,7 +1,3 @@
-using Lanmerel.Keep.Licensing;
-using Lanmerel.Keep.UI;
-using Lanmerel.Keep.Windows.Reports;
-using Lanmerel.Keep.WebApi.Client;
 using Lanmerel.Keep.WebApi.Model;
 using System;
 using System.Collections.Generic;

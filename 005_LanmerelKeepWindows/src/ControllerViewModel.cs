@@ -10,7 +10,6 @@ using Lanmerel.Keep.WebApi.Wrapper;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using Constants = Lanmerel.Keep.Windows.GlobalContext.Constants;
 
 namespace Lanmerel.Keep.Windows
 {

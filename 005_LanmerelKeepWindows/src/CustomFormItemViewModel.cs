@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Dynamic;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
-using Lanmerel.Keep.WebApi.Client;
 using Lanmerel.Keep.WebApi.Model;
 
 namespace Lanmerel.Keep.Windows

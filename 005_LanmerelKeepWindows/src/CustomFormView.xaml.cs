@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Editors;
-using Lanmerel.Keep.WebApi.Client;
-using Lanmerel.Keep.WebApi.Enumerations;
 using Lanmerel.Keep.WebApi.Model;
 
 namespace Lanmerel.Keep.Windows

@@ -1,4 +1,3 @@
-using Lanmerel.Keep.WebApi.Client;
 using Lanmerel.Keep.WebApi.Model;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;

@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.Windows.Contracts.KeepEvent;
 using Lanmerel.Keep.Windows.Properties;
 using FastMember;
 using System;

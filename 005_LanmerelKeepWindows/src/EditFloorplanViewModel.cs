@@ -17,9 +17,7 @@ using System.Windows;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Input;
-using Lanmerel.Keep.UI.Services;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Lanmerel.Keep.Windows.Classes.LanmerelKeepWebApiWrapper;
 
 namespace Lanmerel.Keep.Windows
 {

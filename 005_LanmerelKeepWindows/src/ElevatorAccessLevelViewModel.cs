@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Windows.DataProviders;
 using Lanmerel.Keep.Windows.Properties;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
@@ -13,8 +12,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using SST.Utilities;
-using SST.Utilities.Extensions;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -2,7 +2,6 @@ namespace Lanmerel.Keep.Windows
 {
 	using System;
 	using System.Linq;
-	using Lanmerel.Keep.Windows.Helpers;
 	using Lanmerel.Keep.WebApi.Model;
 
 	public class ElevatorAccessLevelsListItemViewModel : InfoViewModel<ElevatorAccessLevelInfo>

@@ -13,7 +13,6 @@ namespace Lanmerel.Keep.Windows
     using DevExpress.Mvvm.POCO;
     using Lanmerel.Keep.WebApi.Model;
     using Properties;
-    using Events;
 
     public class ElevatorFloorEntryViewModel : BaseViewModel<WebApi.Model.ScheduleInfo>, INotifyDataErrorInfo
     {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.WPF;
 
 namespace Lanmerel.Keep.Windows
 {

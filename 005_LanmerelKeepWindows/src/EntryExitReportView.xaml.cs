@@ -4,8 +4,7 @@ using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Grid;
-using Lanmerel.Keep.ViewModels.Reports;
-using Lanmerel.Keep.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 
 namespace Lanmerel.Keep.Windows
 {

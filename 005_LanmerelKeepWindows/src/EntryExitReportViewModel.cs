@@ -11,9 +11,9 @@ using DevExpress.Xpf.Core;
 using Lanmerel.Keep.JobRunner.Jobs;
 using Lanmerel.Keep.Windows;
 using Lanmerel.Keep.Windows.Properties;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 using Flurl.Http;
-using Lanmerel.Keep.Windows.Reports.ReportLogic;
+using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Lanmerel.Keep.WebApi.Model;
 

@@ -1,5 +1,4 @@
 using DevExpress.Mvvm.UI;
-using Lanmerel.Keep.Windows.DevExpress;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -10,15 +10,12 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors.Settings;
-using Lanmerel.Keep.Windows.Helpers;
 using Lanmerel.Keep.Dorvevia.Actions.App.ServerModules;
 using Client = Lanmerel.Keep.WebApi.Wrapper.Client;
-using Lanmerel.Keep.Windows.Util.Export;
 using Lanmerel.Keep.WebApi.Wrapper.Extensions;
 using System.Windows;
 using Lanmerel.Keep.Windows.Properties;
 using System.Windows.Forms;
-using Lanmerel.Keep.Windows.Controls;
 
 namespace Lanmerel.Keep.Windows {
     public class EventHistoryReportFilterViewModel : BaseReportFilterViewModel<EventHistoryMetadata, EventHistoryReportFilterView> {

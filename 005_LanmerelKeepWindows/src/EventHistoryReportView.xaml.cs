@@ -2,7 +2,7 @@ using DevExpress.Mvvm;
 using DevExpress.Utils;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Native;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

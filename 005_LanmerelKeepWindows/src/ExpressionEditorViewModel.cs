@@ -1,10 +1,6 @@
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.Windows.Helpers;
-using Lanmerel.Keep.Windows.Services.Navigation;
-using Lanmerel.Keep.WPF.HelperClasses;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using Lanmerel.Keep.WebApi.Wrapper.Services;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm;
 using System.Linq.Expressions;

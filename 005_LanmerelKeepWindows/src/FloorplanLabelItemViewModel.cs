@@ -8,7 +8,6 @@ using Media = System.Windows.Media;
 using ComponentModel = System.ComponentModel;
 using DisplayAttribute = System.ComponentModel.DataAnnotations.DisplayAttribute;
 using System.Windows.Controls;
-using Lanmerel.Keep.UiFramework.Helpers;
 
 namespace Lanmerel.Keep.Windows
 {

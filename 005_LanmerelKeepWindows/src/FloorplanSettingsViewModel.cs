@@ -4,7 +4,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;
 using Microsoft.Win32;
-using SquirrelLib;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -1,4 +1,3 @@
-using Lanmerel.Keep.WPF.Core.Windows;
 
 using System.Windows;
 

@@ -20,7 +20,6 @@ using DevExpress.Xpf.Bars;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Lanmerel.Keep.Windows.Properties;
-using Lanmerel.Keep.WebApi.Model.Metadata;
 
 namespace Lanmerel.Keep.Windows
 {

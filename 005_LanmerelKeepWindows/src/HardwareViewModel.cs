@@ -18,15 +18,8 @@ using Lanmerel.Keep.Windows.Properties;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using DevExpress.Xpf.LayoutControl;
-using Lanmerel.Keep.Windows.Views.Panels;
-using Lanmerel.Keep.Windows.ViewModels.Dialogs;
-using Lanmerel.Keep.Windows.Dialogs;
-using Lanmerel.Keep.Windows.ViewModels.Tasks;
-using Lanmerel.Keep.Windows.Views.Tasks;
-using Lanmerel.Keep.Windows.Helpers;
 using Lanmerel.Keep.WebApi.Wrapper.Extensions;
 using Newtonsoft.Json;
-using Lanmerel.Keep.Windows.ViewModels.Objects;
 using System.Threading.Tasks.Dataflow;
 
 namespace Lanmerel.Keep.Windows

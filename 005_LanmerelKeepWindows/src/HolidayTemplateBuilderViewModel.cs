@@ -12,9 +12,6 @@ using Lanmerel.Keep.WebApi.Model;
 using System.IO;
 using System.Windows;
 using DevExpress.Xpf.LayoutControl;
-using Lanmerel.Keep.UiCommon.Actions.SecurityActions;
-using Lanmerel.Keep.Windows.CredentialParsing;
-using Lanmerel.Keep.Windows.HiddenFields;
 
 
 

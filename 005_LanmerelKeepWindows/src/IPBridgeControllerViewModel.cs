@@ -17,7 +17,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.DataAnnotations;
 
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.Windows.Common;
 
 
 namespace Lanmerel.Keep.Windows

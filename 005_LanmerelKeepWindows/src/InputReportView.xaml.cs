@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
-using Lanmerel.Keep.Reports.ReportItemModel;
-using Lanmerel.Keep.Reports.ReportItemModel.Input;
+using Reports.ReportItemModel;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

@@ -6,10 +6,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Windows.Reports;
-using Lanmerel.Keep.Windows.Reports.Other_Models;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
-using Lanmerel.Keep.Windows.Reports.ReportLogic;
+using Reports.ReportItemModel;
+using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 

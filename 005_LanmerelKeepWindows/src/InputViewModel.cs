@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Windows.Views;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 

@@ -1,4 +1,3 @@
-using Lanmerel.Keep.UserInterface.Common;
 using Lanmerel.Keep.WebApi.Model;
 using System;
 using System.Collections;
@@ -6,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Lanmerel.Keep.Windows.Panels;
 using Lanmerel.Keep.WebApi.Wrapper;
 using System.ComponentModel;
 using System.Windows;

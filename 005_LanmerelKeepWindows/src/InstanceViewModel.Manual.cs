@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Linq;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Windows.Helpers;
 using Flurl.Http;
 using Newtonsoft.Json;
 using System.Windows.Media;
@@ -35,7 +34,6 @@ using DevExpress.XtraEditors;
 using Lanmerel.Keep.Dorvevia.Actions;
 using System.Net.NetworkInformation;
 using System.Net;
-using MQTTnet;
 using Colors = System.Windows.Media.Colors;
 using Point = System.Windows.Point;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using DevExpress.Mvvm.POCO;
-using Lanmerel.Keep.Wpf.Utility;
 using Lanmerel.Keep.WebApi.Model;
 
 namespace Lanmerel.Keep.Windows

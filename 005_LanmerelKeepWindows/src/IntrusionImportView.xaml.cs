@@ -1,8 +1,6 @@
 using System.Windows;
-using Lanmerel.Keep.Windows.Utility;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Docking;
-using Lanmerel.Keep.Converters;
 using Environment = System.Environment;
 using DevExpress.XtraPrinting;
 

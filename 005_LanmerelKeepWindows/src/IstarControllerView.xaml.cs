@@ -1,5 +1,4 @@
 using System.Windows;
-using Lanmerel.Keep.Shared.Common.Presentation;
 
 namespace Lanmerel.Keep.Windows
 {

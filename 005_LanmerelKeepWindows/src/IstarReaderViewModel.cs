@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Lanmerel.Keep.Windows.Contracts.VideoPlayer;
-using Lanmerel.Keep.Windows.Events;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using DevExpress.Mvvm;

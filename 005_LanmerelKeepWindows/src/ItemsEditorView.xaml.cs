@@ -1,4 +1,3 @@
-using Lanmerel.Keep.UiComponents;
 
 namespace Lanmerel.Keep.Windows
 {

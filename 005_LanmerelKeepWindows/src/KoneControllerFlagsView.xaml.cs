@@ -1,4 +1,3 @@
-using Lanmerel.Keep.UiComponents;
 using Lanmerel.Keep.WebApi.Model;
 using System.Windows;
 

@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
-using Lanmerel.Keep.WebApi.Client;
-using Lanmerel.Keep.WebApi.Extensions;
 using Lanmerel.Keep.WebApi.Model;
 
 namespace Lanmerel.Keep.Windows

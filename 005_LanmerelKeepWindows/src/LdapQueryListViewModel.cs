@@ -9,7 +9,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.Windows.Utilities;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
-using Lanmerel.Keep.WebApi.Client;
 using System.Collections.Generic;
 using Lanmerel.Keep.WebApi.Model;
 using System.Collections.ObjectModel;

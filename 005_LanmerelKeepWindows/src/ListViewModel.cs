@@ -5,7 +5,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Dialogs;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.Windows.Utilities;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -1,11 +1,8 @@
-using Bbee.VideoPlayer;
 using CsvHelper;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Windows.Contracts.VideoPlayer;
-using Lanmerel.Keep.Windows.OpenXMLDocument;
-using Lanmerel.Keep.Windows.ReportViewers;
 using Flurl;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;

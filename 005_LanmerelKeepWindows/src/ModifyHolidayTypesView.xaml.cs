@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lanmerel.Keep.UiModel;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -3,7 +3,6 @@ namespace Lanmerel.Keep.Windows
     using DevExpress.Mvvm;
     using DevExpress.Mvvm.POCO;
     using DevExpress.Xpf.Core;
-    using Lanmerel.Keep.WebApi.Client;
     using Lanmerel.Keep.WebApi.Model;
     using Lanmerel.Keep.Windows.Properties;
     using System;

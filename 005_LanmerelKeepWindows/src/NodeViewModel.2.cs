@@ -1,7 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
-using Lanmerel.Keep.UserPermissions;
-using Lanmerel.Keep.UserPermissions.PermissionByRelationships;
 using Lanmerel.Keep.WebApi.Model;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

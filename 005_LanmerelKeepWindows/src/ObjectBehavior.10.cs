@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI.Interactivity;
-using Lanmerel.Keep.PropertyProviders;
 using Lanmerel.Keep.Windows.Properties;
 using Lanmerel.Keep.JobRunner.Jobs;
 using Lanmerel.Keep.WebApi.Model;
@@ -8,7 +7,6 @@ using Lanmerel.Keep.WebApi.Wrapper;
 using System;
 using System.Linq;
 using DevExpress.Xpf.Core;
-using Keep.LDAP.Reporting;
 
 namespace Lanmerel.Keep.Windows
 {

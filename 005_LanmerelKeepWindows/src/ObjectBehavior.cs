@@ -1,7 +1,6 @@
 using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi;
-using Lanmerel.Keep.WebApi.Common;
 using Lanmerel.Keep.WebApi.Model;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using Lanmerel.Keep.Windows.Properties;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Lanmerel.Keep.WebApi.Contract;
 using System.Net.Http;
 
 namespace Lanmerel.Keep.Windows

@@ -1,7 +1,7 @@
 using CsvHelper;
 using Lanmerel.Keep.JobRunner.Jobs;
-using Lanmerel.Keep.Reports.ReportItemModel;
-using Lanmerel.Keep.Reports.ReportLogic;
+using Reports.ReportItemModel;
+using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Model;
 using Flurl;
 using System;

@@ -2,8 +2,6 @@ using DevExpress.Mvvm;
 
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Lanmerel.Keep.Windows.ServiceArtifacts;
-using Lanmerel.Keep.Windows.Utility;
 
 using System;
 using System.ComponentModel;

@@ -3,8 +3,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Lanmerel.Keep.Windows.Actions;
-using Lanmerel.Keep.Windows.Helpers;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

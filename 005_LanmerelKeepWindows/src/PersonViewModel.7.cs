@@ -2,7 +2,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Printing;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.Windows.Classes.Helpers;
 using Lanmerel.Keep.Windows.Properties;
 using Flurl;
 using Flurl.Http;

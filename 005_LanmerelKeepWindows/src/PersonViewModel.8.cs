@@ -12,7 +12,6 @@ using Lanmerel.Keep.Dorvevia.Actions;
 using Lanmerel.Keep.Windows.Properties;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Keep_JobRunner.Jobs.Metadata;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Lanmerel.Keep.WPF.Core.Views;
 using System.Windows;
 
 namespace Lanmerel.Keep.Windows

@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Keep_JobRunner.Jobs.Metadata;
 using Reports.ReportLogic;
 using System;
 using System.Collections.Generic;

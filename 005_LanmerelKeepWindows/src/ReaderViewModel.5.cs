@@ -2,7 +2,6 @@ using System;
 using Lanmerel.Keep.Dorvevia.Actions;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Lanmerel.Keep.WebApi.Wrapper.Throttling;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
@@ -10,11 +9,8 @@ using System.Windows;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Lanmerel.Keep.Shared;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.WPF.Contracts.VideoPlayer;
 using Lanmerel.Keep.Windows.Properties;
-using Lanmerel.Keep.WPF.Shared.Extensions;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
-using Lanmerel.Keep.WebApi.Wrapper.Objects;
 using static Lanmerel.Keep.Windows.MainViewModel;
 
 namespace Lanmerel.Keep.Windows

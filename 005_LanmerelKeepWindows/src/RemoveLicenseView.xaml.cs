@@ -1,4 +1,3 @@
-using Lanmerel.Keep.WPF.Core.Views;
 
 namespace Lanmerel.Keep.Windows
 {

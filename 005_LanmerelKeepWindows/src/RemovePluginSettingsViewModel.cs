@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Lanmerel.Keep.Windows.Contracts.VideoPlayer;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using Lanmerel.Keep.WebApi.Client;
 using Lanmerel.Keep.WebApi.Model;
 using System.ComponentModel;
 using DevExpress.Mvvm.POCO;

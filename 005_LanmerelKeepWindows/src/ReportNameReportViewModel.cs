@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using Lanmerel.Keep.JobRunner.Jobs;
-using Lanmerel.Keep.WebApi.Client;
 using Lanmerel.Keep.WebApi.Model;
 using System;
 using System.Collections.ObjectModel;

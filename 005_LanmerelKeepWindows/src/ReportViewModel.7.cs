@@ -11,8 +11,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 
 using Lanmerel.Keep.JobRunner.Jobs;
-using Lanmerel.Keep.Windows.Argument;
-using Lanmerel.Keep.Windows.Dorvevia.Integra.WebApi.Actions;
 using Lanmerel.Keep.Windows.Properties;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;

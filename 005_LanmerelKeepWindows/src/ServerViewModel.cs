@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using Lanmerel.Keep.Windows.Properties;
 using Lanmerel.Keep.WebApi.Model;
-using ImportSalientCameraModel;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;

@@ -5,14 +5,12 @@ using System.ComponentModel;
 using System.Media;
 using System.Threading.Tasks;
 using System.Windows;
-using LanmerelResources;
 using Newtonsoft.Json.Linq;
 using Lanmerel.Keep.WebApi.Model;
 using Model = Lanmerel.Keep.WebApi.Model;
 using System.ComponentModel.DataAnnotations;
 using System.Collections;
 using System.Collections.Generic;
-using Lanmerel.Keep.WebApi.Client;
 using DevExpress.Mvvm;
 
 namespace Lanmerel.Keep.Windows {

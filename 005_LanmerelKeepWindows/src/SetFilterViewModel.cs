@@ -3,7 +3,6 @@ using DevExpress.Mvvm.POCO;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using System.Windows.Controls;
-using Lanmerel.Keep.WebApi.Client;
 using System.Media;
 using Lanmerel.Keep.WebApi.Model;
 

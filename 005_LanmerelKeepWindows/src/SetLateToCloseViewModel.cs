@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Lanmerel.Keep.WebApi.Client;
 using System.Media;
 using Lanmerel.Keep.WebApi.Model;
 

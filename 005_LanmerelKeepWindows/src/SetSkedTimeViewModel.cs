@@ -3,7 +3,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Lanmerel.Keep.WebApi.Client;
 using System.Media;
 using Lanmerel.Keep.WebApi.Model;
 

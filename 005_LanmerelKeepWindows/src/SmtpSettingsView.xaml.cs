@@ -1,6 +1,4 @@
 using System.Windows;
-using Lanmerel.Keep.Windows.DialogWindows;
-using Lanmerel.Keep.Wpf;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -1,4 +1,3 @@
-using Lanmerel.Keep.Windows.DialogWindows;
 
 namespace Lanmerel.Keep.Windows
 {

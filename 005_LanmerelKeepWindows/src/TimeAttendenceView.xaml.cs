@@ -2,7 +2,7 @@ using DevExpress.Mvvm;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Grid;
 using Lanmerel.Keep.Windows.Properties;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -4,8 +4,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Layout.Core;
-using Lanmerel.Keep.Windows.Documents;
-using Lanmerel.Keep.Windows.Ribbons;
 using Lanmerel.Keep.WebApi.Model;
 using System;
 using System.Windows;

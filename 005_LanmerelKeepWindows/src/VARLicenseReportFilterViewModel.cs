@@ -3,7 +3,6 @@ using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Scheduler.Drawing;
 using Lanmerel.Keep.JobRunner.Jobs;
-using Lanmerel.Keep.JobRunner.Jobs.Metadata;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using System;

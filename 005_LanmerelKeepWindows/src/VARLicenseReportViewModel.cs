@@ -8,13 +8,10 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Lanmerel.Keep.Windows.Models;
-using Lanmerel.Keep.Windows.Commands;
-using Lanmerel.Keep.Windows.Helper;
 
 namespace Lanmerel.Keep.Windows
 {
-    public class VARLicenseReportViewModel : GenericReportViewModel<Lanmerel.Keep.Windows.Reports.ReportItemModel.VARLicenseReportItemModel>
+    public class VARLicenseReportViewModel : GenericReportViewModel<Reports.ReportItemModel.VARLicenseReportItemModel>
     {
         public string Collection = "KeepObjects";
         protected VARLicenseReportViewModel(GenericInfo generic) : base(generic)
@@ -73,8 +70,8 @@ namespace Lanmerel.Keep.Windows
             {
                 // Each joined row is read by member name through dynamic, so a missing or mistyped
                 // member surfaces here at run time as an exception, not at compile time.
-                this.ReportData = new ObservableCollection<Lanmerel.Keep.Windows.Reports.ReportItemModel.VARLicenseReportItemModel>(
-                    result.Select(x => new Lanmerel.Keep.Windows.Reports.ReportItemModel.VARLicenseReportItemModel()
+                this.ReportData = new ObservableCollection<Reports.ReportItemModel.VARLicenseReportItemModel>(
+                    result.Select(x => new Reports.ReportItemModel.VARLicenseReportItemModel()
                     {
                         InstanceName = x.InstanceName,
                         InstanceType = x.InstanceType,

@@ -1,10 +1,8 @@
 using System.Dynamic;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Windows.Contracts.VideoPlayer;
-using Keep_JobRunner.Jobs.Metadata;
 using Lanmerel.Keep.Dorvevia.Actions;
 using Newtonsoft.Json;
-using YourSixWebApiDTO;
 
 namespace Lanmerel.Keep.Windows
 {

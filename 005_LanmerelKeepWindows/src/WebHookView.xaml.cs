@@ -1,4 +1,3 @@
-using Lanmerel.Keep.Windows.Extensions;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -7,7 +6,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Lanmerel.Keep.Windows.Wizards;
 using Lanmerel.Keep.Windows.Properties;
 using DevExpress.Mvvm.UI;
 

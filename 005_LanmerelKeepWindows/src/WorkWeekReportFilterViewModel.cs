@@ -1,7 +1,7 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.JobRunner.Jobs;
-using Lanmerel.Keep.Reports.ReportLogic;
+using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using System;

@@ -1,10 +1,8 @@
 using DevExpress.Docs;
 using DevExpress.Mvvm.POCO;
-using Lanmerel.Keep.Reports.ReportItemModel;
-using Lanmerel.Keep.Reports.ReportLogic;
-using Lanmerel.Keep.WebApi.ApplicationData;
+using Reports.ReportItemModel;
+using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.WebApi.Model.Filters;
 using Lanmerel.Keep.WebApi.Wrapper;
 using System;
 using System.Collections.Generic;

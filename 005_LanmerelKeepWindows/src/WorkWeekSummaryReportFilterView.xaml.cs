@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Editors;
-using Lanmerel.Keep.WebApi.Model.Queries;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -7,13 +7,11 @@ using System.Windows;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Lanmerel.Keep.Client;
 using Lanmerel.Keep.JobRunner.Jobs;
-using Lanmerel.Keep.Reports;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Lanmerel.Keep.Windows.Properties;
-using Lanmerel.Keep.Windows.Reports.ReportLogic;
+using Reports.ReportLogic;
 using Newtonsoft.Json;
 using PersonInfo = Lanmerel.Keep.WebApi.Model.PersonInfo;
 

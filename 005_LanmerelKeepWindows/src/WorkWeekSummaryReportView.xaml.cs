@@ -1,16 +1,15 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
-using Lanmerel.Keep.Windows.Reports.ReportItemModel;
+using Reports.ReportItemModel;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using static Lanmerel.Keep.Windows.Reports.ReportItemModel.BuildingReportItemModel;
+using static Reports.ReportItemModel.BuildingReportItemModel;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Lanmerel.Keep.Windows.Contracts;
-using Lanmerel.Keep.Windows.Models;
 using Lanmerel.Keep.WebApi.Model;
 
 namespace Lanmerel.Keep.Windows

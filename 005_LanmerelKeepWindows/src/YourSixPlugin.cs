@@ -4,10 +4,8 @@ using System.IO;
 using System.Linq;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Windows.Contracts.VideoPlayer;
-using Keep_JobRunner.Jobs.Metadata;
 using Lanmerel.Keep.Dorvevia.Actions;
 using Newtonsoft.Json;
-using YourSixWebApiDTO;
 
 namespace Lanmerel.Keep.Windows
 {

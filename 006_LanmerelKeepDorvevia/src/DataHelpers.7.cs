@@ -25,7 +25,7 @@ namespace Lanmerel.Keep.Dorvevia
             : string.Empty;
     }
 
-    static ControllerPackage[] ToControllerPackageArray(BsonValue value)
+    static ControllerPackage[] ToControllerPackageArray(this BsonValue value)
     {
       // Null or non-array input yields an empty array rather than null, so callers can enumerate
       // the result directly.

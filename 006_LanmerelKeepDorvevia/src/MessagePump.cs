@@ -5,7 +5,7 @@ using Lanmerel.Keep.Dorvevia.Messages;
 using Lanmerel.Keep.Dorvevia.Models;
 using Lanmerel.Keep.Dorvevia.Reporters;
 using Lanmerel.Keep.Dorvevia.SetupStaticData;
-using Lanmerel.Keep.Dorvevia.SignalR;
+using Lanmerel.Keep.WebApi.EventSubscriberWrapper;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Flurl;
@@ -1235,9 +1235,9 @@ namespace Lanmerel.Keep.Dorvevia
         {
             switch (reply.ReplyType)
             {
-                case (int)enSCPReplyType.SCP_REPLY_ACK:
+                case (int)enSCPReplyType.enSCPReplyACK:
                     return new Acknowledgement { ScpId = reply.SCPId };
-                case (int)enSCPReplyType.SCP_REPLY_COMM_STATUS:
+                case (int)enSCPReplyType.enSCPReplyCommStatus:
                     return new CommunicationStatus
                     {
                         ScpId = reply.SCPId,
@@ -1245,7 +1245,7 @@ namespace Lanmerel.Keep.Dorvevia
                         ErrorCode = (enSCPCommErr)reply.comm.error_code
                     };
 
-                case (int)enSCPReplyType.SCP_REPLY_NAK:
+                case (int)enSCPReplyType.enSCPReplyNAK:
                     return new NegativeAcknowledgement
                     {
                         ScpId = reply.SCPId,
@@ -1255,7 +1255,7 @@ namespace Lanmerel.Keep.Dorvevia
                         Description = reply.nak.description_code
                     };
 
-                case (int)enSCPReplyType.SCP_REPLY_ID:
+                case (int)enSCPReplyType.enSCPReplyIDReport:
                     IDReport idReport = new IDReport();
                     idReport.ScpId = reply.SCPId;
                     idReport.DeviceVersion = reply.id.device_ver;
@@ -1287,28 +1287,28 @@ namespace Lanmerel.Keep.Dorvevia
 
                     return idReport;
 
-                case (int)enSCPReplyType.SCP_REPLY_EVENT_DATA:
+                case (int)enSCPReplyType.enSCPReplyTransaction:
                     return new TransactionLogEvent(reply);
 
-                case (int)enSCPReplyType.SCP_REPLY_SIO_STATUS:
+                case (int)enSCPReplyType.enSCPReplySrSio:
                     return new SIOStatus(reply);
 
-                case (int)enSCPReplyType.SCP_REPLY_MPT_STATUS:
+                case (int)enSCPReplyType.enSCPReplySrMp:
                     return new MonitorPointStatus(reply);
 
-                case (int)enSCPReplyType.SCP_REPLY_CPT_STATUS:
+                case (int)enSCPReplyType.enSCPReplySrCp:
                     return new ControlPointStatus(reply);
 
-                case (int)enSCPReplyType.SCP_REPLY_ACR_STATUS:
+                case (int)enSCPReplyType.enSCPReplySrAcr:
                     return new AccessControlReaderStatus(reply);
 
-                case (int)enSCPReplyType.SCP_REPLY_TZ_STATUS:
+                case (int)enSCPReplyType.enSCPReplySrTz:
                     return new TimezoneConfig(reply);
 
-                case (int)enSCPReplyType.SCP_REPLY_TRAN_STATUS:
+                case (int)enSCPReplyType.enSCPReplyTranStatus:
                     return new TransactionLogStatus(reply);
 
-                case (int)enSCPReplyType.SCP_REPLY_CMND_STS:
+                case (int)enSCPReplyType.enSCPReplyCmndStatus:
                     CommandDeliveryStatus cmndDeliveryStatus = new CommandDeliveryStatus
                     {
                         ScpId = reply.SCPId,
@@ -1343,7 +1343,7 @@ namespace Lanmerel.Keep.Dorvevia
                     }
                     return cmndDeliveryStatus;
 
-                case (int)enSCPReplyType.SCP_REPLY_PACKAGE_INFO:
+                case (int)enSCPReplyType.enSCPReplyPkgInfo:
                     PackageInfoMessage packInfoMessage = new PackageInfoMessage();
                     packInfoMessage.ScpId = reply.SCPId;
                     // The fixed-size char arrays are padded with NULs, so trailing NULs are
@@ -1353,7 +1353,7 @@ namespace Lanmerel.Keep.Dorvevia
                     packInfoMessage.InstallationDate = reply.pkg_info.installDate;
                     return packInfoMessage;
 
-                case (int)enSCPReplyType.SCP_REPLY_OSDP_PASSTHROUGH:
+                case (int)enSCPReplyType.enSCPReplyOsdpPassthrough:
                     return new OsdpPassthroughMessage
                     {
                         ScpId = reply.SCPId,

@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using Amazon.CloudWatch.Model;
 using Lanmerel.Keep.Dorvevia.Commands;
 using Lanmerel.Keep.Dorvevia.Events;
-using Lanmerel.Keep.Dorvevia.Messaging;
-using Lanmerel.Keep.Dorvevia.Queue;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Serilog;

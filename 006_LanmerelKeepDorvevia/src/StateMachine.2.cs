@@ -1,5 +1,4 @@
 using Lanmerel.Keep.Dorvevia.Events;
-using Lanmerel.Keep.Dorvevia.Extensions;
 using Lanmerel.Keep.WebApi.Model;
 using Dorvevia.ScpdNet.Wrapper;
 using Newtonsoft.Json;
@@ -11,7 +10,6 @@ using System.Linq;
 using System.Net.Cache;
 using System.Text;
 using System.Threading.Tasks;
-using Lanmerel.Keep.Dorvevia.Properties;
 using Serilog;
 
 namespace Lanmerel.Keep.Dorvevia

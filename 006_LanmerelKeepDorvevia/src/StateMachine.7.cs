@@ -1,5 +1,5 @@
 using Lanmerel.Keep.Dorvevia.Commands;
-using Lanmerel.Keep.Dorvevia.SignalR;
+using Lanmerel.Keep.WebApi.EventSubscriberWrapper;
 using Lanmerel.Keep.WebApi.Model;
 using Dorvevia.ScpdNet.Wrapper;
 using Newtonsoft.Json;

@@ -17,11 +17,8 @@ using Amazon.CloudWatch;
 using Amazon.CloudWatch.Model;
 using Lanmerel.Keep.Dorvevia.Actions;
 using Lanmerel.Keep.Dorvevia.Messages;
-using Lanmerel.Keep.Dorvevia.Messages.LocalControllerCommands;
-using Lanmerel.Keep.Dorvevia.Messages.ServerControllerCommands;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Dorvevia.Events;
-using Lanmerel.Keep.WebApi.Model.EventData;
 
 namespace Lanmerel.Keep.Dorvevia
 {

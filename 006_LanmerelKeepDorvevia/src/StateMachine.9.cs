@@ -6,14 +6,11 @@ namespace Lanmerel.Keep.Dorvevia
     using System.Threading.Channels;
     using System.Threading.Tasks;
     using System.Threading.Tasks.Dataflow;
-    using Common;
     using Lanmerel.Keep.WebApi.Model;
     using Lanmerel.Keep.WebApi.Wrapper;
-    using KeepActions;
     using Messages;
     using Newtonsoft.Json;
     using Serilog;
-    using UnconfiguredReaders;
 
     public partial class StateMachine
     {

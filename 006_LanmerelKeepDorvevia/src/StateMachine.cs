@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Lanmerel.Keep.Dorvevia.Events;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.WebApi.Model.EventParams;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Dorvevia.ScpdNet.Wrapper;
 using MongoDB.Bson.IO;

@@ -39,7 +39,7 @@ namespace Lanmerel.Keep.AwsClient
         /// A new client is created on every call. Service errors, such as a missing parameter,
         /// surface from the await.
         /// </summary>
-        public async Task<string> GetParameterAsStringAsync(string region, string parameterName, bool isEncrypted)
+        public async Task<string> GetParameterAsStringAsync(string region, string parameterName, bool isEncrypted = true)
         {
             if (string.IsNullOrEmpty(region))
             {

@@ -28,6 +28,11 @@ namespace Dorvevia.ScpdNet.Wrapper
         enSCPCommCipher,
 
         /// <summary>
+        /// The controller is already attached: a repeated connect (9).
+        /// </summary>
+        ERR_BUSY,
+
+        /// <summary>
         /// enSCPCommNoErrAes (21) is a success code although it is not zero.
         /// </summary>
         enSCPCommLogOn = 20,

@@ -69,13 +69,20 @@ namespace Lanmerel.Keep.JobRunner.Jobs
     {
         NoFilter,
         StartAndEndDateTime,
-        TimeFrame
+        TimeFrame,
+        // The client's names for these values; new values follow the ones above.
+        None = NoFilter,
+        StartAndEnd = StartAndEndDateTime
     }
 
     public enum AccessRequestFilters
     {
         Person,
         AccessLevel,
-        BadgeType
+        BadgeType,
+        // The client's names for these values; new values follow the ones above.
+        People = Person,
+        AccessLevels = AccessLevel,
+        Badges = BadgeType
     }
 }

@@ -20,5 +20,11 @@ namespace Lanmerel.Keep.JobRunner.Jobs
         Person,
         AccessLevel,
         BadgeType,
+        // The client's names for these values; new values follow the ones above.
+        People = Person,
+        Persons = Person,
+        AccessLevels = AccessLevel,
+        BadgeTypes = BadgeType,
+        Certificates = 3
     }
 }

@@ -35,6 +35,9 @@ namespace Lanmerel.Keep.JobRunner.Jobs
     {
         NoFilter,
         DateRange,
-        TimeFrame
+        TimeFrame,
+        // The client's names for these values; new values follow the ones above.
+        None = NoFilter,
+        CurrentDay = 3
     }
 }

@@ -41,13 +41,21 @@ namespace Lanmerel.Keep.JobRunner.Jobs
         DateRange,
         TimeFrame,
         ThisMonth,
-        LastMonth
+        LastMonth,
+        // The client's names for these values; new values follow the ones above.
+        None = NoFilter
     }
 
     public enum CardDeactivationFilters
     {
         Person,
         AccessLevel,
-        BadgeType
+        BadgeType,
+        // The client's names for these values; new values follow the ones above.
+        FilterByPerson = Person,
+        FilterByAccessLevels = AccessLevel,
+        FilterByBadgeType = BadgeType,
+        People = Person,
+        Persons = Person
     }
 }

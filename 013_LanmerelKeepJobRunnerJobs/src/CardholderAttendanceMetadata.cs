@@ -47,13 +47,22 @@ namespace Lanmerel.Keep.JobRunner.Jobs
     {
         ReportDate,
         Today,
-        Yesterday
+        Yesterday,
+        // The client's names for these values; new values follow the ones above.
+        TodayOnly = Today,
+        TimeFrameBased = 3
     }
 
     public enum CardholderAttendanceFilters
     {
         Person,
         AccessLevel,
-        BadgeType
+        BadgeType,
+        // The client's names for these values; new values follow the ones above.
+        IndividualPeople = Person,
+        AccessLevels = AccessLevel,
+        BadgeTypes = BadgeType,
+        CardholderAndFolder = 3,
+        CardholderOnly = 4
     }
 }

@@ -8,6 +8,10 @@ namespace Lanmerel.Keep.JobRunner.Jobs
     {
         NoFilter,
         StartAndEndDateTime,
-        TimeFrame
+        TimeFrame,
+        // The client's names for these values; new values follow the ones above.
+        AllDates = NoFilter,
+        Range = StartAndEndDateTime,
+        Year = 3
     }
 }

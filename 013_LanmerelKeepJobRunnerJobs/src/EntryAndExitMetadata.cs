@@ -35,6 +35,10 @@ namespace Lanmerel.Keep.JobRunner.Jobs
     {
         Person,
         AccessLevel,
-        BadgeType
+        BadgeType,
+        // The client's names for these values; new values follow the ones above.
+        AccessLevels = AccessLevel,
+        Cardholders = 3,
+        Folder = 4
     }
 }

@@ -39,7 +39,10 @@ namespace Lanmerel.Keep.JobRunner.Jobs
     {
         NoFilter,
         DateRange,
-        TimeFrame
+        TimeFrame,
+        // The client's names for these values; new values follow the ones above.
+        None = NoFilter,
+        Today = 3
     }
 
     public enum EventHistoryFilters
@@ -47,5 +50,9 @@ namespace Lanmerel.Keep.JobRunner.Jobs
         Person,
         AccessLevel,
         BadgeType,
+        // The client's names for these values; new values follow the ones above.
+        People = Person,
+        AccessLevels = AccessLevel,
+        Group = 3
     }
 }

@@ -29,13 +29,20 @@ namespace Lanmerel.Keep.JobRunner.Jobs
         ThisWeek,
         LastWeek,
         ThisMonth,
-        LastMonth
+        LastMonth,
+        // The client's names for these values; new values follow the ones above.
+        SelectDateRange = StartAndEndDateTime
     }
 
     public enum TimeAndAttendanceFilters
     {
         Person,
         AccessLevel,
-        BadgeType
+        BadgeType,
+        // The client's names for these values; new values follow the ones above.
+        People = Person,
+        AccessLevels = AccessLevel,
+        BadgeTypes = BadgeType,
+        User = 3
     }
 }

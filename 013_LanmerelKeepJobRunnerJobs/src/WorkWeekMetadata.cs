@@ -33,14 +33,23 @@ namespace Lanmerel.Keep.JobRunner.Jobs
     {
         ReportDate,
         ThisWeek,
-        LastWeek
+        LastWeek,
+        // The client's names for these values; new values follow the ones above.
+        EntryExit = ThisWeek,
+        Transactions = LastWeek
     }
 
     public enum WorkWeekFilters
     {
         Person,
         AccessLevel,
-        BadgeType
+        BadgeType,
+        // The client's names for these values; new values follow the ones above.
+        People = Person,
+        AccessLevels = AccessLevel,
+        BadgeTypes = BadgeType,
+        Groups = 3,
+        Sites = 4
     }
 
     public enum WorkWeekTimeAdjustmentOptions
@@ -48,6 +57,11 @@ namespace Lanmerel.Keep.JobRunner.Jobs
         None,
         NearestQuarterHour,
         NearestHalfHour,
-        NearestHour
+        NearestHour,
+        // The client's names for these values; new values follow the ones above.
+        Exact = None,
+        NearestQuarter = NearestQuarterHour,
+        NearestHalf = NearestHalfHour,
+        NearestFull = NearestHour
     }
 }

@@ -28,13 +28,20 @@ namespace Lanmerel.Keep.JobRunner.Jobs
     {
         ReportDate,
         ThisWeek,
-        LastWeek
+        LastWeek,
+        // The client's names for these values; new values follow the ones above.
+        AnyTime = 3
     }
 
     public enum WorkWeekSummaryFilters
     {
         Person,
         AccessLevel,
-        BadgeType
+        BadgeType,
+        // The client's names for these values; new values follow the ones above.
+        AccessLevels = AccessLevel,
+        BadgeTypes = BadgeType,
+        Users = 3,
+        UserGroups = 4
     }
 }

@@ -189,7 +189,7 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
         /// </summary>
         public static async Task<T> GetById<T>(string key)
         {
-            var result = await Client.GetByIdsAsync(key).AsType<T>();
+            var result = await Client.GetByIdsAsync(new[] { key }).AsType<T>();
 
             if (result == null || !result.Any())
                 return default(T);
@@ -920,7 +920,7 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
                     }
                     // Keeps only names containing the filter text. With no filter the empty string
                     // matches every name.
-                    mappedAccessLevelNames = mappedAccessLevelNames.Where(x => x.Contains(accessLevelFilterValue));
+                    mappedAccessLevelNames = mappedAccessLevelNames.Where(x => x.Contains(accessLevelFilterValue)).ToArray();
                     
                     if (keepAccessLevels == null)
                     {
@@ -1100,7 +1100,7 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
                 var mappedAccessLevelNames = FieldsHelper.GetValues<string>(accessLevelValue, properties);
                 if (mappedAccessLevelNames != null)
                 {
-                    mappedAccessLevelNames = mappedAccessLevelNames.Where(x => x.Contains(accessLevelFilterValue));
+                    mappedAccessLevelNames = mappedAccessLevelNames.Where(x => x.Contains(accessLevelFilterValue)).ToArray();
                     if (keepAccessLevels == null)
                     {
                         keepAccessLevels = (await Client.GetAccessLevelsAsync(CurrentInstance)).ToList();

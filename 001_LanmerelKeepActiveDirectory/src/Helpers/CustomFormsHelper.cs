@@ -129,7 +129,7 @@ namespace Lanmerel.Keep.ActiveDirectory.Helpers
             // Some connectors send the data back w/ the BOM in the first few bytes. Remove 
             // those bytes so that XML processing is not invalidated.
             var bomMarkUtf8 = Encoding.UTF8.GetString(Encoding.UTF8.GetPreamble());
-            if (value.StartsWith(bomMarkUtf8))
+            if (value.StartsWith(bomMarkUtf8, StringComparison.Ordinal))
             {
                 value = value.Remove(0, bomMarkUtf8.Length);
             }

@@ -64,6 +64,7 @@ namespace Lanmerel.Keep.ActiveDirectory.Helpers
                 builder.Append('(');
                 builder.Append(right);
                 builder.Append(')');
+                builder.Append(')');
 
                 return builder.ToString();
             }

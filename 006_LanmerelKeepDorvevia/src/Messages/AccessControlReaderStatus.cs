@@ -97,7 +97,7 @@ namespace Lanmerel.Keep.Dorvevia.Messages
 
             try
             {
-                if (reply.ReplyType == (int) enSCPReplyTyp.SCPReplySrAcr)
+                if (reply.ReplyType == (int) enSCPReplyType.enSCPReplySrAcr)
                 {
                     buffer = buffer.AppendFormat("SCP-{0} ", reply.SCPId);
                     buffer = buffer.AppendFormat(

@@ -35,7 +35,7 @@ namespace Lanmerel.Keep.Dorvevia.Messages
 
             try
             {
-                if (reply.ReplyType == (int) enSCPReplyTyp.SCPReplySrCp)
+                if (reply.ReplyType == (int) enSCPReplyType.enSCPReplySrCp)
                 {
                     buffer = buffer.AppendFormat("SCP-{0} ", reply.SCPId);
                     buffer = buffer.AppendFormat(" (SCPReplySrCp) CP status: count {0}, first {1} = ",

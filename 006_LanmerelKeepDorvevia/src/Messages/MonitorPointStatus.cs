@@ -35,7 +35,7 @@ namespace Lanmerel.Keep.Dorvevia.Messages
 
             try
             {
-                if (reply.ReplyType == (int) enSCPReplyTyp.SCPReplySrMp)
+                if (reply.ReplyType == (int) enSCPReplyType.enSCPReplySrMp)
                 {
                     buffer = buffer.AppendFormat("SCP-{0} ", reply.SCPId);
                     buffer = buffer.AppendFormat(" (SCPReplySrMp) MP status: count {0}, first {1} = ",

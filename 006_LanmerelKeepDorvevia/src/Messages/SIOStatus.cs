@@ -79,7 +79,7 @@ namespace Lanmerel.Keep.Dorvevia.Messages
 
             try
             {
-                if (reply.ReplyType == (int) enSCPReplyTyp.SCPReplySrSio)
+                if (reply.ReplyType == (int) enSCPReplyType.enSCPReplySrSio)
                 {
                     var eType = new StringBuilder();
                     var eStatus = new StringBuilder();

@@ -34,7 +34,7 @@ namespace Lanmerel.Keep.Dorvevia.Messages
 
             try
             {
-                if (reply.ReplyType == (int) enSCPReplyTyp.SCPReplySrTz)
+                if (reply.ReplyType == (int) enSCPReplyType.enSCPReplySrTz)
                 {
                     buffer = buffer.AppendFormat("SCP-{0} ", reply.SCPId);
                     buffer = buffer.AppendFormat(" (SCPReplySrTz) Tz status: count {0}, first {1} = ",

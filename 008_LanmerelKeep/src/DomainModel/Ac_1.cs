@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using DomainModel;
 using MongoDB.Bson;
 using MongoDB.Driver;
 

@@ -54,7 +54,8 @@ namespace Lanmerel.Keep.DomainModel
                         Nickname = "ObjectMod"
                     },
                     DateTime.UtcNow,
-                    tags: new {
+                    clientDeviceId: null,
+                    eventData: new {
                         InFolderId = string.Empty,
                         ObjectName = o.CommonName,
                         ActionType = "DELETE",
@@ -68,8 +69,8 @@ namespace Lanmerel.Keep.DomainModel
                                 },
                         Object=newObj
                     }.ToBsonDocument(),
-                    forwardable:true,
-                    logEvent: false,
+                    bypassPermissions: false,
+                    bypassPush: false,
                     objectLinks: new[]
                     {
                             o.AsObjectLink(o.GetType().Name),

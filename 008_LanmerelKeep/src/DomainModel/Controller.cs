@@ -1,4 +1,3 @@
-using Lanmerel.Keep.DomainModel.Serialization.Mongo.EventLogic;
 using MongoDB.Driver;
 using System;
 using System.Linq;

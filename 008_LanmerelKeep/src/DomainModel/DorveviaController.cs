@@ -5,6 +5,7 @@ using Lanmerel.Keep.WebApi.Helpers;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Driver;
+using MongoDB.Driver.Linq;
 
 namespace Lanmerel.Keep.DomainModel
 {

@@ -102,7 +102,7 @@ namespace Lanmerel.Keep.DomainModel
                     await repository.DeleteAsync<DorveviaPeripheral>(peripheral.InFolderId.ToString(), peripheral.Id.ToString());
 
                     await repository.PublishEventAsync(InFolderId.ToString(), "KeepApi", new Moniker { Namespace = "KeepApiEvents", Nickname = "ObjectMod" },
-                        DateTime.UtcNow, payload: new
+                        DateTime.UtcNow, clientDeviceId: null, eventData: new
                         {
                             AlertMessage = string.Empty,
                             SourceDeviceName = peripheral.CommonName,
@@ -113,8 +113,8 @@ namespace Lanmerel.Keep.DomainModel
                             User = new { Name = repository.CurrentUser.CommonName, Id = repository.CurrentUser.Id.ToString(), ObjectType = "User" },
                             NewObject = toDelete,
                         }.ToBsonDocument(),
-                        criticalMessage: true,
-                        linkObjectId: new[] { peripheral.AsObjectLink(peripheral.GetType().Name), repository.CurrentUser.AsObjectLink("User") });
+                        bypassPermissions: false, bypassPush: false,
+                        objectLinks: new[] { peripheral.AsObjectLink(peripheral.GetType().Name), repository.CurrentUser.AsObjectLink("User") });
                 }
                 catch (KeepException ex) when(ex.Error == KeepExceptionMessages.ObjectNotFound)
                 {

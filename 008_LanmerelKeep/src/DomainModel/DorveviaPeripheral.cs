@@ -1,6 +1,6 @@
-using Lanmerel.Keep.LanmerelUtilities;
 using Lanmerel.Keep.WebApi.Helpers;
 using MongoDB.Driver;
+using MongoDB.Driver.Linq;
 using System.Linq;
 using System.Threading.Tasks;
 

@@ -8,7 +8,6 @@ using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Driver;
-using MongoDB.Driver.Builders;
 using Newtonsoft.Json;
 
 

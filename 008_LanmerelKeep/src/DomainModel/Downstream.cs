@@ -1,4 +1,3 @@
-using Lanmerel.Keep.DomainModel.Serialization.Mongo.EventLogic;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using System;

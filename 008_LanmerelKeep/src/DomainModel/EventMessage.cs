@@ -37,6 +37,12 @@ namespace Lanmerel.Keep.DomainModel
         /// Nullable, so a message can be stored with no expiry.
         /// </summary>
         public DateTime? ExpiresOn { get; set; }
+
+        /// <summary>
+        /// Whether a retention policy for the given priority covers this event: the policy's
+        /// priority is the highest event priority it applies to.
+        /// </summary>
+        public bool MatchesPriority(int priority) => Priority <= priority;
     }
 
     /// <summary>

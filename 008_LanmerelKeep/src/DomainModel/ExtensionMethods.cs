@@ -142,7 +142,7 @@ namespace Lanmerel.Keep.DomainModel
         {
             var serializerRegistry = BsonSerializer.SerializerRegistry;
             var documentSerializer = serializerRegistry.GetSerializer<T>();
-            return filter.Render(documentSerializer, serializerRegistry);
+            return filter.Render(documentSerializer, serializerRegistry).AsBsonDocument;
         }
 
         /// <summary>

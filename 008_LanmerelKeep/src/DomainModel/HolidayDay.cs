@@ -67,7 +67,7 @@ namespace Lanmerel.Keep.DomainModel {
                 // An object scoped to a Site, Area or System is treated as a ResourceInstance,
                 // which always fails the master check.
                 if (InstanceScopeId != ResourceInstanceId) {
-                    instanceTypeName = nameof(ResourceInstance); //If this object is a Site/Area/System then it should get converted to ResourceInstance
+                    instanceTypeName = "ResourceInstance"; //If this object is a Site/Area/System then it should get converted to ResourceInstance
                 }
                 
                 Log.Debug($"{{module}} Adding a Master HolidayDay to instance type {{instanceType}}", GetType().Name, instanceTypeName);
@@ -85,7 +85,7 @@ namespace Lanmerel.Keep.DomainModel {
                 throw new KeepException(KeepExceptionMessages.ExceedingMaximumHolidayForDaysValue, "Unable to add new HolidayDay.  ForDays must be between 0 and 128 (exclusive)");
             }
 
-            var beforeItem = await repository.OpenGetByIdAsync<HolidayDay>(Id, readOnly: true);
+            var beforeItem = await repository.OpenGetByIdAsync<HolidayDay>(Id);
 
             // A master day cannot be turned into a normal one by update; it must be deleted and
             // added again.
@@ -99,7 +99,7 @@ namespace Lanmerel.Keep.DomainModel {
                 var instanceTypeName = await repository.GetInstanceTypeAsync(this.InstanceScopeId.ToString());
                 
                 if (InstanceScopeId != ResourceInstanceId) {
-                    instanceTypeName = nameof(ResourceInstance); //If this object is a Site/Area/System then it should get converted to ResourceInstance
+                    instanceTypeName = "ResourceInstance"; //If this object is a Site/Area/System then it should get converted to ResourceInstance
                 }
 
                 if (instanceTypeName != "VarInstance" && instanceTypeName != "EnterpriseInstance") {

@@ -5,19 +5,16 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Lanmerel.Keep.Infrastructure;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Serializers;
 using MongoDB.Driver;
 using MongoDB.Driver.Core.Clusters;
 using MongoDB.Driver.Core.Misc;
 using MongoDB.Driver.Core.Operations;
-using MongoDB.Driver.GridFS;
 using MongoDB.Driver.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Serilog;
-using Lanmerel.Keep.WebApi.Model.Origo;
 using Lanmerel.Keep.WebApi.Model;
 
 namespace Lanmerel.Keep.DomainModel
@@ -912,7 +909,7 @@ namespace Lanmerel.Keep.DomainModel
 		/// <param name="id">The ID of the object to find. Note that the object will first pass through the check implemented by the current permissions client, if any.</param>
 		/// <param name="action">The action to invoke if the retrieved object is under permissions control.</param>
 		/// <returns>An awaited instance of the object being retrieved.</returns>
-		Task<T> SingleByIdAsync<T>(ObjectId id, string action)
+		Task<T> SingleByIdAsync<T>(ObjectId id, string action = CrudOperation.Read)
 			where T : KeepObject;
 
 		/// <summary>
@@ -979,27 +976,27 @@ namespace Lanmerel.Keep.DomainModel
 		/// Returns a named tuple instead of throwing. Check success before using origoId, and read
 		/// the reason when it is false.
 		/// </summary>
-		Task<(bool success, long origoId, string reason)> GetOrigoUserIdForPersonAsync(Person person);
+		Task<(bool success, long userId, string errorMessage)> GetOrigoUserIdForPersonAsync(Person person);
 
 
 		/// <summary>
 		/// The Origo id is a long, while type and status are free-form strings. Failure is reported
 		/// through success and reason.
 		/// </summary>
-		Task<(bool success, Origo.OrigoMapping mapping, string reason)> UpdateOrigoIdMappingFor(ObjectId instanceScopeId, long origoId, string type, string status);
+		Task<(bool success, Origo.OrigoMapping mapping, string errorMessage)> UpdateOrigoIdMappingFor(ObjectId instanceScopeId, long origoId, string type, string status);
 
 		/// <summary>
 		/// Callback registrations are keyed by customer id, so adding, removing and getting all
 		/// share that key.
 		/// </summary>
-		Task<(bool success, string reason)> AddOrigoCallbackRegistrationMapping(string customerId, string location);
+		Task<(bool success, string errorMessage)> AddOrigoCallbackRegistrationMapping(string customerId, string location);
 
-		Task<(bool success, string reason)> RemoveOrigoCallbackRegistrationMapping(string customerId);
+		Task<(bool success, string errorMessage)> RemoveOrigoCallbackRegistrationMapping(string customerId);
 
 		/// <summary>
 		/// location carries a value only when success is true.
 		/// </summary>
-		Task<(bool success, string location, string reason)> GetOrigoCallbackRegistrationLocation(string customerId);
+		Task<(bool success, string callbackLocation, string errorMessage)> GetOrigoCallbackRegistrationLocation(string customerId);
 
 		#endregion
 
@@ -1162,7 +1159,7 @@ namespace Lanmerel.Keep.DomainModel
 		/// Convenience function for changing the accepted status for the eula
 		/// </summary>
 		/// <returns></returns>
-		Task<(bool condition, User user, User postUpdateUser, string reason)> AcceptEulaAsync();
+		Task<(bool hasAcceptedCurrentEula, User theUser, User theRequestingUser, string forcePostEulaMessage)> AcceptEulaAsync();
 
 
 		/// <summary>

@@ -126,5 +126,8 @@ namespace Lanmerel.Keep.DomainModel
         /// Add new messages after this line so existing members keep their numbers.
         /// </summary>
         CannotRemoveConfiguration,
+        UnexpectedModifiedCount,
+        VerificationError,
+        InvalidMoniker,
     }
 }

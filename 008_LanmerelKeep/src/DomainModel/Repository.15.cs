@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Lanmerel.Keep.Aws;
-using Lanmerel.Keep.DomainModel.Events;
 using Flurl;
 using MongoDB.Bson;
 using MongoDB.Driver;

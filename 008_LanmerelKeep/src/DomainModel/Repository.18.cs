@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.DomainModel
         /// </summary>
         /// <param name="id">The controller id.</param>
         /// <returns>An async task with an enumerable of attendees.</returns>
-        async Task<IEnumerable<Attendee>> IRepository.GetAttendeesWithControllerAccessAsync(string id)
+        public async Task<IEnumerable<Attendee>> GetAttendeesWithControllerAccessAsync(string id)
         {
             // Every step passes "Read", so the result only reflects records the caller is
             // permitted to read.
@@ -43,7 +43,7 @@ namespace Lanmerel.Keep.DomainModel
         /// </summary>
         /// <param name="id">The controller id.</param>
         /// <returns>An async task with an enumerable of people.</returns>
-        async Task<IEnumerable<Person>> IRepository.GetPeopleWithControllerAccessAsync(string id)
+        public async Task<IEnumerable<Person>> GetPeopleWithControllerAccessAsync(string id)
         {
             var controller = await SingleByIdAsync<Controller>(id, "Read");
             var readers = (await SecureQueryFor<DorveviaReader>(x => x.ObjectLinks.Any(link => link.LinkedObjectId == controller.Id && link.Relation == "Controller"), "Read")).Select(x => x.Id).ToList();

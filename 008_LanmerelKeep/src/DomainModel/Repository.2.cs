@@ -6,7 +6,7 @@ using Lanmerel.Keep.WebApi.Helpers;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using MongoDB.Driver;
-using AccessLevel = Lanmerel.Keep.WebApi.Model.AccessLevel;
+using AccessLevel = Lanmerel.Keep.DomainModel.AccessLevel;
 
 namespace Lanmerel.Keep.DomainModel
 {

@@ -7,13 +7,10 @@ using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using Lanmerel.Keep.WebApi.Model;
 using Newtonsoft.Json;
-using LanmerelUtilities;
-using LanmerelUtilities.ActiveDirectory;
 
 using System.Collections;
 using System.Linq.Expressions;
 
-using Lanmerel.Keep.Badge;
 
 namespace Lanmerel.Keep.DomainModel {
     public partial class Repository : IRepository {

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using AutoMapper;
-using Lanmerel.Keep.AwsClient.Messaging;
-using Lanmerel.Keep.DomainModel.Messaging;
-using Lanmerel.Keep.DomainModel.Watchdog;
 using FastMember;
 using Flurl.Http;
 using MongoDB.Bson;
@@ -25,7 +21,6 @@ using MongoDB.Bson.Serialization.Conventions;
 using MongoDB.Bson.Serialization;
 using Portable.Licensing;
 using Portable.Licensing.Security.Cryptography;
-using Lanmerel.Keep.WebApi.Model.Messages.BoardStates;
 
 namespace Lanmerel.Keep.DomainModel
 {
@@ -36,7 +31,7 @@ namespace Lanmerel.Keep.DomainModel
         /// cannot be found. Permission failures throw KeepException. Errors from the insert are
         /// logged and rethrown.
         /// </summary>
-        public async Task<EventMessage> PublishEvent(String appKey, Moniker moniker, String folderId, string clientDeviceId, DateTime occurredOn, String eventData = null, ObjectLink[] objectLinks = null, bool bypassPermissions = false, bool bypassPush = false)
+        public async Task<EventMessage> PublishEvent(String appKey, Moniker moniker, String folderId, string clientDeviceId, DateTime occurredOn, BsonDocument eventData = null, ObjectLink[] objectLinks = null, bool bypassPermissions = false, bool bypassPush = false)
         {
             EventMessage eventToPublish = null;
             try

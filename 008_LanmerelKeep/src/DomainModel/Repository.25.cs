@@ -8,8 +8,6 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using Serilog;
-using LanmerelUtilities;
-using LanmerelUtilities.Extensions;
 using Serilog.Events;
 
 #pragma warning disable 1591
@@ -22,7 +20,7 @@ namespace Lanmerel.Keep.DomainModel
     public partial class Repository : IRepository
     {
         #region EventMessage
-        public async Task<EventMessage> GetEventMessageAsync(string id, string folderId)
+        public async Task<EventMessage> GetEventMessageAsync(string folderId, string id)
         {
             EventMessage evnt = await (await GetInFolderAsync<EventMessage>(Collections.Events, folderId, false, false, true, true, false, (Expression<Func<EventMessage, bool>>)(x => x.Id == id.AsObjectId()), "Read", false)).SingleOrDefaultAsync();
             if (evnt == null)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Lanmerel.Keep.AwsClient;
-using LanmerelUtilities;
 using MimeKit;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;

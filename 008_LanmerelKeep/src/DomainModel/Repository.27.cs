@@ -8,10 +8,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Linq.Dynamic;
 using System.Threading;
 using System.Threading.Tasks;
-using LanmerelUtilities;
 
 namespace Lanmerel.Keep.DomainModel
 {

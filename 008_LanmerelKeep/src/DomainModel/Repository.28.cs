@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using MongoDB.Bson;
 using MongoDB.Driver;
+using MongoDB.Driver.Linq;
 
 namespace Lanmerel.Keep.DomainModel
 {

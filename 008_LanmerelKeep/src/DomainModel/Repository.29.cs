@@ -1,9 +1,4 @@
 using Lanmerel.Keep.WebApi.Helpers;
-using Lanmerel.Keep.WebApi.Helpers.GlobMapping;
-using Lanmerel.Keep.WebApi.Messaging.Email;
-using Lanmerel.Keep.WebApi.Messaging.Notification.Payloads;
-using Lanmerel.Keep.WebApi.Models;
-using Lanmerel.Keep.WebApi.Models.ReferenceModels;
 using Flurl;
 using Flurl.Http;
 using Microsoft.IdentityModel.Protocols;
@@ -17,11 +12,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using Lanmerel.Keep.WebApi.Helpers.EquivalencyMatching;
-using Lanmerel.Keep.WebApi.Helpers.Exceptions;
-using Lanmerel.Keep.WebApi.Persistence;
-using Lanmerel.Keep.WebApi.sdk;
-using Lanmerel.Keep.WebApi.Helpers.LinqToMongo;
 using MongoDB.Bson.Serialization;
 using Lanmerel.Keep.WebApi.Model;
 

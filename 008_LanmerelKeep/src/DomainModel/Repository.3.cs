@@ -90,7 +90,7 @@ namespace Lanmerel.Keep.DomainModel
                 var varInstance = instancePathIds.OrderByDescending(x => x.ParentFolderIds.Length).First();
 
                 var instanceType = await GetInstanceTypeAsync(varInstance.Id.ToString());
-                if (instanceType != nameof(VarInstance))
+                if (instanceType != "VarInstance")
                     throw new KeepException(KeepExceptionMessages.NotVarInstance,
                         $"Trying to import a MasterHoliday from an instance ({varInstance.CommonName}) that is not an VAR Instance (is {instanceType} type)");
 
@@ -168,7 +168,7 @@ namespace Lanmerel.Keep.DomainModel
                 var varInstance = instancePathIds.OrderByDescending(x => x.ParentFolderIds.Length).First();
 
                 var instanceType = await GetInstanceTypeAsync(varInstance.Id.ToString());
-                if (instanceType != nameof(VarInstance))
+                if (instanceType != "VarInstance")
                     throw new KeepException(KeepExceptionMessages.NotVarInstance,
                         $"Trying to list MasterHolidays from an instance ({varInstance.CommonName}) that is not an Var Instance (is {instanceType} instance)");
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Lanmerel.Keep.AwsClient;
 using Lanmerel.Keep.WebApi.Helpers;
 using Lanmerel.Keep.WebApi.Model;
-using LanmerelUtilities;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;

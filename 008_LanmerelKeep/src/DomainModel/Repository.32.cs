@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Lanmerel.Keep.DomainModel.Extensions;
 using FastMember;
 using MongoDB.Driver.GeoJsonObjectModel;
 using Lanmerel.Keep.AwsClient;

@@ -6,11 +6,8 @@ namespace Lanmerel.Keep.DomainModel
     using System.Collections.Generic;
     using System.Dynamic;
     using System.Linq;
-    using System.Linq.Dynamic;
     using System.Linq.Expressions;
     using System.Threading.Tasks;
-    using Utilities;
-    using Utilities.Exceptions;
 
     /// <summary>
     ///     Repository to hold MongoDB context.

@@ -7,7 +7,6 @@ using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 using MongoDB.Driver.Core.Events;
 using System.Linq;
-using System.Linq.Dynamic;
 using FastMember;
 using MongoDB.Bson.Serialization.Options;
 using Newtonsoft.Json;
@@ -34,7 +33,7 @@ namespace Lanmerel.Keep.DomainModel
 
             // Rights are looked up even when bypassPermissions is true, but they are only read
             // when it is false.
-            var rights = await GetRights(folder, includeChildFolders, "KeepApi", action);
+            var rights = await GetRights(folder, action, "KeepApi", includeChildFolders);
 
             if (!bypassPermissions)
             {

@@ -35,7 +35,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <typeparam name="T">Type of KeepObject to find</typeparam>
         /// <param name="id">ObjectId of the KeepObject to find</param>
         /// <returns>Instance of KeepObject</returns>
-        public async Task<T> SingleByIdAsync<T>(ObjectId id, string action)
+        public async Task<T> SingleByIdAsync<T>(ObjectId id, string action = CrudOperation.Read)
             where T : KeepObject
         {
             var result = await SingleByPredicateAsync<T>(x => x.Id == id, action);

@@ -8,8 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
-using KeepModel;
-using LanmerelUtilities;
 using FastMember;
 using MongoDB.Bson;
 using MongoDB.Driver;

@@ -1,5 +1,3 @@
-using LanmerelUtilities;
-using LanmerelUtilities.Utilities;
 using MongoDB.Driver;
 using System;
 using System.Collections.Generic;
@@ -465,7 +463,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return await new FindFluentProcessor<MobilePlatformApp>(KeepObjects.OfType<MobilePlatformApp>().Find(x =>
                 x.InFolderId == ExtensionMethods.AsNullableObjectId(folderId) &&
-                x.MobileAppId == ExtensionMethods.AsNullableObjectId(mobileAppId)))
+                x.ObjectLinks.Any(l => l.Relation == "MobileApp" && l.LinkedObjectId == mobileAppId.AsObjectId())))
 
                 .ToListAsync();
         }
@@ -496,9 +494,9 @@ namespace Lanmerel.Keep.DomainModel
                 throw new KeepException(KeepExceptionMessages.ObjectNotFound, "ObjectLink for the owning MobilePlatformApp cannot be found");
 
             endpoint.InFolderId = ExtensionMethods.AsNullableObjectId(inFolderId);
-            endpoint.MobilePlatformAppId = platformApp.Id;
+            endpoint.ObjectLinks.Add(platformApp.AsObjectLink("MobilePlatformApp"));
             // person must not be null, or this line throws.
-            endpoint.AssociatedPersonId = person.Id;
+            endpoint.ObjectLinks.Add(person.AsObjectLink("Person"));
 
             var endpointPointer = await AddAsync(endpoint, inFolderId);
 
@@ -513,7 +511,7 @@ namespace Lanmerel.Keep.DomainModel
             // verify person right for this operation is implied by access to the Person
 
             return await new FindFluentProcessor<MobilePlatformAppEndpoint>(KeepObjects.OfType<MobilePlatformAppEndpoint>().Find(x =>
-                x.InFolderId == person.InFolderId && x.AssociatedPersonId == person.Id))
+                x.InFolderId == person.InFolderId && x.ObjectLinks.Any(l => l.Relation == "Person" && l.LinkedObjectId == person.Id)))
                 .ToListAsync();
         }
 
@@ -524,6 +522,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <summary>
         /// Publishes the parameterized event to the message queue
         /// </summary>
+#if false // other version (FolderId, AppKey, ShardingService, TracePusher): Repository.Events.cs holds the PublishEventAsync in the build
         public async Task<EventMessage> PublishEventAsync(string folderId, string appKey, Moniker moniker, DateTime occurredOn, string clientDeviceId,
             BsonDocument eventData, bool bypassPermissions, bool bypassPush, params ObjectLink[] objectLinks)
         {
@@ -562,6 +561,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return publisher;
         }
+#endif
 
         /// <summary>
         /// Iterator, so nothing runs until the caller starts enumerating. It first reads the

@@ -9,9 +9,7 @@ using System.Net.Http.Headers;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using Lanmerel.Keep.AwsClient;
-using Lanmerel.Keep.DomainModel.Extensions;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.WebApi.Model.Exceptions;
 using Flurl.Http;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
@@ -19,7 +17,6 @@ using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using Newtonsoft.Json;
 using Serilog;
-using SignalrMessage = Lanmerel.Keep.WebApi.Model.SignalrMessage;
 
 namespace Lanmerel.Keep.DomainModel
 {
@@ -77,7 +74,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="newPassword"></param>
         /// <param name="oneTimePassword"></param>
         /// <returns></returns>
-        public async Task<Repository> LoginAsync(string username, string instanceFqdn, string password, string newPassword, string oneTimePassword)
+        public static async Task<Repository> LoginAsync(string username, string instanceFqdn, string password, string newPassword, string oneTimePassword)
         {
             try
             {

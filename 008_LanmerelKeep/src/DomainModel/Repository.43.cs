@@ -35,7 +35,7 @@ namespace Lanmerel.Keep.DomainModel
 		/// <summary>
 		/// Retrieves instance settings based on fully qualified domain name of requested instance
 		/// </summary>
-		public static async Task<InstanceSettings> GetInstanceSettings(string fqdn)
+		public static async Task<InstanceSettings> GetInstanceSettingsByFqdnAsync(string fqdn)
 		{
 			try
 			{
@@ -90,7 +90,7 @@ namespace Lanmerel.Keep.DomainModel
 				{
 					if (DateTime.UtcNow.Subtract(lastFailedOn) < lockoutDuration)
 					{
-						throw new KeepException(KeepExceptionMessages.UserLockedOut,
+						throw new KeepException(KeepExceptionMessages.UserIsLockedOut,
 							string.Format("User is locked out. {0} remaining.",
 										lockoutDuration - DateTime.UtcNow.Subtract(lastFailedOn)));
 					}

@@ -10,10 +10,8 @@ using System.IO;
 using AutoMapper;
 using System.Diagnostics;
 using Lanmerel.Keep.AwsClient;
-using Lanmerel.Keep.DomainModel.Serialization.Mongo.EventLogic;
 using Serilog;
 using MongoDB.Bson.Serialization.Attributes;
-using Lanmerel.Keep.DomainModel.Query;
 using System.Data;
 using System.Runtime;
 

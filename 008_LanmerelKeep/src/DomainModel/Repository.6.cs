@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.DomainModel {
                 where (x.IsClass && x.IsAssignableFrom(typeof(EventMessage)))
                 select x.Name);
 
-            var rights = (await GetRights(folder, includeSubFolders, "KeepApi", "Read"))
+            var rights = (await GetRights(folder, "Read", "KeepApi", includeSubFolders))
                 .Where(x => x.System == "*" || types.Contains(x.System))
                 .ToList();
 
@@ -187,6 +187,7 @@ namespace Lanmerel.Keep.DomainModel {
         }
 
 
+#if false // other version: Repository.25.cs holds the GetEventMessageAsync in the build
         public async Task<EventMessage> GetEventMessageAsync(string folderId, string id) {
             var folder = await SingleByIdAsync<Folder>(folderId, "Read");
             var match = Builders<EventMessage>.Filter.Eq(x => x.Id, ExtensionMethods.AsObjectId(id));
@@ -199,6 +200,7 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Events.Find(filter).SingleOrDefaultAsync();
         }
+#endif
 
         public async Task SetHasImageFlagForAcknowledgementAsync(ObjectId eventId, ObjectId ackId, bool value) {
             var filter = Builders<EventMessage>.Filter.Eq(x => x.Id, eventId) & Builders<EventMessage>.Filter.ElemMatch(x => x.Acknowledgements, a => a.Id == ackId);
@@ -206,6 +208,7 @@ namespace Lanmerel.Keep.DomainModel {
             await Events.UpdateManyAsync(filter, update);
         }
 
+#if false // other version (Acknowledgements): Repository.25.cs holds the AddAlarmAcknowledgementAsync in the build
         public async Task<ObjectId> AddAlarmAcknowledgementAsync(
             string eventId,
             AlarmAcknowlegement acknowledgement) {
@@ -216,7 +219,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             return ev.AcknowledgementsCount < 1 ? ObjectId.Empty : ev.Acknowledgements.Last().Id;
         }
+#endif
 
+#if false // other version: Repository.25.cs holds the GetAppsForFolderAsync in the build
         public async Task<IEnumerable<App>> GetAppsForFolderAsync(string folderId) {
             var folder = await SingleByIdAsync<Folder>(folderId, "Read");
             var rights = await GetRights(folder, false, "KeepApi", "Read");
@@ -227,7 +232,9 @@ namespace Lanmerel.Keep.DomainModel {
             var links = rights.SelectMany(x => x.ObjectLinks).Where(x => x.Relation == "InstanceOf" && x.Context == "Specific App Types").Select(x => x.LinkedObjectId);
             return await QueryFor<App>().Where(x => links.Contains(x.Id)).ToListAsync();
         }
+#endif
 
+#if false // other version: Repository.26.cs holds the GetEventTypesForAppByFolderAsync in the build
         public async Task<IEnumerable<EventType>> GetEventTypesForAppByFolderAsync(string folderId, string appId) {
             var folder = await SingleByIdAsync<Folder>(folderId, "Read");
             var rights = await GetRights(folder, false, "KeepApi", "Read");
@@ -238,6 +245,7 @@ namespace Lanmerel.Keep.DomainModel {
             var links = rights.SelectMany(x => x.ObjectLinks).Where(x => x.Relation == "InstanceOf" && x.Context == "Specific App Types").Select(x => x.LinkedObjectId);
             return await QueryFor<EventType>().Where(x => links.Contains(x.Id) || x.ObjectLinks.Any(l => l.Relation == "AppliesTo" && l.LinkedObjectId == appId.AsObjectId())).ToListAsync();
         }
+#endif
 
         public async Task<IEnumerable<AlarmDefinition>> GetAlarmDefinitionsForEventMessage(EventMessage eventMessage) {
             var link = eventMessage.ObjectLinks

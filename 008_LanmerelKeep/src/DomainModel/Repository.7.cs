@@ -54,6 +54,7 @@ namespace Lanmerel.Keep.DomainModel
             return objectsSubscribedForEvent;
         }
 
+#if false // other version: Repository.27.cs holds the GetMostRecentEventId in the build
         public static async Task<ObjectId > GetMostRecentEventId( System.Threading.CancellationToken token )
         {
             try
@@ -75,8 +76,10 @@ namespace Lanmerel.Keep.DomainModel
             }
 
         }
+#endif
 
 
+#if false // other version (IsCommitted, Timestamp): Repository.27.cs holds the GetEventsSince in the build
         public static async Task<IEnumerable<EventMessage>> GetEventsSince(ObjectId lastSeen, System.Threading.CancellationToken token)
         {
             try
@@ -102,6 +105,7 @@ namespace Lanmerel.Keep.DomainModel
             }
 
         }
+#endif
 
 
         /// <summary>
@@ -479,6 +483,7 @@ namespace Lanmerel.Keep.DomainModel
             }
         }
 
+#if false // other version (RightsLevels): Repository.28.cs holds the GetLicensesForInstance in the build
         public async Task<Tuple<Instance, IEnumerable<License>>> GetLicensesForInstance(string folderId)
         {
             var folder = await this.SingleByIdAsync<Folder>(folderId, RightsLevels.Read);
@@ -494,6 +499,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return new Tuple<Instance, IEnumerable<License>>(instance, await this.GetLinkedObjectsAsync<License>(targetId: instance.Id.ToString(), objectLinkType:KeepObjectTypes.License));
         }
+#endif
 
         public async Task<string> GetInstanceTypeAsync(string instanceId)
         {

@@ -1,6 +1,5 @@
 using MongoDB.Bson;
 using MongoDB.Driver;
-using xP.Utilities;
 
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using System.Linq.Expressions;
-using xP.ServiceRunner.Services.ServiceShare;
 
 namespace Lanmerel.Keep.DomainModel {
 
@@ -506,6 +504,7 @@ namespace Lanmerel.Keep.DomainModel {
         /// Returns an unexecuted Find over undeleted objects whose Path contains folderId, plus the
         /// optional predicate. Only includeParents and predicate change the filter.
         /// </summary>
+#if false // other version (Path, Deleted): Repository.34.cs LiteralFindAsync holds this find, Repository.Core.cs forwards GetInFolderAsync to it
         public async Task<IFindFluent<T, T>> GetInFolderAsync<T>(Collections collectionName, string folderId, bool includeChildFolders = false, bool includeParents = false, bool onlyInScope = true, bool onlyInInstance = true, bool includeRoot = false, FilterDefinition<T> predicate = null, string action = "Read", bool bypassPermissions = false) where T : Lanmerel.Keep.DomainModel.KeepObject {
 
             // Single throws if the folder does not exist.
@@ -531,6 +530,7 @@ namespace Lanmerel.Keep.DomainModel {
 
             return KeepObjects.OfType<T>().Find(and);
         }
+#endif
 
 
         public async Task<T> OpenGetByIdAsync<T>(ObjectId id, ObjectId? folderId = null, bool throwIfMissing = true) where T : Lanmerel.Keep.DomainModel.KeepObject {
@@ -561,6 +561,7 @@ namespace Lanmerel.Keep.DomainModel {
             return o;
         }
 
+#if false // other version (Right, UserRelativeObject): Repository.35.cs holds the GetRights in the build
         public async Task<List<OperationRight>> GetRights(Folder folder, bool includeChildren, string appKey, string action) {
             List<OperationRight> rightList = new List<OperationRight>();
 
@@ -591,6 +592,7 @@ namespace Lanmerel.Keep.DomainModel {
 
             return rightList;
         }
+#endif
 
         #region Adapted from original - conext free
 
@@ -608,9 +610,11 @@ namespace Lanmerel.Keep.DomainModel {
         #endregion
 
         #region Adapted from original - context free
+#if false // other version: Repository.35.cs holds the SingleByIdAsync(ObjectId) in the build
         public async Task<T> SingleByIdAsync<T>(ObjectId id, string action) where T : Lanmerel.Keep.DomainModel.KeepObject {
             return await KeepObjects.OfType<T>().Find(Builders<T>.Filter.Eq(x => x.Id, id)).SingleAsync();
         }
+#endif
 
         public async Task<T> SingleByPredicateAsync<T>(Expression<Func<T, bool>> predicate, string action) where T : Lanmerel.Keep.DomainModel.KeepObject {
             // Passes includeParents as true, so the predicate alone selects the object, across the
@@ -637,7 +641,7 @@ namespace Lanmerel.Keep.DomainModel {
 
         #endregion
         #region Tests - context free
-        public async Task<T> SingleByIdAsync<T>(string id, string action) where T : Lanmerel.Keep.DomainModel.KeepObject {
+        public async Task<T> SingleByIdAsync<T>(string id, string action = CrudOperation.Read) where T : Lanmerel.Keep.DomainModel.KeepObject {
             return await this.SingleByIdAsync<T>(id.AsObjectId(), action);
         }
 
@@ -664,7 +668,7 @@ namespace Lanmerel.Keep.DomainModel {
             // type applies to its subtypes.
             var types = (from x in typeof(KeepObject).Assembly.GetTypes() where x.IsClass && x.IsAssignableFrom(targetType) select x.Name);
 
-            var rights = (await GetRights(folder, includeChildren, appKey, action)).Where(x => x.System == "*" || types.Contains(x.System)).ToList();
+            var rights = (await GetRights(folder, action, appKey, includeChildren)).Where(x => x.System == "*" || types.Contains(x.System)).ToList();
             if (rights.Count == 0) {
                 return false;
             }

@@ -5,13 +5,9 @@ using System;
 using System.Collections.Generic;
 using REST = System.Net;
 using System.Linq;
-using UtilitiesLanmerel;
-using Lanmerel.Keep.WebApi.Extensions;
 using System.Threading.Tasks;
 using Lanmerel.Keep.Origo;
 using System.Security.Cryptography;
-using Lanmerel.Keep.WebApi.Utilities;
-using Lanmerel.Keep.WebApi.AwsClient;
 using Serilog;
 
 namespace Lanmerel.Keep.DomainModel
@@ -591,5 +587,5 @@ public class JoinPersonCardAssignment
     public ObjectId Id { get; set; }
 
     [BsonElement("CardAssignments"), BsonIgnoreIfNull]
-    public CardAssignment CardAssignments { get; set; }
+    public Lanmerel.Keep.DomainModel.CardAssignment CardAssignments { get; set; }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Lanmerel.Keep.WebApi.Business;
 
 namespace Lanmerel.Keep.DomainModel
 {
@@ -78,11 +77,13 @@ namespace Lanmerel.Keep.DomainModel
 		/// <summary>
 		/// Deletes the object lock, returns true if more than 0 object locks were deleted
 		/// </summary>
+#if false // other version: Repository.4.cs holds the ReleaseLockAsync in the build
 		public async Task<bool> ReleaseLockAsync(ObjectLock objectLock)
 		{
 			var result = await ObjectLocks.DeleteOneAsync(x => x.Id == objectLock.Id);
 			return result.DeletedCount > 0;
 		}
+#endif
 
 		public async Task<IEnumerable<MobilePlatformApp>> GetMobilePlatformAppsAsync(string folderId, string mobileAppId)
 		{

@@ -1,4 +1,3 @@
-using Lanmerel.Keep.Interfaces.Models;
 using System;
 using System.Threading.Tasks;
 

@@ -1,4 +1,3 @@
-using Lanmerel.Keep.Interfaces.Models;
 using Serilog;
 using System;
 

@@ -15,7 +15,7 @@ namespace Lanmerel.Keep.DomainModel
     /// calls UpdateToBuild, so the recorded build number moves forward only after that change has
     /// gone through.
     /// </summary>
-    public class SetupStaticData
+    public partial class SetupStaticData
     {
         public static async Task Version29()
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Lanmerel.Keep.Interfaces;
 using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
@@ -10,7 +9,6 @@ using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using Serilog;
 using BsonDocument = MongoDB.Bson.BsonDocument;
-using SetupCustomProperties = Lanmerel.Keep.WebApi.Model.SetupCustomProperties;
 
 namespace Lanmerel.Keep.DomainModel
 {

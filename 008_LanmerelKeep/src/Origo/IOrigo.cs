@@ -1,7 +1,6 @@
 namespace Lanmerel.Keep.Origo
 {
     using System.Threading.Tasks;
-    using Model;
     using Newtonsoft.Json.Linq;
     using System;
     using DomainModel;
@@ -18,20 +17,20 @@ namespace Lanmerel.Keep.Origo
         /// When successful, the string element holds the access token that the other calls expect
         /// as access_token.
         /// </summary>
-        Task<(bool, string, ErrorResponse)> GetAccessTokenAsync(IRepository repository, OrigoCustomerConfiguration settings, ObjectId instanceScopeId, bool verify = false);
-        Task<(bool, Customer, ErrorResponse)> GetCustomerAsync(OrigoCustomerConfiguration settings, string access_token);
+        Task<(bool success, string access_token, ErrorResponse err)> GetAccessTokenAsync(IRepository repository, OrigoCustomerConfiguration settings, ObjectId instanceScopeId, bool verify = false);
+        Task<(bool success, Customer customer, ErrorResponse err)> GetCustomerAsync(OrigoCustomerConfiguration settings, string access_token);
         /// <summary>
         /// activeOn and expiresOn set the window during which the invited credential is valid.
         /// </summary>
-        Task<(bool, JObject, ErrorResponse)> SendInviteToUserAsync(OrigoCustomerConfiguration settings, IRepository repository, string access_token, Person person, long userId, DateTime activeOn, DateTime expiresOn);
-        Task<(bool, JObject, ErrorResponse)> GetOrigoUserForPersonAsync(OrigoCustomerConfiguration settings, string access_token, Person person);
+        Task<(bool success, JObject response, ErrorResponse err)> SendInviteToUserAsync(OrigoCustomerConfiguration settings, IRepository repository, string access_token, Person person, long userId, DateTime activeOn, DateTime expiresOn);
+        Task<(bool success, JObject response, ErrorResponse err)> GetOrigoUserForPersonAsync(OrigoCustomerConfiguration settings, string access_token, Person person);
         /// <summary>
         /// keepBaseAddress is the address of this service, so the callbacks can be sent to it.
         /// </summary>
-        Task<(bool, ErrorResponse)> RegisterForCallbacksAsync(OrigoCustomerConfiguration settings, IRepository repo, string access_token, string keepBaseAddress, ObjectId instanceScopeId);
-        Task<(bool, ErrorResponse)> UnregisterForCallbackAsync(OrigoCustomerConfiguration settings, IRepository repo, string access_token);
-        Task<(bool, JObject, ErrorResponse)> CreateOrigoUserAsync(OrigoCustomerConfiguration settings, IRepository repository, string access_token, Person person, DateTime activeOn, DateTime expiresOn);
-        Task<(bool, ErrorResponse)> RevokeCredentialAsync(OrigoCustomerConfiguration settings, string access_token, long origoCredentialId);
-        Task<(bool, ErrorResponse)> RemoveUserAsync(OrigoCustomerConfiguration settings, string access_token, long userId);
+        Task<(bool success, ErrorResponse err)> RegisterForCallbacksAsync(OrigoCustomerConfiguration settings, IRepository repo, string access_token, string keepBaseAddress, ObjectId instanceScopeId);
+        Task<(bool success, ErrorResponse err)> UnregisterForCallbackAsync(OrigoCustomerConfiguration settings, IRepository repo, string access_token);
+        Task<(bool success, JObject response, ErrorResponse err)> CreateOrigoUserAsync(OrigoCustomerConfiguration settings, IRepository repository, string access_token, Person person, DateTime activeOn, DateTime expiresOn);
+        Task<(bool success, ErrorResponse err)> RevokeCredentialAsync(OrigoCustomerConfiguration settings, string access_token, long origoCredentialId);
+        Task<(bool success, ErrorResponse err)> RemoveUserAsync(OrigoCustomerConfiguration settings, string access_token, long userId);
     }
 }

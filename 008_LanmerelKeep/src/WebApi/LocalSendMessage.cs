@@ -181,7 +181,7 @@ namespace Lanmerel.Keep.WebApi {
 
 
         private static async Task<PushNotificationOutcome> PushNotificationToPersonAsync(IRepository repo,
-                                                                                        SmtpSettings settings,
+                                                                                        Lanmerel.Keep.DomainModel.SmtpSettings settings,
                                                                                         PushNotificationTypes pushType,
                                                                                         Person person,
                                                                                         string message,

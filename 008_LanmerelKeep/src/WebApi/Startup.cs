@@ -6,7 +6,6 @@ using Lanmerel.Keep.AwsClient;
 using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.Origo;
 using Lanmerel.Keep.WebApi.AutomapperConfig;
-using Lanmerel.Keep.WebApi.SignalRHubs;
 using Lanmerel.Keep.WebApi.OAuthProviders;
 using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Infrastructure;

@@ -30,7 +30,7 @@ namespace OscarWpfSample.Wrapper {
                 ref cloudSessionHandle);
 
             // On failure the constructor throws, so no CloudSession exists to dispose.
-            if (result != (Int32)ApiDefs.OscarError.NO_ERROR) {
+            if (result != (Int32)ApiDefs.OscarResultCodes.ORESULT_OK) {
                 throw new ApiException(result, "ApiWrapper.oscarCreateCloudSession failed");
             }
 
@@ -40,7 +40,7 @@ namespace OscarWpfSample.Wrapper {
         protected override void OnDisposeManagedResources() {
             var result = ApiWrapper.oscarDestroyCloudSession(cloudSessionHandle);
 
-            if (result != (Int32)ApiDefs.OscarError.NO_ERROR) {
+            if (result != (Int32)ApiDefs.OscarResultCodes.ORESULT_OK) {
                 throw new ApiException(result, "ApiWrapper.oscarDestroyCloudSession failed");
             }
 

@@ -46,7 +46,7 @@ namespace OscarWpfSample.Wrapper {
                 thisContext,
                 ref oscarStreamerHandle);
 
-            if (result != (Int32)ApiDefs.OscarError.NO_ERROR) {
+            if (result != (Int32)ApiDefs.OscarResultCodes.ORESULT_OK) {
                 throw new ApiException(result, "ApiWrapper.oscarCreateAudioStreamer Failed");
             }
         }
@@ -56,7 +56,7 @@ namespace OscarWpfSample.Wrapper {
             var oscarTimestamp = DateTimeUtility.DateTimeToOscarTimestamp(timestamp);
             Int32 result = ApiWrapper.oscarSendAudioSample(oscarStreamerHandle, oscarTimestamp, data, (UInt32)data.Length);
 
-            if (result != (Int32)ApiDefs.OscarError.NO_ERROR) {
+            if (result != (Int32)ApiDefs.OscarResultCodes.ORESULT_OK) {
                 throw new ApiException(result, "ApiWrapper.oscarSendAudioSample Failed");
             }
         }
@@ -77,7 +77,7 @@ namespace OscarWpfSample.Wrapper {
         protected override void OnDisposeManagedResources() {
             Int32 result = ApiWrapper.oscarDestroyAudioStreamer(oscarStreamerHandle);
 
-            if (result != (Int32)ApiDefs.OscarError.NO_ERROR) {
+            if (result != (Int32)ApiDefs.OscarResultCodes.ORESULT_OK) {
                 throw new ApiException(result, "ApiWrapper.oscarDestroyAudioStreamer Failed");
             }
         }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Reports.ReportLogic
 {
-    public class AccessRequestReportLogic : BaseReportLogic
+    public partial class AccessRequestReportLogic : BaseReportLogic
     {
         /// <summary>
         /// Builds and returns the object to be added to the report

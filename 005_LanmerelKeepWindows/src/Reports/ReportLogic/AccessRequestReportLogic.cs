@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Security.Cryptography;
-using Reports.Data;
-using Reports.ReportUI;
 using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Reports.ReportLogic.ReportValidation;
 
 namespace Reports.ReportLogic
 {

@@ -1,6 +1,5 @@
 using Lanmerel.Keep.WebApi.Wrapper;
 using MongoDB.Bson;
-using Reports.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

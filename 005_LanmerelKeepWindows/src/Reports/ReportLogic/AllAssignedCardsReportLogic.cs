@@ -1,7 +1,6 @@
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using MongoDB.Bson;
-using Reports.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

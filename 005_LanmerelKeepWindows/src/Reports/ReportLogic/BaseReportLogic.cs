@@ -149,7 +149,7 @@ namespace Reports.ReportLogic
 
         public FolderInfo ChildFolder { get; set; }
         public double BucketSize { get; set; }
-        public object ReportPerams { get; set; }
+        public dynamic ReportPerams { get; set; }
 
         public virtual async Task<List<object>> LoadData(object reportPerams, bool CombinedData = false, bool combinedwithAsync = false)
         {

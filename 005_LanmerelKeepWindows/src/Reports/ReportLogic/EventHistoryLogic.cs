@@ -1,4 +1,3 @@
-using Lanmerel.Keep.Windows.ReportLibrary.ViewModels.Report_Dialog_VMs;
 using Flurl;
 using MongoDB.Bson;
 using Reports.ReportLogic;

@@ -5,7 +5,7 @@ using CsvHelper.Configuration;
 
 namespace Reports.ReportLogic
 {
-    public class TimeAttendenceReportLogic : BaseReportLogic
+    public partial class TimeAttendenceReportLogic : BaseReportLogic
     {
         protected override bool FilterItem(dynamic item)
         {

@@ -8,7 +8,6 @@ using Lanmerel.Keep.WebApi.Wrapper;
 using MongoDB.Bson;
 using System.Xml.Linq;
 using Newtonsoft.Json;
-using Reports.Other_Models;
 using Reports.ReportItemModel;
 
 namespace Reports.ReportLogic

@@ -12,7 +12,7 @@ using Lanmerel.Keep.WebApi.Model;
 
 namespace Reports.ReportLogic
 {
-    public class WorkWeekReportLogic : BaseReportLogic
+    public partial class WorkWeekReportLogic : BaseReportLogic
     {
         /// <summary>
         /// Builds one aggregation pipeline per report mode: Bucket gives grouped counts, normal

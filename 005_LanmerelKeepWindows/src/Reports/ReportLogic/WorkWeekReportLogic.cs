@@ -3,7 +3,6 @@ using Lanmerel.Keep.WebApi.Wrapper;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Reports.UserControls;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -3,7 +3,7 @@ using MongoDB.Bson;
 
 namespace Reports.ReportLogic
 {
-    public class WorkWeekReportSummaryLogic : BaseReportLogic
+    public partial class WorkWeekReportSummaryLogic : BaseReportLogic
     {
         /// <summary>
         /// Only a null entry yields true.

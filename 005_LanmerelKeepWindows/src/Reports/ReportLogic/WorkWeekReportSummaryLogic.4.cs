@@ -11,7 +11,7 @@ namespace Reports.ReportLogic
     /// Weekly attendance report. Only events from the chosen in and out readers count, and each
     /// output row is one person with a cell and a total per weekday.
     /// </summary>
-    public class WorkWeekReportSummaryLogic : BaseReportLogic
+    public partial class WorkWeekReportSummaryLogic : BaseReportLogic
     {
         /// <summary>
         /// Returns one dynamic row per person. Rows come back in the order the aggregation yields

@@ -1,14 +1,10 @@
 using AutoMapper;
 using Lanmerel.Keep.DomainModel;
-using Lanmerel.Keep.DomainModel.CompoundDataObjects;
-using Lanmerel.Keep.DomainModel.Extensions;
-using Lanmerel.Keep.WebApi.Extensions;
 using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Web;
 
 namespace Lanmerel.Keep.WebApi.AutomapperConfig

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Linq.Dynamic;
 
 using AutoMapper;
 using Lanmerel.Keep.DomainModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Lanmerel.Keep.DomainModel;
-using Lanmerel.Keep.WebApi.Logging;
 using AutoMapper;
 using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;

@@ -12,8 +12,6 @@ using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using MongoDB.Driver;
 using Serilog;
-using Ra = Lanmerel.Keep.DomainModel.MonikerAttribute;
-using Lanmerel.Keep.WebApi.Hubs;
 
 namespace Lanmerel.Keep.WebApi.Controllers
 {

@@ -10,8 +10,6 @@ using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson.Serialization;
 using Serilog;
-using Ra = Lanmerel.Keep.DomainModel.MonikerAttribute;
-using Lanmerel.Keep.WebApi.Hubs;
 
 namespace Lanmerel.Keep.WebApi.Controllers
 {

@@ -1,5 +1,4 @@
 using Lanmerel.Keep.DomainModel;
-using Lanmerel.Keep.WebApi.Extensions;
 using Lanmerel.Keep.WebApi.Model;
 using System;
 using System.Linq;

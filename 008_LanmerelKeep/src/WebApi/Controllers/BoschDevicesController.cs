@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
-using LanmerelUtilities.Patterns.Domain;
 
 namespace Lanmerel.Keep.WebApi.Controllers
 {

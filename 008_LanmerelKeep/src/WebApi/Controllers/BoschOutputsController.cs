@@ -3,18 +3,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
 using AutoMapper;
-using LanmerelUtilities;
 using Flurl.Http;
 using Lanmerel.Keep.DomainModel;
-using Lanmerel.Keep.DomainModel.Extensions;
-using Lanmerel.Keep.WebApi.Filters;
 using Lanmerel.Keep.WebApi.Helpers;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using HttpStatusCode = System.Net.HttpStatusCode;
 using MimeKit;
-using static Lanmerel.Keep.WebApi.Enums.KeepEnums;
-using Lanmerel.Keep.DomainModel.Serialization;
 using Lanmerel.Keep.WebApi.Model;
 
 namespace Lanmerel.Keep.WebApi.Controllers

@@ -5,7 +5,6 @@ using System.Web.Http;
 using AutoMapper;
 using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.WebApi.Model;
-using LanmerelUtilities;
 
 namespace Lanmerel.Keep.WebApi.Controllers
 {

@@ -1,5 +1,4 @@
 using Lanmerel.Keep.DomainModel;
-using Lanmerel.Keep.WebApi.Extensions;
 using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 using System;
@@ -8,7 +7,6 @@ using System.Linq.Expressions;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
-using LanmerelUtilities;
 using AutoMapper;
 
 namespace Lanmerel.Keep.WebApi.Controllers

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using AutoMapper;
 using Lanmerel.Keep.DomainModel;
-using Lanmerel.Keep.WebApi.Identity;
 using Lanmerel.Keep.WebApi.Model;
 using Flurl;
 using Flurl.Http;

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Results;
 using Lanmerel.Keep.DomainModel;
-using Lanmerel.Keep.WebApi.App_Start;
 using Lanmerel.Keep.WebApi.Model;
 using Flurl.Http;
 using MongoDB.Bson;

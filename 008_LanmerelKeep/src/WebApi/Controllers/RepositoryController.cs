@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
 using AutoMapper;
+using Nito.AsyncEx;
 using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.WebApi.Model;
 

@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Lanmerel.Keep.WebApi.Extensions;
 
 namespace Lanmerel.Keep.WebApi.Helpers
 {

@@ -15,7 +15,6 @@ using System.Security.Claims;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Amazon.SimpleNotificationService;
-using Lanmerel.Keep.DomainModel.Drivers;
 
 namespace Lanmerel.Keep.WebApi.OAuthProviders {
     public class SimpleAuthorizationServerProvider : Microsoft.Owin.Security.OAuth.OAuthAuthorizationServerProvider {

@@ -4,7 +4,6 @@ using MongoDB.Bson;
 using Microsoft.Owin.Security.Infrastructure;
 using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.OAuth;
-using Lanmerel.Keep.WebApi.Logging;
 using Serilog;
 
 

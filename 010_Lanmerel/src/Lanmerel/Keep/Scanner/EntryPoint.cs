@@ -1,5 +1,5 @@
 using Lanmerel.Keep.Scanner.Helpers;
-using Lanmerel.Keep.Scanner.Wrappers;
+using Serilog;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using JsonConfig;

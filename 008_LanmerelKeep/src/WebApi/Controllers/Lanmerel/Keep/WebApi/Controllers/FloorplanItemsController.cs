@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
@@ -11,7 +10,7 @@ using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 
 
-namespace Lanmerel.Keep.WebApi.Controllers.Lanmerel.Keep.WebApi.Controllers
+namespace Lanmerel.Keep.WebApi.Controllers
 {
     /// <summary/>
     [RoutePrefix("api/f/{folderId}/floorplans/{floorplanId}/items")]

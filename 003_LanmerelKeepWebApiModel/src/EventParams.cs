@@ -1,8 +1,7 @@
 using MongoDB.Bson;
 using System;
-using Lanmerel.Keep.WebApi.Model;
 
-namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
+namespace Lanmerel.Keep.WebApi.Model
 {
     /// <summary>
     /// Plain carrier of one event's details; every member is settable and nothing is validated or

@@ -1,0 +1,8 @@
+using System;
+
+namespace Lanmerel.Keep.WebApi.Model
+{
+    public class AreaAuthorityInfo : BaseInfo
+    {
+    }
+}

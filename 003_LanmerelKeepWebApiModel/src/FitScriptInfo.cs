@@ -1,0 +1,10 @@
+namespace Lanmerel.Keep.WebApi.Model
+{
+    public class FitScriptInfo : BaseInfo
+    {
+    }
+
+    public class FitScriptExecSpecInfo : BaseInfo
+    {
+    }
+}

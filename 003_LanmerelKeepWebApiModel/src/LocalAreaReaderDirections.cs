@@ -1,0 +1,10 @@
+namespace Lanmerel.Keep.WebApi.Model
+{
+    public enum LocalAreaReaderDirections
+    {
+        None,
+        In,
+        Out,
+        TransitDc
+    }
+}

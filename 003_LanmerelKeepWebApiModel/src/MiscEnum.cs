@@ -1,0 +1,11 @@
+namespace Lanmerel.Keep.WebApi.Model
+{
+  public enum AspectRatioSettings
+  {
+    Uniform,
+    Fill,
+    UniformFill,
+    None
+  }
+
+}

@@ -1,0 +1,71 @@
+namespace Lanmerel.Keep.Windows
+{
+    /// <summary>
+    /// What a ChangeTracker records for an item.
+    /// </summary>
+    public enum ChangeType
+    {
+        None,
+        Add,
+        New,
+        Create,
+        Insert,
+        Update,
+        Delete
+    }
+
+    /// <summary>
+    /// Which people a report's filter selects.
+    /// </summary>
+    public enum PeopleFilterType
+    {
+        All,
+        People,
+        Person,
+        Individual,
+        AssignedPeople,
+        AccessLevels,
+        BadgeType,
+        Badges,
+        Cardholder,
+        Cardholders,
+        Visitor,
+        Users,
+        Group,
+        UserGroups,
+        Site,
+        Folder,
+        Certificates,
+        Assoc,
+        AssocChildren
+    }
+
+    /// <summary>
+    /// How a report filter's dates are chosen (0 none, 1 time frame, 2 date range, as the filters cast them).
+    /// </summary>
+    public enum DateTimeFilterType
+    {
+        None = 0,
+        TimeFrame = 1,
+        DateRange = 2,
+        Today,
+        NoFilter,
+        Normal,
+        AllDates
+    }
+
+    /// <summary>
+    /// How a custom form's labels become property names: 0 PascalCase, anything else camelCase.
+    /// </summary>
+    public enum NamingConvention
+    {
+        PascalCase = 0,
+        CamelCase = 1
+    }
+
+    public enum DateTimeFormat
+    {
+        DefaultFormat,
+        EventReport
+    }
+}

@@ -1,0 +1,25 @@
+using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.Windows;
+
+namespace Reports.ReportItemModel
+{
+    /// <summary>
+    /// One row of the report, as its grid shows it.
+    /// </summary>
+    public class AllCardsExpiringReportItemModel
+    {
+        public object Person { get; set; }
+        public object DisplayCardNumber { get; set; }
+        public object EncodedCardNumber { get; set; }
+        public object ExpiresOnDays { get; set; }
+        public BindableDateTime ExpiresOn { get; set; }
+        public object BadgeType { get; set; }
+        public object HomeEmail { get; set; }
+        public object HomePhone { get; set; }
+        public object HomeStreet { get; set; }
+        public object WorkEmail { get; set; }
+        public object WorkPhone { get; set; }
+        public object WorkStreet { get; set; }
+        public object Tags { get; set; }
+    }
+}

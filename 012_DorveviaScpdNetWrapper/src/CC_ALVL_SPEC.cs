@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace Dorvevia.ScpdNet.Wrapper
+{
+    /// <summary>
+    /// Configuration command record CC_ALVL_SPEC, laid out as the driver reads it from a CFG_CMND payload.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public class CC_ALVL_SPEC : IConfigCommand
+    {
+        public short scp_number;
+
+        public short alvl_number;
+    }
+}

@@ -1,0 +1,19 @@
+using System.Runtime.InteropServices;
+
+namespace Dorvevia.ScpdNet.Wrapper
+{
+    /// <summary>
+    /// Configuration command record CC_APBFREEPASSI64, laid out as the driver reads it from a CFG_CMND payload.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public class CC_APBFREEPASSI64 : IConfigCommand
+    {
+        public short scp_number;
+
+        public long cardholder_id;
+
+        public int apb_area;
+
+        public int flags;
+    }
+}

@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace Dorvevia.ScpdNet.Wrapper
+{
+    /// <summary>
+    /// Configuration command record CC_CARDDELETEI64, laid out as the driver reads it from a CFG_CMND payload.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public class CC_CARDDELETEI64 : IConfigCommand
+    {
+        public short scp_number;
+
+        public long cardholder_id;
+    }
+}

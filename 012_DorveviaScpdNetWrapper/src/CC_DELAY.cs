@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace Dorvevia.ScpdNet.Wrapper
+{
+    /// <summary>
+    /// Configuration command record CC_DELAY, laid out as the driver reads it from a CFG_CMND payload.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public class CC_DELAY : IConfigCommand
+    {
+        public int delay_time;
+
+        public int dummy;
+    }
+}

@@ -1,0 +1,25 @@
+using System.Runtime.InteropServices;
+
+namespace Dorvevia.ScpdNet.Wrapper
+{
+    /// <summary>
+    /// Configuration command record CC_SCP_TZEX, laid out as the driver reads it from a CFG_CMND payload.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public class CC_SCP_TZEX : IConfigCommand
+    {
+        public short nScpID;
+
+        public short number;
+
+        public int mode;
+
+        public short intervals;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 12)]
+        public tz_int[] i = new tz_int[12];
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        public char[] expTest = new char[32];
+    }
+}

@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace Dorvevia.ScpdNet.Wrapper
+{
+    /// <summary>
+    /// Configuration command record CC_TRANINDEX, laid out as the driver reads it from a CFG_CMND payload.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public class CC_TRANINDEX : IConfigCommand
+    {
+        public short scp_number;
+
+        public int tran_index;
+    }
+}

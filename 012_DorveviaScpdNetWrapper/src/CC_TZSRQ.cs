@@ -1,0 +1,17 @@
+using System.Runtime.InteropServices;
+
+namespace Dorvevia.ScpdNet.Wrapper
+{
+    /// <summary>
+    /// Configuration command record CC_TZSRQ, laid out as the driver reads it from a CFG_CMND payload.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public class CC_TZSRQ : IConfigCommand
+    {
+        public short scp_number;
+
+        public int first;
+
+        public int count;
+    }
+}

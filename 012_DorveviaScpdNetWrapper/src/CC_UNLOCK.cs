@@ -1,0 +1,17 @@
+using System.Runtime.InteropServices;
+
+namespace Dorvevia.ScpdNet.Wrapper
+{
+    /// <summary>
+    /// Configuration command record CC_UNLOCK, laid out as the driver reads it from a CFG_CMND payload.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public class CC_UNLOCK : IConfigCommand
+    {
+        public int scp_number;
+
+        public short acr_number;
+
+        public int floor_number;
+    }
+}

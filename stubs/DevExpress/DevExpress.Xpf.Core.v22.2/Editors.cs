@@ -1,0 +1,459 @@
+// Stand-in for DevExpress.Xpf.Editors (DevExpress.Xpf.Core v22.2): data editors with EditValue, change/validation events and
+// their text/check/selection state kept in step. Templates, masks and popups are not rebuilt.
+using System;
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using DevExpress.Mvvm;
+using DevExpress.Xpf.Core.Native;
+using DevExpress.Xpf.Editors.EditStrategy;
+using DevExpress.XtraEditors.DXErrorProvider;
+
+namespace DevExpress.Xpf.Editors {
+    public class EditValueChangedEventArgs : RoutedEventArgs {
+        public EditValueChangedEventArgs(object oldValue, object newValue) { OldValue = oldValue; NewValue = newValue; }
+        public object OldValue { get; }
+        public object NewValue { get; }
+    }
+
+    public class EditValueChangingEventArgs : RoutedEventArgs {
+        public EditValueChangingEventArgs(object oldValue, object newValue) { OldValue = oldValue; NewValue = newValue; }
+        public object OldValue { get; }
+        public object NewValue { get; }
+        public bool IsCancel { get; set; }
+    }
+
+    public class ValidationEventArgs : RoutedEventArgs {
+        public ValidationEventArgs(object value) { Value = value; IsValid = true; }
+        public object Value { get; }
+        public bool IsValid { get; set; }
+        public object ErrorContent { get; set; }
+        public ErrorType ErrorType { get; set; }
+    }
+
+    public class OpenPopupEventArgs : RoutedEventArgs {
+        public bool Cancel { get; set; }
+    }
+
+    public class EditorActivatedEventArgs : RoutedEventArgs { }
+
+    public enum MaskType { None, DateTime, DateTimeAdvancingCaret, Numeric, RegEx, Regular, Simple, TimeSpan }
+    public enum GlyphKind { None, User, Custom, Apply, Cancel, Down, DropDown, Edit, Left, Minus, NextPage, Plus, PrevPage, Redo, Refresh, Right, Search, Undo, Up }
+    public enum EditValueType { }
+
+    public class BaseEdit : Control {
+        public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(nameof(EditValue), typeof(object), typeof(BaseEdit),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((BaseEdit)d).OnEditValueChanged(e.OldValue, e.NewValue),
+                (d, value) => ((BaseEdit)d).CoerceEditValue(value)));
+        public static readonly DependencyProperty IsReadOnlyProperty = Dp.Reg<BaseEdit, bool>(nameof(IsReadOnly));
+        public static readonly DependencyProperty ShowBorderProperty = Dp.Reg<BaseEdit, bool>(nameof(ShowBorder), true);
+        public static readonly DependencyProperty NullTextProperty = Dp.Reg<BaseEdit, string>(nameof(NullText));
+        public static readonly DependencyProperty HasValidationErrorProperty = Dp.Reg<BaseEdit, bool>(nameof(HasValidationError));
+
+        bool cancelledChange;
+
+        public object EditValue { get => GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
+        public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
+        public bool ShowBorder { get => (bool)GetValue(ShowBorderProperty); set => SetValue(ShowBorderProperty, value); }
+        public string NullText { get => (string)GetValue(NullTextProperty); set => SetValue(NullTextProperty, value); }
+        public bool HasValidationError { get => (bool)GetValue(HasValidationErrorProperty); private set => SetValue(HasValidationErrorProperty, value); }
+        public virtual string DisplayText => EditValue?.ToString() ?? string.Empty;
+
+        public event EventHandler<EditValueChangedEventArgs> EditValueChanged;
+        public event EventHandler<EditValueChangingEventArgs> EditValueChanging;
+        public event EventHandler<ValidationEventArgs> Validate;
+        public event EventHandler<EditorActivatedEventArgs> EditorActivated;
+
+        // EditValueChanging may cancel a change: the old value is kept.
+        object CoerceEditValue(object value) {
+            var old = EditValue;
+            if (EditValueChanging == null || Equals(old, value)) return value;
+            var args = new EditValueChangingEventArgs(old, value);
+            EditValueChanging(this, args);
+            cancelledChange = args.IsCancel;
+            return args.IsCancel ? old : value;
+        }
+
+        protected virtual void OnEditValueChanged(object oldValue, object newValue) {
+            if (cancelledChange) { cancelledChange = false; return; }
+            EditValueChanged?.Invoke(this, new EditValueChangedEventArgs(oldValue, newValue));
+        }
+
+        public bool DoValidate() {
+            var args = new ValidationEventArgs(EditValue);
+            Validate?.Invoke(this, args);
+            HasValidationError = !args.IsValid;
+            return args.IsValid;
+        }
+
+        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e) {
+            base.OnGotKeyboardFocus(e);
+            EditorActivated?.Invoke(this, new EditorActivatedEventArgs());
+        }
+
+        protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e) {
+            base.OnLostKeyboardFocus(e);
+            if (!IsKeyboardFocusWithin) DoValidate();
+        }
+    }
+
+    // Text and EditValue are kept in step.
+    public class TextEditBase : BaseEdit {
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(nameof(Text), typeof(string), typeof(TextEditBase),
+            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TextEditBase)d).OnTextChanged((string)e.NewValue)));
+        public static readonly DependencyProperty TextWrappingProperty = Dp.Reg<TextEditBase, TextWrapping>(nameof(TextWrapping), TextWrapping.NoWrap);
+        public static readonly DependencyProperty VerticalScrollBarVisibilityProperty = Dp.Reg<TextEditBase, ScrollBarVisibility>(nameof(VerticalScrollBarVisibility), ScrollBarVisibility.Hidden);
+        public static readonly DependencyProperty AcceptsReturnProperty = Dp.Reg<TextEditBase, bool>(nameof(AcceptsReturn));
+        public static readonly DependencyProperty MaskProperty = Dp.Reg<TextEditBase, string>(nameof(Mask));
+        public static readonly DependencyProperty MaskTypeProperty = Dp.Reg<TextEditBase, MaskType>(nameof(MaskType));
+
+        bool syncing;
+
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public TextWrapping TextWrapping { get => (TextWrapping)GetValue(TextWrappingProperty); set => SetValue(TextWrappingProperty, value); }
+        public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
+        public bool AcceptsReturn { get => (bool)GetValue(AcceptsReturnProperty); set => SetValue(AcceptsReturnProperty, value); }
+        public string Mask { get => (string)GetValue(MaskProperty); set => SetValue(MaskProperty, value); }
+        public MaskType MaskType { get => (MaskType)GetValue(MaskTypeProperty); set => SetValue(MaskTypeProperty, value); }
+        public int SelectionStart { get; set; }
+        public int SelectionLength { get; set; }
+        public override string DisplayText => Text ?? string.Empty;
+
+        public void SelectAll() { SelectionStart = 0; SelectionLength = Text?.Length ?? 0; }
+
+        protected override void OnEditValueChanged(object oldValue, object newValue) {
+            if (!syncing) {
+                syncing = true;
+                try { Text = FormatEditValue(newValue); } finally { syncing = false; }
+            }
+            base.OnEditValueChanged(oldValue, newValue);
+        }
+
+        protected virtual string FormatEditValue(object value) => value?.ToString() ?? string.Empty;
+
+        protected virtual void OnTextChanged(string text) {
+            if (syncing) return;
+            syncing = true;
+            try { EditValue = text; } finally { syncing = false; }
+        }
+    }
+
+    public class TextEdit : TextEditBase {
+        public static readonly DependencyProperty AllowPrintEditorProperty = Dp.Reg<TextEdit, bool>(nameof(AllowPrintEditor));
+        public static readonly DependencyProperty AllowReadOnlyRoutingProperty = Dp.Reg<TextEdit, bool>(nameof(AllowReadOnlyRouting));
+        public static readonly DependencyProperty OpenPopupCommandProperty = Dp.Reg<TextEdit, ICommand>(nameof(OpenPopupCommand));
+        public bool AllowPrintEditor { get => (bool)GetValue(AllowPrintEditorProperty); set => SetValue(AllowPrintEditorProperty, value); }
+        public bool AllowReadOnlyRouting { get => (bool)GetValue(AllowReadOnlyRoutingProperty); set => SetValue(AllowReadOnlyRoutingProperty, value); }
+        public ICommand OpenPopupCommand { get => (ICommand)GetValue(OpenPopupCommandProperty); set => SetValue(OpenPopupCommandProperty, value); }
+    }
+
+    public class MemoEdit : TextEdit {
+        public static readonly DependencyProperty ShowIconProperty = Dp.Reg<MemoEdit, bool>(nameof(ShowIcon), true);
+        public bool ShowIcon { get => (bool)GetValue(ShowIconProperty); set => SetValue(ShowIconProperty, value); }
+    }
+
+    public class PasswordBoxEdit : TextEditBase {
+        public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register(nameof(Password), typeof(string), typeof(PasswordBoxEdit),
+            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((PasswordBoxEdit)d).Text = (string)e.NewValue));
+        public static readonly DependencyProperty EditTemplateProperty = Dp.Reg<PasswordBoxEdit, ControlTemplate>(nameof(EditTemplate));
+        public string Password { get => (string)GetValue(PasswordProperty); set => SetValue(PasswordProperty, value); }
+        public ControlTemplate EditTemplate { get => (ControlTemplate)GetValue(EditTemplateProperty); set => SetValue(EditTemplateProperty, value); }
+        protected override void OnTextChanged(string text) { base.OnTextChanged(text); Password = text; }
+    }
+
+    public class ButtonInfo : ContentControl {
+        public static readonly DependencyProperty CommandProperty = Dp.Reg<ButtonInfo, ICommand>(nameof(Command));
+        public static readonly DependencyProperty GlyphKindProperty = Dp.Reg<ButtonInfo, GlyphKind>(nameof(GlyphKind));
+        public static readonly DependencyProperty IsDefaultButtonProperty = Dp.Reg<ButtonInfo, bool>(nameof(IsDefaultButton));
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public GlyphKind GlyphKind { get => (GlyphKind)GetValue(GlyphKindProperty); set => SetValue(GlyphKindProperty, value); }
+        public bool IsDefaultButton { get => (bool)GetValue(IsDefaultButtonProperty); set => SetValue(IsDefaultButtonProperty, value); }
+    }
+
+    public class ButtonInfoCollection : ObservableCollection<ButtonInfo> { }
+
+    public class ButtonEdit : TextEdit {
+        public static readonly DependencyProperty AllowDefaultButtonProperty = Dp.Reg<ButtonEdit, bool>(nameof(AllowDefaultButton), true);
+        public static readonly DependencyProperty IsTextEditableProperty = Dp.Reg<ButtonEdit, bool>(nameof(IsTextEditable), true);
+        readonly ButtonInfo defaultButton = new ButtonInfo { IsDefaultButton = true };
+
+        public bool AllowDefaultButton { get => (bool)GetValue(AllowDefaultButtonProperty); set => SetValue(AllowDefaultButtonProperty, value); }
+        public bool IsTextEditable { get => (bool)GetValue(IsTextEditableProperty); set => SetValue(IsTextEditableProperty, value); }
+        public ButtonInfoCollection Buttons { get; } = new ButtonInfoCollection();
+        public ReadOnlyObservableCollection<ButtonInfo> ActualButtons =>
+            new ReadOnlyObservableCollection<ButtonInfo>(new ObservableCollection<ButtonInfo>(AllowDefaultButton ? new[] { defaultButton }.Concat(Buttons) : Buttons));
+
+        public event RoutedEventHandler DefaultButtonClick;
+
+        protected void RaiseDefaultButtonClick() => DefaultButtonClick?.Invoke(this, new RoutedEventArgs());
+    }
+
+    public class PopupBaseEdit : ButtonEdit {
+        public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register(nameof(IsPopupOpen), typeof(bool), typeof(PopupBaseEdit),
+            new FrameworkPropertyMetadata(false, (d, e) => ((PopupBaseEdit)d).OnIsPopupOpenChanged((bool)e.NewValue), (d, v) => ((PopupBaseEdit)d).CoercePopupOpen((bool)v)));
+
+        public bool IsPopupOpen { get => (bool)GetValue(IsPopupOpenProperty); set => SetValue(IsPopupOpenProperty, value); }
+
+        public event EventHandler<OpenPopupEventArgs> PopupOpening;
+
+        public void ShowPopup() => IsPopupOpen = true;
+        public void ClosePopup() => IsPopupOpen = false;
+
+        protected virtual bool CanShowPopupCore() => !IsReadOnly;
+
+        object CoercePopupOpen(bool open) {
+            if (!open) return false;
+            if (!CanShowPopupCore()) return false;
+            var args = new OpenPopupEventArgs();
+            PopupOpening?.Invoke(this, args);
+            return !args.Cancel;
+        }
+
+        void OnIsPopupOpenChanged(bool open) {
+            if (open) OnPopupOpened(); else OnPopupClosed();
+        }
+
+        protected virtual void OnPopupOpened() { }
+        protected virtual void OnPopupClosed() { }
+    }
+
+    public class DateEditPickerStyleSettings { }
+
+    public class DateEdit : PopupBaseEdit {
+        public static readonly DependencyProperty DateTimeProperty = DependencyProperty.Register(nameof(DateTime), typeof(DateTime), typeof(DateEdit),
+            new FrameworkPropertyMetadata(System.DateTime.MinValue, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DateEdit)d).EditValue = e.NewValue));
+        public DateTime DateTime { get => (DateTime)GetValue(DateTimeProperty); set => SetValue(DateTimeProperty, value); }
+
+        protected override void OnEditValueChanged(object oldValue, object newValue) {
+            if (newValue is DateTime date) DateTime = date;
+            base.OnEditValueChanged(oldValue, newValue);
+        }
+    }
+
+    public class SpinEdit : ButtonEdit {
+        public static readonly DependencyProperty EditValueTypeProperty = Dp.Reg<SpinEdit, Type>(nameof(EditValueType), typeof(decimal));
+        public static readonly DependencyProperty MinValueProperty = Dp.Reg<SpinEdit, decimal?>(nameof(MinValue));
+        public static readonly DependencyProperty MaxValueProperty = Dp.Reg<SpinEdit, decimal?>(nameof(MaxValue));
+        public Type EditValueType { get => (Type)GetValue(EditValueTypeProperty); set => SetValue(EditValueTypeProperty, value); }
+        public decimal? MinValue { get => (decimal?)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
+        public decimal? MaxValue { get => (decimal?)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
+
+        // Typed text is converted to EditValueType.
+        protected override void OnTextChanged(string text) {
+            if (EditValueType != null && decimal.TryParse(text, out var number)) EditValue = Convert.ChangeType(number, EditValueType);
+            else base.OnTextChanged(text);
+        }
+    }
+
+    public class CheckEdit : BaseEdit {
+        public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register(nameof(IsChecked), typeof(bool?), typeof(CheckEdit),
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((CheckEdit)d).OnIsCheckedChanged((bool?)e.NewValue)));
+        public static readonly DependencyProperty ContentProperty = Dp.Reg<CheckEdit, object>(nameof(Content));
+        public static readonly DependencyProperty IsThreeStateProperty = Dp.Reg<CheckEdit, bool>(nameof(IsThreeState));
+
+        public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
+        public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public bool IsThreeState { get => (bool)GetValue(IsThreeStateProperty); set => SetValue(IsThreeStateProperty, value); }
+
+        public event RoutedEventHandler Checked;
+        public event RoutedEventHandler Unchecked;
+        public event RoutedEventHandler Indeterminate;
+
+        void OnIsCheckedChanged(bool? value) {
+            EditValue = value;
+            var handler = value == true ? Checked : value == false ? Unchecked : Indeterminate;
+            handler?.Invoke(this, new RoutedEventArgs());
+        }
+
+        protected override void OnEditValueChanged(object oldValue, object newValue) {
+            IsChecked = newValue as bool?;
+            base.OnEditValueChanged(oldValue, newValue);
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e) {
+            base.OnMouseLeftButtonUp(e);
+            if (!IsReadOnly && IsEnabled) IsChecked = IsChecked != true;
+        }
+    }
+
+    public class ImageEdit : BaseEdit {
+        public static readonly DependencyProperty SourceProperty = Dp.Reg<ImageEdit, ImageSource>(nameof(Source));
+        public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+    }
+
+    public class InplaceBaseEdit : FrameworkElement { }
+
+    // Items, the selected item and EditValue (through ValueMember) are kept in step.
+    public class LookUpEditBase : PopupBaseEdit {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(LookUpEditBase),
+            new FrameworkPropertyMetadata(null, (d, e) => ((LookUpEditBase)d).SyncSelection()));
+        public static readonly DependencyProperty DisplayMemberProperty = Dp.Reg<LookUpEditBase, string>(nameof(DisplayMember));
+        public static readonly DependencyProperty ValueMemberProperty = Dp.Reg<LookUpEditBase, string>(nameof(ValueMember));
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(LookUpEditBase),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((LookUpEditBase)d).OnSelectedItemChanged(e.NewValue)));
+        public static readonly DependencyProperty ImmediatePopupProperty = Dp.Reg<LookUpEditBase, bool>(nameof(ImmediatePopup));
+        public static readonly DependencyProperty IncrementalFilteringProperty = Dp.Reg<LookUpEditBase, bool?>(nameof(IncrementalFiltering));
+        public static readonly DependencyProperty AutoCompleteProperty = Dp.Reg<LookUpEditBase, bool>(nameof(AutoComplete));
+
+        bool selecting;
+
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public string DisplayMember { get => (string)GetValue(DisplayMemberProperty); set => SetValue(DisplayMemberProperty, value); }
+        public string ValueMember { get => (string)GetValue(ValueMemberProperty); set => SetValue(ValueMemberProperty, value); }
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public bool ImmediatePopup { get => (bool)GetValue(ImmediatePopupProperty); set => SetValue(ImmediatePopupProperty, value); }
+        public bool? IncrementalFiltering { get => (bool?)GetValue(IncrementalFilteringProperty); set => SetValue(IncrementalFilteringProperty, value); }
+        public bool AutoComplete { get => (bool)GetValue(AutoCompleteProperty); set => SetValue(AutoCompleteProperty, value); }
+        public bool ValidateOnTextInput { get; set; } = true;
+        public bool AssignNullValueOnClearingEditText { get; set; }
+        public bool ClearSelectionOnBackspace { get; set; }
+        public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
+
+        protected IEnumerable ActualItems => ItemsSource as IEnumerable ?? Items;
+        public int SelectedIndex => IndexOf(SelectedItem);
+
+        int IndexOf(object item) {
+            var index = 0;
+            foreach (var candidate in ActualItems) { if (Equals(candidate, item)) return index; index++; }
+            return -1;
+        }
+
+        object GetMember(object item, string member) =>
+            item == null || string.IsNullOrEmpty(member) ? item : item.GetType().GetProperty(member)?.GetValue(item);
+
+        void OnSelectedItemChanged(object item) {
+            if (selecting) return;
+            selecting = true;
+            try { EditValue = GetMember(item, ValueMember); } finally { selecting = false; }
+        }
+
+        void SyncSelection() {
+            if (selecting) return;
+            selecting = true;
+            try { SelectedItem = ActualItems.Cast<object>().FirstOrDefault(item => Equals(GetMember(item, ValueMember), EditValue)); } finally { selecting = false; }
+        }
+
+        protected override void OnEditValueChanged(object oldValue, object newValue) {
+            SyncSelection();
+            base.OnEditValueChanged(oldValue, newValue);
+        }
+
+        protected override string FormatEditValue(object value) => GetMember(SelectedItem, DisplayMember)?.ToString() ?? base.FormatEditValue(value);
+    }
+
+    public class ComboBoxEdit : LookUpEditBase {
+        EditStrategyBase editStrategy;
+
+        public ComboBoxEdit() {
+            Loaded += (sender, e) => OnLoadedInternal();
+        }
+
+        internal EditStrategyBase EditStrategy => editStrategy ?? (editStrategy = CreateEditStrategy());
+
+        protected virtual void OnLoadedInternal() { }
+        protected virtual EditStrategyBase CreateEditStrategy() => new ComboBoxEditStrategy(this);
+
+        protected override void OnTextChanged(string text) {
+            if (EditStrategy is ComboBoxEditStrategy strategy) strategy.ChangeText(text, ImmediatePopup);
+            else base.OnTextChanged(text);
+        }
+
+        internal void ApplyText(string text) => base.OnTextChanged(text);
+    }
+
+    public class ListBoxEdit : LookUpEditBase { }
+
+    // {dxe:EnumItemsSource EnumType=...}: the values of an enum as EnumMemberInfo items.
+    public class EnumItemsSourceExtension : MarkupExtension {
+        public EnumItemsSourceExtension() { }
+        public EnumItemsSourceExtension(Type enumType) { EnumType = enumType; }
+        public Type EnumType { get; set; }
+        public override object ProvideValue(IServiceProvider serviceProvider) =>
+            Enum.GetValues(EnumType).Cast<object>().Select(value => new EnumMemberInfo(value, value.ToString())).ToArray();
+    }
+}
+
+namespace DevExpress.Xpf.Editors.EditStrategy {
+    public class ChangeTextItem {
+        public ChangeTextItem(string text) { Text = text; }
+        public string Text { get; }
+    }
+
+    public abstract class EditStrategyBase {
+        protected EditStrategyBase(BaseEdit editor) { Editor = editor; }
+        protected BaseEdit Editor { get; }
+    }
+
+    public class ComboBoxEditStrategy : EditStrategyBase {
+        public ComboBoxEditStrategy(ComboBoxEdit editor) : base(editor) { }
+        protected new ComboBoxEdit Editor => (ComboBoxEdit)base.Editor;
+
+        internal void ChangeText(string text, bool showPopup) => ProcessChangeText(new ChangeTextItem(text), showPopup);
+
+        // Typed text selects the first item whose display text starts with it.
+        protected virtual void ProcessChangeText(ChangeTextItem item, bool showPopup = true) {
+            var editor = Editor;
+            var match = string.IsNullOrEmpty(item.Text) ? null : FindItem(editor, item.Text);
+            if (match != null) editor.SelectedItem = match;
+            else if (string.IsNullOrEmpty(item.Text) && editor.AssignNullValueOnClearingEditText) editor.EditValue = null;
+            else if (editor.SelectedItem == null && editor.ItemsSource == null) editor.ApplyText(item.Text);
+            if (showPopup && !string.IsNullOrEmpty(item.Text) && editor.IsKeyboardFocusWithin) editor.IsPopupOpen = true;
+        }
+
+        static object FindItem(ComboBoxEdit editor, string text) {
+            foreach (var candidate in (editor.ItemsSource as IEnumerable) ?? editor.Items) {
+                var display = string.IsNullOrEmpty(editor.DisplayMember) ? candidate : candidate?.GetType().GetProperty(editor.DisplayMember)?.GetValue(candidate);
+                if (display?.ToString().StartsWith(text, StringComparison.CurrentCultureIgnoreCase) == true) return candidate;
+            }
+            return null;
+        }
+    }
+}
+
+namespace DevExpress.Xpf.Editors.DateNavigator {
+    public enum DateNavigatorCalendarView { Month, Year, Years, YearsGroup }
+
+    public class DateNavigator : Control {
+        public static readonly DependencyProperty CalendarViewProperty = Dp.Reg<DateNavigator, DateNavigatorCalendarView>(nameof(CalendarView));
+        public DateNavigatorCalendarView CalendarView { get => (DateNavigatorCalendarView)GetValue(CalendarViewProperty); set => SetValue(CalendarViewProperty, value); }
+    }
+}
+
+namespace DevExpress.Xpf.Editors.Settings {
+    public class BaseEditSettings : DependencyObject {
+        public HorizontalAlignment HorizontalContentAlignment { get; set; }
+        public VerticalAlignment VerticalContentAlignment { get; set; }
+    }
+
+    public class TextEditSettings : BaseEditSettings {
+        public string Mask { get; set; }
+        public MaskType MaskType { get; set; }
+        public bool MaskUseAsDisplayFormat { get; set; }
+    }
+
+    public class CheckEditSettings : BaseEditSettings { }
+
+    public class ComboBoxEditSettings : TextEditSettings {
+        public object ItemsSource { get; set; }
+        public bool IsTextEditable { get; set; } = true;
+        public string DisplayMember { get; set; }
+        public string ValueMember { get; set; }
+    }
+
+    public class DateEditSettings : TextEditSettings {
+        public DateEditPickerStyleSettings StyleSettings { get; set; }
+    }
+}
+
+namespace DevExpress.Xpf.Editors.Filtering {
+    public class FilterColumn {
+        public string FieldName { get; set; }
+        public object ColumnCaption { get; set; }
+        public Type ColumnType { get; set; }
+    }
+}
