@@ -27,7 +27,7 @@ namespace Lanmerel.Keep.WebApi.Model
     public class LastUsedItem
     {
         public DateTime LastUsedOn { get; set; }
-        public string SeenOnEventId { get; set; }
+        public string SeenOnEventKey { get; set; }
         public string Reader { get; set; }
         public string MessageLong { get; set; }
         public string MessageShort { get; set; }

@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 
 namespace Lanmerel.Keep.WebApi.Model
 {
+    /// <summary>
+    /// Cards and elevator settings are sequences: callers fill them with arrays or lists alike.
+    /// </summary>
     public class PersonInfo : BaseInfo
     {
         public string GivenName { get; set; }
         public string Surname { get; set; }
         public AddressInfo[] Addresses { get; set; } = new AddressInfo[0];
-        public CardAssignmentInfo[] CardAssignments { get; set; } = new CardAssignmentInfo[0];
-        public ElevatorUserSettingsInfo[] ElevatorUserSettings { get; set; } = new ElevatorUserSettingsInfo[0];
+        public IEnumerable<CardAssignmentInfo> CardAssignments { get; set; } = new CardAssignmentInfo[0];
+        public IEnumerable<ElevatorUserSettingsInfo> ElevatorUserSettings { get; set; } = new ElevatorUserSettingsInfo[0];
     }
 }

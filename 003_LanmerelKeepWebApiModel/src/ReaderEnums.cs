@@ -2,8 +2,6 @@ namespace Lanmerel.Keep.WebApi.Model
 {
     public enum AddressingMode
     {
-        Dhcp,
-        Static
     }
 
     public enum AperioLockFunctions

@@ -1,3 +1,4 @@
+using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using Lanmerel.Keep.JobRunner.Jobs;

@@ -1,3 +1,4 @@
+using DevExpress.Mvvm.POCO;
 using CsvHelper;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;

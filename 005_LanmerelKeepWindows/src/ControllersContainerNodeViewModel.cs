@@ -1,3 +1,4 @@
+using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm;
 using Lanmerel.Keep.WebApi.Model;
 using System.Linq;

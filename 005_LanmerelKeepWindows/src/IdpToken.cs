@@ -5,7 +5,7 @@ namespace Lanmerel.Keep.Windows
     /// <summary>
     /// Token response that also stores the API address it was issued for.
     /// </summary>
-    public class IdpToken : OAuthModel.TokenResponse
+    public class IdpToken : WebApi.Wrapper.OAuthModel.TokenResponse
     {
         public string ApiAddress { get; set; }
     }

@@ -1,3 +1,4 @@
+using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;

@@ -83,7 +83,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // IsSubmitting is set only after the sign-in call, so validation runs against the
                 // new Result.
-                Result = await GlobalContext.LoginAsync(LoginViewModel.InstanceName, LoginViewModel.Username, Password ?? LoginViewModel.Password, null, OneTimePassword, LoginViewModel.ServerEndpoint == KeepServerEndpoint.Delta);
+                Result = await GlobalContext.LoginAsync(LoginViewModel.InstanceName, LoginViewModel.Username, Password ?? LoginViewModel.Password, null, OneTimePassword, LoginViewModel.ServerEndpoint == (int)GobEndpoint.Private);
 
                 // Raising OneTimePassword here makes the bindings query GetErrors again and show
                 // the current error.

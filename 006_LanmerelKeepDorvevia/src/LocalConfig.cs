@@ -29,5 +29,9 @@ namespace Lanmerel.Keep.Dorvevia
 		public static string MqttEventPublisherURL { get; set; }
 		public static int? MaximumActiveConnections = Config.Global.MaximumActiveConnections;
 		public static int? MaximumNewConnections = Config.Global.MaximumNewConnections;
+		/// <summary>
+		/// Instance-id address of the host's metadata service (EC2 when unset).
+		/// </summary>
+		public static string MetadataUrl = Config.Global.MetadataUrl;
 	}
 }

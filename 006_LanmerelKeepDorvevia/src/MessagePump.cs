@@ -176,10 +176,10 @@ namespace Lanmerel.Keep.Dorvevia
                 HttpClient httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
                 using (httpClient)
                 {
-                    // This is the EC2 instance metadata service. Off EC2 the call fails within 5
-                    // seconds, InstanceId stays null, and the metrics are sent without an
+                    // This is the EC2 instance metadata service (or LocalConfig.MetadataUrl). Off EC2
+                    // the call fails within 5 seconds, InstanceId stays null, and the metrics are sent without an
                     // InstanceId dimension.
-                    InstanceId = await httpClient.GetStringAsync("http://169.254.169.254/latest/meta-data/instance-id");
+                    InstanceId = await httpClient.GetStringAsync(LocalConfig.MetadataUrl ?? "http://169.254.169.254/latest/meta-data/instance-id");
                 }
             }
             catch (Exception)

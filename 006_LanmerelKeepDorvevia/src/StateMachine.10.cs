@@ -166,7 +166,7 @@ namespace Lanmerel.Keep.Dorvevia
 				// We don't need the full object so take the card format very light object
 				var cardFormatInfo = cardFormat.CardFormatInfo;
 				// send it down with the index we're on as the number, then move to the next index
-				await CardFormatsCmd1102(cardFormatInfo, cardFormatIndex++, cardFormat.CardFormatInfo.FacilityCode, lastUpdatedOn:lastUpdatedOn, isForDb: isForDb);
+				await CardFormatsCmd1102(cardFormatInfo, cardFormatIndex++, cardFormat.CardFormatInfo.FacilityCode, false, lastUpdatedOn:lastUpdatedOn, isForDb: isForDb);
 			}
 
 			// After we've sent all valid formats down we must format up to 16 formats
@@ -177,7 +177,7 @@ namespace Lanmerel.Keep.Dorvevia
 				// formats, this loop does not run.
 				for (var index = cardFormatIndex; index < 16; index++)
 				{
-					await CardFormatsCmd1102(new CardFormatInfo(), index, lastUpdatedOn:lastUpdatedOn, isDelete:true, isForDb: isForDb);
+					await CardFormatsCmd1102(new CardFormatInfo(), index, null, toBeDeleted: true, lastUpdatedOn:lastUpdatedOn, isForDb: isForDb);
 				}
 			}
 

@@ -31,7 +31,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// Sets the occupancy count of one area on this controller by queuing command 322. isForDb
         /// marks the entry as database preparation and lastUpdatedOn is carried with it unchanged.
         /// </summary>
-        public async Task<bool> ModifyAccessArea322(LocalAreaInfo area, int newCount, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> ModifyAccessArea322(LocalAreaInfo area, int newCount, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // Builds the area-set structure with command 3 and occ_set taken as the new occupancy
             // count. ScpId and area.Index are cast to short, so values above 32767 wrap instead of

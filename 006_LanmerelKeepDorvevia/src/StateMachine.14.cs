@@ -715,45 +715,6 @@ namespace Lanmerel.Keep.Dorvevia
       }
 
       /// <summary>
-      /// Configures the global card options for limiting access
-      /// </summary>
-      /// <param name="lastUpdatedOn"></param>
-      /// <param name="isForDb"></param>
-      private async Task<bool> SetElevatorAccessLevelConfiguration(DateTime? lastUpdatedOn, bool isForDb)
-      {
-         var addUpdateAccessLevel = new CC_ELALVLSPC
-         {
-            lastModified = 0x00000000,
-            scp_number = (short)ScpId,
-            max_elalvl = (short)(InstanceSettings?.MaxElevatorAccessLevels ?? 128),
-            max_floors = (short)(InstanceSettings?.MaxElevatorFloors ?? 128),
-         };
-
-         var dds = (ControllerModel as Ep4502Info)?.DestinationDispatchSettings ?? (ControllerModel as Lp4502Info)?.DestinationDispatchSettings;
-         if (dds != null)
-         {
-            if (dds is OtisDestinationDispatchSettings otisDds)
-            {
-               addUpdateAccessLevel.floor_flags = (short)(otisDds.HasFrontAndRearFloors ? 0x0001 : 0x0000);
-               // A negative floor offset is sent as 0.
-               addUpdateAccessLevel.floor_offset = (short)(otisDds.FloorOffset < 0 ? 0 : otisDds.FloorOffset);
-            }
-            else if (dds is ThyssenKruppDestinationDispatchSettings tkDds)
-            {
-               addUpdateAccessLevel.floor_flags = (short)(tkDds.HasFrontAndRearFloors ? 0x0001 : 0x0000);
-            }
-            else if (dds is KoneDestinationDispatchSettings koneDds)
-            {
-               addUpdateAccessLevel.floor_flags = (short)(koneDds.HasFrontAndRearFloors ? 0x0001 : 0x0000);
-               // The cabin access count is capped at 32000 so it fits a short.
-               addUpdateAccessLevel.max_cab_access = (short)(koneDds.MaxElevatorCabinAccessConfigurations > 32000 ? 32000 : koneDds.MaxElevatorCabinAccessConfigurations);
-            }
-         }
-
-         return await EnqueueCommand(new CommandEntry { Command = 501, CommandData = addUpdateAccessLevel, LastUpdatedOn = lastUpdatedOn, IsForDatabasePreparation = isForDb });
-      }
-
-      /// <summary>
       /// Configures the input scanner for SD2080 hardware.
       /// </summary>
       /// <param name="tableNumber"></param>

@@ -15,7 +15,7 @@ namespace Lanmerel.Keep.Dorvevia
             // ControllerModel, and a missing record leaves it unchanged.
             try
             {
-                var controllerModel = (await MessagePump.WebClient.GetByIdsAsync(this.ControllerModel.Key))
+                var controllerModel = (await MessagePump.WebClient.GetByIdsAsync(new[] { this.ControllerModel.Key }))
                         .OfType<DorveviaControllerInfo>().SingleOrDefault();
                 if (controllerModel != null)
                     this.ControllerModel = controllerModel;

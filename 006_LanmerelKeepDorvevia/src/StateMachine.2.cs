@@ -199,7 +199,7 @@ namespace Lanmerel.Keep.Dorvevia
                     path,
                     filename.ToString());
 
-                var sioFirmware = new CC_SIO_RDR_HEX
+                var sioReaderFirmware = new CC_SIO_RDR_HEX
                 {
                     scp_number = (short)ScpId,
                     sio_number = (short)downstream.SioNumber,
@@ -212,7 +212,7 @@ namespace Lanmerel.Keep.Dorvevia
                 return await EnqueueCommand(new CommandEntry
                 {
                     Command = 336,
-                    CommandData = sioFirmware,
+                    CommandData = sioReaderFirmware,
                     EventModel = new CommandEventModel("Download Downstream Firmware"),
                     LinkedItems = new[]
                     {
@@ -315,7 +315,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <returns>
         /// The <see cref="bool"/>.
         /// </returns>
-        public async Task<bool> SIOPanelsCmd109(DorveviaDownstreamInfo interf, int enable, DateTime? lastUpdatedOn, bool isForDb)
+        public async Task<bool> SIOPanelsCmd109(DorveviaDownstreamInfo interf, int enable, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             var nextInputDownstreamNumber = -1;
             // SingleOrDefault throws if more than one link has the same relation, or more than one
@@ -551,7 +551,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <returns>
         /// The <see cref="bool"/>.
         /// </returns>
-        public async Task<bool> TemporaryACRMode334(DorveviaReaderInfo reader, int? acrMode, int time)
+        public async Task<bool> TemporaryACRMode334(DorveviaReaderInfo reader, int? acrMode = null, int time = 0)
         {
             // Maps the caller's mode number to the controller's access-method code: 0→5, 1→6, 2
             // and 7→7, 3→8, 4→4, 5→2, 6→3, any other value→1. A null mode gives 0, which is sent
@@ -706,7 +706,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <returns>
         /// The <see cref="bool"/>.
         /// </returns>
-        public async Task<bool> TimeZones1103(ScheduleInfo schedule, IEnumerable<HolidayInfo> holidays, DateTime? lastUpdatedOn, bool isForDb)
+        public async Task<bool> TimeZones1103(ScheduleInfo schedule, IEnumerable<HolidayInfo> holidays, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             List<tz_int> interval = new List<tz_int>(12);
 

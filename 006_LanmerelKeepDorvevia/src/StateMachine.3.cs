@@ -263,7 +263,7 @@ namespace Lanmerel.Keep.Dorvevia
             return await EnqueueCommand(new CommandEntry { Command = 2251, CommandData = command, LastUpdatedOn = lastUpdatedOn, IsForDatabasePreparation = isForDb });
         }
 
-        public async Task<bool> WebServicesLogin2250(short loginNumber, string username, string password, short loginType, DateTime? lastUpdatedOn, bool isForDb)
+        public async Task<bool> WebServicesLogin2250(short loginNumber, string username, string password, short loginType, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             CC_SCP_LOGIN command = new CC_SCP_LOGIN
             {

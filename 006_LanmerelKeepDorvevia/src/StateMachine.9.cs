@@ -335,7 +335,7 @@ namespace Lanmerel.Keep.Dorvevia
                     {
                         await this.ControlPointStatusReport406(
                             group.FirstOrDefault(),
-                            group.Count, cancel: false);
+                            group.Count);
                     }
                 }
 

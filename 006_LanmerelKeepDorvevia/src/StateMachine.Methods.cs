@@ -30,7 +30,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// Anti-passback Reset for entire system
         /// </summary>
         /// <returns></returns>
-        public async Task<bool> ApbExemption3319(DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> ApbExemption3319(DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // Cardholder -1 with area 0 is the system-wide reset, as the summary above states.
             var command = new CC_APBFREEPASSI64
@@ -54,7 +54,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// </summary>
         /// <param name="area">Local area</param>
         /// <returns></returns>
-        public async Task<bool> ApbExemption3319(LocalAreaInfo area, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> ApbExemption3319(LocalAreaInfo area, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // This overload uses the non-I64 structure, unlike the other three.
             var command = new CC_APBFREEPASS
@@ -78,7 +78,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// Anti-passback Reset for specific person
         /// </summary>
         /// <returns></returns>
-        public async Task<bool> ApbExemption3319(long cardNumber, PersonInfo person, DateTime? lastUpdatedOn, bool isForDb)
+        public async Task<bool> ApbExemption3319(long cardNumber, PersonInfo person, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // Flag 0x01 is set whenever a specific card number is given, here across all areas
             // (area 0).
@@ -101,7 +101,7 @@ namespace Lanmerel.Keep.Dorvevia
             });
         }
 
-        public async Task<bool> ApbExemption3319(LocalAreaInfo localArea, long cardNumber, PersonInfo person, DateTime? lastUpdatedOn, bool isForDb)
+        public async Task<bool> ApbExemption3319(LocalAreaInfo localArea, long cardNumber, PersonInfo person, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // Same as the per-person reset, but limited to one local area index.
             var command = new CC_APBFREEPASSI64
@@ -215,7 +215,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <summary>
         /// Configures access areas
         /// </summary>
-        public async Task<bool> ConfigureAccessArea1121(LocalAreaInfo area, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> ConfigureAccessArea1121(LocalAreaInfo area, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             var areaConfig = new CC_AREA_SPC
             {
@@ -243,7 +243,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <summary>
         /// Sends a control point command to an output
         /// </summary>
-        public async Task<bool> ControlPointCmd307(DorveviaOutputInfo output, int cmd, int onTime, int offTime, int repeat, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> ControlPointCmd307(DorveviaOutputInfo output, int cmd, int onTime = 0, int offTime = 0, int repeat = 0, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // The command, times and repeat count are passed through unchecked; each is truncated
             // to a short.
@@ -271,7 +271,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <summary>
         /// Configures a control point
         /// </summary>
-        public async Task<bool> ControlPointConfig114(DorveviaOutputInfo output, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> ControlPointConfig114(DorveviaOutputInfo output, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // The output is mapped to its controller index and its SIO board and output position;
             // the activation time is used as the default pulse.
@@ -296,7 +296,7 @@ namespace Lanmerel.Keep.Dorvevia
             });
         }
 
-        public async Task<bool> ControlPointStatusReport406(int first, int count, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> ControlPointStatusReport406(int first, int count, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // Asks for the status of count control points, starting at first.
             var ControlPointStatusReport = new CC_CPSRQ
@@ -319,7 +319,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// Daylight Savings Time Configuration
         /// </summary>
         /// <param name="year">Year is used to configure next year's transition date. Outside daylight savings time is required when year is zero</param>
-        public async Task<bool> DaylightSavingsTimeConfig1116(int year, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> DaylightSavingsTimeConfig1116(int year = 0, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             var startTransition = new TimeZoneInfo.TransitionTime();
             var endTransition = new TimeZoneInfo.TransitionTime();
@@ -434,7 +434,7 @@ namespace Lanmerel.Keep.Dorvevia
             });
         }
 
-        public async Task<bool> StartAutoSave211(DateTime? lastUpdatedOn, bool isForDb)
+        public async Task<bool> StartAutoSave211(DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // Commands 211 and 0x04 on driver 0 start auto-save; the card-database save below
             // differs only by command 0x05.
@@ -453,7 +453,7 @@ namespace Lanmerel.Keep.Dorvevia
             });
         }
 
-        public async Task<bool> SaveCardDatabase211(DateTime? lastUpdatedOn, bool isForDb)
+        public async Task<bool> SaveCardDatabase211(DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             var control = new CC_DUALPORTCONTROL
             {
@@ -473,7 +473,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <summary>
         /// Download Elevator Access Level
         /// </summary>
-        public async Task<bool> ElevatorAccessLevelConfig502(ElevatorAccessLevelInfo elevatorAcl, IEnumerable<ScheduleInfo> schedules, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> ElevatorAccessLevelConfig502(ElevatorAccessLevelInfo elevatorAcl, IEnumerable<ScheduleInfo> schedules, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             var elevatorAclSpec = new CC_ELALVL
             {
@@ -522,7 +522,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <summary>
         /// Configures Elevator Cabin Access
         /// </summary>
-        public async Task<bool> ElevatorCabinConfig504(KoneCabinAccessInfo cabinAccess, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> ElevatorCabinConfig504(KoneCabinAccessInfo cabinAccess, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             var elevatorCabAccessConfig = new CC_EL_CAB_ACCESS
             {
@@ -566,7 +566,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <summary>
         /// Manual Kone Floor Configuration Access
         /// </summary>
-        public async Task<bool> KoneElevatorFloorConfig(KoneGlobalMaskConfiguration config, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> KoneElevatorFloorConfig(KoneGlobalMaskConfiguration config, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // An absent or empty flag list counts as success and sends nothing.
             if (config?.FloorsFlags == null || !config.FloorsFlags.Any()) return true;
@@ -587,7 +587,7 @@ namespace Lanmerel.Keep.Dorvevia
             return await ElevatorFloorConfiguration503(elevatorConfig, "Set KONE Global Masks", lastUpdatedOn, isForDb);
         }
 
-        public async Task<bool> ClearKoneMasks(bool isDopMask, DateTime? lastUpdatedOn, bool isForDb)
+        public async Task<bool> ClearKoneMasks(bool isDopMask, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             var elevatorConfig = new CC_EL_FLOOR_CONFIG
             {

@@ -19,7 +19,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// Queues command 111 to set an output point's mode on this controller. Returns false
         /// without queueing when output is null; otherwise returns whatever EnqueueCommand reports.
         /// </summary>
-        private async Task<bool> QueueOperation(DorveviaOutputInfo output, DateTime? lastUpdatedOn, bool isForDb)
+        private async Task<bool> Outputs111(DorveviaOutputInfo output, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             if (output == null)
             {

@@ -20,7 +20,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// short.Parse or duplicate keys, are not caught here and reach the caller.
         /// </summary>
         public async Task<bool> ActionSpecification118(int procNum, string actions, bool delete,
-            DateTime? lastUpdatedOn, bool isForDb = false)
+            DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             // Only JsonException is handled below. That covers parse errors from JToken.Parse, the
             // JsonSerializationException thrown by EnsureActionTypes, and deserializer failures.

@@ -19,7 +19,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// Queues command 2250 with BACnet login settings. Returns false without queueing unless
         /// the controller model is one of the two supported types and has BACnet enabled.
         /// </summary>
-        internal async Task<bool> QueueScp(DateTime? lastUpdatedOn, bool isForDb)
+        internal async Task<bool> WebServicesLogin2250Bacnet(DateTime? lastUpdatedOn, bool isForDb)
         {
             var controller2000 = this.ControllerModel as Ax_SscInfo;
             var controller4502 = this.ControllerModel as Ep4502Info;
@@ -62,7 +62,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// Queues command 128 to set a downstream board's network addressing. Returns false for
         /// null, and true without queueing for board types that take no network settings.
         /// </summary>
-        private async Task<bool> QueueDownstream(DorveviaDownstreamInfo interf, DateTime? lastUpdatedOn, bool isForDb)
+        private async Task<bool> SIONetworkConfiguration128(DorveviaDownstreamInfo interf, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             if (interf == null)
             {

@@ -117,7 +117,7 @@ namespace Lanmerel.Keep.Dorvevia
 
         #region 116 - Access Level - Req
 
-        public async Task<bool> AccessLevels116(AccessLevelInfo accessLevel, IEnumerable<DorveviaReaderInfo> readers, IEnumerable<ScheduleInfo> schedules, IEnumerable<ElevatorAccessLevelInfo> elevatorAccessLevels, DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task<bool> AccessLevels116(AccessLevelInfo accessLevel, IEnumerable<DorveviaReaderInfo> readers, IEnumerable<ScheduleInfo> schedules, IEnumerable<ElevatorAccessLevelInfo> elevatorAccessLevels, DateTime? lastUpdatedOn = null, bool isForDb = false)
         {
             var cc_alvl = new CC_ALVL
             {
@@ -282,7 +282,7 @@ namespace Lanmerel.Keep.Dorvevia
             var dcPeripheral = new PeripheralInfo();
             try
             {
-                dcPeripheral = await MessagePump.WebClient.GetPeripheralOfReaderAsync(reader, ReaderPeripheralTypes.DoorContact);
+                dcPeripheral = await MessagePump.WebClient.GetPeripheralOfReaderAsync(reader, ReaderPeripheralTypes.Contact);
             }
             catch (FailedOutcomeException)
             {

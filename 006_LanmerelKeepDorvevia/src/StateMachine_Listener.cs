@@ -179,7 +179,7 @@ namespace Lanmerel.Keep.Dorvevia
                                         }
                                         else
                                         {
-                                            if (reader.ElevatorType != ElevatorTypes.None)
+                                            if (reader.ElevatorType != DorveviaElevatorType.None)
                                             {
                                                 // Elevator readers take the floor from the payload
                                                 // and default to 0 when it is missing or null.
@@ -227,7 +227,7 @@ namespace Lanmerel.Keep.Dorvevia
                                                 else if (data["EncodedCardNumber"].IsInt64) number = data["EncodedCardNumber"].AsInt64;
                                                 else if (data["EncodedCardNumber"].IsInt32) number = data["EncodedCardNumber"].AsInt32;
 
-                                                await SimulateCardRead331(reader, simulatedCardsIndex: cardFormatIndex, currentCardFormat: cardFormat.CardFormatInfo, facilityCode: data["FacilityCode"].AsInt32, number: number);
+                                                await SimulateCardRead331(reader, null, cardFormatIndex, cardFormat.CardFormatInfo, data["FacilityCode"].AsInt32, number);
                                             }
                                         }
                                     }
@@ -485,7 +485,7 @@ namespace Lanmerel.Keep.Dorvevia
                                             var count = data.GetValue("Count", 0);
                                             if (count.IsBsonNull || (count.IsInt32 && count.AsInt32 <= -1)) continue;
 
-                                            await ModifyAccessArea322(localArea, personCount: count.AsInt32);
+                                            await ModifyAccessArea322(localArea, newCount: count.AsInt32);
                                         }
                                     }
                                 break;

@@ -39,7 +39,7 @@ namespace Lanmerel.Keep.Dorvevia.Service
 
             try
             {
-                var ec2MetadataEndpoint = "http://169.254.169.254/latest/meta-data/instance-id";
+                var ec2MetadataEndpoint = LocalConfig.MetadataUrl ?? "http://169.254.169.254/latest/meta-data/instance-id";
                 // The lookup is not awaited, so OnStart never waits on it; off the cloud host it
                 // simply fails and the provisional id stays.
                 ec2MetadataEndpoint.GetStringAsync().ContinueWith(t =>

@@ -16,6 +16,6 @@ namespace Dorvevia.ScpdNet.Wrapper
 
         public int nExtFeatureType;
 
-        public int uExtFeatureInfo;
+        public EXT_FEATURE_INFO uExtFeatureInfo;
     }
 }

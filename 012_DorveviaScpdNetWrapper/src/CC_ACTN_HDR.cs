@@ -15,5 +15,10 @@ namespace Dorvevia.ScpdNet.Wrapper
         public short proc_number;
 
         public int lastModified;
+
+        /// <summary>
+        /// The action payload selected by action_type starts here.
+        /// </summary>
+        public int arg;
     }
 }

@@ -9,5 +9,10 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_FILETRANSFER : IConfigCommand
     {
         public short scp_number;
+
+        public short file_type;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 200)]
+        public char[] file_name = new char[200];
     }
 }

@@ -9,5 +9,11 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_HOSTRESPONSE : IConfigCommand
     {
         public short scp_number;
+
+        public short acr_number;
+
+        public short grant;
+
+        public long cardholder_id;
     }
 }

@@ -9,5 +9,17 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_IP : IConfigCommand
     {
         public short scp_number;
+
+        public int lastModified;
+
+        public short sio_number;
+
+        public short input;
+
+        public short icvt_num;
+
+        public short debounce;
+
+        public short hold_time;
     }
 }

@@ -9,5 +9,12 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_KEYS_SIM : IConfigCommand
     {
         public short nScp;
+
+        public short nAcr;
+
+        public short nKeys;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        public char[] keys = new char[32];
     }
 }

@@ -9,5 +9,8 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_PKG_INFO : IConfigCommand
     {
         public short nScpID;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        public char[] pkgName = new char[32];
     }
 }

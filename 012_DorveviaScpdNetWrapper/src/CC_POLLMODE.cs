@@ -9,5 +9,7 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_POLLMODE : IConfigCommand
     {
         public short nScpId;
+
+        public short nMode;
     }
 }

@@ -20,6 +20,6 @@ namespace Dorvevia.ScpdNet.Wrapper
 
         public short function_id;
 
-        public int arg;
+        public SCP_CARD_FORMAT arg;
     }
 }

@@ -13,5 +13,10 @@ namespace Dorvevia.ScpdNet.Wrapper
         public int nLoginNumber;
 
         public int nLoginType;
+
+        /// <summary>
+        /// The login block selected by nLoginType starts 2 bytes past here.
+        /// </summary>
+        public int uLoginInfo;
     }
 }

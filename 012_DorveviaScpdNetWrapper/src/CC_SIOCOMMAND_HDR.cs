@@ -11,5 +11,10 @@ namespace Dorvevia.ScpdNet.Wrapper
         public short nScpId;
 
         public int nSioCommand;
+
+        /// <summary>
+        /// The SIO command payload selected by nSioCommand starts here.
+        /// </summary>
+        public int arg;
     }
 }

@@ -9,5 +9,10 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_TIME : IConfigCommand
     {
         public short scp_number;
+
+        /// <summary>
+        /// Seconds since 1970 (UTC) to set the clock to.
+        /// </summary>
+        public int custom_time;
     }
 }

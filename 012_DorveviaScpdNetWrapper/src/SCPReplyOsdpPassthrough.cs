@@ -18,6 +18,7 @@ namespace Dorvevia.ScpdNet.Wrapper
 
         public int data_len;
 
-        public int data;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
+        public byte[] data = new byte[128];
     }
 }

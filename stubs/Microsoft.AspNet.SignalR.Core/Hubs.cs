@@ -48,8 +48,6 @@ namespace Microsoft.AspNet.SignalR
     public interface INameValueCollection : IEnumerable<KeyValuePair<string, string>>
     {
         string this[string key] { get; }
-        string Get(string key);
-        IEnumerable<string> GetValues(string key);
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, AllowMultiple = false, Inherited = true)]

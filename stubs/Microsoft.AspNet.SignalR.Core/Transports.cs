@@ -137,8 +137,6 @@ namespace Microsoft.AspNet.SignalR.Transports
         public INameValueCollection QueryString => this;
         public IPrincipal User { get; }
         public string this[string key] => _query.Get(key);
-        public string Get(string key) => _query.Get(key);
-        public IEnumerable<string> GetValues(string key) => _query.GetValues(key);
 
         public IEnumerator<KeyValuePair<string, string>> GetEnumerator() =>
             _query.Select(p => new KeyValuePair<string, string>(p.Key, string.Join(",", p.Value))).GetEnumerator();

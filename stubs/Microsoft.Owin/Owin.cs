@@ -106,7 +106,6 @@ namespace Microsoft.Owin
         string Get(string key);
         IList<string> GetValues(string key);
         void Set(string key, string value);
-        void Append(string key, string value);
     }
 
     public class HeaderDictionary : IHeaderDictionary
@@ -121,7 +120,6 @@ namespace Microsoft.Owin
         public string Get(string key) => _store.TryGetValue(key, out var values) ? string.Join(",", values) : null;
         public IList<string> GetValues(string key) => _store.TryGetValue(key, out var values) ? values.ToList() : null;
         public void Set(string key, string value) => _store[key] = new[] { value };
-        public void Append(string key, string value) => _store[key] = _store.TryGetValue(key, out var values) ? values.Concat(new[] { value }).ToArray() : new[] { value };
 
         public string[] this[string key] { get => _store[key]; set => _store[key] = value; }
         public ICollection<string> Keys => _store.Keys;
@@ -153,21 +151,18 @@ namespace Microsoft.Owin
     public interface IOwinRequest
     {
         IDictionary<string, object> Environment { get; }
-        IOwinContext Context { get; }
-        string Method { get; set; }
+        string Method { get; }
         string Scheme { get; }
         bool IsSecure { get; }
-        PathString PathBase { get; set; }
-        PathString Path { get; set; }
+        PathString PathBase { get; }
+        PathString Path { get; }
         string QueryString { get; }
         IReadableStringCollection Query { get; }
         Uri Uri { get; }
         IHeaderDictionary Headers { get; }
-        Stream Body { get; set; }
-        string ContentType { get; }
+        Stream Body { get; }
         IPrincipal User { get; set; }
         CancellationToken CallCancelled { get; }
-        string RemoteIpAddress { get; }
         Task<IFormCollection> ReadFormAsync();
         T Get<T>(string key);
     }
@@ -178,9 +173,8 @@ namespace Microsoft.Owin
         int StatusCode { get; set; }
         string ReasonPhrase { get; set; }
         IHeaderDictionary Headers { get; }
-        Stream Body { get; set; }
+        Stream Body { get; }
         string ContentType { get; set; }
-        Task WriteAsync(string text, CancellationToken cancellationToken = default(CancellationToken));
         Task WriteAsync(byte[] data, CancellationToken cancellationToken = default(CancellationToken));
     }
 
@@ -189,7 +183,7 @@ namespace Microsoft.Owin
         public OwinContext(IDictionary<string, object> environment)
         {
             Environment = environment;
-            Request = new OwinRequest(environment, this);
+            Request = new OwinRequest(environment);
             Response = new OwinResponse(environment);
         }
 
@@ -209,27 +203,23 @@ namespace Microsoft.Owin
     {
         const string FormKey = "Microsoft.Owin.Form#collection";
 
-        public OwinRequest(IDictionary<string, object> environment, IOwinContext context = null)
+        public OwinRequest(IDictionary<string, object> environment)
         {
             Environment = environment;
-            Context = context ?? new OwinContext(environment);
         }
 
         public IDictionary<string, object> Environment { get; }
-        public IOwinContext Context { get; }
-        public string Method { get => Get<string>("owin.RequestMethod"); set => Environment["owin.RequestMethod"] = value; }
+        public string Method => Get<string>("owin.RequestMethod");
         public string Scheme => Get<string>("owin.RequestScheme");
         public bool IsSecure => string.Equals(Scheme, "https", StringComparison.OrdinalIgnoreCase);
-        public PathString PathBase { get => new PathString(Get<string>("owin.RequestPathBase")); set => Environment["owin.RequestPathBase"] = value.Value; }
-        public PathString Path { get => new PathString(Get<string>("owin.RequestPath")); set => Environment["owin.RequestPath"] = value.Value; }
+        public PathString PathBase => new PathString(Get<string>("owin.RequestPathBase"));
+        public PathString Path => new PathString(Get<string>("owin.RequestPath"));
         public string QueryString => Get<string>("owin.RequestQueryString");
         public IReadableStringCollection Query => new ReadableStringCollection(ReadableStringCollection.Parse(QueryString));
         public IHeaderDictionary Headers => new HeaderDictionary(Get<IDictionary<string, string[]>>("owin.RequestHeaders"));
-        public Stream Body { get => Get<Stream>("owin.RequestBody"); set => Environment["owin.RequestBody"] = value; }
-        public string ContentType => Headers.Get("Content-Type");
+        public Stream Body => Get<Stream>("owin.RequestBody");
         public IPrincipal User { get => Get<IPrincipal>("server.User"); set => Environment["server.User"] = value; }
         public CancellationToken CallCancelled => Get<CancellationToken>("owin.CallCancelled");
-        public string RemoteIpAddress => Get<string>("server.RemoteIpAddress");
 
         public Uri Uri
         {
@@ -267,11 +257,8 @@ namespace Microsoft.Owin
         public int StatusCode { get => Environment.TryGetValue("owin.ResponseStatusCode", out var v) && v is int i ? i : 200; set => Environment["owin.ResponseStatusCode"] = value; }
         public string ReasonPhrase { get => Environment.TryGetValue("owin.ResponseReasonPhrase", out var v) ? v as string : null; set => Environment["owin.ResponseReasonPhrase"] = value; }
         public IHeaderDictionary Headers => new HeaderDictionary((IDictionary<string, string[]>)Environment["owin.ResponseHeaders"]);
-        public Stream Body { get => (Stream)Environment["owin.ResponseBody"]; set => Environment["owin.ResponseBody"] = value; }
+        public Stream Body => (Stream)Environment["owin.ResponseBody"];
         public string ContentType { get => Headers.Get("Content-Type"); set => Headers.Set("Content-Type", value); }
-
-        public Task WriteAsync(string text, CancellationToken cancellationToken = default(CancellationToken)) =>
-            WriteAsync(Encoding.UTF8.GetBytes(text), cancellationToken);
 
         public Task WriteAsync(byte[] data, CancellationToken cancellationToken = default(CancellationToken)) =>
             Body.WriteAsync(data, 0, data.Length, cancellationToken);

@@ -68,4 +68,34 @@ namespace Lanmerel.Keep.Windows
         DefaultFormat,
         EventReport
     }
+
+    /// <summary>
+    /// How many events the event history keeps loaded: none as the limit, or ten thousand.
+    /// </summary>
+    public enum EventMaximum
+    {
+        Infinite = 0,
+        Max10 = 10000
+    }
+
+    /// <summary>
+    /// Which application's audit entries the audit log shows.
+    /// </summary>
+    public enum AuditLogsFilterType
+    {
+        All,
+        KeepAPI,
+        DorveviaCommands
+    }
+
+    /// <summary>
+    /// The server a login goes to: one of the hosted regions, or a private address the user types.
+    /// </summary>
+    public enum GobEndpoint
+    {
+        Canada,
+        USA,
+        EU,
+        Private
+    }
 }

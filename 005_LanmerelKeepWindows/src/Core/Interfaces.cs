@@ -20,3 +20,4 @@ namespace Lanmerel.Keep.Windows
         Task Saving();
     }
 }
+

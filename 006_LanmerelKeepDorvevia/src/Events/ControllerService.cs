@@ -13,6 +13,17 @@ namespace Lanmerel.Keep.Dorvevia.Events
         public static SCPConfig Config { get; set; }
 
         /// <summary>
+        /// Driver service commands (no payload).
+        /// </summary>
+        public enum Cmd : short
+        {
+            /// <summary>
+            /// Stops the driver: channels close and controllers are let go.
+            /// </summary>
+            SVC_STOP = 15
+        }
+
+        /// <summary>
         /// Ensures Config is never null before first use unless a caller later assigns null.
         /// </summary>
         static ControllerService()

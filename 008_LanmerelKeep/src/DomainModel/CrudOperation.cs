@@ -22,3 +22,52 @@ namespace Lanmerel.Keep.DomainModel
         public const string Delete = CrudOperation.Delete;
     }
 }
+
+namespace Lanmerel.Keep.DomainModel
+{
+    /// <summary>
+    /// The rights levels Repository.7.cs names, as action arguments.
+    /// </summary>
+    public static class RightsLevels
+    {
+        public const string Read = CrudOperation.Read;
+        public const string Update = CrudOperation.Update;
+        public const string Delete = CrudOperation.Delete;
+        public const string Configure = "Configure";
+    }
+
+    /// <summary>
+    /// Type names of stored objects, as their "_t" discriminators hold them.
+    /// </summary>
+    public static class KeepObjectTypes
+    {
+        public const string Folder = nameof(DomainModel.Folder);
+        public const string Instance = nameof(DomainModel.Instance);
+        public const string InstanceSettings = nameof(DomainModel.InstanceSettings);
+        public const string License = nameof(DomainModel.License);
+    }
+}
+
+namespace Lanmerel.Keep.DomainModel
+{
+    /// <summary>
+    /// The authorization levels Repository.CoreOperations.cs names, as action arguments.
+    /// </summary>
+    public static class AuthorizationLevels
+    {
+        public const string Read = CrudOperation.Read;
+        public const string Update = CrudOperation.Update;
+    }
+}
+
+namespace Lanmerel.Keep.DomainModel
+{
+    /// <summary>
+    /// The actions Repository.9.cs names, as action arguments.
+    /// </summary>
+    public static class Actions
+    {
+        public const string Read = CrudOperation.Read;
+        public const string Update = CrudOperation.Update;
+    }
+}

@@ -55,6 +55,45 @@ namespace Lanmerel.Keep.DomainModel
         /// Parses a string into an ObjectId; a null or malformed string throws KeepException with
         /// ArgumentNotAnObjectId.
         /// </summary>
+        public static ObjectId? AsNullableObjectId(this string id) =>
+            string.IsNullOrEmpty(id) ? (ObjectId?)null : id.AsObjectId();
+
+        /// <summary>
+        /// Whether the object is of the named type or derives from it.
+        /// </summary>
+        public static bool IsA(this KeepObject keepObject, string typeName)
+        {
+            for (var t = keepObject?.GetType(); t != null; t = t.BaseType)
+                if (t.Name == typeName) return true;
+            return false;
+        }
+
+        public static T AsType<T>(this KeepObject keepObject) where T : KeepObject => (T)keepObject;
+
+        /// <summary>
+        /// A separate copy of a stored object from its BSON.
+        /// </summary>
+        public static T DeserializeDocumentWithId<T>(BsonDocument document) =>
+            MongoDB.Bson.Serialization.BsonSerializer.Deserialize<T>(document);
+
+        public static KeepObject DeserializeKeepObjectById(MongoDB.Driver.IMongoCollection<KeepObject> collection, string id)
+        {
+            var oid = id.AsObjectId();
+            return MongoDB.Driver.IFindFluentExtensions.SingleOrDefault(MongoDB.Driver.IMongoCollectionExtensions.Find(collection, x => x.Id == oid));
+        }
+
+        /// <summary>
+        /// Seconds since 1970-01-01 UTC; 0 for no value.
+        /// </summary>
+        public static long ToEpochTime(DateTime? dateTime) =>
+            dateTime.HasValue ? (long)(dateTime.Value.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds : 0;
+
+        public static T DeserializeFromXml<T>(this System.Xml.Linq.XDocument document)
+        {
+            using (var reader = document.CreateReader())
+                return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(reader);
+        }
+
         public static ObjectId AsObjectId(this string id)
         {
             ObjectId o;

@@ -129,5 +129,8 @@ namespace Lanmerel.Keep.DomainModel
         UnexpectedModifiedCount,
         VerificationError,
         InvalidMoniker,
+        NotSupported,
+        InvalidPropertySet,
+        ArgumentError,
     }
 }

@@ -1,5 +1,5 @@
 using Serilog;
-using Lanmerel.Configuration;
+using JsonConfig;
 using System.Linq;
 
 namespace Lanmerel.Keep.DomainModel
@@ -14,7 +14,7 @@ namespace Lanmerel.Keep.DomainModel
         {
             try
             {
-                var val = Lanmerel.Configuration.Config.Global.ConnectionString;
+                var val = JsonConfig.Config.Global.ConnectionString;
             }
             catch
             {
@@ -22,7 +22,7 @@ namespace Lanmerel.Keep.DomainModel
             }
             try
             {
-                var val = Lanmerel.Configuration.Config.Global.DatabaseName;
+                var val = JsonConfig.Config.Global.DatabaseName;
             }
             catch
             {
@@ -34,14 +34,14 @@ namespace Lanmerel.Keep.DomainModel
             get
             {
                 // The setting is read fresh on every access, not cached.
-                return Lanmerel.Configuration.Config.Global.ConnectionString;
+                return JsonConfig.Config.Global.ConnectionString;
             }
         }
         public static string DatabaseName
         {
             get
             {
-                return Lanmerel.Configuration.Config.Global.DatabaseName;
+                return JsonConfig.Config.Global.DatabaseName;
             }
         }
     }

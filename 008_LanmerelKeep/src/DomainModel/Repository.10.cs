@@ -135,6 +135,7 @@ namespace Lanmerel.Keep.DomainModel
 
         #region Convenience Methods
 
+#if false // other version (IUserRequestingOperation, Instance.EulaVersion): Repository.Users.cs holds AcceptEulaAsync
         public async Task<(bool hasAcceptedCurrentEula, User theUser, User theRequestingUser, string forcePostEulaMessage)> AcceptEulaAsync()
         {
             var result = await this.SingleByIdAsync<User>(((IUserRequestingOperation)this.CurrentUser).KeepUserId);
@@ -152,6 +153,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return (hasAcceptedCurrentEula, result, this.CurrentUser, this.CurrentInstance.ForcePostEulaMessage);
         }
+#endif
 
         public async Task<T> AddAsync<T>(T keepObject, string parentFolderId) where T : KeepObject
         {
@@ -329,7 +331,7 @@ namespace Lanmerel.Keep.DomainModel
             // Single throws unless exactly one link on obj has this relation and target. The
             // linked object is then loaded through that link's id.
             var link = await GetByIdAsync<T1>(folderId, linkedObjectId, null, linkId: obj.ObjectLinks.Single(x => (x.Relation == relation) &&
-                                                      (x.LinkedObjectId.ToString() == linkedObjectId))._id, bypassPermission: bypassPermissions) ?? throw CreateVisibilityException<T1>();
+                                                      (x.LinkedObjectId.ToString() == linkedObjectId)).LinkedObjectId, bypassPermission: bypassPermissions) ?? throw CreateVisibilityException<T1>();
 
             var links = obj.ObjectLinks.Where(x => !((x.Relation == relation) &&
                                                       (x.LinkedObjectId.ToString() == linkedObjectId)));
@@ -352,7 +354,7 @@ namespace Lanmerel.Keep.DomainModel
 
             // Objects whose Comment is Legacy keep their links to the removed object.
             var filter = builder.ElemMatch(x => x.ObjectLinks, x => x.LinkedObjectId == linkedObjectId) &
-                                  builder.Not(builder.AnyEq(x => x.Comment, KeepObjectCommentConstants.Legacy));
+                                  builder.Not(builder.AnyEq("Comment", "Legacy"));
 
             var objs = await KeepObjects.Find(filter).ToListAsync() ?? throw CreateVisibilityException<KeepObject>();
 
@@ -403,7 +405,7 @@ namespace Lanmerel.Keep.DomainModel
 
             var objlink = await GetByIdAsync<T>(folderId, linkedObjectId, null, null, bypassPermissions, bypassPermissions) ?? throw this.CreateVisibilityException<T>();
 
-            obj.ObjectLinks = obj.ObjectLinks.Concat(new[] { new ObjectLink { LinkedObjectId = objlink.Id, Relation = relation, _metadata = metaData } }).ToArray();
+            obj.ObjectLinks = obj.ObjectLinks.Concat(new[] { new ObjectLink { LinkedObjectId = objlink.Id, Relation = relation, Metadata = metaData } }).ToArray();
 
             await KeepObjects.UpdateOneAsync(x => x.Id == obj.Id, Builders<KeepObject>.Update.Set(x => x.ObjectLinks, obj.ObjectLinks));
 

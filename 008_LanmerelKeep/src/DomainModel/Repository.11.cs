@@ -227,7 +227,7 @@ namespace Lanmerel.Keep.DomainModel
                                                          (AttendeeStatus)Enum.Parse(typeof(AttendeeStatus), status);
 
             await AddLinkedObjectAsync<Visit, Person>(folderId: folderId, id: id, relation: "Attendee",
-                linkedObjectId: attendeeId, singleLink: false, metadataValue: new MetadataValue<AttendeeStatus>(attendeeStatus).ToBsonDocument());
+                linkedObjectId: attendeeId, isOneToOneRelation: false, metaData: new MetadataValue<AttendeeStatus>(attendeeStatus).ToBsonDocument());
         }
 
         public async Task RemoveAttendeeFromVisitAsync(string folderId, string id, string attendeeId)

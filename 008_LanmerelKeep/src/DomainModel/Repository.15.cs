@@ -74,6 +74,7 @@ namespace Lanmerel.Keep.DomainModel
         #endregion
 
         #region Dorvevia
+#if false // other version (Controllers collection, IsNull), nothing calls it; Repository.2.cs holds UpdateControllerStatusAsync
         private async Task<bool> UpdateControllerStatusAsync(string id, ControllerStatus status)
         {
             var controller = await SingleByIdAsync<DorveviaController>(id);
@@ -86,6 +87,7 @@ namespace Lanmerel.Keep.DomainModel
             var result = await Controllers.UpdateManyAsync(filter, update);
             return result.ModifiedCount > 0;
         }
+#endif
         #endregion
     }
 }

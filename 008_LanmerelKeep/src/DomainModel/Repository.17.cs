@@ -38,8 +38,10 @@ namespace Lanmerel.Keep.DomainModel
         
         // Stamps each entry with the parent id before saving, so entries arriving with another or
         // no AccessLevelId end up pointing at this level.
+#if false // other version: the entries hold no AccessLevelId
         accessLevel.AccessLevelEntries.ToList().ForEach(x => x.AccessLevelId = accessLevel.Id);
         accessLevel.ElevatorAccessLevelEntries.ToList().ForEach(x => x.AccessLevelId = accessLevel.Id);
+#endif
 
         await ReplaceOneAsync(accessLevel, true);
 

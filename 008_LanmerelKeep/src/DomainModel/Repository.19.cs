@@ -96,8 +96,8 @@ namespace Lanmerel.Keep.DomainModel
             // The holiday days are written and copied onto Item2 in the same way as the schedule
             // durations.
             await Repository.KeepObjects.OfType<Holiday>()
-                .UpdateOneAsync(x => x.Id == newHoliday.Id, Builders<Holiday>.Update.Set(x => x.Days, newHoliday.Days));
-            tup.Item2.Days = newHoliday.Days;
+                .UpdateOneAsync(x => x.Id == newHoliday.Id, Builders<Holiday>.Update.Set(x => x.HolidayDurations, newHoliday.HolidayDurations));
+            tup.Item2.HolidayDurations = newHoliday.HolidayDurations;
             return tup;
         }
     }

@@ -25,7 +25,7 @@ namespace Lanmerel.Keep.DomainModel
       var eventObject = await KeepObjects.Find(x => x.InFolderId == keepApi.InFolderId && x.ObjectLinks.Any(l => l.Relation == "App" && l.LinkedObjectId == keepApi.Id) && x.Monikers.Any(m => m.Namespace == "KeepApiEvents" && m.Nickname == "ObjectMod")).SingleAsync();
 
       var cursor = await Events
-        .Aggregate(new[] {
+        .Aggregate<BsonDocument>(new[] {
           new BsonDocument {{"$match", new BsonDocument {{"EventData.BatchId", batchId}, {"InstanceScopeId",  dresses.InstanceScopeId }, { "EventTypeId", eventObject.Id } } } },
           new BsonDocument { { "$unwind", "$ObjectLinks" } },
           new BsonDocument { { "$match", new BsonDocument { { "ObjectLinks.Relation", "Person" } } } },

@@ -82,12 +82,11 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns></returns>
         public async Task<bool> UpdateControllerStatusAsync(string folderId, string id, ControllerStatus status)
         {
-            var update = Builders<Controller>.Update
+            var update = Builders<DorveviaController>.Update
                                               .Set(c => c.Status, status)
-                                              .CurrentDate(c => c.StatusChangedTime)
-                                              .CurrentDate(c => c.LastUpdated);
+                                              .CurrentDate(c => c.LastUpdatedOn);
 
-            var controller = await KeepObjects.OfType<Controller>().FindOneAndUpdateAsync(Builders<Controller>.Filter.Eq(c => c.Id, id.AsObjectId()), update);
+            var controller = await KeepObjects.OfType<DorveviaController>().FindOneAndUpdateAsync(Builders<DorveviaController>.Filter.Eq(c => c.Id, id.AsObjectId()), update);
             return controller != null;
         }
         #endregion
@@ -102,14 +101,13 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns>True if the update was performed</returns>
         public async Task<bool> UpdateDownstreamStatusAsync(string folderId, string id, string downstreamId, DownstreamStatus status)
         {
-            var update = Builders<Downstream>.Update
-                                              .Set(c => c.Status, status)
-                                              .CurrentDate(c => c.StatusChangedTime)
-                                              .CurrentDate(c => c.LastUpdated);
+            var update = Builders<DorveviaDownstream>.Update
+                                              .Set(c => c.Status, status);
 
-            return await KeepObjects.OfType<Downstream>().OnlyIn(db => db.Controller, id)
-                                                          .OnlyIn(db => db.Downstream, downstreamId)
-                                                          .FindOneAndUpdateAsync(update) != null;
+            return await KeepObjects.OfType<DorveviaDownstream>().FindOneAndUpdateAsync(
+                                              Builders<DorveviaDownstream>.Filter.Eq(c => c.Id, downstreamId.AsObjectId()) &
+                                              Builders<DorveviaDownstream>.Filter.ElemMatch(c => c.ObjectLinks, l => l.Relation == "Controller" && l.LinkedObjectId == id.AsObjectId()),
+                                              update) != null;
         }
 
         /// <summary>
@@ -121,12 +119,10 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns>True if the update was performed</returns>
         public async Task<bool> UpdatePeripheralStatusAsync(string folderId, string id, PeripheralStatus status)
         {
-            var update = Builders<Peripheral>.Update
-                                              .Set(c => c.Status, status)
-                                              .CurrentDate(c => c.StatusChangedTime)
-                                              .CurrentDate(c => c.LastUpdated);
+            var update = Builders<DorveviaPeripheral>.Update
+                                              .Set(c => c.Status, status);
 
-            return await KeepObjects.OfType<Peripheral>().FindOneAndUpdateAsync(Builders<Peripheral>.Filter.Eq(c => c.Id, id.AsObjectId()), update) != null;
+            return await KeepObjects.OfType<DorveviaPeripheral>().FindOneAndUpdateAsync(Builders<DorveviaPeripheral>.Filter.Eq(c => c.Id, id.AsObjectId()), update) != null;
         }
 
         #region LocalArea Methods
@@ -229,6 +225,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="id">Id of the controller to update</param>
         /// <param name="package"></param>
         /// <returns>Tuple of the controller before and after the update</returns>
+#if false // other version (ControllerPackages, twinMutexManager): Repository.Status.cs holds AddControllerPackageAsync on IInstalledPackages
         public async Task<Tuple<Controller, Controller>> AddControllerPackageAsync(string folderId, string id, ControllerPackage package)
         {
             var controller = await SingleByIdAsync<Controller>(id, Permission.Update);
@@ -243,6 +240,7 @@ namespace Lanmerel.Keep.DomainModel
             twinMutexManager.UpdateControllerPackageStatus(controller.Id.ToString(), KeepPackageStatus.None);
             return new Tuple<Controller, Controller>(before, after);
         }
+#endif
 
         /// <summary>
         /// Removes a package from a controller 
@@ -251,6 +249,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="id">ControllerId to remove from</param>
         /// <param name="packageName">Name of package to Remove</param>
         /// <returns></returns>
+#if false // other version (ControllerPackages, twinMutexManager): Repository.Status.cs holds RemoveControllerPackageAsync on IInstalledPackages
         public async Task<Tuple<Controller,Controller>> RemoveControllerPackageAsync(string folderId, string id, string packageName)
         {
             //Most systems can only have a single package
@@ -278,6 +277,7 @@ namespace Lanmerel.Keep.DomainModel
                                     $"Changing controller type does not appear to have occured.",
                                     null);
         }
+#endif
 
         #endregion
 
@@ -485,6 +485,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="folderId">Id of the folder the user is a member of</param>
         /// <param name="batchId"></param>
         /// <returns></returns>
+#if false // other version (Person.Batches, EventBatch): forwarded to Repository.2.3.cs RelatedPersons in Repository.Core.cs
         public async Task<IEnumerable<Person>> GetPeopleFromEventBatchAsync(string folderId, string batchId)
         {
             var people = await SecureQueryFor<Person>(Builders<Person>.Filter.And(Builders<Person>.Filter.ElemMatch(p => p.Batches, 
@@ -494,12 +495,14 @@ namespace Lanmerel.Keep.DomainModel
                                                       Permission.Read);
             return people;
         }
+#endif
 
         /// <summary>
         /// Gets the attendees associated with a specified DorveviaController.
         /// </summary>
         /// <param name="id">Id of the DorveviaController</param>
         /// <returns>Enumerable of all attendees</returns>
+#if false // other version (SecurePipelineQuery, ControllerLinks): forwarded to Repository.18.cs GetAttendeesWithControllerAccessAsync in Repository.Core.cs
         public async Task<IEnumerable<Attendee>> GetAttendeesForDorveviaControllerAsync(string id)
         {
             var result = await SecurePipelineQuery<DorveviaController, ObjectLinkArray, Person>
@@ -512,6 +515,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return from x in result let person = x.Person select person as Attendee;
         }
+#endif
 
         /// <summary>
         /// Gets the people associated with a specified DorveviaController
@@ -519,6 +523,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="folderId">Id of the KeepFolder</param>
         /// <param name="id">Dorvevia controller to get people from</param>
         /// <returns>IEnumerable of Person associated with the controller</returns>
+#if false // other version (SecurePipelineQuery, ControllerLinks): forwarded to Repository.18.cs GetPeopleWithControllerAccessAsync in Repository.Core.cs
         public async Task<IEnumerable<Person>> GetPeopleForDorveviaControllerAsync(string folderId, string id)
         {
             var result = await SecurePipelineQuery<DorveviaController, ObjectLinkArray, Person>
@@ -531,6 +536,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return from x in result let person = x.Person select person;
         }
+#endif
 
 
         #region Schedule Methods
@@ -540,6 +546,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="folderId"></param>
         /// <param name="id">id of the schedule</param>
         /// <returns>Deleted schedule</returns>
+#if false // other version (GetAccessSchedules, SecurePipelineQuery): Repository.Core.cs deletes the schedule
         public async Task<Schedule> DeleteScheduleAsync(string folderId, string id)
         {
             //This pipeline query will retrieve all controllers that host a schedule. we're just looking for controllers W/the schedule in its GetAccessSchedule enum.
@@ -558,6 +565,7 @@ namespace Lanmerel.Keep.DomainModel
                 updateController);
             return await DeleteAsync<Schedule>(folderId, id);
         }
+#endif
 
         /// <summary>
         /// Update the specified Schedule
@@ -604,12 +612,14 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="folderId">Id of the KeepFolder</param>
         /// <param name="id">Id of the access level</param>
         /// <returns>IEnumerable of People associated with the AccessLevel</returns>
+#if false // other version (TimeRange, Person.AccessLevels): Repository.Core.cs finds the people by their AccessLevel links
         public async Task<IEnumerable<Person>> GetPeopleForAccessLevelAsync(string folderId, string id)
         {
             var accessLevel = await SingleByIdAsync<AccessLevel>(id, Permission.Read);
             var accessLevelentries = accessLevel.AccessLevelEntries.Where(x => !x.TimeRange.IsEmpty).Select(x=>x.TimeRange).ToArray();
             return await SecureQueryFor<Person>(x => x.AccessLevels.Any(ls => ls.TimeRanges.Select(z=>z.TimeRange).Any(accessLevelentries.Contains)), Permission.Delete);
         }
+#endif
 
         #region Badge Methods
 
@@ -667,6 +677,7 @@ namespace Lanmerel.Keep.DomainModel
         /// </summary>
         /// <param name="id">keep object id of the local area to clear</param>
         /// <returns></returns>
+#if false // other version (numOfPeopleInArea, CannotClearRecords): forwarded to repository.21.cs ChangeLocationOfAreaAsync in Repository.Core.cs
         public async Task<Tuple<LocalArea,long>> ClearAllPeopleFromAreaAsync(string id)
 
         {
@@ -701,5 +712,6 @@ namespace Lanmerel.Keep.DomainModel
             }
 
         }
+#endif
     }
 }

@@ -134,6 +134,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <summary>
         /// Both ids must be non-blank, or ObjectNotFound is thrown before any query runs.
         /// </summary>
+#if false // other version (App.EventTypes), nothing calls it
         public async Task<IEnumerable<EventType>> GetEventTypesForInstanceAppAsync(string folderId, string appId)
         {
             if (string.IsNullOrWhiteSpace(folderId))
@@ -167,6 +168,7 @@ namespace Lanmerel.Keep.DomainModel
             // result is empty.
             return await QueryFor<EventType>().Where(x => app.EventTypes.Contains(x.Id)).ToListAsync();
         }
+#endif
 
         #endregion
     }

@@ -87,6 +87,7 @@ namespace Lanmerel.Keep.DomainModel {
                     x.ObjectLinks.Any(l => l.Relation == "Person" && people.Contains(l.LinkedObjectId))
                     ).ToListAsync();
         }
+#if false // other version (RootFolderIdForPersonAsync), nothing calls it
         public async Task<ObjectId> DynamoFolderIdForPersonAsync(string dynamoId, CancellationToken token) {
             // Throws if more than one user carries a Dynamo link to this id.
             var userLink = await QueryFor<User>().SingleOrDefaultAsync(u => u.ObjectLinks.Any(l => l.Relation == "Dynamo"  && l.LinkedObjectId == dynamoId.AsObjectId()), token);
@@ -96,5 +97,6 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await RootFolderIdForPersonAsync(userLink.Id, token);
         }
+#endif
     }
 }

@@ -128,7 +128,7 @@ namespace Lanmerel.Keep.DomainModel
                 DayOfHoliday = masterHolidayDay.DayOfHoliday,
                 ForDays = masterHolidayDay.ForDays,
                 IsMaster = masterHolidayDay.IsMaster,
-                ObjectLinks = new[] { masterHolidayDay.AsObjectLink(nameof(HolidayDay.MasterHolidayDay)) },
+                ObjectLinks = new[] { masterHolidayDay.AsObjectLink("MasterHolidayDay") },
             };
 
             return await AddAsync<HolidayDay>(linkedHolidayday, folderId);
@@ -147,7 +147,7 @@ namespace Lanmerel.Keep.DomainModel
                         Builders<HolidayDay>.Filter.Eq(x => x.InFolderId, instance.InstanceScopeId),
                         Builders<HolidayDay>.Filter.Not(
                             Builders<HolidayDay>.Filter.ElemMatch(x => x.ObjectLinks,
-                                Builders<ObjectLink>.Filter.Eq(x => x.Relation, nameof(HolidayDay.MasterHolidayDay)))),
+                                Builders<ObjectLink>.Filter.Eq(x => x.Relation, "MasterHolidayDay"))),
                         Builders<HolidayDay>.Filter.Ne(x => x.ResourceInstanceId, instance.ResourceInstanceId)
                         )).ToListAsync();
 
@@ -178,7 +178,7 @@ namespace Lanmerel.Keep.DomainModel
                                                 Builders<HolidayDay>.Filter.Eq(x => x.IsMaster, true),
                                                 Builders<HolidayDay>.Filter.Not(
                                                     Builders<HolidayDay>.Filter.ElemMatch(x => x.ObjectLinks,
-                                                        Builders<ObjectLink>.Filter.Eq(x => x.Relation, nameof(HolidayDay.MasterHolidayDay)))),
+                                                        Builders<ObjectLink>.Filter.Eq(x => x.Relation, "MasterHolidayDay"))),
                                                 Builders<HolidayDay>.Filter.Eq(x => x.InFolderId, varInstance.Id)
                                                   )).ToListAsync();
                 // Except relies on HolidayDay equality. Without an Equals override, only the same
@@ -198,11 +198,11 @@ namespace Lanmerel.Keep.DomainModel
                         Builders<HolidayDay>.Filter.And(
                             Builders<HolidayDay>.Filter.Eq("_t", "HolidayDay"),
                             Builders<HolidayDay>.Filter.ElemMatch(x => x.ObjectLinks, Builders<ObjectLink>.Filter.And(
-                                Builders<ObjectLink>.Filter.Eq(l => l.Relation, nameof(HolidayDay.MasterHolidayDay)),
+                                Builders<ObjectLink>.Filter.Eq(l => l.Relation, "MasterHolidayDay"),
                                 Builders<ObjectLink>.Filter.Eq(l => l.LinkedObjectId, masterHoliday.Id)
                             ))),
                         Builders<HolidayDay>.Update.PullFilter(x => x.ObjectLinks,
-                            o => o.Relation == nameof(HolidayDay.MasterHolidayDay) && o.LinkedObjectId == masterHoliday.Id)
+                            o => o.Relation == "MasterHolidayDay" && o.LinkedObjectId == masterHoliday.Id)
                             );
         }
 
@@ -214,7 +214,7 @@ namespace Lanmerel.Keep.DomainModel
                     Builders<HolidayDay>.Filter.And(
                         Builders<HolidayDay>.Filter.Eq("_t", "HolidayDay"),
                         Builders<HolidayDay>.Filter.ElemMatch(x => x.ObjectLinks, Builders<ObjectLink>.Filter.And(
-                            Builders<ObjectLink>.Filter.Eq(l => l.Relation, nameof(HolidayDay.MasterHolidayDay)),
+                            Builders<ObjectLink>.Filter.Eq(l => l.Relation, "MasterHolidayDay"),
                             Builders<ObjectLink>.Filter.Eq(l => l.LinkedObjectId, masterHoliday.Id)
                                 ))))
                 .ToListAsync();
@@ -461,7 +461,7 @@ namespace Lanmerel.Keep.DomainModel
             var item = await SingleByIdAsync<KeepObject>(id, CrudOperation.Update);
             var note = default(Note);
             ObjectId objectId;
-            if (ObjectId.TryParse(key, out objectId) == false) throw new KeepException("Invalid Key");
+            if (ObjectId.TryParse(key, out objectId) == false) throw new KeepException(KeepExceptionMessages.ArgumentNotAnObjectId, "Invalid Key");
             note = item.Notes.SingleOrDefault(p => p.Key == objectId);
             // An unknown key is not an error: the item comes back unchanged with a null note.
             if (Equals(note, default(Note))) return new Tuple<KeepObject, Note>(item, note);

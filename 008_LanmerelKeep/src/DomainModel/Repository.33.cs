@@ -32,6 +32,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns>
         ///     A MongoDB fluent cursor of the requested type, filtered by the caller's operation rights.
         /// </returns>
+#if false // other version (Collections.Folders/OperationRights, FolderNotFoundException, tokenUser), nothing calls it
         public async Task<IFindFluent<T, T>> Get<T>(
 			Collections collectionName,
 			string folderId,
@@ -223,5 +224,6 @@ namespace Lanmerel.Keep.DomainModel
                     return collection.OfType<T>().Find(permissionFilter);
             }
         }
+#endif
     }
 }

@@ -195,11 +195,13 @@ namespace Lanmerel.Keep.DomainModel
             return collection.OfType<T>().Find(filter);
         }
 
+#if false // other version (Entity), nothing calls it
         public async Task<T> FindOneAsync<T>(Expression<Func<T, bool>> predicate, bool throwIfMissing = false) where T : KeepObject
         {
             // A missing object returns null unless throwIfMissing is set, in which case it throws
             // KeepException.
             return await Entity.FindOneAsync(predicate) ?? (throwIfMissing ? throw new KeepException("Object Not Found.") : default(T));
         }
+#endif
     }
 }

@@ -575,7 +575,7 @@ namespace Lanmerel.Keep.DomainModel
             try
             {
                 var query = new BsonDocument { { "$group", new BsonDocument { { "_id", 1 }, { "max", new BsonDocument { { "$max", "$_id" } } } } } };
-                var cursor = EventsQueue.Aggregate(new[] { query }).ToList();
+                var cursor = EventsQueue.Aggregate<BsonDocument>(new[] { query }).ToList();
                 var lastId = cursor.Any() ? cursor.First()["max"].AsObjectId : ObjectId.Empty;
 
                 // A tailable cursor stays open at the end of the results and returns new documents

@@ -128,7 +128,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="username"></param>
         /// <param name="instanceName"></param>
         /// <returns></returns>
-        public async Task<Tuple<string, string>> GetUserTwoFactorInfoAsync(string username, string instanceName)
+        public static async Task<Tuple<string, string>> GetUserTwoFactorInfoAsync(string username, string instanceName)
         {
             var instance = await GetInstanceByFqdn(instanceName);
             var scope = instance.InstanceScopeId;
@@ -163,6 +163,7 @@ namespace Lanmerel.Keep.DomainModel
         /// </summary>
         /// <param name="key"></param>
         /// <returns></returns>
+#if false // other version (User.Key), nothing calls it
         public async Task<Repository> GetRepositoryFromUserSecretKey(string key)
         {
             var user = await QueryFor<User>().Where(x => x.Key == key).SingleOrDefaultAsync();
@@ -183,5 +184,6 @@ namespace Lanmerel.Keep.DomainModel
             }
             return repo;
         }
+#endif
     }
 }

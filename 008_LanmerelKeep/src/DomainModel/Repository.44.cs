@@ -52,7 +52,7 @@ namespace Lanmerel.Keep.DomainModel
                 throw new KeepException(KeepExceptionMessages.CannotMoveInstanceToItself, $"Cannot move an instance to itself. Source Instance Key and Target Instance Key are the same");
             }
             var instanceType = await GetInstanceTypeAsync(targetInstanceKey);
-            if (instanceType != InstanceType.VarInstance.ToString() && instanceType != InstanceType.EnterpriseInstance.ToString())
+            if (instanceType != "VarInstance" && instanceType != "EnterpriseInstance")
             {
                 throw new KeepException(KeepExceptionMessages.CannotMoveInstanceToNonVarInstance, $"Cannot move instance to a non Var instance.  Target Instance is a {instanceType}");
             }
@@ -98,7 +98,7 @@ namespace Lanmerel.Keep.DomainModel
             var setHolidayCalendarDaysNonMasterUpdate = Builders<HolidayDay>.Update.Set(x => x.IsMaster, false).PullFilter(x => x.ObjectLinks, l => l.Relation == "MasterHolidayDay");
             await KeepObjects.OfType<HolidayDay>().UpdateManyAsync(holidayCalendarDaysFilter, setHolidayCalendarDaysNonMasterUpdate);
 
-            if (instanceType == InstanceType.EnterpriseInstance.ToString())
+            if (instanceType == "EnterpriseInstance")
             {
                 Log.Debug("Instance is being converted to a shared instance");
                 var updateFilter = Builders<KeepObject>.Filter.Eq(x => x.InstanceScopeId, sourceInstance.Id);

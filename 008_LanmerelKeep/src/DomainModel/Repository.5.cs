@@ -58,14 +58,14 @@ namespace Lanmerel.Keep.DomainModel
                     {
                         // The filter expression is run against a one-element sequence holding just
                         // this event, so a null result means the event fails the filter.
-                        var query = new EventMessage[] { eventMessage }.AsQueryable().Where(filteredResult.FilterQuery);
+                        var query = System.Linq.Dynamic.Core.DynamicQueryableExtensions.Where(new EventMessage[] { eventMessage }.AsQueryable(), filteredResult.FilterQuery);
                         var firstResult = query.SingleOrDefault();
                         if (firstResult == null)
                         {
                             queryExclusionList.Add(filteredResult);
                         }
                     }
-                    catch (System.Linq.Dynamic.ParseException ex)
+                    catch (System.Linq.Dynamic.Core.Exceptions.ParseException ex)
                     {
                         Log.Information("Query Filter failed to parse {message}", ex.Message);
                         queryExclusionList.Add(filteredResult);

@@ -202,11 +202,13 @@ namespace Lanmerel.Keep.DomainModel {
         }
 #endif
 
+#if false // other version (Acknowledgements): Repository.Core.cs forwards SetHasImageFlagForAcknowledgementAsync to Repository.25.cs UpdateEventAsync
         public async Task SetHasImageFlagForAcknowledgementAsync(ObjectId eventId, ObjectId ackId, bool value) {
             var filter = Builders<EventMessage>.Filter.Eq(x => x.Id, eventId) & Builders<EventMessage>.Filter.ElemMatch(x => x.Acknowledgements, a => a.Id == ackId);
             var update = Builders<EventMessage>.Update.Set(x => x.Acknowledgements[-1].HasImage, value);
             await Events.UpdateManyAsync(filter, update);
         }
+#endif
 
 #if false // other version (Acknowledgements): Repository.25.cs holds the AddAlarmAcknowledgementAsync in the build
         public async Task<ObjectId> AddAlarmAcknowledgementAsync(

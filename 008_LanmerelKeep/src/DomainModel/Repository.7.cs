@@ -15,6 +15,7 @@ namespace Lanmerel.Keep.DomainModel
 {
     public partial class Repository : IRepository
     {
+#if false // other version (LastKeepEventTimestamp, DateUtilities): forwarded to Repository.25.cs GetMostRecentEventMessageAsync in Repository.Core.cs
         public async Task<IEnumerable<EventMessageSummary>> GetMostRecentEventMessageForLinkedObjects(string folderId, DateTime since, string[] keys)
         {
             var query = from e in KeepObjects.AsQueryable()
@@ -38,7 +39,9 @@ namespace Lanmerel.Keep.DomainModel
                     Location = result.Location
                 }).ToListAsync();
         }
+#endif
 
+#if false // other version (EventType, Location): forwarded to Repository.25.cs MobileEndPointsForEventMessageAsync in Repository.Core.cs
         public async Task<IEnumerable<MobilePlatformAppEndpoint>> GetMobilePlatformAppEndpointsSubscribedForEventAsync(EventMessage eventMessage)
         {
             var objectsSubscribedForEvent = (await KeepObjects.Find(Filters.NotDeleted & 
@@ -53,6 +56,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return objectsSubscribedForEvent;
         }
+#endif
 
 #if false // other version: Repository.27.cs holds the GetMostRecentEventId in the build
         public static async Task<ObjectId > GetMostRecentEventId( System.Threading.CancellationToken token )
@@ -197,7 +201,7 @@ namespace Lanmerel.Keep.DomainModel
             catch (Exception e)
             {
                 Log.Error(e, "Unexpected exception in search");
-                throw new KeepException(KeepExceptionMessages.UnexpectedGeneralException, message: e.Message, inner: e);
+                throw new KeepException(KeepExceptionMessages.UnexpectedGeneralException, message: e.Message, innerException: e);
             }
         }
 
@@ -253,7 +257,7 @@ namespace Lanmerel.Keep.DomainModel
                             { "ParentFolderIds",
                                 new BsonDocument
                                 {
-                                    {"$all", new BsonArray(  new ObjectId[] { folderId.AsObjectId(),Repository.CurrentInstance.Id }) }
+                                    {"$all", new BsonArray(  new ObjectId[] { folderId.AsObjectId(),CurrentInstance.Id }) }
                                 }
                             },
                             { nameof(Folder.IsDeleted), false }
@@ -281,10 +285,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns>A <see cref="Folder"/> instance</returns>
         public async Task<Folder> GetRootFolderAsync()
         {
-            return 
-            (
-                await KeepObjects.AsQueryable().SingleOrDefaultAsync(x => x.TypeName == KeepObjectTypes.Root)
-            ).AsType<Folder>();
+            return await GetRootFolder();
         }
 
         /// <summary>
@@ -305,11 +306,12 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<Folder[]> GetChildFoldersAsync(ObjectId id)
         {
             var x = this as IRepository;
-            return (await x.GetInFolderAsync<Folder>(KeepObjects,
-                                id.ToString(), false, false, false, false, false, Builders<KeepObject>.Filter.Eq("_t", "Folder"),
+            return (await x.GetInFolderAsync<Folder>(Repository.Collections.KeepObjects,
+                                id.ToString(), false, false, false, false, false, Builders<Folder>.Filter.Eq("_t", "Folder"),
                                 RightsLevels.Read)).ToEnumerable().ToArray();
         }
 
+#if false // other version (LanmerelUtilities AES pins of AccessControlList objects): Repository.Core.cs holds GetRandomPinAsync
         public async Task<long> GetRandomPinAsync(string folderId, long lowValue, long highValue)
         {
             var listofpins = (await this.GetInFolderAsync<KeepObject>(Repository.Collections.KeepObjects, folderId, true, false, false, false, false,
@@ -326,6 +328,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return guessedCode;
         }
+#endif
 
         public async Task<long> GetObjectCountByFolderAsync(string folderId, string typeName, bool includeChildFolders)
         {
@@ -371,7 +374,7 @@ namespace Lanmerel.Keep.DomainModel
             {
                 var folder = target.AsType<Folder>();
 
-                if (folder.IsInstanceScope)
+                if (folder.InstanceScopeId == folder.Id)
                 {
                     var instance = (await this.GetByIdsAsync<KeepObject>(target.InstanceScopeId)).SingleOrDefault(x => x.IsA(KeepObjectTypes.Instance));
 
@@ -384,7 +387,7 @@ namespace Lanmerel.Keep.DomainModel
                 return await GetInstanceOf(folder);
             }
 
-            throw new KeepException(KeepExceptionMessages.ObjectNotFound, $"Unable to resolve Instance of {target.TypeName}.{target.Id}");
+            throw new KeepException(KeepExceptionMessages.ObjectNotFound, $"Unable to resolve Instance of {target.GetType().Name}.{target.Id}");
         }
 
         public async Task<InstanceSettings> GetInstanceSettings(string folderId)
@@ -446,9 +449,8 @@ namespace Lanmerel.Keep.DomainModel
             return
             (
                 await KeepObjects.AsQueryable() 
-                    .Where(folderId.IsInFolder())
+                    .Where(x => x.ParentFolderIds.Contains(folderId.AsObjectId()))
                     .Where(x => x.InstanceScopeId == CurrentInstance.Id)
-                    .Where(x => x.TypeName != KeepObjectTypes.RevisionSet)
                     .Where(x => x.IsDeleted == false)
                     .Select(x => 1)
                     .CountAsync()
@@ -501,12 +503,14 @@ namespace Lanmerel.Keep.DomainModel
         }
 #endif
 
+#if false // other version (Instance.InstanceType): forwarded to Repository.28.cs GetInstanceTypeAsString in Repository.Core.cs
         public async Task<string> GetInstanceTypeAsync(string instanceId)
         {
             var instance = await this.SingleByIdAsync<Instance>(instanceId, RightsLevels.Read);
 
             return instance.InstanceType;
         }
+#endif
 
         /// <summary>
         /// Check a license for a feature via a test
@@ -514,6 +518,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="instanceId">the instance for which to check</param>
         /// <param name="feature">the feature to check</param>
         /// <param name="test">the test to run</param>
+#if false // other version (InstanceTypes, License.Feature): forwarded to Repository.28.cs LicenseFeatureIsTrueAsync in Repository.Core.cs
         public async Task<bool> VerifyInstanceLicense(string instanceId, string feature, Func<long, bool> test)
         {
             var instanceType = await GetInstanceTypeAsync(instanceId);
@@ -529,14 +534,15 @@ namespace Lanmerel.Keep.DomainModel
 
 
         }
+#endif
 
         public async Task<int> GetNextInstanceCounterAsync(ObjectId instanceId)
         {
             var instance = (await GetByIdsAsync<Instance>(instanceId)).Single();
-            instance.InstanceCounter += 1;
-            var result = await ReplaceOneAsync(instance);
+            instance.IdentityCounter += 1;
+            var result = await ReplaceOneAsync(instance, true);
 
-            return result.Item1.InstanceCounter;
+            return result.Item1.IdentityCounter ?? 0;
         }
 
         /// <summary>

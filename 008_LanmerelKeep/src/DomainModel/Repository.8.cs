@@ -155,6 +155,7 @@ namespace Lanmerel.Keep.DomainModel {
         /// Resolves a repository from a MAC address read by a service container. Every outcome
         /// writes a ServiceContainerLog, and null is returned when nothing matches.
         /// </summary>
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public static async Task<IRepository> GetRepositoryForServiceContainerAsync(string macAddress) {
             global::Lanmerel.Keep.DomainModel.ServiceContainerLog serviceContainerLog = null;
             // SingleOrDefault throws if two undeleted folders share this MAC address.
@@ -193,7 +194,9 @@ namespace Lanmerel.Keep.DomainModel {
             await Lanmerel.Keep.DomainModel.Repository.KeepObjects.OfType<Lanmerel.Keep.DomainModel.ServiceContainerLog>().InsertOneAsync(log);
             return null;
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<IEnumerable<ServiceContainerModule>> GetSeviceContainerModulesAsync(string folderId, string productName) {
             var assets = await KeepObjects.OfType<Asset>().Find(Builders<Asset>.Filter.AnyEq(x => x.Path, folderId) & Builders<Asset>.Filter.Eq(x => x.SystemName, productName)).ToListAsync();
             var modules = assets.Select(x => ServiceContainerModule.From(productName, x));
@@ -202,7 +205,9 @@ namespace Lanmerel.Keep.DomainModel {
             // Otherwise it compares references.
             return await Task.FromResult(modules.Distinct());
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateBoschAreaStatusAsync(string folderId, string id, AreaStatus status) {
             var filter = Builders<Asset>.Filter.Eq(x => x.Id, id.AsObjectId()) & Builders<Asset>.Filter.AnyEq(x => x.Path, folderId);
             // Single throws if the asset is not found under this folder path.
@@ -233,7 +238,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateBoschDoorStatusAsync(string folderId, string id, BoschDoorStatus status) {
             var filter = Builders<Asset>.Filter.Eq(x => x.Id, id.AsObjectId()) & Builders<Asset>.Filter.AnyEq(x => x.Path, folderId);
             var asset = await KeepObjects.OfType<Asset>().Find(filter).SingleAsync();
@@ -274,7 +281,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateBoschOutputStatusAsync(string folderId, string id, BoschOutputStatus status) {
             var filter = Builders<Asset>.Filter.Eq(x => x.Id, id.AsObjectId()) & Builders<Asset>.Filter.AnyEq(x => x.Path, folderId);
             var asset = await KeepObjects.OfType<Asset>().Find(filter).SingleAsync();
@@ -310,7 +319,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateBoschPanelStatusAsync(string folderId, string id, PanelStatus status) {
             var filter = Builders<Asset>.Filter.Eq(x => x.Id, id.AsObjectId()) & Builders<Asset>.Filter.AnyEq(x => x.Path, folderId);
             var asset = await KeepObjects.OfType<Asset>().Find(filter).SingleAsync();
@@ -337,7 +348,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateBoschPointStatusAsync(string folderId, string id, PointStatus status) {
             var filter = Builders<Asset>.Filter.Eq(x => x.Id, id.AsObjectId()) & Builders<Asset>.Filter.AnyEq(x => x.Path, folderId);
             var asset = await KeepObjects.OfType<Asset>().Find(filter).SingleAsync();
@@ -385,7 +398,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateBoschPanelLastPing(string folderId, string id) {
             // The status trigger factory is keyed by the current instance id, not the panel id.
             var daqId = CurrentInstance.Id;
@@ -410,7 +425,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateBoschServiceLastPing(string folderId, string id) {
             // get the service daq
             var filter = Builders<Daq>.Filter.Eq(x => x.Id, id.AsObjectId()) & Builders<Daq>.Filter.AnyEq(x => x.Path, folderId);
@@ -430,8 +447,10 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateLdapAgentPingAsync(string folderId, string id) {
             var daqId = CurrentInstance.Id;
 
@@ -453,7 +472,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateLdapQueryLastSyncTimeAsync(string folderId, string id, DateTime dateTime) {
             // get the query
             var filter = Builders<Query>.Filter.Eq(x => x.Id, id.AsObjectId()) & Builders<Query>.Filter.AnyEq(x => x.Path, folderId);
@@ -477,7 +498,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
+#if false // other version (Asset, Daq, Query, StatusTrigger model): Repository.Status.cs holds this member in the build
         public async Task<bool> UpdateLdapQueryLastUsnChangedAsync(string folderId, string id, int usnChanged) {
             // get the query
             var filter = Builders<Query>.Filter.Eq(x => x.Id, id.AsObjectId()) & Builders<Query>.Filter.AnyEq(x => x.Path, folderId);
@@ -498,6 +521,7 @@ namespace Lanmerel.Keep.DomainModel {
 
             return await Task.FromResult(true);
         }
+#endif
 
 
         /// <summary>

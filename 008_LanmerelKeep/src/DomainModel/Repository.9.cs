@@ -14,6 +14,7 @@ namespace Lanmerel.Keep.DomainModel
 {
     public partial class Repository  : IRepository
     {
+#if false // other version (EventActionMaps): Repository.Users.cs holds RemoveOrigoConfigurationAsync
         public async Task<bool> RemoveOrigoConfigurationAsync(ObjectId instanceId)
         {
             // Matches only when the stored object is an Instance whose Id equals instanceId; if no
@@ -25,6 +26,7 @@ namespace Lanmerel.Keep.DomainModel
             await Repository.KeepObjects.UpdateOneAsync(filter, update);
             return true;
         }
+#endif
 
         public async Task<string> GetOrigoAccessTokenAsync(ObjectId instanceScopeId)
         {            
@@ -301,6 +303,7 @@ namespace Lanmerel.Keep.DomainModel
             return address;
         }
 
+#if false // other version (Integration, FacilityCode, LastUsedItems): Repository.Users.cs holds AddCardAssignment
         public async Task<ObjectId> AddCardAssignment(string folderId, string id, CardAssignment data)
         {
             Person person = await SingleByIdAsync<Person>(id, Actions.Update);
@@ -374,6 +377,7 @@ namespace Lanmerel.Keep.DomainModel
                 
             return data.Id;
         }
+#endif
 
        
         /// <summary>
@@ -430,9 +434,11 @@ namespace Lanmerel.Keep.DomainModel
 
             // Triggers run before the key check, so validation failures are reported even for an
             // unknown card key.
+#if false // other version (TriggerSubscriptionHelper)
             var triggerSubscriptionEventProcessors = await TriggerSubscriptionHelper.InvokeTriggers(folderId, id, EventTypes.OnCardChanged, person, data);
             if (triggerSubscriptionEventProcessors.Any(x => x.IsSuccess == false))
                 throw new KeepException("Cannot add card beyond access end date", new { validationErrors = triggerSubscriptionEventProcessors.Where(x => x.IsSuccess == false)});
+#endif
 
             // The key must match an existing card so that the positional update below targets a
             // real element.
@@ -441,8 +447,10 @@ namespace Lanmerel.Keep.DomainModel
 
             CardAssignment cardAssignment = person.CardAssignments.SingleOrDefault(x => x.Id == cardAssignmentKey.AsObjectId());
 
+#if false // other version (CardNotes, Utilities.StringCipher)
             if (!string.IsNullOrEmpty(data.CardNotes))
                 data.CardNotes = Utilities.StringCipher.Encrypt(data.CardNotes);
+#endif
 
             await KeepObjects.OfType<Person>().UpdateOneAsync
                 (
@@ -469,20 +477,20 @@ namespace Lanmerel.Keep.DomainModel
                     Builders<Person>.Filter.Eq(p => p.Id, person.Id),
                     Builders<Person>.Filter.ElemMatch(p => p.CardAssignments, value => value.Id == oldCardAssignment.Id)
                     ),
-                Builders<Person>.Update.Inc(p => p.CardAssignments[-1].UseCount, -1)
+                Builders<Person>.Update.Inc(p => p.CardAssignments[-1].CurrentUseCount, 1)
                 );
         }
 
     public async Task UpdateLastUsedAsync(ObjectId personId, long encodedCardNumber, LastUsedItem lastUsedItem)
     {
-        // The history entry is pushed only if the person holds a card with this encoded number;
+        // The last use is written only if the person holds a card with this encoded number;
         // otherwise nothing is written.
         await KeepObjects.OfType<Person>().UpdateOneAsync
         (
             Builders<Person>.Filter.And(
                 Builders<Person>.Filter.Eq(p => p.Id, personId),
                 Builders<Person>.Filter.ElemMatch(p => p.CardAssignments, value => value.EncodedCardNumber == encodedCardNumber)),
-            Builders<Person>.Update.Push(p => p.LastUsedItems, lastUsedItem)
+            Builders<Person>.Update.Set(p => p.CardAssignments[-1].LastUsed, lastUsedItem)
         );
     }
        
@@ -516,7 +524,7 @@ namespace Lanmerel.Keep.DomainModel
 
             // Update requires an existing entry for the controller. That check throws when none
             // exists, under the duplicate error code.
-            if (person.ElevatorUserSettings.None(x => x.ControllerId == data.ControllerId))
+            if (!person.ElevatorUserSettings.Any(x => x.ControllerId == data.ControllerId))
                 throw new KeepException(KeepExceptionMessages.DuplicateElevatorUserSettingForController, "Duplicate Elevator User Setting identified for this controller");
 
             var filter = Builders<Person>.Filter.And(
@@ -524,6 +532,7 @@ namespace Lanmerel.Keep.DomainModel
                 Builders<Person>.Filter.ElemMatch(p => p.ElevatorUserSettings, x => x.ControllerId == data.ControllerId)
                 );
 
+#if false // other version (ElevatorUserSettings.TimeProfiles, Person.TimeProfiles)
             if (data.TimeProfiles != null && data.TimeProfiles.Any())
             {
                 var timeProfileIds = data.TimeProfiles.Select(x => x.TimeProfileId).Distinct().ToArray();
@@ -546,6 +555,7 @@ namespace Lanmerel.Keep.DomainModel
                         $"Supplied Time Profile ids {string.Join(",", timeProfileIds)} not found as part of this person's time profiles");
                 }
             }
+#endif
 
             // The positional update replaces the entry whose ControllerId matched in the filter.
             var update = Builders<Person>.Update.Set(x => x.ElevatorUserSettings[-1], data);

@@ -35,6 +35,12 @@ namespace Lanmerel.Keep.DomainModel
 
         #endregion
 
+        /// <summary>
+        /// Where the repository hands the MQTT messages it builds (MqttData); the server has no MQTT
+        /// connection, so nothing takes them.
+        /// </summary>
+        public EventAggregator EventAggregator { get; } = new EventAggregator();
+
         #region Filters
 
         /// <summary>
@@ -92,6 +98,13 @@ namespace Lanmerel.Keep.DomainModel
         public static Task<Repository> GetRepositoryForUserAsync(string instanceFqdn, string username, string password,
             string newPassword = null, string oneTimePassword = null) =>
             LoginAsync(username, instanceFqdn, password, newPassword, oneTimePassword);
+
+        /// <summary>
+        /// The user's mobile number and current one time password (Repository.42.cs
+        /// GetUserTwoFactorInfoAsync).
+        /// </summary>
+        public static Task<Tuple<string, string>> GetMobileNumberAndOneTimePasswordForUserAsync(string instanceName, string username) =>
+            GetUserTwoFactorInfoAsync(username, instanceName);
 
         public static async Task<Instance> GetInstanceByFqdn(string fqdn)
         {
@@ -206,6 +219,55 @@ namespace Lanmerel.Keep.DomainModel
         public Task<EventMessage> PublishEventAsync(string folderId, string appKey, Moniker moniker, DateTime occuredOn, string clientDeviceId,
             BsonDocument eventData, bool bypassPermissions, bool bypassPush, params ObjectLink[] objectLinks) =>
             PublishEvent(appKey, moniker, folderId, clientDeviceId, occuredOn, eventData, objectLinks, bypassPermissions, bypassPush);
+
+        #endregion
+
+        #region Forms the callers use of members held under other names
+
+        public Task<IEnumerable<EventMessageSummary>> GetMostRecentEventMessageForLinkedObjects(string folderId, DateTime since, string[] keys) =>
+            GetMostRecentEventMessageAsync(since, keys, folderId);
+
+        public Task<IEnumerable<MobilePlatformAppEndpoint>> GetMobilePlatformAppEndpointsSubscribedForEventAsync(EventMessage eventMessage) =>
+            MobileEndPointsForEventMessageAsync(eventMessage);
+
+        public Task<IEnumerable<Person>> GetPeopleFromEventBatchAsync(string folderId, string batchId) =>
+            RelatedPersons(folderId, batchId);
+
+        public Task<IEnumerable<Attendee>> GetAttendeesForDorveviaControllerAsync(string id) =>
+            GetAttendeesWithControllerAccessAsync(id);
+
+        public Task<IEnumerable<Person>> GetPeopleForDorveviaControllerAsync(string folderId, string id) =>
+            GetPeopleWithControllerAccessAsync(id);
+
+        public Task<Schedule> DeleteScheduleAsync(string folderId, string id) => DeleteAsync<Schedule>(folderId, id);
+
+        /// <summary>
+        /// The people linked to the access level (relation "AccessLevel").
+        /// </summary>
+        public Task<IEnumerable<Person>> GetPeopleForAccessLevelAsync(string folderId, string id) =>
+            GetReferencingObjectsAsync<Person>(folderId, id, "AccessLevel");
+
+        /// <summary>
+        /// Takes everyone out of the area (repository.21.cs ChangeLocationOfAreaAsync).
+        /// </summary>
+        public Task<Tuple<LocalArea, long>> ClearAllPeopleFromAreaAsync(string id) => ChangeLocationOfAreaAsync(id, null);
+
+        public Task<T> DeleteAsync<T>(string folderId, string id, bool obliterate = false) where T : KeepObject =>
+            DeleteObjectAsync<T>(id);
+
+        public Task SetHasImageFlagForAcknowledgementAsync(ObjectId eventId, ObjectId ackId, bool value) =>
+            UpdateEventAsync(eventId, ackId, value);
+
+        public Task<string> GetInstanceTypeAsync(string instanceId) => GetInstanceTypeAsString(instanceId);
+
+        public Task<bool> VerifyInstanceLicense(string instanceId, string feature, Func<long, bool> test) =>
+            LicenseFeatureIsTrueAsync(feature, instanceId, test);
+
+        /// <summary>
+        /// A free pin code between the bounds (Repository.27.cs GetNextFreePinCode).
+        /// </summary>
+        public Task<long> GetRandomPinAsync(string folderId, long lowValue, long highValue) =>
+            GetNextFreePinCode(folderId, lowValue, highValue);
 
         #endregion
 

@@ -67,12 +67,14 @@ namespace Lanmerel.Keep.DomainModel
 		/// <summary>
 		/// Return all related images for the given KeepObject
 		/// </summary>
+#if false // other version, nothing calls it
 		public async Task<IEnumerable<ImagePointer>> ImagesAsync(String id)
 		{
 			var item = await SingleByIdAsync<KeepObject>(id, AuthorizationLevels.Read);
 
 			return await SecureQueryFor<ImagePointer>(x => x.ObjectLinks.Any(l => l.LinkedObjectId == item.Id), AuthorizationLevels.Read);
 		}
+#endif
 
 		/// <summary>
 		/// Deletes the object lock, returns true if more than 0 object locks were deleted
@@ -85,6 +87,7 @@ namespace Lanmerel.Keep.DomainModel
 		}
 #endif
 
+#if false // other version (AuthorizationLevels, MobilePlatformApp.In/MobileAppId), nothing calls it
 		public async Task<IEnumerable<MobilePlatformApp>> GetMobilePlatformAppsAsync(string folderId, string mobileAppId)
 		{
 			var inInstance = await SecureGetByIdAsync<Folder>(folderId, AuthorizationLevels.Read);
@@ -92,6 +95,7 @@ namespace Lanmerel.Keep.DomainModel
 
 			return await SecureQueryFor<MobilePlatformApp>(x => x.In == inInstance && x.MobileAppId == mobileApp.Id, AuthorizationLevels.Read);
 		}
+#endif
 		#endregion
 	}
 }

@@ -135,6 +135,60 @@ namespace Lanmerel.Keep.DomainModel
 
         #endregion
 
+        #region Cards and Origo
+
+        /// <summary>
+        /// Adds a card to the person; a card without ActiveOn becomes active now.
+        /// </summary>
+        public async Task<ObjectId> AddCardAssignment(string folderId, string id, CardAssignment data)
+        {
+            var person = await SingleByIdAsync<Person>(id, Actions.Update);
+
+            data.Id = ObjectId.GenerateNewId();
+            if (data.ActiveOn == DateTime.MinValue)
+                data.ActiveOn = DateTime.UtcNow;
+
+            await KeepObjects.OfType<Person>().UpdateOneAsync(
+                Builders<Person>.Filter.Eq(p => p.Id, person.Id),
+                Builders<Person>.Update.AddToSet(p => p.CardAssignments, data));
+
+            return data.Id;
+        }
+
+        /// <summary>
+        /// Removes the instance's Origo configuration.
+        /// </summary>
+        public async Task<bool> RemoveOrigoConfigurationAsync(ObjectId instanceId)
+        {
+            var configuration = await GetConfigurationAsync(ORIGOSYSTEM, instanceId);
+            if (configuration != null)
+                await RemoveConfigurationAsync(configuration);
+            return true;
+        }
+
+        private Task<Instance> GetInstanceAsync() => Task.FromResult(CurrentInstance);
+
+        #endregion
+
+        #region EULA
+
+        /// <summary>
+        /// Records the current user's acceptance of the EULA in the user's metadata (application
+        /// "Eula"); returns the user before and after.
+        /// </summary>
+        public async Task<(bool hasAcceptedCurrentEula, User theUser, User theRequestingUser, string forcePostEulaMessage)> AcceptEulaAsync()
+        {
+            var before = await SingleByIdAsync<User>(CurrentUser.Id, "Read");
+            var metadata = before.Metadata.Where(x => x.Application != "Eula")
+                .Concat(new[] { new Metadata { Application = "Eula", Values = new BsonDocument("AcceptedOn", DateTime.UtcNow) } })
+                .ToArray();
+            await KeepObjects.UpdateOneAsync(x => x.Id == before.Id, Builders<KeepObject>.Update.Set(x => x.Metadata, metadata));
+            var after = await SingleByIdAsync<User>(CurrentUser.Id, "Read");
+            return (true, before, after, null);
+        }
+
+        #endregion
+
         #region SAML
 
         public async Task<Configuration> GetSamlIdProviderConfigurationAsync(string partnerName)

@@ -11,6 +11,7 @@ using Lanmerel.Keep.WebApi.Model;
 using Newtonsoft.Json;
 using System.Security.Cryptography.X509Certificates;
 using MongoDB.Bson;
+using MongoDB.Bson.Serialization;
 using FastMember;
 using System.Data.SqlClient;
 using System.Collections;
@@ -74,7 +75,7 @@ namespace Lanmerel.Keep.DomainModel
             var filterDefinition = Builders<EngageReader>.Filter.Eq(x => x.Id, before.Id);
             // The indexer becomes a positional $set on one Schedule element, so only that element
             // is written. MongoDB pads the array with nulls when the position lies past its end.
-            var updateSet = Builders<EngageReader>.Update.Set(x => x.Schedule[index], duration);
+            var updateSet = Builders<EngageReader>.Update.Set(x => x.ScheduleDurations[index], duration);
             await KeepObjects.OfType<EngageReader>().UpdateOneAsync(filterDefinition, updateSet);
             // Re-reads the document so "after" reflects what was stored. SingleAsync throws if the
             // reader vanished between the update and this read.
@@ -168,6 +169,7 @@ namespace Lanmerel.Keep.DomainModel
             var filterDefinition = Builders<EngageReader>.Filter.Eq(x => x.Id, before.Id);
             var schedules = before.AutoUnlockSchedules;
 
+#if false // other version (AutoUnlockSchedule.RepeatInterval)
             foreach (var sched in schedules)
             {
                 if (sched != null)
@@ -178,6 +180,7 @@ namespace Lanmerel.Keep.DomainModel
 
 
             schedule.RepeatInterval = schedule.RepeatInterval;
+#endif
             schedules[index] = schedule;
             var updateSet = Builders<EngageReader>.Update.Set(x => x.AutoUnlockSchedules, schedules);
             await KeepObjects.OfType<EngageReader>().UpdateOneAsync(filterDefinition, updateSet);
@@ -276,7 +279,7 @@ namespace Lanmerel.Keep.DomainModel
             //publish mqtt
             MqttData data = new MqttData()
             {
-                Topic = $"EngageReaderPublish/{id}/{before.CommonName}/{status.AccessStatus}/{status.SecurityStatus}/{before.LinkId}",
+                Topic = $"EngageReaderPublish/{id}/{before.CommonName}/{status.LinkStatus}/{status.IsOnline}/{before.LinkId}",
                 QualityOfService = 0,
                 Retain = false,
                 Message = id,
@@ -300,7 +303,7 @@ namespace Lanmerel.Keep.DomainModel
             //publish mqtt
             MqttData data = new MqttData()
             {
-                Topic = $"EngageReaderPublish/{id}/{before.CommonName}/{before.Status.AccessStatus}/{before.Status.SecurityStatus}/{linkId}",
+                Topic = $"EngageReaderPublish/{id}/{before.CommonName}/{before.Status.LinkStatus}/{before.Status.IsOnline}/{linkId}",
                 QualityOfService = 0,
                 Retain = false,
                 Message = id,
@@ -469,6 +472,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <summary>
         /// Unlinks the peripheral from its downstream, controller and reader, then deletes it.
         /// </summary>
+#if false // other version (DorveviaPeripheral.Downstream/Controller, HasReaderInterface, DeleteForUserAsync): Repository.Status.cs holds DeleteDorveviaPeripheralAsync
         public async Task<DorveviaPeripheral> DeleteDorveviaPeripheralAsync(string folderId, string id)
         {
             var peripheral = (DorveviaPeripheral)await SingleByIdAsync(id, "Update");
@@ -501,6 +505,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return deleted;
         }
+#endif
 
 
 
@@ -515,6 +520,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="folderId"></param>
         /// <param name="controllerId"></param>
         /// <returns></returns>
+#if false // other version (Controller.ControllerId): Repository.Status.cs holds GetForControllerAsync
         public async Task<IEnumerable<T>> GetForControllerAsync<T>(string folderId, string controllerId) where T : KeepObject
         {
             // The cast only names the ControllerId field for the filter and is translated, not
@@ -523,6 +529,7 @@ namespace Lanmerel.Keep.DomainModel
             var filterDefinition = Builders<T>.Filter.Eq(x => ((Controller)x).ControllerId, new MongoDB.Bson.ObjectId(controllerId));
             return await QueryFor<T>(filterDefinition);
         }
+#endif
 
         /// <summary>
         /// Generic method that deserializes the KeepObject using BsonSerializer.
@@ -532,6 +539,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="controllerId"></param>
         /// <param name="id"></param>
         /// <returns></returns>
+#if false // other version (DeserializeKeepObjectById on KeepObject, SetLastUpdatedOn<KeepObject>): Repository.Status.cs holds GetForControllerByIdAsync
         public async Task<T> GetForControllerByIdAsync<T>(string folderId, string controllerId, string id) where T : KeepObject
         {
             var keepObject = (T)ExtensionMethods.DeserializeKeepObjectById(KeepObjects, id);
@@ -541,6 +549,7 @@ namespace Lanmerel.Keep.DomainModel
             await SetLastUpdatedOn<KeepObject>(folderId, keepObject.Id.ToString(), DateTime.UtcNow);
             return keepObject;
         }
+#endif
 
         /// <summary>
         /// Generic method that adds an item to a Controller, including linking to it.
@@ -586,6 +595,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <typeparam name="T"></typeparam>
         /// <param name="folderId">id of parent object</param>
         /// <param name="id">id of KeepObject.</param>
+#if false // other version (SingleForUser, DeleteForUserAsync, ObjectDeletedEvent): Repository.Core.cs forwards DeleteAsync to Repository.41.cs DeleteObjectAsync
         public async Task<T> DeleteAsync<T>(string folderId,
                                             string id,
                                             bool obliterate = false) where T : KeepObject
@@ -658,6 +668,7 @@ namespace Lanmerel.Keep.DomainModel
 
             return fullyDeleted;
         }
+#endif
 
         /// <summary>
         /// Get a Controller by its MAC address.
@@ -692,7 +703,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns></returns>
         public async Task<bool> IsMacAddressAvailableAsync(string macAddress, string controllerId)
         {
-            var result = await SingleByPredicateAsync<Controller>(x => x.ControllerId != controllerId.AsObjectId(), "Read");
+            var result = await SingleByPredicateAsync<Controller>(x => x.Id != controllerId.AsObjectId(), "Read");
             // With no matching controller, the address counts as available.
             return result is Controller ? result.MacAddress.ToUpper() != macAddress.ToUpper() : true;         
         }
@@ -777,7 +788,9 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<Downstream> GetDownstreamForControllerById(string folderId, string controllerId, string downstreamId)
         {
             var controller = (DorveviaController)await SingleByIdAsync<Controller>(controllerId);
+#if false // other version (GetDownstreamKeys); the keys were not used
             var downstreamComKeys = controller.GetDownstreamKeys();
+#endif
             Downstream downstream = (Downstream)ExtensionMethods.DeserializeKeepObjectById(KeepObjects, downstreamId);
             return downstream;
         }
@@ -831,7 +844,7 @@ namespace Lanmerel.Keep.DomainModel
             var updated = await SingleByIdAsync<DorveviaController>(id, "Update");
             
             // save a copy of the controller before updating
-            var beforeData = updated.ToBsonDocument().Deserialize<Controller>();
+            var beforeData = BsonSerializer.Deserialize<Controller>(updated.ToBsonDocument());
 
             // Drops every port with the same DriverNumber and appends the new one at the end.
             // Ports for drivers [1, 2, 3] plus a new port for driver 2 become [1, 3, 2].

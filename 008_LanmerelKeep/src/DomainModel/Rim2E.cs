@@ -38,7 +38,7 @@ namespace Lanmerel.Keep.DomainModel
         {
             // The addressing-mode check comes first, so an unsupported mode is reported even when
             // the address is also a duplicate.
-            if (AddressingMode == AddressingModes.PDHCP)
+            if (AddressingMode == AddressingModes.PublicDHCP)
             {
                 throw new KeepException (KeepExceptionMessages.IncorrectAddressingModeForInterface, "The Rim2E cannot use addressing mode EpDHCP");
             }
@@ -58,7 +58,7 @@ namespace Lanmerel.Keep.DomainModel
         public async override Task BeforeUpdate (Repository repository)
         {
             // Repeated on update so a stored board cannot be switched into PDHCP later.
-            if (AddressingMode == AddressingModes.PDHCP)
+            if (AddressingMode == AddressingModes.PublicDHCP)
             {
                 throw new KeepException (KeepExceptionMessages.IncorrectAddressingModeForInterface, "The Rim2E cannot use addressing mode EpDHCP");
             }

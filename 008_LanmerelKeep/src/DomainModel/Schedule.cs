@@ -26,7 +26,7 @@ namespace Lanmerel.Keep.DomainModel
             {
                 // The lock lives for 2 seconds and is tried 3 times, one second apart, so a busy
                 // instance can make an add wait about 3 seconds before it fails.
-                mutex = await repository.AquireLockForTypeAsync(ResourceInstanceId, nameof(Schedule), timeToLive: TimeSpan.FromSeconds(2), attempts: 3, delayBetweenAttempts: TimeSpan.FromMilliseconds(1000));
+                mutex = await repository.AquireLockForTypeAsync(ResourceInstanceId, nameof(Schedule), timeToLive: TimeSpan.FromSeconds(2), retryCount: 3, delay: TimeSpan.FromMilliseconds(1000));
 
                 // Without the lock two concurrent adds could read the same index list and pick the
                 // same number, so the add is refused instead.
@@ -41,7 +41,7 @@ namespace Lanmerel.Keep.DomainModel
 
                 // Takes the next free index from 1 to 254 among this instance's schedules. For
                 // example, with 1, 2 and 4 in use the result is expected to be 3.
-                Index = orderedAvailable.NextAvailable(min: 1, max: 254);
+                Index = orderedAvailable.NextAvailable(1, 254);
 
             }
             finally

@@ -30,7 +30,7 @@ namespace Lanmerel.Keep.DomainModel
 
                 // The range is start-inclusive and end-exclusive, so an event exactly on a month
                 // boundary falls in one window only.
-                var pruneResult = await Repository.Events.DeleteManyAsync(x => x.DateTime >= start && x.DateTime < date);
+                var pruneResult = await Repository.Events.DeleteManyAsync(x => x.PublishedOn >= start && x.PublishedOn < date);
                 Log.Information("Pruned for month {date}. Removed {eventsRemoved}", date.ToShortDateString(), pruneResult.DeletedCount);
 
                 // Moving start forward makes the next window begin where this one ended.
@@ -48,8 +48,8 @@ namespace Lanmerel.Keep.DomainModel
         private static async Task QueryLogVolume()
         {
             //log the event size volume by pulling all the first and last events stats out of the system.
-            var firstEvent = await Repository.Events.Find(w => true).SortBy(x => x.DateTime).Project(x => new { x.Id, x.DateTime }).FirstOrDefaultAsync();
-            var lastEvent = await Repository.Events.Find(w => true).SortByDescending(x => x.DateTime).Project(x => new { x.Id, x.DateTime }).FirstOrDefaultAsync();
+            var firstEvent = await Repository.Events.Find(w => true).SortBy(x => x.PublishedOn).Project(x => new { x.Id, x.PublishedOn }).FirstOrDefaultAsync();
+            var lastEvent = await Repository.Events.Find(w => true).SortByDescending(x => x.PublishedOn).Project(x => new { x.Id, x.PublishedOn }).FirstOrDefaultAsync();
             Log.Information("First Event {description}, Last Event {last}.", firstEvent, lastEvent);
 
             var stats = await Repository.Database.RunCommandAsync(new JsonCommand<MongoDB.Bson.BsonDocument>(@"{collstats: 'events'}"));

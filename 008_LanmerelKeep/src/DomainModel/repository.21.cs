@@ -133,7 +133,8 @@ namespace Lanmerel.Keep.DomainModel
                     "KeepApi",
                     new Moniker() { Nickname = "ObjectMod", Namespace = "KeepApiEvents" },
                     UtcNow,
-                    @payload: new
+                    clientDeviceId: null,
+                    eventData: new
                     {
                         Uri = string.Empty,
                         ObjectName = item.CommonName,
@@ -150,8 +151,8 @@ namespace Lanmerel.Keep.DomainModel
                         Before = toUpdate,
                         After = updatedMapToType
                     }.ToBsonDocument(),
-                    updateInstanceDateModified: true,
-                    auth: false,
+                    bypassPermissions: true,
+                    bypassPush: false,
                     objectLinks: new[]
                     {
                         item.AsObjectLink(item.GetType().Name),

@@ -6,7 +6,7 @@ using Flurl.Http;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Serilog;
-using Lanmerel.Configuration;
+using JsonConfig;
 using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.WebApi;
 using MongoDB.Bson;
@@ -44,7 +44,7 @@ namespace Lanmerel.Keep.Origo
         /// <summary>
         ///  Returns the current token if it is still valid, otherwise requests a new one
         /// </summary>
-        public async Task<(bool success, string access_token, ErrorResponse err)> GetAccessTokenAsync(IRepository repository, OrigoCustomerConfiguration settings, ObjectId instanceScopeId, bool verify = false)
+        public async Task<(bool success, string access_token, ErrorResponse err)> GetAccessTokenAsync(IRepository repository, DomainModel.OrigoCustomerConfiguration settings, ObjectId instanceScopeId, bool verify = false)
         {
             // With verify set, the stored token is skipped and a new one is always requested, even
             // when the stored one would still work.
@@ -144,7 +144,7 @@ namespace Lanmerel.Keep.Origo
         /// <summary>
         /// Gets the Origo customer for the configured customer id
         /// </summary>
-        public async Task<(bool success, Customer customer, ErrorResponse err)> GetCustomerAsync( OrigoCustomerConfiguration settings, string access_token )
+        public async Task<(bool success, Customer customer, ErrorResponse err)> GetCustomerAsync( DomainModel.OrigoCustomerConfiguration settings, string access_token )
         {
             try
             {
@@ -171,7 +171,7 @@ namespace Lanmerel.Keep.Origo
             }
         }
 
-        public async Task<(bool success, JObject response, ErrorResponse err)> CreateOrigoUserAsync( OrigoCustomerConfiguration settings, IRepository repository, string access_token, Person person, DateTime activeOn, DateTime expiresOn)
+        public async Task<(bool success, JObject response, ErrorResponse err)> CreateOrigoUserAsync( DomainModel.OrigoCustomerConfiguration settings, IRepository repository, string access_token, Person person, DateTime activeOn, DateTime expiresOn)
         {
             try
             {
@@ -254,7 +254,7 @@ namespace Lanmerel.Keep.Origo
             }
         }
 
-        public async Task<(bool success, JObject response, ErrorResponse err)> SendInviteToUserAsync(OrigoCustomerConfiguration settings, IRepository repository, string access_token, Person person, long userId, DateTime activeOn, DateTime expiresOn)
+        public async Task<(bool success, JObject response, ErrorResponse err)> SendInviteToUserAsync(DomainModel.OrigoCustomerConfiguration settings, IRepository repository, string access_token, Person person, long userId, DateTime activeOn, DateTime expiresOn)
         {
             try
             {
@@ -327,7 +327,7 @@ namespace Lanmerel.Keep.Origo
             }
         }
 
-        public async Task<(bool success, JObject response, ErrorResponse err)> GetOrigoUserForPersonAsync(OrigoCustomerConfiguration settings, string access_token, Person person)
+        public async Task<(bool success, JObject response, ErrorResponse err)> GetOrigoUserForPersonAsync(DomainModel.OrigoCustomerConfiguration settings, string access_token, Person person)
         {
             try
             {
@@ -393,7 +393,7 @@ namespace Lanmerel.Keep.Origo
 
         }
 
-        public async Task< (bool success, ErrorResponse err)> RegisterForCallbacksAsync(OrigoCustomerConfiguration settings, IRepository repo, string access_token, string keepBaseAddress, ObjectId instanceScopeId)
+        public async Task< (bool success, ErrorResponse err)> RegisterForCallbacksAsync(DomainModel.OrigoCustomerConfiguration settings, IRepository repo, string access_token, string keepBaseAddress, ObjectId instanceScopeId)
         {
             // The provider posts events back to
             // keepBaseAddress/api/f/{instanceScopeId}/origocallback. For example, scope 5f1a…
@@ -475,7 +475,7 @@ namespace Lanmerel.Keep.Origo
             }
         }
 
-        public async Task<(bool success, ErrorResponse err)> RevokeCredentialAsync(OrigoCustomerConfiguration settings, string access_token, long origoCredentialId)
+        public async Task<(bool success, ErrorResponse err)> RevokeCredentialAsync(DomainModel.OrigoCustomerConfiguration settings, string access_token, long origoCredentialId)
         {
             try
             {
@@ -510,7 +510,7 @@ namespace Lanmerel.Keep.Origo
 
         }
 
-        public async Task<(bool success, ErrorResponse err)> RemoveUserAsync(OrigoCustomerConfiguration settings, string access_token, long userId)
+        public async Task<(bool success, ErrorResponse err)> RemoveUserAsync(DomainModel.OrigoCustomerConfiguration settings, string access_token, long userId)
         {
             try
             {
@@ -544,7 +544,7 @@ namespace Lanmerel.Keep.Origo
 
         }
 
-        public async Task<(bool success, ErrorResponse err)> UnregisterForCallbackAsync(OrigoCustomerConfiguration settings, IRepository repo, string access_token)
+        public async Task<(bool success, ErrorResponse err)> UnregisterForCallbackAsync(DomainModel.OrigoCustomerConfiguration settings, IRepository repo, string access_token)
         {
             try
             {

@@ -28,13 +28,12 @@ namespace Lanmerel.Keep.WebApi {
                                                                            PushNotificationRequest request,
                                                                            Func<PushNotificationOutcome, Person, MessageTemplate, Task> publishEventCallback) {
 
-            SmtpSettings settings = null;
+            Lanmerel.Keep.DomainModel.SmtpSettings settings = null;
             switch (request.PushNotificationType) {
                 case PushNotificationTypes.Email:
-                    // Passing throwIfNull asks the repository to raise if nothing is stored; the
-                    // null check below still returns a ConfigError result if null comes back
-                    // anyway.
-                    settings = await repo.GetSmtpSettings(throwIfNull: true);
+                    // The null check below returns a ConfigError result when no settings are
+                    // stored.
+                    settings = await repo.GetSmtpSettings(false);
                     break;
                 default:
                     return Tuple.Create<bool, ErrorResponse>(false, new ErrorResponse {
@@ -192,7 +191,7 @@ namespace Lanmerel.Keep.WebApi {
             // Each person gets a fresh connection and login. A connect or login error is not
             // caught here, so it reaches SendMessage's catch and stops the whole run.
             var client = new SmtpClient();
-            await client.ConnectAsync(settings.SmtpHost, settings.Port, settings.SecureSocketOptions);
+            await client.ConnectAsync(settings.SmtpHost, settings.Port, (MailKit.Security.SecureSocketOptions)settings.SecureSocketOptions);
             if (!string.IsNullOrEmpty(settings.Username)) {
                 await client.AuthenticateAsync(settings.Username, settings.Password);
             }

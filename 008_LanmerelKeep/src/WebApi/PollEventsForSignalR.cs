@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AutoMapper;
 using Lanmerel.Keep.DomainModel;
+using Lanmerel.Keep.WebApi.Controllers;
 using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 using Serilog;

@@ -1,7 +1,7 @@
 using System;
 using System.Web.Http;
 using System.Web.Http.Dependencies;
-using Lanmerel.Configuration;
+using JsonConfig;
 using Lanmerel.Keep.AwsClient;
 using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.Origo;

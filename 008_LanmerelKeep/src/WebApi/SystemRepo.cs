@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Lanmerel.Configuration;
+using JsonConfig;
 using Lanmerel.Keep.DomainModel;
 using AutoMapper;
 using TinyIoC;

@@ -31,15 +31,6 @@ namespace DevExpress.Mvvm {
             return true;
         }
 
-        protected bool SetProperty<T>(Expression<Func<T>> expression, T value, Action<T> changedCallback) {
-            var name = GetPropertyName(expression);
-            var old = GetPropertyCore<T>(name);
-            if (!SetPropertyCore(name, value)) return false;
-            RaisePropertyChanged(name);
-            changedCallback?.Invoke(old);
-            return true;
-        }
-
         protected bool SetProperty<T>(ref T storage, T value, string propertyName) {
             if (EqualityComparer<T>.Default.Equals(storage, value)) return false;
             storage = value;

@@ -6,9 +6,16 @@ using System.Linq;
 using System.Reflection;
 
 namespace DevExpress.Mvvm {
+    // The client also calls the short forms on a fully qualified DevExpress.Mvvm.Messenger.Default (no using, so no extension
+    // methods), hence they are members here as well.
     public interface IMessenger {
         void Register<TMessage>(object recipient, object token, bool receiveInheritedMessages, Action<TMessage> action);
+        void Register<TMessage>(object recipient, Action<TMessage> action);
+        void Register<TMessage>(object recipient, object token, Action<TMessage> action);
+        void Register<TMessage>(object recipient, bool receiveInheritedMessagesToo, Action<TMessage> action);
         void Send<TMessage>(TMessage message, Type messageTargetType, object token);
+        void Send<TMessage>(TMessage message);
+        void Send<TMessage>(TMessage message, object token);
         void Unregister(object recipient);
         void Unregister<TMessage>(object recipient, object token, Action<TMessage> action);
     }
@@ -58,6 +65,13 @@ namespace DevExpress.Mvvm {
             };
             lock (sync) registrations.Add(registration);
         }
+
+        public void Register<TMessage>(object recipient, Action<TMessage> action) => Register(recipient, null, false, action);
+        public void Register<TMessage>(object recipient, object token, Action<TMessage> action) => Register(recipient, token, false, action);
+        public void Register<TMessage>(object recipient, bool receiveInheritedMessagesToo, Action<TMessage> action) =>
+            Register(recipient, null, receiveInheritedMessagesToo, action);
+        public void Send<TMessage>(TMessage message) => Send(message, null, null);
+        public void Send<TMessage>(TMessage message, object token) => Send(message, null, token);
 
         public void Send<TMessage>(TMessage message, Type messageTargetType, object token) {
             var messageType = message == null ? typeof(TMessage) : message.GetType();

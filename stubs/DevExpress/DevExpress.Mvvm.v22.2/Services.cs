@@ -34,29 +34,21 @@ namespace DevExpress.Mvvm {
     public interface IServiceContainer {
         T GetService<T>() where T : class;
         object GetService(Type type);
-        void RegisterService(object service);
     }
 
     public interface ISupportServices {
         IServiceContainer ServiceContainer { get; }
     }
 
+    // No view registers services: every container answers the default services.
     public class ServiceContainer : IServiceContainer {
-        readonly List<object> services = new List<object>();
         public ServiceContainer(object owner) { }
 
         public static IServiceContainer Default { get; set; } = new ServiceContainer(null);
 
-        public void RegisterService(object service) => services.Add(service);
-
         public T GetService<T>() where T : class => (T)GetService(typeof(T));
 
-        public object GetService(Type type) {
-            foreach (var service in services)
-                if (type.IsInstanceOfType(service)) return service;
-            if (this != Default) return Default.GetService(type);
-            return DefaultServices.Get(type);
-        }
+        public object GetService(Type type) => DefaultServices.Get(type);
     }
 
     static class DefaultServices {

@@ -42,7 +42,6 @@ namespace DevExpress.Xpf.Bars {
         public static readonly DependencyProperty CommandProperty = Dp.Reg<BarItem, ICommand>(nameof(Command));
         public static readonly DependencyProperty CommandParameterProperty = Dp.Reg<BarItem, object>(nameof(CommandParameter));
         public static readonly DependencyProperty BarItemDisplayModeProperty = Dp.Reg<BarItem, BarItemDisplayMode>(nameof(BarItemDisplayMode));
-        public static readonly DependencyProperty DescriptionProperty = Dp.Reg<BarItem, object>(nameof(Description));
         public static readonly DependencyProperty BarItemNameProperty = Dp.Reg<BarItem, string>(nameof(BarItemName));
 
         public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
@@ -50,7 +49,6 @@ namespace DevExpress.Xpf.Bars {
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public BarItemDisplayMode BarItemDisplayMode { get => (BarItemDisplayMode)GetValue(BarItemDisplayModeProperty); set => SetValue(BarItemDisplayModeProperty, value); }
-        public object Description { get => GetValue(DescriptionProperty); set => SetValue(DescriptionProperty, value); }
         public string BarItemName { get => (string)GetValue(BarItemNameProperty) ?? Name; set => SetValue(BarItemNameProperty, value); }
 
         public static readonly RoutedEvent ItemClickEvent = EventManager.RegisterRoutedEvent(nameof(ItemClick), RoutingStrategy.Bubble, typeof(ItemClickEventHandler), typeof(BarItem));
@@ -113,6 +111,7 @@ namespace DevExpress.Xpf.Bars {
     public class BarSubItemLinkControl : Control {
         public static readonly DependencyProperty IsPopupOpenProperty = Dp.Reg<BarSubItemLinkControl, bool>(nameof(IsPopupOpen));
         public bool IsPopupOpen { get => (bool)GetValue(IsPopupOpenProperty); set => SetValue(IsPopupOpenProperty, value); }
+        public void ClosePopup() => IsPopupOpen = false;
     }
 
     public class BarDockInfo : DependencyObject {

@@ -14,14 +14,14 @@ namespace DevExpress.Xpf.Core {
         public static bool UseThemedMessageBoxInServices { get; set; }
     }
 
-    public class ThemedWindow : Window { }
+    public class DXDialogWindow : Window { }
 
-    public class DXWindow : Window { }
-
-    public class DXDialogWindow : ThemedWindow { }
-
-    // DXMessageBox over the WPF MessageBox.
+    // DXMessageBox over the WPF MessageBox. The client names the caption both "caption" and "title" in named arguments, so a
+    // form with "title" (and optional trailing arguments, so that positional calls keep to the forms above it) is offered too.
     public class DXMessageBox {
+        public static MessageBoxResult Show(string messageBoxText, string title, MessageBoxButton button, MessageBoxImage icon,
+            MessageBoxResult defaultResult = MessageBoxResult.None, MessageBoxOptions options = MessageBoxOptions.None) =>
+            MessageBox.Show(messageBoxText, title, button, icon, defaultResult, options);
         public static MessageBoxResult Show(string messageBoxText) => MessageBox.Show(messageBoxText);
         public static MessageBoxResult Show(string messageBoxText, string caption) => MessageBox.Show(messageBoxText, caption);
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button) => MessageBox.Show(messageBoxText, caption, button);

@@ -17,7 +17,24 @@ namespace DevExpress.Xpf.Docking {
         string TargetName { get; set; }
     }
 
+    public interface IMDIController {
+        void Restore(BaseLayoutItem item);
+    }
+
     public abstract class BaseLayoutItem : ContentControl {
+        public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register(nameof(IsActive), typeof(bool), typeof(BaseLayoutItem),
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((BaseLayoutItem)d).OnIsActiveChanged((bool)e.NewValue)));
+        public bool IsActive { get => (bool)GetValue(IsActiveProperty); set => SetValue(IsActiveProperty, value); }
+
+        // Activating a panel selects its tab and makes it the manager's active item.
+        void OnIsActiveChanged(bool active) {
+            if (!active) return;
+            var manager = Manager;
+            if (manager == null) return;
+            manager.ActiveDockItem = this;
+            if (manager.GroupOf(this) is TabbedGroup group) group.SelectedTabIndex = group.Items.IndexOf(this);
+        }
+
         public static readonly DependencyProperty CaptionProperty = Dp.Reg<BaseLayoutItem, object>(nameof(Caption));
         public static readonly DependencyProperty ShowCaptionProperty = Dp.Reg<BaseLayoutItem, bool>(nameof(ShowCaption), true);
         public static readonly DependencyProperty AllowCloseProperty = Dp.Reg<BaseLayoutItem, bool>(nameof(AllowClose), true);
@@ -29,11 +46,12 @@ namespace DevExpress.Xpf.Docking {
         public GridLength ItemWidth { get => (GridLength)GetValue(ItemWidthProperty); set => SetValue(ItemWidthProperty, value); }
         public GridLength ItemHeight { get => (GridLength)GetValue(ItemHeightProperty); set => SetValue(ItemHeightProperty, value); }
 
-        internal DockLayoutManager Manager => this.FindParent<DockLayoutManager>();
+        internal DockLayoutManager ownerManager;
+        internal DockLayoutManager Manager => this.FindParent<DockLayoutManager>() ?? ownerManager;
 
         protected override void OnGotKeyboardFocus(System.Windows.Input.KeyboardFocusChangedEventArgs e) {
             base.OnGotKeyboardFocus(e);
-            if (this is LayoutPanel) { var manager = Manager; if (manager != null) manager.ActiveDockItem = this; }
+            if (this is LayoutPanel) IsActive = true;
         }
     }
 
@@ -92,19 +110,29 @@ namespace DevExpress.Xpf.Docking {
         public static readonly DependencyProperty LayoutRootProperty = DependencyProperty.Register(nameof(LayoutRoot), typeof(LayoutGroup), typeof(DockLayoutManager),
             new FrameworkPropertyMetadata(null, (d, e) => ((DockLayoutManager)d).Content = e.NewValue));
         public static readonly DependencyProperty ActiveDockItemProperty = DependencyProperty.Register(nameof(ActiveDockItem), typeof(BaseLayoutItem), typeof(DockLayoutManager),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => {
+                if (e.OldValue is BaseLayoutItem old) old.IsActive = false;
+                if (e.NewValue is BaseLayoutItem item) item.IsActive = true;
+            }));
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(DockLayoutManager),
             new FrameworkPropertyMetadata(null, (d, e) => ((DockLayoutManager)d).OnItemsSourceChanged((IEnumerable)e.OldValue, (IEnumerable)e.NewValue)));
 
         public LayoutGroup LayoutRoot { get => (LayoutGroup)GetValue(LayoutRootProperty); set => SetValue(LayoutRootProperty, value); }
         public BaseLayoutItem ActiveDockItem { get => (BaseLayoutItem)GetValue(ActiveDockItemProperty); set => SetValue(ActiveDockItemProperty, value); }
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public IMDIController MDIController { get; } = new RestoreController();
+
+        sealed class RestoreController : IMDIController {
+            public void Restore(BaseLayoutItem item) { if (item != null) item.Visibility = Visibility.Visible; }
+        }
+
+        internal LayoutGroup GroupOf(BaseLayoutItem item) => Groups().FirstOrDefault(g => g.Items.Contains(item));
 
         public event EventHandler<ShowingMenuEventArgs> ShowingMenu;
 
         protected override void OnContextMenuOpening(ContextMenuEventArgs e) {
             base.OnContextMenuOpening(e);
-            ShowingMenu?.Invoke(this, new ShowingMenuEventArgs(new VisualElements.ItemContextMenu()));
+            ShowingMenu?.Invoke(this, new ShowingMenuEventArgs(new ItemContextMenu()));
         }
 
         void OnItemsSourceChanged(IEnumerable oldItems, IEnumerable newItems) {
@@ -138,11 +166,11 @@ namespace DevExpress.Xpf.Docking {
             var target = (viewModel as IMVVMDockingProperties)?.TargetName;
             var group = Groups().FirstOrDefault(g => !string.IsNullOrEmpty(target) && g.Name == target) ?? Groups().OfType<DocumentGroup>().FirstOrDefault() ?? LayoutRoot;
             if (group == null) return;
-            var panel = new LayoutPanel { DataContext = viewModel, Content = viewModel };
+            var panel = new LayoutPanel { DataContext = viewModel, Content = viewModel, ownerManager = this };
             panel.SetBinding(BaseLayoutItem.CaptionProperty, new Binding("Caption"));
+            if (viewModel?.GetType().GetProperty("IsActive") != null) panel.SetBinding(BaseLayoutItem.IsActiveProperty, new Binding("IsActive"));
             group.Items.Add(panel);
-            if (group is TabbedGroup tabbed) tabbed.SelectedTabIndex = group.Items.Count - 1;
-            ActiveDockItem = panel;
+            panel.IsActive = true;
         }
 
         void RemovePanel(object viewModel) {
@@ -170,10 +198,9 @@ namespace DevExpress.Xpf.Docking.Base {
         public ShowingMenuEventArgs(PopupMenu menu) { Menu = menu; }
         public PopupMenu Menu { get; }
     }
-}
 
-namespace DevExpress.Xpf.Docking.VisualElements {
-    using DevExpress.Xpf.Bars;
-
+    // The client names the panel context menu with DevExpress.Xpf.Docking.Base imported (not .VisualElements).
     public class ItemContextMenu : PopupMenu { }
 }
+
+namespace DevExpress.Xpf.Docking.VisualElements { class NamespaceHolder { } }

@@ -44,7 +44,6 @@ namespace DevExpress.Xpf.Editors {
 
     public enum MaskType { None, DateTime, DateTimeAdvancingCaret, Numeric, RegEx, Regular, Simple, TimeSpan }
     public enum GlyphKind { None, User, Custom, Apply, Cancel, Down, DropDown, Edit, Left, Minus, NextPage, Plus, PrevPage, Redo, Refresh, Right, Search, Undo, Up }
-    public enum EditValueType { }
 
     public class BaseEdit : Control {
         public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(nameof(EditValue), typeof(object), typeof(BaseEdit),
@@ -104,6 +103,7 @@ namespace DevExpress.Xpf.Editors {
 
     // Text and EditValue are kept in step.
     public class TextEditBase : BaseEdit {
+        static TextEditBase() { EditorTemplates.Use<TextEditBase>(EditorTemplates.Text()); }
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register(nameof(Text), typeof(string), typeof(TextEditBase),
             new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TextEditBase)d).OnTextChanged((string)e.NewValue)));
         public static readonly DependencyProperty TextWrappingProperty = Dp.Reg<TextEditBase, TextWrapping>(nameof(TextWrapping), TextWrapping.NoWrap);
@@ -113,6 +113,7 @@ namespace DevExpress.Xpf.Editors {
         public static readonly DependencyProperty MaskTypeProperty = Dp.Reg<TextEditBase, MaskType>(nameof(MaskType));
 
         bool syncing;
+        internal bool IsSyncingText => syncing;
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public TextWrapping TextWrapping { get => (TextWrapping)GetValue(TextWrappingProperty); set => SetValue(TextWrappingProperty, value); }
@@ -158,6 +159,7 @@ namespace DevExpress.Xpf.Editors {
     }
 
     public class PasswordBoxEdit : TextEditBase {
+        static PasswordBoxEdit() { EditorTemplates.Use<PasswordBoxEdit>(EditorTemplates.Password()); }
         public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register(nameof(Password), typeof(string), typeof(PasswordBoxEdit),
             new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((PasswordBoxEdit)d).Text = (string)e.NewValue));
         public static readonly DependencyProperty EditTemplateProperty = Dp.Reg<PasswordBoxEdit, ControlTemplate>(nameof(EditTemplate));
@@ -178,6 +180,7 @@ namespace DevExpress.Xpf.Editors {
     public class ButtonInfoCollection : ObservableCollection<ButtonInfo> { }
 
     public class ButtonEdit : TextEdit {
+        static ButtonEdit() { EditorTemplates.Use<ButtonEdit>(EditorTemplates.Button()); }
         public static readonly DependencyProperty AllowDefaultButtonProperty = Dp.Reg<ButtonEdit, bool>(nameof(AllowDefaultButton), true);
         public static readonly DependencyProperty IsTextEditableProperty = Dp.Reg<ButtonEdit, bool>(nameof(IsTextEditable), true);
         readonly ButtonInfo defaultButton = new ButtonInfo { IsDefaultButton = true };
@@ -190,7 +193,7 @@ namespace DevExpress.Xpf.Editors {
 
         public event RoutedEventHandler DefaultButtonClick;
 
-        protected void RaiseDefaultButtonClick() => DefaultButtonClick?.Invoke(this, new RoutedEventArgs());
+        internal void RaiseDefaultButtonClick() => DefaultButtonClick?.Invoke(this, new RoutedEventArgs());
     }
 
     public class PopupBaseEdit : ButtonEdit {
@@ -225,6 +228,7 @@ namespace DevExpress.Xpf.Editors {
     public class DateEditPickerStyleSettings { }
 
     public class DateEdit : PopupBaseEdit {
+        static DateEdit() { EditorTemplates.Use<DateEdit>(EditorTemplates.Date()); }
         public static readonly DependencyProperty DateTimeProperty = DependencyProperty.Register(nameof(DateTime), typeof(DateTime), typeof(DateEdit),
             new FrameworkPropertyMetadata(System.DateTime.MinValue, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DateEdit)d).EditValue = e.NewValue));
         public DateTime DateTime { get => (DateTime)GetValue(DateTimeProperty); set => SetValue(DateTimeProperty, value); }
@@ -237,20 +241,18 @@ namespace DevExpress.Xpf.Editors {
 
     public class SpinEdit : ButtonEdit {
         public static readonly DependencyProperty EditValueTypeProperty = Dp.Reg<SpinEdit, Type>(nameof(EditValueType), typeof(decimal));
-        public static readonly DependencyProperty MinValueProperty = Dp.Reg<SpinEdit, decimal?>(nameof(MinValue));
-        public static readonly DependencyProperty MaxValueProperty = Dp.Reg<SpinEdit, decimal?>(nameof(MaxValue));
         public Type EditValueType { get => (Type)GetValue(EditValueTypeProperty); set => SetValue(EditValueTypeProperty, value); }
-        public decimal? MinValue { get => (decimal?)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
-        public decimal? MaxValue { get => (decimal?)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
 
         // Typed text is converted to EditValueType.
         protected override void OnTextChanged(string text) {
+            if (IsSyncingText) return;
             if (EditValueType != null && decimal.TryParse(text, out var number)) EditValue = Convert.ChangeType(number, EditValueType);
             else base.OnTextChanged(text);
         }
     }
 
     public class CheckEdit : BaseEdit {
+        static CheckEdit() { EditorTemplates.Use<CheckEdit>(EditorTemplates.Check()); }
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register(nameof(IsChecked), typeof(bool?), typeof(CheckEdit),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((CheckEdit)d).OnIsCheckedChanged((bool?)e.NewValue)));
         public static readonly DependencyProperty ContentProperty = Dp.Reg<CheckEdit, object>(nameof(Content));
@@ -275,13 +277,10 @@ namespace DevExpress.Xpf.Editors {
             base.OnEditValueChanged(oldValue, newValue);
         }
 
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e) {
-            base.OnMouseLeftButtonUp(e);
-            if (!IsReadOnly && IsEnabled) IsChecked = IsChecked != true;
-        }
     }
 
     public class ImageEdit : BaseEdit {
+        static ImageEdit() { EditorTemplates.Use<ImageEdit>(EditorTemplates.Image()); }
         public static readonly DependencyProperty SourceProperty = Dp.Reg<ImageEdit, ImageSource>(nameof(Source));
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
     }
@@ -347,6 +346,7 @@ namespace DevExpress.Xpf.Editors {
     }
 
     public class ComboBoxEdit : LookUpEditBase {
+        static ComboBoxEdit() { EditorTemplates.Use<ComboBoxEdit>(EditorTemplates.Combo()); }
         EditStrategyBase editStrategy;
 
         public ComboBoxEdit() {
@@ -359,6 +359,7 @@ namespace DevExpress.Xpf.Editors {
         protected virtual EditStrategyBase CreateEditStrategy() => new ComboBoxEditStrategy(this);
 
         protected override void OnTextChanged(string text) {
+            if (IsSyncingText) return;
             if (EditStrategy is ComboBoxEditStrategy strategy) strategy.ChangeText(text, ImmediatePopup);
             else base.OnTextChanged(text);
         }
@@ -366,7 +367,100 @@ namespace DevExpress.Xpf.Editors {
         internal void ApplyText(string text) => base.OnTextChanged(text);
     }
 
-    public class ListBoxEdit : LookUpEditBase { }
+    public class ListBoxEdit : LookUpEditBase {
+        static ListBoxEdit() { EditorTemplates.Use<ListBoxEdit>(EditorTemplates.List()); }
+    }
+
+    // The editors are drawn by the stock WPF controls, bound to the editor's properties.
+    static class EditorTemplates {
+        public static void Use<T>(FrameworkElementFactory root) =>
+            Control.TemplateProperty.OverrideMetadata(typeof(T), new FrameworkPropertyMetadata(new ControlTemplate(typeof(T)) { VisualTree = root }));
+
+        static void Bind(FrameworkElementFactory factory, DependencyProperty property, string path, bool twoWay = false) =>
+            factory.SetBinding(property, new System.Windows.Data.Binding(path) {
+                RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent,
+                Mode = twoWay ? System.Windows.Data.BindingMode.TwoWay : System.Windows.Data.BindingMode.OneWay,
+                UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged,
+            });
+
+        public static FrameworkElementFactory Text() {
+            var box = new FrameworkElementFactory(typeof(TextBox));
+            Bind(box, TextBox.TextProperty, nameof(TextEditBase.Text), true);
+            Bind(box, TextBox.IsReadOnlyProperty, nameof(BaseEdit.IsReadOnly));
+            Bind(box, TextBox.TextWrappingProperty, nameof(TextEditBase.TextWrapping));
+            Bind(box, TextBox.AcceptsReturnProperty, nameof(TextEditBase.AcceptsReturn));
+            Bind(box, ScrollViewer.VerticalScrollBarVisibilityProperty, nameof(TextEditBase.VerticalScrollBarVisibility));
+            Bind(box, Control.VerticalContentAlignmentProperty, nameof(Control.VerticalContentAlignment));
+            Bind(box, Control.HorizontalContentAlignmentProperty, nameof(Control.HorizontalContentAlignment));
+            return box;
+        }
+
+        public static FrameworkElementFactory Button() {
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
+            var button = new FrameworkElementFactory(typeof(System.Windows.Controls.Button));
+            button.SetValue(DockPanel.DockProperty, Dock.Right);
+            button.SetValue(ContentControl.ContentProperty, "...");
+            button.SetBinding(UIElement.VisibilityProperty, new System.Windows.Data.Binding(nameof(ButtonEdit.AllowDefaultButton)) {
+                RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent, Converter = new BooleanToVisibilityConverter(),
+            });
+            button.AddHandler(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, new RoutedEventHandler((sender, e) =>
+                ((((FrameworkElement)sender).TemplatedParent) as ButtonEdit)?.RaiseDefaultButtonClick()));
+            panel.AppendChild(button);
+            var text = Text();
+            Bind(text, TextBox.IsEnabledProperty, nameof(ButtonEdit.IsTextEditable));
+            panel.AppendChild(text);
+            return panel;
+        }
+
+        public static FrameworkElementFactory Password() {
+            var box = new FrameworkElementFactory(typeof(PasswordBox));
+            box.AddHandler(PasswordBox.PasswordChangedEvent, new RoutedEventHandler((sender, e) => {
+                var box2 = (PasswordBox)sender;
+                if (box2.TemplatedParent is PasswordBoxEdit editor) editor.Password = box2.Password;
+            }));
+            Bind(box, Control.VerticalContentAlignmentProperty, nameof(Control.VerticalContentAlignment));
+            return box;
+        }
+
+        public static FrameworkElementFactory Date() {
+            var picker = new FrameworkElementFactory(typeof(DatePicker));
+            Bind(picker, DatePicker.SelectedDateProperty, nameof(BaseEdit.EditValue), true);
+            return picker;
+        }
+
+        public static FrameworkElementFactory Check() {
+            var box = new FrameworkElementFactory(typeof(CheckBox));
+            Bind(box, System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, nameof(CheckEdit.IsChecked), true);
+            Bind(box, System.Windows.Controls.Primitives.ToggleButton.IsThreeStateProperty, nameof(CheckEdit.IsThreeState));
+            Bind(box, ContentControl.ContentProperty, nameof(CheckEdit.Content));
+            return box;
+        }
+
+        public static FrameworkElementFactory Image() {
+            var image = new FrameworkElementFactory(typeof(System.Windows.Controls.Image));
+            Bind(image, System.Windows.Controls.Image.SourceProperty, nameof(ImageEdit.Source));
+            return image;
+        }
+
+        public static FrameworkElementFactory Combo() {
+            var combo = new FrameworkElementFactory(typeof(ComboBox));
+            Bind(combo, ItemsControl.ItemsSourceProperty, nameof(LookUpEditBase.ItemsSource));
+            Bind(combo, ItemsControl.DisplayMemberPathProperty, nameof(LookUpEditBase.DisplayMember));
+            Bind(combo, System.Windows.Controls.Primitives.Selector.SelectedItemProperty, nameof(LookUpEditBase.SelectedItem), true);
+            Bind(combo, ComboBox.IsEditableProperty, nameof(ButtonEdit.IsTextEditable));
+            Bind(combo, ComboBox.IsReadOnlyProperty, nameof(BaseEdit.IsReadOnly));
+            Bind(combo, ComboBox.IsDropDownOpenProperty, nameof(PopupBaseEdit.IsPopupOpen), true);
+            return combo;
+        }
+
+        public static FrameworkElementFactory List() {
+            var list = new FrameworkElementFactory(typeof(ListBox));
+            Bind(list, ItemsControl.ItemsSourceProperty, nameof(LookUpEditBase.ItemsSource));
+            Bind(list, ItemsControl.DisplayMemberPathProperty, nameof(LookUpEditBase.DisplayMember));
+            Bind(list, System.Windows.Controls.Primitives.Selector.SelectedItemProperty, nameof(LookUpEditBase.SelectedItem), true);
+            return list;
+        }
+    }
 
     // {dxe:EnumItemsSource EnumType=...}: the values of an enum as EnumMemberInfo items.
     public class EnumItemsSourceExtension : MarkupExtension {
@@ -405,12 +499,15 @@ namespace DevExpress.Xpf.Editors.EditStrategy {
             if (showPopup && !string.IsNullOrEmpty(item.Text) && editor.IsKeyboardFocusWithin) editor.IsPopupOpen = true;
         }
 
+        // An item shown exactly as the text wins over one that only starts with it.
         static object FindItem(ComboBoxEdit editor, string text) {
+            object prefixMatch = null;
             foreach (var candidate in (editor.ItemsSource as IEnumerable) ?? editor.Items) {
-                var display = string.IsNullOrEmpty(editor.DisplayMember) ? candidate : candidate?.GetType().GetProperty(editor.DisplayMember)?.GetValue(candidate);
-                if (display?.ToString().StartsWith(text, StringComparison.CurrentCultureIgnoreCase) == true) return candidate;
+                var display = (string.IsNullOrEmpty(editor.DisplayMember) ? candidate : candidate?.GetType().GetProperty(editor.DisplayMember)?.GetValue(candidate))?.ToString();
+                if (string.Equals(display, text, StringComparison.CurrentCultureIgnoreCase)) return candidate;
+                if (prefixMatch == null && display?.StartsWith(text, StringComparison.CurrentCultureIgnoreCase) == true) prefixMatch = candidate;
             }
-            return null;
+            return prefixMatch;
         }
     }
 }
@@ -418,9 +515,34 @@ namespace DevExpress.Xpf.Editors.EditStrategy {
 namespace DevExpress.Xpf.Editors.DateNavigator {
     public enum DateNavigatorCalendarView { Month, Year, Years, YearsGroup }
 
-    public class DateNavigator : Control {
+    // Over the WPF Calendar: CurrentDateText follows the shown month, and the visible range is the six weeks a month page shows.
+    public class DateNavigator : Calendar {
         public static readonly DependencyProperty CalendarViewProperty = Dp.Reg<DateNavigator, DateNavigatorCalendarView>(nameof(CalendarView));
+        public static readonly DependencyProperty CurrentDateTextProperty = Dp.Reg<DateNavigator, string>(nameof(CurrentDateText));
+
+        public DateNavigator() {
+            DisplayDateChanged += (sender, e) => UpdateCurrentDateText();
+            DisplayModeChanged += (sender, e) => CalendarView = DisplayMode == CalendarMode.Year ? DateNavigatorCalendarView.Year
+                : DisplayMode == CalendarMode.Decade ? DateNavigatorCalendarView.Years : DateNavigatorCalendarView.Month;
+            UpdateCurrentDateText();
+        }
+
         public DateNavigatorCalendarView CalendarView { get => (DateNavigatorCalendarView)GetValue(CalendarViewProperty); set => SetValue(CalendarViewProperty, value); }
+        public string CurrentDateText { get => (string)GetValue(CurrentDateTextProperty); private set => SetValue(CurrentDateTextProperty, value); }
+
+        void UpdateCurrentDateText() => CurrentDateText = DisplayDate.ToString("Y", System.Globalization.CultureInfo.CurrentCulture);
+
+        public void CalculateVisibleDateRange(bool includeNextPrevMonthDays, out DateTime start, out DateTime end) {
+            var first = new DateTime(DisplayDate.Year, DisplayDate.Month, 1);
+            if (!includeNextPrevMonthDays) {
+                start = first;
+                end = first.AddMonths(1).AddDays(-1);
+                return;
+            }
+            var offset = ((int)first.DayOfWeek - (int)FirstDayOfWeek + 7) % 7;
+            start = first.AddDays(-offset);
+            end = start.AddDays(41);
+        }
     }
 }
 

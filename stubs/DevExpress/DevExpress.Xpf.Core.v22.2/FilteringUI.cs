@@ -17,7 +17,6 @@ namespace DevExpress.Xpf.Core.FilteringUI {
     public class FilterEditorOperatorItem {
         public FilterEditorOperatorItem(FilterEditorOperatorType operatorType) { OperatorType = operatorType; }
         public FilterEditorOperatorType OperatorType { get; }
-        public string Caption { get; set; }
     }
 
     public class FilterEditorQueryOperatorsEventArgs : EventArgs {
@@ -31,7 +30,6 @@ namespace DevExpress.Xpf.Core.FilteringUI {
         public object Caption { get; set; }
         public bool ShowAllFilterValues { get; set; }
         public string UnboundExpression { get; set; }
-        public Type FieldType { get; set; }
     }
 
     public class FilteringContext {

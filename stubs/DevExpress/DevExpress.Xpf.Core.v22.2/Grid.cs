@@ -100,6 +100,7 @@ namespace DevExpress.Xpf.Grid {
         public static readonly DependencyProperty HeaderTemplateProperty = Dp.Reg<ColumnBase, DataTemplate>(nameof(HeaderTemplate));
         public static readonly DependencyProperty BindingProperty = Dp.Reg<ColumnBase, BindingBase>(nameof(Binding));
         public static readonly DependencyProperty VisibleProperty = Dp.Reg<ColumnBase, bool>(nameof(Visible), true);
+        public static readonly DependencyProperty VisibleIndexProperty = Dp.Reg<ColumnBase, int>(nameof(VisibleIndex), -1);
         public static readonly DependencyProperty WidthProperty = Dp.Reg<ColumnBase, double>(nameof(Width), double.NaN);
         public static readonly DependencyProperty FixedWidthProperty = Dp.Reg<ColumnBase, bool>(nameof(FixedWidth));
         public static readonly DependencyProperty AllowSortingProperty = Dp.Reg<ColumnBase, DefaultBoolean>(nameof(AllowSorting), DefaultBoolean.Default);
@@ -117,6 +118,18 @@ namespace DevExpress.Xpf.Grid {
         public DataTemplate HeaderTemplate { get => (DataTemplate)GetValue(HeaderTemplateProperty); set => SetValue(HeaderTemplateProperty, value); }
         public BindingBase Binding { get => (BindingBase)GetValue(BindingProperty); set => SetValue(BindingProperty, value); }
         public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
+        public int VisibleIndex { get => (int)GetValue(VisibleIndexProperty); set => SetValue(VisibleIndexProperty, value); }
+        internal GridControl OwnerGrid { get; set; }
+
+        // The position among the visible columns: by VisibleIndex where set, else by order in Columns.
+        public int ActualVisibleIndex {
+            get {
+                if (!Visible || OwnerGrid == null) return -1;
+                var visible = OwnerGrid.Columns.Where(c => c.Visible)
+                    .OrderBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex).ThenBy(c => OwnerGrid.Columns.IndexOf(c)).ToList();
+                return visible.IndexOf((GridColumn)this);
+            }
+        }
         public double Width { get => (double)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
         public bool FixedWidth { get => (bool)GetValue(FixedWidthProperty); set => SetValue(FixedWidthProperty, value); }
         public DefaultBoolean AllowSorting { get => (DefaultBoolean)GetValue(AllowSortingProperty); set => SetValue(AllowSortingProperty, value); }
@@ -163,11 +176,20 @@ namespace DevExpress.Xpf.Grid {
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register(nameof(View), typeof(DataViewBase), typeof(GridControl),
             new FrameworkPropertyMetadata(null, (d, e) => { if (e.NewValue is DataViewBase view) view.Grid = (GridControl)d; }));
         public static readonly DependencyProperty CurrentColumnProperty = Dp.Reg<GridControl, GridColumn>(nameof(CurrentColumn));
-        public static readonly DependencyProperty FilterCriteriaProperty = Dp.Reg<GridControl, CriteriaOperator>(nameof(FilterCriteria));
-        public static readonly DependencyProperty FixedFilterProperty = Dp.Reg<GridControl, CriteriaOperator>(nameof(FixedFilter));
+        public static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register(nameof(FilterCriteria), typeof(CriteriaOperator), typeof(GridControl),
+            new FrameworkPropertyMetadata(null, (d, e) => { ((GridControl)d).FilterString = e.NewValue?.ToString() ?? string.Empty; ((GridControl)d).RefreshRows(); }));
+        public static readonly DependencyProperty FixedFilterProperty = DependencyProperty.Register(nameof(FixedFilter), typeof(CriteriaOperator), typeof(GridControl),
+            new FrameworkPropertyMetadata(null, (d, e) => ((GridControl)d).RefreshRows()));
         public static readonly DependencyProperty FilterStringProperty = Dp.Reg<GridControl, string>(nameof(FilterString), string.Empty);
 
+        static GridControl() {
+            TemplateProperty.OverrideMetadata(typeof(GridControl), new FrameworkPropertyMetadata(GridPresenter.Template()));
+        }
+
+        internal DataGrid Presenter { get; set; }
+
         public GridControl() {
+            Columns.CollectionChanged += (sender, e) => { if (e.NewItems != null) foreach (GridColumn column in e.NewItems) column.OwnerGrid = this; };
             SetValue(SelectedItemsProperty, new ObservableCollection<object>());
             View = new TableView();
         }
@@ -186,7 +208,8 @@ namespace DevExpress.Xpf.Grid {
         public GridColumnCollection Columns { get; } = new GridColumnCollection();
 
         IList Rows => (ItemsSource as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
-        public int VisibleRowCount => Rows.Count;
+        IList VisibleRows => Presenter != null ? Presenter.Items.Cast<object>().ToList() : Rows;
+        public int VisibleRowCount => VisibleRows.Count;
 
         public event EventHandler<AutoGeneratingColumnEventArgs> AutoGeneratingColumn;
         public event RoutedEventHandler AutoGeneratedColumns;
@@ -201,8 +224,47 @@ namespace DevExpress.Xpf.Grid {
             return listSourceRowIndex >= 0 && listSourceRowIndex < rows.Count ? rows[listSourceRowIndex] : null;
         }
 
-        public int GetRowHandleByListIndex(int listIndex) => listIndex >= 0 && listIndex < VisibleRowCount ? listIndex : InvalidRowHandle;
-        public object GetRow(int rowHandle) => GetRowByListIndex(rowHandle);
+        // A row handle is the position among the shown (filtered, sorted) rows.
+        public int GetRowHandleByListIndex(int listIndex) {
+            var row = GetRowByListIndex(listIndex);
+            var handle = row == null ? -1 : VisibleRows.IndexOf(row);
+            return handle >= 0 ? handle : InvalidRowHandle;
+        }
+
+        public object GetRow(int rowHandle) {
+            var rows = VisibleRows;
+            return rowHandle >= 0 && rowHandle < rows.Count ? rows[rowHandle] : null;
+        }
+
+        internal int GetListIndex(object row) => Rows.IndexOf(row);
+
+        internal void RefreshRows() => Presenter?.Items.Refresh();
+
+        // Fixed filter, filter criteria, the view's search text and CustomRowFilter decide whether a row is shown.
+        internal bool IsRowVisible(object row) {
+            if (FixedFilter != null && !FixedFilter.Fit(row)) return false;
+            if (FilterCriteria != null && !FilterCriteria.Fit(row)) return false;
+            var search = View?.SearchString;
+            if (!string.IsNullOrEmpty(search) && !Columns.Where(c => c.Visible).Any(c => GetDisplayText(row, c).IndexOf(search, StringComparison.CurrentCultureIgnoreCase) >= 0))
+                return false;
+            if (CustomRowFilter == null) return true;
+            var args = new RowFilterEventArgs { ListSourceRowIndex = GetListIndex(row), Visible = true };
+            CustomRowFilter(this, args);
+            return args.Visible;
+        }
+
+        internal int CompareRows(GridColumn column, object row1, object row2) {
+            var args = new CustomColumnSortEventArgs {
+                Column = column, ListSourceRowIndex1 = GetListIndex(row1), ListSourceRowIndex2 = GetListIndex(row2),
+                Value1 = GetValue(row1, column), Value2 = GetValue(row2, column), SortOrder = column.SortOrder,
+            };
+            args.Result = Comparer.Default.Compare(args.Value1, args.Value2);
+            CustomColumnSort?.Invoke(this, args);
+            return column.SortOrder == ColumnSortOrder.Descending ? -args.Result : args.Result;
+        }
+
+        internal bool HasCustomSort => CustomColumnSort != null;
+        internal void RaiseSelectionChanged() => SelectionChanged?.Invoke(this, new GridSelectionChangedEventArgs());
         public bool IsGroupRowHandle(int rowHandle) => rowHandle < 0 && rowHandle != InvalidRowHandle;
         public bool IsValidRowHandle(int rowHandle) => rowHandle >= 0 && rowHandle < VisibleRowCount;
 
@@ -239,19 +301,24 @@ namespace DevExpress.Xpf.Grid {
             return enumerable?.GetGenericArguments()[0] ?? Rows.Cast<object>().FirstOrDefault()?.GetType();
         }
 
+        public string GetCellDisplayText(int rowHandle, GridColumn column) => GetDisplayText(GetRow(rowHandle), column);
+
+        internal static object GetValue(object row, ColumnBase column) => row?.GetType().GetProperty(column.FieldName ?? string.Empty)?.GetValue(row);
+
         // The cell text as shown: CustomColumnDisplayText may replace it.
-        public string GetCellDisplayText(int rowHandle, GridColumn column) {
-            var row = GetRow(rowHandle);
-            var value = row?.GetType().GetProperty(column.FieldName ?? string.Empty)?.GetValue(row);
-            var args = new CustomColumnDisplayTextEventArgs { Column = column, ListSourceIndex = rowHandle, Row = row, Value = value, DisplayText = value?.ToString() ?? string.Empty };
+        internal string GetDisplayText(object row, GridColumn column) {
+            var value = GetValue(row, column);
+            var args = new CustomColumnDisplayTextEventArgs { Column = column, ListSourceIndex = GetListIndex(row), Row = row, Value = value, DisplayText = value?.ToString() ?? string.Empty };
             CustomColumnDisplayText?.Invoke(this, args);
-            return args.DisplayText;
+            return args.DisplayText ?? string.Empty;
         }
+
+        internal bool HasCustomDisplayText => CustomColumnDisplayText != null;
 
         public void SaveLayoutToXml(string path) {
             new XElement("Layout", Columns.Select(c => new XElement("Column",
                 new XAttribute("FieldName", c.FieldName ?? string.Empty), new XAttribute("Visible", c.Visible),
-                new XAttribute("Width", c.Width), new XAttribute("SortOrder", c.SortOrder),
+                new XAttribute("Width", c.Width), new XAttribute("SortOrder", c.SortOrder), new XAttribute("VisibleIndex", c.VisibleIndex),
                 new XAttribute("Index", Columns.IndexOf(c))))).Save(path);
         }
 
@@ -263,6 +330,7 @@ namespace DevExpress.Xpf.Grid {
                 column.Visible = (bool)element.Attribute("Visible");
                 column.Width = (double)element.Attribute("Width");
                 column.SortOrder = (ColumnSortOrder)Enum.Parse(typeof(ColumnSortOrder), (string)element.Attribute("SortOrder"));
+                column.VisibleIndex = (int?)element.Attribute("VisibleIndex") ?? -1;
                 var index = Math.Min((int)element.Attribute("Index"), Columns.Count - 1);
                 Columns.Move(Columns.IndexOf(column), index);
             }
@@ -270,7 +338,8 @@ namespace DevExpress.Xpf.Grid {
     }
 
     public abstract class DataViewBase : Control {
-        public static readonly DependencyProperty SearchStringProperty = Dp.Reg<DataViewBase, string>(nameof(SearchString));
+        public static readonly DependencyProperty SearchStringProperty = DependencyProperty.Register(nameof(SearchString), typeof(string), typeof(DataViewBase),
+            new FrameworkPropertyMetadata(null, (d, e) => ((DataViewBase)d).Grid?.RefreshRows()));
         public static readonly DependencyProperty ShowSearchPanelModeProperty = Dp.Reg<DataViewBase, ShowSearchPanelMode>(nameof(ShowSearchPanelMode));
         public static readonly DependencyProperty AllowEditingProperty = Dp.Reg<DataViewBase, bool>(nameof(AllowEditing), true);
         public static readonly DependencyProperty FocusedRowHandleProperty = Dp.Reg<DataViewBase, int>(nameof(FocusedRowHandle));
@@ -290,7 +359,12 @@ namespace DevExpress.Xpf.Grid {
         public void HideColumnChooser() => IsColumnChooserVisible = false;
         public void MoveNextRow() { if (Grid != null && FocusedRowHandle + 1 < Grid.VisibleRowCount) FocusedRowHandle++; }
         public void ScrollIntoView(object rowHandleOrRow) { }
-        public void PostEditor() { }
+        internal FrameworkElement EditingElement { get; set; }
+
+        // The value being typed is written to the row at once (the cell stays in edit mode).
+        public void PostEditor() {
+            if (EditingElement is TextBox box) BindingOperations.GetBindingExpression(box, TextBox.TextProperty)?.UpdateSource();
+        }
 
         // The row under the mouse: the row object carried by the element's DataContext.
         public int GetRowHandleByMouseEventArgs(MouseEventArgs e) {
@@ -301,7 +375,11 @@ namespace DevExpress.Xpf.Grid {
             return index >= 0 ? index : GridControl.InvalidRowHandle;
         }
 
-        public FrameworkElement GetRowElementByRowHandle(int rowHandle) => null;
+        public FrameworkElement GetRowElementByRowHandle(int rowHandle) {
+            var row = Grid?.GetRow(rowHandle);
+            if (row == null) return null;
+            return new FrameworkElement { DataContext = new RowData { Row = row, RowHandle = rowHandle } };
+        }
     }
 
     public abstract class GridViewBase : DataViewBase {
@@ -329,11 +407,27 @@ namespace DevExpress.Xpf.Grid {
         public event EventHandler<CellValueChangedEventArgs> CellValueChanging;
         public event EventHandler<CellValueChangedEventArgs> CellValueChanged;
         public event EventHandler<ColumnHeaderClickEventArgs> ColumnHeaderClick;
+
+        internal void RaiseCellValueChanging(CellValueChangedEventArgs args) => CellValueChanging?.Invoke(this, args);
+        internal void RaiseCellValueChanged(CellValueChangedEventArgs args) => CellValueChanged?.Invoke(this, args);
+        internal bool RaiseColumnHeaderClick(ColumnBase column) {
+            var args = new ColumnHeaderClickEventArgs(column);
+            ColumnHeaderClick?.Invoke(this, args);
+            return args.AllowSorting;
+        }
     }
 
     public class CardView : GridViewBase, DevExpress.Xpf.Printing.IPrintableControl { }
 
     public class GridSearchControl : Control {
+        static GridSearchControl() {
+            var box = new FrameworkElementFactory(typeof(TextBox));
+            box.SetBinding(TextBox.TextProperty, new Binding("View.SearchString") {
+                RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
+            });
+            TemplateProperty.OverrideMetadata(typeof(GridSearchControl), new FrameworkPropertyMetadata(new ControlTemplate(typeof(GridSearchControl)) { VisualTree = box }));
+        }
+
         public static readonly DependencyProperty ViewProperty = Dp.Reg<GridSearchControl, DataViewBase>(nameof(View));
         public DataViewBase View { get => (DataViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
     }
@@ -341,6 +435,107 @@ namespace DevExpress.Xpf.Grid {
     public class GridColumnHeader : Control { }
     public class RowControl : Control { }
     public class LightweightCellEditor : FrameworkElement { }
+
+    // GridControl is drawn by a WPF DataGrid: its columns are made from Columns, rows pass IsRowVisible, custom-sorted columns sort
+    // through CustomColumnSort, cells with a CellTemplate get a GridCellData (Value, RowData.Row) as their DataContext.
+    static class GridPresenter {
+        public static ControlTemplate Template() {
+            var dataGrid = new FrameworkElementFactory(typeof(DataGrid));
+            dataGrid.SetValue(DataGrid.AutoGenerateColumnsProperty, false);
+            dataGrid.SetValue(DataGrid.CanUserAddRowsProperty, false);
+            dataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(GridControl.ItemsSource)) { RelativeSource = RelativeSource.TemplatedParent });
+            dataGrid.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, new Binding(nameof(GridControl.SelectedItem)) {
+                RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay,
+            });
+            dataGrid.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler((sender, e) => Attach((DataGrid)sender)));
+            return new ControlTemplate(typeof(GridControl)) { VisualTree = dataGrid };
+        }
+
+        static void Attach(DataGrid dataGrid) {
+            if (!(dataGrid.TemplatedParent is GridControl grid) || grid.Presenter == dataGrid) return;
+            grid.Presenter = dataGrid;
+            dataGrid.SelectionMode = grid.SelectionMode == MultiSelectMode.MultipleRow || grid.SelectionMode == MultiSelectMode.Cell
+                ? DataGridSelectionMode.Extended : DataGridSelectionMode.Single;
+            dataGrid.Items.Filter = grid.IsRowVisible;
+            BuildColumns(dataGrid, grid);
+            grid.Columns.CollectionChanged += (sender, e) => BuildColumns(dataGrid, grid);
+            dataGrid.SelectionChanged += (sender, e) => {
+                if (e.OriginalSource != dataGrid) return;
+                grid.SelectedItems.Clear();
+                foreach (var item in dataGrid.SelectedItems) grid.SelectedItems.Add(item);
+                grid.RaiseSelectionChanged();
+            };
+            dataGrid.PreparingCellForEdit += (sender, e) => {
+                var view = grid.View;
+                var column = grid.Columns.FirstOrDefault(c => c.FieldName == e.Column.SortMemberPath);
+                if (view == null) return;
+                view.EditingElement = e.EditingElement;
+                if (view is TableView table && e.EditingElement is TextBox box) {
+                    var row = e.Row.Item;
+                    var old = GridControl.GetValue(row, column ?? new GridColumn());
+                    box.TextChanged += (o, a) => table.RaiseCellValueChanging(new CellValueChangedEventArgs(column, grid.GetRowHandleByListIndex(grid.GetListIndex(row)), row, box.Text, old));
+                }
+            };
+            dataGrid.CellEditEnding += (sender, e) => {
+                var column = grid.Columns.FirstOrDefault(c => c.FieldName == e.Column.SortMemberPath);
+                if (grid.View != null) grid.View.EditingElement = null;
+                if (e.EditAction != DataGridEditAction.Commit || !(grid.View is TableView table)) return;
+                var row = e.Row.Item;
+                dataGrid.Dispatcher.BeginInvoke(new Action(() => table.RaiseCellValueChanged(
+                    new CellValueChangedEventArgs(column, grid.GetRowHandleByListIndex(grid.GetListIndex(row)), row, column == null ? null : GridControl.GetValue(row, column), null))));
+            };
+            dataGrid.Sorting += (sender, e) => {
+                var column = grid.Columns.FirstOrDefault(c => c.FieldName == e.Column.SortMemberPath);
+                if (column != null && grid.View is TableView table && !table.RaiseColumnHeaderClick(column)) { e.Handled = true; return; }
+                if (column == null || column.SortMode != ColumnSortMode.Custom || !grid.HasCustomSort) return;
+                e.Handled = true;
+                column.SortOrder = column.SortOrder == ColumnSortOrder.Ascending ? ColumnSortOrder.Descending : ColumnSortOrder.Ascending;
+                if (CollectionViewSource.GetDefaultView(dataGrid.ItemsSource) is ListCollectionView view)
+                    view.CustomSort = Comparer<object>.Create((a, b) => grid.CompareRows(column, a, b));
+            };
+        }
+
+        static void BuildColumns(DataGrid dataGrid, GridControl grid) {
+            dataGrid.Columns.Clear();
+            foreach (var column in grid.Columns) {
+                DataGridColumn shown;
+                if (column.CellTemplate != null || column.CellDisplayTemplate != null) {
+                    var cell = new FrameworkElementFactory(typeof(ContentPresenter));
+                    cell.SetBinding(ContentPresenter.ContentProperty, new Binding { Converter = new CellDataConverter(column) });
+                    cell.SetValue(ContentPresenter.ContentTemplateProperty, column.CellTemplate ?? column.CellDisplayTemplate);
+                    shown = new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = cell } };
+                } else if (grid.HasCustomDisplayText) {
+                    shown = new DataGridTextColumn { Binding = new Binding { Converter = new DisplayTextConverter(grid, column), Mode = BindingMode.OneWay } };
+                } else {
+                    shown = new DataGridTextColumn { Binding = column.Binding ?? new Binding(column.FieldName) };
+                }
+                shown.Header = column.Header ?? column.FieldName;
+                shown.HeaderTemplate = column.HeaderTemplate;
+                shown.Visibility = column.Visible ? Visibility.Visible : Visibility.Collapsed;
+                if (!double.IsNaN(column.Width)) shown.Width = column.Width;
+                shown.IsReadOnly = column.ReadOnly || column.AllowEditing == DefaultBoolean.False || grid.View?.AllowEditing == false;
+                shown.SortMemberPath = column.FieldName;
+                shown.CanUserSort = column.AllowSorting != DefaultBoolean.False;
+                dataGrid.Columns.Add(shown);
+            }
+        }
+
+        sealed class CellDataConverter : IValueConverter {
+            readonly GridColumn column;
+            public CellDataConverter(GridColumn column) { this.column = column; }
+            public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) =>
+                new GridCellData { RowData = new RowData { Row = value }, Column = column, Value = GridControl.GetValue(value, column) };
+            public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
+        }
+
+        sealed class DisplayTextConverter : IValueConverter {
+            readonly GridControl grid;
+            readonly GridColumn column;
+            public DisplayTextConverter(GridControl grid, GridColumn column) { this.grid = grid; this.column = column; }
+            public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => grid.GetDisplayText(value, column);
+            public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
+        }
+    }
 }
 
 namespace DevExpress.Xpf.Grid.DragDrop {
@@ -376,5 +571,45 @@ namespace DevExpress.Xpf.Grid.DragDrop {
         public event EventHandler<GridDragOverEventArgs> DragOver;
         public event EventHandler<GridDropEventArgs> Drop;
         public event EventHandler<GridStartDragEventArgs> StartDrag;
+
+        sealed class DragData {
+            public IList Rows;
+            public FrameworkElement Source;
+        }
+
+        Point? dragStart;
+
+        // Rows are dragged with WPF drag and drop; what a drop does is left to the Drop handlers.
+        protected override void OnAttached() {
+            base.OnAttached();
+            var element = AssociatedObject;
+            element.AllowDrop = AllowDrop;
+            element.PreviewMouseLeftButtonDown += (sender, e) => dragStart = e.GetPosition(element);
+            element.PreviewMouseLeftButtonUp += (sender, e) => dragStart = null;
+            element.PreviewMouseMove += (sender, e) => {
+                if (!AllowDrag || dragStart == null || e.LeftButton != MouseButtonState.Pressed) return;
+                var moved = e.GetPosition(element) - dragStart.Value;
+                if (Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance) return;
+                dragStart = null;
+                var grid = element as GridControl;
+                var rows = grid?.SelectedItems.Count > 0 ? grid.SelectedItems.Cast<object>().ToList() : new List<object> { grid?.SelectedItem }.Where(r => r != null).ToList();
+                var args = new GridStartDragEventArgs { DraggedRows = rows };
+                StartDrag?.Invoke(this, args);
+                if (!args.CanDrag || rows.Count == 0) return;
+                System.Windows.DragDrop.DoDragDrop(element, new DataObject(typeof(DragData), new DragData { Rows = rows, Source = element }), DragDropEffects.Copy | DragDropEffects.Move);
+            };
+            element.DragOver += (sender, e) => {
+                var data = e.Data.GetData(typeof(DragData)) as DragData;
+                var args = new GridDragOverEventArgs { DraggedRows = data?.Rows ?? new List<object>(), AllowDrop = AllowDrop && data != null };
+                DragOver?.Invoke(this, args);
+                e.Effects = args.AllowDrop ? DragDropEffects.Move : DragDropEffects.None;
+                e.Handled = true;
+            };
+            element.Drop += (sender, e) => {
+                if (!(e.Data.GetData(typeof(DragData)) is DragData data)) return;
+                Drop?.Invoke(this, new GridDropEventArgs { DraggedRows = data.Rows, SourceControl = data.Source, DropTargetType = DropTargetType.DataArea });
+                e.Handled = true;
+            };
+        }
     }
 }

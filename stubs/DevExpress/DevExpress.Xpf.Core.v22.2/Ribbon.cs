@@ -7,11 +7,10 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
 
 namespace DevExpress.Xpf.Ribbon {
-    public class DXRibbonWindow : ThemedWindow { }
+    public class DXRibbonWindow : Window { }
 
     public enum RibbonControlStringId { ShowBelow, ShowAbove, MinimizeRibbon, CustomizeQuickAccessToolbar }
 

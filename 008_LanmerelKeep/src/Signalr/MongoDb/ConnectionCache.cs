@@ -2,7 +2,7 @@
   using System.Collections.Generic;
   using System.Linq;
   using System.Threading.Tasks;
-  using Lanmerel.Configuration;
+  using JsonConfig;
 
   using MongoDB.Bson;
   using MongoDB.Bson.Serialization.Attributes;

@@ -19,7 +19,7 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
                 {
                     // Any string mapped to an ObjectId goes through ObjectId.Parse, so a null or
                     // malformed id makes the mapping throw instead of producing an empty id.
-                    cfg.CreateMap<String, ObjectId>().ConvertUsing(ObjectId.Parse);
+                    cfg.CreateMap<String, ObjectId>().ConvertUsing(s => ObjectId.Parse(s));
 
                     //Create Profiles for each controller
                     cfg.AddProfile<KeepObjectMapperProfile>();

@@ -130,7 +130,7 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
             CreateMap<BsonDocument, string>().ConvertUsing(doc => doc.ToJson());
             // BsonDocument.Parse throws on text that is not valid JSON, so a malformed document
             // string fails the whole mapping rather than yielding an empty document.
-            CreateMap<string, BsonDocument>().ConvertUsing(BsonDocument.Parse);
+            CreateMap<string, BsonDocument>().ConvertUsing(s => BsonDocument.Parse(s));
 
             //NoteInfo/Note
             CreateMap<NoteInfo, Note>()

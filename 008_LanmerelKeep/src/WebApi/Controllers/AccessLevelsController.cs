@@ -73,7 +73,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         Types = new[] { item.GetType().Name },
                         User = new ObjectLinkItem { CommonName = repository.CurrentUser.CommonName, LinkedObjectKey = repository.CurrentUser.Id.ToString(), Relation = "User" },
                         AfterData = infoItem
-                    }.ToBsonDocument(), includeEngageSubscribers:true,
+                    }.ToBsonDocument(),
                     metadata: new[] { item.AsObjectLink(item.GetType().Name), repository.CurrentUser.AsObjectLink("User") });
 
 
@@ -129,7 +129,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
                         BeforeData = beforeData,
                         AfterData = afterData
-                    }.ToBsonDocument(), includeEngageSubscribers: true,
+                    }.ToBsonDocument(),
                     metadata: new[] { item.AsObjectLink(item.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
 
                 // A successful update returns an empty 200, not the updated item.
@@ -183,7 +183,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         Types = new[] { item.GetType().Name },
                         User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
                         BeforeData = infoItem
-                    }.ToBsonDocument(), includeEngageSubscribers: true,
+                    }.ToBsonDocument(),
                     metadata: new[] { item.AsObjectLink(item.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
 
                 return Ok();

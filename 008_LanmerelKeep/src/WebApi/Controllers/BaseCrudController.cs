@@ -49,12 +49,9 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     .GetInFolderAsync<T>(
                         global::Lanmerel.Keep.DomainModel.Repository.Collections.KeepObjects, 
                         folderId: folderId, 
-                        includeSubFolders: includeChildFolders, 
-                        includeLinkedObjects: false,
-                        includeNotes:true,
-                        includeImages:true,
-                        predicate: predicate,
-                        grant: "Read"))
+                        includeChildFolders: includeChildFolders, 
+                        predicate: predicate == null ? null : (FilterDefinition<T>)predicate,
+                        action: "Read"))
                         .Skip(page * pageSize)
                         .Limit(pageSize)
                         .ToListAsync();

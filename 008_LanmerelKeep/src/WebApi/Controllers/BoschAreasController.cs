@@ -68,12 +68,12 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 }
                 // Domain errors other than ObjectNotFound go back as 400 with the error kind and
                 // message.
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { type = ke.Error.ToString(), message = ke.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { type = ke.Error.ToString(), message = ke.Message });
             }
             catch (Exception e)
             {
                 // thrown from ObjectId(x)
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { type = e.GetType().Name, message = e.Message});
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { type = e.GetType().Name, message = e.Message});
             }
         }
 
@@ -103,12 +103,12 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 {
                     return NotFound();
                 }
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { type = ke.Error.ToString(), message = ke.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { type = ke.Error.ToString(), message = ke.Message });
             }
             catch (Exception e)
             {
                 // thrown from ObjectId(x)
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { type = e.GetType().Name, message = e.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { type = e.GetType().Name, message = e.Message });
             }
         }
 

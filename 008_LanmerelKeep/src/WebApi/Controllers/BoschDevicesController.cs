@@ -95,13 +95,13 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 {
                     return NotFound();
                 }
-                else return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = kex.Error.ToString(), Message = kex.Message });
+                else return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = kex.Error.ToString(), Message = kex.Message });
             }
             catch (Exception ex)
             {
                 // Any other exception, including the one from Single above, becomes 400 carrying
                 // the exception type name and message.
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.GetType().Name, Message = ex.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.GetType().Name, Message = ex.Message });
             }
         }
 
@@ -143,11 +143,11 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 {
                     return NotFound();
                 }
-                else return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = kex.Error.ToString(), Message = kex.Message });
+                else return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = kex.Error.ToString(), Message = kex.Message });
             }
             catch (Exception ex)
             {
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.GetType().Name, Message = ex.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.GetType().Name, Message = ex.Message });
             }
         }
 

@@ -44,7 +44,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // concurrent posts can both read the same count.
                 if (!await repo.VerifyInstanceLicense(folderId, "HostedBoschPanel", currentLimit => currentLimit > panelCount))
                 {
-                    return StatusCodeWithContent(HttpStatusCode.Conflict,
+                    return this.StatusCodeWithContent(HttpStatusCode.Conflict,
                         new
                         {
                             Error = "LicenseLimitViolation",
@@ -65,12 +65,12 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     return NotFound();
                 }
 
-                return StatusCodeWithContent(HttpStatusCode.BadRequest,
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest,
                     new { Error = exc.Error.ToString(), Message = exc.Message });
             }
             catch (Exception exc)
             {
-                return StatusCodeWithContent(HttpStatusCode.BadRequest,
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest,
                     new { Error = exc.GetType().Name, Message = exc.Message });
             }
         }
@@ -95,12 +95,12 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     return NotFound();
                 }
 
-                return StatusCodeWithContent(HttpStatusCode.BadRequest,
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest,
                     new { Error = exc.Error.ToString(), Message = exc.Message });
             }
             catch (Exception exc)
             {
-                return StatusCodeWithContent(HttpStatusCode.BadRequest,
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest,
                     new { Error = exc.GetType().Name, Message = exc.Message });
             }
         }

@@ -63,11 +63,11 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // A missing object reported by the repository maps to 404 like the panel check;
                 // every other KeepException becomes a 400 carrying its error code and message.
                 if (ex.Error == KeepExceptionMessages.ObjectNotFound) return NotFound();
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.Error.ToString(), ex.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.Error.ToString(), ex.Message });
             }
             catch (Exception ex)
             {
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.GetType().Name, ex.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.GetType().Name, ex.Message });
             }
         }
 
@@ -87,11 +87,11 @@ namespace Lanmerel.Keep.WebApi.Controllers
             catch (KeepException ex)
             {
                 if (ex.Error == KeepExceptionMessages.ObjectNotFound) return NotFound();
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.Error.ToString(), ex.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.Error.ToString(), ex.Message });
             }
             catch (Exception ex)
             {
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.GetType().Name, ex.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ex.GetType().Name, ex.Message });
             }
         }
 

@@ -141,8 +141,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             Relation = @"User",
                         },
                         AfterData = item,
-                    }.ToBsonDocument(),
-                    sendWebsocketStatus: true, sendUpdateStatus: false,
+                    }.ToBsonDocument(), sendUpdateStatus: false,
                     new[]
                     {
                         person.AsObjectLink("Person"),
@@ -257,8 +256,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         },
                         BeforeData = beforeData,
                         AfterData = item,
-                    }.ToBsonDocument(),
-                    sendWebsocketStatus: true, sendUpdateStatus: false,
+                    }.ToBsonDocument(), sendUpdateStatus: false,
                     new[]
                     {
                         person.AsObjectLink("Person"),
@@ -344,8 +342,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = beforeData,
                             AfterData = afterData,
-                        }.ToBsonDocument(),
-                        sendWebsocketStatus: true, sendUpdateStatus: false,
+                        }.ToBsonDocument(), sendUpdateStatus: false,
                         new[]
                         {
                         person.AsObjectLink("Person"),
@@ -372,7 +369,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                     // A configuration of any other setting type skips revocation silently and the
                     // call returns 200.
-                    if (config.Setting is OrigoCustomerConfiguration settings)
+                    if (config.Setting is DomainModel.OrigoCustomerConfiguration settings)
                     {
                         // Revoke ORIGO credential
                         try
@@ -402,8 +399,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                             beforeData.OrigoCredentialId,
                                             beforeData.EncodedCardNumber,
                                             Response = (JObject)null,
-                                        }.ToBsonDocument(),
-                                        sendWebsocketStatus: true, sendUpdateStatus: false,
+                                        }.ToBsonDocument(), sendUpdateStatus: false,
                                         new[]
                                         {
                                             person.AsObjectLink("Person"),
@@ -427,8 +423,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                             beforeData.OrigoCredentialId,
                                             beforeData.EncodedCardNumber,
                                             Failure = failedRevokeReason,
-                                        }.ToBsonDocument(),
-                                        sendWebsocketStatus: true, sendUpdateStatus: false,
+                                        }.ToBsonDocument(), sendUpdateStatus: false,
                                         new[]
                                         {
                                             person.AsObjectLink("Person"),
@@ -451,8 +446,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                         beforeData.OrigoCredentialId,
                                         beforeData.EncodedCardNumber,
                                         Failure = failedGetAccessToken,
-                                    }.ToBsonDocument(),
-                                    sendWebsocketStatus: true, sendUpdateStatus: false,
+                                    }.ToBsonDocument(), sendUpdateStatus: false,
                                     new[]
                                     {
                                         person.AsObjectLink("Person"),

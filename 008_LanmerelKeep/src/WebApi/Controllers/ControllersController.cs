@@ -403,7 +403,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				// Here the event is awaited without its own handler. A publish failure that is not
 				// a KeepException escapes even though the port change is already saved.
 				await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-				folderId: folderId, messageGroupId: WebApiAppKey, objectModMoniker: ObjectModMoniker,
+				folderId: folderId, objectModMoniker: ObjectModMoniker,
 				eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 				data: new ObjectModEventData
 				{
@@ -417,7 +417,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 					BeforeData = Mapper.Map<ControllerInfo>(results.Item1),
 					AfterData = Mapper.Map<ControllerInfo>(results.Item2)
 				}.ToBsonDocument(), doPublish: true,
-				includeFolderIdInMessage: false, links: new[] { results.Item2.AsObjectLink(results.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+				includeFolderIdInMessage: false, links: new[] { results.Item2.AsObjectLink(results.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 
 				return Ok(Mapper.Map<ControllerInfo>(results.Item2));
 			}
@@ -440,7 +440,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				// SetPortActive.
 				var results = await repo.RemoveActivePort(folderId, id, driverNumber);
 				await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-					folderId: folderId, messageGroupId: WebApiAppKey, objectModMoniker: ObjectModMoniker,
+					folderId: folderId, objectModMoniker: ObjectModMoniker,
 					eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 					data: new ObjectModEventData
 					{
@@ -454,7 +454,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 						BeforeData = Mapper.Map<ControllerInfo>(results.Item1),
 						AfterData = Mapper.Map<ControllerInfo>(results.Item2)
 					}.ToBsonDocument(), doPublish: true,
-					includeFolderIdInMessage: false, links: new[] { results.Item2.AsObjectLink(results.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+					includeFolderIdInMessage: false, links: new[] { results.Item2.AsObjectLink(results.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 				return Ok();
 			}
 			catch (KeepException e)
@@ -503,7 +503,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				try
 				{
 					await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-										   folderId: folderId, messageGroupId: WebApiAppKey, objectModMoniker: ObjectModMoniker,
+										   folderId: folderId, objectModMoniker: ObjectModMoniker,
 										   eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 										   data: new ObjectModEventData
 										   {
@@ -517,7 +517,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 											   AfterData = AfterData,
 											   BeforeData = BeforeData
 										   }.ToBsonDocument(), doPublish: true,
-										   includeFolderIdInMessage: false, links: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+										   includeFolderIdInMessage: false, links: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 				}
 				catch (Exception e)
 				{
@@ -553,7 +553,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				try
 				{
 					await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-										   folderId: folderId, messageGroupId: WebApiAppKey, objectModMoniker: ObjectModMoniker,
+										   folderId: folderId, objectModMoniker: ObjectModMoniker,
 										   eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 										   data: new ObjectModEventData
 										   {
@@ -567,7 +567,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 											   AfterData = AfterData,
 											   BeforeData = BeforeData
 										   }.ToBsonDocument(), doPublish: true,
-										   includeFolderIdInMessage: false, links: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+										   includeFolderIdInMessage: false, links: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 				}
 				catch (Exception e)
 				{
@@ -606,7 +606,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				try
 				{
 					await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-										   folderId: folderId, messageGroupId: WebApiAppKey, objectModMoniker: ObjectModMoniker,
+										   folderId: folderId, objectModMoniker: ObjectModMoniker,
 										   eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 										   data: new ObjectModEventData
 										   {
@@ -620,7 +620,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 											   AfterData = AfterData,
 											   BeforeData = BeforeData
 										   }.ToBsonDocument(), doPublish: true,
-										  includeFolderIdInMessage: false, links: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+										  includeFolderIdInMessage: false, links: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 				}
 				catch (Exception e)
 				{

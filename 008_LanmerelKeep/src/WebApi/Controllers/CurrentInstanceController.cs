@@ -43,7 +43,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
         {
             // The comparison ignores case by lowercasing both sides. A null fqdn throws, and
             // nothing here catches it.
-            Instance instance = await(await Repository).SingleByPredicateAsync<Instance>(x => x.FullyQualifiedDomainName.ToLower() == fqdn.ToLower());
+            Instance instance = await(await Repository).SingleByPredicateAsync<Instance>(x => x.FullyQualifiedDomainName.ToLower() == fqdn.ToLower(), "Read");
             return Ok(Mapper.Map<InstanceInfo>(instance));
         }
 

@@ -291,7 +291,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             {
                 // Returns only true or false for whether the submitted code is among the user's
                 // current one-time passwords.
-                var oneTimePasswords = repo.GetTfaPasswordsForCurrentUser();
+                var oneTimePasswords = repo.GetTfaPasswordsForCurrentUser(1);
                 return Ok(oneTimePasswords.Contains(tfaRequest.OneTimePassword));
             }
             else

@@ -101,7 +101,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
                         }.ToBsonDocument(),
-                        relatedObjects: relatedObjects).ConfigureAwait(false);
+                        bypassPermissions: false, bypassPush: false, objectLinks: relatedObjects).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -194,7 +194,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         },
                         AfterData = Mapper.Map<DownstreamInfo>(result.Item2)
                     }.ToBsonDocument(),
-                    relatedObjects: new ObjectLink[]
+                    bypassPermissions: false, bypassPush: false, objectLinks: new ObjectLink[]
                     {
                         item.AsObjectLink(item.GetType().Name),
                         repo.CurrentUser.AsObjectLink("User")
@@ -283,7 +283,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             BeforeData = Mapper.Map<DownstreamInfo>(result.Item1),
                             AfterData = Mapper.Map<DownstreamInfo>(result.Item2)
                         }.ToBsonDocument(),
-                        relatedObjects: relatedObjects.ToArray()).ConfigureAwait(false);
+                        bypassPermissions: false, bypassPush: false, objectLinks: relatedObjects.ToArray()).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -358,7 +358,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         },
                         BeforeData = infoItem
                     }.ToBsonDocument(),
-                    relatedObjects: new ObjectLink[]
+                    bypassPermissions: false, bypassPush: false, objectLinks: new ObjectLink[]
                     {
                         item.AsObjectLink(item.GetType().Name),
                         repo.CurrentUser.AsObjectLink("User")
@@ -484,7 +484,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             AfterData = relatedItem
                         }.ToBsonDocument(),
-                        relatedObjects: relatedObjects).ConfigureAwait(false);
+                        bypassPermissions: false, bypassPush: false, objectLinks: relatedObjects).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -608,7 +608,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         },
                         AfterData = childInfo
                     }.ToBsonDocument(),
-                    relatedObjects: new ObjectLink[]
+                    bypassPermissions: false, bypassPush: false, objectLinks: new ObjectLink[]
                     {
                         result.Item1.AsObjectLink(result.Item1.GetType().Name),
                         repo.CurrentUser.AsObjectLink("User")
@@ -674,7 +674,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         BeforeData = childInfo,
                         AfterData = childInfoAfter
                     }.ToBsonDocument(),
-                    relatedObjects: new ObjectLink[]
+                    bypassPermissions: false, bypassPush: false, objectLinks: new ObjectLink[]
                     {
                         result.Item1.AsObjectLink(result.Item1.GetType().Name),
                         repo.CurrentUser.AsObjectLink("User")
@@ -738,7 +738,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         },
                         AfterData = childInfo
                     }.ToBsonDocument(),
-                    relatedObjects: new ObjectLink[]
+                    bypassPermissions: false, bypassPush: false, objectLinks: new ObjectLink[]
                     {
                         result.Item1.AsObjectLink(result.Item1.GetType().Name),
                         repo.CurrentUser.AsObjectLink("User")
@@ -805,7 +805,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         },
                         BeforeData = childInfo
                     }.ToBsonDocument(),
-                    relatedObjects: new ObjectLink[]
+                    bypassPermissions: false, bypassPush: false, objectLinks: new ObjectLink[]
                     {
                         result.Item1.AsObjectLink(result.Item1.GetType().Name),
                         repo.CurrentUser.AsObjectLink("User")
@@ -932,7 +932,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
                         }.ToBsonDocument(),
-                        relatedObjects: relatedObjects).ConfigureAwait(false);
+                        bypassPermissions: false, bypassPush: false, objectLinks: relatedObjects).ConfigureAwait(false);
                     return Ok(Mapper.Map<DownstreamInfo>(result.Item2));
                 }
                 return NotFound();
@@ -1006,7 +1006,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
                         }.ToBsonDocument(),
-                        relatedObjects: relatedObjects).ConfigureAwait(false);
+                        bypassPermissions: false, bypassPush: false, objectLinks: relatedObjects).ConfigureAwait(false);
                     return Ok(Mapper.Map<DownstreamInfo>(result.Item2));
                 }
                 else if (result.Item2 != null)
@@ -1081,7 +1081,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
                         }.ToBsonDocument(),
-                        relatedObjects: relatedObjects).ConfigureAwait(false);
+                        bypassPermissions: false, bypassPush: false, objectLinks: relatedObjects).ConfigureAwait(false);
                     return Ok(Mapper.Map<DownstreamInfo>(result.Item2));
                 }
                 else if (result.Item2 != null)

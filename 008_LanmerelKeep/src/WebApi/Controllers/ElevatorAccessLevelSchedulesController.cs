@@ -97,7 +97,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                 // The event is published only after the repository change succeeded. A failure
                 // here still returns BadRequest, although the link has already been saved.
-                await Lanmerel.Keep.WebApi.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
+                await Lanmerel.Keep.WebApi.Controllers.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
                     new ObjectModEventData()
                     {
                         ClientDeviceId = ClientDeviceId,
@@ -146,7 +146,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var results = await repository.RemoveLinkedObjectAsync<ElevatorAccessLevel, Schedule>(folderId, id, "Schedule", scheduleId, false);
                 var linked = new[] { existing.AsObjectLink(existing.GetType().Name), repository.CurrentUser.AsObjectLink("User") };
 
-                await Lanmerel.Keep.WebApi.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
+                await Lanmerel.Keep.WebApi.Controllers.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
                     new ObjectModEventData()
                     {
                         ClientDeviceId = ClientDeviceId,

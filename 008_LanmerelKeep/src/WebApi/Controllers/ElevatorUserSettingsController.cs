@@ -111,7 +111,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var afterData = Mapper.Map<ElevatorUserSettingsInfo>(setting);
                 afterData.Href = $"/api/f/{folderId}/people/{id}/elevatorusersettings/{setting.ControllerId}";
 
-                await Lanmerel.Keep.WebApi.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
+                await Lanmerel.Keep.WebApi.Controllers.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
                     new ObjectModEventData()
                     {
                         ClientDeviceId = ClientDeviceId,
@@ -162,7 +162,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // store after the update.
                 ElevatorUserSettingsInfo afterData = item;
 
-                await Lanmerel.Keep.WebApi.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
+                await Lanmerel.Keep.WebApi.Controllers.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
                     new ObjectModEventData()
                     {
                         ClientDeviceId = ClientDeviceId,
@@ -217,7 +217,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var result = await repository.DeleteElvatorUserSettings(folderId, id, controllerKey);
                 var afterData = Mapper.Map<ElevatorUserSettingsInfo>(result);
 
-                await Lanmerel.Keep.WebApi.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
+                await Lanmerel.Keep.WebApi.Controllers.EventMessageController.PublishEventAsync(Mapper, repository, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
                     new ObjectModEventData()
                     {
                         ClientDeviceId = ClientDeviceId,

@@ -69,7 +69,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         repo,
                         this.MessageService,
                         folderId,
-                        this.WebApiAppKey,
+                        WebApiAppKey,
                         ObjectModMoniker,
                         utcDateTime: DateTime.UtcNow,
                         clientDeviceId: ClientDeviceId,
@@ -88,7 +88,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         lookupCommonName: true,
                         updateSetModifiedOn: false,
                         links: links.ToArray()
-                    );
+                    , bypassPermissions: false, bypassPush: false);
 
                     return Ok();
                 }

@@ -73,7 +73,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             }
 
             // only one site per instance!
-            var site = await repo.QueryFor<EngageSite>()
+            var site = await global::Lanmerel.Keep.DomainModel.Repository.QueryFor<EngageSite>()
                                         .Where(x => x.ParentFolderIds.Contains(instance))
                                         .FirstOrDefaultAsync();
             // Any existing site whose ParentFolderIds include the instance blocks creation, even
@@ -415,7 +415,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                 // Devices are read live from the lock service by site reference and mapped for the
                 // caller. Nothing is stored here, so importing them is left to the client.
-                var result = await EngageHelpers.GetEngageWebData<EngageDevice>("engage", "devices", "site", site.SiteReference);
+                var result = await EngageHelpers.GetEngageWebData<EngageModel.EngageDevice>("engage", "devices", "site", site.SiteReference);
 
                 return Ok(result.Select(x => new EngageDeviceInfo
                 {

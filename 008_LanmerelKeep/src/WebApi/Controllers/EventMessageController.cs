@@ -347,7 +347,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                                     Message = templatedMessage,
                                                     Subject = templatedSubject,
                                                     PushNotificationType = PushNotificationTypes.Email,
-                                                });
+                                                }, null);
                                     }
                                     if (notification.SendSms)
                                     {
@@ -358,7 +358,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                                     RecipientKeys = new[] { person.Id.ToString() },
                                                     Message = templatedMessage,
                                                     PushNotificationType = PushNotificationTypes.Sms,
-                                                });
+                                                }, null);
                                     }
                                 }
                             }

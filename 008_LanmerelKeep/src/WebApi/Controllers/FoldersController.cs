@@ -483,7 +483,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 try
                 {
                     await EventMessageController.PublishEventAsync(
-                        mapper: Mapper, repo: repo, msgSvc: MessageService,
+                        mapper: Mapper, repo: repo, messageService: MessageService,
                         hubInstance: folder.InFolderId.ToString(), appKey: WebApiAppKey, objectModMoniker: new Moniker
                         {
                             Namespace = "KeepApiEvents",
@@ -495,7 +495,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             CommonName = folder.CommonName,
                             ObjectCount = realObjectCount,
                             EventCount = realEventCount,
-                        }.ToBsonDocument(), isAuditLogEntry: true, publishToMessageQueue: false, relatedData: new []{repo.CurrentUser.AsObjectLink("User")});
+                        }.ToBsonDocument(), publishToMessageQueue: false, relatedData: new []{repo.CurrentUser.AsObjectLink("User")});
                 }
                 catch (Exception ex)
                 {
@@ -588,7 +588,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                 await EventMessageController.PublishEventAsync(
                                     mapper: Mapper,
                                     repo: repo,
-                                    msgSvc: MessageService,
+                                    messageService: MessageService,
                                     hubInstance: id,
                                     appKey: "KeepApi",
                                     objectModMoniker: ObjectModMoniker,
@@ -616,8 +616,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                         BeforeData = cardInfoBefore,
                                         AfterData = cardInfoAfter,
                                         BatchId = batchId
-                                    }.ToBsonDocument(),
-                                    isAuditLogEntry: true, publishToMessageQueue: true, relatedData: new[]
+                                    }.ToBsonDocument(), publishToMessageQueue: true, relatedData: new[]
                                     {person.AsObjectLink("Person"), repo.CurrentUser.AsObjectLink("User")});
                                 count++;
                             }
@@ -647,7 +646,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     await EventMessageController.PublishEventAsync(
                         mapper: Mapper,
                         repo: repo,
-                        msgSvc: MessageService,
+                        messageService: MessageService,
                         hubInstance: hubLink.LinkedObjectId.ToString(),
                         appKey: "KeepApi",
                         objectModMoniker: new Moniker
@@ -663,8 +662,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             CardsUpdated = count,
                             newExpiryDate = request.NewExpiryDate,
                             ElapsedTime = stopwatch.ElapsedMilliseconds
-                        }.ToBsonDocument(),
-                        isAuditLogEntry: true, publishToMessageQueue: false, relatedData: new []{repo.CurrentUser.AsObjectLink("User")});
+                        }.ToBsonDocument(), publishToMessageQueue: false, relatedData: new []{repo.CurrentUser.AsObjectLink("User")});
                 }
 
                 return
@@ -766,7 +764,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
-                        }.ToBsonDocument(), isAuditLogEntry: true, publishToMessageQueue: false,
+                        }.ToBsonDocument(), publishToMessageQueue: false,
                         relatedData: objectLinks.ToArray());
 
                     return Ok(Mapper.Map<FolderInfo>(result.Item2));
@@ -851,7 +849,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
-                        }.ToBsonDocument(), isAuditLogEntry: true, publishToMessageQueue: false,
+                        }.ToBsonDocument(), publishToMessageQueue: false,
                         relatedData: objectLinks.ToArray());
                     return Ok(Mapper.Map<FolderInfo>(result.Item2));
                 }
@@ -928,7 +926,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
-                        }.ToBsonDocument(), isAuditLogEntry: true, publishToMessageQueue: false,
+                        }.ToBsonDocument(), publishToMessageQueue: false,
                         relatedData: objectLinks.ToArray());
                     return Ok(Mapper.Map<FolderInfo>(result.Item2));
                 }
@@ -989,7 +987,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<InstanceInfo>(result.Item1),
                             AfterData = Mapper.Map<InstanceInfo>(result.Item2)
-                        }.ToBsonDocument(), isAuditLogEntry: true, publishToMessageQueue: false,
+                        }.ToBsonDocument(), publishToMessageQueue: false,
                         relatedData: new[] { result.Item2.AsObjectLink(result.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
                 }
                 catch (Exception ex)
@@ -1046,7 +1044,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<InstanceInfo>(before),
                             AfterData = Mapper.Map<InstanceInfo>(after)
-                        }.ToBsonDocument(), isAuditLogEntry: true, publishToMessageQueue: false,
+                        }.ToBsonDocument(), publishToMessageQueue: false,
                         relatedData: new[] { after.AsObjectLink(after.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
                 }
                 catch (Exception ex)
@@ -1100,7 +1098,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<InstanceInfo>(before),
                             AfterData = Mapper.Map<InstanceInfo>(after)
-                        }.ToBsonDocument(), isAuditLogEntry: true, publishToMessageQueue: false,
+                        }.ToBsonDocument(), publishToMessageQueue: false,
                         relatedData: new[] { after.AsObjectLink(after.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
                 }
                 catch (Exception ex)

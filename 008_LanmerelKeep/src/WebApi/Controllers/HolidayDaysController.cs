@@ -88,7 +88,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
                 // A failed publish is only logged. The subscription is already stored, so the
                 // client still gets 201.
                 try {
-                    await EventMessageController.PublishEventAsync(Mapper, repo, MessageService, folderId, this.WebApiAppKey, this.ObjectModMoniker,
+                    await EventMessageController.PublishEventAsync(Mapper, repo, MessageService, folderId, WebApiAppKey, this.ObjectModMoniker,
                         DateTime.UtcNow, this.ClientDeviceId,
                         new ObjectModEventData {
                             ClientDeviceId = this.ClientDeviceId,

@@ -47,7 +47,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
 
                 // This publish has no try block of its own, so a failure reaches the catches below
                 // and can fail a request whose update is already saved.
-                await EventMessageController.PublishEventAsync(Mapper, repo, MessageService, folderId, this.WebApiAppKey, this.ObjectModMoniker,
+                await EventMessageController.PublishEventAsync(Mapper, repo, MessageService, folderId, WebApiAppKey, this.ObjectModMoniker,
                     DateTime.UtcNow, this.ClientDeviceId,
                     new ObjectModEventData {
                         ClientDeviceId = this.ClientDeviceId,

@@ -116,7 +116,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
                         repo,
                         MessageService,
                         folderId,
-                        this.WebApiAppKey,
+                        WebApiAppKey,
                         this.ObjectModMoniker,
                         DateTime.UtcNow,
                         this.ClientDeviceId,

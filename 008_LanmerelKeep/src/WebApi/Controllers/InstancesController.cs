@@ -247,7 +247,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             repo,
                             this.MessageService,
                             folderId,
-                            this.WebApiAppKey,
+                            WebApiAppKey,
                             this.ObjectModMoniker,
                             DateTime.UtcNow,
                             this.ClientDeviceId,

@@ -4,7 +4,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
 using AutoMapper;
-using Lanmerel.Configuration;
+using JsonConfig;
 using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.Origo;
 using Lanmerel.Keep.WebApi.Model;

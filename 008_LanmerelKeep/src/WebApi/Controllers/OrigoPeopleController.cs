@@ -69,7 +69,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
             var settingMoniker = await repo.GetOrigoConfigurationAsync(instanceScope.Id);
 
             if (settingMoniker != null) {
-              if (settingMoniker.Setting is OrigoCustomerConfiguration settings) {
+              if (settingMoniker.Setting is DomainModel.OrigoCustomerConfiguration settings) {
                 try {
                   var (tokenSuccess, access_token, failedGetAccessToken) = await _origoMethods.GetAccessTokenAsync(repo, settings, instanceScope.Id, forceClearTokenCache:false);
                   if (tokenSuccess) {
@@ -256,7 +256,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
         var settingMoniker = await repo.GetOrigoConfigurationAsync(instanceScope.Id);
 
         if (settingMoniker != null) {
-          if (settingMoniker.Setting is OrigoCustomerConfiguration settings) {
+          if (settingMoniker.Setting is DomainModel.OrigoCustomerConfiguration settings) {
             try {
               var (tokenSuccess, access_token, failedGetAccessToken) = await _origoMethods.GetAccessTokenAsync(repo, settings, instanceScope.Id, forceClearTokenCache:false);
               if (tokenSuccess) {

@@ -58,7 +58,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             }
             catch (InvalidOperationException ioe)
             {
-                return StatusCodeWithContent(System.Net.HttpStatusCode.Conflict, new {Error = "DuplicateEmailAddresses", Message = ioe.Message}); //I'm thinking the database really *should not* contain multiple people in the same container (or in the same hierarchy)
+                return this.StatusCodeWithContent(System.Net.HttpStatusCode.Conflict, new {Error = "DuplicateEmailAddresses", Message = ioe.Message}); //I'm thinking the database really *should not* contain multiple people in the same container (or in the same hierarchy)
             }
         }
 
@@ -113,7 +113,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             try
             {
                 var repo = await Repository;
-                var folder = await repo.SingleByIdAsync<Folder>(folderId.AsObjectId(), Permissions.Read);
+                var folder = await repo.SingleByIdAsync<Folder>(folderId.AsObjectId(), Permission.Read);
                 // Single requires exactly one InstanceScope link on the folder; the
                 // SingleOrDefault fallback further down can therefore never use folder.Id here.
                 var scopeId = folder.ObjectLinks.Single(x => x.Relation == "InstanceScope").LinkedObjectId;
@@ -151,7 +151,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     var cardScope1 = folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectId ?? folder.Id;
                     var conflictingCards = (await repo.VerifyCardnumberAvailable(cardScope1, item.CardAssignments)).ToList();
                     if (conflictingCards.Any())
-                        return StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = KeepExceptionMessages.CardIsAlreadyAssigned.ToString(), Message = "One or more cards are already assigned", CardNumbers = conflictingCards });
+                        return this.StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = KeepExceptionMessages.CardIsAlreadyAssigned.ToString(), Message = "One or more cards are already assigned", CardNumbers = conflictingCards });
 
                     //test for duplicate pin codes
                     var pins = itemInfo.CardAssignments.Where(x => !String.IsNullOrEmpty(x.PinCode)).Select(x => x.PinCode).Distinct().ToArray();
@@ -159,7 +159,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     {
                         var badPins = await repo.CheckDuplicatePinCodes(folderId, pins);
                         if (badPins.Any())
-                            return StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = KeepExceptionMessages.DuplicatePinCode.ToString(), Message = "One or more Pin Codes are already assigned" });
+                            return this.StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = KeepExceptionMessages.DuplicatePinCode.ToString(), Message = "One or more Pin Codes are already assigned" });
                     }
                 }
 
@@ -180,7 +180,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     }).ToArray();
                 }
                 else if (itemInfo.ObjectLinks != null)  //someone tried to set an invalid link
-                    return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = "ArgumentException", Message = "Object Links are limited to AccessLevel and BadgeType only"});
+                    return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = "ArgumentException", Message = "Object Links are limited to AccessLevel and BadgeType only"});
 
                 var added = await repo.AddAsync(item, folderId);
                 itemInfo = Mapper.Map<PersonInfo>(added);
@@ -209,8 +209,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 if (ke.Error == KeepExceptionMessages.ObjectNotFound)
                     return NotFound();
                 if (ke.Error == KeepExceptionMessages.PermissionsError)
-                    return StatusCodeWithContent(HttpStatusCode.Forbidden, new { Error = ke.Error.ToString(), Message = ke.Message });
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ke.Error.ToString(), Message = ke.Message });
+                    return this.StatusCodeWithContent(HttpStatusCode.Forbidden, new { Error = ke.Error.ToString(), Message = ke.Message });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = ke.Error.ToString(), Message = ke.Message });
             }
 
         }
@@ -273,7 +273,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     // succeeded.
                     if (config == null)
                     {
-                        return StatusCodeWithContent(HttpStatusCode.Conflict, new ErrorResponse
+                        return this.StatusCodeWithContent(HttpStatusCode.Conflict, new ErrorResponse
                         {
                             Error = "MissingConfig",
                             Message = "Missing the ORIGO Configuration. Unable to revoke the mobile credential"
@@ -281,7 +281,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                     }
 
-                    if (config.Setting is OrigoCustomerConfiguration settings)
+                    if (config.Setting is DomainModel.OrigoCustomerConfiguration settings)
                     {
                         //Get the userId to revoke.
                         try {
@@ -338,7 +338,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         }
                         catch (Exception e)
                         {
-                            return StatusCodeWithContent(HttpStatusCode.BadRequest, new ErrorResponse
+                            return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new ErrorResponse
                             {
                                 Error = e.GetType().Name,
                                 Message = e.Message
@@ -374,7 +374,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                         .GroupBy(c => c.EncodedCardNumber)
                                         .Any(g => g.Count() > 1) )
                 {
-                    return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = KeepExceptionMessages.DuplicateCardNumberInBatch.ToString(), Message = "Duplicate card numbers in batch" });
+                    return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = KeepExceptionMessages.DuplicateCardNumberInBatch.ToString(), Message = "Duplicate card numbers in batch" });
                 }
 
                 //2) Give the Items Keys so that we can reference them when doing the audit trail
@@ -389,12 +389,12 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var anyDup = pinPairs.Any(p => pinPairs.Any(x => x.PinCode == p.PinCode && x.Key != p.Key));
                 if (anyDup)
                 {
-                    return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = KeepExceptionMessages.DuplicatePinCode.ToString(), Message = "Duplicate pincodes in batch" });
+                    return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Error = KeepExceptionMessages.DuplicatePinCode.ToString(), Message = "Duplicate pincodes in batch" });
                 }
 
                 //Ok, try to add this.
                 var repo = await Repository;
-                var folder = await repo.SingleByIdAsync<Folder>(folderId.AsObjectId(), Permissions.Read);
+                var folder = await repo.SingleByIdAsync<Folder>(folderId.AsObjectId(), Permission.Read);
                 // Single throws unless the folder has exactly one InstanceScope and one InInstance
                 // link; that exception is not a KeepException and is not caught here.
                 var scopeId = folder.ObjectLinks.Single(x => x.Relation == "InstanceScope").LinkedObjectId;
@@ -437,7 +437,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             //Use a query instead of reading objects here since some of these objects could be local while other are root objects. The Instance-Scoped repository
                             //provides a query on entire database which most closley represents a "Read for Validate existing object Links".
                             var ids = item.ObjectLinks.Select(x => x.LinkedObjectKey.AsObjectId()).ToArray();
-                            var links = (await repo.SecureQueryFor<KeepObject>(x => ids.Contains(x.Id), Permissions.Read)).ToArray();
+                            var links = (await repo.SecureQueryFor<KeepObject>(x => ids.Contains(x.Id), Permission.Read)).ToArray();
                             // A missing or unreadable link target shortens the query result, so
                             // any count mismatch returns 404 for the whole batch; duplicate ids in
                             // one person's links also cause a mismatch.
@@ -483,19 +483,19 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var cardScope = folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectId ?? folder.Id;
                 var allConflictingCards = (await repo.VerifyCardnumberAvailable(cardScope, allCards)).ToList();
                 if (allConflictingCards.Any())
-                    return StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = KeepExceptionMessages.CardIsAlreadyAssigned.ToString(), Message = "one or more cards in the batch are already assigned", CardNumbers = allConflictingCards });
+                    return this.StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = KeepExceptionMessages.CardIsAlreadyAssigned.ToString(), Message = "one or more cards in the batch are already assigned", CardNumbers = allConflictingCards });
 
                 //Batch add doesn't check for conflicts in pin codes in the batch or between the targeted instance and the batch both of which can and should be checked before the batch add occurs.
                 var cpins = await repo.CheckDuplicatePinCodes(cardScope.ToString(), allCards.Where(x => !String.IsNullOrEmpty(x.PinCode)).Select(x => x.PinCode).ToArray());
                 if (cpins.Any())
-                    return StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = KeepExceptionMessages.DuplicatePinCode.ToString(), Message = "one or more cards in the batch have a PIN code already in use", PinCodes = cpins });
+                    return this.StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = KeepExceptionMessages.DuplicatePinCode.ToString(), Message = "one or more cards in the batch have a PIN code already in use", PinCodes = cpins });
 
 
                 // AddManyAsync reports how many were written; a short count returns 500 without
                 // audit events, and any people that were written stay written.
                 var count = await repo.AddManyAsync(people.ToArray(), folderId);
                 if (count != people.Count)
-                    return StatusCodeWithContent(HttpStatusCode.InternalServerError, "Didn't add as many people as expected");
+                    return this.StatusCodeWithContent(HttpStatusCode.InternalServerError, "Didn't add as many people as expected");
 
                 //Send an audit event per person, then a single summary event for the batch.
                 var batchId = Guid.NewGuid().ToString(); 
@@ -528,7 +528,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     }
                     catch (KeepException ke)
                     {
-                        return StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = ke.Error.ToString(), Message = ke.Message });
+                        return this.StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = ke.Error.ToString(), Message = ke.Message });
                     }
                 }
 
@@ -544,7 +544,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             catch (KeepException ke)
             {
                 if (ke.Error == KeepExceptionMessages.CannotInsertDuplicateMoniker)
-                    return StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = ke.Error.ToString(), Message = ke.Message }); //I think the auto-logging handles logging of repository errors [already].
+                    return this.StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = ke.Error.ToString(), Message = ke.Message }); //I think the auto-logging handles logging of repository errors [already].
                 return BadRequest($"{ke.Message}");
             }
         }
@@ -563,7 +563,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 if (ke.Error == KeepExceptionMessages.ObjectNotFound)
                     return NotFound();
                 if (ke.Error == KeepExceptionMessages.MultipleUsersForPerson)
-                    return StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = ke.Error.ToString(), Message = ke.Message });
+                    return this.StatusCodeWithContent(HttpStatusCode.Conflict, new { Error = ke.Error.ToString(), Message = ke.Message });
                 Log.Error(ke, "Unexpected error GetUserForPersonAsync {userid}", id);
                 return BadRequest($"{ke.Message} - {ke.Error}");
             }
@@ -696,7 +696,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var repo = await Repository;
                 // The person is read with Update permission first, so a caller without it fails
                 // before anything is removed, and the name is available for the event.
-                var person = await repo.SingleByIdAsync<Person>(id.AsObjectId(), Permissions.Update);
+                var person = await repo.SingleByIdAsync<Person>(id.AsObjectId(), Permission.Update);
 
                 var result = await repo.DeleteAccessLevelFromPersonAsync(folderId, id, accessLevelId);
 
@@ -814,18 +814,18 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         }
                     }
 
-                    return StatusCodeWithContent(HttpStatusCode.Conflict, new { Message = "Faces are not similar." });
+                    return this.StatusCodeWithContent(HttpStatusCode.Conflict, new { Message = "Faces are not similar." });
                 }
             }
             catch (KeepException ke)
             {
                 if (ke.Error == KeepExceptionMessages.ObjectNotFound)
                     return NotFound();
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Message = ke.Message, Error = ke.Error.ToString() });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Message = ke.Message, Error = ke.Error.ToString() });
             }
             catch (Exception e)
             {
-                return StatusCodeWithContent(HttpStatusCode.BadRequest, new { Message = e.Message, Error = e.GetType().Name });
+                return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new { Message = e.Message, Error = e.GetType().Name });
             }
         }
     }

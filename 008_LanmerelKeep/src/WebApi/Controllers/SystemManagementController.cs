@@ -70,7 +70,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             {
                 var repo = await Repository;
 
-                var regions = Mapper.Map<IEnumerable<Region>>(await repo.GetShardRegions());
+                var regions = Mapper.Map<IEnumerable<Model.Region>>(await repo.GetShardRegions());
 
                 return Ok(regions);
             }

@@ -57,7 +57,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var result = await repo.AddAsync(item, folderId);
 
                 // Need to set up ORs for this User
-                var app = await repo.OpenGetByPredicateAsync<App>(x => x.ApiKey == this.WebApiAppKey);
+                var app = await repo.OpenGetByPredicateAsync<App>(x => x.ApiKey == WebApiAppKey);
                 // The right grants Read and Update with the new user as both Credential and
                 // AppliesTo, tied to the app found by this WebApiAppKey, so the user can read and
                 // edit its own account. If that lookup finds no app, the user has already been
@@ -67,7 +67,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     CommonName = "Read/Update on the user",
                     Actions = new string[] { "Read", "Update" },
                     Enabled = true,
-                    GrantType = GrantTypes.Grant,
+                    GrantType = DomainModel.GrantTypes.Grant,
                     System = "User",
                     ObjectLinks = new ObjectLink[]{
                         item.AsObjectLink("Credential"),
@@ -84,7 +84,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     await EventMessageController.PublishEventAsync(Mapper,repo,
                         this.MessageService,
                         folderId,
-                        this.WebApiAppKey,
+                        WebApiAppKey,
                         this.ObjectModMoniker,
                         DateTime.UtcNow,
                         this.ClientDeviceId,
@@ -128,11 +128,11 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 else if (keepEx.Error == KeepExceptionMessages.CannotInsertDuplicateUser
                     || keepEx.Error == KeepExceptionMessages.UsernameCannotBeNull)
                 {
-                    return StatusCodeWithContent(this, HttpStatusCode.Conflict, new { Error = keepEx.Error.ToString(), Message = keepEx.Message });
+                    return Extensions.StatusCodeWithContent(this, HttpStatusCode.Conflict, new { Error = keepEx.Error.ToString(), Message = keepEx.Message });
                 }
                 else
                 {
-                    return StatusCodeWithContent(this, HttpStatusCode.BadRequest, new { Error = keepEx.Error, Message = keepEx.Message });
+                    return Extensions.StatusCodeWithContent(this, HttpStatusCode.BadRequest, new { Error = keepEx.Error, Message = keepEx.Message });
                 }
             }
         }
@@ -171,7 +171,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 await EventMessageController.PublishEventAsync(Mapper, repo,
                        this.MessageService,
                        folderId,
-                       this.WebApiAppKey,
+                       WebApiAppKey,
                        new Moniker()
                        {
                            Namespace = "KeepApiEvents",
@@ -207,7 +207,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     || keepEx.Error == KeepExceptionMessages.PasswordRecentlyUsed
                     )
                 {
-                    return StatusCodeWithContent(this, HttpStatusCode.Conflict, new ErrorResponse()
+                    return Extensions.StatusCodeWithContent(this, HttpStatusCode.Conflict, new ErrorResponse()
                     {
                         Error = keepEx.Error.ToString(),
                         Message = "Unable to change password due to password policy"
@@ -256,7 +256,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     await EventMessageController.PublishEventAsync(Mapper, repo,
                         this.MessageService,
                         folderId,
-                        this.WebApiAppKey,
+                        WebApiAppKey,
                         this.ObjectModMoniker,
                         DateTime.UtcNow,
                         this.ClientDeviceId,

@@ -68,7 +68,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             {
                 // An unknown or null status makes Enum.Parse throw an exception that is not a
                 // KeepException, so this handler does not turn it into a 400.
-                var visitStatus = (VisitStatus)Enum.Parse(typeof(VisitStatus), status);
+                var visitStatus = (DomainModel.VisitStatus)Enum.Parse(typeof(DomainModel.VisitStatus), status);
                 await (await Repository).SetVisitStatusAsync(folderId, id, visitStatus);
                 return Ok();
             }
@@ -207,7 +207,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // Enum.Parse is case-sensitive here and throws ArgumentException or
                 // ArgumentNullException on an unknown, empty or null status; those are not
                 // KeepException, so they escape this handler rather than becoming a 400.
-                var statusEnum = (AttendeeStatus)Enum.Parse(typeof(AttendeeStatus), status);
+                var statusEnum = (DomainModel.AttendeeStatus)Enum.Parse(typeof(DomainModel.AttendeeStatus), status);
                 var repo = await Repository;
                 // Item1 is the visit and Item2 the person; both feed the event document and its
                 // related object links below.
@@ -236,7 +236,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                     Type = statusEnum.ToString(),
                                     MailTo = personInfo?.Addresses?.OfType<EmailAddressInfo>()?.FirstOrDefault()?.MailTo
                                 }.ToBsonDocument(),
-                                relatedObjects: new[] { tuple.Item1.AsObjectLink("Visit"), tuple.Item2.AsObjectLink("Person"), repo.CurrentUser.AsObjectLink("User") });
+                                bypassPermissions: false, bypassPush: false, objectLinks: new[] { tuple.Item1.AsObjectLink("Visit"), tuple.Item2.AsObjectLink("Person"), repo.CurrentUser.AsObjectLink("User") });
                 }
                 catch (Exception exception)
                 {

@@ -147,7 +147,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                         username = repo.CurrentUser.CommonName
                     }
                 }.ToBsonDocument(),
-                objectLinks: objectLinks.ToArray());
+                bypassPermissions: false, bypassPush: false, objectLinks: objectLinks.ToArray());
         }
 
         public override async Task GrantResourceOwnerCredentials(Microsoft.Owin.Security.OAuth.OAuthGrantResourceOwnerCredentialsContext context) {
@@ -191,7 +191,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                             Nickname = "LoginFailed"
                         },
                         DateTime.UtcNow, clientDeviceId,
-                        bson: new {
+                        data: new {
                             result = "Failed",
                             message,
                             user = new {
@@ -200,7 +200,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                                     name = "na"
                                 }
                             }
-                        }.ToBsonDocument());
+                        }.ToBsonDocument(), bypassPermissions: false, bypassPush: false);
 
                     Serilog.Log.Error("Login attempted to instance {instance} but no license was found", scopeInstanceName);
                     context.SetError("instance_missing_license", "The instance is missing a license.");
@@ -221,7 +221,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                                 Nickname = "LoginFailed"
                             },
                             DateTime.UtcNow, clientDeviceId,
-                            bson: new {
+                            data: new {
                                 result = "Failed",
                                 message,
                                 user = new {
@@ -230,7 +230,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                                         name = "na"
                                     }
                                 }
-                            }.ToBsonDocument());
+                            }.ToBsonDocument(), bypassPermissions: false, bypassPush: false);
 
                         Serilog.Log.Error("Login attempted to instance {instance} but license has been tampered", scopeInstanceName);
                         context.SetError("instance_license_tampered", "The instance license has been tampered");
@@ -245,7 +245,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                                 Nickname = "LoginFailed"
                             },
                             DateTime.UtcNow, clientDeviceId,
-                            bson: new {
+                            data: new {
                                 result = "Failed",
                                 message,
                                 user = new {
@@ -254,7 +254,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                                         name = "na"
                                     }
                                 }
-                            }.ToBsonDocument());
+                            }.ToBsonDocument(), bypassPermissions: false, bypassPush: false);
 
                         Serilog.Log.Error("Login attempted to instance {instance} but the license has expired", scopeInstanceName);
                         context.SetError("instance_license_expired", "The instance license has expired.");
@@ -280,7 +280,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                         Nickname = "LoginFailed"
                     },
                     DateTime.UtcNow, clientDeviceId,
-                    bson: new {
+                    data: new {
                         result = "Failed",
                         message,
                         user = new {
@@ -289,7 +289,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                                 name = "na"
                             }
                         }
-                    }.ToBsonDocument());
+                    }.ToBsonDocument(), bypassPermissions: false, bypassPush: false);
 
                 Serilog.Log.Error(kex, "Login attempted to instance {instance} but no instance was found by that name", scopeInstanceName);
                 context.SetError("instance_not_found", "The instance name is not found.");
@@ -363,7 +363,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                                     username = repo.CurrentUser.CommonName
                                 }
                             }.ToBsonDocument(),
-                            objectLinks: objectLinks.ToArray());
+                            bypassPermissions: false, bypassPush: false, objectLinks: objectLinks.ToArray());
                     }
                 } catch (KeepException kex) {
                     if (kex.Error == KeepExceptionMessages.NewPasswordRequired) {
@@ -375,13 +375,13 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                                 Nickname = "LoginFailed"
                             },
                             DateTime.UtcNow, clientDeviceId,
-                            bson: new {
+                            data: new {
                                 result = "Failed",
                                 message = kex.Message,
                                 account = new {
                                     name = (string.IsNullOrEmpty(userName) ? "na" : userName)
                                 }
-                            }.ToBsonDocument());
+                            }.ToBsonDocument(), bypassPermissions: false, bypassPush: false);
 
                         context.SetError("new_password_required", kex.Message);
                     } else if (kex.Error == KeepExceptionMessages.MustSupplyTwoFactorPassword) {
@@ -410,13 +410,13 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders {
                                 Nickname = "LoginFailed"
                             },
                             DateTime.UtcNow, clientDeviceId,
-                            bson: new {
+                            data: new {
                                 result = "Failed",
                                 message = kex.Message,
                                 account = new {
                                     name = (string.IsNullOrEmpty(userName) ? "na" : userName)
                                 }
-                            }.ToBsonDocument());
+                            }.ToBsonDocument(), bypassPermissions: false, bypassPush: false);
 
                         var err = "invalid_grant";
                         var message = "The user name or password is incorrect";
