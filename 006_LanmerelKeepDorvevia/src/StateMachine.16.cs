@@ -12,6 +12,7 @@ namespace Lanmerel.Keep.Dorvevia
     using System.Net;
     using System.Threading.Tasks;
     using WebApi.Wrapper;
+    using CommandQueueSegment = System.Collections.Concurrent.ConcurrentQueue<Commands.CommandQueueEntry>;
 
     public partial class StateMachine
     {
@@ -59,7 +60,7 @@ namespace Lanmerel.Keep.Dorvevia
             var timer = new Stopwatch();
             timer.Start();
 
-            await this.SetDemandPollMode214(1).ConfigureAwait(false);
+            await this.SetDemandPollMode214(1, true).ConfigureAwait(false);
 
             var locationsTask = MessagePump.WebClient.GetLocalAreasForControllerAsync(this.ControllerModel);
             var hardwareConfigurationsTask = MessagePump.WebClient.GetCommunicationPortDefinitionsAsync(this.controllerModel);
@@ -85,7 +86,7 @@ namespace Lanmerel.Keep.Dorvevia
                 return false;
 
             foreach (var localArea in locationsTask.Result.ToList())
-                await this.ConfigureAccessArea1121(localArea).ConfigureAwait(false);
+                await this.ConfigureAccessArea1121(localArea, isForDb: true).ConfigureAwait(false);
 
             var commPorts = hardwareConfigurationsTask.Result.ToList();
             var activePorts = portStatusesTask.Result;
@@ -95,7 +96,7 @@ namespace Lanmerel.Keep.Dorvevia
 
             foreach (var port in activePorts)
             {
-                var commPort = commPorts.FirstOrDefault(p => p.CommunicationDevice?.Key == port.CommunicationDevice?.Key);
+                var commPort = commPorts.FirstOrDefault(p => p.DriverNumber == port.DriverNumber);
 
                 if (commPort != null)
                 {
@@ -105,7 +106,7 @@ namespace Lanmerel.Keep.Dorvevia
                     // port reporting 0 baud with protocol 0 is sent 38400.
                     var baudRate = (protocol == 1) ? 9600 : ((commPort.IsNetwork || commPort.IsInternal) ? 0 : (port.BaudRate == 0 ? 38400 : port.BaudRate));
 
-                    await this.MSP108(null, commPort.DriverNumber, commPort.PhysicalNumber, baudRate, protocol).ConfigureAwait(false);
+                    await this.MSP108(null, commPort.DriverNumber, commPort.PhysicalNumber, baudRate, protocol, true).ConfigureAwait(false);
                 }
             }
 
@@ -113,21 +114,21 @@ namespace Lanmerel.Keep.Dorvevia
             {
                 dynamic someDownstreams = downstream;
 
-                await this.SIONetworkConfiguration128(downstream).ConfigureAwait(false);
+                await this.SIONetworkConfiguration128(downstream, isForDb: true).ConfigureAwait(false);
 
                 if (someDownstreams is FnNl4Info)
                 {
                     var fn4Down = (someDownstreams as FnNl4Info);
-                    await this.WebServicesLogin2250(0, fn4Down.Username, fn4Down.Password, 2).ConfigureAwait(false);
+                    await this.WebServicesLogin2250(0, fn4Down.Username, fn4Down.Password, 2, isForDb: true).ConfigureAwait(false);
                 }
 
-                await this.SIOPanelsCmd109(downstream, 0).ConfigureAwait(false);
+                await this.SIOPanelsCmd109(downstream, 0, isForDb: true).ConfigureAwait(false);
             }
 
-            await this.ReaderLED122(12, 2, 2).ConfigureAwait(false);
-            await this.ReaderLED122(2, 2, 2).ConfigureAwait(false);
+            await this.ReaderLED122(12, 2, 2, true).ConfigureAwait(false);
+            await this.ReaderLED122(2, 2, 2, true).ConfigureAwait(false);
 
-            var updateCardFormats = this.UpdateCardFormats();
+            var updateCardFormats = this.UpdateCardFormats(null, isForDb: true);
 
             // Only one holiday source is fetched, depending on Holiday2OptIn. The other is an
             // already completed empty task, so the WhenAll below still completes.
@@ -156,7 +157,7 @@ namespace Lanmerel.Keep.Dorvevia
 
             if (!this.AssignedToClient.Holiday2OptIn)
             {
-                await this.Holidays1104(holidayDefinitions).ConfigureAwait(false);
+                await this.Holidays1104(holidayDefinitions, true).ConfigureAwait(false);
             }
             else
             {
@@ -164,11 +165,11 @@ namespace Lanmerel.Keep.Dorvevia
                 {
                     // Holiday days with exception type 0 are not sent.
                     if (holidayDay.HolidayExceptionType != 0)
-                        await this.HolidaysV21104(holidayDay).ConfigureAwait(false);
+                        await this.HolidaysV21104(holidayDay, true).ConfigureAwait(false);
                 }
             }
 
-            await this.PushInputScannerTables().ConfigureAwait(false);
+            await this.PushInputScannerTables(true).ConfigureAwait(false);
 
             var schedule = schedulesTask.Result;
             var peripherals = peripheralsTask.Result;
@@ -177,8 +178,8 @@ namespace Lanmerel.Keep.Dorvevia
             var readers = peripheralsList.OfType<DorveviaReaderInfo>().ToList();
             foreach (var reader in readers)
             {
-                var peripheralsOfReader = MessagePump.WebClient.GetPeripheralOfReaderAsync(reader, ReaderPeripheralTypes.Input);
-                var peripheralOfReader = MessagePump.WebClient.GetPeripheralOfReaderAsync(reader, ReaderPeripheralTypes.Door);
+                var peripheralsOfReader = MessagePump.WebClient.GetPeripheralOfReaderAsync(reader, ReaderPeripheralTypes.Rex);
+                var peripheralOfReader = MessagePump.WebClient.GetPeripheralOfReaderAsync(reader, ReaderPeripheralTypes.Contact);
                 var peripheralOfStrike = MessagePump.WebClient.GetPeripheralOfReaderAsync(reader, ReaderPeripheralTypes.Strike);
 
                 DorveviaInputInfo rex = null;
@@ -200,10 +201,10 @@ namespace Lanmerel.Keep.Dorvevia
                     var data = (peripheralsOfReader.IsCompleted && !peripheralsOfReader.IsFaulted) ? peripheralsOfReader.Result : null;
                     rex = data as DorveviaInputInfo;
 
-                    // Peripherals bound to a reader are removed by Index so the aux input and
+                    // Peripherals bound to a reader are removed by Key so the aux input and
                     // output loops below do not configure them a second time.
                     if (rex != null)
-                        peripheralsList.RemoveAll(x => x.Index == rex.Index);
+                        peripheralsList.RemoveAll(x => x.Key == rex.Key);
                 }
                 catch (FailedOutcomeException)
                 {
@@ -216,7 +217,7 @@ namespace Lanmerel.Keep.Dorvevia
                     dc = data as DorveviaInputInfo;
 
                     if (dc != null)
-                        peripheralsList.RemoveAll(x => x.Index == dc.Index);
+                        peripheralsList.RemoveAll(x => x.Key == dc.Key);
                 }
                 catch (FailedOutcomeException)
                 {
@@ -229,7 +230,7 @@ namespace Lanmerel.Keep.Dorvevia
                     strike = data as DorveviaOutputInfo;
 
                     if (strike != null)
-                        peripheralsList.RemoveAll(x => x.Index == strike.Index);
+                        peripheralsList.RemoveAll(x => x.Key == strike.Key);
                 }
                 catch (FailedOutcomeException)
                 {
@@ -238,12 +239,12 @@ namespace Lanmerel.Keep.Dorvevia
 
                 // The door contact, REX input and strike output are configured before ACR115,
                 // which refers to them. Any of them may be null.
-                await this.Inputs110(dc, "dc").ConfigureAwait(false);
-                await this.Inputs110(rex, "rex").ConfigureAwait(false);
+                await this.Inputs110(dc, "dc", isForDb: true).ConfigureAwait(false);
+                await this.Inputs110(rex, "rex", isForDb: true).ConfigureAwait(false);
 
-                await this.Outputs111(strike).ConfigureAwait(false);
+                await this.Outputs111(strike, isForDb: true).ConfigureAwait(false);
 
-                await this.ACR115(reader, dc, rex, strike).ConfigureAwait(false);
+                await this.ACR115(reader, dc, rex, strike, true, null, true).ConfigureAwait(false);
             }
 
             // These sequences are lazy views over peripheralsList. They are enumerated again in
@@ -251,15 +252,15 @@ namespace Lanmerel.Keep.Dorvevia
             var inputs = peripheralsList.OfType<DorveviaInputInfo>();
             foreach (var input in inputs)
             {
-                await this.Inputs110(input, "aux").ConfigureAwait(false);
-                await this.MonitorPointConfig113(input).ConfigureAwait(false);
+                await this.Inputs110(input, "aux", isForDb: true).ConfigureAwait(false);
+                await this.MonitorPointConfig113(input, isForDb: true).ConfigureAwait(false);
             }
 
             var outputs = peripheralsList.OfType<DorveviaOutputInfo>();
             foreach (var output in outputs)
             {
-                await this.Outputs111(output).ConfigureAwait(false);
-                await this.ControlPointConfig114(output).ConfigureAwait(false);
+                await this.Outputs111(output, isForDb: true).ConfigureAwait(false);
+                await this.ControlPointConfig114(output, isForDb: true).ConfigureAwait(false);
             }
 
             var accessLevelDataTask = MessagePump.WebClient.GetAccessLevelsAsync(this.AssignedToClient);
@@ -279,11 +280,11 @@ namespace Lanmerel.Keep.Dorvevia
             // stage continues instead of returning false.
             var floors = (floorsTask.IsCompleted && !floorsTask.IsFaulted) ? floorsTask.Result : new List<ElevatorAccessLevelInfo>();
             foreach (var floor in floors)
-                await this.ElevatorAccessLevelConfig502(floor, schedule).ConfigureAwait(false);
+                await this.ElevatorAccessLevelConfig502(floor, schedule, isForDb: true).ConfigureAwait(false);
 
             var accessLevels = (accessLevelDataTask.IsCompleted && !accessLevelDataTask.IsFaulted) ? accessLevelDataTask.Result : new List<AccessLevelInfo>();
             foreach (var accessLevel in accessLevels)
-                await this.AccessLevels116(accessLevel, readers, schedule, floors).ConfigureAwait(false);
+                await this.AccessLevels116(accessLevel, readers, schedule, floors, isForDb: true).ConfigureAwait(false);
 
             var dorveviaDownstreams = downstreams;
             foreach (var downstream in dorveviaDownstreams)
@@ -292,7 +293,7 @@ namespace Lanmerel.Keep.Dorvevia
 
                 // Each downstream panel is sent 109 again with 1, after its readers, points and
                 // access levels have been queued. The earlier pass used 0.
-                await this.SIOPanelsCmd109(someDownstream, 1).ConfigureAwait(false);
+                await this.SIOPanelsCmd109(someDownstream, 1, isForDb: true).ConfigureAwait(false);
             }
 
             var triggers = await MessagePump.WebClient.GetTriggersForControllerAsync(this.ControllerModel).ConfigureAwait(false);
@@ -315,7 +316,7 @@ namespace Lanmerel.Keep.Dorvevia
 
                 // If the linked procedure is not in the fetched list, -1 is sent as the procedure
                 // index.
-                var procedureEntry = proceduresV2.SingleOrDefault(x => x.Key == procedureLink.Destination.Key)?.ControllerIndex ?? -1;
+                var procedureEntry = proceduresV2.SingleOrDefault(x => x.Key == procedureLink.LinkedObjectKey)?.ControllerIndex ?? -1;
 
                 // Index stays -1 for input, reader, output and downstream sources that are not
                 // found, and for unknown source types. Schedule and area sources fall back to 0
@@ -326,7 +327,7 @@ namespace Lanmerel.Keep.Dorvevia
 
                     case "Input":
                         {
-                            var input = inputs.SingleOrDefault(x => eventSource.Destination.Key == x.Key);
+                            var input = inputs.SingleOrDefault(x => eventSource.LinkedObjectKey == x.Key);
                             if (input != null)
                                 index = input.ControllerIndex;
 
@@ -334,7 +335,7 @@ namespace Lanmerel.Keep.Dorvevia
                         }
                     case "Reader":
                         {
-                            var reader = readers.SingleOrDefault(x => eventSource.Destination.Key == x.Key);
+                            var reader = readers.SingleOrDefault(x => eventSource.LinkedObjectKey == x.Key);
                             if (reader != null)
                                 index = reader.ControllerIndex;
 
@@ -342,7 +343,7 @@ namespace Lanmerel.Keep.Dorvevia
                         }
                     case "Output":
                         {
-                            var reader = outputs.SingleOrDefault(x => eventSource.Destination.Key == x.Key);
+                            var reader = outputs.SingleOrDefault(x => eventSource.LinkedObjectKey == x.Key);
                             if (reader != null)
                                 index = reader.ControllerIndex;
 
@@ -350,7 +351,7 @@ namespace Lanmerel.Keep.Dorvevia
                         }
                     case "Downstream":
                         {
-                            var reader = downstreams.SingleOrDefault(x => eventSource.Destination.Key == x.Key);
+                            var reader = downstreams.SingleOrDefault(x => eventSource.LinkedObjectKey == x.Key);
                             // Downstream sources are addressed by SIO number, not by controller
                             // index.
                             if (reader != null)
@@ -360,14 +361,14 @@ namespace Lanmerel.Keep.Dorvevia
                         }
                     case "Schedule":
                         {
-                            var schedObj = this.Schedules.SingleOrDefault(x => x.Key == eventSource.Destination.Key);
+                            var schedObj = this.Schedules.SingleOrDefault(x => x.Key == eventSource.LinkedObjectKey);
                             index = schedObj?.Index ?? 0;
 
                             break;
                         }
                     case "Area":
                         {
-                            var areaObj = this.LocalAreas.SingleOrDefault(x => x.Key == eventSource.Destination.Key);
+                            var areaObj = this.LocalAreas.SingleOrDefault(x => x.Key == eventSource.LinkedObjectKey);
                             index = areaObj?.Index ?? 0;
 
                             break;
@@ -385,13 +386,13 @@ namespace Lanmerel.Keep.Dorvevia
                 if (security.EventTrigger.EventCode > 30)
                 {
                     await this.TriggerSpecification1117(null, true, security.ControllerIndex, procedureEntry, security.EventTrigger.EventSource, index, security.EventTrigger.EventTransactions[0],
-                       new[] { (long)Math.Pow(2, security.EventTrigger.EventCode), 0 }, (schedule.SingleOrDefault(x => x.Key == scheduleLink.Destination.Key)?.Index) ?? 0,
+                       new[] { (long)Math.Pow(2, security.EventTrigger.EventCode), 0 }, (schedule.SingleOrDefault(x => x.Key == scheduleLink.LinkedObjectKey)?.Index) ?? 0,
                        eventSourceIsReader ? security.ManagerIndex : security.EventTrigger.EventArg, eventSourceIsReader ? security.MangerLevel : 0).ConfigureAwait(false);
                 }
                 else
                 {
                     await this.TriggerSpecification117(null, true, security.ControllerIndex, procedureEntry, security.EventTrigger.EventSource, index, security.EventTrigger.EventTransactions[0],
-                        (int)Math.Pow(2, security.EventTrigger.EventCode), ((schedule.SingleOrDefault(x => x.Key == scheduleLink.Destination.Key)?.Index) ?? 0), 
+                        (int)Math.Pow(2, security.EventTrigger.EventCode), ((schedule.SingleOrDefault(x => x.Key == scheduleLink.LinkedObjectKey)?.Index) ?? 0), 
                         eventSourceIsReader ? security.ManagerIndex : security.EventTrigger.EventArg, eventSourceIsReader ? security.MangerLevel : 0).ConfigureAwait(false);
                 }
 
@@ -406,7 +407,7 @@ namespace Lanmerel.Keep.Dorvevia
                 try
                 {
                     await this
-                        .ActionSpecification118(procedure.ControllerIndex, procedure.Actions, false).ConfigureAwait(false);
+                        .ActionSpecification118(procedure.ControllerIndex, procedure.Actions, false, isForDb: true).ConfigureAwait(false);
                 }
                 catch (Exception)
                 {
@@ -426,7 +427,7 @@ namespace Lanmerel.Keep.Dorvevia
                         // The cabin index is recorded by key before its 504 command is queued.
                         this.KoneCabinAccessDictionary[cabin.Key] = cabin.Index;
 
-                        await this.ElevatorCabinConfig504(cabin).ConfigureAwait(false);
+                        await this.ElevatorCabinConfig504(cabin, isForDb: true).ConfigureAwait(false);
                     }
                 }
             }
@@ -434,12 +435,12 @@ namespace Lanmerel.Keep.Dorvevia
             {
             }
 
-            await this.AddUpdateBacnetObjects();
+            await this.UpdateThird1140(null, true);
 
             // Time zones are queued after all other configuration and receive the same ordered
             // holidays used above.
             foreach (var timezone in schedule)
-                await this.TimeZones1103(timezone, holidayDefinitions).ConfigureAwait(false);
+                await this.TimeZones1103(timezone, holidayDefinitions, isForDb: true).ConfigureAwait(false);
 
             // Card assignments were requested at the start and run alongside the other steps. They
             // are awaited only now.
@@ -448,14 +449,14 @@ namespace Lanmerel.Keep.Dorvevia
             if (cardsToAssign.Any())
             {
                 // An access level is authorized if a reader on this controller grants it. Failing
-                // that, it is authorized if any APB zone contains one of these readers, except for
+                // that, it is authorized if any local area (APB zone) links one of these readers, except for
                 // access level 1.
                 Func<AccessLevelInfo, bool> accessLevelFilter = (accessLevel) =>
                 {
-                    var result = readers.Any(x => x.AccessLevelActions.Any(al => al.AccessLevel.Index == accessLevel.ControllerIndex));
+                    var result = accessLevel.AccessLevelEntries.Any(entry => readers.Any(x => x.Key == entry.ReaderId));
 
                     if (!result)
-                        result = this.ApbZones.Any(apb => apb.Readers.Any(apbReader => readers.Any(reader => reader.Index == apbReader)) && accessLevel.ControllerIndex != 1);
+                        result = this.LocalAreas.Any(area => area.ObjectLinks?.Any(link => readers.Any(reader => reader.Key == link.LinkedObjectKey)) == true) && accessLevel.Index != 1;
 
 
                     return result;
@@ -466,17 +467,17 @@ namespace Lanmerel.Keep.Dorvevia
 
                 foreach (var cardAssignment in cardsToAssign)
                 {
-                    await this.AddModCard7304(cardAssignment, authorizedLevels).ConfigureAwait(false);
+                    await this.AddModCard7304(cardAssignment, authorizedLevels, isForDbPush: true).ConfigureAwait(false);
                 }
             }
 
-            await this.ApbExemption3319();
+            await this.ApbExemption3319(isForDb: true);
 
             // Auto-save and the card database save come last, so the final 211 marks the end of
             // the queue for the wait loop below.
-            await this.StartAutoSave211();
+            await this.StartAutoSave211(isForDb: true);
 
-            await this.SaveCardDatabase211();
+            await this.SaveCardDatabase211(isForDb: true);
 
             await Task.Delay(100).ConfigureAwait(false);
 

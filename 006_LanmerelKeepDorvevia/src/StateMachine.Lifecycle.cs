@@ -136,12 +136,13 @@ namespace Lanmerel.Keep.Dorvevia
 
         #region 214 - Demand Poll Mode
 
-        public async Task<bool> SetDemandPollMode214(int mode)
+        public async Task<bool> SetDemandPollMode214(int mode, bool isForDb = false)
         {
             return await EnqueueCommand(new CommandEntry
             {
                 Command = 214,
-                CommandData = new CC_POLLMODE { nScpId = (short)ScpId, nMode = (short)mode }
+                CommandData = new CC_POLLMODE { nScpId = (short)ScpId, nMode = (short)mode },
+                IsForDatabasePreparation = isForDb
             });
         }
 

@@ -217,9 +217,9 @@ namespace Lanmerel.Keep.Dorvevia
         public async Task<bool> ACR115(DorveviaReaderInfo reader, DorveviaInputInfo doorContact, DorveviaInputInfo rex, DorveviaOutputInfo strike, bool setOnlineMode, DateTime? lastUpdatedOn, bool isForDb = false)
         {
             // The reader command is queued before its mode is set, and area commands follow only
-            // while each earlier step succeeded. The door contact, REX and strike arguments are
-            // not used in this method.
-            var op = await EnqueueCommand(new CommandEntry { Command = 115, EventModel = new ACR115Command() { ACR = reader } });
+            // while each earlier step succeeded. The door contact, REX and strike go into the
+            // reader record.
+            var op = await EnqueueCommand(new CommandEntry { Command = 115, CommandData = BuildAcr115(reader, doorContact, rex, strike), EventModel = new ACR115Command() { ACR = reader }, LastUpdatedOn = lastUpdatedOn, IsForDatabasePreparation = isForDb });
             if (op) op = await ACRMode308(reader, setOnlineMode ? DorveviaReaderAccessMethods.Online : DorveviaReaderAccessMethods.Protected, lastUpdatedOn, isForDb);
 
             // Item1 defaults to -1 and Item2 to 0, so each area command is sent only when a
@@ -313,10 +313,14 @@ namespace Lanmerel.Keep.Dorvevia
         public async Task<bool> ACRMode308(DorveviaReaderInfo reader, DorveviaReaderAccessMethods accessMethod, DateTime? lastUpdatedOn, bool isForDb = false)
         {
             byte mode;
-            // Only these four access methods map to panel mode codes; any other value throws
-            // before anything is queued.
+            // Only these five access methods map to panel mode codes; any other value throws
+            // before anything is queued. Unlocked is the panel's mode 2 (see
+            // DataHelpers.ToDorveviaReaderAccessMethods), which the "Unlock Reader" command sends.
             switch (accessMethod)
             {
+                case DorveviaReaderAccessMethods.Unlocked:
+                    mode = 2;
+                    break;
                 case DorveviaReaderAccessMethods.LockDown:
                     mode = 4;
                     break;

@@ -9,5 +9,12 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_MP : IConfigCommand
     {
         public short scp_number;
+        public int lastModified;
+        public short mp_number;
+        public short sio_number;
+        public short ip_number;
+        public short mode;
+        public short entry_delay;
+        public short exit_delay;
     }
 }

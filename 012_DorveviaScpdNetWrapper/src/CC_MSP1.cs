@@ -9,5 +9,10 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_MSP1 : IConfigCommand
     {
         public short scp_number;
+        public short msp1_number;
+        public short port_number;
+        public int baud_rate;
+        public short reply_time;
+        public short nProtocol;
     }
 }

@@ -9,5 +9,8 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_RLEDSPC : IConfigCommand
     {
         public short scp_number;
+        public short led_mode;
+        public short grnOnTime;
+        public short grnOffTime;
     }
 }

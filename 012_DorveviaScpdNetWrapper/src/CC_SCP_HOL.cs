@@ -9,5 +9,12 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_SCP_HOL : IConfigCommand
     {
         public short nScpID;
+        public int lastModified;
+        public short number;
+        public short year;
+        public short month;
+        public short day;
+        public short extend;
+        public short type_mask;
     }
 }

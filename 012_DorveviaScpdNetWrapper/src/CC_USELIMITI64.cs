@@ -9,5 +9,7 @@ namespace Dorvevia.ScpdNet.Wrapper
     public class CC_USELIMITI64 : IConfigCommand
     {
         public short scp_number;
+        public long cardholder_id;
+        public short use_limit;
     }
 }

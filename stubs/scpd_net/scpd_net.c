@@ -8,7 +8,8 @@
  * posted command with a command status reply, and connects simulated IP controllers once the
  * listening channel (command 12) is configured: each MAC address in SCPD_NET_CONTROLLERS (separated
  * by ';' or ',') or passed to scpSimConnect gets the next ID of the assigned range, a
- * communication status reply (online) and an ID report.
+ * communication status reply (online) and an ID report. Tests read the commands received (their numbers and
+ * the first bytes of each payload) through scpSimCommandCount/scpSimCommand/scpSimCommandData.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -23,6 +24,7 @@
 #define MAX_REPLY 1024
 #define MAX_QUEUE 4096
 #define MAX_CMDS 65536
+#define KEPT_PAYLOAD 64
 
 enum { R_COMM_STATUS = 2, R_ID_REPORT = 4, R_CMND_STATUS = 15 };
 
@@ -44,6 +46,7 @@ static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static reply_t queue[MAX_QUEUE];
 static int q_head, q_count;
 static short cmds[MAX_CMDS];
+static unsigned char payloads[MAX_CMDS][KEPT_PAYLOAD];
 static int n_cmds;
 static int last_tag;
 static int channel_open;
@@ -130,7 +133,7 @@ int scpCfgCmnd(void *cfg)
     short command = *(const short *)p;
     const unsigned char *payload = p + 4;
     pthread_mutex_lock(&lock);
-    if (n_cmds < MAX_CMDS) cmds[n_cmds++] = command;
+    if (n_cmds < MAX_CMDS) { memcpy(payloads[n_cmds], payload, KEPT_PAYLOAD); cmds[n_cmds++] = command; }
     last_tag++;
     const char *log = getenv("SCPD_NET_LOG");
     if (log) { FILE *f = fopen(log, "a"); if (f) { fprintf(f, "%d\n", command); fclose(f); } }
@@ -174,7 +177,7 @@ int scpGetMessage(void *buffer, int size)
     return got;
 }
 
-/* for tests: connect a controller now (after command 12), read the commands received */
+/* for tests: connect a controller now (after command 12), read the commands received (number, first payload bytes) */
 int scpSimConnect(const char *mac)
 {
     pthread_mutex_lock(&lock);
@@ -186,3 +189,11 @@ int scpSimConnect(const char *mac)
 int scpSimCommandCount(void) { return n_cmds; }
 
 int scpSimCommand(int index) { return index >= 0 && index < n_cmds ? cmds[index] : -1; }
+
+int scpSimCommandData(int index, void *buffer, int size)
+{
+    if (index < 0 || index >= n_cmds || !buffer) return 0;
+    int n = size < KEPT_PAYLOAD ? size : KEPT_PAYLOAD;
+    memcpy(buffer, payloads[index], n);
+    return n;
+}

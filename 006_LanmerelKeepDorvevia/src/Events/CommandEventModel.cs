@@ -1,3 +1,4 @@
+using Lanmerel.Keep.WebApi.Model;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;
@@ -232,6 +233,18 @@ namespace Lanmerel.Keep.Dorvevia.Events
     {
         public HolidayEvent() : base("Holiday Configured") { }
         public string Holiday { get; set; }
+    }
+
+    public class ACR115Command : CommandEventModel
+    {
+        private DorveviaReaderInfo acr;
+        public ACR115Command() : base("Access Control Reader Configured") { }
+        /// <summary>
+        /// The reader configured; the event carries its name.
+        /// </summary>
+        [JsonIgnore]
+        public DorveviaReaderInfo ACR { get => acr; set { acr = value; Reader = value?.CommonName; } }
+        public string Reader { get; set; }
     }
 
     public class ReaderLEDEvent : CommandEventModel

@@ -73,10 +73,10 @@ namespace Reports.ReportLogic
                 };
 
                 var pAggregates = await StreamingClient.AggregateAsync(
-                Folder: Folder,
-                Collection: "KeepObjects",
-                Pipeline: pipeline.ToArray(),
-                TimeOutSec: 60);
+                folder: Folder,
+                collectionName: "KeepObjects",
+                operations: pipeline.ToArray(),
+                queryTimeout: 60);
 
                 // Grouping by the id string before ToDictionary keeps a repeated _id from
                 // throwing; only the first document for each id is kept.
@@ -118,12 +118,11 @@ namespace Reports.ReportLogic
             // The controllers are read as a stream with caching turned off and a ten-minute
             // timeout, so each run sees current time zones.
             AggregateStream aggStream = await AggregateStream.Create(
-                streamingClient: StreamingClient,
-                Folder: Folder,
-                Collection: "KeepObjects",
-                Pipeline: aggs.ToArray(),
-                TimeOutSec: 600,
-                UseCache: false);
+                client: StreamingClient,
+                folder: Folder,
+                collectionName: "KeepObjects",
+                operations: aggs.ToArray(),
+                queryTimeout: 600);
 
             while (await aggStream.ReadAsync())
             {

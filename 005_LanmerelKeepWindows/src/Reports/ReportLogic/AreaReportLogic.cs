@@ -29,7 +29,7 @@ namespace Reports.ReportLogic
         /// <summary>
         /// Buckets default to 5000 and single random colour is off for this report.
         /// </summary>
-        public AreaReportLogic(Client streamingClient, string collection, FolderInfo folder) : base(streamingClient, randomcolorSingle: false, defaultbuckets: 5000)
+        public AreaReportLogic(Client streamingClient, string collection, FolderInfo folder) : base(streamingClient, useBucketing: false, bucketSize: 5000)
         {
             Collection = collection;
             Folder = folder;

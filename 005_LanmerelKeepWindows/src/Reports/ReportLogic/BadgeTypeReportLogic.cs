@@ -369,9 +369,9 @@ namespace Reports.ReportLogic
                                 // Values are deserialized into a dictionary and dates are shifted
                                 // to local time, so a date field shows local time and not UTC. A
                                 // property that is missing gives an empty string.
-                                tagsValue = myTag!=null ? (string)BsonSerializer.Deserialize<ExpandoObject>(myTag["Values"].ToString())
+                                tagsValue = myTag!=null ? BsonSerializer.Deserialize<ExpandoObject>(myTag["Values"].ToString())
                                     .ToDictionary(x => x.Key, y=> y.Value is DateTime? ((DateTime)y.Value).ToLocalTime():y.Value)
-                                .TryGetValue(ReportPerams.CustomFormProperty, out var value)
+                                .TryGetValue((string)ReportPerams.CustomFormProperty, out var value)
                                     ? value.ToString()
                                     : "" : "";
                             }

@@ -82,7 +82,7 @@ namespace Reports.ReportLogic {
             // strings, or building the stage throws.
             if (ReportPerams.ForKeys.Any()) {
                 baseDataMatch.Add(new BsonDocument { { "$match", 
-                    new BsonDocument { { "ObjectLinks.LinkedObjectId", new BsonDocument { { "$in", new BsonArray(ReportPerams.ForKeys.Select(x => new BsonObjectId(new ObjectId(x)))) } } } } } });
+                    new BsonDocument { { "ObjectLinks.LinkedObjectId", new BsonDocument { { "$in", new BsonArray(((IEnumerable<string>)ReportPerams.ForKeys).Select(x => new BsonObjectId(new ObjectId(x)))) } } } } } });
             }
 
             var projector = new BsonDocument {{ "$project",

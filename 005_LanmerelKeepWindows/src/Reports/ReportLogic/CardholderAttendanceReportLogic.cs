@@ -58,7 +58,7 @@ namespace Reports.ReportLogic
                     {
                         "$match", new BsonDocument
                         {
-                            { "$or",new BsonArray((from string x in ReportPerams.EventKey select   new BsonDocument { { "EventTypeId", new BsonObjectId(new ObjectId(x)) } }).Select(BsonValue.Create)) }
+                            { "$or",new BsonArray((from string x in (System.Collections.IEnumerable)ReportPerams.EventKey select   new BsonDocument { { "EventTypeId", new BsonObjectId(new ObjectId(x)) } }).Select(BsonValue.Create)) }
                         }
                     }
                 },
@@ -124,7 +124,7 @@ namespace Reports.ReportLogic
                     {
                         "$match", new BsonDocument
                         {
-                            { "ObjectLinks.LinkedObjectId", new BsonDocument { { "$in", new BsonArray(from string x in ReportPerams.ForKeys select new BsonObjectId(new ObjectId(x))) } } }
+                            { "ObjectLinks.LinkedObjectId", new BsonDocument { { "$in", new BsonArray(from string x in (System.Collections.IEnumerable)ReportPerams.ForKeys select new BsonObjectId(new ObjectId(x))) } } }
                         }
                     }
                 });

@@ -74,7 +74,7 @@ namespace Reports.ReportLogic
                         {
                             {"$match", new BsonDocument()
                                 {
-                                    {"$or", new BsonArray((string[])ReportPerams.EventKey.Select(x => new BsonDocument()
+                                    {"$or", new BsonArray(((string[])ReportPerams.EventKey).Select(x => new BsonDocument()
                                     {
                                         {"EventTypeId",new BsonObjectId(new ObjectId(x))}
 
@@ -240,7 +240,7 @@ namespace Reports.ReportLogic
                         {
                             {"$match", new BsonDocument()
                                 {
-                                    {"$or", new BsonArray((string[])ReportPerams.EventKey.Select(x => new BsonDocument()
+                                    {"$or", new BsonArray(((string[])ReportPerams.EventKey).Select(x => new BsonDocument()
                                     {
                                         {"EventTypeId",new BsonObjectId(new ObjectId(x))}
 
@@ -407,7 +407,7 @@ namespace Reports.ReportLogic
                         {
                             {"$match", new BsonDocument()
                                 {
-                                    {"$or", new BsonArray((string[])ReportPerams.EventKey.Select(x => new BsonDocument()
+                                    {"$or", new BsonArray(((string[])ReportPerams.EventKey).Select(x => new BsonDocument()
                                     {
                                         {"EventTypeId",new BsonObjectId(new ObjectId(x))}
 

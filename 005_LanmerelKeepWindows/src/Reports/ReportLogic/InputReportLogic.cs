@@ -16,7 +16,7 @@ namespace Reports.ReportLogic
         /// base constructor, and GetQuery depends on Folder.
         /// </summary>
         public InputReportLogic (Client streamingClient, string collection, FolderInfo folder)
-        : base(streamingClient, false, upsertInterval: 5000)
+        : base(streamingClient, false, bucketSize: 5000)
         {
             // This is the collection the pipelines run against.
             Collection = collection;

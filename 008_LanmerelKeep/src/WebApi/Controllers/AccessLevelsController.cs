@@ -35,7 +35,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
         public async Task<IHttpActionResult> Get([FromUri]string folderId)
         {
             // Lists only the access levels directly in this folder.
-            return await GetItems(folderId, inFolder: true);
+            return await GetItems(folderId, includeChildFolders: false);
         }
 
         [Route("{id}", Name = "getAccessLevel")]
@@ -74,7 +74,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         User = new ObjectLinkItem { CommonName = repository.CurrentUser.CommonName, LinkedObjectKey = repository.CurrentUser.Id.ToString(), Relation = "User" },
                         AfterData = infoItem
                     }.ToBsonDocument(),
-                    metadata: new[] { item.AsObjectLink(item.GetType().Name), repository.CurrentUser.AsObjectLink("User") });
+                    bypassPermissions: false, bypassPush: false, objectLinks: new[] { item.AsObjectLink(item.GetType().Name), repository.CurrentUser.AsObjectLink("User") });
 
 
                 // The Location header uses the named route defined on the single-item GET.
@@ -130,7 +130,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         BeforeData = beforeData,
                         AfterData = afterData
                     }.ToBsonDocument(),
-                    metadata: new[] { item.AsObjectLink(item.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+                    bypassPermissions: false, bypassPush: false, objectLinks: new[] { item.AsObjectLink(item.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
 
                 // A successful update returns an empty 200, not the updated item.
                 return Ok();
@@ -184,7 +184,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
                         BeforeData = infoItem
                     }.ToBsonDocument(),
-                    metadata: new[] { item.AsObjectLink(item.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+                    bypassPermissions: false, bypassPush: false, objectLinks: new[] { item.AsObjectLink(item.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
 
                 return Ok();
 

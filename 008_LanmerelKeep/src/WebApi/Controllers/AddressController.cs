@@ -2,6 +2,7 @@ using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.WebApi.Model;
 using Serilog;
 using System;
+using MongoDB.Bson;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;

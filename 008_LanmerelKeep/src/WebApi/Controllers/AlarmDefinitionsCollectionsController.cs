@@ -82,7 +82,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 }
                 else
                 {
-                    await repo.AddLinkedObjectAsync<AlarmDefinition, KeepObject>(folderId, id, relation, relationshipId, isOneToOne, relatedObjectMustExist: relatedObjectMustExist);
+                    await repo.AddLinkedObjectAsync<AlarmDefinition, KeepObject>(folderId, id, relation, relationshipId, isOneToOne);
                     return Ok();
                 }
             }
@@ -120,7 +120,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 }
                 else
                 {
-                    await repo.RemoveLinkedObjectAsync<AlarmDefinition, KeepObject>(folderId, id, relation, relationshipId: relationId);
+                    await repo.RemoveLinkedObjectAsync<AlarmDefinition, KeepObject>(folderId, id, relation, linkedObjectId: relationId);
                     return Ok();
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using MongoDB.Bson;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;

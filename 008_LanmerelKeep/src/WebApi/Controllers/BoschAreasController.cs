@@ -27,7 +27,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
         {
             // Only areas whose ObjectLinks hold a "BoschPanel" relation to this panel are listed,
             // so an area linked to a different panel in the same folder is excluded.
-            return await GetItems<BoschArea>(folderId, false, x => x.ObjectLinks.Any(ol => ol.Relation == "BoschPanel" && ol.LinkedObjectId == panelId.AsObjectId()));
+            return await GetItems(folderId, false, x => x.ObjectLinks.Any(ol => ol.Relation == "BoschPanel" && ol.LinkedObjectId == panelId.AsObjectId()));
         }
 
         [Route("{id}", Name = "getBoschArea")]
@@ -58,7 +58,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                 // The new area gets two links: the panel's own "BoschService" relation, copied
                 // across, and a link back to the panel itself.
-                return await PostItem("getBoschArea", folderId, item, repository, objectLinks: new[] { existingItems.Single(x => x is BoschPanel).GetRelation("BoschService"), existingItems.Single(x => x is BoschPanel).AsObjectLink("BoschPanel") });
+                return await PostItem("getBoschArea", folderId, item, repository, additionalLinks: new[] { existingItems.Single(x => x is BoschPanel).GetRelation("BoschService"), existingItems.Single(x => x is BoschPanel).AsObjectLink("BoschPanel") });
             }
             catch (KeepException ke)
             {
@@ -95,7 +95,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                 // The links are rebuilt from the current panel on every update, which keeps the
                 // area's service link in step with its panel.
-                return await PutItem(folderId, id, item, repository, objectLinks: new[] { existingItems.Single(x => x is BoschPanel).GetRelation("BoschService"), existingItems.Single(x => x is BoschPanel).AsObjectLink("BoschPanel") });
+                return await PutItem(folderId, id, item, repository, additionalLinks: new[] { existingItems.Single(x => x is BoschPanel).GetRelation("BoschService"), existingItems.Single(x => x is BoschPanel).AsObjectLink("BoschPanel") });
             }
             catch (KeepException ke)
             {

@@ -54,7 +54,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                 // The new panel is linked to the looked-up service, and "getBoschPanel" names the
                 // route used to build the location of the created item.
-                return await PostItem("getBoschPanel", folderId, item, repo, links: service.AsObjectLink("BoschService"));
+                return await PostItem("getBoschPanel", folderId, item, repo, additionalLinks: service.AsObjectLink("BoschService"));
             }
             catch (KeepException exc)
             {
@@ -86,7 +86,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // for "Update".
                 var service = await repo.SingleByPredicateAsync<BoschService>(s => s.InFolderId == folderId.AsObjectId() && s.Id == serviceId.AsObjectId(), "Read");
 
-                return await PutItem(folderId, id, item, repo, links: service.AsObjectLink("BoschService"));
+                return await PutItem(folderId, id, item, repo, additionalLinks: service.AsObjectLink("BoschService"));
             }
             catch (KeepException exc)
             {

@@ -51,7 +51,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				// Only panels in the Devices collection of this folder are matched, and only if
 				// one of their object links has relation "BoschService" and points at this service
 				// id. A panel in another folder is not returned even if it links here.
-				var results = await (await repo.GetInFolderAsync<BoschPanel>(DomainModel.Repository.Collections.Devices, folderId, filter: filter)).ToListAsync();
+				var results = await (await repo.GetInFolderAsync<BoschPanel>(DomainModel.Repository.Collections.KeepObjects, folderId, predicate: filter)).ToListAsync();
 				return Ok(Mapper.Map<IEnumerable<Model.BoschPanelInfo>>(results));
 
 			}

@@ -34,7 +34,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
         {
             // Lists only skeds whose links include one with relation "BoschPanel" pointing at
             // panelId. GetItems applies the folder and visibility rules.
-            return await GetItems(folderId, x => x.ObjectLinks.Any(ol => ol.Relation == "BoschPanel" && ol.LinkedObjectId == panelId.AsObjectId()));
+            return await GetItems(folderId, predicate: x => x.ObjectLinks.Any(ol => ol.Relation == "BoschPanel" && ol.LinkedObjectId == panelId.AsObjectId()));
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // The new sked is linked both to the panel's BoschService relation and to the
                 // panel itself under "BoschPanel". The list route finds skeds by that "BoschPanel"
                 // link, so without it a created sked would never be listed under its panel.
-                return await PostItem("getBoschSked", folderId, item, repo, objectLinks: new[] {
+                return await PostItem("getBoschSked", folderId, item, repo, additionalLinks: new[] {
                     panel.GetRelation("BoschService"),
                     panel.AsObjectLink("BoschPanel")
                 });
@@ -132,7 +132,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                 // The same two links are sent on every update, so the panel and service links are
                 // rebuilt from the panel as it is now rather than taken from the body.
-                return await PutItem(folderId, id, item, repo, objectLinks: new[] {
+                return await PutItem(folderId, id, item, repo, additionalLinks: new[] {
                     panel.GetRelation("BoschService"),
                     panel.AsObjectLink("BoschPanel")
                 });

@@ -53,8 +53,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                 // The same repository instance is passed on so the count and the insert use one
                 // repository.
-                var result = await PostItem("getCamera", folderId, item, repo: repo, linkRelation: nameof(HostedCamera),
-                    linkCountLimits: (currentLimit) => currentLimit > cameraCount );
+                var result = await PostItem("getCamera", folderId, item, repo: repo, licenseFeature: "HostedCamera",
+                    licenseTest: (currentLimit) => currentLimit > cameraCount );
                 return result;
             }
             catch (KeepException ex)

@@ -141,7 +141,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             Relation = @"User",
                         },
                         AfterData = item,
-                    }.ToBsonDocument(), sendUpdateStatus: false,
+                    }.ToBsonDocument(), false, false,
                     new[]
                     {
                         person.AsObjectLink("Person"),
@@ -256,7 +256,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         },
                         BeforeData = beforeData,
                         AfterData = item,
-                    }.ToBsonDocument(), sendUpdateStatus: false,
+                    }.ToBsonDocument(), false, false,
                     new[]
                     {
                         person.AsObjectLink("Person"),
@@ -342,7 +342,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = beforeData,
                             AfterData = afterData,
-                        }.ToBsonDocument(), sendUpdateStatus: false,
+                        }.ToBsonDocument(), false, false,
                         new[]
                         {
                         person.AsObjectLink("Person"),
@@ -399,7 +399,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                             beforeData.OrigoCredentialId,
                                             beforeData.EncodedCardNumber,
                                             Response = (JObject)null,
-                                        }.ToBsonDocument(), sendUpdateStatus: false,
+                                        }.ToBsonDocument(), false, false,
                                         new[]
                                         {
                                             person.AsObjectLink("Person"),
@@ -423,7 +423,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                             beforeData.OrigoCredentialId,
                                             beforeData.EncodedCardNumber,
                                             Failure = failedRevokeReason,
-                                        }.ToBsonDocument(), sendUpdateStatus: false,
+                                        }.ToBsonDocument(), false, false,
                                         new[]
                                         {
                                             person.AsObjectLink("Person"),
@@ -446,7 +446,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                         beforeData.OrigoCredentialId,
                                         beforeData.EncodedCardNumber,
                                         Failure = failedGetAccessToken,
-                                    }.ToBsonDocument(), sendUpdateStatus: false,
+                                    }.ToBsonDocument(), false, false,
                                     new[]
                                     {
                                         person.AsObjectLink("Person"),

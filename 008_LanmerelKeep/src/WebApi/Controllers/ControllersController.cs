@@ -403,8 +403,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				// Here the event is awaited without its own handler. A publish failure that is not
 				// a KeepException escapes even though the port change is already saved.
 				await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-				folderId: folderId, objectModMoniker: ObjectModMoniker,
-				eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
+				folderId: folderId, appKey: WebApiAppKey, eventTypeMoniker: ObjectModMoniker,
+				occurredOn: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 				data: new ObjectModEventData
 				{
 					ClientDeviceId = ClientDeviceId,
@@ -416,8 +416,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 					User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
 					BeforeData = Mapper.Map<ControllerInfo>(results.Item1),
 					AfterData = Mapper.Map<ControllerInfo>(results.Item2)
-				}.ToBsonDocument(), doPublish: true,
-				includeFolderIdInMessage: false, links: new[] { results.Item2.AsObjectLink(results.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
+				}.ToBsonDocument(), objectLinks: new[] { results.Item2.AsObjectLink(results.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 
 				return Ok(Mapper.Map<ControllerInfo>(results.Item2));
 			}
@@ -440,8 +439,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				// SetPortActive.
 				var results = await repo.RemoveActivePort(folderId, id, driverNumber);
 				await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-					folderId: folderId, objectModMoniker: ObjectModMoniker,
-					eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
+					folderId: folderId, appKey: WebApiAppKey, eventTypeMoniker: ObjectModMoniker,
+					occurredOn: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 					data: new ObjectModEventData
 					{
 						ClientDeviceId = ClientDeviceId,
@@ -453,8 +452,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 						User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
 						BeforeData = Mapper.Map<ControllerInfo>(results.Item1),
 						AfterData = Mapper.Map<ControllerInfo>(results.Item2)
-					}.ToBsonDocument(), doPublish: true,
-					includeFolderIdInMessage: false, links: new[] { results.Item2.AsObjectLink(results.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
+					}.ToBsonDocument(), objectLinks: new[] { results.Item2.AsObjectLink(results.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 				return Ok();
 			}
 			catch (KeepException e)
@@ -503,8 +501,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				try
 				{
 					await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-										   folderId: folderId, objectModMoniker: ObjectModMoniker,
-										   eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
+										   folderId: folderId, appKey: WebApiAppKey, eventTypeMoniker: ObjectModMoniker,
+										   occurredOn: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 										   data: new ObjectModEventData
 										   {
 											   ClientDeviceId = ClientDeviceId,
@@ -516,8 +514,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 											   User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
 											   AfterData = AfterData,
 											   BeforeData = BeforeData
-										   }.ToBsonDocument(), doPublish: true,
-										   includeFolderIdInMessage: false, links: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
+										   }.ToBsonDocument(), objectLinks: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 				}
 				catch (Exception e)
 				{
@@ -553,8 +550,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				try
 				{
 					await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-										   folderId: folderId, objectModMoniker: ObjectModMoniker,
-										   eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
+										   folderId: folderId, appKey: WebApiAppKey, eventTypeMoniker: ObjectModMoniker,
+										   occurredOn: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 										   data: new ObjectModEventData
 										   {
 											   ClientDeviceId = ClientDeviceId,
@@ -566,8 +563,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 											   User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
 											   AfterData = AfterData,
 											   BeforeData = BeforeData
-										   }.ToBsonDocument(), doPublish: true,
-										   includeFolderIdInMessage: false, links: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
+										   }.ToBsonDocument(), objectLinks: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 				}
 				catch (Exception e)
 				{
@@ -606,8 +602,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				try
 				{
 					await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-										   folderId: folderId, objectModMoniker: ObjectModMoniker,
-										   eventTime: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
+										   folderId: folderId, appKey: WebApiAppKey, eventTypeMoniker: ObjectModMoniker,
+										   occurredOn: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
 										   data: new ObjectModEventData
 										   {
 											   ClientDeviceId = ClientDeviceId,
@@ -619,8 +615,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 											   User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
 											   AfterData = AfterData,
 											   BeforeData = BeforeData
-										   }.ToBsonDocument(), doPublish: true,
-										  includeFolderIdInMessage: false, links: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
+										   }.ToBsonDocument(), objectLinks: new[] { results.Item1.AsObjectLink(results.Item1.GetType().Name), repo.CurrentUser.AsObjectLink("User") }, bypassPermissions: false, bypassPush: false);
 				}
 				catch (Exception e)
 				{

@@ -71,7 +71,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         folderId,
                         WebApiAppKey,
                         ObjectModMoniker,
-                        utcDateTime: DateTime.UtcNow,
+                        occurredOn: DateTime.UtcNow,
                         clientDeviceId: ClientDeviceId,
                         data: new ObjectModEventData
                         {
@@ -85,9 +85,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             BeforeData = Mapper.Map<BaseInfo>(before),
                             AfterData = Mapper.Map<BaseInfo>(after),
                         }.ToBsonDocument(),
-                        lookupCommonName: true,
-                        updateSetModifiedOn: false,
-                        links: links.ToArray()
+                        objectLinks: links.ToArray()
                     , bypassPermissions: false, bypassPush: false);
 
                     return Ok();

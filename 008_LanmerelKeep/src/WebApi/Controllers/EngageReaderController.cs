@@ -113,7 +113,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 {
                     // The current user is linked to the event so the change can be traced to who
                     // made it.
-                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink() };
+                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink("User") };
                     await EventMessageController.PublishEventAsync(
                         this.Mapper,
                         repo,
@@ -191,7 +191,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // reported as failed.
                 try
                 {
-                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink() };
+                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink("User") };
                     await EventMessageController.PublishEventAsync(
                         this.Mapper,
                         repo,
@@ -260,7 +260,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // Audit failures are logged only; the deletion result is still returned.
                 try
                 {
-                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink() };
+                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink("User") };
                     await EventMessageController.PublishEventAsync(
                         this.Mapper,
                         repo,
@@ -329,7 +329,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // Audit failures are logged only, so the holiday update still returns 200.
                 try
                 {
-                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink() };
+                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink("User") };
                     await EventMessageController.PublishEventAsync(
                         this.Mapper,
                         repo,
@@ -397,7 +397,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // Audit failures are logged only; the deletion still returns the updated reader.
                 try
                 {
-                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink() };
+                    ObjectLink[] links = { repo.CurrentUser.AsObjectLink("User") };
                     await EventMessageController.PublishEventAsync(
                         this.Mapper,
                         repo,

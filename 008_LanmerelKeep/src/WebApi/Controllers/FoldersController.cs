@@ -320,11 +320,11 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var repo = await Repository;
 
                 IFindFluent<EventMessage, EventMessage> eventCursor = await repo.GetEventMessagesAsync(
-                    instanceId: id, 
-                    includeSubFoldersRecursively: includeSubFolders, includeSharedInstances:includeSharedInstances,spanScope:false, 
+                    folderId: id, 
+                    includeSubFolders: includeSubFolders, includeSharedInstances:includeSharedInstances,spanScope:false, 
                     requiresAck: requiresAck, startingOn: startingOn, endingOn: endingOn,
                     timeWindowStarting: timeWindowStarting,timeWindowEnding:timeWindowEnding,
-                    priorityThreshold: priorityThreshold, forKeys: forKeys, forAllKeys: forAllKeys, sinceKey:sinceKey, query: query,forPeopleInAccessLevels:forPeopleInAccessLevels);
+                    priorityThreshold: priorityThreshold, forAnyKeys: forKeys, forAllKeys: forAllKeys, sinceKey:sinceKey, query: query,forPeopleInAccessLevels:forPeopleInAccessLevels);
 
                 return Ok(Mapper.Map<IEnumerable<EventMessageData>>(eventCursor
                     .SortByDescending(x => x.OccurredOn.Date)
@@ -484,18 +484,18 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 {
                     await EventMessageController.PublishEventAsync(
                         mapper: Mapper, repo: repo, messageService: MessageService,
-                        hubInstance: folder.InFolderId.ToString(), appKey: WebApiAppKey, objectModMoniker: new Moniker
+                        folderId: folder.InFolderId.ToString(), appKey: WebApiAppKey, eventTypeMoniker: new Moniker
                         {
                             Namespace = "KeepApiEvents",
                             Nickname = "ObliterateFolder"
                         }, occurredOn: DateTime.UtcNow, clientDeviceId: ClientDeviceId,
-                        message: new
+                        data: new
                         {
                             ClientDeviceId = ClientDeviceId,
                             CommonName = folder.CommonName,
                             ObjectCount = realObjectCount,
                             EventCount = realEventCount,
-                        }.ToBsonDocument(), publishToMessageQueue: false, relatedData: new []{repo.CurrentUser.AsObjectLink("User")});
+                        }.ToBsonDocument(), bypassPermissions: false, bypassPush: true, objectLinks: new []{repo.CurrentUser.AsObjectLink("User")});
                 }
                 catch (Exception ex)
                 {
@@ -589,12 +589,12 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                     mapper: Mapper,
                                     repo: repo,
                                     messageService: MessageService,
-                                    hubInstance: id,
+                                    folderId: id,
                                     appKey: "KeepApi",
-                                    objectModMoniker: ObjectModMoniker,
+                                    eventTypeMoniker: ObjectModMoniker,
                                     occurredOn: DateTime.UtcNow,
                                     clientDeviceId: ClientDeviceId,
-                                    message: new ObjectModEventData
+                                    data: new ObjectModEventData
                                     {
                                         ClientDeviceId = ClientDeviceId,
                                         CommonName = person.CommonName,
@@ -616,7 +616,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                         BeforeData = cardInfoBefore,
                                         AfterData = cardInfoAfter,
                                         BatchId = batchId
-                                    }.ToBsonDocument(), publishToMessageQueue: true, relatedData: new[]
+                                    }.ToBsonDocument(), bypassPermissions: false, bypassPush: false, objectLinks: new[]
                                     {person.AsObjectLink("Person"), repo.CurrentUser.AsObjectLink("User")});
                                 count++;
                             }
@@ -647,22 +647,22 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         mapper: Mapper,
                         repo: repo,
                         messageService: MessageService,
-                        hubInstance: hubLink.LinkedObjectId.ToString(),
+                        folderId: hubLink.LinkedObjectId.ToString(),
                         appKey: "KeepApi",
-                        objectModMoniker: new Moniker
+                        eventTypeMoniker: new Moniker
                         {
                             Namespace = "KeepApiEvents",
                             Nickname = "MassExpiryUpdateComplete"
                         },
                         occurredOn: DateTime.UtcNow,
                         clientDeviceId: ClientDeviceId,
-                        message: new
+                        data: new
                         {
                             BatchId = batchId,
                             CardsUpdated = count,
                             newExpiryDate = request.NewExpiryDate,
                             ElapsedTime = stopwatch.ElapsedMilliseconds
-                        }.ToBsonDocument(), publishToMessageQueue: false, relatedData: new []{repo.CurrentUser.AsObjectLink("User")});
+                        }.ToBsonDocument(), bypassPermissions: false, bypassPush: true, objectLinks: new []{repo.CurrentUser.AsObjectLink("User")});
                 }
 
                 return
@@ -764,8 +764,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
-                        }.ToBsonDocument(), publishToMessageQueue: false,
-                        relatedData: objectLinks.ToArray());
+                        }.ToBsonDocument(),
+                        bypassPermissions: false, bypassPush: true, objectLinks: objectLinks.ToArray());
 
                     return Ok(Mapper.Map<FolderInfo>(result.Item2));
                 }
@@ -849,8 +849,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
-                        }.ToBsonDocument(), publishToMessageQueue: false,
-                        relatedData: objectLinks.ToArray());
+                        }.ToBsonDocument(),
+                        bypassPermissions: false, bypassPush: true, objectLinks: objectLinks.ToArray());
                     return Ok(Mapper.Map<FolderInfo>(result.Item2));
                 }
                 else
@@ -926,8 +926,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<BaseInfo>(result.Item1),
                             AfterData = Mapper.Map<BaseInfo>(result.Item2)
-                        }.ToBsonDocument(), publishToMessageQueue: false,
-                        relatedData: objectLinks.ToArray());
+                        }.ToBsonDocument(),
+                        bypassPermissions: false, bypassPush: true, objectLinks: objectLinks.ToArray());
                     return Ok(Mapper.Map<FolderInfo>(result.Item2));
                 }
                 else
@@ -987,8 +987,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<InstanceInfo>(result.Item1),
                             AfterData = Mapper.Map<InstanceInfo>(result.Item2)
-                        }.ToBsonDocument(), publishToMessageQueue: false,
-                        relatedData: new[] { result.Item2.AsObjectLink(result.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+                        }.ToBsonDocument(),
+                        bypassPermissions: false, bypassPush: true, objectLinks: new[] { result.Item2.AsObjectLink(result.Item2.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
                 }
                 catch (Exception ex)
                 {
@@ -1044,8 +1044,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<InstanceInfo>(before),
                             AfterData = Mapper.Map<InstanceInfo>(after)
-                        }.ToBsonDocument(), publishToMessageQueue: false,
-                        relatedData: new[] { after.AsObjectLink(after.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+                        }.ToBsonDocument(),
+                        bypassPermissions: false, bypassPush: true, objectLinks: new[] { after.AsObjectLink(after.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
                 }
                 catch (Exception ex)
                 {
@@ -1098,8 +1098,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             },
                             BeforeData = Mapper.Map<InstanceInfo>(before),
                             AfterData = Mapper.Map<InstanceInfo>(after)
-                        }.ToBsonDocument(), publishToMessageQueue: false,
-                        relatedData: new[] { after.AsObjectLink(after.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+                        }.ToBsonDocument(),
+                        bypassPermissions: false, bypassPush: true, objectLinks: new[] { after.AsObjectLink(after.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
                 }
                 catch (Exception ex)
                 {

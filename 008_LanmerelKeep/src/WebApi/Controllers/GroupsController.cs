@@ -24,7 +24,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 IRepository repo = await Repository;
                 // Bins are included but child folders are not, and the cursor is fully loaded into
                 // a list before mapping.
-                var groups = await (await repo.GetInFolderAsync<Group>(DomainModel.Repository.Collections.KeepObjects, folderId, expand: false, includeChildFolders: false, includeBins: true)).ToListAsync();
+                var groups = await (await repo.GetInFolderAsync<Group>(DomainModel.Repository.Collections.KeepObjects, folderId, includeChildFolders: false)).ToListAsync();
                 return Ok(Mapper.Map<System.Collections.Generic.IEnumerable<GroupInfo>>(groups));
             }
             catch(KeepException x)

@@ -43,13 +43,13 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // permission is named here: "Read".
                 var results = await (await this.Repository)
                                      .GetInFolderAsync<Instance>(
-                                         Repository.Collections.KeepObjects,
+                                         DomainModel.Repository.Collections.KeepObjects,
                                          folderId,
                                          false,
                                          false,
                                          true,
                                          false,
-                                         permissions: "Read")
+                                         action: "Read")
                                      .ConfigureAwait(false);
 
                 // Materialises the cursor so that AutoMapper maps a complete list rather than a

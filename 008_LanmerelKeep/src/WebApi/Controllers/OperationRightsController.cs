@@ -83,7 +83,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // Application link and the credential link are always added, so the stored right
                 // has at least two links.
                 return
-                    await PostItem("getOperationRight", folderId, item, repo, objectLinks: objectLinks.ToArray());
+                    await PostItem("getOperationRight", folderId, item, repo, additionalLinks: objectLinks.ToArray());
             }
             catch (KeepException ke)
             {

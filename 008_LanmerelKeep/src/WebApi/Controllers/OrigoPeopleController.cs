@@ -71,7 +71,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
             if (settingMoniker != null) {
               if (settingMoniker.Setting is DomainModel.OrigoCustomerConfiguration settings) {
                 try {
-                  var (tokenSuccess, access_token, failedGetAccessToken) = await _origoMethods.GetAccessTokenAsync(repo, settings, instanceScope.Id, forceClearTokenCache:false);
+                  var (tokenSuccess, access_token, failedGetAccessToken) = await _origoMethods.GetAccessTokenAsync(repo, settings, instanceScope.Id);
                   if (tokenSuccess) {
                     // find user based on what the map says
                     // this struture is the mapping from person uuid with to Origo ID
@@ -258,7 +258,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
         if (settingMoniker != null) {
           if (settingMoniker.Setting is DomainModel.OrigoCustomerConfiguration settings) {
             try {
-              var (tokenSuccess, access_token, failedGetAccessToken) = await _origoMethods.GetAccessTokenAsync(repo, settings, instanceScope.Id, forceClearTokenCache:false);
+              var (tokenSuccess, access_token, failedGetAccessToken) = await _origoMethods.GetAccessTokenAsync(repo, settings, instanceScope.Id);
               if (tokenSuccess) {
                 try {
                   var (success, response, error) = await _origoMethods.GetOrigoUserForPersonAsync(settings, access_token, person);

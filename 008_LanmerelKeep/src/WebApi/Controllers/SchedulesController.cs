@@ -64,7 +64,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
         [HttpPost]
 		public async Task<IHttpActionResult> Post([FromUri] string folderId, [FromBody] ScheduleInfo item)
 		{
-			return await PostItem<ScheduleInfo>("getSchedule", folderId, item);
+			return await PostItem("getSchedule", folderId, item);
 		}
 
 		/// <summary>

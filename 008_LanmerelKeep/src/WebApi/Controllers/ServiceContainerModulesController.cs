@@ -85,7 +85,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 		{
 			// The route name must match the Name on the Get by id route above, or the Created
 			// response cannot build the location of the new item.
-			return await PostItem<ServiceContainerModuleInfo>("getServiceContainerModule", folderId, item);
+			return await PostItem("getServiceContainerModule", folderId, item);
 		}
 
 		/// <summary>

@@ -62,7 +62,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 		{
 			// The route name given here must match "getServiceContainer" on the Get by id route so
 			// the location of the created item resolves.
-			return await PostItem<ServiceContainerInfo>("getServiceContainer", folderId, item);
+			return await PostItem("getServiceContainer", folderId, item);
 		}
 
 		/// <summary>

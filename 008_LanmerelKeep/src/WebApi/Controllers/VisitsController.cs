@@ -224,11 +224,11 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                 repo,
                                 MessageService,
                                 folderId,
-                                applicationName: "KeepApi",
-                                eventMoniker: new Moniker() { Namespace = "KeepApiEvents", Nickname = "VisitorStatusChanged" },
-                                eventDate: DateTime.UtcNow,
-                                workstationId: ClientDeviceId,
-                                document: new
+                                appKey: "KeepApi",
+                                eventTypeMoniker: new Moniker() { Namespace = "KeepApiEvents", Nickname = "VisitorStatusChanged" },
+                                occurredOn: DateTime.UtcNow,
+                                clientDeviceId: ClientDeviceId,
+                                data: new
                                 {
                                     Workstation = ClientDeviceId,
                                     Host = personInfo,
