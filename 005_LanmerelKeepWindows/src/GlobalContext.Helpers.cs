@@ -187,5 +187,19 @@ namespace Lanmerel.Keep.Windows
             using (var qrCode = new QRCode(data))
                 return new Tuple<Bitmap, string>(qrCode.GetGraphic(20), code);
         }
+
+        /// <summary>
+        /// A scheduled work week report's time adjustment as the minutes its times are rounded to (0: not rounded).
+        /// </summary>
+        public static int ConvertScheduledReporting(Lanmerel.Keep.JobRunner.Jobs.WorkWeekTimeAdjustmentOptions timeAdjustment)
+        {
+            switch (timeAdjustment)
+            {
+                case Lanmerel.Keep.JobRunner.Jobs.WorkWeekTimeAdjustmentOptions.NearestQuarterHour: return 15;
+                case Lanmerel.Keep.JobRunner.Jobs.WorkWeekTimeAdjustmentOptions.NearestHalfHour: return 30;
+                case Lanmerel.Keep.JobRunner.Jobs.WorkWeekTimeAdjustmentOptions.NearestHour: return 60;
+                default: return 0;
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -63,6 +64,14 @@ namespace Lanmerel.Keep.Windows
         public static void RaisePropertyChanged(string propertyName)
         {
             StaticPropertyChanged?.Invoke(null, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// The folder's custom forms (generic objects of type CustomForm), for the report filters to pick from.
+        /// </summary>
+        public static async Task<ObservableCollection<CustomFormItemViewModel>> LoadCustomForms(FolderInfo folder)
+        {
+            return new ObservableCollection<CustomFormItemViewModel>((await Client.GetGenericsAsync(folder, "CustomForm")).Select(x => CustomFormItemViewModel.Create(x)));
         }
 
         public static async Task<IEnumerable<ScheduleInfo>> GetSchedulesAsync(FolderInfo folder)

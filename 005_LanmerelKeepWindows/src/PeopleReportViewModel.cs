@@ -95,7 +95,7 @@ namespace Lanmerel.Keep.Windows
                     kip.Tags = x.Tags;
                     // When no custom form is chosen, convertedPropertyName stays empty, so the
                     // lookup gets an empty property name.
-                    kip.CustomData = (string)GlobalContext.GetCustomValue(typeof(GlobalContext), x, convertedPropertyName);
+                    kip.CustomData = (string)GlobalContext.GetCustomValue(x, convertedPropertyName);
                     return kip;
                 }).ToList());
             }

@@ -74,10 +74,10 @@ namespace Lanmerel.Keep.WebApi
             var origoIdpUri = (string) Config.Global.OrigoIdPUri;
             Log.Information("{module} Found Origo Configuration: {origoIdpUri}", GetType().Name, origoIdpUri);
 
-            // Now create a new serilog with instance id
+            // Now create a new serilog with instance id (EC2 metadata, http://169.254.169.254 on AWS, from the setting InstanceMetadataAddress)
             try
             {
-                "http://169.254.169.254/latest/meta-data/instance-id".GetStringAsync().ContinueWith(t =>
+                $"{(string)Config.Global.InstanceMetadataAddress}/latest/meta-data/instance-id".GetStringAsync().ContinueWith(t =>
                 {
                     if (t.IsCompleted && !t.IsFaulted && !t.IsCanceled)
                     {

@@ -21,6 +21,22 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
                     // malformed id makes the mapping throw instead of producing an empty id.
                     cfg.CreateMap<String, ObjectId>().ConvertUsing(s => ObjectId.Parse(s));
 
+                    // Types held alike in the domain and in the model, inside the objects the profiles map.
+                    cfg.CreateMap<DomainModel.PasswordPolicy, Model.PasswordPolicy>().ReverseMap();
+                    cfg.CreateMap<DomainModel.ControllerPackage, Model.ControllerPackage>().ReverseMap();
+                    cfg.CreateMap<DomainModel.Node, Model.Node>().ReverseMap();
+                    cfg.CreateMap<DomainModel.InputScannerReportingPriority, Model.InputScannerReportingPriority>().ReverseMap();
+
+                    // The model's DTOs carry members of another version that no domain object holds;
+                    // where no source member is found for them they stay unset.
+                    var modelOnly = new[] { "AllowDuplicatePins", "AlternativeReader", "BackgroundColor", "BatchTimeout", "CleanExpiredCards", "ConcurrencyVersion", "Email", "EnforceBoschDuressCodes", "FailedCount", "HardwareRefresh", "HostResponseTimeout", "Href", "IsDisabled", "IsGlobal", "IsMasked", "LastFailedOn", "LastPing", "LockFunction", "MaskDoorForcedOpen", "MaskDoorHeldOpen", "Port", "SecondaryAddress", "ShouldConvert200BitTo128", "ShouldPublishUpdateEvents", "SpcAccessLevelEntries", "Status", "TextAlignment", "TextHeight", "TextOpacity", "TextOverline", "TextStrikethrough", "TextUnderline", "TextUpperCase", "TextVerticalAlignment", "TextWidth", "TextWrapping", "TimeZone" };
+                    cfg.ForAllMaps((map, expression) =>
+                    {
+                        foreach (var name in modelOnly)
+                            if (map.DestinationType.GetProperty(name) != null && map.SourceType.GetProperty(name) == null)
+                                expression.ForMember(name, o => o.Ignore());
+                    });
+
                     //Create Profiles for each controller
                     cfg.AddProfile<KeepObjectMapperProfile>();
                     cfg.AddProfile<FolderMapperProfile>();

@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Lanmerel.Keep.Tests.Shared;
+using Lanmerel.Keep.WebApi.Model;
+using Xunit;
+
+namespace Lanmerel.Keep.Tests
+{
+    public class PeopleTests : ServerTestBase
+    {
+        public PeopleTests(KeepServerFixture server) : base(server) { }
+
+        [Fact]
+        public async Task A_person_with_a_card_and_an_address_is_added_read_updated_and_deleted()
+        {
+            var surname = Unique("Doe");
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = "Jane " + surname, GivenName = "Jane", Surname = surname });
+
+            var address = await Client.AddAddressAsync(person, new EmailAddressInfo { Type = "Work", MailTo = "jane@example.test" });
+            var card = await Client.AddCardAssignmentAsync(person, new CardAssignmentInfo
+            {
+                EncodedCardNumber = 4242, DisplayCardNumber = "4242", ActiveOn = DateTime.UtcNow.AddDays(-1), ExpiresOn = DateTime.UtcNow.AddYears(1)
+            });
+
+            Assert.Contains(await Client.GetAddressesForPersonAsync(person), x => (x as EmailAddressInfo)?.MailTo == "jane@example.test");
+            Assert.Contains(await Client.GetCardAssignmentsForPersonAsync(person), x => x.EncodedCardNumber == 4242);
+
+            person = await Client.GetByHrefAsync<PersonInfo>(person.Href);
+            person.GivenName = "Janet";
+            await Client.UpdatePersonAsync(person);
+            Assert.Equal("Janet", (await Client.GetByHrefAsync<PersonInfo>(person.Href)).GivenName);
+
+            await Client.DeleteCardAssignmentAsync(card);
+            await Client.DeleteAddressAsync(address);
+            Assert.Empty(await Client.GetCardAssignmentsForPersonAsync(person));
+
+            await Client.DeletePersonAsync(person);
+            Assert.DoesNotContain(await Client.GetPeopleAsync(Root), x => x.Key == person.Key);
+        }
+    }
+}

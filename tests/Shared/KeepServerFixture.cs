@@ -1,0 +1,150 @@
+// Shared by the test projects that talk to a running server (link this file; reference 008 Lanmerel.Keep).
+// Starts the server (Lanmerel.Keep.exe, under mono where the tests run on Mono) on a free 127.0.0.1 port
+// with its own settings file and database, on the MongoDB at 127.0.0.1:27017 or, when nothing answers
+// there, on a MongoDB stand-in (stubs/mongod) of its own on a free port. Dispose stops what it started.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Xunit;
+
+namespace Lanmerel.Keep.Tests.Shared
+{
+    [CollectionDefinition(KeepServerFixture.Collection)]
+    public class KeepServerCollection : ICollectionFixture<KeepServerFixture> { }
+
+    public sealed class KeepServerFixture : IDisposable
+    {
+        public const string Collection = "Keep server";
+        static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(120);
+
+        public string BaseAddress { get; }
+        public string RootInstance { get; } = "root.keep.local";
+        public string ServiceAccount { get; } = "service";
+        public string Password { get; } = "ServicePassword1!";
+        public string DatabaseName { get; } = "keeptest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        public string ServerLog { get; }
+
+        readonly Process _server;
+        readonly Process _mongod;
+
+        public KeepServerFixture()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), DatabaseName);
+            Directory.CreateDirectory(folder);
+            ServerLog = Path.Combine(folder, "server.log");
+
+            var mongoPort = 27017;
+            if (!Answers(mongoPort))
+            {
+                mongoPort = FreePort();
+                var stub = Path.Combine(RepositoryRoot(), "stubs", "mongod");
+                if (!Directory.Exists(Path.Combine(stub, "node_modules")))
+                    Run(Start("npm", "ci --no-audit --no-fund", stub, null), TimeSpan.FromMinutes(3));
+                _mongod = Start("node", $"server.js {mongoPort} 127.0.0.1", stub, Path.Combine(folder, "mongod.log"));
+                Wait(() => Answers(mongoPort), _mongod, "the MongoDB stand-in", TimeSpan.FromSeconds(30));
+            }
+
+            BaseAddress = $"http://127.0.0.1:{FreePort()}/";
+            var settings = Path.Combine(folder, "settings.conf");
+            File.WriteAllText(settings, $@"{{
+  ""BaseAddress"": ""{BaseAddress}"",
+  ""ConnectionString"": ""mongodb://127.0.0.1:{mongoPort}"",
+  ""DatabaseName"": ""{DatabaseName}"",
+  ""RootInstance"": ""{RootInstance}"",
+  ""ServiceAccount"": ""{ServiceAccount}"",
+  ""Password"": ""{Password}"",
+  ""SeqAddress"": ""{Environment.GetEnvironmentVariable("KEEP_TEST_SEQ") ?? "http://127.0.0.1:5341"}"",
+  ""TempLogProp"": ""tests"",
+  ""InstanceMetadataAddress"": ""{BaseAddress.TrimEnd('/')}"",
+  ""OrigoIdPUri"": ""{BaseAddress}origo/idp"",
+  ""OrigoMaUri"": ""{BaseAddress}origo/ma"",
+  ""OrigoAppId"": ""tests"",
+  ""RedisServer"": """"
+}}");
+            var exe = new Uri(typeof(Lanmerel.Keep.WebApi.Program).Assembly.CodeBase).LocalPath; // not the shadow copy
+            _server = Type.GetType("Mono.Runtime") != null
+                ? Start("mono", $"--debug \"{exe}\" \"{settings}\"", Path.GetDirectoryName(exe), ServerLog)
+                : Start(exe, $"\"{settings}\"", Path.GetDirectoryName(exe), ServerLog);
+            using (var http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) })
+                Wait(() => http.GetAsync(BaseAddress + "api/sysinfo").Result.IsSuccessStatusCode, _server, "the server", StartTimeout);
+        }
+
+        static Process Start(string file, string arguments, string directory, string log)
+        {
+            var info = new ProcessStartInfo(file, arguments)
+            {
+                WorkingDirectory = directory, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            info.EnvironmentVariables.Remove("AWS_SSM_PARAMETERS_FILE");
+            info.EnvironmentVariables["AWS_EC2_METADATA_DISABLED"] = "true";
+            var process = Process.Start(info);
+            var writer = log == null ? TextWriter.Null : TextWriter.Synchronized(new StreamWriter(log) { AutoFlush = true });
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) writer.WriteLine(e.Data); };
+            process.ErrorDataReceived += (s, e) => { if (e.Data != null) writer.WriteLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        static void Run(Process process, TimeSpan timeout)
+        {
+            if (!process.WaitForExit((int)timeout.TotalMilliseconds) || process.ExitCode != 0)
+                throw new InvalidOperationException($"{process.StartInfo.FileName} {process.StartInfo.Arguments} failed");
+        }
+
+        void Wait(Func<bool> ready, Process process, string what, TimeSpan timeout)
+        {
+            var until = DateTime.UtcNow + timeout;
+            while (DateTime.UtcNow < until && !process.HasExited)
+            {
+                try { if (ready()) return; } catch (Exception) { /* not yet */ }
+                Thread.Sleep(250);
+            }
+            Dispose();
+            throw new InvalidOperationException($"{what} {(process.HasExited ? "exited" : "did not answer")} within {timeout.TotalSeconds} s (log: {ServerLog})");
+        }
+
+        static bool Answers(int port)
+        {
+            using (var tcp = new TcpClient())
+            {
+                try { return tcp.ConnectAsync(IPAddress.Loopback, port).Wait(1000) && tcp.Connected; }
+                catch (Exception) { return false; }
+            }
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static string RepositoryRoot([CallerFilePath] string source = "")
+        {
+            var fromSource = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", ".."));
+            if (File.Exists(Path.Combine(fromSource, "stubs", "mongod", "server.js")))
+                return fromSource;
+            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+                if (File.Exists(Path.Combine(dir.FullName, "stubs", "mongod", "server.js")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("stubs/mongod not found above " + AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in new[] { _server, _mongod })
+            {
+                try { if (process != null && !process.HasExited) { process.Kill(); process.WaitForExit(5000); } }
+                catch (InvalidOperationException) { /* already gone */ }
+            }
+        }
+    }
+}
