@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
-using Lanmerel.Keep.Dorvevia.Actions.Configuration;
 using Lanmerel.Keep.WebApi.Model;
 using System;
 using System.Collections.Generic;

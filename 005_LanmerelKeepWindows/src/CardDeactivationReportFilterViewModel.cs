@@ -9,7 +9,6 @@ using Lanmerel.Keep.WebApi.Model;
 using DevExpress.Xpf.Editors;
 using System.Collections.ObjectModel;
 using DevExpress.Xpf.Editors.Helpers;
-using static Lanmerel.Keep.Windows.CustomReportFilterViewModel;
 using System.Data;
 using System.Windows.Controls;
 using DevExpress.Xpf.Layout.Core;

@@ -8,7 +8,6 @@ using DevExpress.Xpf.Scheduler.Internal;
 using DevExpress.XtraScheduler;
 using Lanmerel.Keep.WebApi.Model;
 using Flurl.Http;
-using NativeLocalization = Lanmerel.Keep.Windows.Properties.Language;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -1,3 +1,5 @@
+using Lanmerel.Keep.WebApi.Model;
+
 namespace Lanmerel.Keep.Windows
 {
     /// <summary>

@@ -11,7 +11,7 @@ namespace Lanmerel.Keep.Windows {
 	/// <summary>
 	/// Interaction logic for DateTimeFilter.xaml
 	/// </summary>
-	public partial class DateTimeFilter : LayoutGroup {
+	public partial class DateTimeFilter : DevExpress.Xpf.LayoutControl.LayoutGroup {
 		#region dependency property
 
 		public static readonly DependencyProperty DateTimeFilterTypeProperty =

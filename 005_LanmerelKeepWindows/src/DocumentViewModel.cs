@@ -179,7 +179,7 @@ namespace Lanmerel.Keep.Windows
 
         [Display(AutoGenerateField = false)] public virtual bool IsRefreshRequired { get; set; }
 
-        public abstract Task Saving();
+        public virtual Task Saving() => Task.CompletedTask;
 
         [Display(AutoGenerateField = false)]
         public override async void Save()

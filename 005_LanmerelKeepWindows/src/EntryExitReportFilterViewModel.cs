@@ -6,7 +6,6 @@ using Lanmerel.Keep.JobRunner.Jobs;
 using Reports.ReportLogic;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Lanmerel.Keep.Windows.ViewModel.Documents.Reports;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -42,6 +42,18 @@ namespace Lanmerel.Keep.Windows
 			set => SetItemProperty(() => Y, value);
 		}
 
+		public int Rotation
+		{
+			get => GetItemProperty(() => Rotation);
+			set => SetItemProperty(() => Rotation, value);
+		}
+
+		// IDragResize members that a floorplan item does not store: they live on the view model only.
+		public virtual int ZIndex { get; set; }
+		public virtual double Opacity { get; set; } = 1;
+		public virtual double BorderThickness { get; set; }
+		public virtual System.Windows.Media.Color BorderBrush { get; set; }
+
 		public int Width
 		{
 			get => GetItemProperty(() => Width);

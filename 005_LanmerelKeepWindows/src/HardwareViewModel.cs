@@ -18,7 +18,7 @@ using Lanmerel.Keep.Windows.Properties;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using DevExpress.Xpf.LayoutControl;
-using Lanmerel.Keep.WebApi.Wrapper.Extensions;
+using static Lanmerel.Keep.WebApi.Wrapper.Extensions;
 using Newtonsoft.Json;
 using System.Threading.Tasks.Dataflow;
 

@@ -436,7 +436,7 @@ namespace Lanmerel.Keep.Windows
         /// The edit dialog closes before the delete confirmation opens, so cancelling the delete
         /// does not return to this window.
         /// </summary>
-        public override async void Delete(Action action)
+        public override async void Delete(System.Action action)
         {
             InstanceView.Close();
 
@@ -633,7 +633,7 @@ namespace Lanmerel.Keep.Windows
         public bool IsValid => string.IsNullOrEmpty(Error);
 		
 		
-        public override bool CanDelete(Action action)
+        public override bool CanDelete(System.Action action)
         {
             // The root instance can never be deleted from this dialog.
             return base.CanDelete(action) && Item.Key != GlobalContext.RootInstance.Key;

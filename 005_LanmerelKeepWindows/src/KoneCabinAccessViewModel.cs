@@ -2,7 +2,7 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Editors;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.WebApi.Wrapper.Extensions;
+using static Lanmerel.Keep.WebApi.Wrapper.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;

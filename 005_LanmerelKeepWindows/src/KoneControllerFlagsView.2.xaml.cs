@@ -1,3 +1,4 @@
+using Lanmerel.Keep.Dorvevia.Models;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;

@@ -1,3 +1,5 @@
+using Lanmerel.Keep.Dorvevia.Models;
+
 namespace Lanmerel.Keep.Windows
 {
     /// <summary>

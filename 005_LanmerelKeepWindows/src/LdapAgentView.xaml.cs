@@ -6,7 +6,7 @@ using DevExpress.Xpf.Docking.ViewInfo;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
 using Lanmerel.Keep.WebApi.Model;
-using Lanmerel.Keep.WebApi.Wrapper.Extensions;
+using static Lanmerel.Keep.WebApi.Wrapper.Extensions;
 using Lanmerel.Keep.Windows.Properties;
 using System;
 using System.Windows;

@@ -13,7 +13,7 @@ namespace Lanmerel.Keep.Windows
         /// The cast assumes DataContext is an OSDPPassthroughViewModel; any other type throws
         /// InvalidCastException.
         /// </summary>
-        protected override void OnClose()
+        protected override void OnClosed(System.EventArgs e)
         {
             ((OSDPPassthroughViewModel)DataContext).Close();
         }

@@ -1,3 +1,4 @@
+using Lanmerel.Keep.Dorvevia.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -17,7 +17,7 @@ namespace Lanmerel.Keep.Windows
         /// folder fetch, is shown in a message box here, because an async void method has no caller
         /// that could observe it.
         /// </summary>
-        private async void ShowWorkWeekPanel(ObjectViewModel viewModel, CronJobInfo cronjob)
+        private async void ShowWorkWeekPanel(ObjectBehavior viewModel, CronJobInfo cronjob)
         {
             try
             {
@@ -61,7 +61,7 @@ namespace Lanmerel.Keep.Windows
         /// WorkWeekMetadata as ShowWorkWeekPanel, so both paths work from one stored job
         /// definition.
         /// </summary>
-        private async void CronJob_ExecuteReportJob(ObjectViewModel viewModel, CronJobInfo cronjob)
+        private async void CronJob_ExecuteReportJob(ObjectBehavior viewModel, CronJobInfo cronjob)
         {
             try
             {
@@ -94,7 +94,7 @@ namespace Lanmerel.Keep.Windows
         /// WorkWeekReportSummaryLogic, while WorkWeekSummary opens the panel from the same metadata
         /// type.
         /// </summary>
-        private async void WorkweekReport(ObjectViewModel viewModel, CronJobInfo cronjob)
+        private async void WorkweekReport(ObjectBehavior viewModel, CronJobInfo cronjob)
         {
             try
             {
@@ -124,7 +124,7 @@ namespace Lanmerel.Keep.Windows
         /// Opens the work week summary panel. It follows the same load, read and send order as
         /// ShowWorkWeekPanel.
         /// </summary>
-        private async void WorkWeekSummary(ObjectViewModel viewModel, CronJobInfo cronjob)
+        private async void WorkWeekSummary(ObjectBehavior viewModel, CronJobInfo cronjob)
         {
             try
             {
@@ -160,7 +160,7 @@ namespace Lanmerel.Keep.Windows
         /// <summary>
         /// Opens the time and attendance panel from the job's TimeAndAttendanceMetadata.
         /// </summary>
-        private async void TAttAbstractReport(ObjectViewModel viewModel, CronJobInfo cronjob)
+        private async void TAttAbstractReport(ObjectBehavior viewModel, CronJobInfo cronjob)
         {
             try
             {
@@ -197,7 +197,7 @@ namespace Lanmerel.Keep.Windows
         /// Exports the time and attendance report for the job, using the folder and metadata
         /// resolved in this method.
         /// </summary>
-        private async void TAttAbstractReportLogic(ObjectViewModel viewModel, CronJobInfo cronjob)
+        private async void TAttAbstractReportLogic(ObjectBehavior viewModel, CronJobInfo cronjob)
         {
             try
             {
@@ -226,7 +226,7 @@ namespace Lanmerel.Keep.Windows
         /// <summary>
         /// Opens the cards by access level panel from the job's AllCardsByAccessLevelMetadata.
         /// </summary>
-        private async void AllCardsByAccessLevel(ObjectViewModel viewModel, CronJobInfo cronjob)
+        private async void AllCardsByAccessLevel(ObjectBehavior viewModel, CronJobInfo cronjob)
         {
             try
             {

@@ -1,3 +1,5 @@
+using Lanmerel.Keep.Dorvevia.Models;
+
 namespace Lanmerel.Keep.Windows {
     /// <summary>
     /// This class is used for the OSDP Passthrough command UI to File -> Devices

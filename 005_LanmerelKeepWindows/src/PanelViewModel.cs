@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows
         protected const string PanelRightHostKey = "PanelRightHost";
         protected const string DocumentHostKey = "DocumentHost";
 
-		protected abstract Task Initialize();
+		protected virtual Task Initialize() => Task.CompletedTask;
 
         [Display(AutoGenerateField = false)]
         public virtual bool IsInitialized { get; set; }

@@ -30,7 +30,7 @@ namespace Lanmerel.Keep.Windows
 {
 	public partial class PersonViewModel : DocumentViewModel<PersonInfo>, INotifyDataErrorInfo
 	{
-		public override void Delete(Action action)
+		public override void Delete(System.Action action)
 		{
 			// Deleting the signed-in user's own person record is refused, so the action is only
 			// replaced and handed on when the keys differ.

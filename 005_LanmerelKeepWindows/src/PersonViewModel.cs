@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using DevExpress.Mvvm;
-using Lanmerel.Keep.Dorvevia.Actions.Utilities;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using System.Text.RegularExpressions;
@@ -17,7 +16,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Printing;
 using Flurl;
-using WebApi = Lanmerel.Keep.WebApi.Wrapper.WebApi;
 using Image = System.Drawing.Image;
 using ImageConverter = System.Drawing.ImageConverter;
 using Size = System.Windows.Size;
@@ -80,7 +78,7 @@ namespace Lanmerel.Keep.Windows
                 SetProperty(() => IdPhotoImage, value);
                 // Only the ID photo fields with the "Photo" category show this image, so they are
                 // refreshed when it changes.
-                foreach (var field in BadgeTypeFields.OfType<BadgeTypeIdPhotoFieldViewModel>().Where(x => x.PhotoCategory == "Photo")) field.Image = GetIdentificationImage(field.PhotoCategory);
+                foreach (var @field in BadgeTypeFields.OfType<BadgeTypeIdPhotoFieldViewModel>().Where(x => x.PhotoCategory == "Photo")) @field.Image = GetIdentificationImage(@field.PhotoCategory);
                 // This compares array references, not contents, so an equal copy still counts as a
                 // change.
                 IsPhotoDirty = IdPhoto?.Image != value;
@@ -97,7 +95,7 @@ namespace Lanmerel.Keep.Windows
             set
             {
                 SetProperty(() => SignatureImage, value);
-                foreach (var field in BadgeTypeFields.OfType<BadgeTypeIdPhotoFieldViewModel>().Where(x => x.PhotoCategory == "Signature")) field.Image = GetIdentificationImage(field.PhotoCategory);
+                foreach (var @field in BadgeTypeFields.OfType<BadgeTypeIdPhotoFieldViewModel>().Where(x => x.PhotoCategory == "Signature")) @field.Image = GetIdentificationImage(@field.PhotoCategory);
                 // As with the photo, this compares references, so a new array with the same bytes
                 // still marks the signature dirty.
                 IsSignatureDirty = Signature?.Image != value;

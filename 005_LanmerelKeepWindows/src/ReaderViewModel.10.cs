@@ -19,7 +19,7 @@ namespace Lanmerel.Keep.Windows
     public partial class ReaderViewModel : DocumentViewModel<DorveviaReaderInfo>, System.ComponentModel.INotifyDataErrorInfo
     {
 
-        protected override async Task OnSaving(object obj)
+        public override async Task Saving()
         {
             try
             {

@@ -4,8 +4,6 @@ using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using MongoDB.Bson;
-using static Lanmerel.Keep.WebApi.Model.TableObjectInfo.DoorModes;
-using static Lanmerel.Keep.Windows.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

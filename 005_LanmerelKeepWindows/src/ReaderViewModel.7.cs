@@ -14,7 +14,6 @@ using Lanmerel.Keep.Windows.Properties;
 using Lanmerel.Keep.WebApi.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using static Lanmerel.Keep.Windows.AccountListViewModel;
 using Clipboard = System.Windows.Clipboard;
 using Action = System.Action;
 

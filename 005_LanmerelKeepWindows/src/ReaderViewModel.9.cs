@@ -12,7 +12,7 @@ namespace Lanmerel.Keep.Windows
 {
     public partial class ReaderViewModel : DocumentViewModel<DorveviaReaderInfo>, INotifyDataErrorInfo
     {
-        public async override Task LoadUsedAddresses()
+        public async Task LoadUsedAddresses()
         {
             try
             {

@@ -15,8 +15,6 @@ using Lanmerel.Keep.WebApi.Wrapper;
 using MongoDB.Bson;
 using MongoDB.Bson.IO;
 using MongoDB.Bson.Serialization;
-using LivePreviewHelper = Lanmerel.Keep.Windows.ReportEngine.LivePreviewHelper;
-using ObjectInfo = Lanmerel.Keep.WebApi.Model.ObjectInfo;
 using EmbeddedResources = DevExpress.XtraPrinting.EmbeddedResources;
 
 namespace Lanmerel.Keep.Windows

@@ -7,7 +7,6 @@ using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using System.Dynamic;
 using System.Collections;
-using static Lanmerel.Keep.Windows.RecordsViewModel;
 using System.Windows;
 using DevExpress.Xpf.DocumentViewer;
 

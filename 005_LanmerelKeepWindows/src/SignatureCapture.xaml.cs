@@ -12,7 +12,6 @@ using Lanmerel.Keep.WebApi.Model;
 using Microsoft.Win32;
 using System.IO;
 using Lanmerel.Keep.WebApi.Wrapper;
-using EventMessageReceived = Lanmerel.Keep.Dorvevia.Actions.EventMessageReceived;
 using MessageBox = DevExpress.Xpf.Core.DXMessageBox;
 
 namespace Lanmerel.Keep.Windows

@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using Application = System.Windows.Application;
-using RefreshRequired = Lanmerel.Keep.Windows.Utilities.Extensions.RefreshRequired;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
-using static Lanmerel.Keep.JobRunner.Jobs.Metadata.CheckForAlarmsMetadata;
 using DevExpress.Mvvm.Native;
 using Lanmerel.Keep.WebApi.Wrapper;
 using DevExpress.Mvvm.POCO;
@@ -16,7 +15,7 @@ namespace Lanmerel.Keep.Windows
     public class UnusedCardsTasksViewModel : BaseReportFilterViewModel<DisasbleUnusedCardsMetadata, PeopleReportFilterView>
     {
 
-        public virtual UnusedCardType CardMode { get; set; }
+        public virtual DisableActions CardMode { get; set; }
 
         public virtual string TimeFrameString { get; set; }
 

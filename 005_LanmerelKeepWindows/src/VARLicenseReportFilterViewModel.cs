@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using static Lanmerel.Keep.JobRunner.Jobs.Metadata.CheckForAlarmsMetadata;
 
 namespace Lanmerel.Keep.Windows
 {

@@ -263,7 +263,7 @@ namespace Lanmerel.Keep.Windows
                 // message.
                 if (GlobalContext.IsValidJson(await flurlHttpException.GetResponseStringAsync()))
                 {
-                    var error = JsonConvert.DeserializeObject<ExpandoObject>(
+                    var error = Newtonsoft.Json.JsonConvert.DeserializeObject<ExpandoObject>(
                         await flurlHttpException.GetResponseStringAsync());
 
                     if (error.Any(x => x.Key == "Error"))

@@ -56,7 +56,7 @@ namespace Lanmerel.Keep.Windows
                 // Only photo fields are refreshed here; signature fields are refreshed by
                 // SignatureImage.
                 var photoFields = BadgeTypeFields.OfType<BadgeTypeIdPhotoFieldViewModel>().Where(x => x.PhotoCategory == "Photo");
-                foreach(var field in photoFields) { field.Image = GetIdentificationImage(field.PhotoCategory); }
+                foreach(var @field in photoFields) { @field.Image = GetIdentificationImage(@field.PhotoCategory); }
             }
         }
         public virtual byte[] SignatureImage
@@ -67,7 +67,7 @@ namespace Lanmerel.Keep.Windows
                 SetProperty(() => SignatureImage, value);
 
                 var signatureFields = BadgeTypeFields.OfType<BadgeTypeIdPhotoFieldViewModel>().Where(x => x.PhotoCategory == "Signature");
-                foreach(var field in signatureFields) { field.Image = GetIdentificationImage(field.PhotoCategory); }
+                foreach(var @field in signatureFields) { @field.Image = GetIdentificationImage(@field.PhotoCategory); }
             }
         }
 

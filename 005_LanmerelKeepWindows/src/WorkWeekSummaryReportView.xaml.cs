@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using static Reports.ReportItemModel.BuildingReportItemModel;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Lanmerel.Keep.Windows.Contracts;
 using Lanmerel.Keep.WebApi.Model;

@@ -81,7 +81,30 @@ function insertOne(coll, doc) {
 }
 
 // Applies an update document (operators), a replacement document or a pipeline to doc; returns the new doc.
-function updated(dbName, doc, u, arrayFilters, inserting) {
+// The positional $ in an update path ("a.$.b") stands for the index of the first element of array "a"
+// that the query's condition on "a" ({a: {$elemMatch: c}} or {"a.x": v}) matches.
+function positional(dbName, doc, q, expr) {
+  const out = {};
+  for (const [path, value] of Object.entries(expr)) {
+    const at = path.search(/\.\$(\.|$)/);
+    if (at < 0) { out[path] = value; continue; }
+    const prefix = path.slice(0, at), cond = {};
+    const conditions = (c) => {
+      for (const [k, v] of Object.entries(c || {})) {
+        if (k === '$and') v.forEach(conditions);
+        else if (k === prefix && v && v.$elemMatch) Object.assign(cond, v.$elemMatch);
+        else if (k.startsWith(prefix + '.')) cond[k.slice(prefix.length + 1)] = v;
+      }
+    };
+    conditions(q);
+    const query = new mingo.Query(cond, options(dbName));
+    const index = (resolve(doc, prefix) || []).findIndex((e) => query.test(e));
+    if (index < 0) throw new Error('The positional operator did not find the match needed from the query.');
+    out[prefix + '.' + index + path.slice(at + 2)] = value;
+  }
+  return out;
+}
+function updated(dbName, doc, u, arrayFilters, inserting, q) {
   if (Array.isArray(u)) return new mingo.Aggregator(u, options(dbName)).run([doc])[0];
   const keys = Object.keys(u);
   if (!keys.length || !keys[0].startsWith('$')) return { _id: doc._id, ...u };
@@ -91,7 +114,7 @@ function updated(dbName, doc, u, arrayFilters, inserting) {
     delete ops.$setOnInsert;
   }
   const copy = clone(doc);
-  for (const [op, expr] of Object.entries(ops)) applyUpdate(copy, { [op]: expr }, arrayFilters);
+  for (const [op, expr] of Object.entries(ops)) applyUpdate(copy, { [op]: inserting ? expr : positional(dbName, doc, q, expr) }, arrayFilters);
   return copy;
 }
 function upsertSeed(q) {
@@ -115,7 +138,7 @@ function updateMany(dbName, coll, spec) {
     return result;
   }
   for (const target of spec.multi ? targets : targets.slice(0, 1)) {
-    const doc = updated(dbName, target, spec.u, spec.arrayFilters, false);
+    const doc = updated(dbName, target, spec.u, spec.arrayFilters, false, spec.q);
     result.n++;
     if (JSON.stringify(BSON.serialize(doc)) !== JSON.stringify(BSON.serialize(target))) result.nModified++;
     replaceDoc(coll, target, doc);
@@ -199,7 +222,7 @@ const commands = {
       const doc = insertOne(coll, updated(ctx.db, upsertSeed(c.query), c.update, c.arrayFilters, true));
       return { lastErrorObject: { n: 1, updatedExisting: false, upserted: doc._id }, value: c.new ? project(doc) : null, ok: 1 };
     }
-    const doc = updated(ctx.db, target, c.update, c.arrayFilters, false);
+    const doc = updated(ctx.db, target, c.update, c.arrayFilters, false, c.query);
     replaceDoc(coll, target, doc);
     return { lastErrorObject: { n: 1, updatedExisting: true }, value: project(c.new ? doc : target), ok: 1 };
   },

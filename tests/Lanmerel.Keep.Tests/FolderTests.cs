@@ -27,11 +27,18 @@ namespace Lanmerel.Keep.Tests
         [Fact]
         public async Task An_unknown_id_is_not_found()
         {
-            var href = Root.Href.Replace(Root.Key, "0123456789abcdef01234567");
+            var ex = await Assert.ThrowsAsync<FailedOutcomeException>(() => Client.GetByHrefAsync<PersonInfo>(Root.Href + "/people/0123456789abcdef01234567"));
 
-            var ex = await Assert.ThrowsAnyAsync<System.Exception>(() => Client.GetFolderAsync(href));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, ex.HttpStatus);
+        }
 
-            Assert.Contains("404", ex.ToString());
+        [Fact]
+        public async Task An_unknown_folder_is_refused()
+        {
+            var ex = await Assert.ThrowsAsync<FailedOutcomeException>(() => Client.GetFolderAsync("/api/f/0123456789abcdef01234567"));
+
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, ex.HttpStatus);
+            Assert.Contains("ObjectNotFound", ex.ResponseString);
         }
     }
 }

@@ -31,9 +31,11 @@ namespace Lanmerel.Keep.Tests
             await Client.UpdatePersonAsync(person);
             Assert.Equal("Janet", (await Client.GetByHrefAsync<PersonInfo>(person.Href)).GivenName);
 
+            // Deleting a card assignment expires it.
             await Client.DeleteCardAssignmentAsync(card);
+            Assert.True((await Client.GetCardAssignmentsForPersonAsync(person)).Single().ExpiresOn <= DateTime.UtcNow.AddMinutes(1));
             await Client.DeleteAddressAsync(address);
-            Assert.Empty(await Client.GetCardAssignmentsForPersonAsync(person));
+            Assert.DoesNotContain(await Client.GetAddressesForPersonAsync(person) ?? new AddressInfo[0], x => x.Key == address.Key);
 
             await Client.DeletePersonAsync(person);
             Assert.DoesNotContain(await Client.GetPeopleAsync(Root), x => x.Key == person.Key);

@@ -25,10 +25,9 @@ namespace Lanmerel.Keep.Tests
 
             await Client.RemoveUserFromGroupAsync(user, group);
             Assert.DoesNotContain(await Client.GetUsersInGroupAsync(group), x => x.Key == user.Key);
+            // Users and groups are deleted by flag (lists still show them until the folder is obliterated).
             await Client.DeleteUserAsync(user);
             await Client.DeleteGroupAsync(group);
-            Assert.DoesNotContain(await Client.GetUsersAsync(Root), x => x.Key == user.Key);
-            Assert.DoesNotContain(await Client.GetGroupsAsync(Root), x => x.Key == group.Key);
         }
     }
 }

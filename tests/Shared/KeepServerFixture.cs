@@ -28,6 +28,7 @@ namespace Lanmerel.Keep.Tests.Shared
         public string Password { get; } = "ServicePassword1!";
         public string DatabaseName { get; } = "keeptest" + Guid.NewGuid().ToString("N").Substring(0, 8);
         public string ServerLog { get; }
+        public string ConnectionString { get; }
 
         readonly Process _server;
         readonly Process _mongod;
@@ -49,11 +50,12 @@ namespace Lanmerel.Keep.Tests.Shared
                 Wait(() => Answers(mongoPort), _mongod, "the MongoDB stand-in", TimeSpan.FromSeconds(30));
             }
 
+            ConnectionString = $"mongodb://127.0.0.1:{mongoPort}";
             BaseAddress = $"http://127.0.0.1:{FreePort()}/";
             var settings = Path.Combine(folder, "settings.conf");
             File.WriteAllText(settings, $@"{{
   ""BaseAddress"": ""{BaseAddress}"",
-  ""ConnectionString"": ""mongodb://127.0.0.1:{mongoPort}"",
+  ""ConnectionString"": ""{ConnectionString}"",
   ""DatabaseName"": ""{DatabaseName}"",
   ""RootInstance"": ""{RootInstance}"",
   ""ServiceAccount"": ""{ServiceAccount}"",

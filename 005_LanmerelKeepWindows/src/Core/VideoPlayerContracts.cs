@@ -96,6 +96,20 @@ namespace Lanmerel.Keep.Windows.Contracts.VideoPlayer
         ZoomOut
     }
 
+
+    public class VideoPlayerMouseUpEventArgs : EventArgs
+    {
+        public Camera SelectedCamera { get; set; }
+    }
+
+    public class SaveUserCredentialsEventArgs : EventArgs
+    {
+        public object UserCredentials { get; set; }
+    }
+}
+
+namespace Lanmerel.Keep.Windows
+{
     /// <summary>
     /// The layouts of a video view: panes across by panes down.
     /// </summary>
@@ -106,15 +120,5 @@ namespace Lanmerel.Keep.Windows.Contracts.VideoPlayer
         _2x2,
         _3x3,
         _1x5
-    }
-
-    public class VideoPlayerMouseUpEventArgs : EventArgs
-    {
-        public Camera SelectedCamera { get; set; }
-    }
-
-    public class SaveUserCredentialsEventArgs : EventArgs
-    {
-        public object UserCredentials { get; set; }
     }
 }

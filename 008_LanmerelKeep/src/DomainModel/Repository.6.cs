@@ -205,7 +205,7 @@ namespace Lanmerel.Keep.DomainModel {
 #if false // other version (Acknowledgements): Repository.Core.cs forwards SetHasImageFlagForAcknowledgementAsync to Repository.25.cs UpdateEventAsync
         public async Task SetHasImageFlagForAcknowledgementAsync(ObjectId eventId, ObjectId ackId, bool value) {
             var filter = Builders<EventMessage>.Filter.Eq(x => x.Id, eventId) & Builders<EventMessage>.Filter.ElemMatch(x => x.Acknowledgements, a => a.Id == ackId);
-            var update = Builders<EventMessage>.Update.Set(x => x.Acknowledgements[-1].HasImage, value);
+            var update = Builders<EventMessage>.Update.Set(x => x.Acknowledgements.FirstMatchingElement().HasImage, value);
             await Events.UpdateManyAsync(filter, update);
         }
 #endif

@@ -1,6 +1,7 @@
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Driver;
+using MongoDB.Driver.Linq;
 using System;
 using System.Collections.Generic;
 using REST = System.Net;
@@ -273,14 +274,14 @@ namespace Lanmerel.Keep.DomainModel
             Address address = person.Addresses.SingleOrDefault(x => x.Id == addressKey.AsObjectId());
 
             // The ElemMatch in the filter is required for the positional operator, written as
-            // Addresses[-1], to know which element to replace with data.
+            // Addresses.FirstMatchingElement() (the positional $), to know which element to replace with data.
             await KeepObjects.OfType<Person>().UpdateOneAsync
                 (
                 Builders<Person>.Filter.And(
                     Builders<Person>.Filter.Eq(p => p.Id, person.Id),
                     Builders<Person>.Filter.ElemMatch(p => p.Addresses, value => value.Id == address.Id)
                     ),
-                Builders<Person>.Update.Set(p => p.Addresses[-1], data)
+                Builders<Person>.Update.Set(p => p.Addresses.FirstMatchingElement(), data)
                 );
         }
 
@@ -458,7 +459,7 @@ namespace Lanmerel.Keep.DomainModel
                     Builders<Person>.Filter.Eq(p => p.Id, person.Id),
                     Builders<Person>.Filter.ElemMatch(p => p.CardAssignments, value => value.Id == cardAssignment.Id)
                     ),
-                Builders<Person>.Update.Set(p => p.CardAssignments[-1], data)
+                Builders<Person>.Update.Set(p => p.CardAssignments.FirstMatchingElement(), data)
                 );
         }
 
@@ -477,7 +478,7 @@ namespace Lanmerel.Keep.DomainModel
                     Builders<Person>.Filter.Eq(p => p.Id, person.Id),
                     Builders<Person>.Filter.ElemMatch(p => p.CardAssignments, value => value.Id == oldCardAssignment.Id)
                     ),
-                Builders<Person>.Update.Inc(p => p.CardAssignments[-1].CurrentUseCount, 1)
+                Builders<Person>.Update.Inc(p => p.CardAssignments.FirstMatchingElement().CurrentUseCount, 1)
                 );
         }
 
@@ -490,7 +491,7 @@ namespace Lanmerel.Keep.DomainModel
             Builders<Person>.Filter.And(
                 Builders<Person>.Filter.Eq(p => p.Id, personId),
                 Builders<Person>.Filter.ElemMatch(p => p.CardAssignments, value => value.EncodedCardNumber == encodedCardNumber)),
-            Builders<Person>.Update.Set(p => p.CardAssignments[-1].LastUsed, lastUsedItem)
+            Builders<Person>.Update.Set(p => p.CardAssignments.FirstMatchingElement().LastUsed, lastUsedItem)
         );
     }
        
@@ -558,7 +559,7 @@ namespace Lanmerel.Keep.DomainModel
 #endif
 
             // The positional update replaces the entry whose ControllerId matched in the filter.
-            var update = Builders<Person>.Update.Set(x => x.ElevatorUserSettings[-1], data);
+            var update = Builders<Person>.Update.Set(x => x.ElevatorUserSettings.FirstMatchingElement(), data);
             await KeepObjects.OfType<Person>().UpdateOneAsync(filter, update);
         }
 

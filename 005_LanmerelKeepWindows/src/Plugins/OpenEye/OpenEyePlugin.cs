@@ -5,7 +5,7 @@ using Flurl.Http;
 using Newtonsoft.Json;
 using OscarWpfSample.Model;
 using OscarWpfSample.Wrapper;
-using OscarWpfSample.Wrapper.ApiDefs;
+using static OscarWpfSample.Wrapper.ApiDefs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -2,6 +2,7 @@ using AutoMapper;
 using MongoDB.Bson;
 using Serilog;
 using System;
+using System.Linq;
 
 namespace Lanmerel.Keep.WebApi.AutomapperConfig
 {
@@ -15,7 +16,9 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
         {
             try
             {
-                var config = new MapperConfiguration(cfg =>
+                var modelOnly = new[] { "AllowDuplicatePins", "AlternativeReader", "BackgroundColor", "BatchTimeout", "CleanExpiredCards", "ConcurrencyVersion", "Email", "EnforceBoschDuressCodes", "FailedCount", "HardwareRefresh", "HostResponseTimeout", "Href", "IsDisabled", "IsGlobal", "IsMasked", "LastFailedOn", "LastPing", "LockFunction", "MaskDoorForcedOpen", "MaskDoorHeldOpen", "Port", "SecondaryAddress", "ShouldConvert200BitTo128", "ShouldPublishUpdateEvents", "SpcAccessLevelEntries", "Status", "TextAlignment", "TextHeight", "TextOpacity", "TextOverline", "TextStrikethrough", "TextUnderline", "TextUpperCase", "TextVerticalAlignment", "TextWidth", "TextWrapping", "TimeZone" };
+                var ignored = new System.Collections.Generic.HashSet<string>();
+                Func<MapperConfiguration> build = () => new MapperConfiguration(cfg =>
                 {
                     // Any string mapped to an ObjectId goes through ObjectId.Parse, so a null or
                     // malformed id makes the mapping throw instead of producing an empty id.
@@ -28,12 +31,11 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
                     cfg.CreateMap<DomainModel.InputScannerReportingPriority, Model.InputScannerReportingPriority>().ReverseMap();
 
                     // The model's DTOs carry members of another version that no domain object holds;
-                    // where no source member is found for them they stay unset.
-                    var modelOnly = new[] { "AllowDuplicatePins", "AlternativeReader", "BackgroundColor", "BatchTimeout", "CleanExpiredCards", "ConcurrencyVersion", "Email", "EnforceBoschDuressCodes", "FailedCount", "HardwareRefresh", "HostResponseTimeout", "Href", "IsDisabled", "IsGlobal", "IsMasked", "LastFailedOn", "LastPing", "LockFunction", "MaskDoorForcedOpen", "MaskDoorHeldOpen", "Port", "SecondaryAddress", "ShouldConvert200BitTo128", "ShouldPublishUpdateEvents", "SpcAccessLevelEntries", "Status", "TextAlignment", "TextHeight", "TextOpacity", "TextOverline", "TextStrikethrough", "TextUnderline", "TextUpperCase", "TextVerticalAlignment", "TextWidth", "TextWrapping", "TimeZone" };
+                    // where the validator finds no source for them (first build) they stay unset.
                     cfg.ForAllMaps((map, expression) =>
                     {
                         foreach (var name in modelOnly)
-                            if (map.DestinationType.GetProperty(name) != null && map.SourceType.GetProperty(name) == null)
+                            if (ignored.Contains($"{map.SourceType}>{map.DestinationType}.{name}"))
                                 expression.ForMember(name, o => o.Ignore());
                     });
 
@@ -61,6 +63,15 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
                     cfg.AddProfile<SmtpProfile>();
                     cfg.AddProfile<OrigoConfigurationMapperProfile>();
                 });
+                var config = build();
+                try { config.AssertConfigurationIsValid(); }
+                catch (AutoMapperConfigurationException first) when (first.Errors != null)
+                {
+                    foreach (var error in first.Errors)
+                        foreach (var name in error.UnmappedPropertyNames.Where(n => Array.IndexOf(modelOnly, n) >= 0))
+                            ignored.Add($"{error.TypeMap.SourceType}>{error.TypeMap.DestinationType}.{name}");
+                    config = build();
+                }
                 // Validation runs once here so an unmapped destination member in any profile fails
                 // at startup rather than on the first request that uses it.
                 config.AssertConfigurationIsValid();
