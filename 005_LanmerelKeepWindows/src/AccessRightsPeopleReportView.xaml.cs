@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.Windows
                     if (x.ItemKey == ((AccessRightsPeopleReportViewModel)DataContext).Key)
                     {
                         var model = (AccessRightsPeopleReportViewModel)DataContext;
-                        GlobalContext.LoadedExport(model.CommonName ?? Resources.People_Report, null, GridControl, new ReadOnlyObservableCollection<AccessRightsForPeopleReportItemModel>(model.ReportData));
+                        GlobalContext.LoadedExport(model.CommonName ?? Properties.Resources.People_Report, null, GridControl, new ReadOnlyObservableCollection<AccessRightsForPeopleReportItemModel>(model.ReportData));
                         await Task.CompletedTask;
                     }
                 }

@@ -20,6 +20,8 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     public class AccessRightsReadersReportViewModel : GenericReportViewModel<AccessRightsReaderReportItemModel>
     {
+        public new LocalMetadata ReportItem { get => (LocalMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         public string Collection = "KeepObjects";        
 
         protected AccessRightsReadersReportViewModel(GenericInfo generic) : base(generic)

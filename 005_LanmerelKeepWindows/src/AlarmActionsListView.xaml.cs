@@ -23,7 +23,7 @@ namespace Lanmerel.Keep.Windows
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
                 if (x.ItemKey == ((PanelViewModel)DataContext).Key)
-                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)AlarmActionsList.View, $"{Resources.Alarm_Actions_List_Report} {Resources._in} {AlarmActionsListViewModel.Folder.CommonName}");
+                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)AlarmActionsList.View, $"{Properties.Resources.Alarm_Actions_List_Report} {Properties.Resources._in} {AlarmActionsListViewModel.Folder.CommonName}");
             });
 
             // The view model is supplied after construction, so the property-change hook is

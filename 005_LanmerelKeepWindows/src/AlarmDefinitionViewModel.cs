@@ -157,7 +157,7 @@ namespace Lanmerel.Keep.Windows
 			});
 		}
 
-		public static Task<AlarmDefinitionViewModel> Create(FolderInfo folder, AlarmDefinitionInfo item, string eventTypeKey = null)
+		public static Task<AlarmDefinitionViewModel> Create(FolderInfo folder, AlarmDefinitionInfo item = null, string eventTypeKey = null)
 		{
 			var viewModel = ViewModelSource.Create(() => new AlarmDefinitionViewModel(folder, item));
 

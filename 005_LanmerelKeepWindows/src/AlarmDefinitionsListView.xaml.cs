@@ -23,7 +23,7 @@ namespace Lanmerel.Keep.Windows
 			Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
 			{
                 if (x.ItemKey == ((PanelViewModel)DataContext).Key)
-                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)AlarmDefinitionsList.View, $"{Resources.Alarm_Definitions_List_Report} {Resources._in} {AlarmDefinitionsListViewModel.Folder.CommonName}");
+                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)AlarmDefinitionsList.View, $"{Properties.Resources.Alarm_Definitions_List_Report} {Properties.Resources._in} {AlarmDefinitionsListViewModel.Folder.CommonName}");
 			});
 
             // The view model arrives through DataContext after construction, which is why the

@@ -16,6 +16,8 @@ namespace Lanmerel.Keep.Windows
 {
     public class AllPeopleAccessLevelViewModel : GenericReportViewModel<AllPeopleForAccessLevelReportItemModel>
     {       
+        public new LocalMetadata ReportItem { get => (LocalMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         public string Collection = "KeepObjects";
 
         protected AllPeopleAccessLevelViewModel(GenericInfo generic) : base(generic)

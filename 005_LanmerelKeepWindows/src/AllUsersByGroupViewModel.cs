@@ -20,6 +20,8 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     public class AllUsersByGroupViewModel : GenericReportViewModel<AllUsersByGroupReportItemModel>
     {
+        public new AllUsersByGroupMetadata ReportItem { get => (AllUsersByGroupMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         public string Collection = "KeepObjects";
 
         public AllUsersByGroupViewModel(GenericInfo generic) : base(generic)

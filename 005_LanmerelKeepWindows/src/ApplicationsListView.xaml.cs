@@ -22,7 +22,7 @@ namespace Lanmerel.Keep.Windows
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
 			{
                 if (x.ItemKey == ((PanelViewModel)DataContext).Key)
-                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)ApplicationsList.View, $"{Resources.Applications_List_Report} {Resources._in} {ApplicationsListViewModel.Folder.CommonName}");
+                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)ApplicationsList.View, $"{Properties.Resources.Applications_List_Report} {Properties.Resources._in} {ApplicationsListViewModel.Folder.CommonName}");
 			});
 
             // The close hook needs the view model, which only exists once DataContext is set.

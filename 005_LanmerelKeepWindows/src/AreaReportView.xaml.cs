@@ -34,7 +34,7 @@ namespace Lanmerel.Keep.Windows
                         AreaReportViewModel viewModel = (AreaReportViewModel)DataContext;
                         // Exports the rows already in the grid, named after the view model's name,
                         // or after the report when there is no name.
-                        GlobalContext.LoadedExport(viewModel.CommonName ?? Resources.Area_Report, null, GridControl, new ReadOnlyObservableCollection<AreaReportItemModel>(viewModel.ReportData));
+                        GlobalContext.LoadedExport(viewModel.CommonName ?? Properties.Resources.Area_Report, null, GridControl, new ReadOnlyObservableCollection<AreaReportItemModel>(viewModel.ReportData));
                         await Task.CompletedTask;
                     }
                 }

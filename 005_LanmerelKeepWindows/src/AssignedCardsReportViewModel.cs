@@ -17,6 +17,8 @@ namespace Lanmerel.Keep.Windows
 {
     public class AssignedCardsReportViewModel : GenericReportViewModel<AllAssignedCardsReportItemModel>
     {
+        public new LocalMetadata ReportItem { get => (LocalMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         public string Collection = "KeepObjects";
 
         protected AssignedCardsReportViewModel(GenericInfo generic) : base(generic)

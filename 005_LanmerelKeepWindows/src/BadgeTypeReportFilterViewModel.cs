@@ -38,8 +38,8 @@ namespace Lanmerel.Keep.Windows
             {
                 ScheduledReportItemViewModel = new();
                 ScheduledReportItemViewModel.LoadScheduledReport(true, null, person,
-                    cronExp: new CronExpressionViewModel() { DayOfMonth = "*/1", Month = "*", DayOfWeek = "*", Hours = DateTime.Now.Hour.ToString(), Minutes = DateTime.Now.Minute.ToString() },
-                    time: new(1, 1, 1, DateTime.Now.Hour, DateTime.Now.Minute, 0));
+                    cron: new CronExpressionViewModel() { DayOfMonth = "*/1", Month = "*", DayOfWeek = "*", Hours = DateTime.Now.Hour.ToString(), Minutes = DateTime.Now.Minute.ToString() },
+                    start: new(1, 1, 1, DateTime.Now.Hour, DateTime.Now.Minute, 0));
             }
             else
             {

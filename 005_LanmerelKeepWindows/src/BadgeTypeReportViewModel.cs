@@ -19,6 +19,8 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     public class BadgeTypeReportViewModel : GenericReportViewModel<BadgeTypeReportItemModel>
     {
+        public new BadgeTypeMetadata ReportItem { get => (BadgeTypeMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         #region Constructors
 
         public string Collection = "KeepObjects";

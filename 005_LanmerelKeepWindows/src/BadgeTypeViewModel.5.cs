@@ -20,7 +20,7 @@ namespace Lanmerel.Keep.Windows
 				// the list still shows.
 				var lanmerelOneTemplateKey = Item?.ObjectLinks?.SingleOrDefault(x => x.Relation == "LanmerelOneMessageTemplate");
 				if (lanmerelOneTemplateKey != null)
-					LanmerelOneTemplate = Templates?.SingleOrDefault(x => (int?)x.Id == int.Parse(lanmerelOneTemplateKey.ObjectKey));
+					LanmerelOneTemplate = Templates?.SingleOrDefault(x => x.Key == lanmerelOneTemplateKey.LinkedObjectKey);
 			}
 			catch (Exception ex)
 			{

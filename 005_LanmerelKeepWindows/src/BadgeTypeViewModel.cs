@@ -389,7 +389,7 @@ namespace Lanmerel.Keep.Windows
 
         #region [Lifecycle]
 
-        protected BadgeTypeViewModel(BadgeTypeInfo item) : base(item)
+        protected BadgeTypeViewModel(BadgeTypeInfo item = null) : base(item)
         {
             // Refresh messages from other documents reload only the parts they affect.
             // Folder-specific reloads require a matching folder key; license and rename messages

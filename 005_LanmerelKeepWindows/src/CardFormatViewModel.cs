@@ -28,7 +28,7 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>Provides a factory method for the card format view model.</summary>
-        public static Task<CardFormatViewModel> Create(FolderInfo folder, CardFormatInfo item)
+        public static Task<CardFormatViewModel> Create(FolderInfo folder, CardFormatInfo item = null)
         {
             // Created through ViewModelSource so that the virtual properties raise change
             // notifications and call their On...Changed methods.

@@ -23,7 +23,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     // The report title is the resource text, a space, the "in" text, a space, then
                     // the folder's common name.
-                    GlobalContext.PrintTableView(CardFormatsList.View, Resources.Card_Formats_List_Report + " " + Resources._in + " " + CardFormatsListViewModel.Folder.CommonName);
+                    GlobalContext.PrintTableView(CardFormatsList.View, Properties.Resources.Card_Formats_List_Report + " " + Properties.Resources._in + " " + CardFormatsListViewModel.Folder.CommonName);
                 }
             });
 

@@ -23,6 +23,8 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     public class CardholderAttendanceReportViewModel : GenericReportViewModel<Reports.ReportItemModel.CardholderAttendanceReportItemModel>
     {
+        public new CardholderAttendanceMetadata ReportItem { get => (CardholderAttendanceMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         #region Properties
 
         public string[] Filters { get; set; }

@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.Windows
 					{
 						var cvm = (CardholderTardinessReportViewModel)DataContext;
 
-						GlobalContext.LoadedExport(cvm.CommonName ?? Resources.Cardholder_Tardiness_Report, null, GridControl, new ReadOnlyObservableCollection<CardholderTardinessReportItemModel>(cvm.ReportData));
+						GlobalContext.LoadedExport(cvm.CommonName ?? Properties.Resources.Cardholder_Tardiness_Report, null, GridControl, new ReadOnlyObservableCollection<CardholderTardinessReportItemModel>(cvm.ReportData));
 
 						await Task.CompletedTask;
 					}

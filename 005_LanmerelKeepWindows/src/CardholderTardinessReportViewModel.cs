@@ -16,6 +16,8 @@ namespace Lanmerel.Keep.Windows
 {
     public class CardholderTardinessReportViewModel : GenericReportViewModel<CardholderTardinessReportItemModel>
     {
+        public new LocalMetadata ReportItem { get => (LocalMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         public string[] Filters { get; set; }
         public string Collection = "Events";
         protected CardholderTardinessReportViewModel(GenericInfo generic) : base(generic)

@@ -25,7 +25,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     // Title example: the report text, "in", then the folder name, all separated by
                     // single spaces.
-                    GlobalContext.PrintTableView(CompaniesList.View, Resources.Companies_List_Report + " " + Resources._in + " " + CompaniesListViewModel.Folder.CommonName);
+                    GlobalContext.PrintTableView(CompaniesList.View, Properties.Resources.Companies_List_Report + " " + Properties.Resources._in + " " + CompaniesListViewModel.Folder.CommonName);
                 }
             });
 

@@ -62,7 +62,7 @@ namespace Lanmerel.Keep.Windows
         
         protected ConfigurationTemplateViewModel(GenericInfo item) : base(item) { }
 
-        public static Task<ConfigurationTemplateViewModel> Create(FolderInfo folder, GenericInfo configurationTemplate)
+        public static Task<ConfigurationTemplateViewModel> Create(FolderInfo folder, GenericInfo configurationTemplate = null)
         {
             var timeLock = ViewModelSource
                 .Create<ConfigurationTemplateViewModel>(() => new ConfigurationTemplateViewModel(configurationTemplate));

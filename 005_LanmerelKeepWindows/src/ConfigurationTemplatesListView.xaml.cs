@@ -23,7 +23,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     // Titles the printed report with the template report text, "in", and the
                     // folder's common name.
-                    GlobalContext.PrintTableView(ConfigurationTemplatesList.View, Resources.Configuration_Templates_List_Report + " " + Resources._in + " " + ConfigurationTemplatesListViewModel.Folder.CommonName);
+                    GlobalContext.PrintTableView(ConfigurationTemplatesList.View, Properties.Resources.Configuration_Templates_List_Report + " " + Properties.Resources._in + " " + ConfigurationTemplatesListViewModel.Folder.CommonName);
                 }
             });
 

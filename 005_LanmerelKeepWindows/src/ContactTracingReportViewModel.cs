@@ -21,6 +21,8 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     public class ContactTracingReportViewModel : GenericReportViewModel<ContactTracingReportItemModel>
     {
+        public new LocalMetadata ReportItem { get => (LocalMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         public string[] Filters { get; set; }
         public string Collection = "Events";
 

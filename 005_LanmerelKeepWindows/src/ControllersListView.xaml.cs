@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows
             // the panel that owns this key print.
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, (x) =>
             {
-                if (x.ItemKey == ((PanelViewModel)DataContext).Key) GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)ControllersList.View, Resources.Controllers_List_Report + " " + Resources._in + " " + ControllersListViewModel.Folder.CommonName);
+                if (x.ItemKey == ((PanelViewModel)DataContext).Key) GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)ControllersList.View, Properties.Resources.Controllers_List_Report + " " + Properties.Resources._in + " " + ControllersListViewModel.Folder.CommonName);
             });
 
             DataContextChanged += OnDataContextChanged;

@@ -28,7 +28,7 @@ namespace Lanmerel.Keep.Windows
         /// <param name="folder">The folder in which to create the item.</param>
         /// <param name="customForm">The custom form item.</param>
         /// <returns>The new CustomFormViewModel.</returns>
-        public static Task<CustomFormViewModel> Create(FolderInfo folder, GenericInfo customForm)
+        public static Task<CustomFormViewModel> Create(FolderInfo folder, GenericInfo customForm = null)
         {
             var vm = ViewModelSource.Create<CustomFormViewModel>(() => new CustomFormViewModel(customForm));
 

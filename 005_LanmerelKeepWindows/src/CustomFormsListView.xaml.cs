@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // Only the panel whose key matches the request prints; the title adds the folder
                 // name.
-                if (x.ItemKey == ((PanelViewModel)DataContext).Key) GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)CustomFormsList.View, Resources.Custom_Forms_List_Report + " " + Resources._in + " " + CustomFormsListViewModel.Folder.CommonName);
+                if (x.ItemKey == ((PanelViewModel)DataContext).Key) GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)CustomFormsList.View, Properties.Resources.Custom_Forms_List_Report + " " + Properties.Resources._in + " " + CustomFormsListViewModel.Folder.CommonName);
             });
 
             DataContextChanged += OnDataContextChanged;

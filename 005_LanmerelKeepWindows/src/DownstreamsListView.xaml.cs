@@ -24,7 +24,7 @@ namespace Lanmerel.Keep.Windows
 			{
 				if (x.ItemKey == ((PanelViewModel)this.DataContext).Key)
 				{
-					GlobalContext.PrintTableView((TableView)this.DownstreamsList.View, $"{Resources.Downstreams_List_Report} {Resources._in} {this.DownstreamsListViewModel.Folder.CommonName}");
+					GlobalContext.PrintTableView((TableView)this.DownstreamsList.View, $"{Properties.Resources.Downstreams_List_Report} {Properties.Resources._in} {this.DownstreamsListViewModel.Folder.CommonName}");
 				}
 			});
 

@@ -279,7 +279,7 @@ namespace Lanmerel.Keep.Windows
 										// The icon to unlink is looked up in CustomIcons by the
 										// link's ObjectKey. If it is not found, null is passed to
 										// the remove call.
-										var customIcon = CustomIcons.SingleOrDefault(x => x.GenericKey == customIconObjectLink.ObjectKey);
+										var customIcon = CustomIcons.SingleOrDefault(x => x.Key == customIconObjectLink.LinkedObjectKey);
 										await GlobalContext.Client.RemoveConnectedObjectAsync(((dynamic)changeTracker.KeepObject).Item, customIcon, "CustomIcon");
 										((FloorplanHardwareItemViewModel)changeTracker.KeepObject).Item.ObjectLinks = ((FloorplanHardwareItemViewModel)changeTracker.KeepObject).Item.ObjectLinks
 											.Where(x => x.Relation != "CustomIcon").ToArray();
@@ -303,7 +303,7 @@ namespace Lanmerel.Keep.Windows
 									}
 									else if (((FloorplanLinkItemViewModel)changeTracker.KeepObject).IconContainer == null && customIconObjectLink != null)
 									{
-										var customIcon = CustomIcons.SingleOrDefault(x => x.GenericKey == customIconObjectLink.ObjectKey);
+										var customIcon = CustomIcons.SingleOrDefault(x => x.Key == customIconObjectLink.LinkedObjectKey);
 										await GlobalContext.Client.RemoveConnectedObjectAsync(((dynamic)changeTracker.KeepObject).Item, customIcon, "CustomIcon");
 										((FloorplanLinkItemViewModel)changeTracker.KeepObject).Item.ObjectLinks = ((FloorplanLinkItemViewModel)changeTracker.KeepObject).Item.ObjectLinks
 											.Where(x => x.Relation != "CustomIcon").ToArray();
@@ -326,7 +326,7 @@ namespace Lanmerel.Keep.Windows
 									}
 									else if (((FloorplanProcedureItemViewModel)changeTracker.KeepObject).IconContainer == null && customIconObjectLink != null)
 									{
-										var customIcon = CustomIcons.SingleOrDefault(x => x.GenericKey == customIconObjectLink.ObjectKey);
+										var customIcon = CustomIcons.SingleOrDefault(x => x.Key == customIconObjectLink.LinkedObjectKey);
 										await GlobalContext.Client.RemoveConnectedObjectAsync(((dynamic)changeTracker.KeepObject).Item, customIcon, "CustomIcon");
 										((FloorplanProcedureItemViewModel)changeTracker.KeepObject).Item.ObjectLinks = ((FloorplanProcedureItemViewModel)changeTracker.KeepObject).Item.ObjectLinks
 											.Where(x => x.Relation != "CustomIcon").ToArray();

@@ -144,7 +144,7 @@ namespace Lanmerel.Keep.Windows
             
         }
 
-        public static Task<EditFloorplanViewModel> Create(FolderInfo folder, FloorplanInfo floorplan)
+        public static Task<EditFloorplanViewModel> Create(FolderInfo folder, FloorplanInfo floorplan = null)
         {
             var viewModel = ViewModelSource.Create(() => new EditFloorplanViewModel(floorplan)); // POCO view model
             // A new floorplan has no CommonName, so the caption falls back to the New_Floorplan

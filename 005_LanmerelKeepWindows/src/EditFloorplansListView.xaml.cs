@@ -23,7 +23,7 @@ namespace Lanmerel.Keep.Windows
 			{
 				if (x.ItemKey == ((PanelViewModel)this.DataContext).Key)
 				{
-					GlobalContext.PrintTableView((TableView)this.EditFloorplansList.View, $"{Resources.Edit_Floorplans_List_Report} {Resources._in} {this.EditFloorplansListViewModel.Folder.CommonName}");
+					GlobalContext.PrintTableView((TableView)this.EditFloorplansList.View, $"{Properties.Resources.Edit_Floorplans_List_Report} {Properties.Resources._in} {this.EditFloorplansListViewModel.Folder.CommonName}");
 				}
 			});
 			// The view model is picked up when the DataContext is set, not in the constructor.

@@ -104,7 +104,7 @@ namespace Lanmerel.Keep.Windows
             });
         }
 
-        public static Task<ElevatorAccessLevelViewModel> Create(FolderInfo folder, ElevatorAccessLevelInfo elevatorAccessLevel)
+        public static Task<ElevatorAccessLevelViewModel> Create(FolderInfo folder, ElevatorAccessLevelInfo elevatorAccessLevel = null)
         {
             var item = ViewModelSource.Create(() => new ElevatorAccessLevelViewModel(elevatorAccessLevel));
 

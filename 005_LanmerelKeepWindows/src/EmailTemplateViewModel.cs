@@ -84,7 +84,7 @@ namespace Lanmerel.Keep.Windows
             base(item)
         { }
 
-        public static Task<EmailTemplateViewModel> Create(FolderInfo folder, MessageTemplateInfo emailTemplate, ObservableCollection<PropertyViewModel> expressionTemplate = null)
+        public static Task<EmailTemplateViewModel> Create(FolderInfo folder, MessageTemplateInfo emailTemplate = null, ObservableCollection<PropertyViewModel> expressionTemplate = null)
         {
             var viewModel = ViewModelSource.Create(() => new EmailTemplateViewModel(emailTemplate));
             viewModel.Folder = folder;

@@ -26,6 +26,8 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     public class EntryExitReportViewModel : GenericReportViewModel<EntryExitReportItemModel>
     {
+        public new EntryAndExitMetadata ReportItem { get => (EntryAndExitMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         public string[] Filters
         {
             get;

@@ -80,7 +80,7 @@ namespace Lanmerel.Keep.Windows
         }
 
         public static Task<ExecuteProcedureViewModel> Create(FolderInfo folder,
-            ExecuteProcedureActionInfo executeProcedureAction)
+            ExecuteProcedureActionInfo executeProcedureAction = null)
         {
             var vm = ViewModelSource.Create(() => new ExecuteProcedureViewModel(executeProcedureAction));
             vm.Caption = vm.CommonName ?? Resources.New_Execute_Procedure;

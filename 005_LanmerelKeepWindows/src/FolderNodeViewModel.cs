@@ -170,7 +170,7 @@ namespace Lanmerel.Keep.Windows
                                                                      .ThenByDescending(x => x is VideoManagementContainerNodeViewModel)
                                                                      .ThenByDescending(x => x is VisitorManagementContainerNodeViewModel)
                                                                      .ThenByDescending(x => !(x is InstanceNodeViewModel))
-                                                                     .ThenByDescending(x => x is InstanceNodeViewModel && ((InstanceNodeViewModel)x).Folder.IsSharedInstance())
+                                                                     .ThenByDescending(x => x is InstanceNodeViewModel && (((InstanceNodeViewModel)x).Folder as InstanceInfo)?.IsSharedInstance() == true)
                                                                      .ThenBy(x => x.CommonName));
             }
             catch (Exception e)

@@ -21,7 +21,7 @@ namespace Lanmerel.Keep.Windows
             {
                 if (x.ItemKey == ((PanelViewModel)this.DataContext).Key)
                 {
-                    GlobalContext.PrintTableView((TableView)GatewaysList.View, Resources.Bosch_Services_List_Report + " " + Resources._in + " " + GatewaysListViewModel.Folder.CommonName);
+                    GlobalContext.PrintTableView((TableView)GatewaysList.View, Properties.Resources.Bosch_Services_List_Report + " " + Properties.Resources._in + " " + GatewaysListViewModel.Folder.CommonName);
                 }
             });
 

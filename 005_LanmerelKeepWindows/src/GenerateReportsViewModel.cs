@@ -102,10 +102,10 @@ namespace Lanmerel.Keep.Windows
                             "Person",
                             "DisplayedCardNumber",
                             "EncodedCardNumber",
-                            nameof(ActiveCardsLastUsedMetadata.LastUsedDays),
-                            nameof(ActiveCardsLastUsedMetadata.LastUsed),
-                            nameof(ActiveCardsLastUsedMetadata.LastEvent),
-                            nameof(ActiveCardsLastUsedMetadata.Reader),
+                            "LastUsedDays",
+                            "LastUsed",
+                            "LastEvent",
+                            "Reader",
                     },
                     Filters = new[] { new ReportFilterModel { Type = "People" }, new ReportFilterModel { Type = "DaysNotUsed" } },
                     ReportItem = new ActiveCardsLastUsedMetadata(),
@@ -130,11 +130,11 @@ namespace Lanmerel.Keep.Windows
                             "Person",
                             "DisplayedCardNumber",
                             "EncodedCardNumber",
-                            nameof(CardInfo.IsDisabled),
+                            "IsDisabled",
                             "BadgeType",
-                            nameof(CardInfo.ActiveOn),
-                            nameof(CardInfo.ExpiresOn),
-                            nameof(PersonInfo.ManagerLevel),
+                            "ActiveOn",
+                            "ExpiresOn",
+                            "ManagerLevel",
                     },
                     Filters = new[] { 
                         new ReportFilterModel { Type = "CurrentOnly" }, 
@@ -159,8 +159,8 @@ namespace Lanmerel.Keep.Windows
                     Columns = new[]
                     {
                         "AccessLevel",
-                        nameof(AllCardsByAccessLevelMetadata.Cards),
-                        nameof(AllCardsByAccessLevelMetadata.EncodedCards),
+                        "Cards",
+                        "EncodedCards",
                         "Person",
                         "BadgeType",
                     },
@@ -186,8 +186,8 @@ namespace Lanmerel.Keep.Windows
                         "Person",
                         "DisplayedCardNumber",
                         "EncodedCardNumber",
-                        nameof(AllCardsExpiringMetadata.ExpiresOnDays),
-                        nameof(CardInfo.ExpiresOn),
+                        "ExpiresOnDays",
+                        "ExpiresOn",
                         "BadgeType",
                     },
                     Filters = new[] { new ReportFilterModel { Type = "ExpiresOn" }, new ReportFilterModel { Type = "BadgeType" } },
@@ -213,7 +213,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         nameof(PersonInfo.GivenName),
                         nameof(PersonInfo.Surname),
-                        nameof(AreaMetadata.Area)
+                        "Area"
                     },
                     Filters = new[] { new ReportFilterModel { Type = "CustomForm" } },
                     ReportItem = new AreaMetadata(),
@@ -234,11 +234,11 @@ namespace Lanmerel.Keep.Windows
                     AssociatedType = "None",
                     Columns = new[]
                     {
-                        nameof(AuditLogsMetadata.OccurredOn),
-                        nameof(AuditLogsMetadata.Action),
-                        nameof(AuditLogsMetadata.Types),
-                        nameof(AuditLogsMetadata.User),
-                        nameof(AuditLogsMetadata.MessageShort),
+                        "OccurredOn",
+                        "Action",
+                        "Types",
+                        "User",
+                        "MessageShort",
                     },
                     Filters = new[]
                     {
@@ -267,8 +267,8 @@ namespace Lanmerel.Keep.Windows
                         "BadgeType",
                         "Person",
                         "DisplayedCardNumber",
-                        nameof(CardInfo.ActiveOn),
-                        nameof(CardInfo.ExpiresOn)
+                        "ActiveOn",
+                        "ExpiresOn"
                     },
                     Filters = new[] { new ReportFilterModel { Type = "CustomForm" } },
                     ReportItem = new BadgeTypeMetadata(),
@@ -294,12 +294,12 @@ namespace Lanmerel.Keep.Windows
                         "Person",
                         "DisplayedCardNumber",
                         "EncodedCardNumber",
-                        nameof(CardInfo.ActiveOn),
-                        nameof(CardDeactivationMetadata.OccurredOn),
-                        nameof(CardDeactivationMetadata.User),
-                        nameof(CardDeactivationMetadata.Note),
+                        "ActiveOn",
+                        "OccurredOn",
+                        "User",
+                        "Note",
                         "BadgeType",
-                        nameof(CardDeactivationMetadata.AccessLevels),
+                        "AccessLevels",
                     },
                     Filters = new[]
                     {
@@ -342,8 +342,8 @@ namespace Lanmerel.Keep.Windows
                     Columns = new[]
                     {
                         "Person",
-                        nameof(PersonInfo.WorkEmail),
-                        nameof(PersonInfo.MobilePhone),
+                        "WorkEmail",
+                        "MobilePhone",
                         "ArrivalTime",
                         "ArrivalReader",
                     },
@@ -523,8 +523,8 @@ namespace Lanmerel.Keep.Windows
                         "BadgeType",
                         "DisplayedCardNumber",
                         "EncodedCardNumber",
-                        nameof(CardInfo.ActiveOn),
-                        nameof(CardInfo.ExpiresOn),
+                        "ActiveOn",
+                        "ExpiresOn",
                     },
                     Filters = new[] { new ReportFilterModel { Type = "AccessLevel", IsRequired = true } },
                 })
@@ -573,12 +573,12 @@ namespace Lanmerel.Keep.Windows
                         "CheckedOut",
                         "Status",
                         "VisitName",
-                        nameof(PersonInfo.HomeEmail),
-                        nameof(PersonInfo.WorkEmail),
-                        nameof(PersonInfo.HomePhone),
-                        nameof(PersonInfo.WorkPhone),
-                        nameof(PersonInfo.MobilePhone),
-                        nameof(PersonInfo.Building),
+                        "HomeEmail",
+                        "WorkEmail",
+                        "HomePhone",
+                        "WorkPhone",
+                        "MobilePhone",
+                        "Building",
                         "VisitLocation",
                         "Hosts"
                     },
@@ -608,21 +608,21 @@ namespace Lanmerel.Keep.Windows
                     Columns = new[]
                     {
                         "Person",
-                        nameof(WorkWeekSummaryMetadata.Monday),
-                        nameof(WorkWeekSummaryMetadata.MondayTotal),
-                        nameof(WorkWeekSummaryMetadata.Tuesday),
-                        nameof(WorkWeekSummaryMetadata.TuesdayTotal),
-                        nameof(WorkWeekSummaryMetadata.Wednesday),
-                        nameof(WorkWeekSummaryMetadata.WednesdayTotal),
-                        nameof(WorkWeekSummaryMetadata.Thursday),
-                        nameof(WorkWeekSummaryMetadata.ThursdayTotal),
-                        nameof(WorkWeekSummaryMetadata.Friday),
-                        nameof(WorkWeekSummaryMetadata.FridayTotal),
-                        nameof(WorkWeekSummaryMetadata.Saturday),
-                        nameof(WorkWeekSummaryMetadata.SaturdayTotal),
-                        nameof(WorkWeekSummaryMetadata.Sunday),
-                        nameof(WorkWeekSummaryMetadata.SundayTotal),
-                        nameof(WorkWeekSummaryMetadata.Total)
+                        "Monday",
+                        "MondayTotal",
+                        "Tuesday",
+                        "TuesdayTotal",
+                        "Wednesday",
+                        "WednesdayTotal",
+                        "Thursday",
+                        "ThursdayTotal",
+                        "Friday",
+                        "FridayTotal",
+                        "Saturday",
+                        "SaturdayTotal",
+                        "Sunday",
+                        "SundayTotal",
+                        "Total"
                     },
                     Filters = new[]
                     {
@@ -654,13 +654,13 @@ namespace Lanmerel.Keep.Windows
                     Columns = new[]
                     {
                         "Person",
-                        nameof(WorkWeekMetadata.Date),
-                        nameof(WorkWeekMetadata.In),
-                        nameof(WorkWeekMetadata.ClockIn),
-                        nameof(WorkWeekMetadata.Out),
-                        nameof(WorkWeekMetadata.ClockOut),
-                        nameof(WorkWeekMetadata.UnpaidLunch),
-                        nameof(WorkWeekMetadata.Total)
+                        "Date",
+                        "In",
+                        "ClockIn",
+                        "Out",
+                        "ClockOut",
+                        "UnpaidLunch",
+                        "Total"
                     },
                     Filters = new[]
                     {
@@ -726,14 +726,14 @@ namespace Lanmerel.Keep.Windows
                     Columns = new[]
                     {
                         "Instance/Folder",
-                        nameof(AllUsersByGroupMetadata.Person),
-                        nameof(AllUsersByGroupMetadata.Username),
-                        nameof(AllUsersByGroupMetadata.Group),
-                        nameof(AllUsersByGroupMetadata.LastLogin),
-                        nameof(AllUsersByGroupMetadata.Disabled),
-                        nameof(AllUsersByGroupMetadata.LastPasswordChange),
-                        nameof(AllUsersByGroupMetadata.TwoFactorAuthentication),
-                        nameof(AllUsersByGroupMetadata.Tags)
+                        "Person",
+                        "Username",
+                        "Group",
+                        "LastLogin",
+                        "Disabled",
+                        "LastPasswordChange",
+                        "TwoFactorAuthentication",
+                        "Tags"
                     },
                     ReportItem = new AllUsersByGroupMetadata(),
                     ReportMetadataType = typeof(AllUsersByGroupMetadata)

@@ -43,9 +43,10 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// "AccessLevel" gives "Access Level"; with preserveAcronyms "ABCReader" gives "ABC Reader".
+        /// "AccessLevel" gives "Access Level"; with preserveAcronyms "ABCReader" gives "ABC Reader"; with allowEndNumbers
+        /// a number after a word stands apart: "Reader12" gives "Reader 12".
         /// </summary>
-        public static string AddSpacesToSentence(string text, bool preserveAcronyms)
+        public static string AddSpacesToSentence(this string text, bool preserveAcronyms = false, bool allowEndNumbers = false)
         {
             if (string.IsNullOrWhiteSpace(text))
                 return string.Empty;
@@ -57,6 +58,8 @@ namespace Lanmerel.Keep.Windows
                     if ((text[i - 1] != ' ' && !char.IsUpper(text[i - 1])) ||
                         (preserveAcronyms && char.IsUpper(text[i - 1]) && i < text.Length - 1 && !char.IsUpper(text[i + 1])))
                         newText.Append(' ');
+                if (allowEndNumbers && char.IsDigit(text[i]) && char.IsLetter(text[i - 1]))
+                    newText.Append(' ');
                 newText.Append(text[i]);
             }
             return newText.ToString();
@@ -88,7 +91,7 @@ namespace Lanmerel.Keep.Windows
             return base64.Length % 4 == 0 && Regex.IsMatch(base64, @"^[a-zA-Z0-9\+/]*={0,3}$", RegexOptions.None);
         }
 
-        public static string RemoveByteOrderMark(string text)
+        public static string RemoveByteOrderMark(this string text)
         {
             var preamble = Encoding.UTF8.GetString(Encoding.UTF8.GetPreamble());
             return text != null && text.StartsWith(preamble) ? text.Remove(0, preamble.Length) : text?.TrimStart('\uFEFF');

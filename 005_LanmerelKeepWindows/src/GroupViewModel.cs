@@ -527,7 +527,7 @@ namespace Lanmerel.Keep.Windows
         /// <summary>
         /// Creates a new instance of the <see cref="GroupViewModel"/> class.
         /// </summary>
-        public static Task<GroupViewModel> Create(FolderInfo folder, GroupInfo group)
+        public static Task<GroupViewModel> Create(FolderInfo folder, GroupInfo group = null)
         {
             // POCO view model
             var viewModel = ViewModelSource.Create(() => new GroupViewModel(group));

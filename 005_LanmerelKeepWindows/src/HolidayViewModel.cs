@@ -28,7 +28,7 @@ namespace Lanmerel.Keep.Windows
 
         protected HolidayViewModel(HolidayInfo item) : base(item) { }
 
-        public static Task<HolidayViewModel> Create(FolderInfo folder, HolidayInfo holiday)
+        public static Task<HolidayViewModel> Create(FolderInfo folder, HolidayInfo holiday = null)
         {
             var documentViewModel = ViewModelSource.Create(() => new HolidayViewModel(holiday));
 

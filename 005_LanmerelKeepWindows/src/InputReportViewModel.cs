@@ -15,6 +15,8 @@ namespace Lanmerel.Keep.Windows
 {
     public class InputReportViewModel : GenericReportViewModel<InputReportItemModel>
     {
+        public new LocalMetadata ReportItem { get => (LocalMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         public String Collection = "KeepObjects";
 
         protected InputReportViewModel(GenericInfo generic) : base(generic) { }

@@ -13,7 +13,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
-using Application = Lanmerel.Keep.WebApi.Model.Application;
 using CardFormatInfo = Lanmerel.Keep.WebApi.Model.CardFormatInfo;
 
 namespace Lanmerel.Keep.Windows
@@ -254,7 +253,7 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                if (GlobalContext.HasReadPermission(Application.Generic))
+                if (GlobalContext.HasReadPermission("Generic"))
                 {
                     var formItems =
                         (from x in await GlobalContext.Client.GetGenericsAsync(Folder, GenericTypeNames.CustomForm)
@@ -306,7 +305,7 @@ namespace Lanmerel.Keep.Windows
             {
                 if (Item.Key != null)
                 {
-                    if (GlobalContext.HasReadPermission(Application.CardFormat))
+                    if (GlobalContext.HasReadPermission("CardFormat"))
                     {
                         var assignedFormatsForController = await GlobalContext.Client.GetCardFormatsForControllerAsync(Item);
                         // Each controller–card format link is reduced to its card format, then
@@ -397,9 +396,9 @@ namespace Lanmerel.Keep.Windows
 
         }
 
-        public override bool CanSave() => IsDirty || ChangeTrackers.Any() || IsCustomFormDirty && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission(Application.Controller) || Key != null && GlobalContext.HasUpdatePermission(Application.Controller));
+        public override bool CanSave() => IsDirty || ChangeTrackers.Any() || IsCustomFormDirty && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || Key != null && GlobalContext.HasUpdatePermission("Controller"));
 
-        public override bool CanSaveClose() => IsDirty || ChangeTrackers.Any() || IsCustomFormDirty && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission(Application.Controller) || Key != null && GlobalContext.HasUpdatePermission(Application.Controller));
+        public override bool CanSaveClose() => IsDirty || ChangeTrackers.Any() || IsCustomFormDirty && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || Key != null && GlobalContext.HasUpdatePermission("Controller"));
 
         public override async Task Saving()
         {

@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.Windows
                   await this.LoadUsers();
                }
 
-               if ((x.ForType == typeof(GenericInfo)) && (x.GenericTypeName == nameof(LdapQueryInfo.CustomForm)))
+               if ((x.ForType == typeof(GenericInfo)) && (x.GenericTypeName == "CustomForm"))
                {
                   await this.LoadCustomForms();
                }
@@ -41,7 +41,7 @@ namespace Lanmerel.Keep.Windows
          });
       }
 
-      public static Task<LdapAgentViewModel> Create(FolderInfo folder, LdapAgentInfo ldapAgent)
+      public static Task<LdapAgentViewModel> Create(FolderInfo folder, LdapAgentInfo ldapAgent = null)
       {
          var viewModel = ViewModelSource.Create(() => new LdapAgentViewModel(ldapAgent));
          viewModel.Caption = viewModel.CommonName ?? Properties.Resources.New_LDAP_Agent;
@@ -150,14 +150,14 @@ namespace Lanmerel.Keep.Windows
          {
             if (this.Item.Key != null)
             {
-               var assignedUsers = await GlobalContext.Client.GetReferencingObjectsAsync<UserInfo>(this.Item, nameof(UserInfo.LdapAgent));
+               var assignedUsers = await GlobalContext.Client.GetReferencingObjectsAsync<UserInfo>(this.Item, "LdapAgent");
                // An agent may have only one user. If the server reports more than one, every link
                // is removed and the selection is left empty rather than picking one.
                if (assignedUsers.Count() > 1)
                {
                   foreach (var item in assignedUsers)
                   {
-                     await GlobalContext.Client.RemoveConnectedObjectAsync(item, this.Item, nameof(UserInfo.LdapAgent));
+                     await GlobalContext.Client.RemoveConnectedObjectAsync(item, this.Item, "LdapAgent");
                   }
 
                   assignedUsers = null;
@@ -230,7 +230,7 @@ namespace Lanmerel.Keep.Windows
             // Without read permission on generics, the form list stays empty instead of failing.
             if (GlobalContext.HasReadPermission("Generic"))
             {
-               var genericCustomForms = await GlobalContext.Client.GetGenericsAsync(this.Folder, nameof(LdapQueryInfo.CustomForm));
+               var genericCustomForms = await GlobalContext.Client.GetGenericsAsync(this.Folder, "CustomForm");
                // Only custom forms whose editor is Person are offered for queries.
                this.CustomForms = new ObservableCollection<AssociationViewModel>(genericCustomForms.Select(x => CustomFormItemViewModel.Create(x)).Where(x => x.Editor == Editor.Person).Select(x => new AssociationViewModel(x.Item, true)));
             }
@@ -253,7 +253,7 @@ namespace Lanmerel.Keep.Windows
             // A new, unsaved agent has no links on the server, so nothing is fetched.
             if (this.Item.Key != null)
             {
-               var assignedCustomForms = await GlobalContext.Client.GetConnectedObjectsAsync(ldapQuery.Item, nameof(LdapQueryInfo.CustomForm));
+               var assignedCustomForms = await GlobalContext.Client.GetConnectedObjectsAsync(ldapQuery.Item, "CustomForm");
                ldapQuery.AssignedCustomForms = new ObservableCollection<AssociationViewModel>(assignedCustomForms.Select(x => new AssociationViewModel(x, true)));
             }
          }
@@ -316,7 +316,7 @@ namespace Lanmerel.Keep.Windows
                   var user = this.Users.SingleOrDefault(x => x.Key == this.AssignedUserKey)?.Item;
                   if (user != null)
                   {
-                     var assignedUsers = await GlobalContext.Client.GetReferencingObjectsAsync<UserInfo>(this.Item, nameof(UserInfo.LdapAgent));
+                     var assignedUsers = await GlobalContext.Client.GetReferencingObjectsAsync<UserInfo>(this.Item, "LdapAgent");
                      // Any referencing user other than the chosen one is unlinked.
                      if (assignedUsers.Count() >= 1)
                      {
@@ -324,7 +324,7 @@ namespace Lanmerel.Keep.Windows
                         {
                            if (item.Key != user.Key)
                            {
-                              await GlobalContext.Client.RemoveConnectedObjectAsync(item, this.Item, nameof(UserInfo.LdapAgent));
+                              await GlobalContext.Client.RemoveConnectedObjectAsync(item, this.Item, "LdapAgent");
                            }
                         }
                      }
@@ -333,7 +333,7 @@ namespace Lanmerel.Keep.Windows
                      // list above was fetched.
                      if (assignedUsers.Count() == 0)
                      {
-                        await GlobalContext.Client.AssignConnectedObjectAsync(user, this.Item, nameof(UserInfo.LdapAgent), true);
+                        await GlobalContext.Client.AssignConnectedObjectAsync(user, this.Item, "LdapAgent", true);
                      }
                   }
                   else
@@ -341,10 +341,10 @@ namespace Lanmerel.Keep.Windows
                      // With no user chosen, any user still referencing the agent is unlinked.
                      // SingleOrDefault expects at most one such user, which LoadAssignedUser
                      // enforces.
-                     user = (await GlobalContext.Client.GetReferencingObjectsAsync<UserInfo>(this.Item, nameof(UserInfo.LdapAgent))).SingleOrDefault();
+                     user = (await GlobalContext.Client.GetReferencingObjectsAsync<UserInfo>(this.Item, "LdapAgent")).SingleOrDefault();
                      if (user != null)
                      {
-                        await GlobalContext.Client.RemoveConnectedObjectAsync(user, this.Item, nameof(UserInfo.LdapAgent));
+                        await GlobalContext.Client.RemoveConnectedObjectAsync(user, this.Item, "LdapAgent");
                      }
                   }
 
@@ -384,16 +384,16 @@ namespace Lanmerel.Keep.Windows
 
                            if (extraChangeTracker.ChangeType == ChangeType.Create)
                            {
-                              await GlobalContext.Client.AssignConnectedObjectAsync(assignedLdapQuery.Item, (GenericInfo)association.Item, nameof(LdapQueryInfo.CustomForm), false);
+                              await GlobalContext.Client.AssignConnectedObjectAsync(assignedLdapQuery.Item, (GenericInfo)association.Item, "CustomForm", false);
                            }
                            else if (extraChangeTracker.ChangeType == ChangeType.Update)
                            {
-                              await GlobalContext.Client.RemoveConnectedObjectAsync(assignedLdapQuery.Item, (GenericInfo)association.PreviousItem, nameof(LdapQueryInfo.CustomForm));
-                              await GlobalContext.Client.AssignConnectedObjectAsync(assignedLdapQuery.Item, (GenericInfo)association.Item, nameof(LdapQueryInfo.CustomForm), false);
+                              await GlobalContext.Client.RemoveConnectedObjectAsync(assignedLdapQuery.Item, (GenericInfo)association.PreviousItem, "CustomForm");
+                              await GlobalContext.Client.AssignConnectedObjectAsync(assignedLdapQuery.Item, (GenericInfo)association.Item, "CustomForm", false);
                            }
                            else if (extraChangeTracker.ChangeType == ChangeType.Delete)
                            {
-                              await GlobalContext.Client.RemoveConnectedObjectAsync(assignedLdapQuery.Item, (GenericInfo)association.Item, nameof(LdapQueryInfo.CustomForm));
+                              await GlobalContext.Client.RemoveConnectedObjectAsync(assignedLdapQuery.Item, (GenericInfo)association.Item, "CustomForm");
                            }
 
                            association.PreviousItem = null;

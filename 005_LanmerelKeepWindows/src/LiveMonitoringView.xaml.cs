@@ -26,7 +26,7 @@ namespace Lanmerel.Keep.Windows
                         {
                             if (x.ItemKey == ((PanelViewModel)DataContext).Key)
                             {
-                                GlobalContext.PrintTableView(TableView, Resources.Live_Monitoring_Report + " " + Resources._in + " " +
+                                GlobalContext.PrintTableView(TableView, Properties.Resources.Live_Monitoring_Report + " " + Properties.Resources._in + " " +
                                           LiveMonitoringViewModel.Folder.CommonName);
                             }
                         });
@@ -78,7 +78,7 @@ namespace Lanmerel.Keep.Windows
             catch (Exception ex)
             {
                 DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(LiveMonitoringView), nameof(LiveMonitoringLoaded)),
-                    Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                    Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
             }
         }
 

@@ -98,7 +98,7 @@ namespace Lanmerel.Keep.Windows
         #endregion " Constructor "
 
         #region Construction
-        public static Task<NotificationViewModel> Create(FolderInfo folder, NotificationActionInfo notification)
+        public static Task<NotificationViewModel> Create(FolderInfo folder, NotificationActionInfo notification = null)
         {
             var vm = ViewModelSource.Create(() => new NotificationViewModel(notification));
             vm.Caption = vm.CommonName ?? Resources.New_Notification;

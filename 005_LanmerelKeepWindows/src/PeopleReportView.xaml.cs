@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.Windows
                     if (x.ItemKey == ((PanelViewModel)DataContext).Key)
                     {
                         PeopleReportViewModel vm = (PeopleReportViewModel)DataContext;
-                        GlobalContext.LoadedExport(vm.CommonName ?? Resources.People_Report, null, GridControl, new ReadOnlyObservableCollection<PeopleReportItemModel>(vm.ReportData));
+                        GlobalContext.LoadedExport(vm.CommonName ?? Properties.Resources.People_Report, null, GridControl, new ReadOnlyObservableCollection<PeopleReportItemModel>(vm.ReportData));
                         await Task.CompletedTask;
                     }
                 }

@@ -35,7 +35,7 @@ namespace Lanmerel.Keep.Windows
                         {
                             Flags = ReadFlags((OtisElevatorUserSettingsInfo)user),
                             IsSet = true,
-                            DisplayName = Controllers.SingleOrDefault(x => x.Id.Equals(user.ControllerId))?.CommonName,
+                            DisplayName = Controllers.SingleOrDefault(x => x.Key.Equals(user.ControllerKey))?.CommonName,
                         });
 
                     }
@@ -45,7 +45,7 @@ namespace Lanmerel.Keep.Windows
                         {
                             SelectedFlag = ((MitsubishiElevatorUserSettingsInfo)user).CardHolderFlags,
                             IsSet = true,
-                            DisplayName = Controllers.SingleOrDefault(x => x.Id.Equals(user.ControllerId))?.CommonName
+                            DisplayName = Controllers.SingleOrDefault(x => x.Key.Equals(user.ControllerKey))?.CommonName
                         });
                     }
                     else if (user is ThyssenKruppElevatorUserSettingsInfo)
@@ -54,13 +54,13 @@ namespace Lanmerel.Keep.Windows
                         {
                             Flags = ReadFlags((ThyssenKruppElevatorUserSettingsInfo)user),
                             IsSet = true,
-                            DisplayName = Controllers.SingleOrDefault(x => x.Id.Equals(user.ControllerId))?.CommonName,
+                            DisplayName = Controllers.SingleOrDefault(x => x.Key.Equals(user.ControllerKey))?.CommonName,
 
                         });
                     }
                     else if (user is KoneElevatorUserSettingsInfo)
                     {
-                        var koneSetting = Controllers.SingleOrDefault(x => x.Id.Equals(user.ControllerId));
+                        var koneSetting = Controllers.SingleOrDefault(x => x.Key.Equals(user.ControllerKey));
                         // A Kone setting whose controller is not among the loaded controllers is
                         // skipped entirely, unlike the other vendors, which are still shown
                         // without a display name.
@@ -106,7 +106,7 @@ namespace Lanmerel.Keep.Windows
                             new ElevatorSettingViewModel(user)
                             {
                                 IsSet = true,
-                                DisplayName = Controllers.SingleOrDefault(x => x.Id.Equals(user.ControllerId))?.CommonName
+                                DisplayName = Controllers.SingleOrDefault(x => x.Key.Equals(user.ControllerKey))?.CommonName
                             }
                             );
                     }

@@ -10,6 +10,8 @@ namespace Lanmerel.Keep.Windows
     {
         Ok,
         Cancel,
+        Yes,
+        No,
     }
     public class PlaybackSettingsViewModel : PanelViewModel
     {

@@ -103,7 +103,7 @@ namespace Lanmerel.Keep.Windows
             });
         }
 
-        public static Task<ProjectViewModel> Create(FolderInfo folder, GenericInfo company)
+        public static Task<ProjectViewModel> Create(FolderInfo folder, GenericInfo company = null)
         {
             // The poco factory builds the runtime subclass that adds change notification to the
             // virtual properties, so the view model is always created here rather than with new.

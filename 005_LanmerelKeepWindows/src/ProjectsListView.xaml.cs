@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
                 if (x.ItemKey == ((PanelViewModel)DataContext).Key)
-                    GlobalContext.PrintTableView(ProjectsList.View, Resources.Projects_List_Report + " " + Resources._in + " " + ProjectsListViewModel.Folder.CommonName);
+                    GlobalContext.PrintTableView(ProjectsList.View, Properties.Resources.Projects_List_Report + " " + Properties.Resources._in + " " + ProjectsListViewModel.Folder.CommonName);
             });
 
             DataContextChanged += OnDataContextChanged;

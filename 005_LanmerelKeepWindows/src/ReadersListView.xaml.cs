@@ -17,7 +17,7 @@ namespace Lanmerel.Keep.Windows
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
                 if (x.ItemKey == ((PanelViewModel)DataContext).Key)
-                    GlobalContext.PrintTableView(ReadersList.View, Resources.Readers_List_Report + " " + Resources._in + " " + ReadersListViewModel.Folder.CommonName);
+                    GlobalContext.PrintTableView(ReadersList.View, Properties.Resources.Readers_List_Report + " " + Properties.Resources._in + " " + ReadersListViewModel.Folder.CommonName);
             });
 
             DataContextChanged += OnDataContextChanged;

@@ -142,7 +142,7 @@ namespace Lanmerel.Keep.Windows
                     }
                 });
         }
-        public static Task<ScheduleViewModel> Create(FolderInfo folder, ScheduleInfo schedule)
+        public static Task<ScheduleViewModel> Create(FolderInfo folder, ScheduleInfo schedule = null)
         {
             var vm = ViewModelSource.Create(() => new ScheduleViewModel(schedule));
             vm.Caption = vm.CommonName ?? Properties.Resources.New_Schedule;

@@ -51,13 +51,13 @@ namespace Lanmerel.Keep.Windows
 
         public ObservableCollection<PeopleListItemViewModel> Recipients { get; set; } = new ObservableCollection<PeopleListItemViewModel>();
 
-        public void LoadScheduledReport(bool isNew, CronJobInfo cronJob, PersonInfo person = null, CronExpressionViewModel cronExpression = null, DateTime? cronJobTime = null)
+        public void LoadScheduledReport(bool isNew, CronJobInfo cronJob, PersonInfo person = null, CronExpressionViewModel cron = null, DateTime? start = null)
         {
             if (isNew || cronJob == null)
             {
                 CronJob = new CronJobInfo { IsEnabled = true, TimeZone = TimeZoneInfo.Local.Id };
-                CronJobExpression = cronExpression ?? new CronExpressionViewModel { Minutes = "*", Hours = "*", DayOfMonth = "*", Month = "*", DayOfWeek = "*" };
-                CronJobTime = cronJobTime;
+                CronJobExpression = cron ?? new CronExpressionViewModel { Minutes = "*", Hours = "*", DayOfMonth = "*", Month = "*", DayOfWeek = "*" };
+                CronJobTime = start;
                 IsEnabled = true;
                 if (person != null)
                 {

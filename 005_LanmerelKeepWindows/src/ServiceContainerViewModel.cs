@@ -38,7 +38,7 @@ namespace Lanmerel.Keep.Windows {
         /// ShowDialog blocks until the window closes, so the returned task is already complete and
         /// carries the final view model state.
         /// </summary>
-        public static Task<ServiceContainerViewModel> ShowDialog(FolderInfo folder, ServiceContainerInfo item) {
+        public static Task<ServiceContainerViewModel> ShowDialog(FolderInfo folder, ServiceContainerInfo item = null) {
             var result = ViewModelSource.Create(() => new ServiceContainerViewModel(item));
             // A null item means a new container, so the caption falls back to the generic resource
             // text.

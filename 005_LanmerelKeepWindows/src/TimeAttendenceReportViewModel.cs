@@ -25,6 +25,8 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     public class TimeAttendenceReportViewModel : GenericReportViewModel<TimeAttendenceReportItemModel>
     {
+        public new Keep.JobRunner.Jobs.TimeAndAttendanceMetadata ReportItem { get => (Keep.JobRunner.Jobs.TimeAndAttendanceMetadata)base.ReportItem; set => base.ReportItem = value; }
+
         public string[] Filters { get; set; }
         public string Collection = "Events";
         #region Constructor

@@ -42,7 +42,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         var viewModel = (  TimeAttendenceReportViewModel)DataContext;
                         // Falls back to the People report title when CommonName is null.
-                        GlobalContext.LoadedExport<TimeAttendenceReportItemModel>(viewModel.CommonName ?? Resources.People_Report, null, GridControl, new ReadOnlyObservableCollection<TimeAttendenceReportItemModel>(viewModel.ReportData));
+                        GlobalContext.LoadedExport<TimeAttendenceReportItemModel>(viewModel.CommonName ?? Properties.Resources.People_Report, null, GridControl, new ReadOnlyObservableCollection<TimeAttendenceReportItemModel>(viewModel.ReportData));
                         await System.Threading.Tasks.Task.CompletedTask;
                     }
                 }

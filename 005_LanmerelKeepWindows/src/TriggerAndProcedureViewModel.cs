@@ -19,7 +19,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Action = Lanmerel.Keep.Dorvevia.Actions.Action;
 using ActionList = Lanmerel.Keep.Dorvevia.Actions.ActionList;
-using Display = Lanmerel.Keep.Dorvevia.Actions.Display;
+using Display = System.ComponentModel.DataAnnotations.DisplayAttribute;
 using Type = System.Type;
 
 namespace Lanmerel.Keep.Windows
@@ -315,7 +315,7 @@ namespace Lanmerel.Keep.Windows
          });
       }
 
-      public static Task<TriggerAndProcedureViewModel> Create(FolderInfo folder, HgProcedureInfo hgProcedure)
+      public static Task<TriggerAndProcedureViewModel> Create(FolderInfo folder, HgProcedureInfo hgProcedure = null)
       {
          var vm = ViewModelSource.Create(() => new TriggerAndProcedureViewModel(hgProcedure));
          vm.Caption = vm.CommonName ?? Resources.New_Trigger_and_Procedure;

@@ -189,7 +189,7 @@ namespace Lanmerel.Keep.Windows
             });
         }
 
-        public static Task<ViewViewModel> Create(FolderInfo folder, GenericInfo view)
+        public static Task<ViewViewModel> Create(FolderInfo folder, GenericInfo view = null)
         {
             var c = ViewModelSource.Create(() => new ViewViewModel(view));
             c.Caption = c.CommonName ?? Resources.New_View;

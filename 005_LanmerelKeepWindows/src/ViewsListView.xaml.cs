@@ -19,7 +19,7 @@ namespace Lanmerel.Keep.Windows
             {
                 if (x.ItemKey == ((PanelViewModel)this.DataContext).Key)
                 {
-                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)this.ViewsList.View, $"{Resources.Views_List_Report} {Resources._in} {this.ViewsListViewModel.Folder.CommonName}");
+                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)this.ViewsList.View, $"{Properties.Resources.Views_List_Report} {Properties.Resources._in} {this.ViewsListViewModel.Folder.CommonName}");
                 }
             });
 

@@ -19,7 +19,7 @@ namespace Lanmerel.Keep.Windows
                 // print.
                 if (x.ItemKey == ((PanelViewModel)this.DataContext).Key)
                 {
-                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)this.VisitorsList.View, $"{Resources.Visitors_List_Report} {Resources._in} {this.VisitorsListViewModel.Folder.CommonName}");
+                    GlobalContext.PrintTableView((DevExpress.Xpf.Grid.TableView)this.VisitorsList.View, $"{Properties.Resources.Visitors_List_Report} {Properties.Resources._in} {this.VisitorsListViewModel.Folder.CommonName}");
                 }
             });
 

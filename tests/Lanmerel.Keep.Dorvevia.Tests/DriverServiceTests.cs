@@ -29,7 +29,7 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             public Client Client;
             public InstanceInfo Root;
             public ControllerInfo Controller;
-            public DorveviaReaderInfo Reader;
+            public DorveviaOutputInfo Output;
         }
 
         [DllImport("libscpd_net.so")] static extern int scpSimConnect(string mac);

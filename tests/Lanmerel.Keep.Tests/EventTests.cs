@@ -13,6 +13,7 @@ namespace Lanmerel.Keep.Tests
         public EventTests(KeepServerFixture server) : base(server) { }
 
         string _appKey;
+        string _eventTypeKey;
 
         // An app of the tests' own (the sink refuses the server's KeepApi key), an event type of it, and the
         // right for the service account to publish it.
@@ -21,7 +22,7 @@ namespace Lanmerel.Keep.Tests
             _appKey = Unique("tests");
             var app = await Client.AddAppAsync(Root, new AppInfo { CommonName = _appKey, ApiKey = _appKey });
             var moniker = new MonikerItem { Namespace = "TestEvents", Nickname = Unique("Door") };
-            await Client.AddEventTypeToAppAsync(app, new EventTypeInfo { CommonName = moniker.Nickname, Monikers = new[] { moniker }, Priority = 3 });
+            _eventTypeKey = (await Client.AddEventTypeToAppAsync(app, new EventTypeInfo { CommonName = moniker.Nickname, Monikers = new[] { moniker }, Priority = 3 })).Key;
             var me = await Client.GetCurrentUserAsync();
             await Client.AddOperationRightsAsync(Root, _appKey, me.Key,
                 new OperationRightInfo { CommonName = "publish", System = "*", Actions = new[] { "*" }, GrantType = GrantTypes.Grant, Enabled = true });
@@ -38,7 +39,7 @@ namespace Lanmerel.Keep.Tests
             EventMessageData found = null;
             Assert.True(await Eventually(async () =>
             {
-                found = (await Client.GetEventsAsync(Root)).FirstOrDefault(x => x.Monikers.Any(m => m.Nickname == moniker.Nickname));
+                found = (await Client.GetEventsAsync(Root)).FirstOrDefault(x => x.EventTypeKey == _eventTypeKey);
                 return found != null;
             }, TimeSpan.FromSeconds(20)));
             Assert.Equal(3, found.Priority);
@@ -52,7 +53,7 @@ namespace Lanmerel.Keep.Tests
             var subscriber = new Subscriber(Client);
             subscriber.ReceiveEventData += (sender, e) =>
             {
-                if (e.Data.Monikers?.Any(m => m.Nickname == moniker.Nickname) == true)
+                if (e.Data.EventTypeKey == _eventTypeKey)
                     received.TrySetResult(e.Data);
                 return Task.CompletedTask;
             };

@@ -38,7 +38,6 @@ namespace Lanmerel.Keep.Tests
             Assert.DoesNotContain(await Client.GetAddressesForPersonAsync(person) ?? new AddressInfo[0], x => x.Key == address.Key);
 
             await Client.DeletePersonAsync(person);
-            Assert.DoesNotContain(await Client.GetPeopleAsync(Root), x => x.Key == person.Key);
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Lanmerel.Keep.Windows
                 return new JsonSerializer().Deserialize<T>(reader);
         }
 
-        public static DateTime StartOfWeek(DateTime dateTime, DayOfWeek startOfWeek)
+        public static DateTime StartOfWeek(this DateTime dateTime, DayOfWeek startOfWeek)
         {
             var diff = (7 + (dateTime.DayOfWeek - startOfWeek)) % 7;
             return dateTime.AddDays(-1 * diff).Date;

@@ -401,16 +401,16 @@ namespace Lanmerel.Keep.DomainModel
                     throw new KeepException(KeepExceptionMessages.VerificationError, "Specified relationship can only have one link");
             }
 
-            var obj = await GetByIdAsync<T1>(folderId, id, null, null, bypassPermissions, bypassPermissions) ?? throw this.CreateVisibilityException<T>();
+            var obj = await GetByIdAsync<T>(folderId, id, null, null, bypassPermissions, bypassPermissions) ?? throw this.CreateVisibilityException<T>();
 
-            var objlink = await GetByIdAsync<T>(folderId, linkedObjectId, null, null, bypassPermissions, bypassPermissions) ?? throw this.CreateVisibilityException<T>();
+            var objlink = await GetByIdAsync<T1>(folderId, linkedObjectId, null, null, bypassPermissions, bypassPermissions) ?? throw this.CreateVisibilityException<T1>();
 
             obj.ObjectLinks = obj.ObjectLinks.Concat(new[] { new ObjectLink { LinkedObjectId = objlink.Id, Relation = relation, Metadata = metaData } }).ToArray();
 
             await KeepObjects.UpdateOneAsync(x => x.Id == obj.Id, Builders<KeepObject>.Update.Set(x => x.ObjectLinks, obj.ObjectLinks));
 
-            // The linked object fills both the first and third slots.
-            return new Tuple<T, T1, T>(objlink, obj, objlink);
+            // The object (with its new link) fills both the first and third slots.
+            return new Tuple<T, T1, T>(obj, objlink, obj);
         }
 
         private async Task<Tuple<T, T1>> UpdateMetadataForLinkedObjectAsync <T,T1>(string folderId, string id, string relation, string linkedObjectId, object metaData) where T : KeepObject, new() where T1 : KeepObject, new()

@@ -199,7 +199,10 @@ namespace Lanmerel.Keep.DomainModel
         #region Visits
         public async Task SetHostForVisitAsync(string folderId, string id, string hostId)
         {
-            await RemoveLinkedObjectAsync<Visit, Person>(folderId, id, "Host", null, false);
+            // The current host, when there is one, is unlinked first.
+            var current = (await SingleByIdAsync<Visit>(id, "Read")).ObjectLinks.SingleOrDefault(x => x.Relation == "Host");
+            if (current != null)
+                await RemoveLinkedObjectAsync<Visit, Person>(folderId, id, "Host", current.LinkedObjectId.ToString(), false);
             await AddLinkedObjectAsync<Visit, Person>(folderId, id, "Host", hostId);
         }
 

@@ -16,6 +16,12 @@ namespace DevExpress.Xpf.Core {
 
     public class DXDialogWindow : Window { }
 
+    // The application's theme, by name. The stand-in's controls are the stock WPF ones and have no themes, so the name is kept
+    // (and read back) but changes nothing on screen.
+    public static class ApplicationThemeHelper {
+        public static string ApplicationThemeName { get; set; }
+    }
+
     // DXMessageBox over the WPF MessageBox. The client names the caption both "caption" and "title" in named arguments, so a
     // form with "title" (and optional trailing arguments, so that positional calls keep to the forms above it) is offered too.
     public class DXMessageBox {

@@ -68,7 +68,7 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
         /// Starts from the parent, so child itself is never returned; returns null when no ancestor
         /// is of type T.
         /// </summary>
-        public static T FindVisualParent<T>(DependencyObject child) where T : DependencyObject
+        public static T FindVisualParent<T>(this DependencyObject child) where T : DependencyObject
         {
             var parent = VisualTreeHelper.GetParent(child);
 

@@ -1,5 +1,6 @@
 using DevExpress.Xpf.Core;
 using Lanmerel.Keep.Windows.Contracts.VideoPlayer;
+using Camera = Lanmerel.Keep.Windows.Contracts.VideoPlayer.Camera;
 using Flurl;
 using Flurl.Http;
 using Newtonsoft.Json;

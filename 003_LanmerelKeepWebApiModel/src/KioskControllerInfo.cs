@@ -1,0 +1,6 @@
+namespace Lanmerel.Keep.WebApi.Model
+{
+    public class KioskControllerInfo : ControllerInfo
+    {
+    }
+}

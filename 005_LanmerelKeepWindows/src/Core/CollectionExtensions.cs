@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lanmerel.Keep.Windows
+{
+    /// <summary>
+    /// Small helpers the screens call on their lists.
+    /// </summary>
+    public static class CollectionExtensions
+    {
+        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+                collection.Add(item);
+        }
+
+        /// <summary>
+        /// The items with each one that matches swapped for the replacement.
+        /// </summary>
+        public static IEnumerable<T> ReplaceItem<T>(this IEnumerable<T> source, Func<T, bool> match, T replacement)
+        {
+            return source.Select(x => match(x) ? replacement : x);
+        }
+
+        /// <summary>
+        /// Filters by the predicate only when the condition holds.
+        /// </summary>
+        public static IEnumerable<T> ConditionalWhere<T>(this IEnumerable<T> source, bool condition, Func<T, bool> predicate)
+        {
+            return condition ? source.Where(predicate) : source;
+        }
+    }
+}

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Lanmerel.Keep.Tests.Shared;
+using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.WebApi.Wrapper;
+using Newtonsoft.Json;
+using Xunit;
+using static Lanmerel.Keep.ActiveDirectory.Tests.FieldsHelperTests;
+using Context = Lanmerel.Keep.ActiveDirectory.GlobalContext.GlobalContext;
+
+namespace Lanmerel.Keep.ActiveDirectory.Tests
+{
+    /// <summary>
+    /// The agent against the running server: its start (Program, run as the README runs it) and a SyncRunner's
+    /// sorting of directory records into adds, updates and deletes. There is no directory here: the query's
+    /// DirSync read fails under Mono (no DirectorySynchronization), which the runner reports and retries.
+    /// </summary>
+    [Collection(KeepServerFixture.Collection)]
+    public class AgentServerTests
+    {
+        const string AppKey = "LdapService";
+        readonly KeepServerFixture server;
+
+        public AgentServerTests(KeepServerFixture server)
+        {
+            this.server = server;
+        }
+
+        async Task<(Client, InstanceInfo)> LoginAsync()
+        {
+            var client = new Client(server.BaseAddress);
+            Assert.True((await client.LoginAsync(server.RootInstance, server.ServiceAccount, server.Password)).Item1);
+            return (client, await client.GetCurrentInstanceAsync());
+        }
+
+        // What an administrator sets up for the agent: its app with the command and status event types, an agent
+        // linked to the agent's user (the service account) and a query of that agent.
+        static async Task<(LdapAgentInfo, LdapQueryInfo)> AddAgentAsync(Client client, InstanceInfo root)
+        {
+            AppInfo app;
+            try { app = await client.GetAppByApiKeyAsync(root, AppKey); }
+            catch (FailedOutcomeException) { app = await client.AddAppAsync(root, new AppInfo { CommonName = AppKey, ApiKey = AppKey }); }
+            var types = (await client.GetEventTypesAsync(app)).ToList();
+            foreach (var moniker in new[] { new MonikerItem { Namespace = "LdapService", Nickname = "Ldap Initialize Deletion of Records" },
+                         new MonikerItem { Namespace = "LdapService", Nickname = "Ldap Initialize Re-Synchronization" },
+                         new MonikerItem { Namespace = "LdapServiceEvents", Nickname = "ldap:queryFinished" },
+                         new MonikerItem { Namespace = "LdapServiceEvents", Nickname = "ldap:queryError" } })
+                if (types.All(x => x.CommonName != moniker.Nickname))
+                    await client.AddEventTypeToAppAsync(app, new EventTypeInfo { CommonName = moniker.Nickname, Monikers = new[] { moniker } });
+            var me = await client.GetCurrentUserAsync();
+            await client.AddOperationRightsAsync(root, AppKey, me.Key,
+                new OperationRightInfo { CommonName = "ldap", System = "*", Actions = new[] { "*" }, GrantType = GrantTypes.Grant, Enabled = true });
+
+            var agent = (await client.GetConnectedObjectsAsync(me, "LdapAgent")).OfType<LdapAgentInfo>().FirstOrDefault();
+            if (agent == null)
+            {
+                agent = await client.AddLdapAgentAsync(root, new LdapAgentInfo { CommonName = "agent" });
+                await client.AssignConnectedObjectAsync(me, agent, "LdapAgent");
+            }
+            var query = await client.AddLdapQueryAsync(root, new LdapQueryInfo
+            {
+                CommonName = "q" + Guid.NewGuid().ToString("N").Substring(0, 6), HostName = "127.0.0.1", Port = 1, BindPath = "dc=corp,dc=example",
+                Query = "(objectClass=user)", DirSync = true, Frequency = 500,
+                PersonFieldsMapping = new Dictionary<string, string> { { "GivenName", "givenName" }, { "Surname", "sn" } }
+            });
+            await client.AddLdapQueryToAgent(agent, query);
+            return (agent, query);
+        }
+
+        static async Task<bool> Eventually(Func<Task<bool>> condition, int seconds = 60)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            do
+            {
+                try { if (await condition()) return true; } catch (Exception) { /* not yet */ }
+                await Task.Delay(250);
+            } while (DateTime.UtcNow < until);
+            return false;
+        }
+
+        [Fact]
+        public async Task The_start_runs_the_agents_queries_pings_it_and_hands_a_deletion_command_to_the_runner()
+        {
+            var (client, root) = await LoginAsync();
+            var (agent, query) = await AddAgentAsync(client, root);
+            var folder = Path.Combine(Path.GetTempPath(), "ldap" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "settings.json"), JsonConvert.SerializeObject(new Models.Configuration
+            {
+                InstanceUrl = server.BaseAddress.TrimEnd('/'), InstanceName = server.RootInstance, Username = server.ServiceAccount, Password = server.Password
+            }));
+
+            var exe = new Uri(typeof(SyncRunner).Assembly.CodeBase).LocalPath;
+            var agentProcess = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" settings.json")
+            {
+                WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            });
+            var output = new StringBuilder();
+            DataReceivedEventHandler collect = (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+            agentProcess.OutputDataReceived += collect;
+            agentProcess.ErrorDataReceived += collect;
+            agentProcess.BeginOutputReadLine();
+            agentProcess.BeginErrorReadLine();
+            Func<string, Task<bool>> logged = text => Task.FromResult(output.ToString().Contains(text));
+            try
+            {
+                Assert.True(await Eventually(() => logged("Ldap Service: started " + query.CommonName)), output.ToString());
+                Assert.True(await Eventually(async () => (await client.GetLdapAgentsAsync(root)).Single(x => x.Key == agent.Key).LastPing != null), "no ping\n" + output);
+                // A pass of the runner: the DirSync read fails and the pass still stamps the query's last sync time.
+                Assert.True(await Eventually(async () => (await client.GetLdapQueriesAsync(root)).Single(x => x.Key == query.Key).LastSyncTime != null), "no pass\n" + output);
+                Assert.True(await Eventually(() => logged($"{query.CommonName}  | DirSync Issue")), output.ToString());
+
+                var app = await client.GetAppByApiKeyAsync(root, AppKey);
+                var deletion = (await client.GetEventTypesAsync(app)).Single(x => x.CommonName == "Ldap Initialize Deletion of Records");
+                await Task.Delay(1000); // the hub subscription is made after the runners start
+                await client.PublishEventAsync(root, AppKey, deletion.Monikers.Single(), DateTime.UtcNow, new { }, query.AsObjectLink("LdapQuery"));
+
+                // The runner takes the command from its queue on its next pass and runs that pass under its name.
+                Assert.True(await Eventually(() => logged($"{query.CommonName} Ldap Initialize Deletion of Records | DirSync Issue")), "command not taken\n" + output);
+            }
+            finally
+            {
+                agentProcess.StandardInput.Close(); // end of input stops the agent
+                if (!agentProcess.WaitForExit(20000)) agentProcess.Kill();
+            }
+            Assert.Equal(0, agentProcess.ExitCode);
+        }
+
+        // Adds and updates first load all access levels through the server's search (POST api/f/{id}/search), which
+        // the server does not serve: only the delete branch of the sort is reachable here.
+        [Fact]
+        public async Task A_runner_deletes_the_people_of_deleted_records_and_adds_none_for_deleted_or_disabled_ones()
+        {
+            var (client, root) = await LoginAsync();
+            var (agent, query) = await AddAgentAsync(client, root);
+            await Context.SetupWebClient(server.BaseAddress.TrimEnd('/'), server.RootInstance, server.ServiceAccount, server.Password);
+            string Nickname() => Guid.NewGuid().ToString("N").Substring(0, 12);
+            var (gone, unknown, disabled) = (Nickname(), Nickname(), Nickname());
+            await client.AddPersonAsync(root, new PersonInfo
+            {
+                CommonName = "Gone, Ann", GivenName = "Ann", Surname = "Gone",
+                Monikers = new[] { new MonikerItem { Namespace = Context.LdapNameSpace, Nickname = gone } }
+            });
+
+            using (var runner = new SyncRunner(query, CancellationToken.None, agent.AsObjectLink("LdapAgent")))
+            {
+                runner.RunAsync();
+                // The runner's first pass has found its folder once it stamps the query's last sync time.
+                Assert.True(await Eventually(async () => (await client.GetLdapQueriesAsync(root)).Single(x => x.Key == query.Key).LastSyncTime != null));
+
+                await runner.ProcessMultiResults(new List<Dictionary<string, IEnumerable<object>>>
+                {
+                    Entry(("objectguid", new object[] { gone }), ("isdeleted", new object[] { true }), ("usnchanged", new object[] { 11L })),
+                    Entry(("objectguid", new object[] { unknown }), ("isdeleted", new object[] { true }), ("sn", new object[] { "Unknown" })),
+                    Entry(("objectguid", new object[] { disabled }), ("sn", new object[] { "Off" }), ("useraccountcontrol", new object[] { 514L })),
+                }, new List<string>(), null, 0);
+                runner.Close(TimeSpan.FromSeconds(5));
+            }
+
+            var people = (await client.GetPeopleAsync(root)).ToList();
+            Assert.DoesNotContain(people, p => p.Monikers?.Any(m => new[] { gone, unknown, disabled }.Contains(m.Nickname)) == true);
+            Assert.DoesNotContain(people, p => p.Surname == "Unknown" || p.Surname == "Off");
+        }
+    }
+}
