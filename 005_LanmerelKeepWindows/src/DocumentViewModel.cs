@@ -296,7 +296,7 @@ namespace Lanmerel.Keep.Windows
             // caption, rights and Key are excluded, as is anything raised while saving or
             // refreshing, so a server reload or a key assigned on create does not flag unsaved
             // work.
-            if (IsInitialized && !IsSaving && !IsRefreshing && e.PropertyName != nameof(IsRefreshing) && e.PropertyName != nameof(IsInitialized) && e.PropertyName != nameof(IsLoaded) && e.PropertyName != nameof(Caption) && e.PropertyName != nameof(IsDirty) && e.PropertyName != nameof(IsActive) && e.PropertyName != nameof(IsSaving) && e.PropertyName != nameof(ShowLoading) && e.PropertyName != nameof(IsSubmitting)&& e.PropertyName != nameof(IsRefreshRequired) && e.PropertyName != nameof(IsDeleting) && e.PropertyName != nameof(AvailableTags) && e.PropertyName != nameof(OperationRights) && e.PropertyName != nameof(Key))
+            if (IsInitialized && !IsSaving && !IsRefreshing && e.PropertyName != nameof(IsRefreshing) && e.PropertyName != nameof(IsInitialized) && e.PropertyName != nameof(IsLoaded) && e.PropertyName != nameof(Caption) && e.PropertyName != nameof(IsDirty) && e.PropertyName != nameof(IsActive) && e.PropertyName != nameof(IsSaving) && e.PropertyName != nameof(ShowLoading) && e.PropertyName != "IsSubmitting"&& e.PropertyName != nameof(IsRefreshRequired) && e.PropertyName != nameof(IsDeleting) && e.PropertyName != nameof(AvailableTags) && e.PropertyName != nameof(OperationRights) && e.PropertyName != nameof(Key))
             {
                 IsDirty = true;
             }

@@ -51,7 +51,7 @@ namespace Lanmerel.Keep.Windows
             ItemsCollection.Add(new GenerateReportsItemViewModel(new GenericInfo()
             {
                 CommonName = Properties.Resources.Access_Request_Report,
-                TypeName = nameof(AccessRequestReport),
+                TypeName = "AccessRequestReport",
                 InFolderKey = Folder.Key,
                 Values = JsonConvert.SerializeObject(new ReportModel
                 {
@@ -317,7 +317,7 @@ namespace Lanmerel.Keep.Windows
             ItemsCollection.Add(new GenerateReportsItemViewModel(new GenericInfo()
             {
                 CommonName = Properties.Resources.Cardholder_Attendance_Report,
-                TypeName = nameof(CardHolderAttendenceReport),
+                TypeName = "CardHolderAttendenceReport",
                 InFolderKey = Folder.Key,
                 Values = JsonConvert.SerializeObject(new ReportModel
                 {
@@ -453,7 +453,7 @@ namespace Lanmerel.Keep.Windows
             ItemsCollection.Add(new GenerateReportsItemViewModel(new GenericInfo()
             {
                 CommonName = Properties.Resources.People_Report,
-                TypeName = nameof(PeopleReport),
+                TypeName = "PeopleReport",
                 InFolderKey = Folder.Key,
                 Values = JsonConvert.SerializeObject(new ReportModel
                 {
@@ -493,7 +493,7 @@ namespace Lanmerel.Keep.Windows
             ItemsCollection.Add(new GenerateReportsItemViewModel(new GenericInfo()
             {
                 CommonName = Properties.Resources.Time_and_Attendance_Report,
-                TypeName = nameof(TimeAttendanceReport),
+                TypeName = "TimeAttendanceReport",
                 InFolderKey = Folder.Key,
                 Values = JsonConvert.SerializeObject(new ReportModel()
                 {
@@ -679,7 +679,7 @@ namespace Lanmerel.Keep.Windows
             ItemsCollection.Add(new GenerateReportsItemViewModel(new GenericInfo()
             {
                 CommonName = Properties.Resources.Contact_Tracing_Report,
-                TypeName = nameof(ContactTracingReport),
+                TypeName = "ContactTracingReport",
                 InFolderKey = Folder.Key,
                 Values = JsonConvert.SerializeObject(new ReportModel
                 {
@@ -691,7 +691,7 @@ namespace Lanmerel.Keep.Windows
             ItemsCollection.Add(new GenerateReportsItemViewModel(new GenericInfo()
             {
                 CommonName = Properties.Resources.DorveviaReader_Modes_Report,
-                TypeName = nameof(ReaderModesReport),
+                TypeName = "ReaderModesReport",
                 InFolderKey = Folder.Key,
                 Values = JsonConvert.SerializeObject(new ReportModel
                 {
@@ -703,7 +703,7 @@ namespace Lanmerel.Keep.Windows
             ItemsCollection.Add(new GenerateReportsItemViewModel(new GenericInfo()
             {
                 CommonName = Properties.Resources.Access_Rights_for_Reader_Report,
-                TypeName = nameof(AccessRightsReaderReport),
+                TypeName = "AccessRightsReaderReport",
                 InFolderKey = Folder.Key,
                 Values = JsonConvert.SerializeObject(new ReportModel
                 {

@@ -398,7 +398,7 @@ namespace Lanmerel.Keep.Windows
         /// Logs an exception (ErrorLogs) and returns the text to show for it: the server's
         /// description when the answer is JSON, otherwise the exception's message.
         /// </summary>
-        public static string HandleException(this Exception exception, string className, string methodName)
+        public static string HandleException(this Exception exception, string className = null, string methodName = null)
         {
             var ex = exception is AggregateException aggregate && aggregate.InnerExceptions.Count == 1 ? aggregate.InnerException : exception;
             var message = ex.Message;

@@ -27,6 +27,9 @@ namespace Lanmerel.Keep.Windows
 
         public bool ShowScheduling { get; set; }
 
+        /// <summary>The scheduled job whose report filters are edited, when opened from a scheduled report.</summary>
+        public CronJobInfo CronJob { get; set; }
+
         public virtual DateTime? StartDate { get; set; }
 
         public virtual DateTime? EndDate { get; set; }
@@ -39,7 +42,16 @@ namespace Lanmerel.Keep.Windows
 
         public virtual DateTime? ArrivalDate { get; set; }
 
-        public virtual DateTime? DayInWeek { get; set; }
+        public virtual DateTime? DayInWeek
+        {
+            get { return GetProperty(() => DayInWeek); }
+            set { SetProperty(() => DayInWeek, value); RaisePropertyChanged(() => SelectedWeek); }
+        }
+
+        /// <summary>The week DayInWeek falls in, Monday to Sunday, as the report's title shows it.</summary>
+        public string SelectedWeek => DayInWeek.HasValue
+            ? DayInWeek.Value.StartOfWeek(DayOfWeek.Monday).ToShortDateString() + " - " + DayInWeek.Value.StartOfWeek(DayOfWeek.Monday).AddDays(6).ToShortDateString()
+            : "";
 
         public virtual bool CurrentOnly { get; set; }
 
@@ -92,6 +104,21 @@ namespace Lanmerel.Keep.Windows
         public virtual DateTime? CustomFormPropertyStartDate { get; set; }
 
         public virtual DateTime? CustomFormPropertyEndDate { get; set; }
+
+        /// <summary>
+        /// Edits the filters of a scheduled report (the job's JobDefinition link carries them).
+        /// </summary>
+        public static ReportFilterViewModel ShowDialog(FolderInfo folder, CronJobInfo cronJob, PersonInfo person)
+        {
+            var vm = ViewModelSource.Create(() => new ReportFilterViewModel());
+            vm.Folder = folder;
+            vm.CronJob = cronJob;
+            vm.Person = person;
+            vm.ShowScheduling = true;
+            vm.ReportFilterView = new ReportFilterView { Owner = GlobalContext.MainView, DataContext = vm };
+            vm.ReportFilterView.ShowDialog();
+            return vm;
+        }
 
         public static ReportFilterViewModel ShowDialog(FolderInfo folder, ReportFilterModel[] filters, bool showScheduling)
             => ShowDialog(folder, filters, null, null, null, showScheduling);
