@@ -26,7 +26,11 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             return (await Get<byte[]>(baseInfo.Href, "meta", application)).FromBsonAnonymousType(type);
         }
 
-        public async Task SetMetadataAsync(BaseInfo baseInfo, string application, object values)
+        /// <summary>
+        /// publishUpdateEvents is accepted for the callers that pass it; the server's meta route
+        /// does not read it, so it is not sent.
+        /// </summary>
+        public async Task SetMetadataAsync(BaseInfo baseInfo, string application, object values, bool publishUpdateEvents = false)
         {
             await Put(values.ToBson(), baseInfo.Href, "meta", application);
         }

@@ -89,8 +89,12 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 
         #region Images
 
+        /// <summary>
+        /// useMongo is accepted for the callers that pass it; the server's images route does not
+        /// read it, so it is not sent.
+        /// </summary>
         public async Task<ImageInfo> AddImageToObjectAsync(BaseInfo baseInfo, ImageInfo imageData,
-            bool replaceIfExisting = false)
+            bool replaceIfExisting = false, bool useMongo = false)
         {
             // Unlike most calls here, there is no FlurlHttpException catch, so HTTP failures reach
             // the caller as Flurl exceptions, not FailedOutcomeException. The same holds for
@@ -149,8 +153,10 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         /// <summary>
         /// Links the connected object to target under the given relation. isOneToOne is passed to
         /// the server, which decides how existing links for that relation are treated.
+        /// useMongo and enforceUniqueReferenceCount are accepted for the callers that pass them;
+        /// the server's connections route reads neither, so they are not sent.
         /// </summary>
-        public async Task AssignConnectedObjectAsync(BaseInfo target, BaseInfo connectedObject, string relation, bool isOneToOne = false, object metaData = null)
+        public async Task AssignConnectedObjectAsync(BaseInfo target, BaseInfo connectedObject, string relation, bool isOneToOne = false, object metaData = null, bool useMongo = false, bool enforceUniqueReferenceCount = true)
         {
             // Serialized to BSON before any argument check, so a metaData value that cannot be
             // converted fails here even when target or connectedObject is invalid. Null metaData
@@ -228,7 +234,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         /// URL. This shares the "api/baseinfo" route with GetByMonikersAsync, which differs only by
         /// the namespace query parameter.
         /// </summary>
-        public async Task<IEnumerable<BaseInfo>> GetByIdsAsync(string[] keys) =>
+        public async Task<IEnumerable<BaseInfo>> GetByIdsAsync(params string[] keys) =>
             await BaseAddress.AppendPathSegment("api", false).AppendPathSegment("baseinfo", false)
                 .WithClient(FlurlClient).PostJsonAsync(keys).ReceiveJson<IEnumerable<BaseInfo>>();
 

@@ -243,7 +243,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 			}
 		}
 
-		public async Task<long> GetObjectCountsAsync(FolderInfo folder, string typeName, bool includeChildFolders)
+		public async Task<long> GetObjectCountsAsync(FolderInfo folder, string typeName, bool includeChildFolders = false)
 		{
 			try
 			{
@@ -261,7 +261,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 			}
 		}
 
-		public async Task<ExtendCardExpiryResponse> ExtendCardExpiry(FolderInfo folder, DateTime expiresBefore, DateTime expiresAfter, DateTime newExpiresOn, bool trialRun)
+		public async Task<ExtendCardExpiryResponse> ExtendCardExpiry(FolderInfo folder, DateTime expiresBefore, DateTime expiresAfter, DateTime newExpiresOn, bool trialRun = true)
 		{
 			// This fills ExpiresBefore and ExpiredAfter, while ExtendExpiredCardsAsync fills
 			// ExpiredFromDate and ExpiredEndDate on the same request type. Both post to the

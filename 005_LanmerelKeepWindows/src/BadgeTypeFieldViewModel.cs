@@ -27,6 +27,11 @@ namespace Lanmerel.Keep.Windows
         int Rotation { get; set; }
 
         BadgeSides BadgeSide { get; set; }
+
+        BadgeTypeOrientations BadgeTypeOrientation { get; set; }
+        bool IsSelected { get; set; }
+        string Key { get; }
+        string CommonName { get; }
     }
 
     /// <summary>

@@ -563,7 +563,7 @@ namespace Lanmerel.Keep.Windows
             {
                 if (GlobalContext.HasReadPermission("Person"))
                 {
-                    CurrentPerson = await this.GlobalContext.Client.GetPersonByUserAsync(GlobalContext.CurrentUser);
+                    CurrentPerson = await GlobalContext.Client.GetPersonByUserAsync(GlobalContext.CurrentUser);
                 }
             }
             catch (Exception ex)

@@ -198,7 +198,7 @@ namespace Lanmerel.Keep.Windows
 
                 if (JobDefinition != null)
                 {
-                    ScheduledReportItemViewModel.CronJob = await GlobalContext.Client.AddCronJobAsync(Folder, ScheduledReportItemViewModel.BuildCronJob());
+                    ScheduledReportItemViewModel.CronJob = await GlobalContext.Client.AddCronJobAsync((InstanceInfo)Folder, ScheduledReportItemViewModel.BuildCronJob());
                     
                     var userPerson = await GlobalContext.Client.GetPersonByUserAsync(GlobalContext.CurrentUser);
                     await GlobalContext.Client.AssignConnectedObjectAsync(ScheduledReportItemViewModel.CronJob, JobDefinition, "JobDefinition", true, ReportItem);
@@ -210,7 +210,7 @@ namespace Lanmerel.Keep.Windows
                 }
                 else
                 {
-                    ScheduledReportItemViewModel.CronJob = await GlobalContext.Client.AddCronJobAsync(Folder, ScheduledReportItemViewModel.BuildCronJob());
+                    ScheduledReportItemViewModel.CronJob = await GlobalContext.Client.AddCronJobAsync((InstanceInfo)Folder, ScheduledReportItemViewModel.BuildCronJob());
                     await GlobalContext.Client.AssignConnectedObjectAsync(ScheduledReportItemViewModel.CronJob, Folder, "SavedReport", true, ReportItem);
                 }
 

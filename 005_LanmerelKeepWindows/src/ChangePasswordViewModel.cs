@@ -119,7 +119,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         // Result.Item2 carries a server reason code and Item3 its message.
                         Result = (await GlobalContext.LoginAsync(LoginViewModel.InstanceName, LoginViewModel.Username,
-                            OldPassword, NewPassword, OneTimePassword, LoginViewModel.ServerEndpoint == EndpointType.Cloud));
+                            OldPassword, NewPassword, OneTimePassword, LoginViewModel.ServerEndpoint != (int)GobEndpoint.Private));
                         if (Result.Item2 == "password_doesnot_meet_complexity_rule")
                         {
                             DXMessageBox.Show(Result.Item3, Properties.Resources.Change_Password,

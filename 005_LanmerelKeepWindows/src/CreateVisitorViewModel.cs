@@ -218,13 +218,13 @@ namespace Lanmerel.Keep.Windows
             {
                 // Loads the visitor's own ID photo when one exists. The person's photo is fetched
                 // here too, so the IdPhotoImage setter can later compare against it.
-                if (Item.Key != null && GlobalContext.HasReadPermission(nameof(ImagePointer)))
+                if (Item.Key != null && GlobalContext.HasReadPermission("ImagePointer"))
                 {
                     VisitorIdPhoto = await GlobalContext.Client.GetImageByCategoryAsync(Item, "ID Photo");
                     IdPhotoImage = VisitorIdPhoto.Image;
                 }
 
-                if (Person.Key != null && GlobalContext.HasReadPermission(nameof(ImagePointer)))
+                if (Person.Key != null && GlobalContext.HasReadPermission("ImagePointer"))
                 {
                     PersonIdPhoto = await GlobalContext.Client.GetImageByCategoryAsync(Person, "ID Photo");
                 }
@@ -238,7 +238,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // Fallback: when the visitor has no photo, the person's photo is shown. A 404 here
                 // just means there is no photo and is not treated as an error.
-                if (Person.Key != null && GlobalContext.HasReadPermission(nameof(ImagePointer)) && IdPhotoImage == null && VisitorIdPhoto == null)
+                if (Person.Key != null && GlobalContext.HasReadPermission("ImagePointer") && IdPhotoImage == null && VisitorIdPhoto == null)
                 {
                     PersonIdPhoto = await GlobalContext.Client.GetImageByCategoryAsync(Person, "ID Photo");
                     IdPhotoImage = PersonIdPhoto.Image;

@@ -331,7 +331,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // The image is fetched only for a saved floorplan (non-null key) and only when the
                 // user has read permission on ImagePointer. Otherwise the blank canvas is used.
-                if (Item.Key != null && GlobalContext.HasReadPermission(nameof(DorveviaReaderInfo.ImagePointer)))
+                if (Item.Key != null && GlobalContext.HasReadPermission("ImagePointer"))
                 {
                     ImageInfo = await GlobalContext.Client.GetImageByCategoryAsync(Item, "Floorplan");
 

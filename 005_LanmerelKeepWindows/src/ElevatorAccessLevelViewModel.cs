@@ -281,7 +281,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // Only readers with an elevator connection can supply a floor map. They are sorted
                 // by name for display.
-                Readers = new ObservableCollection<DorveviaReaderInfo>((await GlobalContext.Client.GetDorveviaReadersAsync(Folder)).Where(x=>x.ElevatorType != Elevator.ElevatorConnectionType.None).OrderBy(x=>x.CommonName));
+                Readers = new ObservableCollection<DorveviaReaderInfo>((await GlobalContext.Client.GetDorveviaReadersAsync(Folder)).Where(x=>x.ElevatorType != DorveviaElevatorType.None).OrderBy(x=>x.CommonName));
 
                 var floors = await GlobalContext.Client.GetFloorsAsync(Folder);
 

@@ -123,7 +123,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // A template without a key has never been saved, so there is no stored body to
                 // fetch. Without read permission on ImagePointer the editor starts empty.
-                if (Item.Key != null && GlobalContext.HasReadPermission(nameof(ImagePointer)))
+                if (Item.Key != null && GlobalContext.HasReadPermission("ImagePointer"))
                 {
                     Image = await GlobalContext.Client.GetImageByCategoryAsync(Item, "Email Template");
                     if(Image?.Image != null)

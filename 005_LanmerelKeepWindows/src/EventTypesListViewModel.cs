@@ -39,7 +39,7 @@ public class EventTypesListViewModel : ListViewModel<EventTypesListItemViewModel
     {
         return Task.FromResult(ViewModelSource.Create(() => new EventTypesListViewModel
         {
-            Caption = $"{Properties.Resources.Event_Definitions}{(app is not null ? $" {Properties.Resources.For} {app.CommonName}" : string.Empty)}",
+            Caption = $"{Properties.Resources.Event_Definitions}{(app != null ? $" {Properties.Resources.For} {app.CommonName}" : string.Empty)}",
             CaptionImage = DXImageHelper.GetImageSource("Images/Toolbox Items/Subreport_16x16.png"),
             Folder = folder,
             App = app

@@ -27,7 +27,7 @@ namespace Lanmerel.Keep.Windows
         /// <summary>
         /// The 16x16 icon of an object's type (the same icons the folder tree uses).
         /// </summary>
-        public static ImageSource GetImageForType(BaseInfo item)
+        public static ImageSource GetImageForType(this BaseInfo item)
         {
             string icon;
             switch (item)

@@ -338,6 +338,13 @@ namespace Lanmerel.Keep.Windows
 
         public static bool HasUpdatePermission(string type) => HasPermission(type, "Update");
 
+        /// <summary>Read rights on every one of the types.</summary>
+        public static bool HasReadPermission(params string[] types) => types.All(HasReadPermission);
+
+        public static bool HasCreatePermission(params string[] types) => types.All(HasCreatePermission);
+
+        public static bool HasUpdatePermission(params string[] types) => types.All(HasUpdatePermission);
+
         public static bool HasCustomPermission(string action, string type) => HasPermission(type, action);
 
         /// <summary>

@@ -176,7 +176,7 @@ namespace Lanmerel.Keep.Windows
 						}
 					  }
 					},
-					{new BsonDocument { {"$unwind", "$ObjectLinks" } } },
+					new BsonDocument { {"$unwind", "$ObjectLinks" } },
 					new BsonDocument { { "$match", new BsonDocument { {"ObjectLinks.Relation","Person"}}} },
 					new BsonDocument{ {"$keepLookup", new BsonDocument{ { "as", "Person" }, {"localField", "ObjectLinks.LinkedObjectId"} } } },
 

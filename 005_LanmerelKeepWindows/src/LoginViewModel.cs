@@ -434,7 +434,7 @@ namespace Lanmerel.Keep.Windows
                         var outcomeException = (FailedOutcomeException)ex;
                         // A JSON body is shown using its error_description; any other body is
                         // treated as an unreachable server.
-                        if (outcomeException.ResponseString.IsValidJSON())
+                        if (GlobalContext.IsValidJson(outcomeException.ResponseString))
                         {
                             var error = JsonConvert.DeserializeAnonymousType(outcomeException.ResponseString, new { error_description = string.Empty });
                             if (error != null)

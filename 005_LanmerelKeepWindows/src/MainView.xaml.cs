@@ -331,7 +331,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // Single throws if the docking context menu has no Hide item, and that exception
                 // is not caught here.
-                var hide = menu.Items.OfType<BarItem>().Single(x => x.BarItemName == "MenuItemHide");
+                var hide = menu.Items.OfType<DevExpress.Xpf.Bars.BarItem>().Single(x => x.BarItemName == "MenuItemHide");
 
                 // Hide is relabelled as Close and moved to the top.
                 hide.Content = Properties.Resources.Close;
@@ -342,7 +342,7 @@ namespace Lanmerel.Keep.Windows
 
                 // Close all but this appears only on some tabs, so the custom layout below applies
                 // only when it exists.
-                var closeAllButThis = menu.Items.OfType<BarItem>().SingleOrDefault(x => x.BarItemName == "MenuItemCloseAllButThis");
+                var closeAllButThis = menu.Items.OfType<DevExpress.Xpf.Bars.BarItem>().SingleOrDefault(x => x.BarItemName == "MenuItemCloseAllButThis");
 
                 if (closeAllButThis != null)
                 {
@@ -361,7 +361,7 @@ namespace Lanmerel.Keep.Windows
                     // Pin tab, separator.
                     menu.Items.Insert(3, new BarItemSeparator());
 
-                    var pinTab = menu.Items.OfType<BarItem>().SingleOrDefault(x => x.BarItemName == "MenuItemPinTab");
+                    var pinTab = menu.Items.OfType<DevExpress.Xpf.Bars.BarItem>().SingleOrDefault(x => x.BarItemName == "MenuItemPinTab");
                     // Removes the item just before Pin tab, which is meant to be the separator
                     // that came with it. Pin tab must be present for this step.
                     menu.Items.RemoveAt(menu.Items.IndexOf(pinTab) - 1);

@@ -304,7 +304,7 @@ namespace Lanmerel.Keep.Windows
 			{
 				if (this.Item.Key != null && GlobalContext.HasReadPermission("ImagePointer"))
 				{
-					IdPhoto = await this.GlobalContext.Client.GetImageByCategoryAsync(this.Item, "ID Photo");
+					IdPhoto = await GlobalContext.Client.GetImageByCategoryAsync(this.Item, "ID Photo");
 					IdPhotoImage = IdPhoto.Image;
 					IsPhotoDirty = false;
 				}
@@ -330,7 +330,7 @@ namespace Lanmerel.Keep.Windows
 			{
 				if (this.Item.Key != null && GlobalContext.HasReadPermission("ImagePointer"))
 				{
-					Signature = await this.GlobalContext.Client.GetImageByCategoryAsync(this.Item, "Signature");
+					Signature = await GlobalContext.Client.GetImageByCategoryAsync(this.Item, "Signature");
 					SignatureImage = Signature.Image;
 					IsSignatureDirty = false;
 				}
@@ -418,7 +418,7 @@ namespace Lanmerel.Keep.Windows
 					BadgeTypeFields = await GlobalContext.GetBadgeTypeFields(badgetypefields, BadgeTypeFields, IdPhotoImage, SignatureImage);
 					// Only the fields for the side currently shown are exposed. IsBack selects
 					// back or front.
-					FilteredBadgeTypeFields = new ObservableCollection<IDragResize>(BadgeTypeFields.Where(x => x.BadgeSide == (IsBack ? BadgeSideNames.Back : BadgeSideNames.Front)));
+					FilteredBadgeTypeFields = new ObservableCollection<IDragResize>(BadgeTypeFields.Where(x => x.BadgeSide == (IsBack ? BadgeSides.Back : BadgeSides.Front)));
 					OnAssignedUseCardChanged();
 				}
 			}

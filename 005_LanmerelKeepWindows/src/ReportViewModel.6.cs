@@ -489,7 +489,7 @@ namespace Lanmerel.Keep.Windows
                     // The FirstOrDefault predicate does not look at the event itself. It yields
                     // the earliest event of this person when any assigned column key equals a key
                     // in the person's object links, and null for every row otherwise.
-                    var arrivalReaderEvent = this.Events.Where(x => x.EventData.ContainsKey("Href") && x.EventData["Href"] != null && Regex.Match((string)x.EventData["Href"], @"people\/(.*?)\/").Groups[1].Value == person.LinkedObjectKey).OrderBy(x => x.Event.OccurredOn).FirstOrDefault(t => this.AssignedColumns.Any(x => person.ObjectLinks.Any(y => y.LinkedObjectKey == x.LinkedObjectKey)));
+                    var arrivalReaderEvent = this.Events.Where(x => x.EventData.ContainsKey("Href") && x.EventData["Href"] != null && Regex.Match((string)x.EventData["Href"], @"people\/(.*?)\/").Groups[1].Value == person.Key).OrderBy(x => x.Event.OccurredOn).FirstOrDefault(t => this.AssignedColumns.Any(x => person.ObjectLinks.Any(y => y.LinkedObjectKey == x.Key)));
                     
                     if (this.AssignedColumns.Any(x => x.Key == "ArrivalTime"))
                     {

@@ -64,8 +64,8 @@ namespace Lanmerel.Keep.Windows
             {
                 // Cron jobs and job definitions are fetched separately and joined in memory by key
                 // below.
-                List<CronJobInfo> scheduledReports = (await GlobalContext.Client.GetCronJobsAsync(Folder)).ToList();
-                var jobDefinitions = await GlobalContext.Client.GetJobDefinitionsAsync(Folder);
+                List<CronJobInfo> scheduledReports = (await GlobalContext.Client.GetCronJobsAsync((InstanceInfo)Folder)).ToList();
+                var jobDefinitions = await GlobalContext.Client.GetJobDefinitionsAsync((InstanceInfo)Folder);
 
                 // Pairs each job with the key of its first "JobDefinition" link, or null when it
                 // has none.

@@ -117,7 +117,7 @@ namespace Lanmerel.Keep.Windows
                     //User<->Person
                     if (b is UserInfo || b is PersonInfo)
                     {
-                        var connectedObject = b is UserInfo ? await GlobalContext.Client.GetPersonByUserAsync(b as UserInfo) : await GlobalContext.Client.GetUserByPersonAsync(b as PersonInfo);
+                        var connectedObject = b is UserInfo ? (BaseInfo)await GlobalContext.Client.GetPersonByUserAsync(b as UserInfo) : await GlobalContext.Client.GetUserByPersonAsync(b as PersonInfo);
                         // Only a linked user or person checks for a duplicate key; the controller
                         // and reader branches below add without that check.
                         if (!completeCollection.Any(x => x.Key == connectedObject.Key))

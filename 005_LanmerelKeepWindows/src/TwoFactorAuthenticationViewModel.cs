@@ -40,7 +40,7 @@ namespace Lanmerel.Keep.Windows
             var viewModel = ViewModelSource.Create<TwoFactorAuthenticationViewModel>(() => new TwoFactorAuthenticationViewModel
             {
                 LoginViewModel = loginViewModel,
-                Password = (retryArgs?.ContainsKey("Password") == true) ? retryArgs["Password"] : null,
+                Password = (retryArgs != null && retryArgs.ContainsKey("Password")) ? retryArgs["Password"] : null,
                 TwoFactorAuthenticationView = new TwoFactorAuthenticationView()
                 {
                     Owner = GlobalContext.MainView

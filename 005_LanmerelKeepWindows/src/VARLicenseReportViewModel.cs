@@ -52,7 +52,7 @@ namespace Lanmerel.Keep.Windows
         {
             // A fresh Client is built from the global base address and token for each load, so a
             // refreshed token is picked up on the next run.
-            var reportLogic = new Lanmerel.Keep.Windows.Reports.ReportLogic.VARLicenseReportLogic(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, userAgent: GlobalContext.USER_AGENT), this.Collection, this.Folder);
+            var reportLogic = new global::Reports.ReportLogic.VARLicenseReportLogic(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, userAgent: GlobalContext.USER_AGENT), this.Collection, this.Folder);
             // Child-folder inclusion follows the report item's own setting; the second argument is
             // always false here.
             dynamic reportParms = reportLogic.CreateVARLicenseReportParams(((LocalMetadata)this.ReportItem).IncludeChildFolders, false);

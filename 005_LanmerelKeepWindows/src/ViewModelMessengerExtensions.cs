@@ -1,10 +1,11 @@
 using DevExpress.Mvvm;
 using System;
+using System.Linq.Expressions;
 
 namespace Lanmerel.Keep.Windows
 {
     /// <summary>
-    /// The view models' short forms for the default messenger: this.Messenger(), this.Register&lt;T&gt;(handler) and this.Send(message).
+    /// The view models' short forms for the default messenger: this.Messenger(), this.Register&lt;T&gt;(handler), this.Send(message), and this.PropertyName(() => X).
     /// </summary>
     public static class ViewModelMessengerExtensions
     {
@@ -13,5 +14,7 @@ namespace Lanmerel.Keep.Windows
         public static void Register<TMessage>(this object recipient, Action<TMessage> action) => DevExpress.Mvvm.Messenger.Default.Register(recipient, action);
 
         public static void Send<TMessage>(this object sender, TMessage message) => DevExpress.Mvvm.Messenger.Default.Send(message);
+
+        public static string PropertyName<T>(this object viewModel, Expression<Func<T>> property) => BindableBase.GetPropertyName(property);
     }
 }

@@ -113,6 +113,14 @@ namespace Lanmerel.Keep.Windows
 		{
 		}
 
+		public static Task<VisitorManagementSettingsViewModel> Create(InstanceInfo folder)
+		{
+			var viewModel = DevExpress.Mvvm.POCO.ViewModelSource.Create(() => new VisitorManagementSettingsViewModel());
+			viewModel.Folder = folder;
+			viewModel.Caption = Properties.Resources.Visitor_Management_Settings;
+			return Task.FromResult(viewModel);
+		}
+
 		protected async override Task Initialize()
 		{
 			try

@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 using Lanmerel.Keep.Tests.Shared;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
+using MongoDB.Bson;
+using MongoDB.Driver;
 using Newtonsoft.Json;
 using Xunit;
 using static Lanmerel.Keep.ActiveDirectory.Tests.FieldsHelperTests;
@@ -142,7 +144,7 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
             await Context.SetupWebClient(server.BaseAddress.TrimEnd('/'), server.RootInstance, server.ServiceAccount, server.Password);
             string Nickname() => Guid.NewGuid().ToString("N").Substring(0, 12);
             var (gone, unknown, disabled) = (Nickname(), Nickname(), Nickname());
-            await client.AddPersonAsync(root, new PersonInfo
+            var person = await client.AddPersonAsync(root, new PersonInfo
             {
                 CommonName = "Gone, Ann", GivenName = "Ann", Surname = "Gone",
                 Monikers = new[] { new MonikerItem { Namespace = Context.LdapNameSpace, Nickname = gone } }
@@ -163,8 +165,11 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
                 runner.Close(TimeSpan.FromSeconds(5));
             }
 
+            // The server flags a deleted person (it still lists it): read the flag from its database.
+            var stored = new MongoClient(server.ConnectionString).GetDatabase(server.DatabaseName).GetCollection<BsonDocument>("KeepObjects");
+            Assert.True((await stored.Find(new BsonDocument("_id", new ObjectId(person.Key))).SingleAsync())["IsDeleted"].AsBoolean);
             var people = (await client.GetPeopleAsync(root)).ToList();
-            Assert.DoesNotContain(people, p => p.Monikers?.Any(m => new[] { gone, unknown, disabled }.Contains(m.Nickname)) == true);
+            Assert.DoesNotContain(people, p => p.Monikers?.Any(m => m.Nickname == unknown || m.Nickname == disabled) == true);
             Assert.DoesNotContain(people, p => p.Surname == "Unknown" || p.Surname == "Off");
         }
     }

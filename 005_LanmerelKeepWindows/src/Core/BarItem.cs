@@ -18,6 +18,8 @@ namespace Lanmerel.Keep.Windows
 
         public bool IsEnabled { get; set; } = true;
 
+        public bool IsVisible { get; set; } = true;
+
         public bool? IsChecked { get; set; }
 
         public bool IsSeparator { get; set; }

@@ -87,4 +87,29 @@ namespace Lanmerel.Keep.Windows
     public enum TimeAdjusted { Exact, NearestQuarter, NearestHalf, NearestFull }
 
     public enum WeekendException { None, Friday, Monday, Split }
+
+    /// <summary>The days of an Engage schedule's day mask.</summary>
+    [System.Flags]
+    public enum ScheduleDays { Sunday = 1, Monday = 2, Tuesday = 4, Wednesday = 8, Thursday = 16, Friday = 32, Saturday = 64 }
+
+    /// <summary>The cars of an elevator group, one bit each (a preference is their sum).</summary>
+    [System.Flags]
+    public enum ElevatorCar
+    {
+        Car1 = 1, Car2 = 2, Car3 = 4, Car4 = 8, Car5 = 16, Car6 = 32, Car7 = 64, Car8 = 128,
+        Car9 = 256, Car10 = 512, Car11 = 1024, Car12 = 2048, Car13 = 4096, Car14 = 8192, Car15 = 16384, Car16 = 32768
+    }
+
+    /// <summary>The unit of a contact tracing report's contact window (kept as a number in its metadata).</summary>
+    public static class TimeMode
+    {
+        public const int Minutes = 0;
+        public const int Hours = 1;
+    }
+
+    /// <summary>Where the client's own images are.</summary>
+    public static class Images
+    {
+        public const string IconResourceUri16 = "/Lanmerel.Keep.Windows;component/Images/16/";
+    }
 }

@@ -173,9 +173,9 @@ namespace Reports.ReportLogic
                     {
                         dynamic val = ReportPerams.CustomFormSelected;
 
-                        BsonValue metaracc = val && item[nameof(Person.Metadata)].AsBsonArray.Any(a => a[nameof(Application)] == ReportPerams.AplicationName)
-                            ? item[nameof(Person.Metadata)].AsBsonArray
-                                .SingleOrDefault(y => y?[nameof(Application)] == ReportPerams.AplicationName)
+                        BsonValue metaracc = val && item["Metadata"].AsBsonArray.Any(a => a["Application"] == ReportPerams.AplicationName)
+                            ? item["Metadata"].AsBsonArray
+                                .SingleOrDefault(y => y?["Application"] == ReportPerams.AplicationName)
                             : null;
 
                         if (metaracc != null)
@@ -203,27 +203,27 @@ namespace Reports.ReportLogic
                 dynamic returnItem = new ExpandoObject();
 
                 // With details hidden, every personal field is blank.
-                returnItem.FirstName = isDetailsHidden ? "" : item[nameof(Person.GivenName)] is BsonNull ? "" : item[nameof(Person.GivenName)]?.ToString();
-                returnItem.LastName = isDetailsHidden ? "" : item[nameof(Person.Surname)] is BsonNull ? "" : item[nameof(Person.Surname)]?.ToString() ?? "";
+                returnItem.FirstName = isDetailsHidden ? "" : item["GivenName"] is BsonNull ? "" : item["GivenName"]?.ToString();
+                returnItem.LastName = isDetailsHidden ? "" : item["Surname"] is BsonNull ? "" : item["Surname"]?.ToString() ?? "";
                 // With details hidden, the row shows _id in place of CommonName, so rows still
                 // stay apart.
-                returnItem.Person = isDetailsHidden ? item["_id"].ToString() :  item[nameof(Person.CommonName)].ToString();
+                returnItem.Person = isDetailsHidden ? item["_id"].ToString() :  item["CommonName"].ToString();
                 // Only the first address of each kind counts. An address whose _t array lists the
                 // wanted type and whose Type matches is taken; if none matches, the value is null
                 // rather than empty.
-                returnItem.WorkEmail = isDetailsHidden ? "" : item[nameof(Person.Addresses)].AsBsonArray
-                    .Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == nameof(EmailAddress)) && y[nameof(Address.Type)] == nameof(Address.AddressType.Work)).Select(z => z[nameof(EmailAddress.MailTo)]).FirstOrDefault()?.ToString();
-                returnItem.HomePhone = isDetailsHidden ? "" : item[nameof(Person.Addresses)].AsBsonArray
-                    .Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == "Phone") && y[nameof(Address.Type)] == nameof(Address.AddressType.Home)).Select(z => z["Number"]).FirstOrDefault()?.ToString();
-                returnItem.WorkPhone = isDetailsHidden ? "" : item[nameof(Person.Addresses)].AsBsonArray
-                    .Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == "Phone") && y[nameof(Address.Type)] == nameof(Address.AddressType.Work)).Select(z => z["Number"]).FirstOrDefault()?.ToString();
-                returnItem.HomeStreet = isDetailsHidden ? "" : AddressString(nameof(Address.AddressType.Home), item);//Home
-                returnItem.WorkStreet = isDetailsHidden ? "" : AddressString(nameof(Address.AddressType.Work), item);
+                returnItem.WorkEmail = isDetailsHidden ? "" : item["Addresses"].AsBsonArray
+                    .Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == nameof(EmailAddress)) && y["Type"] == "Work").Select(z => z["MailTo"]).FirstOrDefault()?.ToString();
+                returnItem.HomePhone = isDetailsHidden ? "" : item["Addresses"].AsBsonArray
+                    .Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Home").Select(z => z["Number"]).FirstOrDefault()?.ToString();
+                returnItem.WorkPhone = isDetailsHidden ? "" : item["Addresses"].AsBsonArray
+                    .Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Work").Select(z => z["Number"]).FirstOrDefault()?.ToString();
+                returnItem.HomeStreet = isDetailsHidden ? "" : AddressString("Home", item);//Home
+                returnItem.WorkStreet = isDetailsHidden ? "" : AddressString("Work", item);
                 (returnItem as IDictionary<string, object>)[ReportPerams.CustomFormProperty] = customFormPropertyValue;
                 try
                 {
                     // Each tag is followed by a space, so ["a","b"] becomes "a b ".
-                    returnItem.Tags = item[nameof(Person.Tags)] is BsonNull ? "" : string.Concat(item[nameof(Person.Tags)].AsBsonArray.Select(y => $"{y} "));
+                    returnItem.Tags = item["Tags"] is BsonNull ? "" : string.Concat(item["Tags"].AsBsonArray.Select(y => $"{y} "));
                 }
                 catch (Exception)
                 {
@@ -278,8 +278,8 @@ namespace Reports.ReportLogic
         /// </summary>
         protected string AddressString(string AddressType, BsonDocument doc)
         {
-            return doc[nameof(Person.Addresses)].AsBsonArray
-                ?.Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == nameof(MailingAddress)) && y[nameof(Address.Type)] == AddressType)
+            return doc["Addresses"].AsBsonArray
+                ?.Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == nameof(MailingAddress)) && y["Type"] == AddressType)
                 .Select(x =>
                     $"{(x["Street"] is BsonNull ? "" : x["Street"])}/" +
                     $"{(x["City"] is BsonNull ? "" : x["City"])}/" +
