@@ -8,6 +8,10 @@ namespace Lanmerel.Keep.WebApi.Model
     Unconfirmed,
     Confirmed,
     CheckedIn,
-    CheckedOut
+    CheckedOut,
+    // Values the client (005) uses that the server's enum lacks.
+    NotInFacility,
+    Removed,
+    awaiting
   }
 }

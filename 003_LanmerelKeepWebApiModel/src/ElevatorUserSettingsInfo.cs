@@ -32,5 +32,6 @@ namespace Lanmerel.Keep.WebApi.Model
     {
         public MitsubishiFloorDefaultType DefaultFloorType { get; set; }
         public int DefaultFloor { get; set; }
+        public MitsubishiCardHolderFlags CardHolderFlags { get; set; }
     }
 }

@@ -8,6 +8,7 @@ namespace Lanmerel.Keep.WebApi.Model
   [Flags]
   public enum HolidayExceptionTypes
   {
+    None = 0,
     Type1 = 0x1,
     Type2 = 0x2,
     Type3 = 0x4,

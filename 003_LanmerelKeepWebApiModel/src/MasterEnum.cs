@@ -15,7 +15,17 @@ namespace Lanmerel.Keep.WebApi.Model
         RequireUpperCase = 2,
         RequireLowerCase = 4,
         RequireNumber = 8,
-        RequireSpecial = 16
+        RequireSpecial = 16,
+        // Names other parts of the product use for these values.
+        Less = None,
+        Upper = RequireUpperCase,
+        UpperCase = RequireUpperCase,
+        Lower = RequireLowerCase,
+        Number = RequireNumber,
+        Numbers = RequireNumber,
+        Special = RequireSpecial,
+        SpecialCharacters = RequireSpecial,
+        UpperCaseAndLowerCase = RequireUpperCase | RequireLowerCase
     }
 
     public enum SecurityLevels
@@ -58,11 +68,15 @@ namespace Lanmerel.Keep.WebApi.Model
     /// </summary>
     public enum OsdbBaudRates
     {
+        // Unset (a reader saved without a baud rate); the client shows it as Default.
+        None = 0,
         Baud9600 = 1,
         Baud19200,
         Baud38400,
         Baud115200,
         AutoNegotiate = 7,
+        // Values the client (005) uses that the server's enum lacks.
+        Default = 8,
         // Names other parts of the product use for these values.
         BaudRate9600 = Baud9600,
         BaudRate19200 = Baud19200,
@@ -102,7 +116,13 @@ namespace Lanmerel.Keep.WebApi.Model
         Supported,
         FloorSide,
         Front,
-        Back
+        Back,
+        // Values the client (005) uses that the server's enum lacks.
+        StandartCall,
+        PriorityCall,
+        FullyReservedCall,
+        Guest,
+        ReservedCall
     };
 
     public enum OtisElevatorModes
@@ -118,7 +138,11 @@ namespace Lanmerel.Keep.WebApi.Model
         DestinationOperationPanel,
         CarOperationPanel,
         RemoteCallGivingInterface,
-        RCGIFWithNoCallTypes    // exactly same as RemoteCallGivingInterface except it has No call types associated with it
+        RCGIFWithNoCallTypes,    // exactly same as RemoteCallGivingInterface except it has No call types associated with it
+        // Values the client (005) uses that the server's enum lacks.
+        Group,
+        Dcs,
+        Ocs
     };
 
     /// <summary>
@@ -203,6 +227,26 @@ namespace Lanmerel.Keep.WebApi.Model
         OTISDestinationDispatching,
         KoneDestinationDispatching,
         ThyssenKruppDispatching,
+        // Values the client (005) uses that the server's enum lacks.
+        Unspecified,
+        Mitsubishi,
+        Relay,
+        DorveviaOutput,
+        DryContact,
+        HID_Relay,
+        HikElevator,
+        HtiPlus12Floor,
+        Dorvevia8Floor,
+        Bosch2,
+        Schindler,
+        Sonitrol,
+        AlternativeControlPanel,
+        SECO_Integration,
+        Ultralight,
+        VR20,
+        VR40,
+        WithFeedback,
+        NoFeedback,
         // Names other parts of the product use for these values.
         BadgeReader = None
     };
@@ -243,7 +287,16 @@ namespace Lanmerel.Keep.WebApi.Model
         OpenPermanently = Unlock,
         Online = 8,
         Protected = 9,
-        Pass = 10
+        Pass = 10,
+        // Values the client (005) uses that the server's enum lacks.
+        UnlockForDefaultWaitTime,
+        Denial,
+        InvalidList,
+        AllowGrantAccessOfflineOnly,
+        AllowAllOffline,
+        DorveviaPinPadCardAndPin,
+        WiegandPinPadCardAndPin,
+        WiegandPinPadCardOrPin
     };
 
     public enum DorveviaAntiPassbackTypes
@@ -302,6 +355,8 @@ namespace Lanmerel.Keep.WebApi.Model
         F2F,
         SupervisedF2F,
         SupervisedF2FInputsAtReader,
+        // Values the client (005) uses that the server's enum lacks.
+        TypeElevatorController,
     };
 
     public enum ReaderSensitivities
@@ -362,7 +417,11 @@ namespace Lanmerel.Keep.WebApi.Model
     {
         Unconfirmed,
         Confirmed,
-        Cancelled
+        Cancelled,
+        // Values the client (005) uses that the server's enum lacks.
+        Active,
+        Passed,
+        Scheduled
     };
 
 }

@@ -13,5 +13,9 @@ namespace Lanmerel.Keep.WebApi.Model
         public AddressInfo[] Addresses { get; set; } = new AddressInfo[0];
         public IEnumerable<CardAssignmentInfo> CardAssignments { get; set; } = new CardAssignmentInfo[0];
         public IEnumerable<ElevatorUserSettingsInfo> ElevatorUserSettings { get; set; } = new ElevatorUserSettingsInfo[0];
+        /// <summary>
+        /// Set by the client's person screen; the server's Person has no such member, so it is not stored.
+        /// </summary>
+        public string SecurePin { get; set; }
     }
 }

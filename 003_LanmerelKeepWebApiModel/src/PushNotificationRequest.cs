@@ -19,6 +19,11 @@ namespace Lanmerel.Keep.WebApi.Model
     {
         Email,
         Sms,
-        MobilePush
+        MobilePush,
+        // Values the client (005) uses that the server's enum lacks.
+        LanmerelOne,
+        // Names other parts of the product use for these values.
+        SMS = Sms,
+        Mobile = MobilePush
     }
 }

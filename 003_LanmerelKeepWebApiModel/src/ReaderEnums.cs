@@ -42,6 +42,10 @@ namespace Lanmerel.Keep.WebApi.Model
     {
     }
 
+    public enum MitsubishiCardHolderFlags
+    {
+    }
+
     public enum MitsubishiFloorDefaultType
     {
         Front, Rear

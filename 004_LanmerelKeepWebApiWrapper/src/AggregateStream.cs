@@ -36,7 +36,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             aggStream._stream =  
                 await client.BaseAddress
                     .AppendPathSegment(folder.Href)
-                    .AppendPathSegment("AggregateStream")
+                    .AppendPathSegment("aggregate")
                     .AppendPathSegment(collectionName)
                     .SetQueryParam("queryTimeout", queryTimeout)
                     .SetQueryParam("includeGlobal", includeGlobal)
@@ -60,21 +60,21 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 
         public async Task<bool> ReadAsync()
         {
-            // A false read means the response is exhausted; Document is set to null so a stale
-            // result is never left behind.
-            if (!await _jsonTextReader.ReadAsync())
+            // The server's aggregate route ({folder}/aggregate/{collection}) answers one JSON array
+            // of strings, each a document in shell JSON: the brackets are skipped and each string
+            // is parsed as a BsonDocument.
+            while (await _jsonTextReader.ReadAsync())
             {
-                Document = null;
-                return false;
+                if (_jsonTextReader.TokenType == JsonToken.StartArray) continue;
+                if (_jsonTextReader.TokenType == JsonToken.EndArray) break;
+                Document = BsonDocument.Parse((string)_jsonTextReader.Value);
+                return true;
             }
 
-            var jobj = _jsonSerializer.Deserialize<JObject>(_jsonTextReader);
-
-            // The object is written back to JSON and parsed again so the result is a BsonDocument,
-            // not a JObject.
-            Document = BsonDocument.Parse(jobj.ToString());
-
-            return true;
+            // A false read means the response is exhausted; Document is set to null so a stale
+            // result is never left behind.
+            Document = null;
+            return false;
         }
 
         public void Dispose()

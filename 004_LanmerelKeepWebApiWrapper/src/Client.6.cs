@@ -101,9 +101,10 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 		{
 			try
 			{
+				// The server's search is GET {folder}?q=… (FoldersController.Search); limit is not read there.
 				return await BaseAddress
 					.AppendPathSegment(folder.Href)
-					.AppendPathSegment("search")
+					.SetQueryParam("q", query)
 					.SetQueryParam("page", page)
 					.SetQueryParam("pageSize", pageSize)
 					.SetQueryParam("includeChildFolders", includeChildFolders)
@@ -111,8 +112,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 					.SetQueryParam("forTags", forTags)
 					.SetQueryParam("limit", limit)
 					.WithClient(FlurlClient)
-					.PostJsonAsync(query)
-					.ReceiveJson<IEnumerable<BaseInfo>>();
+					.GetJsonAsync<IEnumerable<BaseInfo>>();
 			}
 			catch (FlurlHttpException ex)
 			{

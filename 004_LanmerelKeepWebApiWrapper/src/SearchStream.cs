@@ -49,15 +49,15 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         )
         {
             var searchStream = new SearchStream();
+            // The server's search is GET {folder}?q=… (FoldersController.Search), answered as one JSON array.
             searchStream._stream = await client.BaseAddress
                 .AppendPathSegment(folder.Href, false)
-                .AppendPathSegment("SearchStream2", false)
+                .SetQueryParam("q", query)
                 .SetQueryParam("includeChildFolders", includeChildFolders, NullValueHandling.Remove)
                 .SetQueryParam("spanScope", spanScope, NullValueHandling.Remove)
                 .SetQueryParam("forTags", forTags, NullValueHandling.Remove)
                 .WithClient(client.FlurlClient)
-                .PostJsonAsync(query)
-                .ReceiveStream()
+                .GetStreamAsync()
             ;
             searchStream._streamReader = new System.IO.StreamReader(searchStream._stream);
             searchStream._jsonTextReader =
@@ -70,14 +70,17 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 
         public async Task<bool> ReadAsync()
         {
-            if (!await _jsonTextReader.ReadAsync())
+            // The array's brackets are skipped; each element is one result.
+            while (await _jsonTextReader.ReadAsync())
             {
-                this.BaseInfo = null;
-                return false;
+                if (_jsonTextReader.TokenType == JsonToken.StartArray) continue;
+                if (_jsonTextReader.TokenType == JsonToken.EndArray) break;
+                this.BaseInfo = this._jsonSerializer.Deserialize<BaseInfo>(this._jsonTextReader);
+                return true;
             }
 
-            this.BaseInfo = this._jsonSerializer.Deserialize<BaseInfo>(this._jsonTextReader);
-            return true;
+            this.BaseInfo = null;
+            return false;
         }
     }
     /// <summary>

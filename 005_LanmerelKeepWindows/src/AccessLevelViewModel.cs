@@ -533,8 +533,8 @@ namespace Lanmerel.Keep.Windows
                                 // save.
                                 ChangeTrackers.Clear();
 
-                                var lockDownProcedures = (await GlobalContext.Client.GetConnectedObjectsAsync(Item, nameof(HgProcedureInfo.LockDownProcedure))).OfType<HgProcedureInfo>();
-                                var resetDoorProcedures = (await GlobalContext.Client.GetConnectedObjectsAsync(Item, nameof(HgProcedureInfo.ResetDoorsProcedure))).OfType<HgProcedureInfo>();
+                                var lockDownProcedures = (await GlobalContext.Client.GetConnectedObjectsAsync(Item, "LockDownProcedure")).OfType<HgProcedureInfo>();
+                                var resetDoorProcedures = (await GlobalContext.Client.GetConnectedObjectsAsync(Item, "ResetDoorsProcedure")).OfType<HgProcedureInfo>();
 
                                 // Only Dorvevia readers still covered by this level are grouped by
                                 // controller, and a controller is kept only if at least one
@@ -613,7 +613,7 @@ namespace Lanmerel.Keep.Windows
                                                 CommonName = Item.CommonName,
                                                 Actions = lockDownActionList
                                             });
-                                            await GlobalContext.Client.AssignConnectedObjectAsync(Item, lockDownProcedure, nameof(HgProcedureInfo.LockDownProcedure));
+                                            await GlobalContext.Client.AssignConnectedObjectAsync(Item, lockDownProcedure, "LockDownProcedure");
                                             await GlobalContext.Client.SetMetadataAsync(lockDownProcedure, "IsReadOnly", new { IsReadOnly = true });
 
                                             resetDoorProcedure = await GlobalContext.Client.AddProcedureToControllerAsync(controller, new HgProcedureInfo
@@ -621,7 +621,7 @@ namespace Lanmerel.Keep.Windows
                                                 CommonName = Item.CommonName,
                                                 Actions = resetDoorActionList
                                             });
-                                            await GlobalContext.Client.AssignConnectedObjectAsync(Item, resetDoorProcedure, nameof(HgProcedureInfo.ResetDoorsProcedure));
+                                            await GlobalContext.Client.AssignConnectedObjectAsync(Item, resetDoorProcedure, "ResetDoorsProcedure");
                                             await GlobalContext.Client.SetMetadataAsync(resetDoorProcedure, "IsReadOnly", new { IsReadOnly = true });
                                         }
                                     }

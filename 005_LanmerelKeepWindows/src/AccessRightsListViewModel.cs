@@ -63,8 +63,8 @@ namespace Lanmerel.Keep.Windows
             // true for a person.
             if (viewModel.Item is DorveviaReaderInfo)
             { 
-                viewModel.IsReader = ((DorveviaReaderInfo)viewModel.Item).ElevatorType == DorveviaElevatorType.NonELevator;
-                viewModel.IsElevatorReader = ((DorveviaReaderInfo)viewModel.Item).ElevatorType != DorveviaElevatorType.NonELevator;
+                viewModel.IsReader = ((DorveviaReaderInfo)viewModel.Item).ElevatorType == DorveviaElevatorType.None;
+                viewModel.IsElevatorReader = ((DorveviaReaderInfo)viewModel.Item).ElevatorType != DorveviaElevatorType.None;
             }
             return Task.FromResult(viewModel);
         }

@@ -315,7 +315,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // Offers as copy targets only the readers in the folder that have an elevator
                 // type, leaving out this reader.
-                var readers = (await GlobalContext.Client.GetDorveviaReadersAsync(Folder)).Where(x => x.ElevatorType != DorveviaElevatorType.NA && x.Key != Reader.Key).Select(y => new AssociationViewModel(y, true)).ToList();
+                var readers = (await GlobalContext.Client.GetDorveviaReadersAsync(Folder)).Where(x => x.ElevatorType != DorveviaElevatorType.None && x.Key != Reader.Key).Select(y => new AssociationViewModel(y, true)).ToList();
 
                 var batchAssignmentViewModel = BatchAssignmentViewModel.ShowDialog(readers, new List<DorveviaReaderInfo>(), $"{Properties.Resources.Copy_Floors_from} {Reader.CommonName}");
 

@@ -289,7 +289,7 @@ namespace Lanmerel.Keep.Windows
 				foreach (var app in apps)
 				{
 					var eventTypes = await GlobalContext.Client.GetEventTypesAsync(app);
-					EventTypes.AddRange(eventTypes.Select(x => new AssociationViewModel(x, load: true)));
+					EventTypes.AddRange(eventTypes.Select(x => new AssociationViewModel(x)));
 				}
 
 				foreach (var eventType in EventTypes.GroupBy(x => x.CommonName).Where(x => x.Count() > 1).SelectMany(x => x))
@@ -330,7 +330,7 @@ namespace Lanmerel.Keep.Windows
 						{
 							Key = x.LinkedObjectKey,
 							CommonName = x.CommonName
-						}, load: true)));
+						})));
 				}
 			}
 			catch (Exception ex)
@@ -350,7 +350,7 @@ namespace Lanmerel.Keep.Windows
 				if (Item.Key != null)
 				{
 					var eventSources = await GlobalContext.Client.GetAlarmDefintionEventSourcesAsync(Item);
-					AssignedEventSources = new ObservableCollection<AssociationViewModel>(eventSources.OrderBy(x => x.CommonName).Select(x => new AssociationViewModel(x, load: true)));
+					AssignedEventSources = new ObservableCollection<AssociationViewModel>(eventSources.OrderBy(x => x.CommonName).Select(x => new AssociationViewModel(x)));
 				}
 			}
 			catch (Exception ex)
@@ -370,7 +370,7 @@ namespace Lanmerel.Keep.Windows
 				if (GlobalContext.HasReadPermission("AlarmAction"))
 				{
 					var alarmActions = await GlobalContext.Client.GetAlarmActionsAsync(Folder);
-					AlarmActions = new ObservableCollection<AssociationViewModel>(alarmActions.Select(x => new AssociationViewModel(x, load: true)));
+					AlarmActions = new ObservableCollection<AssociationViewModel>(alarmActions.Select(x => new AssociationViewModel(x)));
 				}
 			}
 			catch (Exception ex)
@@ -390,7 +390,7 @@ namespace Lanmerel.Keep.Windows
 				if (Item.Key != null)
 				{
 					var alarmActions = await GlobalContext.Client.GetAlarmDefintionAlarmActionsAsync(Item);
-					AssignedAlarmActions = new ObservableCollection<AssociationViewModel>(alarmActions.OrderBy(x => x.CommonName).Select(x => new AssociationViewModel(x, load: true)));
+					AssignedAlarmActions = new ObservableCollection<AssociationViewModel>(alarmActions.OrderBy(x => x.CommonName).Select(x => new AssociationViewModel(x)));
 				}
 			}
 			catch (Exception ex)
@@ -531,7 +531,7 @@ namespace Lanmerel.Keep.Windows
 
 					// The anonymous object is stored as the link's metadata and read back in
 					// Initialize as IsOutsideSchedule.
-					await SetConnectedObject(Item, "AppliesToSchedule", AssignedScheduleKey, Schedules, meta: new { IsOutsideSchedule });
+					await SetConnectedObject(Item, "AppliesToSchedule", AssignedScheduleKey, Schedules, metaData: new { IsOutsideSchedule });
 
 					// Empty instructions remove the metadata entry instead of storing an empty
 					// value.

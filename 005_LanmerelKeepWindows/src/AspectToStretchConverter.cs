@@ -31,7 +31,7 @@ namespace Lanmerel.Keep.Windows
                 case AspectRatioSettings.Uniform:
                     stretch = Stretch.Uniform;
                     break;
-                case AspectRatioSettings.UniformToFill:
+                case AspectRatioSettings.UniformFill:
                     stretch = Stretch.UniformToFill;
                     break;
                 case AspectRatioSettings.Fill:

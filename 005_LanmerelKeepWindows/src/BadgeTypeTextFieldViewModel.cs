@@ -50,19 +50,19 @@ namespace Lanmerel.Keep.Windows
 
         [System.ComponentModel.Category("Position")]
         [Display(Name = nameof(Resources.Text_Alignment), ResourceType = typeof(Resources))]
-        public virtual HorizontalAlignment ContainerAlignment
+        public virtual System.Windows.HorizontalAlignment ContainerAlignment
         {
             // Maps the stored text alignment onto container alignment. Justify maps to Stretch,
             // and any other value must also name a HorizontalAlignment member.
             get => Item.TextAlignment == null
-                ? HorizontalAlignment.Left
+                ? System.Windows.HorizontalAlignment.Left
                 : Item.TextAlignment.Equals(nameof(TextAlignment.Justify))
-                    ? HorizontalAlignment.Stretch
-                    : (HorizontalAlignment)Enum.Parse(typeof(HorizontalAlignment), Item.TextAlignment);
+                    ? System.Windows.HorizontalAlignment.Stretch
+                    : (System.Windows.HorizontalAlignment)Enum.Parse(typeof(System.Windows.HorizontalAlignment), Item.TextAlignment);
             set
             {
                 // Stretch is stored as Justify, so a round trip through TextAlignment keeps it.
-                Item.TextAlignment = value == HorizontalAlignment.Stretch ? TextAlignment.Justify.ToString() : value.ToString();
+                Item.TextAlignment = value == System.Windows.HorizontalAlignment.Stretch ? TextAlignment.Justify.ToString() : value.ToString();
                 RaisePropertyChanged(() => TextAlignment);
                 RaisePropertyChanged(() => ContainerAlignment);
             }

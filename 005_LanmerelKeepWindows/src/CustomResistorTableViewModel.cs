@@ -117,7 +117,7 @@ namespace Lanmerel.Keep.Windows
 
             // New tables default the non-settling status to FaultNonSettling; existing ones keep
             // the stored status.
-            viewModel.StatusCodes = (string.IsNullOrEmpty(resistanceInfo.Key)) ? InputScannerStatusCodes.FaultNonSettling : resistanceInfo.NonSettlingErrorStatus;
+            viewModel.StatusCodes = (string.IsNullOrEmpty(resistanceInfo.Key)) ? InputScannerStatusCodes.NonSettlingError : resistanceInfo.NonSettlingErrorStatus;
 
             // Keyed tables take their rows from the fetched Item rather than the passed one.
             viewModel.ResistanceStatus = resistanceInfo.Key == null
@@ -143,7 +143,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     CommonName = Resources.System_Fault_Shorted_Circuit,
                     Priority = 1,
-                    StatusCode = InputScannerStatusCodes.FaultShorted,
+                    StatusCode = InputScannerStatusCodes.ShortedCircuit,
                     MinResistanceCode = -2,
                     MaxResistanceCode = 50,
                     
@@ -152,7 +152,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     CommonName = Resources.System_Fault_Foreign_Voltage,
                     Priority = 1,
-                    StatusCode = InputScannerStatusCodes.FaultForeignVoltage,
+                    StatusCode = InputScannerStatusCodes.ForeignVoltage,
                     MinResistanceCode = 50,
                     MaxResistanceCode = 850,
                     
@@ -161,7 +161,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     CommonName = Resources.System_Inactive_Normal_State,
                     Priority = 2,
-                    StatusCode = InputScannerStatusCodes.Normal,
+                    StatusCode = InputScannerStatusCodes.Inactive,
                     MinResistanceCode = 850,
                     MaxResistanceCode = 1150,
                     
@@ -170,7 +170,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     CommonName = Resources.System_Fault_Foreign_Voltage,
                     Priority = 1,
-                    StatusCode = InputScannerStatusCodes.FaultForeignVoltage,
+                    StatusCode = InputScannerStatusCodes.ForeignVoltage,
                     MinResistanceCode = 1150,
                     MaxResistanceCode = 1800,
                 }),
@@ -178,7 +178,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     CommonName = Resources.Active_state,
                     Priority = 0,
-                    StatusCode = InputScannerStatusCodes.Alarm,
+                    StatusCode = InputScannerStatusCodes.Active,
                     MinResistanceCode = 1800,
                     MaxResistanceCode = 2200,
                     
@@ -187,7 +187,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     CommonName = Resources.System_Fault_Foreign_Voltage,
                     Priority = 1,
-                    StatusCode = InputScannerStatusCodes.FaultForeignVoltage,
+                    StatusCode = InputScannerStatusCodes.ForeignVoltage,
                     MinResistanceCode = 2200,
                     MaxResistanceCode = 25000,
                 }),
@@ -195,7 +195,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     CommonName = Resources.System_Fault_Shorted_Circuit,
                     Priority = 1,
-                    StatusCode = InputScannerStatusCodes.FaultDisconnect,
+                    StatusCode = InputScannerStatusCodes.OpenCircuit,
                     MinResistanceCode = 25000,
                     MaxResistanceCode = -1,
                 }),
@@ -203,7 +203,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     CommonName = Resources.System_Fault_Ground_Fault,
                     Priority = 1,
-                    StatusCode = InputScannerStatusCodes.FaultGroundFault,
+                    StatusCode = InputScannerStatusCodes.GroundFault,
                     MinResistanceCode = -4,
                     MaxResistanceCode = -3,
                 })

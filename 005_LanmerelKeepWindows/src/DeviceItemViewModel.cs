@@ -42,7 +42,7 @@ namespace Lanmerel.Keep.Windows
             RaisePropertyChanged(() => IsKeypad);
         }
 
-        public bool IsKeypad => DeviceType == BoschDeviceType.KEYPAD;
+        public bool IsKeypad => DeviceType == BoschDeviceType.Keypad;
 
         public int Index
         {

@@ -29,7 +29,7 @@ namespace Lanmerel.Keep.Windows
 
         public string EngageLockType => IsLE ? $"{Item.EngageLockType}{(DeviceType != null ? $" ({DeviceType.ToUpper()})" : "")}" : Item.EngageLockType.ToString();
 
-        public bool IsSC => Item.EngageLockType == EngageLockTypes.StandardCylinder;
+        public bool IsSC => Item.EngageLockType == EngageLockTypes.SC;
 
         public bool IsNDE => Item.EngageLockType == EngageLockTypes.NDE;
 

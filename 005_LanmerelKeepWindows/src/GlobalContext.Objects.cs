@@ -38,13 +38,13 @@ namespace Lanmerel.Keep.Windows
         public static BsonDocument AllMitsubishiDD { get; } = new BsonDocument { { "_t", "DorveviaController" }, { "DestinationDispatchSettings._t", "MitsubishiDestinationDispatchSettings" } };
 
         /// <summary>
-        /// Runs the stages over the folder's KeepObjects and returns the count the last stage
+        /// Runs the stages over the folder's objects (KeepObjects unless another collection is named) and returns the count the last stage
         /// gives (0 when nothing matches).
         /// </summary>
-        public static async Task<int> AggregateObjectCount(FolderInfo folder, List<Tuple<Operations, BsonDocument>> operations)
+        public static async Task<int> AggregateObjectCount(FolderInfo folder, List<Tuple<Operations, BsonDocument>> operations, string collection = "KeepObjects")
         {
             var stages = operations.Select(x => x.Item1 == Operations.Match ? new BsonDocument("$match", x.Item2) : x.Item2).ToArray();
-            var result = (await Client.AggregateAsync(folder, "KeepObjects", stages)).FirstOrDefault();
+            var result = (await Client.AggregateAsync(folder, collection, stages)).FirstOrDefault();
             return result != null && result.Contains("count") ? result["count"].ToInt32() : 0;
         }
 

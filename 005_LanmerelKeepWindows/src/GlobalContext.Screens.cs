@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Dynamic;
 using System.Globalization;
 using System.Linq;
@@ -76,6 +77,22 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
+        /// The document view model of the associated item, in the item's own folder (a badge type opens in its designer).
+        /// </summary>
+        public static async Task<PanelViewModel> CreateDocumentDataModel(AssociationViewModel associationViewModel, bool newItem = false)
+        {
+            var item = associationViewModel.Item;
+            var folder = await Client.GetFolderAsync(item.InFolderHref);
+            switch (item)
+            {
+                case BadgeTypeInfo badgeType:
+                    return await BadgeTypeViewModel.Create(folder, badgeType);
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
         /// Tells the visit's host by e-mail that the attendee has checked in.
         /// </summary>
         public static async Task NotifyHostOfAttendeeCheckIn(FolderInfo folder, AttendeeInfo attendee, VisitInfo visit, VisitorManagementSettingsInfo settings)
@@ -140,6 +157,36 @@ namespace Lanmerel.Keep.Windows
                 new Tuple<Operations, BsonDocument>(Operations.Match, new BsonDocument { { "_t", "Person" }, { "Monikers.Namespace", "com.lanmerel.Keep-Cardholders" } }),
                 new Tuple<Operations, BsonDocument>(Operations.Count, Count)
             });
+        }
+
+        /// <summary>
+        /// The link rights a permission holds ("AddLink:Relation" / "RemoveLink:Relation"), one row per relation, for the
+        /// linking dialog to switch on and off.
+        /// </summary>
+        public static ObservableCollection<LinkingItemViewModel> GetLinksForPermission(PermissionItemViewModel permission)
+        {
+            var linking = permission?.Linking ?? new string[0];
+            var relations = linking.Where(x => x.StartsWith("AddLink:") || x.StartsWith("RemoveLink:"))
+                .Select(x => x.Substring(x.IndexOf(':') + 1)).Where(x => x != "*").Distinct();
+            return new ObservableCollection<LinkingItemViewModel>(relations.Select(x => new LinkingItemViewModel
+            {
+                CommonName = x.AddSpacesToSentence(allowEndNumbers: true),
+                Add = linking.Contains("AddLink:" + x),
+                Remove = linking.Contains("RemoveLink:" + x)
+            }));
+        }
+
+        /// <summary>
+        /// The text messages sent from the instance: the server records each sent notification as an event whose data names
+        /// its type.
+        /// </summary>
+        public static async Task<int> GetSMSCount(FolderInfo folder)
+        {
+            return await AggregateObjectCount(folder, new List<Tuple<Operations, BsonDocument>>
+            {
+                new Tuple<Operations, BsonDocument>(Operations.Match, new BsonDocument("EventData.NotificationType", PushNotificationTypes.Sms.ToString())),
+                new Tuple<Operations, BsonDocument>(Operations.Count, Count)
+            }, "Events");
         }
 
         /// <summary>

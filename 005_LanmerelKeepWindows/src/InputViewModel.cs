@@ -260,7 +260,7 @@ namespace Lanmerel.Keep.Windows
                     obj.Debounce = 2;
                     obj.HoldTime = obj.HoldTime ?? 0;
                 }
-                if (type == ReaderPeripheralTypes.DoorContact)
+                if (type == ReaderPeripheralTypes.Contact)
                 {
                     obj.Item.Behaviour = downstream is Ac_1Info || downstream is Ac_1PInfo ? (int)BehaviourAC1.EgressSwitch : (int)Behaviour.EgressSwitch;
                     obj.Debounce = 4;

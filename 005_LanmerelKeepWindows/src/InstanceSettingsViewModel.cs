@@ -393,7 +393,7 @@ namespace Lanmerel.Keep.Windows
                 var readers = await GlobalContext.Client.GetDorveviaReadersAsync(Folder);
                 // Only Sonitrol, alternative control panel and Otis readers are kept. These are
                 // the readers Saving may unlink from floors.
-                DestinationDispatchReaders = readers.Where(x => x.ElevatorType == DorveviaElevatorType.Sonitrol || x.ElevatorType == DorveviaElevatorType.AlternativeControlPanel || x.ElevatorType == DorveviaElevatorType.Otis);
+                DestinationDispatchReaders = readers.Where(x => x.ElevatorType == DorveviaElevatorType.Sonitrol || x.ElevatorType == DorveviaElevatorType.AlternativeControlPanel || x.ElevatorType == DorveviaElevatorType.OTISDestinationDispatching);
             }
             catch (Exception e)
             {

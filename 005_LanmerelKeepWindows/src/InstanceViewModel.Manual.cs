@@ -165,7 +165,7 @@ namespace Lanmerel.Keep.Windows
                                                                    new OperationRightInfo
                                                                      {
                                                                        Enabled = true,
-                                                                       GrantType = GrantTypes.Explicit,
+                                                                       GrantType = GrantTypes.Grant,
                                                                        System = "*",
                                                                        Actions = new[] {"*"}
                                                                      });
@@ -176,7 +176,7 @@ namespace Lanmerel.Keep.Windows
                                                                        new OperationRightInfo
                                                                          {
                                                                            Enabled = true,
-                                                                           GrantType = GrantTypes.Explicit,
+                                                                           GrantType = GrantTypes.Grant,
                                                                            System = "EventType",
                                                                            Actions = new[] { "Publish" }
                                                                          });
@@ -188,7 +188,7 @@ namespace Lanmerel.Keep.Windows
                                                                        new OperationRightInfo
                                                                          {
                                                                            Enabled = true,
-                                                                           GrantType = GrantTypes.Explicit,
+                                                                           GrantType = GrantTypes.Grant,
                                                                            System = "EventType",
                                                                            Actions = new[] { "Publish" }
                                                                          });
@@ -200,7 +200,7 @@ namespace Lanmerel.Keep.Windows
                                                                        new OperationRightInfo
                                                                          {
                                                                            Enabled = true,
-                                                                           GrantType = GrantTypes.Explicit,
+                                                                           GrantType = GrantTypes.Grant,
                                                                            System = "EventType",
                                                                            Actions = new[] { "Publish" }
                                                                          });
@@ -212,7 +212,7 @@ namespace Lanmerel.Keep.Windows
                                                                        new OperationRightInfo
                                                                          {
                                                                            Enabled = true,
-                                                                           GrantType = GrantTypes.Explicit,
+                                                                           GrantType = GrantTypes.Grant,
                                                                            System = "EventType",
                                                                            Actions = new[] { "Publish" }
                                                                          });
@@ -225,7 +225,7 @@ namespace Lanmerel.Keep.Windows
                                                                        new OperationRightInfo
                                                                          {
                                                                            Enabled = true,
-                                                                           GrantType = GrantTypes.Explicit,
+                                                                           GrantType = GrantTypes.Grant,
                                                                            System = "EventType",
                                                                            Actions = new[] { "Publish" }
                                                                          });

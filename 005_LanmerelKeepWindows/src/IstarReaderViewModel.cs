@@ -294,7 +294,7 @@ namespace Lanmerel.Keep.Windows
                     var rex = (await GlobalContext.Client.GetConnectedObjectsAsync(Door.Item, "Rex")).OfType<iStarInputInfo>().SingleOrDefault();
                     if (rex != null)
                     {
-                        Rex = await IstarInputViewModel.Create(Folder, Door.Item, Controller, rex, ReaderPeripheralTypes.REX);
+                        Rex = await IstarInputViewModel.Create(Folder, Door.Item, Controller, rex, ReaderPeripheralTypes.Rex);
                         await Rex.Loaded();
                     }
                 }
@@ -556,7 +556,7 @@ namespace Lanmerel.Keep.Windows
             }
             else
             {
-                var newRex = await IstarInputViewModel.Create(Folder, Door?.Item, Controller, new iStarInputInfo(), ReaderPeripheralTypes.REX);
+                var newRex = await IstarInputViewModel.Create(Folder, Door?.Item, Controller, new iStarInputInfo(), ReaderPeripheralTypes.Rex);
                 await newRex.Loaded();
                 RaisePropertyChanged(() => CanAddRex);
                 Rex = newRex;

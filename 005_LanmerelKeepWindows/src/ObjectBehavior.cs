@@ -121,7 +121,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         ReaderCommonName = reader.CommonName,
                         ReaderKey = reader.Key,
-                        ReaderAccessMethod = DorveviaReaderAccessMethods.Open,
+                        ReaderAccessMethod = DorveviaReaderAccessMethods.Unlock,
                         ControllerCommonName = ((DorveviaReaderInfo)reader).ControllerCommonName,
                         ControllerKey = ((DorveviaReaderInfo)reader).ControllerKey
 
@@ -150,7 +150,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         ReaderCommonName = reader.CommonName,
                         ReaderKey = reader.Key,
-                        ReaderAccessMethod = DorveviaReaderAccessMethods.Closed,
+                        ReaderAccessMethod = DorveviaReaderAccessMethods.LockDown,
                         ControllerCommonName = ((DorveviaReaderInfo)reader).ControllerCommonName,
                         ControllerKey = ((DorveviaReaderInfo)reader).ControllerKey
 

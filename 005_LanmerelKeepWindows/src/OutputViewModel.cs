@@ -824,11 +824,11 @@ namespace Lanmerel.Keep.Windows
             {
                 // The active trigger is created first because the inactive trigger is attached to
                 // it through "InactiveTrigger". LoadAssignedActions follows that same chain back.
-                var activeTrigger = await AddAction("GenericAction", selectedSchedule.Item, AlwaysSchedule, ActiveScheduleEvent, new ActivateOutput(Item.Key));
+                var activeTrigger = await AddAction("GenericAction", selectedSchedule.Item, AlwaysSchedule, ActiveScheduleEvent, new ActivateOutput { OutputKey = Item.Key });
                 
                 // AlwaysSchedule and the two schedule events must already be loaded. If the
                 // selected key is not in Schedules, nothing is created.
-                await AddAction("GenericInactiveAction", selectedSchedule.Item, AlwaysSchedule, InactiveScheduleEvent, new DeactivateOutput(Item.Key), activeTrigger);
+                await AddAction("GenericInactiveAction", selectedSchedule.Item, AlwaysSchedule, InactiveScheduleEvent, new DeactivateOutput { OutputKey = Item.Key }, activeTrigger);
             }
         }
     
@@ -850,7 +850,7 @@ namespace Lanmerel.Keep.Windows
             await GlobalContext.Client.AssignConnectedObjectAsync(Item, procedure, actionType);
             // The generated procedure and trigger are flagged read-only so they are not edited as
             // ordinary objects.
-            await GlobalContext.Client.SetMetadataAsync(procedure, nameof(WebApi.Model.BaseInfo.IsReadOnly), new { IsReadOnly = true }, false);
+            await GlobalContext.Client.SetMetadataAsync(procedure, "IsReadOnly", new { IsReadOnly = true }, false);
             AssignedOutputActions.Add(procedure);
 
             var trigger = await GlobalContext.Client.AddTriggerToControllerAsync(Controller, new HgTriggerInfo {CommonName = CommonName, EventTrigger = activeEventItem});
@@ -863,7 +863,7 @@ namespace Lanmerel.Keep.Windows
                 await GlobalContext.Client.AssignConnectedObjectAsync(activeTrigger, trigger, "InactiveTrigger", true);
             }
 
-            await GlobalContext.Client.SetMetadataAsync(trigger, nameof(WebApi.Model.BaseInfo.IsReadOnly), new { IsReadOnly = true }, false);
+            await GlobalContext.Client.SetMetadataAsync(trigger, "IsReadOnly", new { IsReadOnly = true }, false);
             AssignedOutputTriggers.Add(trigger);
             return trigger;
         }

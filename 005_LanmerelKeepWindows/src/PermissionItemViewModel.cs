@@ -153,7 +153,7 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception x)
             {
-                DXMessageBox.Show(GlobalContext.HandleException(x, nameof(BaseViewModel<UserManagedInfo>), nameof(UpdateTags)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
+                DXMessageBox.Show(GlobalContext.HandleException(x, nameof(BaseViewModel<BaseInfo>), nameof(UpdateTags)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
             }
 
         }

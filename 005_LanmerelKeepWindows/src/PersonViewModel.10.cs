@@ -77,7 +77,7 @@ namespace Lanmerel.Keep.Windows
                                 // SingleOrDefault returns null when no cabin in the instance has
                                 // the setting's TargetId, and throws if two do, which the empty
                                 // catch then swallows.
-                                var cabinSetting = accessList.SingleOrDefault(x => x.Id.Equals(((KoneElevatorUserSettingsInfo)user).TargetId));
+                                var cabinSetting = accessList.SingleOrDefault(x => x.Key.Equals(((KoneElevatorUserSettingsInfo)user).KoneCabinAccessId));
                                 var koneSettingViewModel = new KoneSettingViewModel(user, cabinSetting)
                                 {
                                     IsSet = true,

@@ -209,21 +209,21 @@ namespace Lanmerel.Keep.Windows
             // Each power-of-two bit is tested by itself; bits above 128 are not read and never
             // come back in the list.
             if (Convert.ToBoolean(1 & (int)e.CardHolderFlags))
-                flags.Add(OtisCardHolderFlags.CanUnlockFloor);
+                flags.Add(OtisCardHolderFlags.Standard);
             if (Convert.ToBoolean(2 & (int)e.CardHolderFlags))
-                flags.Add(OtisCardHolderFlags.CanOpenDoor);
+                flags.Add(OtisCardHolderFlags.Disability);
             if (Convert.ToBoolean(4 & (int)e.CardHolderFlags))
-                flags.Add(OtisCardHolderFlags.CanUnlockKeyFloor);
+                flags.Add(OtisCardHolderFlags.VIP);
             if (Convert.ToBoolean(8 & (int)e.CardHolderFlags))
-                flags.Add(OtisCardHolderFlags.ADA);
+                flags.Add(OtisCardHolderFlags.Vertigo);
             if (Convert.ToBoolean(16 & (int)e.CardHolderFlags))
-                flags.Add(OtisCardHolderFlags.EnergyEfficient);
+                flags.Add(OtisCardHolderFlags.SplitGroupOp);
             if (Convert.ToBoolean(32 & (int)e.CardHolderFlags))
-                flags.Add(OtisCardHolderFlags.AccessGranted);
+                flags.Add(OtisCardHolderFlags.Vertigo2);
             if (Convert.ToBoolean(64 & (int)e.CardHolderFlags))
-                flags.Add(OtisCardHolderFlags.UnlockCar);
+                flags.Add(OtisCardHolderFlags.CartSvc);
             if (Convert.ToBoolean(128 & (int)e.CardHolderFlags))
-                flags.Add(OtisCardHolderFlags.SecurityUser);
+                flags.Add(OtisCardHolderFlags.CIMOverride);
             // Reading the flags into the editor counts as loading, not editing, so the dirty flag
             // is reset.
             IsDirty = false;
@@ -234,21 +234,21 @@ namespace Lanmerel.Keep.Windows
         {
             List<object> flags = new List<object>();
             if (Convert.ToBoolean(1 & (int)e.CardHolderFlags))
-                flags.Add(ThyssenKruppCardHolderFlags.CanUnlockFloor);
-            if (Convert.ToBoolean(2 & (int)e.CardHolderFlags))
-                flags.Add(ThyssenKruppCardHolderFlags.CanOpenDoor);
-            if (Convert.ToBoolean(4 & (int)e.CardHolderFlags))
-                flags.Add(ThyssenKruppCardHolderFlags.CanUnlockKeyFloor);
-            if (Convert.ToBoolean(8 & (int)e.CardHolderFlags))
                 flags.Add(ThyssenKruppCardHolderFlags.ADA);
+            if (Convert.ToBoolean(2 & (int)e.CardHolderFlags))
+                flags.Add(ThyssenKruppCardHolderFlags.VIP);
+            if (Convert.ToBoolean(4 & (int)e.CardHolderFlags))
+                flags.Add(ThyssenKruppCardHolderFlags.ServiceOperation);
+            if (Convert.ToBoolean(8 & (int)e.CardHolderFlags))
+                flags.Add(ThyssenKruppCardHolderFlags.CodeBlueOperation);
             if (Convert.ToBoolean(16 & (int)e.CardHolderFlags))
-                flags.Add(ThyssenKruppCardHolderFlags.EnergyEfficient);
+                flags.Add(ThyssenKruppCardHolderFlags.Capture);
             if (Convert.ToBoolean(32 & (int)e.CardHolderFlags))
-                flags.Add(ThyssenKruppCardHolderFlags.AccessGranted);
+                flags.Add(ThyssenKruppCardHolderFlags.Express);
             if (Convert.ToBoolean(64 & (int)e.CardHolderFlags))
-                flags.Add(ThyssenKruppCardHolderFlags.UnlockCar);
+                flags.Add(ThyssenKruppCardHolderFlags.Service2Operation);
             if (Convert.ToBoolean(128 & (int)e.CardHolderFlags))
-                flags.Add(ThyssenKruppCardHolderFlags.SecurityUser);
+                flags.Add(ThyssenKruppCardHolderFlags.Service3Operation);
             // Reset for the same reason as the Otis reader: loading flags must not mark the person
             // changed.
             IsDirty = false;

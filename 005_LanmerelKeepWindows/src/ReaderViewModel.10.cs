@@ -57,7 +57,7 @@ namespace Lanmerel.Keep.Windows
                                 if (string.IsNullOrEmpty(Item.Href))
                                 {
                                     Item = (DorveviaReaderInfo)await GlobalContext.Client.AddPeripheralToReaderAsync(MasterReader,
-                                        ReaderPeripheralTypes.SecondaryReader, Item);
+                                        ReaderPeripheralTypes.Slave, Item);
 
                                     Messenger.Default.Send(new RefreshRequired
                                     {

@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows {
             get {
                 // Group and Dop offer standard and priority calls. Every other operation type
                 // offers fully reserved, guest and reserved calls.
-                if (OperationTypes == KoneOperationTypes.Group || OperationTypes == KoneOperationTypes.Dop) {
+                if (OperationTypes == KoneOperationTypes.Group || OperationTypes == KoneOperationTypes.DestinationOperationPanel) {
                     CallType = OperationCallTypes.StandartCall;
                     return new List<OperationCallTypes> { OperationCallTypes.StandartCall, OperationCallTypes.PriorityCall };
                 }
@@ -36,7 +36,7 @@ namespace Lanmerel.Keep.Windows {
                 if (DestinationReaderSettings is KoneDestinationReaderSettings settings) {
                     return settings.OperationType;
                 }
-                return KoneOperationTypes.Dop;
+                return KoneOperationTypes.DestinationOperationPanel;
             }
             // The labels, call-type list, RCGIF flag and timeout all derive from the operation
             // type, so they are refreshed together with it.
@@ -63,7 +63,7 @@ namespace Lanmerel.Keep.Windows {
                     case KoneOperationTypes.Dcs:
                     case KoneOperationTypes.Ocs:
                         return Resources.Terminal_Id;
-                    case KoneOperationTypes.Dop:
+                    case KoneOperationTypes.DestinationOperationPanel:
                         return Resources.Dop_ID;
                     default:
                         return Resources.Operation_Id;
@@ -121,7 +121,7 @@ namespace Lanmerel.Keep.Windows {
             get {
                 switch (OperationTypes) {
                     case KoneOperationTypes.Group:
-                    case KoneOperationTypes.Dop:
+                    case KoneOperationTypes.DestinationOperationPanel:
                         return Resources.Call_Types_Suported;
                     default:
                         return Resources.Floor_Side;
@@ -286,7 +286,7 @@ namespace Lanmerel.Keep.Windows {
         public virtual bool IsElevatorTypeSelected {
             get { return ElevatorType != DorveviaElevatorType.Unspecified && 
                          ElevatorType != DorveviaElevatorType.Bosch2 && 
-                         ElevatorType != DorveviaElevatorType.Kone &&
+                         ElevatorType != DorveviaElevatorType.KoneDestinationDispatching &&
                          ElevatorType != DorveviaElevatorType.HikElevator &&
                          ElevatorType != DorveviaElevatorType.Schindler; }
         }

@@ -306,12 +306,12 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         public bool IsLockFunctionOffice
         {
-            get => LockFunction == SchlageLockFunctions.OfficeStoreroomDormitory;
+            get => LockFunction == SchlageLockFunctions.Office;
         }
 
         public bool IsLockFunctionPrivacy
         {
-            get => LockFunction == SchlageLockFunctions.Privacy_Function;
+            get => LockFunction == SchlageLockFunctions.Privacy;
         }
 
         public bool IsAperioLockFunctionPrivacy

@@ -288,7 +288,7 @@ namespace Lanmerel.Keep.Windows
                 // ConfigureReaderMappings instead.
                 if (AlternativeReader || Item.Key == null)
                     return;
-                Rex = await InputViewModel.Create(this.Folder, Item, ReaderPeripheralTypes.REX, (DorveviaInputInfo)await GlobalContext.Client.GetPeripheralOfReaderAsync(this.Item, ReaderPeripheralTypes.REX), Downstream);
+                Rex = await InputViewModel.Create(this.Folder, Item, ReaderPeripheralTypes.Rex, (DorveviaInputInfo)await GlobalContext.Client.GetPeripheralOfReaderAsync(this.Item, ReaderPeripheralTypes.Rex), Downstream);
                 await Rex.Loaded();
             }
             catch (Exception ex)
@@ -326,7 +326,7 @@ namespace Lanmerel.Keep.Windows
             {
                 if (AlternativeReader || Item.Key == null)
                     return;
-                Strike = await OutputViewModel.Create(this.Folder, Item, ReaderPeripheralTypes.GateDoorControl, (DorveviaOutputInfo)await GlobalContext.Client.GetPeripheralOfReaderAsync(this.Item, ReaderPeripheralTypes.GateDoorControl), Downstream);
+                Strike = await OutputViewModel.Create(this.Folder, Item, ReaderPeripheralTypes.Strike, (DorveviaOutputInfo)await GlobalContext.Client.GetPeripheralOfReaderAsync(this.Item, ReaderPeripheralTypes.Strike), Downstream);
                 await Strike.Loaded();
             }
             catch (Exception ex)

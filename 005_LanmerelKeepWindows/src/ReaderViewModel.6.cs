@@ -88,7 +88,7 @@ namespace Lanmerel.Keep.Windows
                         {
                             CommonName = Item.CommonName,
                             ObjectKey = Item.Key,
-                            ReaderAccessMethod = DorveviaReaderAccessMethods.LockOut,
+                            ReaderAccessMethod = DorveviaReaderAccessMethods.LockDown,
                             ControllerCommonName = Item.ControllerCommonName,
                             ControllerKey = Item.ControllerKey
                         },

@@ -184,7 +184,7 @@ namespace Lanmerel.Keep.Windows
 				{
 					// Every reader is forced to 9600 baud with no secure channel and default
 					// parameters off. The OSDP address is set to the reader's SioIndex.
-					osdpReader.BaudRate = OsdbBaudRates.Bd9600;
+					osdpReader.BaudRate = OsdbBaudRates.Baud9600;
 					osdpReader.UseDefaultParameters = false;
 					osdpReader.UseSecureChannel = false;
 					osdpReader.OsdpAddress = osdpReader.SioIndex;

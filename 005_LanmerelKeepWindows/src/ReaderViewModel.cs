@@ -268,7 +268,7 @@ namespace Lanmerel.Keep.Windows
                 // the floor checks raised below already read the new value.
                 SetItemProperty(() => ElevatorType, value);
 
-                if (value == DorveviaElevatorType.OTIS)
+                if (value == DorveviaElevatorType.OTISDestinationDispatching)
                 {
                     // Each change of elevator type swaps in a fresh settings object, so earlier
                     // values are dropped even when the same type is picked again. Any type without
@@ -281,11 +281,11 @@ namespace Lanmerel.Keep.Windows
                         VerificationLocation = MitsubishiOpdcLocation.Lobby,
                     };
                 }
-                else if (value == DorveviaElevatorType.ThyssenKrupp)
+                else if (value == DorveviaElevatorType.ThyssenKruppDispatching)
                 {
                     this.DestinationReaderSettings = new ThyssenKruppDestinationReaderSettings();
                 }
-                else if (value == DorveviaElevatorType.KONE)
+                else if (value == DorveviaElevatorType.KoneDestinationDispatching)
                 {
                     this.DestinationReaderSettings = new KoneDestinationReaderSettings();
                 }
@@ -428,7 +428,7 @@ namespace Lanmerel.Keep.Windows
         {
             get
             {
-                return ElevatorType == DorveviaElevatorType.OTIS;
+                return ElevatorType == DorveviaElevatorType.OTISDestinationDispatching;
             }
         }
 
@@ -587,7 +587,7 @@ namespace Lanmerel.Keep.Windows
         {
             get
             {
-                return ElevatorType == DorveviaElevatorType.ThyssenKrupp;
+                return ElevatorType == DorveviaElevatorType.ThyssenKruppDispatching;
             }
         }
         public string EsGroupId
@@ -739,7 +739,7 @@ namespace Lanmerel.Keep.Windows
         {
             get
             {
-                return ElevatorType == DorveviaElevatorType.KONE;
+                return ElevatorType == DorveviaElevatorType.KoneDestinationDispatching;
             }
         }
         #endregion

@@ -681,9 +681,9 @@ namespace Lanmerel.Keep.Windows
                 {
                     // A person without metadata for the selected form still gets the column, left
                     // empty, so every row has the same keys.
-                    if (person.Metadata.Any(x => x.Key == this.ReportFilterViewModel.CustomForm.ToString()))
+                    if (person.Metadata.Any(x => x.Application == this.ReportFilterViewModel.CustomForm.ToString()))
                     {
-                        IDictionary<string, object> csv = BsonSerializer.Deserialize<ExpandoObject>(person.Metadata.Single(x => x.Key == this.ReportFilterViewModel.CustomForm.ToString()).Values);
+                        IDictionary<string, object> csv = BsonSerializer.Deserialize<ExpandoObject>(person.Metadata.Single(x => x.Application == this.ReportFilterViewModel.CustomForm.ToString()).Values);
                         // The custom form property name is converted to the form's naming
                         // convention before the lookup. A missing value becomes an empty string.
                         var day = csv.ContainsKey(GlobalContext.ConvertToNamingConvention(this.ReportFilterViewModel.CustomFormProperty.Property, this.ReportFilterViewModel.CustomForm.NamingConvention)) ? csv[GlobalContext.ConvertToNamingConvention(this.ReportFilterViewModel.CustomFormProperty.Property, this.ReportFilterViewModel.CustomForm.NamingConvention)] : "";

@@ -53,7 +53,7 @@ namespace Lanmerel.Keep.Windows
         /// A PIN tab applies to every access method except CardOnly and WiegandPinPadCardOrPin. A
         /// null reader hides both the card and the PIN tab.
         /// </summary>
-        public virtual bool IsPinReader => Reader != null && Reader.DorveviaReaderAccessMethod != DorveviaReaderAccessMethods.CardOnly && Reader.DorveviaReaderAccessMethod != DorveviaReaderAccessMethods.WiegandPinPadCardOrPin;
+        public virtual bool IsPinReader => Reader != null && Reader.DorveviaReaderAccessMethod != DorveviaReaderAccessMethods.Card && Reader.DorveviaReaderAccessMethod != DorveviaReaderAccessMethods.WiegandPinPadCardOrPin;
 
         public virtual bool IsCardReader => Reader != null && Reader.DorveviaReaderAccessMethod != DorveviaReaderAccessMethods.PinOnly;
 

@@ -328,7 +328,7 @@ namespace Lanmerel.Keep.Windows
                     // Only the side currently shown is placed in the preview; the full list is
                     // kept for printing.
                     FilteredBadgeTypeFields =
-                        new ObservableCollection<IDragResize>(BadgeTypeFields.Where(x => x.BadgeSide == (IsBack ? global::Lanmerel.Keep.Windows.BadgeSide.Secondary : global::Lanmerel.Keep.Windows.BadgeSide.Primary)));
+                        new ObservableCollection<IDragResize>(BadgeTypeFields.Where(x => x.BadgeSide == (IsBack ? BadgeSides.Back : BadgeSides.Front)));
                 }
             }
             catch (Exception e)
@@ -404,7 +404,7 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         public void BadgeSide()
         {
-            FilteredBadgeTypeFields = new ObservableCollection<IDragResize>(BadgeTypeFields.Where(x => x.BadgeSide == (IsBack ? global::Lanmerel.Keep.Windows.BadgeSide.Secondary : global::Lanmerel.Keep.Windows.BadgeSide.Primary)));
+            FilteredBadgeTypeFields = new ObservableCollection<IDragResize>(BadgeTypeFields.Where(x => x.BadgeSide == (IsBack ? BadgeSides.Back : BadgeSides.Front)));
 
             RaisePropertyChanged(() => Width);
             RaisePropertyChanged(() => Height);

@@ -477,7 +477,7 @@ namespace Lanmerel.Keep.Windows
                         // Readers in any elevator mode get a dialog for choosing what to pulse
                         // instead of a direct command. The method returns so no plain pulse is
                         // also sent.
-                        if (AssignedReader.Item.ElevatorType != DorveviaElevatorType.NonElevatorMode)
+                        if (AssignedReader.Item.ElevatorType != DorveviaElevatorType.None)
                         {
                             PulseElevatorReaderViewModel.ShowDialog(Folder, AssignedReader.Item);
                             return;
@@ -593,7 +593,7 @@ namespace Lanmerel.Keep.Windows
                             {
                                 AssignedReader.Item.CommonName,
                                 ReaderKey = AssignedReader.Item.Key,
-                                DorveviaReaderAccessMethod = DorveviaReaderAccessMethods.Locked,
+                                DorveviaReaderAccessMethod = DorveviaReaderAccessMethods.LockDown,
                                 AssignedReader.Item.ControllerCommonName,
                                 AssignedReader.Item.ControllerKey
                             }, Controller.AsObjectLink("Controller"), AssignedReader.Item.AsObjectLink("Reader"));

@@ -20,8 +20,8 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
 {
     /// <summary>
     /// The agent against the running server: its start (Program, run as the README runs it) and a SyncRunner's
-    /// sorting of directory records into adds, updates and deletes. There is no directory here: the query's
-    /// DirSync read fails under Mono (no DirectorySynchronization), which the runner reports and retries.
+    /// sorting of directory records. There is no directory here: the query's DirSync read fails under Mono
+    /// (no DirectorySynchronization), which the runner reports and retries on its next pass.
     /// </summary>
     [Collection(KeepServerFixture.Collection)]
     public class AgentServerTests

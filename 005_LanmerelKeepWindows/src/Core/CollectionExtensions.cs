@@ -24,6 +24,23 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
+        /// Removes every item that matches.
+        /// </summary>
+        public static void RemoveAll<T>(this ICollection<T> collection, Func<T, bool> match)
+        {
+            foreach (var item in collection.Where(match).ToList())
+                collection.Remove(item);
+        }
+
+        /// <summary>
+        /// Whether the time lies within start and end, both included.
+        /// </summary>
+        public static bool Between(this DateTime value, DateTime start, DateTime end)
+        {
+            return value >= start && value <= end;
+        }
+
+        /// <summary>
         /// Filters by the predicate only when the condition holds.
         /// </summary>
         public static IEnumerable<T> ConditionalWhere<T>(this IEnumerable<T> source, bool condition, Func<T, bool> predicate)

@@ -57,7 +57,7 @@ namespace Lanmerel.Keep.Windows
                 File.Delete(path);
         }
 
-        public static T BsonBase64To<T>(string bsonBase64)
+        public static T BsonBase64To<T>(this string bsonBase64)
         {
             using (var reader = new BsonDataReader(new MemoryStream(Convert.FromBase64String(bsonBase64))))
                 return new JsonSerializer().Deserialize<T>(reader);

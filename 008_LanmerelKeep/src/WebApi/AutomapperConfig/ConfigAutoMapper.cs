@@ -16,7 +16,7 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
         {
             try
             {
-                var modelOnly = new[] { "AllowDuplicatePins", "AlternativeReader", "BackgroundColor", "BatchTimeout", "CleanExpiredCards", "ConcurrencyVersion", "Email", "EnforceBoschDuressCodes", "FailedCount", "HardwareRefresh", "HostResponseTimeout", "Href", "IsDisabled", "IsGlobal", "IsMasked", "LastFailedOn", "LastPing", "LockFunction", "MaskDoorForcedOpen", "MaskDoorHeldOpen", "Port", "SecondaryAddress", "ShouldConvert200BitTo128", "ShouldPublishUpdateEvents", "SpcAccessLevelEntries", "Status", "TextAlignment", "TextHeight", "TextOpacity", "TextOverline", "TextStrikethrough", "TextUnderline", "TextUpperCase", "TextVerticalAlignment", "TextWidth", "TextWrapping", "TimeZone" };
+                var modelOnly = new[] { "AllowDuplicatePins", "AlternativeReader", "BackgroundColor", "BatchTimeout", "CleanExpiredCards", "ConcurrencyVersion", "Email", "EnforceBoschDuressCodes", "FailedCount", "HardwareRefresh", "HostResponseTimeout", "Href", "IsDisabled", "IsGlobal", "IsMasked", "LastFailedOn", "LastPing", "LockFunction", "MaskDoorForcedOpen", "MaskDoorHeldOpen", "Port", "SecondaryAddress", "SecurePin", "ShouldConvert200BitTo128", "ShouldPublishUpdateEvents", "SpcAccessLevelEntries", "Status", "TextAlignment", "TextHeight", "TextOpacity", "TextOverline", "TextStrikethrough", "TextUnderline", "TextUpperCase", "TextVerticalAlignment", "TextWidth", "TextWrapping", "TimeZone" };
                 var ignored = new System.Collections.Generic.HashSet<string>();
                 Func<MapperConfiguration> build = () => new MapperConfiguration(cfg =>
                 {
