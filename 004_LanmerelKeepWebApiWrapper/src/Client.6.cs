@@ -90,6 +90,10 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 			return await Get<FolderInfo>(href);
 		}
 
+		/// <summary>
+		/// friendly is accepted for the callers that pass it; the server's search does not read it,
+		/// so it is not sent.
+		/// </summary>
 		public async Task<IEnumerable<BaseInfo>> SearchAsync(FolderInfo folder,
 															string query,
 															int page = 0,
@@ -97,7 +101,8 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 															bool includeChildFolders = false,
 															bool spanScope = false,
 															string[] forTags = null,
-															int? limit = default(int?))
+															int? limit = default(int?),
+															bool friendly = false)
 		{
 			try
 			{
@@ -146,11 +151,16 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 			}
 		}
 
+		/// <summary>
+		/// useReadAssist is accepted for the callers that pass it; the server's aggregate route does
+		/// not read it, so it is not sent.
+		/// </summary>
 		public async Task<IEnumerable<BsonDocument>> AggregateAsync(FolderInfo folder,
 																	string collectionName,
 																	BsonDocument[] operations,
 																	int queryTimeout = 60,
-																	bool includeGlobal = false)
+																	bool includeGlobal = false,
+																	bool useReadAssist = false)
 		{
 			try
 			{

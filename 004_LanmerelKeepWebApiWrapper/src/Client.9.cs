@@ -323,9 +323,11 @@ namespace Lanmerel.Keep.WebApi.Wrapper
     /// <summary>
     /// Both flags default to false and are sent as query parameters, so the person is created
     /// without a mobile invite or access level unless the caller asks for them.
+    /// saveUser and saveMemberships are accepted for the callers that pass them; the server's people
+    /// route does not read them, so they are not sent.
     /// </summary>
     public async Task<PersonInfo> AddPersonAsync(FolderInfo folder,PersonInfo item,bool autoMobileInvite = false,
-      bool autoAccessLevel = false
+      bool autoAccessLevel = false, bool saveUser = false, bool saveMemberships = false
      )
     {
       return await this.PostWithParams<PersonInfo>(item, new

@@ -697,7 +697,7 @@ namespace Lanmerel.Keep.Windows
                             addresses.Add(batchPeopleItem.WorkAddress);
                         }
 
-                        batchPeopleItem.Item.Addresses = addresses;
+                        batchPeopleItem.Item.Addresses = addresses.ToArray();
 
                         var badgeType = BadgeTypes.FirstOrDefault(x => x.CommonName == batchPeopleItem.BadgeType);
                         var links = new List<ObjectLinkItem>();

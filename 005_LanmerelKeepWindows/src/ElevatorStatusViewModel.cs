@@ -719,7 +719,7 @@ namespace Lanmerel.Keep.Windows
                 else
                 {
                     // Readers with ElevatorType None are left out of reader view.
-                    foreach (var reader in Readers.Where(x=>x.ElevatorType != ElevatorTypes.None))
+                    foreach (var reader in Readers.Where(x=>x.ElevatorType != DorveviaElevatorType.None))
                     {
                         var floorsInfoStatus = Floors.Where(x => x.ObjectLinks.Any(y => y.Relation == "ElevatorReader" && y.LinkedObjectKey == reader.Key))
                                               .Select(x => new ElevatorStatusItemViewModel.ElevatorStatusItem<FloorInfo, DorveviaReaderInfo>

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Windows.Properties;
 using Newtonsoft.Json;
@@ -16,13 +18,16 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     public static partial class GlobalContext
     {
-        public const string ENTERPRISE_INSTANCE = "Enterprise";
-        public const string STANDARD_INSTANCE = "Standard";
-        public const string DEMO_INSTANCE = "Demo";
-        public const string VAR_INSTANCE = "VAR";
-        public const string SHARED_INSTANCE = "Shared";
-        public const string DISABLED_INSTANCE = "Disabled";
-        public const string OTHER_INSTANCE = "Other";
+        /// <summary>
+        /// The folder tree's icon of an instance by its kind (licensed, shared, disabled).
+        /// </summary>
+        public static ImageSource ENTERPRISE_INSTANCE => new BitmapImage(new Uri(IMAGES_16 + "keep.png"));
+        public static ImageSource STANDARD_INSTANCE => new BitmapImage(new Uri(IMAGES_16 + "keep.png"));
+        public static ImageSource DEMO_INSTANCE => new BitmapImage(new Uri(IMAGES_16 + "keep.png"));
+        public static ImageSource VAR_INSTANCE => new BitmapImage(new Uri(IMAGES_16 + "keep.png"));
+        public static ImageSource SHARED_INSTANCE => new BitmapImage(new Uri(IMAGES_16 + "link.png"));
+        public static ImageSource DISABLED_INSTANCE => new BitmapImage(new Uri(IMAGES_16 + "lock.png"));
+        public static ImageSource OTHER_INSTANCE => new BitmapImage(new Uri(IMAGES_16 + "building.png"));
 
         /// <summary>
         /// The licence environment this server belongs to, told by its address.

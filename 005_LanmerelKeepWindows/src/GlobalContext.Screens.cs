@@ -77,22 +77,6 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// The document view model of the associated item, in the item's own folder (a badge type opens in its designer).
-        /// </summary>
-        public static async Task<PanelViewModel> CreateDocumentDataModel(AssociationViewModel associationViewModel, bool newItem = false)
-        {
-            var item = associationViewModel.Item;
-            var folder = await Client.GetFolderAsync(item.InFolderHref);
-            switch (item)
-            {
-                case BadgeTypeInfo badgeType:
-                    return await BadgeTypeViewModel.Create(folder, badgeType);
-                default:
-                    return null;
-            }
-        }
-
-        /// <summary>
         /// Tells the visit's host by e-mail that the attendee has checked in.
         /// </summary>
         public static async Task NotifyHostOfAttendeeCheckIn(FolderInfo folder, AttendeeInfo attendee, VisitInfo visit, VisitorManagementSettingsInfo settings)

@@ -162,6 +162,10 @@ namespace Lanmerel.Keep.Windows
 			}
 		}
 
+		protected PersonViewModel(PersonInfo person = null) : base(person)
+		{
+		}
+
 		public static Task<PersonViewModel> Create(FolderInfo folder, PersonInfo person = null, bool viewUser = false)
 		{
 			var vm = ViewModelSource.Create(() => new PersonViewModel(person)

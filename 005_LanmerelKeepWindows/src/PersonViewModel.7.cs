@@ -428,7 +428,7 @@ namespace Lanmerel.Keep.Windows
                                                                                                             newScheduledAccessLevelObject,
                                                                                                             "ScheduledAccessLevel",
                                                                                                             useMongo: false,
-                                                                                                            metadata: new
+                                                                                                            metaData: new
                                                                                                             {
                                                                                                                 ActiveOn = activeOn,
                                                                                                                 ExpiresOn = expiresOn
@@ -463,7 +463,7 @@ namespace Lanmerel.Keep.Windows
                                                                                                             newScheduledAccessLevelObject,
                                                                                                             "ScheduledAccessLevel",
                                                                                                             useMongo: false,
-                                                                                                            metadata: new
+                                                                                                            metaData: new
                                                                                                             {
                                                                                                                 ActiveOn = activeOn,
                                                                                                                 ExpiresOn = expiresOn

@@ -72,7 +72,7 @@ namespace Lanmerel.Keep.Windows
 				Rex = null;
 				// When the REX tab goes away, focus falls back to the contact tab if a contact
 				// exists, otherwise to the default tab.
-				SelectedTab = IsContactAdded ? Tab.Contact : Tab.Default;
+				SelectedTab = IsContactAdded ? Tab.DoorContact : Tab.Default;
 			}
 			catch (Exception ex)
 			{
@@ -93,7 +93,7 @@ namespace Lanmerel.Keep.Windows
 				Strike = null;
 				// The fallback order is REX, then contact, then default, matching the order the
 				// tabs are added.
-				SelectedTab = IsRexAdded ? Tab.REX : IsContactAdded ? Tab.Contact : Tab.Default;
+				SelectedTab = IsRexAdded ? Tab.REX : IsContactAdded ? Tab.DoorContact : Tab.Default;
 			}
 			catch (Exception ex)
 			{

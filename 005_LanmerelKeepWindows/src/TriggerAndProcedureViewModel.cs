@@ -919,9 +919,9 @@ namespace Lanmerel.Keep.Windows
                   // Delete Triggers and Procedure when Controller has changed and reset.
                   if (IsControllerChanged && !string.IsNullOrEmpty(Href))
                   {
-                     foreach (HgTriggerInfo hgTrigger in PreviousHgTriggers)
+                     foreach (HgTriggerInfo previousHgTrigger in PreviousHgTriggers)
                      {
-                        await GlobalContext.Client.DeleteTriggerAsync(hgTrigger);
+                        await GlobalContext.Client.DeleteTriggerAsync(previousHgTrigger);
                      }
 
                      await GlobalContext.Client.DeleteProcedureAsync(PreviousHgProcedure);

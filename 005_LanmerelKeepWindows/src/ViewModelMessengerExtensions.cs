@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 namespace Lanmerel.Keep.Windows
 {
     /// <summary>
-    /// The view models' short forms for the default messenger: this.Messenger(), this.Register&lt;T&gt;(handler), this.Send(message), and this.PropertyName(() => X).
+    /// The view models' short forms for the default messenger: this.Messenger(), this.Register&lt;T&gt;(handler), this.Send(message), this.PropertyName(() => X) and viewModel.Set(x => x.Property, value).
     /// </summary>
     public static class ViewModelMessengerExtensions
     {
@@ -16,5 +16,11 @@ namespace Lanmerel.Keep.Windows
         public static void Send<TMessage>(this object sender, TMessage message) => DevExpress.Mvvm.Messenger.Default.Send(message);
 
         public static string PropertyName<T>(this object viewModel, Expression<Func<T>> property) => BindableBase.GetPropertyName(property);
+
+        public static T Set<T, TProperty>(this T viewModel, Expression<Func<T, TProperty>> property, TProperty value)
+        {
+            ((System.Reflection.PropertyInfo)((MemberExpression)property.Body).Member).SetValue(viewModel, value);
+            return viewModel;
+        }
     }
 }

@@ -3065,6 +3065,24 @@ namespace Lanmerel.Keep.Windows.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to You are about to delete the folder.
+        /// </summary>
+        public static string You_are_about_to_delete_the_folder {
+            get {
+                return ResourceManager.GetString("You_are_about_to_delete_the_folder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You are about to delete the instance.
+        /// </summary>
+        public static string You_are_about_to_delete_the_instance {
+            get {
+                return ResourceManager.GetString("You_are_about_to_delete_the_instance", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to You are about to generate a new report the data curently displayed may be changed.
         /// </summary>
         public static string You_are_about_to_generate_a_new_report_the_data_curently_displayed_may_be_changed {

@@ -6,6 +6,12 @@ using System.Linq;
 
 namespace Lanmerel.Keep.WebApi.AutomapperConfig
 {
+    public class EnumByNumber<TSource, TDestination> : ITypeConverter<TSource, TDestination>
+    {
+        public TDestination Convert(TSource source, TDestination destination, ResolutionContext context) =>
+            (TDestination)Enum.ToObject(typeof(TDestination), source);
+    }
+
     public static class ConfigAutoMapper
     {
         /// <summary>
@@ -29,6 +35,21 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
                     cfg.CreateMap<DomainModel.ControllerPackage, Model.ControllerPackage>().ReverseMap();
                     cfg.CreateMap<DomainModel.Node, Model.Node>().ReverseMap();
                     cfg.CreateMap<DomainModel.InputScannerReportingPriority, Model.InputScannerReportingPriority>().ReverseMap();
+
+                    // The model's enums are the domain's with the same numbers, plus other names for
+                    // them and values of the client's version: they map by number, as the wire carries
+                    // them, not by name (an alias or a client-only value has no domain name).
+                    foreach (var modelEnum in typeof(Model.BaseInfo).Assembly.GetTypes().Where(t => t.IsEnum))
+                    {
+                        var domainEnum = typeof(DomainModel.KeepObject).Assembly.GetType("Lanmerel.Keep.DomainModel." + modelEnum.Name);
+                        if (domainEnum == null || !domainEnum.IsEnum) continue;
+                        // PeripheralMapperProfile maps these itself: AuxAuxiliaryAuthenticationModule both
+                        // ways, AssuranceProfile from the domain.
+                        if (modelEnum.Name != "AuxAuxiliaryAuthenticationModule")
+                            cfg.CreateMap(modelEnum, domainEnum).ConvertUsing(typeof(EnumByNumber<,>).MakeGenericType(modelEnum, domainEnum));
+                        if (modelEnum.Name != "AuxAuxiliaryAuthenticationModule" && modelEnum.Name != "AssuranceProfile")
+                            cfg.CreateMap(domainEnum, modelEnum).ConvertUsing(typeof(EnumByNumber<,>).MakeGenericType(domainEnum, modelEnum));
+                    }
 
                     // The model's DTOs carry members of another version that no domain object holds;
                     // where the validator finds no source for them (first build) they stay unset.

@@ -1,0 +1,10 @@
+namespace Lanmerel.Keep.Windows
+{
+    public partial class ScanCardView : DialogWindow
+    {
+        public ScanCardView()
+        {
+            InitializeComponent();
+        }
+    }
+}
