@@ -114,7 +114,7 @@ namespace Lanmerel.Keep.Windows
             {
                 AssignedPeople = item.ForKeys?.Length>0 
                                  ? new ObservableCollection<AssociationViewModel>((await GlobalContext.Client.GetByIdsAsync(item.ForKeys))
-                                                                                  .Select(x => new AssociationViewModel(x, isSelected: true)) ?? new List<AssociationViewModel>()) :
+                                                                                  .Select(x => new AssociationViewModel(x, true)) ?? new List<AssociationViewModel>()) :
                                    new ObservableCollection<AssociationViewModel>(); 
             }
         }

@@ -93,7 +93,7 @@ namespace Lanmerel.Keep.Windows
             // enumeration is not tied to the live collection across the awaits.
             foreach (var eventTypeKey in AlarmDefinitionViewModel.AssignedEventTypes.Select(x => x.Key).ToArray())
             {
-                events.AddRange(await GlobalContext.Client.GetEventsAsync(AlarmDefinitionViewModel.Folder, assignedEventTypes: new string[] { eventTypeKey }));
+                events.AddRange(await GlobalContext.Client.GetEventsAsync(AlarmDefinitionViewModel.Folder, forKeys: new string[] { eventTypeKey }));
             }
 
             foreach (EventMessageData eventData in events)

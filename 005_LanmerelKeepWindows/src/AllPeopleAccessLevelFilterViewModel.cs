@@ -105,8 +105,8 @@ namespace Lanmerel.Keep.Windows
                 Key = $"{Guid.Empty}{Folder.Key}",
                 ViewModelFactory = async () => await AllPeopleAccessLevelViewModel.Create(
                                         folder: Folder,
-                                        person: new GenericInfo(),
-                                        item: ReportItem,
+                                        report: new GenericInfo(),
+                                        reportItem: ReportItem,
                                         commonName: ScheduledReportItemViewModel.CommonName),
             });
         }

@@ -173,7 +173,7 @@ namespace Lanmerel.Keep.Windows
             try
             {
                 Exporting = true;
-                var auditLogsReportInstance = new AuditLogsReportLogic(new Keep.WebApi.Wrapper.Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, unitOfWork: null, userAgent: GlobalContext.USER_AGENT), "Events", Folder);
+                var auditLogsReportInstance = new AuditLogsReportLogic(new Keep.WebApi.Wrapper.Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), "Events", Folder);
 
                 var dates = GetDateRange();
 

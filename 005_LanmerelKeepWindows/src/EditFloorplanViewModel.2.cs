@@ -313,8 +313,7 @@ namespace Lanmerel.Keep.Windows
             try
             {
                 var procedures = await GlobalContext.Client.SearchAsync(
-                    Folder, "type:HgProcedure { $or : [{ \"Metadata.Application\" : { $ne: \"IsReadOnly\" }}, { \"Metadata.Application\" : \"IsReadOnly\", \"Metadata.Values.IsReadOnly\": \"false\" }] }",
-                    includeChildInstances: false);
+                    Folder, "type:HgProcedure { $or : [{ \"Metadata.Application\" : { $ne: \"IsReadOnly\" }}, { \"Metadata.Application\" : \"IsReadOnly\", \"Metadata.Values.IsReadOnly\": \"false\" }] }");
 
                 Procedures = new ObservableCollection<HgProcedureInfo>(procedures.OfType<HgProcedureInfo>());
             }

@@ -89,7 +89,7 @@ namespace Lanmerel.Keep.Windows
         public EngageAccessItemViewModel(bool isPersonEditor = false, string personKey = null, string personCommonName = null, int[] accessScheduleIndexes = null, string inFolderKey = null)
         {
             IsPersonEditor = isPersonEditor;
-            Person = new AssociationViewModel(item: null, search: true);
+            Person = new AssociationViewModel(null, true);
             // Always builds exactly sixteen schedules, indexes 0 to 15; an index is preselected
             // only if it appears in accessScheduleIndexes, and a null array selects none.
             AccessSchedules = new ObservableCollection<EngageAccessScheduleItemViewModel>(Enumerable.Range(0, 16).Select((x) => new EngageAccessScheduleItemViewModel(x, accessScheduleIndexes?.Contains(x) ?? false,
@@ -111,7 +111,7 @@ namespace Lanmerel.Keep.Windows
                     CommonName = personCommonName,
                     InFolderKey = inFolderKey,
                     Href = $"/api/f/{inFolderKey}/people/{personKey}"
-                }, search: true);
+                }, true);
                 // Items holds only the preset person, so a person editor shows a one-entry list.
                 this.Items = new ObservableCollection<AssociationViewModel>(new AssociationViewModel[] { Person });
             }

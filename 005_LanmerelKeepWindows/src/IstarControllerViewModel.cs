@@ -283,7 +283,7 @@ namespace Lanmerel.Keep.Windows
                     {                        
                         // Edits made while loading are ignored through IsInitialized, so filling
                         // the forms with stored values does not mark them dirty.
-                        cf.CustomData.PropertyChanged += (sender, e) =>
+                        ((INotifyPropertyChanged)cf.CustomData).PropertyChanged += (sender, e) =>
                         {
                             if (IsInitialized)
                             {
@@ -569,20 +569,20 @@ namespace Lanmerel.Keep.Windows
                 // the controller. The nickname selects the command, and the detail names the
                 // controller by name and key.
                 await GlobalContext.Client.PublishEventAsync(
-                                                            obj: Folder,
-                                                            ns: "com.lanmerel.ac.commands",
-                                                            moniker: new MonikerItem()
+                                                            folder: Folder,
+                                                            apiKey: "com.lanmerel.ac.commands",
+                                                            eventTypeMoniker: new MonikerItem()
                                                             {
                                                                 Namespace = "com.lanmerel.ac.commands",
                                                                 Nickname = "clearAndReload"
                                                             },
-                                                            timestamp: DateTime.UtcNow,
-                                                            detail: new
+                                                            occuredOn: DateTime.UtcNow,
+                                                            data: new
                                                             {
                                                                 tag = Item.CommonName,
                                                                 parent = Item.Key,
                                                             },
-                                                            objectlinks: new[] { Item.AsObjectLink("Controller") });
+                                                            linkedObjects: new[] { Item.AsObjectLink("Controller") });
             }
             catch (Exception ex)
             {
@@ -600,20 +600,20 @@ namespace Lanmerel.Keep.Windows
             try
             {
                 // Same command event as the card reload, with the nickname "reboot".
-                await GlobalContext.Client.PublishEventAsync(obj: Folder,
-                                                            ns: "com.lanmerel.ac.commands",
-                                                            moniker: new MonikerItem()
+                await GlobalContext.Client.PublishEventAsync(folder: Folder,
+                                                            apiKey: "com.lanmerel.ac.commands",
+                                                            eventTypeMoniker: new MonikerItem()
                                                             {
                                                                 Namespace = "com.lanmerel.ac.commands",
                                                                 Nickname = "reboot"
                                                             },
-                                                            timestamp: DateTime.UtcNow,
-                                                            detail: new
+                                                            occuredOn: DateTime.UtcNow,
+                                                            data: new
                                                             {
                                                                 tag = Item.CommonName,
                                                                 parent = Item.Key,
                                                             },
-                                                            objectlinks: new[] { Item.AsObjectLink("Controller") });
+                                                            linkedObjects: new[] { Item.AsObjectLink("Controller") });
             }
             catch (Exception ex)
             {
@@ -631,20 +631,20 @@ namespace Lanmerel.Keep.Windows
                 // Same command event, with the nickname "downloadDB", asking the controller to
                 // pull its hardware database.
                 await GlobalContext.Client.PublishEventAsync(
-                                                            obj: Folder,
-                                                            ns: "com.lanmerel.ac.commands",
-                                                            moniker: new MonikerItem()
+                                                            folder: Folder,
+                                                            apiKey: "com.lanmerel.ac.commands",
+                                                            eventTypeMoniker: new MonikerItem()
                                                             {
                                                                 Namespace = "com.lanmerel.ac.commands",
                                                                 Nickname = "downloadDB"
                                                             },
-                                                            timestamp: DateTime.UtcNow,
-                                                            detail: new
+                                                            occuredOn: DateTime.UtcNow,
+                                                            data: new
                                                             {
                                                                 tag = Item.CommonName,
                                                                 parent = Item.Key,
                                                             },
-                                                            objectlinks: new[] { Item.AsObjectLink("Controller") });
+                                                            linkedObjects: new[] { Item.AsObjectLink("Controller") });
             }
             catch (Exception ex)
             {

@@ -340,7 +340,7 @@ namespace Lanmerel.Keep.Windows
             try
             {
                 // Only the first 1000 floorplan hardware items are read.
-                var floorplanHardwareItems = await GlobalContext.Client.SearchAsync(Folder, "type:FloorplanHardwareItem", take: 1000);
+                var floorplanHardwareItems = await GlobalContext.Client.SearchAsync(Folder, "type:FloorplanHardwareItem", pageSize: 1000);
                 FloorplanHardwareItems = floorplanHardwareItems.OfType<FloorplanHardwareItemInfo>();
             }
             catch (Exception e)
@@ -359,7 +359,7 @@ namespace Lanmerel.Keep.Windows
                 // Reads every folder under the current folder recursively, up to 5000, and then
                 // adds the current folder itself. Incoming events whose folder is not in this list
                 // are not shown unless it can be fetched later.
-                var folders = await GlobalContext.Client.SearchAsync(GlobalContext.CurrentFolder, "type:Folder", take: 5000, recursive: true);
+                var folders = await GlobalContext.Client.SearchAsync(GlobalContext.CurrentFolder, "type:Folder", pageSize: 5000, includeChildFolders: true);
 
                 Folders = new ObservableCollection<FolderInfo>(folders.OfType<FolderInfo>().Concat(new[] { GlobalContext.CurrentFolder }));
             }
@@ -379,7 +379,7 @@ namespace Lanmerel.Keep.Windows
                 // Loads the first PAGE_SIZE events. The exclusion query adds one $ne clause for
                 // each hardware-status event type that is configured. Each clause ends with a
                 // comma, so the array carries a trailing comma before the closing bracket.
-                var eventMessages = new ObservableCollection<EventMessageViewModel>((await GlobalContext.Client.GetEventsAsync(Folder, 0, PAGE_SIZE, false, false, false, false, keepObjects: KeepObjects?.Select(x => x.Key).ToArray(),
+                var eventMessages = new ObservableCollection<EventMessageViewModel>((await GlobalContext.Client.GetEventsAsync(Folder, 0, PAGE_SIZE, false, false, false, false, forKeys: KeepObjects?.Select(x => x.Key).ToArray(),
                 excludeObjectLinksQuery: "{ $and : [ " + (GlobalContext.HardwareStatusChangedEventType != null ? $@"{{ 'ObjectLinks.LinkedObjectId' : {{ $ne: ObjectId('{GlobalContext.HardwareStatusChangedEventType.Key}') }} }}," : string.Empty) + 
                 (GlobalContext.BoschHardwareStatusChangedEventType != null ? $@"{{ 'ObjectLinks.LinkedObjectId' : {{ $ne : ObjectId('{GlobalContext.BoschHardwareStatusChangedEventType.Key}') }} }}," : string.Empty) +
                 (GlobalContext.EngageHardwareStatusChangedEventType != null ? $@"{{ 'ObjectLinks.LinkedObjectId' : {{ $ne : ObjectId('{GlobalContext.EngageHardwareStatusChangedEventType.Key}') }} }}," : string.Empty) + $@"] }}")).Select(x => EventMessageViewModel.Create(x)));

@@ -876,7 +876,7 @@ namespace Lanmerel.Keep.Windows
                                                                                             Item,
                                                                                             "Person",
                                                                                             useMongo: false,
-                                                                                            new AccessMetadata
+                                                                                            metaData: new AccessMetadata
                                                                                             {
                                                                                                 Schedules = metadata
                                                                                             });

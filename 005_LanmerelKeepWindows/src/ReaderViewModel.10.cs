@@ -466,7 +466,7 @@ namespace Lanmerel.Keep.Windows
                                     x.EventArg == 0 && x.EventCode == 32 && x.EventSource == 9 && x.EventTransactions.Contains(6) && x.SourceType == "Reader");
 
                                 var currentMode = mode.Item;
-                                var schedule = Schedules.SingleOrDefault(x => x.Key == currentMode.ScheduleSelected.Key);
+                                var schedule = Schedules.SingleOrDefault(x => x.Key == currentMode.ScheduleKey);
 
                                 if (change.ChangeType == ChangeType.New)
                                 {

@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.Windows
                 vm.Item.ExtendedGrantAccessTime = 18;
                 vm.Item.DoorHeldTime = 30;
                 vm.Item.OfflineAccessMethod = DorveviaReaderAccessMethods.InvalidList;
-                vm.Item.StrikeMode = StrikeMode.OneShot;
+                vm.Item.StrikeMode = (int)StrikeMode.OneShot;
                 vm.Item.NumberOfFloors = 0;
             }
             vm.Caption = vm.CommonName ?? Resources.New_Reader;
@@ -426,7 +426,7 @@ namespace Lanmerel.Keep.Windows
             try
 
             {
-                var results = await GlobalContext.Client.AggregateAsync(Folder, "KeepObjects", new[] { matchQuery, projectQuery }, quickTimeoutSeconds: 60, useReadAssist: false);
+                var results = await GlobalContext.Client.AggregateAsync(Folder, "KeepObjects", new[] { matchQuery, projectQuery }, queryTimeout: 60, useReadAssist: false);
                 ConnectedReadersIp = new ObservableCollection<string>();
                 foreach (var doc in results)
                 {

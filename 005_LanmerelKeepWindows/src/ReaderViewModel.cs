@@ -381,7 +381,7 @@ namespace Lanmerel.Keep.Windows
             }
         }
 
-        public OtisElevatorModeDescriptions ElevatorModes
+        public OtisElevatorModes ElevatorModes
         {
             get {
                 // Mode1 is returned when no Otis settings exist, so the description text below
@@ -390,7 +390,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     return (DestinationReaderSettings as OtisDestinationReaderSettings).OtisElevatorMode;
                 }
-                return OtisElevatorModeDescriptions.Mode1;
+                return OtisElevatorModes.Mode1;
             }
             set {
                 if (DestinationReaderSettings is OtisDestinationReaderSettings) {
@@ -409,13 +409,13 @@ namespace Lanmerel.Keep.Windows
                 // Any mode outside Mode1 to Mode4 shows an empty description.
                 switch (ElevatorModes)
                 {
-                    case OtisElevatorModeDescriptions.Mode1:
+                    case OtisElevatorModes.Mode1:
                         return Resources.Otis_Mode_1;
-                    case OtisElevatorModeDescriptions.Mode2:
+                    case OtisElevatorModes.Mode2:
                         return Resources.Otis_Mode_2;
-                    case OtisElevatorModeDescriptions.Mode3:
+                    case OtisElevatorModes.Mode3:
                         return Resources.Otis_Mode_3;
-                    case OtisElevatorModeDescriptions.Mode4:
+                    case OtisElevatorModes.Mode4:
                         return Resources.Otis_Mode_4;
                     default:
                         return "";

@@ -67,7 +67,7 @@ namespace Lanmerel.Keep.Windows
                 var gateways = GlobalContext.HasReadPermission("EngageIpGateway") ? await GlobalContext.Client.GetEngageIpGatewayAsync(Folder) : new EngageIpGatewayInfo[0];
 
                 // One streaming query for all five reader families shown in the grid.
-                var readers = await SearchStream.Create(streamingClient, Folder, condition: "{ $or: [ { _t: 'EngageReader' }, { _t: 'DorveviaReader' } , { _t: 'IsonasReader' },{ _t: 'iStarReader' },{ _t: 'SafrReader' } ] }"
+                var readers = await SearchStream.Create(streamingClient, Folder, query: "{ $or: [ { _t: 'EngageReader' }, { _t: 'DorveviaReader' } , { _t: 'IsonasReader' },{ _t: 'iStarReader' },{ _t: 'SafrReader' } ] }"
                 ).ToListAsync();
 
                 var items = readers.Select(r => r);

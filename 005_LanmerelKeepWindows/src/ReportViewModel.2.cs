@@ -87,7 +87,7 @@ namespace Lanmerel.Keep.Windows
 
                             // The person filter runs on each page after it is fetched. The Count
                             // check below is on these filtered rows.
-                            var items = (await GlobalContext.Client.GetEventsAsync(Folder, searchItemStart++, 1000, false, false, false, false, ReportFilterViewModel.StartDate?.ToUniversalTime(), ReportFilterViewModel.EndDate?.ToUniversalTime(), filter: query, types: new [] { GlobalContext.KeepApiApp.Key }))
+                            var items = (await GlobalContext.Client.GetEventsAsync(Folder, searchItemStart++, 1000, false, false, false, false, ReportFilterViewModel.StartDate?.ToUniversalTime(), ReportFilterViewModel.EndDate?.ToUniversalTime(), query: query, forKeys: new [] { GlobalContext.KeepApiApp.Key }))
                                 .Where(x => keys == null || x.ObjectLinks.Any(y => y.Relation == "Person" && keys.Contains(y.LinkedObjectKey))).Select(x => new ReportItemViewModel { Object = x }).ToList();
 
                             // Builds a new collection rather than appending, so each page replaces
@@ -160,8 +160,8 @@ namespace Lanmerel.Keep.Windows
                         {
                             // Empty event type or access level selections are sent as null,
                             // meaning no restriction on that field.
-                            var items = (await GlobalContext.Client.GetEventsAsync(Folder, searchItemStart++, 1000, false, false, false, false, ReportFilterViewModel.StartDate?.ToUniversalTime(), ReportFilterViewModel.EndDate?.ToUniversalTime(), types: ReportFilterViewModel.AssignedEventTypes.Any() ? ReportFilterViewModel.AssignedEventTypes.Select(x => x.Key).ToArray() : null, filter: query,
-                                accessLevelIds: ReportFilterViewModel.AssignedAccessLevels.Any() ? ReportFilterViewModel.AssignedAccessLevels.Select(x => x.Key).ToArray() : null)).Select(x => new ReportItemViewModel { Object = x });
+                            var items = (await GlobalContext.Client.GetEventsAsync(Folder, searchItemStart++, 1000, false, false, false, false, ReportFilterViewModel.StartDate?.ToUniversalTime(), ReportFilterViewModel.EndDate?.ToUniversalTime(), forKeys: ReportFilterViewModel.AssignedEventTypes.Any() ? ReportFilterViewModel.AssignedEventTypes.Select(x => x.Key).ToArray() : null, query: query,
+                                forPeopleInAccessLevels: ReportFilterViewModel.AssignedAccessLevels.Any() ? ReportFilterViewModel.AssignedAccessLevels.Select(x => x.Key).ToArray() : null)).Select(x => new ReportItemViewModel { Object = x });
 
                             KeepObjects = new ObservableCollection<ReportItemViewModel>(KeepObjects.Concat(items));
 

@@ -99,7 +99,7 @@ namespace Lanmerel.Keep.Windows
 
 						while (!IsClosed)
 						{
-							var ev = await GlobalContext.Client.GetEventsAsync(Folder, (i++) * 1000, 1000, onlyObjectKeys: new[] { GlobalContext.AccessGrantedEventType.Key, GlobalContext.AccessDeniedEventType.Key }, occurringAfter: startingOn, occurringBefore: endingOn);
+							var ev = await GlobalContext.Client.GetEventsAsync(Folder, i++, 1000, forKeys: new[] { GlobalContext.AccessGrantedEventType.Key, GlobalContext.AccessDeniedEventType.Key }, startingOn: startingOn, endingOn: endingOn);
 							var events = ev.OrderByDescending(x => x.OccurredOn).Select(x => new ReportEventViewModel { Event = x, EventData = ObjectPersistence.BsonBase64To<IDictionary<string, object>>(x.EventDataBsonBase64) });
 							// Each page is sorted newest first on its own, so the combined list is
 							// ordered within pages, and pages follow in fetch order.

@@ -316,7 +316,7 @@ namespace Lanmerel.Keep.Windows
                 if (Item.Key != null)
                 {
                     var hardware = await GlobalContext.Client.GetReferencingObjectsAsync<BaseInfo>(Item);
-                    AssignedHardware = new ObservableCollection<AssociationViewModel>(hardware.OrderBy(x => x.CommonName).Select(x => new AssociationViewModel(x, isAssigned: true)));
+                    AssignedHardware = new ObservableCollection<AssociationViewModel>(hardware.OrderBy(x => x.CommonName).Select(x => new AssociationViewModel(x, true)));
                 }
             }
 

@@ -123,7 +123,7 @@ namespace Lanmerel.Keep.Windows
                 // Only the first 1000 visits are fetched. The end date is moved one day past
                 // ToDate so that visits on the last chosen day fall inside the range; for example,
                 // From 3 Mar and To 3 Mar send 3 Mar to 4 Mar.
-                var roster = await GlobalContext.Client.GetVisitsAsync(Folder,skip: 0, count: 1000, startDate: FromDate, endDate: ToDate.AddDays(1));
+                var roster = await GlobalContext.Client.GetVisitsAsync(Folder,page: 0, pageSize: 1000, dateRangeStarting: FromDate, dateRangeEnding: ToDate.AddDays(1));
                 
                 var settings = (await GlobalContext.Client.GetVisitorManagementSettingsInfoAsync(Folder)).FirstOrDefault();
                 Settings = settings;

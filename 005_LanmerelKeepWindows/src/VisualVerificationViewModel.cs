@@ -464,11 +464,11 @@ public class VisualVerificationViewModel : PanelViewModel
     /// </summary>
     public async Task Grant()
     {
-        await GlobalContext.Client.PublishEventAsync(folderInfo: Folder, queue: "DorveviaCommands", sentBy: new Lanmerel.Keep.WebApi.Model.MonikerItem(){Namespace= "DorveviaServiceCommands",Nickname="dorvevia:command-sendHostResponse"}, occurredOn: DateTime.UtcNow, parameters: new 
+        await GlobalContext.Client.PublishEventAsync(folder: Folder, apiKey: "DorveviaCommands", eventTypeMoniker: new Lanmerel.Keep.WebApi.Model.MonikerItem(){Namespace= "DorveviaServiceCommands",Nickname="dorvevia:command-sendHostResponse"}, occuredOn: DateTime.UtcNow, data: new 
             {
                 encodedCardNumber=EventMessage!.EventData.Single(x=>x.Key=="EncodedCardNumber").Value,
                 operatorResponse=true
-            },objectLinks:[
+            },linkedObjects:[
             EventMessage!.ObjectLinks.Single(x=>x.Relation=="Controller"),
             EventMessage!.ObjectLinks.Single(x=>x.Relation=="Reader")
             ]);
@@ -478,11 +478,11 @@ public class VisualVerificationViewModel : PanelViewModel
     /// </summary>
     public async Task Deny()
     {
-        await GlobalContext.Client.PublishEventAsync(folderInfo: Folder, queue: "DorveviaCommands", sentBy: new Lanmerel.Keep.WebApi.Model.MonikerItem(){Namespace= "DorveviaServiceCommands",Nickname="dorvevia:command-sendHostResponse"}, occurredOn: DateTime.UtcNow, parameters: new 
+        await GlobalContext.Client.PublishEventAsync(folder: Folder, apiKey: "DorveviaCommands", eventTypeMoniker: new Lanmerel.Keep.WebApi.Model.MonikerItem(){Namespace= "DorveviaServiceCommands",Nickname="dorvevia:command-sendHostResponse"}, occuredOn: DateTime.UtcNow, data: new 
             {
                 encodedCardNumber=EventMessage!.EventData.Single(x=>x.Key=="EncodedCardNumber").Value,
                 operatorResponse=false
-            },objectLinks:[
+            },linkedObjects:[
             EventMessage!.ObjectLinks.Single(x=>x.Relation=="Controller"),
             EventMessage!.ObjectLinks.Single(x=>x.Relation=="Reader")
             ]);
@@ -493,10 +493,10 @@ public class VisualVerificationViewModel : PanelViewModel
     /// </summary>
     public async Task Pulse()
     {
-        await GlobalContext.Client.PublishEventAsync(folderInfo: Folder, queue: "DorveviaCommands", sentBy: new Lanmerel.Keep.WebApi.Model.MonikerItem(){Namespace= "DorveviaServiceCommands",Nickname="dorvevia:command-pulse"}, occurredOn: DateTime.UtcNow, parameters: new 
+        await GlobalContext.Client.PublishEventAsync(folder: Folder, apiKey: "DorveviaCommands", eventTypeMoniker: new Lanmerel.Keep.WebApi.Model.MonikerItem(){Namespace= "DorveviaServiceCommands",Nickname="dorvevia:command-pulse"}, occuredOn: DateTime.UtcNow, data: new 
             {
                 controllerKey=EventMessage!.ObjectLinks.Single(x=>x.Relation=="Controller").LinkedObjectKey,
-            },objectLinks:[
+            },linkedObjects:[
             EventMessage!.ObjectLinks.Single(x=>x.Relation=="Controller"),
             EventMessage!.ObjectLinks.Single(x=>x.Relation=="Reader")
             ]);

@@ -110,7 +110,7 @@ namespace Lanmerel.Keep.Windows {
             // person filters for the folder; any other filter type passes its keys through
             // unchanged.
             if ((ReportItem as WorkWeekSummaryMetadata).FilterBy == WorkWeekSummaryFilters.UserGroups || (ReportItem as WorkWeekSummaryMetadata).FilterBy == WorkWeekSummaryFilters.Users) {
-                var filters = (await GlobalContext.Client.GetByIdsAsync((ReportItem as WorkWeekSummaryMetadata).FilterByKeys)).Select(x => new AssociationViewModel(x, isIncluded: true));
+                var filters = (await GlobalContext.Client.GetByIdsAsync((ReportItem as WorkWeekSummaryMetadata).FilterByKeys)).Select(x => new AssociationViewModel(x, true));
                 var collections = await GlobalContext.ConvertPersonFilters((ReportItem as WorkWeekSummaryMetadata).FilterBy == WorkWeekSummaryFilters.Users ? PeopleFilterType.Users : PeopleFilterType.UserGroups, filters, Folder);
                 Filters = collections;
             } else {

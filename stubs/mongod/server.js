@@ -4,7 +4,7 @@
 // Usage: node server.js [port] [host]   (defaults: 27017 127.0.0.1; env MONGOD_PORT, MONGOD_HOST)
 'use strict';
 const net = require('net');
-const { BSON, ObjectId, Long, Binary } = require('bson');
+const { BSON, ObjectId, Long, Binary, Timestamp } = require('bson');
 require('mingo/init/system'); // registers every query, update and pipeline operator
 const mingo = require('mingo');
 const { update: applyUpdate } = require('mingo/updater');
@@ -112,6 +112,12 @@ function updated(dbName, doc, u, arrayFilters, inserting, q) {
   if (ops.$setOnInsert) {
     if (inserting) ops.$set = { ...(ops.$set || {}), ...ops.$setOnInsert };
     delete ops.$setOnInsert;
+  }
+  if (ops.$currentDate) { // mingo writes a number; MongoDB writes a date (or a timestamp when asked)
+    const now = new Date();
+    ops.$set = { ...(ops.$set || {}) };
+    for (const [k, v] of Object.entries(ops.$currentDate)) ops.$set[k] = v && v.$type === 'timestamp' ? new Timestamp({ t: Math.floor(now / 1000), i: 1 }) : now;
+    delete ops.$currentDate;
   }
   const copy = clone(doc);
   for (const [op, expr] of Object.entries(ops)) applyUpdate(copy, { [op]: inserting ? expr : positional(dbName, doc, q, expr) }, arrayFilters);

@@ -57,6 +57,18 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             Assert.Equal(3, ((CC_ACR)queued[2].CommandData).apb_to);
         }
 
+        [Fact]
+        public async Task Unlock_and_lock_down_of_a_reader_are_panel_modes()
+        {
+            var machine = Machine.Create();
+
+            await machine.ACRMode308(Reader(), DorveviaReaderAccessMethods.Unlocked, null, true);
+            await machine.ACRMode308(Reader(), DorveviaReaderAccessMethods.LockedSecure, null, true);
+
+            var modes = Machine.Queued(machine, 2).Select(x => ((CC_ACRMODE)x.CommandData).acr_mode).ToArray();
+            Assert.Equal(new[] { 2, 4 }, modes);
+        }
+
         static CardAccessItem Card(params string[] accessLevels) => new CardAccessItem
         {
             CardAssignment = new CardAssignmentInfo

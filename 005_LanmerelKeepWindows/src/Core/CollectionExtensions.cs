@@ -47,5 +47,20 @@ namespace Lanmerel.Keep.Windows
         {
             return condition ? source.Where(predicate) : source;
         }
+        public static void EnqueueRange<T>(this Queue<T> queue, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                queue.Enqueue(item);
+        }
+
+        /// <summary>
+        /// The index of the first item that matches, or -1.
+        /// </summary>
+        public static int FindIndex<T>(this IList<T> list, Func<T, bool> match)
+        {
+            for (var i = 0; i < list.Count; i++)
+                if (match(list[i])) return i;
+            return -1;
+        }
     }
 }

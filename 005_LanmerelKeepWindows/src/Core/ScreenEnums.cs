@@ -63,10 +63,6 @@ namespace Lanmerel.Keep.Windows
 
     public enum MessageType { Template, Custom }
 
-    public enum MitsubishiCardHolderFlags { }
-
-    public enum OtisElevatorModeDescriptions { Mode1, Mode2, Mode3, Mode4 }
-
     public enum PhotoCaptureState { Webcam, Cropping, DisplayPhoto }
 
     /// <summary>The access method a reader mode sets (a ChangeACRMode's Mode, numbered as DorveviaReaderAccessMethods).</summary>

@@ -9,6 +9,7 @@ namespace Lanmerel.Keep.Windows
         Contractor,
         Foreign,
         EscortRequired,
-        RestrictedAccess
+        RestrictedAccess,
+        Normal
     }
 }

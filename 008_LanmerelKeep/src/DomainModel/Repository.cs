@@ -760,7 +760,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns></returns>
         public async Task<IEnumerable<Downstream>> GetDownstreamForController(string folderId, string id)
         {
-            var updated = await SingleByIdAsync<Downstream>(id, "Read");
+            var updated = await SingleByIdAsync<Controller>(id, "Read");
             var result = await SecureQueryFor<Downstream>(x => x.ObjectLinks.Select(y => y.LinkedObjectId).Contains(updated.Id), "Read");
 
             return result;
