@@ -199,7 +199,7 @@ public class AccessRequestReportFilterViewModel : BaseReportFilterViewModel<Acce
         ReportItem = new AccessRequestMetadata
         {
             DateTimeFilterBy = DateTimeFilter == DateTimeFilterType.None ? AccessRequestDateTimeFilters.None : DateTimeFilter == DateTimeFilterType.TimeFrame ? AccessRequestDateTimeFilters.TimeFrame : AccessRequestDateTimeFilters.StartAndEnd,
-            CustomFormDateFilterType = (CustomFormDateTimeFilterType == DateTimeFilterType.TimeFrame || CustomFormDateTimeFilterType == DateTimeFilterType.DateRange) ? CustomFormDateFilter.Range : CustomFormDateFilter.Start,
+            CustomFormDateFilterType = (CustomFormDateTimeFilterType == DateTimeFilterType.TimeFrame || CustomFormDateTimeFilterType == DateTimeFilterType.DateRange) ? CustomFormDateFilter.Range : CustomFormDateFilter.AllDates,
             TimeFrame           = TimeSpan,
             CustomFormTimeFrame = TimeSpanCustomForms,
             StartDateTime       = StartDate,

@@ -221,7 +221,7 @@ namespace Lanmerel.Keep.Windows
                 IncludeChildFolders = SpanScope,
                 FilterBy = PeopleFilterType == PeopleFilterType.People ? CardholderAttendanceFilters.IndividualPeople : PeopleFilterType == PeopleFilterType.AccessLevels ? CardholderAttendanceFilters.AccessLevels : CardholderAttendanceFilters.BadgeTypes,
                 FilterByKeys = PeopleFilterType == PeopleFilterType.People ? AssignedPeople?.Where(x => x.Item != null).Select(x => x.Item.Key).ToArray() : PeopleFilterType == PeopleFilterType.AccessLevels ? AccessLevels.Where(x => x.Item != null).Select(x => x.Item.Key).ToArray() : BadgeTypes.Where(x => x.Item != null).Select(x => x.Item.Key).ToArray(),
-                CustomFormDateFilterType = (CustomFormDateTimeFilterType == DateTimeFilterType.TimeFrame || CustomFormDateTimeFilterType == DateTimeFilterType.DateRange) ? CustomFormDateFilter.TimeFrame : CustomFormDateFilter.Normal,
+                CustomFormDateFilterType = (CustomFormDateTimeFilterType == DateTimeFilterType.TimeFrame || CustomFormDateTimeFilterType == DateTimeFilterType.DateRange) ? CustomFormDateFilter.TimeFrame : CustomFormDateFilter.AllDates,
                 CustomFormTimeFrame = TimeSpanCustomForms,
                 CustomForm = CustomForm?.ApplicationName,
                 CustomFormProperty = CustomFormProperty?.Property,

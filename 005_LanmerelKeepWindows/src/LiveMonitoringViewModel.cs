@@ -380,7 +380,7 @@ namespace Lanmerel.Keep.Windows
                 // each hardware-status event type that is configured. Each clause ends with a
                 // comma, so the array carries a trailing comma before the closing bracket.
                 var eventMessages = new ObservableCollection<EventMessageViewModel>((await GlobalContext.Client.GetEventsAsync(Folder, 0, PAGE_SIZE, false, false, false, false, forKeys: KeepObjects?.Select(x => x.Key).ToArray(),
-                excludeObjectLinksQuery: "{ $and : [ " + (GlobalContext.HardwareStatusChangedEventType != null ? $@"{{ 'ObjectLinks.LinkedObjectId' : {{ $ne: ObjectId('{GlobalContext.HardwareStatusChangedEventType.Key}') }} }}," : string.Empty) + 
+                query: "{ $and : [ " + (GlobalContext.HardwareStatusChangedEventType != null ? $@"{{ 'ObjectLinks.LinkedObjectId' : {{ $ne: ObjectId('{GlobalContext.HardwareStatusChangedEventType.Key}') }} }}," : string.Empty) + 
                 (GlobalContext.BoschHardwareStatusChangedEventType != null ? $@"{{ 'ObjectLinks.LinkedObjectId' : {{ $ne : ObjectId('{GlobalContext.BoschHardwareStatusChangedEventType.Key}') }} }}," : string.Empty) +
                 (GlobalContext.EngageHardwareStatusChangedEventType != null ? $@"{{ 'ObjectLinks.LinkedObjectId' : {{ $ne : ObjectId('{GlobalContext.EngageHardwareStatusChangedEventType.Key}') }} }}," : string.Empty) + $@"] }}")).Select(x => EventMessageViewModel.Create(x)));
 

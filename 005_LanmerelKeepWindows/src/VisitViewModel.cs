@@ -19,6 +19,8 @@ namespace Lanmerel.Keep.Windows
     {
         bool isSubmitting;
 
+        protected VisitViewModel(VisitInfo item) : base(item) { }
+
         [DevExpress.Mvvm.DataAnnotations.BindableProperty(true)]
         public override string Caption
         {

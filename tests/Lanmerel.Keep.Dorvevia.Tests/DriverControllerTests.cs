@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Lanmerel.Keep.Tests.Shared;
+using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Xunit;
@@ -15,7 +16,8 @@ namespace Lanmerel.Keep.Dorvevia.Tests
 
         /// <summary>
         /// The controller the device stand-in connects, written as the server stores one (the root
-        /// instance holds no licence, so the server refuses to add controllers to it).
+        /// instance holds no licence, so the server refuses to add controllers to it), with a blank
+        /// database (LastUpdatedOn MinValue) and an output on its onboard downstream.
         /// </summary>
         static async Task<Started> Connect(Started s, KeepServerFixture server)
         {
@@ -24,22 +26,36 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             var controller = new Domain.Ep1502
             {
                 Id = ObjectId.GenerateNewId(), CommonName = "Test EP1502", MacAddress = Mac, TimeZone = "",
-                InFolderId = rootId, ParentFolderIds = new[] { rootId }, LastUpdatedOn = DateTime.UtcNow.AddDays(-1)
+                InFolderId = rootId, ParentFolderIds = new[] { rootId }, LastUpdatedOn = DateTime.MinValue
             };
             controller.SetInstanceScope(new Domain.ObjectLink { CommonName = s.Root.CommonName, LinkedObjectId = rootId, Relation = "InstanceScope" },
                 new Domain.ObjectLink { CommonName = s.Root.CommonName, LinkedObjectId = rootId, Relation = "InInstance" });
-            await new MongoClient(server.ConnectionString).GetDatabase(server.DatabaseName)
-                .GetCollection<Domain.KeepObject>("KeepObjects").InsertOneAsync(controller);
+            var objects = new MongoClient(server.ConnectionString).GetDatabase(server.DatabaseName).GetCollection<Domain.KeepObject>("KeepObjects");
+            await objects.InsertOneAsync(controller);
+            s.Controller = await s.Client.GetControllerByMacAddressAsync(s.Root, Mac);
+            // The operators' right to send the driver commands, as an administrator grants it.
+            await s.Client.AddOperationRightsAsync(s.Root, "DorveviaCommands", ObjectId.Empty.ToString(),
+                new OperationRightInfo { CommonName = "All Access for DorveviaCommands", System = "*", Actions = new[] { "*" }, GrantType = GrantTypes.Grant, Enabled = true });
+            var downstream = await s.Client.AddDownstreamToController(s.Controller, new Ep1502OnBoardInfo { CommonName = "Onboard", SioNumber = 0, PanelAddress = 0, DriverNumber = 0 });
+            s.Output = await s.Client.AddPeripheralToDownStreamAsync(downstream, new DorveviaOutputInfo { CommonName = "Strike 1", ControllerIndex = 3, SioNumber = 0, SioIndex = 3 });
+            // The server reads a controller's peripherals from its "Peripheral" links, which adding one to a
+            // downstream doesn't write (asked in coord/notes-008.md); the link is written here as stored.
+            controller.ObjectLinks.Add(new Domain.ObjectLink { CommonName = s.Output.CommonName, LinkedObjectId = ObjectId.Parse(s.Output.Key), Relation = "Peripheral" });
+            await objects.ReplaceOneAsync(x => x.Id == controller.Id, controller);
             scpSimConnect(Mac);
             return s;
+        }
+
+        Task<Started> Connected()
+        {
+            lock (Gate)
+                return connected ?? (connected = started.ContinueWith(t => Connect(t.Result, server)).Unwrap());
         }
 
         [Fact]
         public async Task Controller_is_identified_by_its_mac_and_gets_its_configuration()
         {
-            lock (Gate)
-                if (connected == null) connected = started.ContinueWith(t => Connect(t.Result, server)).Unwrap();
-            await connected;
+            await Connected();
 
             var commands = await Eventually(() => Task.FromResult(Commands()), x => x.Contains(302));
 
@@ -47,6 +63,44 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             // elevator and card database specifications and the time.
             var configuration = commands.SkipWhile(x => x != 1107).Where(x => new short[] { 1107, 501, 1105, 302 }.Contains(x)).ToArray();
             Assert.Equal(new short[] { 1107, 501, 1105, 302 }, configuration);
+        }
+
+        [Fact]
+        public async Task Blank_controller_gets_its_database_pushed_and_stored()
+        {
+            var s = await Connected();
+
+            var commands = await Eventually(() => Task.FromResult(Commands()), x => x.Contains(303));
+
+            // Between the time and the transaction log index comes the pushed database: the onboard
+            // downstream, the output and its control point, ending with the card database save.
+            var push = commands.SkipWhile(x => x != 302).TakeWhile(x => x != 303).ToList();
+            Assert.Equal(new short[] { 128, 109, 111, 114, 211 }, push.Where(x => new short[] { 128, 109, 111, 114, 211 }.Contains(x)).Distinct().ToArray());
+            var image = await s.Client.GetImageByCategoryAsync(s.Controller, "DorveviaDatabase");
+            Assert.NotEmpty(image.Image);
+        }
+
+        [Fact]
+        public async Task Command_output_on_the_commands_feed_reaches_the_controller()
+        {
+            // An output, not "Unlock Reader": the server adds a reader only under a "HostedReader"
+            // licence, which stays refused here (the root instance holds none).
+            var s = await Connected();
+            await Eventually(() => Task.FromResult(Commands()), x => x.Contains(303));
+            var before = scpSimCommandCount();
+
+            await s.Client.PublishEventAsync(s.Root, "DorveviaCommands", new MonikerItem { Namespace = "DorveviaServiceCommands", Nickname = "dorvevia:command-output" },
+                DateTime.UtcNow, new BsonDocument("Command", "Activate"), s.Controller.AsObjectLink("Controller"), s.Output.AsObjectLink("Output"));
+
+            // Control point command 307: output number, then the command (2 = Activate).
+            var sent = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 307).Select(i =>
+            {
+                var payload = new byte[16];
+                scpSimCommandData(i, payload, payload.Length);
+                return (output: BitConverter.ToInt16(payload, 4), command: BitConverter.ToInt32(payload, 8));
+            }).ToList()), x => x.Any(), 30);
+
+            Assert.Contains((output: (short)3, command: 2), sent);
         }
     }
 }

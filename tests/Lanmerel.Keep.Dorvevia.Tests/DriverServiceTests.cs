@@ -27,11 +27,14 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             public bool Listening;
             public Client Client;
             public InstanceInfo Root;
+            public ControllerInfo Controller;
+            public DorveviaOutputInfo Output;
         }
 
         [DllImport("libscpd_net.so")] static extern int scpSimConnect(string mac);
         [DllImport("libscpd_net.so")] static extern int scpSimCommandCount();
         [DllImport("libscpd_net.so")] static extern int scpSimCommand(int index);
+        [DllImport("libscpd_net.so")] static extern int scpSimCommandData(int index, byte[] buffer, int size);
 
         readonly KeepServerFixture server;
 

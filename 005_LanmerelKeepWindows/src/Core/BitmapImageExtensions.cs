@@ -23,5 +23,17 @@ namespace Lanmerel.Keep.Windows
             image.Freeze();
             return image;
         }
+
+        /// <summary>
+        /// A drawing bitmap (e.g. a QR code) as a WPF image, through its PNG bytes.
+        /// </summary>
+        public static BitmapImage ToImageSource(this System.Drawing.Bitmap bitmap)
+        {
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                return stream.ToArray().ToBitmapImage();
+            }
+        }
     }
 }
