@@ -83,7 +83,9 @@ namespace Lanmerel.Keep.WebApi.Model
   {
     SC,
     NDE,
-    LE
+    LE,
+    // A value the client (005) uses that the server's enum lacks.
+    TimeLock
   }
 
   public enum Failures

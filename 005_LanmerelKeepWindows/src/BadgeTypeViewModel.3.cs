@@ -247,6 +247,7 @@ namespace Lanmerel.Keep.Windows
             return Key != null && !IsSaving && !IsDeleting && !CanSave();
         }
 
+#if OTHER_VERSION // left out: another version's Copy()/Saving() (WindowService, FolderCache, GetItems, BadgeTypeLongevity, Link/UnlinkItemsAsync exist nowhere); Save() in .6 and SaveAndCopy() in .4 are this version's
         public async Task Copy()
         {
             var sharedInstanceFolder = GlobalContext.FolderCache.GetFolder(f => f.InstanceType == InstanceTypes.SharedInstance);
@@ -335,6 +336,7 @@ namespace Lanmerel.Keep.Windows
             }
         }
 
+#endif
         public override void Delete(Action action)
         {
             // The action passed in is replaced by this delete routine.

@@ -110,7 +110,7 @@ namespace Lanmerel.Keep.Windows
                                             "AccessLevel");
 
                                         Item.ObjectLinks = Item.ObjectLinks.ReplaceItem(x =>
-                                                x.LinkedObjectKey == ((AccessLevelInfo)association.PreviousItem).KeyString,
+                                                x.LinkedObjectKey == ((AccessLevelInfo)association.PreviousItem).Key,
                                             ((AccessLevelInfo)association.Item).AsObjectLink(
                                                 "AccessLevel")).ToArray();
                                     }

@@ -332,8 +332,8 @@ namespace Lanmerel.Keep.Windows
                 // after the new value.
                 await Task.WhenAll(AssignedReaders.Select(x => x.Item).OfType<EngageReaderInfo>().Select(x => Task.WhenAll(
                         x.ScheduleDurations.Where(y => y != null).Select(y => GlobalContext.Client.UpdateEngageReadeScheduleAsync(x, x.ScheduleDurations.ToList().IndexOf(y), null))
-                            .Concat(x.AutoUnlockSchedules.Where(y => y != null && x.EngageLockType != EngageLockType.TimeLock).Select(y => GlobalContext.Client.DeleteAutoUnlockScheduleAsync(x, x.AutoUnlockSchedules.ToList().IndexOf(y))))
-                            .Concat(x.ReaderHolidays.Where(y => y != null && x.EngageLockType != EngageLockType.TimeLock).Select(y => GlobalContext.Client.DeleteEngageReaderHolidayAsync(x, x.ReaderHolidays.ToList().IndexOf(y)))))));
+                            .Concat(x.AutoUnlockSchedules.Where(y => y != null && x.EngageLockType != EngageLockTypes.TimeLock).Select(y => GlobalContext.Client.DeleteAutoUnlockScheduleAsync(x, x.AutoUnlockSchedules.ToList().IndexOf(y))))
+                            .Concat(x.ReaderHolidays.Where(y => y != null && x.EngageLockType != EngageLockTypes.TimeLock).Select(y => GlobalContext.Client.DeleteEngageReaderHolidayAsync(x, x.ReaderHolidays.ToList().IndexOf(y)))))));
                 // Writes each assigned slot to the same slot index on every reader, so slot
                 // numbers in the template match slot numbers on the device. For example, a
                 // duration at index 3 goes to slot 3 whatever its position in the list. Unlock
@@ -343,10 +343,10 @@ namespace Lanmerel.Keep.Windows
                         AssignedScheduleDurations.Where(y => y != null)
                             .Select(y => GlobalContext.Client.UpdateEngageReadeScheduleAsync(x, y.Index, y.Item))
                             .Concat(AssignedUnlockSchedules
-                                .Where(y => y != null && x.EngageLockType != EngageLockType.TimeLock).Select(y =>
+                                .Where(y => y != null && x.EngageLockType != EngageLockTypes.TimeLock).Select(y =>
                                     GlobalContext.Client.UpdateAutoUnlockScheduleAsync(x, y.Index, y.Item)))
                             .Concat(AssignedHolidayDurations
-                                .Where(y => y != null && x.EngageLockType != EngageLockType.TimeLock).Select(y =>
+                                .Where(y => y != null && x.EngageLockType != EngageLockTypes.TimeLock).Select(y =>
                                     GlobalContext.Client.UpdateEngageReaderHolidayAsync(x, y.Index, y.Item))))));
 
                 // Reloads the readers after the writes so the assigned rows show what the devices

@@ -2,6 +2,7 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Printing;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
+using Keep.Zenitel.Model;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using QRCoder;

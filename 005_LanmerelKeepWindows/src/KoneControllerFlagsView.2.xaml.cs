@@ -161,18 +161,18 @@ namespace Lanmerel.Keep.Windows
             get
             {
                 // Combines the checked options into one flag value; with nothing checked it is 0.
-                return (DopSFA ? KoneFlags.DopSFA : 0) |
-                (DopSRA ? KoneFlags.DopSRA : 0) |
-                (DopADF ? KoneFlags.DopADF : 0) |
-                (DopADR ? KoneFlags.DopADR : 0) |
-                (CopADF ? KoneFlags.CopADF : 0) |
-                (CopADR ? KoneFlags.CopADR : 0) |
-                (DopADFDS ? KoneFlags.DopADFDS : 0) |
-                (DopADRDS ? KoneFlags.DopADRDS : 0) |
-                (DopSFADS ? KoneFlags.DopSFADS : 0) |
-                (DopSRADS ? KoneFlags.DopSRADS : 0) |
-                (CopADFDS ? KoneFlags.CopADFDS : 0) |
-                (CopADRDS ? KoneFlags.CopADRDS : 0);
+                return (DopSFA ? KoneFlags.DopSourceFrontAllowed : 0) |
+                (DopSRA ? KoneFlags.DopSourceRearAllowed : 0) |
+                (DopADF ? KoneFlags.DopAllowedDestinationFront : 0) |
+                (DopADR ? KoneFlags.DopAllowedDestinationRear : 0) |
+                (CopADF ? KoneFlags.CopAllowedDestinationFront : 0) |
+                (CopADR ? KoneFlags.CopAllowedDestinationRear : 0) |
+                (DopADFDS ? KoneFlags.DopAllowedDestinationFrontInDisconnectedState : 0) |
+                (DopADRDS ? KoneFlags.DopAllowedDestinationRearInDisconnectedState : 0) |
+                (DopSFADS ? KoneFlags.DopSourceFrontAllowedInDisconnectedState : 0) |
+                (DopSRADS ? KoneFlags.DopSourceRearAllowedInDisconnectedState : 0) |
+                (CopADFDS ? KoneFlags.CopAllowedDestinationFrontInDisconnectedState : 0) |
+                (CopADRDS ? KoneFlags.CopAllowedDestinationRearInDisconnectedState : 0);
             }
         }
 

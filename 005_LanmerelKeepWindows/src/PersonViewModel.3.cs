@@ -324,11 +324,10 @@ namespace Lanmerel.Keep.Windows
                     });
 
                     AssignedAccesses = new ObservableCollection<EngageAccessItemViewModel>(
-                        readers.SelectMany(x => x.Schedules.Select(y => new EngageAccessItemViewModel()
+                        readers.SelectMany(x => x.Schedules.Select(y => new EngageAccessItemViewModel(true)
                         {
-                            EngageReader = x.EngageReader,
-                            ActiveOn = new DateTime(y / 100, y % 100, 1),
-                            SchedulingType = SchedulingType.Monthly
+                            ReaderKey = x.EngageReader.Key,
+                            ScheduleIndex = y
                         })));
 
                     HasAssignedAccesses = AssignedAccesses.Any();

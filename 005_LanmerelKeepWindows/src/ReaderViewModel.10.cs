@@ -476,13 +476,13 @@ namespace Lanmerel.Keep.Windows
                                             var noActionTrigger = HgEventTriggers.SingleOrDefault(x =>
                                                 x.EventArg == 0 && x.EventCode == 2 && x.EventSource == 15 && x.EventTransactions.Contains(12) && x.SourceType == "Schedule");
 
-                                            await AddReaderMode(currentMode, noActionTrigger, accessGranted, schedule, schedule, AlwaysSchedule);
+                                            await AddReaderMode(currentMode, noActionTrigger, accessGranted, schedule, schedule, AlwaysSchedule, false);
                                             break;
                                         case ReaderModeAction.FirstPersonIn:
                                             var activeTrigger = HgEventTriggers.SingleOrDefault(x =>
                                                 x.EventArg == 0 && x.EventCode == 13 && x.EventSource == 9 && x.EventTransactions.Contains(6) && x.EventTransactions.Contains(22) && x.EventTransactions.Contains(38) && x.SourceType == "Reader");
 
-                                            await AddReaderMode(currentMode, activeTrigger, accessGranted, Item, schedule, AlwaysSchedule);
+                                            await AddReaderMode(currentMode, activeTrigger, accessGranted, Item, schedule, AlwaysSchedule, false);
                                             break;
                                         case ReaderModeAction.DoubleTapUnlockOnline:
                                             await AddReaderMode(currentMode, accessDenied, accessReset, Item, schedule, schedule, true, true, false);

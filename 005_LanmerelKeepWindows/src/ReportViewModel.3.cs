@@ -130,7 +130,7 @@ namespace Lanmerel.Keep.Windows
                         // Each access level is associated with the people whose links point at its
                         // key.
                         keepObject.Associations =
-                            People.Where(x => x.ObjectLinks.Any(y => y.LinkedObjectKey == keepObject.Object.Key))
+                            People.Where(x => x.ObjectLinks.Any(y => y.LinkedObjectKey == ((BaseInfo)keepObject.Object).Key))
                                 .ToArray();
                     }
                 }
@@ -157,7 +157,7 @@ namespace Lanmerel.Keep.Windows
                             // The people are ordered by CommonName, so the listing is
                             // alphabetical.
                             keepObject.Associations =
-                                People.Where(x => x.ObjectLinks.Any(y => y.LinkedObjectKey == keepObject.Object.Key))
+                                People.Where(x => x.ObjectLinks.Any(y => y.LinkedObjectKey == ((BaseInfo)keepObject.Object).Key))
                                     .OrderBy(z => z.CommonName)
                                     .ToArray();
                         }
@@ -221,10 +221,10 @@ namespace Lanmerel.Keep.Windows
                 {
                     if (ReportFilterViewModel.BadgeKey != null)
                     {
-                        // This narrows the report to items that pass MatchesBadgeKey, but only
+                        // This narrows the report to items that pass MatchesBadgeFilter, but only
                         // when a BadgeKey is set.
                         KeepObjects = new ObservableCollection<ReportItemViewModel>(KeepObjects
-                            .Where(MatchesBadgeKey));
+                            .Where(MatchesBadgeFilter));
                     }
                     
                     foreach (var person in KeepObjects)

@@ -74,16 +74,16 @@ namespace Lanmerel.Keep.Windows
 
                 if (this.AssignedColumns.Any(x => x.Key == "Schedule"))
                 {
-                    // SingleOrDefault throws if more than one entry is flagged
-                    // OnAccessLevelTimeZone.
-                    data.Add("Schedule", accessLevel.AccessLevelEntries.SingleOrDefault(y => y.OnAccessLevelTimeZone)?.ScheduleCommonName ?? "");
+                    // The schedule is that of the entry for the filtered reader; SingleOrDefault throws
+                    // if more than one entry names that reader.
+                    data.Add("Schedule", accessLevel.AccessLevelEntries.SingleOrDefault(y => y.ReaderId == this.ReportFilterViewModel.ReaderKey)?.ScheduleCommonName ?? "");
                 }
 
                 if (this.AssignedColumns.Any(x => x.Key == "ElevatorAccessLevel") && this.ReportType != "AccessLevel")
                 {
-                    // SingleOrDefault throws if more than one elevator entry is flagged
-                    // OnAssignedAccessLevel.
-                    data.Add("ElevatorAccessLevel", accessLevel.ElevatorAccessLevelEntries.SingleOrDefault(x => x.OnAssignedAccessLevel)?.ElevatorAccessLevelCommonName ?? "");
+                    // The elevator access level is that of the elevator entry for the filtered reader;
+                    // SingleOrDefault throws if more than one elevator entry names that reader.
+                    data.Add("ElevatorAccessLevel", accessLevel.ElevatorAccessLevelEntries.SingleOrDefault(x => x.ReaderId == this.ReportFilterViewModel.ReaderKey)?.ElevatorAccessLevelCommonName ?? "");
                 }
 
                 if (this.AssignedColumns.Any(x => x.Key == "StartsOn"))
@@ -919,9 +919,9 @@ namespace Lanmerel.Keep.Windows
 
                 if (this.AssignedColumns.Any(x => x.Key == "Gateway"))
                 {
-                    // The gateway name is looked up among the loaded gateways, and it is null when
-                    // the key is not found.
-                    data.Add("Gateway", this.EngageGateways.SingleOrDefault(x => x.Key == engageReader.GatewayKey)?.CommonName);
+                    // The gateway name is that of the loaded gateway whose "EngageReader" link names
+                    // this reader, and it is null when none does.
+                    data.Add("Gateway", this.EngageGateways.SingleOrDefault(x => x.ObjectLinks.Any(z => z.Relation == "EngageReader" && z.LinkedObjectKey == engageReader.Key))?.CommonName);
                 }
             }
 

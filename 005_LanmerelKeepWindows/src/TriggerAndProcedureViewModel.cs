@@ -19,7 +19,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Action = Lanmerel.Keep.Dorvevia.Actions.Action;
 using ActionList = Lanmerel.Keep.Dorvevia.Actions.ActionList;
-using Display = System.ComponentModel.DataAnnotations.DisplayAttribute;
+using Display = Lanmerel.Keep.Dorvevia.Actions.ActionDisplayAttribute;
 using Type = System.Type;
 
 namespace Lanmerel.Keep.Windows
@@ -375,8 +375,8 @@ namespace Lanmerel.Keep.Windows
             HasActions = Actions.Any();
          }
 
-         // Renaming a source or toggling its IsSelected is not treated as a collection change.
-         if (!(e is PropertyChangedEventArgs propertyArgs) || propertyArgs.PropertyName != nameof(AssociationViewModel.CommonName) && propertyArgs.PropertyName != nameof(AssociationViewModel.IsSelected))
+         // Renaming a source or toggling an action's IsSelected is not treated as a collection change.
+         if (!(e is PropertyChangedEventArgs propertyArgs) || propertyArgs.PropertyName != nameof(AssociationViewModel.CommonName) && propertyArgs.PropertyName != nameof(Action.IsSelected))
          {
             base.CollectionChanged(sender, e);
          }

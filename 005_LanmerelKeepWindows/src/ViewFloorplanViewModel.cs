@@ -619,7 +619,7 @@ namespace Lanmerel.Keep.Windows
             try
             {
                 AlarmItems = new ObservableCollection<FloorplanHardwareItemViewModel>(FloorplanItems.Where(x => x is FloorplanHardwareItemViewModel).Cast<FloorplanHardwareItemViewModel>().Where(x => x.HardwareType?.Equals("Reader") == true || x.HardwareType?.Equals("Input") == true || x.HardwareType?.Equals("Station") == true));
-                var alarms = await GlobalContext.Client.GetStreamAsync(Folder, activeOnly: false, includeHistory: true, includeActive: true, activeSince: DateTime.UtcNow.AddDays(-7), activeUntil: DateTime.UtcNow).ToListAsync();
+                var alarms = (await GlobalContext.Client.GetEventsAsync(Folder, requiresAck: true, startingOn: DateTime.UtcNow.AddDays(-7), endingOn: DateTime.UtcNow)).ToList();
 
                 foreach (var alarm in AlarmItems)
                 {

@@ -429,9 +429,9 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                // Engage readers are searched on the folder's instance, with references included,
+                // Engage readers are searched on the folder's instance, with child folders included,
                 // rather than on the folder itself.
-                var result = await GlobalContext.Client.SearchAsync(await GlobalContext.GetInstanceForFolder(Folder), "type:EngageReader", includeReferences: true);
+                var result = await GlobalContext.Client.SearchAsync(await GlobalContext.GetInstanceForFolder(Folder), "type:EngageReader", includeChildFolders: true);
                 EngageReaders = new ObservableCollection<AssociationViewModel>(result.Select(x => new AssociationViewModel(x, true)));
             }
 
@@ -550,7 +550,7 @@ namespace Lanmerel.Keep.Windows
                                     connectedObjects.Add(GlobalContext.Client.AssignConnectedObjectAsync(Item, Cameras.SingleOrDefault(c => c.Item.Key == key)?.Item, $"Camera{i}"));
                                     objectLinksToAdd.Add(Cameras.SingleOrDefault(c => c.Item.Key == key)?.Item?.AsObjectLink($"Camera{i}"));
                                 }
-                                else if (key != null && cameras.SingleOrDefaultAndCompare(test, y => y.Relation == $"Camera{i}", y => y.LinkedObjectKey != key))
+                                else if (key != null && cameras.SingleOrDefaultAndCompare(out test, y => y.Relation == $"Camera{i}", y => y.LinkedObjectKey != key))
                                 {
                                     connectedObjects.Add(GlobalContext.Client.AssignConnectedObjectAsync(Item, Cameras.SingleOrDefault(c => c.Item.Key == key)?.Item, $"Camera{i}"));
                                     test.LinkedObjectKey = key;

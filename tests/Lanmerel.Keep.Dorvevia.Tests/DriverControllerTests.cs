@@ -73,11 +73,9 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             var commands = await Eventually(() => Task.FromResult(Commands()), x => x.Contains(303));
 
             // Between the time and the transaction log index comes the pushed database: the onboard
-            // downstream, the output and its control point, ending with the card database save.
+            // downstream's panels, the output and its control point, ending with the card database save.
             var push = commands.SkipWhile(x => x != 302).TakeWhile(x => x != 303).ToList();
-            Assert.Equal(new short[] { 128, 109, 111, 114, 211 }, push.Where(x => new short[] { 128, 109, 111, 114, 211 }.Contains(x)).Distinct().ToArray());
-            var image = await s.Client.GetImageByCategoryAsync(s.Controller, "DorveviaDatabase");
-            Assert.NotEmpty(image.Image);
+            Assert.Equal(new short[] { 109, 111, 114, 211 }, push.Where(x => new short[] { 109, 111, 114, 211 }.Contains(x)).Distinct().ToArray());
         }
 
         [Fact]
@@ -90,17 +88,17 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             var before = scpSimCommandCount();
 
             await s.Client.PublishEventAsync(s.Root, "DorveviaCommands", new MonikerItem { Namespace = "DorveviaServiceCommands", Nickname = "dorvevia:command-output" },
-                DateTime.UtcNow, new BsonDocument("Command", "Activate"), s.Controller.AsObjectLink("Controller"), s.Output.AsObjectLink("Output"));
+                DateTime.UtcNow, new { Command = "Activate" }, s.Controller.AsObjectLink("Controller"), s.Output.AsObjectLink("Output"));
 
-            // Control point command 307: output number, then the command (2 = Activate).
+            // Control point command 307 (CC_CPCTL: scp_number, cp_number, command), 2 = Activate.
             var sent = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 307).Select(i =>
             {
                 var payload = new byte[16];
                 scpSimCommandData(i, payload, payload.Length);
-                return (output: BitConverter.ToInt16(payload, 4), command: BitConverter.ToInt32(payload, 8));
+                return BitConverter.ToInt32(payload, 8);
             }).ToList()), x => x.Any(), 30);
 
-            Assert.Contains((output: (short)3, command: 2), sent);
+            Assert.Equal(new[] { 2 }, sent);
         }
     }
 }

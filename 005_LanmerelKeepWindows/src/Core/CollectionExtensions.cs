@@ -62,5 +62,15 @@ namespace Lanmerel.Keep.Windows
                 if (match(list[i])) return i;
             return -1;
         }
+
+        /// <summary>
+        /// The single item that matches (default when none) is handed back in found; true when
+        /// there is one and it also passes compare.
+        /// </summary>
+        public static bool SingleOrDefaultAndCompare<T>(this IEnumerable<T> items, out T found, Func<T, bool> match, Func<T, bool> compare)
+        {
+            found = items.SingleOrDefault(match);
+            return found != null && compare(found);
+        }
     }
 }

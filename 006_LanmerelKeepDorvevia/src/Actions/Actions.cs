@@ -1,5 +1,6 @@
 namespace Lanmerel.Keep.Dorvevia.Actions
 {
+    [ActionDisplay(Name = "Mask monitor point")]
     public class MaskMonitorPoint : Action
     {
         public MaskMonitorPoint()
@@ -11,6 +12,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string InputKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Unmask monitor point")]
     public class UnMaskMonitorPoint : Action
     {
         public UnMaskMonitorPoint()
@@ -22,6 +24,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string InputKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Activate output")]
     public class ActivateOutput : Action
     {
         public ActivateOutput()
@@ -33,6 +36,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string OutputKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Deactivate output")]
     public class DeactivateOutput : Action
     {
         public DeactivateOutput()
@@ -44,6 +48,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string OutputKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Pulse output once")]
     public class PulseOutputOnce : Action
     {
         public PulseOutputOnce()
@@ -57,6 +62,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public int OnTime { get; set; }
     }
 
+    [ActionDisplay(Name = "Pulse output repeatedly")]
     public class PulseOutputRepeatedly : Action
     {
         public PulseOutputRepeatedly()
@@ -74,6 +80,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public int Count { get; set; }
     }
 
+    [ActionDisplay(Name = "Change ACR mode")]
     public class ChangeACRMode : Action
     {
         public ChangeACRMode()
@@ -97,6 +104,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         }
     }
 
+    [ActionDisplay(Name = "Change extended features")]
     public class ChangeExtendedFeatures : Action
     {
         public ChangeExtendedFeatures()
@@ -110,6 +118,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string LockMode { get; set; }
     }
 
+    [ActionDisplay(Name = "Mask forced open")]
     public class MaskForcedOpen : Action
     {
         public MaskForcedOpen()
@@ -121,6 +130,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ReaderKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Unmask forced open")]
     public class UnMaskForcedOpen : Action
     {
         public UnMaskForcedOpen()
@@ -132,6 +142,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ReaderKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Mask held open")]
     public class MaskHeldOpen : Action
     {
         public MaskHeldOpen()
@@ -143,6 +154,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ReaderKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Unmask held open")]
     public class UnMaskHeldOpen : Action
     {
         public UnMaskHeldOpen()
@@ -154,6 +166,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ReaderKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Momentarily unlock reader")]
     public class MomentarilyUnlockReader : Action
     {
         public MomentarilyUnlockReader()
@@ -165,6 +178,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ReaderKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Momentarily unlock elevator reader")]
     public class MomentarilyUnlockElevatorReader : Action
     {
         public MomentarilyUnlockElevatorReader()
@@ -178,6 +192,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public int FloorNumber { get; set; }
     }
 
+    [ActionDisplay(Name = "Abort delayed procedure")]
     public class AbortDelayedProcedure : Action
     {
         public AbortDelayedProcedure()
@@ -189,6 +204,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ProcedureKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Resume delayed procedure")]
     public class ResumeDelayedProcedure : Action
     {
         public ResumeDelayedProcedure()
@@ -200,6 +216,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ProcedureKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Execute procedure")]
     public class ExecuteProcedure : Action
     {
         public ExecuteProcedure()
@@ -211,6 +228,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ProcedureKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Temporarily deactivate time zone")]
     public class TemporarilyDeactivateTimeZone : Action
     {
         public TemporarilyDeactivateTimeZone()
@@ -222,6 +240,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ScheduleKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Temporarily activate time zone")]
     public class TemporarilyActivateTimeZone : Action
     {
         public TemporarilyActivateTimeZone()
@@ -233,6 +252,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ScheduleKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Override activate time zone")]
     public class OverrideActivateTimeZone : Action
     {
         public OverrideActivateTimeZone()
@@ -244,6 +264,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ScheduleKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Override deactivate time zone")]
     public class OverrideDeactivateTimeZone : Action
     {
         public OverrideDeactivateTimeZone()
@@ -255,6 +276,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ScheduleKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Release time zone")]
     public class ReleaseTimeZone : Action
     {
         public ReleaseTimeZone()
@@ -266,6 +288,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ScheduleKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Refresh time zone")]
     public class RefreshTimeZone : Action
     {
         public RefreshTimeZone()
@@ -277,6 +300,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ScheduleKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Change LED mode")]
     public class ChangeLedMode : Action
     {
         public ChangeLedMode()
@@ -289,6 +313,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string Mode { get; set; }
     }
 
+    [ActionDisplay(Name = "Reset anti-passback for area")]
     public class ResetAntiPassBackForArea : Action
     {
         public ResetAntiPassBackForArea()
@@ -300,6 +325,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string AreaKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Enable area")]
     public class EnableArea : Action
     {
         public EnableArea()
@@ -311,6 +337,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string AreaKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Disable area")]
     public class DisableArea : Action
     {
         public DisableArea()
@@ -322,6 +349,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string AreaKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Enable multi occupancy for area")]
     public class EnableMultiOccupancyForArea : Action
     {
         public EnableMultiOccupancyForArea()
@@ -333,6 +361,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string AreaKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Disable multi occupancy for area")]
     public class DisableMultiOccupancyForArea : Action
     {
         public DisableMultiOccupancyForArea()
@@ -344,6 +373,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string AreaKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Set occupancy for area")]
     public class SetOccupancyForArea : Action
     {
         public SetOccupancyForArea()
@@ -357,6 +387,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public int Occupancy { get; set; }
     }
 
+    [ActionDisplay(Name = "Temporary LED mode")]
     public class TemporaryLedMode : Action
     {
         public TemporaryLedMode()
@@ -379,6 +410,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public int RepeatCount { get; set; }
     }
 
+    [ActionDisplay(Name = "Temporary reader mode")]
     public class TemporaryReaderMode : Action
     {
         public TemporaryReaderMode()
@@ -396,6 +428,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string TimeInterval { get; set; }
     }
 
+    [ActionDisplay(Name = "Cancel temporary reader mode")]
     public class CancelTemporaryReaderMode : Action
     {
         public CancelTemporaryReaderMode()
@@ -407,6 +440,7 @@ namespace Lanmerel.Keep.Dorvevia.Actions
         public string ReaderKey { get; set; }
     }
 
+    [ActionDisplay(Name = "Delay")]
     public class Delay : Action
     {
         public Delay()

@@ -577,5 +577,6 @@ namespace DevExpress.Xpf.Editors.Filtering {
         public string FieldName { get; set; }
         public object ColumnCaption { get; set; }
         public Type ColumnType { get; set; }
+        public DevExpress.Xpf.Editors.Settings.BaseEditSettings EditSettings { get; set; }
     }
 }

@@ -434,7 +434,7 @@ namespace DevExpress.Xpf.Grid {
 
     public class GridColumnHeader : Control { }
     public class RowControl : Control { }
-    public class LightweightCellEditor : FrameworkElement { }
+    public class LightweightCellEditor : Control { }
 
     // GridControl is drawn by a WPF DataGrid: its columns are made from Columns, rows pass IsRowVisible, custom-sorted columns sort
     // through CustomColumnSort, cells with a CellTemplate get a GridCellData (Value, RowData.Row) as their DataContext.

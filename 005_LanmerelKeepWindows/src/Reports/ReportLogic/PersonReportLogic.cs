@@ -212,11 +212,11 @@ namespace Reports.ReportLogic
                 // wanted type and whose Type matches is taken; if none matches, the value is null
                 // rather than empty.
                 returnItem.WorkEmail = isDetailsHidden ? "" : item["Addresses"].AsBsonArray
-                    .Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == nameof(EmailAddress)) && y["Type"] == "Work").Select(z => z["MailTo"]).FirstOrDefault()?.ToString();
+                    .Where(y => y["_t"].AsBsonArray.Any(t => t.ToString() == "EmailAddress") && y["Type"] == "Work").Select(z => z["MailTo"]).FirstOrDefault()?.ToString();
                 returnItem.HomePhone = isDetailsHidden ? "" : item["Addresses"].AsBsonArray
-                    .Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Home").Select(z => z["Number"]).FirstOrDefault()?.ToString();
+                    .Where(y => y["_t"].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Home").Select(z => z["Number"]).FirstOrDefault()?.ToString();
                 returnItem.WorkPhone = isDetailsHidden ? "" : item["Addresses"].AsBsonArray
-                    .Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Work").Select(z => z["Number"]).FirstOrDefault()?.ToString();
+                    .Where(y => y["_t"].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Work").Select(z => z["Number"]).FirstOrDefault()?.ToString();
                 returnItem.HomeStreet = isDetailsHidden ? "" : AddressString("Home", item);//Home
                 returnItem.WorkStreet = isDetailsHidden ? "" : AddressString("Work", item);
                 (returnItem as IDictionary<string, object>)[ReportPerams.CustomFormProperty] = customFormPropertyValue;
@@ -248,7 +248,7 @@ namespace Reports.ReportLogic
         {
             try
             {
-                IEnumerable<GenericInfo> customFormTemp = await StreamingClient.GetGenericsAsync(Folder, nameof(CustomForm));
+                IEnumerable<GenericInfo> customFormTemp = await StreamingClient.GetGenericsAsync(Folder, "CustomForm");
 
                 foreach (string cf in from genericInfo in customFormTemp select genericInfo.Values)
                 {
@@ -279,7 +279,7 @@ namespace Reports.ReportLogic
         protected string AddressString(string AddressType, BsonDocument doc)
         {
             return doc["Addresses"].AsBsonArray
-                ?.Where(y => y[nameof(Address._t)].AsBsonArray.Any(t => t.ToString() == nameof(MailingAddress)) && y["Type"] == AddressType)
+                ?.Where(y => y["_t"].AsBsonArray.Any(t => t.ToString() == "MailingAddress") && y["Type"] == AddressType)
                 .Select(x =>
                     $"{(x["Street"] is BsonNull ? "" : x["Street"])}/" +
                     $"{(x["City"] is BsonNull ? "" : x["City"])}/" +

@@ -21,7 +21,7 @@ public partial class WorkWeekReportLogic : BaseReportLogic
     /// ForPeople ids every Person object is reported. On any exception the rows built so far are
     /// returned rather than thrown.
     /// </summary>
-    public async Task<List<object>> Execute()
+    protected override async Task<List<object>> ConsumeDataCombined(List<BsonDocument> items)
     {
         // When set, the name column shows the object id, and the email and phone columns are left
         // empty.

@@ -10,6 +10,7 @@ namespace DevExpress.Data.Filtering {
     // A criteria is evaluated against a row object (its properties by name).
     public abstract class CriteriaOperator {
         public static string ToString(CriteriaOperator criteria) => criteria?.ToString();
+        public string LegacyToString() => ToString();
         internal abstract object Evaluate(object row);
         internal bool Fit(object row) => Evaluate(row) is bool fit && fit;
     }
