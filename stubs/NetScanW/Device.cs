@@ -1,4 +1,4 @@
-// Stand-in for the ID-scanner SDK's type library NetScanW (a device): what lies on the scanner's glass is read
+// Stand-in for the ID-scanner SDK's type libraries NetScanW and NetScanWex (a device; NetScanWex links this file): what lies on the scanner's glass is read
 // from the settings file "scanner-device.json" in the current directory, written by a test or by hand, e.g.
 // {"ScannerType":1,"NeedsCalibration":0,"Image":"front.jpg","Face":"face.jpg","NameFirst":"Ann",...}.
 // No file, no document: every scan fails with the SDK's error codes.

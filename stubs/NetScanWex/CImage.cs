@@ -1,4 +1,6 @@
 // Stand-in for the ID-scanner SDK's COM class NetScanWex.CImage (the scanned image as a buffer).
+using NetScanW;
+
 namespace NetScanWex
 {
     public class CImage

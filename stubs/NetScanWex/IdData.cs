@@ -1,4 +1,6 @@
 // Stand-in for the ID-scanner SDK's COM class NetScanWex.IdData (region, country and face of a scanned card).
+using NetScanW;
+
 namespace NetScanWex
 {
     public class IdData
