@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using Lanmerel.Keep.Scanner.Helpers;
 using Lanmerel.Keep.Tests.Shared;
+using Lanmerel.Keep.WebApi.EventSubscriberWrapper;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
+using MongoDB.Bson;
 using Xunit;
 
 namespace Lanmerel.Keep.Scanner.Tests
@@ -58,7 +62,7 @@ namespace Lanmerel.Keep.Scanner.Tests
         }
 
         [Fact]
-        public async Task An_initiate_scan_for_this_scanner_reaches_the_scan_and_one_for_another_scanner_is_ignored()
+        public async Task An_initiate_scan_for_this_scanner_comes_back_as_a_failure_event_and_one_for_another_scanner_is_ignored()
         {
             var client = new Client(server.BaseAddress);
             Assert.True((await client.LoginAsync(server.RootInstance, server.ServiceAccount, server.Password)).Item1);
@@ -88,21 +92,39 @@ namespace Lanmerel.Keep.Scanner.Tests
                 Assert.Same(started.Task, await Task.WhenAny(started.Task, Task.Delay(TimeSpan.FromSeconds(60))));
                 await Task.Delay(TimeSpan.FromSeconds(2)); // the hub connection is made by StartAsync itself; let it settle
 
-                var moniker = initiateScan.Monikers.Single();
-                await client.PublishEventAsync(root, AppKey, moniker, DateTime.UtcNow, new { ScannerName = "Desk2", RequestId = "other", type = "dl" });
-                await client.PublishEventAsync(root, AppKey, moniker, DateTime.UtcNow, new { ScannerName = "Desk1", RequestId = "mine", type = "dl" });
+                // The replies come back on the events hub, which carries the event's data.
+                var replyTypes = (await client.GetEventTypesAsync(await client.GetAppByApiKeyAsync(root, AppKey))).Where(x => x.CommonName.StartsWith("lanmerelScanner:")).ToDictionary(x => x.Key, x => x.CommonName);
+                var replies = new List<Tuple<string, BsonDocument>>();
+                var subscriber = new Subscriber(client);
+                subscriber.ReceiveEventData += (sender, e) =>
+                {
+                    if (replyTypes.ContainsKey(e.Data.EventTypeKey))
+                        lock (replies) replies.Add(Tuple.Create(replyTypes[e.Data.EventTypeKey], e.Data.EventDataBsonBase64.BsonBase64ToBsonDocument()));
+                    return Task.CompletedTask;
+                };
+                Assert.True(await subscriber.ConnectForSignalAsync("EventsHub", null, null));
+                try
+                {
+                    var moniker = initiateScan.Monikers.Single();
+                    await client.PublishEventAsync(root, AppKey, moniker, DateTime.UtcNow, new { ScannerName = "Desk2", RequestId = "other", type = "dl" });
+                    await client.PublishEventAsync(root, AppKey, moniker, DateTime.UtcNow, new { ScannerName = "Desk1", RequestId = "mine", type = "dl" });
 
-                // Requests are handled one at a time, in order. ScanId's first touch of ScannerWrapper fails its type
-                // initializer (no COM under Mono); the failure branch then reads ScannerWrapper.NeedsCalibration, which
-                // throws the same again, so the request ends in the handler's outer catch (printed) and no scanner event
-                // goes out. One print for the two requests: the one for "Desk2" was ignored before the scan.
-                Func<int> prints = () => { lock (output) return output.ToString().Split('\n').Count(l => l.StartsWith("System.TypeInitializationException") && l.Contains("ScannerWrapper")); };
-                var until = DateTime.UtcNow.AddSeconds(60);
-                while (prints() == 0 && DateTime.UtcNow < until)
-                    await Task.Delay(250);
-                await Task.Delay(2000);
-                Assert.True(prints() == 1, "service output:\n" + output);
-                Assert.DoesNotContain(await client.GetEventsAsync(root), x => x.Monikers?.Any(m => m.Nickname.StartsWith("lanmerelScanner:")) == true);
+                    // Requests are handled one at a time, in order. Without COM (Mono) the scan of "Desk1" fails and
+                    // comes back as the failure event with its requestId; "Desk2" was ignored before the scan.
+                    var until = DateTime.UtcNow.AddSeconds(60);
+                    while (replies.Count == 0 && DateTime.UtcNow < until)
+                        await Task.Delay(250);
+                    await Task.Delay(2000);
+                }
+                finally
+                {
+                    subscriber.DisconnectFromSignal(TimeSpan.FromSeconds(5));
+                }
+                var reply = Assert.Single(replies);
+                Assert.Equal("lanmerelScanner:2", reply.Item1);
+                Assert.Equal("mine", reply.Item2["requestId"].AsString);
+                Assert.Equal("Desk1", reply.Item2["scannerName"].AsString);
+                Assert.False(string.IsNullOrEmpty(reply.Item2["failureReason"].AsString), "service output:\n" + output);
             }
             finally
             {

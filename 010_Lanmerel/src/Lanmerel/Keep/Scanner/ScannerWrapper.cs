@@ -24,20 +24,19 @@ namespace Lanmerel.Keep.Scanner
         public static bool NeedsCalibration;
 
         /// <summary>
-        /// The COM objects are created outside the try, so a missing SDK registration fails type
-        /// initialisation and every later call to this class throws.
+        /// A missing SDK registration is logged; the scans then fail and report it as failureReason.
         /// </summary>
         static ScannerWrapper()
         {
-            SLib = (NetScanW.SLibEx)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("35149D43-E60F-43AD-ABEA-D2F369E984EB")));
-            SLibex = (NetScanWex.SLibEx)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0A405761-8DC3-45D4-A0FC-CDB46C5550FF")));
-            IdData = (NetScanW.IdData)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("4CBF0688-83F2-49E4-8E2F-4D684BC75C68")));
-            IdDataEx = (NetScanWex.IdData)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("F598711C-2113-4B87-A0B0-65FFEA9324B4")));
-            Passport = (NetScanW.CPassport)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("797F5D6C-FFDF-4B69-B640-2E88D98993E2")));
-            CImage = (NetScanW.CImage)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("302806A0-E4F1-4A90-A31C-7D1B0B44BBAF")));
-            CImageEx = (NetScanWex.CImage)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("399F70AF-7123-4597-8DCD-E168DDDCF03C")));
             try
             {
+                SLib = (NetScanW.SLibEx)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("35149D43-E60F-43AD-ABEA-D2F369E984EB")));
+                SLibex = (NetScanWex.SLibEx)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0A405761-8DC3-45D4-A0FC-CDB46C5550FF")));
+                IdData = (NetScanW.IdData)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("4CBF0688-83F2-49E4-8E2F-4D684BC75C68")));
+                IdDataEx = (NetScanWex.IdData)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("F598711C-2113-4B87-A0B0-65FFEA9324B4")));
+                Passport = (NetScanW.CPassport)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("797F5D6C-FFDF-4B69-B640-2E88D98993E2")));
+                CImage = (NetScanW.CImage)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("302806A0-E4F1-4A90-A31C-7D1B0B44BBAF")));
+                CImageEx = (NetScanWex.CImage)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("399F70AF-7123-4597-8DCD-E168DDDCF03C")));
                 // Without a configured license the "NOLICENSE" string is sent, and IsLicensed
                 // reports whether the library accepted it.
                 var license = Helpers.LocalConfig.License ?? "NOLICENSE";
