@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Lanmerel.Keep.Scanner.Tests
 {
+    [Collection("scan files in the current folder")]
     public class ImageHelperTests
     {
         private static byte[] Jpeg(int width, int height)

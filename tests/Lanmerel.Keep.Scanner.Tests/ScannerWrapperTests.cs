@@ -13,6 +13,7 @@ namespace Lanmerel.Keep.Scanner.Tests
     /// create the SDK's objects by CLSID; the test puts the stand-in's objects where it would have, and the document
     /// on the glass in the stand-in's settings file.
     /// </summary>
+    [Collection("scan files in the current folder")]
     public class ScannerWrapperTests : IDisposable
     {
         static readonly string[] Parts = { "SLib", "SLibex", "IdData", "IdDataEx", "Passport", "CImage", "CImageEx" };
