@@ -14,6 +14,7 @@ using MongoDB.Driver;
 using Newtonsoft.Json;
 using Xunit;
 using static Lanmerel.Keep.ActiveDirectory.Tests.FieldsHelperTests;
+using static Lanmerel.Keep.Tests.Shared.KeepServerFixture;
 using Context = Lanmerel.Keep.ActiveDirectory.GlobalContext.GlobalContext;
 
 namespace Lanmerel.Keep.ActiveDirectory.Tests
@@ -34,30 +35,16 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
             this.server = server;
         }
 
-        async Task<(Client, InstanceInfo)> LoginAsync()
-        {
-            var client = new Client(server.BaseAddress);
-            Assert.True((await client.LoginAsync(server.RootInstance, server.ServiceAccount, server.Password)).Item1);
-            return (client, await client.GetCurrentInstanceAsync());
-        }
-
         // What an administrator sets up for the agent: its app with the command and status event types, an agent
         // linked to the agent's user (the service account) and a query of that agent.
-        static async Task<(LdapAgentInfo, LdapQueryInfo)> AddAgentAsync(Client client, InstanceInfo root)
+        static async Task<(LdapAgentInfo, LdapQueryInfo, List<EventTypeInfo>)> AddAgentAsync(Client client, InstanceInfo root)
         {
-            AppInfo app;
-            try { app = await client.GetAppByApiKeyAsync(root, AppKey); }
-            catch (FailedOutcomeException) { app = await client.AddAppAsync(root, new AppInfo { CommonName = AppKey, ApiKey = AppKey }); }
-            var types = (await client.GetEventTypesAsync(app)).ToList();
-            foreach (var moniker in new[] { new MonikerItem { Namespace = "LdapService", Nickname = "Ldap Initialize Deletion of Records" },
-                         new MonikerItem { Namespace = "LdapService", Nickname = "Ldap Initialize Re-Synchronization" },
-                         new MonikerItem { Namespace = "LdapServiceEvents", Nickname = "ldap:queryFinished" },
-                         new MonikerItem { Namespace = "LdapServiceEvents", Nickname = "ldap:queryError" } })
-                if (types.All(x => x.CommonName != moniker.Nickname))
-                    await client.AddEventTypeToAppAsync(app, new EventTypeInfo { CommonName = moniker.Nickname, Monikers = new[] { moniker } });
+            var types = await AddServiceAppAsync(client, root, AppKey,
+                new MonikerItem { Namespace = "LdapService", Nickname = "Ldap Initialize Deletion of Records" },
+                new MonikerItem { Namespace = "LdapService", Nickname = "Ldap Initialize Re-Synchronization" },
+                new MonikerItem { Namespace = "LdapServiceEvents", Nickname = "ldap:queryFinished" },
+                new MonikerItem { Namespace = "LdapServiceEvents", Nickname = "ldap:queryError" });
             var me = await client.GetCurrentUserAsync();
-            await client.AddOperationRightsAsync(root, AppKey, me.Key,
-                new OperationRightInfo { CommonName = "ldap", System = "*", Actions = new[] { "*" }, GrantType = GrantTypes.Grant, Enabled = true });
 
             var agent = (await client.GetConnectedObjectsAsync(me, "LdapAgent")).OfType<LdapAgentInfo>().FirstOrDefault();
             if (agent == null)
@@ -72,25 +59,14 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
                 PersonFieldsMapping = new Dictionary<string, string> { { "GivenName", "givenName" }, { "Surname", "sn" } }
             });
             await client.AddLdapQueryToAgent(agent, query);
-            return (agent, query);
-        }
-
-        static async Task<bool> Eventually(Func<Task<bool>> condition, int seconds = 60)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            do
-            {
-                try { if (await condition()) return true; } catch (Exception) { /* not yet */ }
-                await Task.Delay(250);
-            } while (DateTime.UtcNow < until);
-            return false;
+            return (agent, query, types);
         }
 
         [Fact]
         public async Task The_start_runs_the_agents_queries_pings_it_and_hands_a_deletion_command_to_the_runner()
         {
-            var (client, root) = await LoginAsync();
-            var (agent, query) = await AddAgentAsync(client, root);
+            var (client, root) = await server.LoginAsync();
+            var (agent, query, types) = await AddAgentAsync(client, root);
             var folder = Path.Combine(Path.GetTempPath(), "ldap" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "settings.json"), JsonConvert.SerializeObject(new Models.Configuration
@@ -99,16 +75,8 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
             }));
 
             var exe = new Uri(typeof(SyncRunner).Assembly.CodeBase).LocalPath;
-            var agentProcess = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" settings.json")
-            {
-                WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
-            });
             var output = new StringBuilder();
-            DataReceivedEventHandler collect = (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
-            agentProcess.OutputDataReceived += collect;
-            agentProcess.ErrorDataReceived += collect;
-            agentProcess.BeginOutputReadLine();
-            agentProcess.BeginErrorReadLine();
+            var agentProcess = Start("mono", $"\"{exe}\" settings.json", folder, line => { lock (output) output.AppendLine(line); });
             Func<string, Task<bool>> logged = text => Task.FromResult(output.ToString().Contains(text));
             try
             {
@@ -118,8 +86,7 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
                 Assert.True(await Eventually(async () => (await client.GetLdapQueriesAsync(root)).Single(x => x.Key == query.Key).LastSyncTime != null), "no pass\n" + output);
                 Assert.True(await Eventually(() => logged($"{query.CommonName}  | DirSync Issue")), output.ToString());
 
-                var app = await client.GetAppByApiKeyAsync(root, AppKey);
-                var deletion = (await client.GetEventTypesAsync(app)).Single(x => x.CommonName == "Ldap Initialize Deletion of Records");
+                var deletion = types.Single(x => x.CommonName == "Ldap Initialize Deletion of Records");
                 await Task.Delay(1000); // the hub subscription is made after the runners start
                 await client.PublishEventAsync(root, AppKey, deletion.Monikers.Single(), DateTime.UtcNow, new { }, query.AsObjectLink("LdapQuery"));
 
@@ -128,8 +95,7 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
             }
             finally
             {
-                agentProcess.StandardInput.Close(); // end of input stops the agent
-                if (!agentProcess.WaitForExit(20000)) agentProcess.Kill();
+                Stop(agentProcess); // end of input stops the agent
             }
             Assert.Equal(0, agentProcess.ExitCode);
         }
@@ -139,8 +105,8 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
         [Fact]
         public async Task A_runner_deletes_the_people_of_deleted_records_and_adds_none_for_deleted_or_disabled_ones()
         {
-            var (client, root) = await LoginAsync();
-            var (agent, query) = await AddAgentAsync(client, root);
+            var (client, root) = await server.LoginAsync();
+            var (agent, query, _) = await AddAgentAsync(client, root);
             await Context.SetupWebClient(server.BaseAddress.TrimEnd('/'), server.RootInstance, server.ServiceAccount, server.Password);
             string Nickname() => Guid.NewGuid().ToString("N").Substring(0, 12);
             var (gone, unknown, disabled) = (Nickname(), Nickname(), Nickname());

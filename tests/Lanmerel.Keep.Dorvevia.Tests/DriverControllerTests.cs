@@ -6,6 +6,7 @@ using Lanmerel.Keep.WebApi.Model;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Xunit;
+using static Lanmerel.Keep.Tests.Shared.KeepServerFixture;
 using Domain = Lanmerel.Keep.DomainModel;
 
 namespace Lanmerel.Keep.Dorvevia.Tests

@@ -8,6 +8,7 @@ using Lanmerel.Keep.Tests.Shared;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using Xunit;
+using static Lanmerel.Keep.Tests.Shared.KeepServerFixture;
 
 namespace Lanmerel.Keep.Dorvevia.Tests
 {
@@ -63,18 +64,6 @@ namespace Lanmerel.Keep.Dorvevia.Tests
         }
 
         static List<short> Commands() => Enumerable.Range(0, scpSimCommandCount()).Select(i => (short)scpSimCommand(i)).ToList();
-
-        static async Task<T> Eventually<T>(Func<Task<T>> read, Func<T, bool> done, int seconds = 90)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            T value = default(T);
-            while (DateTime.UtcNow < until)
-            {
-                try { value = await read(); if (done(value)) return value; } catch (Exception) { /* not yet */ }
-                await Task.Delay(250);
-            }
-            return value;
-        }
 
         [Fact]
         public async Task Service_logs_in_finds_its_apps_and_configures_the_driver()

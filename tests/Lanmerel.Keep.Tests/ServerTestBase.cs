@@ -24,10 +24,7 @@ namespace Lanmerel.Keep.Tests
 
         public async Task InitializeAsync()
         {
-            Client = new Client(Server.BaseAddress);
-            var login = await Client.LoginAsync(Server.RootInstance, Server.ServiceAccount, Server.Password);
-            Assert.True(login.Item1, login.Item2 + " " + login.Item3);
-            Root = await Client.GetCurrentInstanceAsync();
+            (Client, Root) = await Server.LoginAsync();
         }
 
         public Task DisposeAsync() => Task.CompletedTask;

@@ -3,13 +3,18 @@
 // with its own settings file and database, on the MongoDB at 127.0.0.1:27017 or, when nothing answers
 // there, on a MongoDB stand-in (stubs/mongod) of its own on a free port. Dispose stops what it started.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
+using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.WebApi.Wrapper;
 using Xunit;
 
 namespace Lanmerel.Keep.Tests.Shared
@@ -45,8 +50,8 @@ namespace Lanmerel.Keep.Tests.Shared
                 mongoPort = FreePort();
                 var stub = Path.Combine(RepositoryRoot(), "stubs", "mongod");
                 if (!Directory.Exists(Path.Combine(stub, "node_modules")))
-                    Run(Start("npm", "ci --no-audit --no-fund", stub, null), TimeSpan.FromMinutes(3));
-                _mongod = Start("node", $"server.js {mongoPort} 127.0.0.1", stub, Path.Combine(folder, "mongod.log"));
+                    Run(Start("npm", "ci --no-audit --no-fund", stub, LogTo(null)), TimeSpan.FromMinutes(3));
+                _mongod = Start("node", $"server.js {mongoPort} 127.0.0.1", stub, LogTo(Path.Combine(folder, "mongod.log")));
                 Wait(() => Answers(mongoPort), _mongod, "the MongoDB stand-in", TimeSpan.FromSeconds(30));
             }
 
@@ -70,28 +75,89 @@ namespace Lanmerel.Keep.Tests.Shared
 }}");
             var exe = new Uri(typeof(Lanmerel.Keep.WebApi.Program).Assembly.CodeBase).LocalPath; // not the shadow copy
             _server = Type.GetType("Mono.Runtime") != null
-                ? Start("mono", $"--debug \"{exe}\" \"{settings}\"", Path.GetDirectoryName(exe), ServerLog)
-                : Start(exe, $"\"{settings}\"", Path.GetDirectoryName(exe), ServerLog);
+                ? Start("mono", $"--debug \"{exe}\" \"{settings}\"", Path.GetDirectoryName(exe), LogTo(ServerLog))
+                : Start(exe, $"\"{settings}\"", Path.GetDirectoryName(exe), LogTo(ServerLog));
             using (var http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) })
                 Wait(() => http.GetAsync(BaseAddress + "api/sysinfo").Result.IsSuccessStatusCode, _server, "the server", StartTimeout);
         }
 
-        static Process Start(string file, string arguments, string directory, string log)
+        /// <summary>
+        /// Starts a program with its input, output and error redirected; each line it prints goes to output.
+        /// </summary>
+        public static Process Start(string file, string arguments, string directory, Action<string> output)
         {
             var info = new ProcessStartInfo(file, arguments)
             {
-                WorkingDirectory = directory, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+                WorkingDirectory = directory, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
             };
             info.EnvironmentVariables.Remove("AWS_SSM_PARAMETERS_FILE");
             info.EnvironmentVariables["AWS_EC2_METADATA_DISABLED"] = "true";
             var process = Process.Start(info);
-            var writer = log == null ? TextWriter.Null : TextWriter.Synchronized(new StreamWriter(log) { AutoFlush = true });
-            process.OutputDataReceived += (s, e) => { if (e.Data != null) writer.WriteLine(e.Data); };
-            process.ErrorDataReceived += (s, e) => { if (e.Data != null) writer.WriteLine(e.Data); };
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) output(e.Data); };
+            process.ErrorDataReceived += (s, e) => { if (e.Data != null) output(e.Data); };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             return process;
         }
+
+        static Action<string> LogTo(string log) =>
+            log == null ? TextWriter.Null.WriteLine : TextWriter.Synchronized(new StreamWriter(log) { AutoFlush = true }).WriteLine;
+
+        /// <summary>
+        /// Stops a service started by Start as it stops from the console, by the end of its input (killed after 20 s).
+        /// </summary>
+        public static void Stop(Process service)
+        {
+            service.StandardInput.Close();
+            if (!service.WaitForExit(20000)) service.Kill();
+        }
+
+        /// <summary>
+        /// A client logged in as the service account, and the root instance.
+        /// </summary>
+        public async Task<(Client Client, InstanceInfo Root)> LoginAsync()
+        {
+            var client = new Client(BaseAddress);
+            var login = await client.LoginAsync(RootInstance, ServiceAccount, Password);
+            Assert.True(login.Item1, login.Item2 + " " + login.Item3);
+            return (client, await client.GetCurrentInstanceAsync());
+        }
+
+        /// <summary>
+        /// What an administrator sets up for a service: its app (found by its API key, or added), the event types of
+        /// the monikers it lacks, and the right for the service account to publish them. Returns the app's event types.
+        /// </summary>
+        public static async Task<List<EventTypeInfo>> AddServiceAppAsync(Client client, InstanceInfo root, string appKey, params MonikerItem[] monikers)
+        {
+            AppInfo app;
+            try { app = await client.GetAppByApiKeyAsync(root, appKey); }
+            catch (FailedOutcomeException) { app = await client.AddAppAsync(root, new AppInfo { CommonName = appKey, ApiKey = appKey }); }
+            var types = (await client.GetEventTypesAsync(app)).ToList();
+            foreach (var moniker in monikers)
+                if (types.All(x => x.CommonName != moniker.Nickname))
+                    types.Add(await client.AddEventTypeToAppAsync(app, new EventTypeInfo { CommonName = moniker.Nickname, Monikers = new[] { moniker } }));
+            var me = await client.GetCurrentUserAsync();
+            await client.AddOperationRightsAsync(root, appKey, me.Key,
+                new OperationRightInfo { CommonName = appKey, System = "*", Actions = new[] { "*" }, GrantType = GrantTypes.Grant, Enabled = true });
+            return types;
+        }
+
+        /// <summary>
+        /// Reads until done holds or the time is up (a read that throws counts as not yet); returns the last value read.
+        /// </summary>
+        public static async Task<T> Eventually<T>(Func<Task<T>> read, Func<T, bool> done, int seconds = 90)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            T value = default(T);
+            while (DateTime.UtcNow < until)
+            {
+                try { value = await read(); if (done(value)) return value; } catch (Exception) { /* not yet */ }
+                await Task.Delay(250);
+            }
+            return value;
+        }
+
+        public static Task<bool> Eventually(Func<Task<bool>> condition, int seconds = 60) => Eventually(condition, x => x, seconds);
 
         static void Run(Process process, TimeSpan timeout)
         {
