@@ -159,8 +159,19 @@ namespace Microsoft.AspNet.SignalR.Hubs
         public static string NameOf(Type hubType) =>
             ((HubNameAttribute)Attribute.GetCustomAttribute(hubType, typeof(HubNameAttribute)))?.HubName ?? hubType.Name;
 
-        // Hub classes of every loaded assembly, by name (case-insensitive).
-        public static Type Find(string name) =>
+        static readonly ConcurrentDictionary<string, Type> Found =
+            new ConcurrentDictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+
+        // Hub classes of every loaded assembly, by name (case-insensitive); a hub once found is kept.
+        public static Type Find(string name)
+        {
+            if (Found.TryGetValue(name, out var type)) return type;
+            type = Scan(name);
+            if (type != null) Found[name] = type;
+            return type;
+        }
+
+        static Type Scan(string name) =>
             AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(a =>
                 {

@@ -17,7 +17,7 @@ namespace NetScanW
             File.Exists(SettingsFile) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(SettingsFile)) : null;
 
         public static string Field(string name) =>
-            Document != null && Document.TryGetValue(name, out var value) ? value : "";
+            Document is Dictionary<string, string> document && document.TryGetValue(name, out var value) ? value : "";
 
         /// <summary>The SDK hands image files back as a string with one char per byte.</summary>
         public static int ImageBuffer(string field, out string buffer)

@@ -146,7 +146,7 @@ function updateMany(dbName, coll, spec) {
   for (const target of spec.multi ? targets : targets.slice(0, 1)) {
     const doc = updated(dbName, target, spec.u, spec.arrayFilters, false, spec.q);
     result.n++;
-    if (JSON.stringify(BSON.serialize(doc)) !== JSON.stringify(BSON.serialize(target))) result.nModified++;
+    if (Buffer.compare(BSON.serialize(doc), BSON.serialize(target)) !== 0) result.nModified++;
     replaceDoc(coll, target, doc);
     result.doc = doc; result.old = target;
   }

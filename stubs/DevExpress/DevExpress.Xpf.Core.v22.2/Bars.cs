@@ -178,8 +178,9 @@ namespace DevExpress.Xpf.Bars {
     public static class BarItemPresenter {
         static BarItem Resolve(IBarItem item) => item as BarItem ?? (item as BarItemLink)?.Item;
 
+        // One way: a click reaches the item through PerformClick alone (a check item toggles once).
         static void Bind(DependencyObject target, DependencyProperty property, BarItem source, string path) =>
-            BindingOperations.SetBinding(target, property, new Binding(path) { Source = source });
+            BindingOperations.SetBinding(target, property, new Binding(path) { Source = source, Mode = BindingMode.OneWay });
 
         public static object CreateMenuItem(IBarItem barItem) {
             var item = Resolve(barItem);

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress.Xpf.Grid (DevExpress.Xpf.Grid v22.2): GridControl, its views and columns, with the members the client
-// uses. Rows are the list items (row handle = list index); columns are generated from the item properties; layouts are saved
+// uses. Rows are the list items (row handle = position among the shown rows); columns are generated from the item properties; layouts are saved
 // as XML. Drawing of rows and cells is not rebuilt.
 using System;
 using System.Collections;
@@ -207,8 +207,8 @@ namespace DevExpress.Xpf.Grid {
         public string FilterString { get => (string)GetValue(FilterStringProperty); set => SetValue(FilterStringProperty, value); }
         public GridColumnCollection Columns { get; } = new GridColumnCollection();
 
-        IList Rows => (ItemsSource as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
-        IList VisibleRows => Presenter != null ? Presenter.Items.Cast<object>().ToList() : Rows;
+        IList Rows => ItemsSource as IList ?? (ItemsSource as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
+        IList VisibleRows => Presenter != null ? (IList)Presenter.Items : Rows;
         public int VisibleRowCount => VisibleRows.Count;
 
         public event EventHandler<AutoGeneratingColumnEventArgs> AutoGeneratingColumn;
@@ -370,9 +370,7 @@ namespace DevExpress.Xpf.Grid {
         public int GetRowHandleByMouseEventArgs(MouseEventArgs e) {
             var context = (e.OriginalSource as FrameworkElement)?.DataContext ?? (e.OriginalSource as FrameworkContentElement)?.DataContext;
             var row = context is RowData rowData ? rowData.Row : context is GridCellData cellData ? cellData.Row : context;
-            var rows = (Grid?.ItemsSource as IEnumerable)?.Cast<object>().ToList();
-            var index = rows?.IndexOf(row) ?? -1;
-            return index >= 0 ? index : GridControl.InvalidRowHandle;
+            return Grid?.GetRowHandleByListIndex(Grid.GetListIndex(row)) ?? GridControl.InvalidRowHandle;
         }
 
         public FrameworkElement GetRowElementByRowHandle(int rowHandle) {
