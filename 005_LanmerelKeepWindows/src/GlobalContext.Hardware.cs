@@ -47,13 +47,13 @@ namespace Lanmerel.Keep.Windows
             SetPingStatus(status, (status?.Hardware as ControllerInfo)?.LastPing, hardware, connected);
 
         public static void SetKioskControllerStatus(IHardwareStatus status, IEnumerable<IHardwareStatus> hardware, bool connected) =>
-            SetPingStatus(status, (status?.Hardware as ControllerInfo)?.LastPing, hardware, connected);
+            SetControllerStatus(status, hardware, connected);
 
         public static void SetIstarControllerStatus(IHardwareStatus status, IEnumerable<IHardwareStatus> hardware, bool connected) =>
-            SetPingStatus(status, (status?.Hardware as ControllerInfo)?.LastPing, hardware, connected);
+            SetControllerStatus(status, hardware, connected);
 
         public static void SetSafrControllerStatus(IHardwareStatus status, IEnumerable<IHardwareStatus> hardware, bool connected) =>
-            SetPingStatus(status, (status?.Hardware as ControllerInfo)?.LastPing, hardware, connected);
+            SetControllerStatus(status, hardware, connected);
 
         public static void SetPanelStatus(IHardwareStatus status, IEnumerable<IHardwareStatus> hardware, bool connected) =>
             SetPingStatus(status, (status?.Hardware as BoschPanelInfo)?.LastPing, hardware, connected);

@@ -91,11 +91,7 @@ namespace Lanmerel.Keep.Windows
             return base64.Length % 4 == 0 && Regex.IsMatch(base64, @"^[a-zA-Z0-9\+/]*={0,3}$", RegexOptions.None);
         }
 
-        public static string RemoveByteOrderMark(this string text)
-        {
-            var preamble = Encoding.UTF8.GetString(Encoding.UTF8.GetPreamble());
-            return text != null && text.StartsWith(preamble) ? text.Remove(0, preamble.Length) : text?.TrimStart('\uFEFF');
-        }
+        public static string RemoveByteOrderMark(this string text) => text?.TrimStart('\uFEFF');
 
         public static bool HasNoData(string text) => string.IsNullOrWhiteSpace(text);
 

@@ -138,7 +138,8 @@ namespace Lanmerel.Keep.Windows
 
         public static bool HasMitsubishi(FolderInfo folder) => HasFeature(folder, "HostedMitsubishiDD");
 
-        public static bool HasDestinationDispatch(FolderInfo folder) => HasKone(folder) || HasOtis(folder) || HasThyssenKrupp(folder) || HasMitsubishi(folder);
+        public static bool HasDestinationDispatch(FolderInfo folder) =>
+            HasFeature(folder, "HostedKoneDD", "HostedOtisDD", "HostedKruppDD", "HostedMitsubishiDD");
 
         public static bool IsEnterpriseInstance(FolderInfo folder) =>
             HasFeature(folder, "ENTERPRISEInstance", "DEMOtoENTERPRISEInstance", "STANDARDtoENTERPRISEInstance");
@@ -162,9 +163,7 @@ namespace Lanmerel.Keep.Windows
         public static void UpdateFeature(string productCode, bool isLicensed, FolderInfo folder)
         {
             var license = GetLicense(folder);
-            if (license == null || isLicensed == license.RequestingComponents.Any(x => x.PrivateProductCode == productCode))
-                return;
-            if (!isLicensed)
+            if (!isLicensed && license != null)
                 license.RequestingComponents = license.RequestingComponents.Where(x => x.PrivateProductCode != productCode).ToList();
         }
 

@@ -141,11 +141,6 @@ namespace Lanmerel.Keep.Windows
             return vm;
         }
 
-        protected override Task Initialize()
-        {
-            return Task.CompletedTask;
-        }
-
         public void Ok()
         {
             ButtonResult = PromptButtons.Ok;

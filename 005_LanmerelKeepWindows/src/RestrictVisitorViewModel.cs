@@ -28,11 +28,6 @@ namespace Lanmerel.Keep.Windows
             return vm;
         }
 
-        protected override Task Initialize()
-        {
-            return Task.CompletedTask;
-        }
-
         public void Ok()
         {
             Result = PromptButtons.Ok;

@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
 using System.Collections;
+using RootObject = Lanmerel.Keep.Windows.ImportSalientCameraModel.RootObject;
 
 namespace Lanmerel.Keep.Windows
 {
