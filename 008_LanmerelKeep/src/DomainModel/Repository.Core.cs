@@ -158,12 +158,8 @@ namespace Lanmerel.Keep.DomainModel
                 && !obj.ParentFolderIds.Contains(folderId.AsObjectId()))
                 return null;
 
-            if (!bypassPermission)
-            {
-                var (visible, _) = await VerifyObjectVisiblity<T>(obj.Id.ToString(), action ?? "Read");
-                if (!visible)
-                    return null;
-            }
+            if (!bypassPermission && await HoldsRightAsync(obj, action ?? "Read") != true)
+                return null;
 
             return obj;
         }
@@ -182,10 +178,11 @@ namespace Lanmerel.Keep.DomainModel
             if (obj == null)
                 return (false, null);
 
-            var folderId = (obj.InFolderId ?? obj.Id).ToString();
-            var allowed = await VerifyOperationRight(folderId, false, "KeepApi", obj.GetOpRightSystemName(), action, tags: obj.Tags);
-            return (allowed == true, obj);
+            return (await HoldsRightAsync(obj, action) == true, obj);
         }
+
+        private Task<bool?> HoldsRightAsync(KeepObject obj, string action) =>
+            VerifyOperationRight((obj.InFolderId ?? obj.Id).ToString(), false, "KeepApi", obj.GetOpRightSystemName(), action, tags: obj.Tags);
 
         public async Task<T> SecureGetByIdAsync<T>(string id, string action) where T : KeepObject =>
             await SingleByIdAsync<T>(id, action);

@@ -38,7 +38,7 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<IEnumerable<User>> GetUsersInGroupAsync(string folderId, string id)
         {
             var group = await SingleByIdAsync<Group>(id, "Read");
-            return await SecureQueryFor<User>(x => x.ObjectLinks.Any(l => l.Relation == "MemberOf" && l.LinkedObjectId == group.Id), "Read");
+            return await GetReferencingObjectsAsync<User>(folderId, group.Id.ToString(), "MemberOf");
         }
 
         public async Task<IEnumerable<Group>> GetGroupsForUserAsync(string folderId, string id)
@@ -51,8 +51,7 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<User> GetUserForPersonAsync(string folderId, string personId)
         {
             var person = await SingleByIdAsync<Person>(personId, "Read");
-            var users = await SecureQueryFor<User>(x => x.ObjectLinks.Any(l => l.Relation == "Person" && l.LinkedObjectId == person.Id), "Read");
-            return users.SingleOrDefault();
+            return (await GetReferencingObjectsAsync<User>(folderId, person.Id.ToString(), "Person")).SingleOrDefault();
         }
 
         public async Task<Person> GetPersonForUserAsync(string folderId, string userId)
@@ -238,7 +237,7 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<IEnumerable<DorveviaPeripheral>> GetDorveviaPeripheralsForControllerAsync(string folderId, string controllerId)
         {
             var controller = await SingleByIdAsync<DorveviaController>(controllerId, "Read");
-            return await SecureQueryFor<DorveviaPeripheral>(x => x.ObjectLinks.Any(l => l.Relation == "Controller" && l.LinkedObjectId == controller.Id), "Read");
+            return await GetReferencingObjectsAsync<DorveviaPeripheral>(folderId, controller.Id.ToString(), "Controller");
         }
     }
 }

@@ -48,14 +48,10 @@ namespace Lanmerel.Keep.WebApi
                         await EventMessageController.PushEvent(itemInfo, message);
                     }
 
-                    // An empty collection at start gives no id to start after; the first event
-                    // stored later becomes the start.
+                    // A failed read at start answers all ones (no event follows it): the start is read
+                    // again until the database answers.
                     if (lastSeen == new ObjectId("ffffffffffffffffffffffff"))
-                    {
                         lastSeen = await repository.GetMostRecentEventId(token);
-                        if (lastSeen == new ObjectId("ffffffffffffffffffffffff"))
-                            lastSeen = ObjectId.Empty;
-                    }
                 }
                 catch (Exception e) when (!(e is OperationCanceledException))
                 {
