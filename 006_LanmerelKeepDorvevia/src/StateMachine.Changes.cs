@@ -201,7 +201,7 @@ namespace Lanmerel.Keep.Dorvevia
         {
             if (!cardNumbers.Any()) return;
             var cards = (await MessagePump.WebClient.GetCardAssignmentsForControllerAsync(ControllerModel)).ToList();
-            var accessLevels = AccessLevels.Where(UsesOwnReaders2).ToList();
+            var accessLevels = AccessLevels.Where(UsesOwnReaders).ToList();
             foreach (var cardNumber in cardNumbers)
             {
                 var card = cards.FirstOrDefault(x => x.CardAssignment?.EncodedCardNumber == cardNumber);

@@ -168,7 +168,7 @@ namespace Lanmerel.Keep.Dorvevia
             return await EnqueueCommand(new CommandEntry
             {
                 Command = 1854,
-                CommandData = new CC_PKG_INFO { nScpID = (short)ScpId, pkgName = FillArray((packageName ?? string.Empty).ToCharArray(), 32) ?? new char[32] }
+                CommandData = new CC_PKG_INFO { nScpID = (short)ScpId, pkgName = FillArray((packageName ?? string.Empty).ToCharArray(), 32) }
             });
         }
 
@@ -196,11 +196,12 @@ namespace Lanmerel.Keep.Dorvevia
         /// </summary>
         public async Task<bool> ProcedureControl312(int procedureIndex, bool start)
         {
+            var procedure = Procedures?.SingleOrDefault(x => x.ControllerIndex == procedureIndex)?.CommonName;
             return await EnqueueCommand(new CommandEntry
             {
                 Command = 312,
                 CommandData = new CC_PROCEDURE { scp_number = (short)ScpId, proc_number = (short)procedureIndex, command = start ? (int)prc_cmnd.prcSTART : (int)prc_cmnd.prcCANCEL },
-                EventModel = start ? new ActivateProcedureEvent { Procedure = Procedures?.SingleOrDefault(x => x.ControllerIndex == procedureIndex)?.CommonName } : (CommandEventModel)new CanceleProcedureEvent { Procedure = Procedures?.SingleOrDefault(x => x.ControllerIndex == procedureIndex)?.CommonName }
+                EventModel = start ? new ActivateProcedureEvent { Procedure = procedure } : (CommandEventModel)new CanceleProcedureEvent { Procedure = procedure }
             });
         }
 
@@ -216,7 +217,7 @@ namespace Lanmerel.Keep.Dorvevia
             return await EnqueueCommand(new CommandEntry
             {
                 Command = 339,
-                CommandData = new CC_KEYS_SIM { nScp = (short)ScpId, nAcr = (short)reader.ControllerIndex, nKeys = (short)keys.Length, keys = FillArray(keys.ToCharArray(), 32) ?? new char[32] },
+                CommandData = new CC_KEYS_SIM { nScp = (short)ScpId, nAcr = (short)reader.ControllerIndex, nKeys = (short)Math.Min(keys.Length, 32), keys = FillArray(keys.ToCharArray(), 32) },
                 EventModel = new SimualteKeyPressEvent { Reader = reader.CommonName, Keys = keys },
                 LinkedItems = new[] { reader.AsObjectLink("Reader") }
             });
@@ -400,8 +401,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// </summary>
         public async Task<bool> OsdpPassthrough337(DorveviaReaderInfo reader, Models.OsdpPassthroughCommand command)
         {
-            var hex = command.Data ?? string.Empty;
-            var bytes = Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
+            var bytes = DataHelpers.StringToByteArrayFastest(command.Data ?? string.Empty);
             var data = new byte[128];
             Array.Copy(bytes, data, Math.Min(bytes.Length, data.Length));
             return await EnqueueCommand(new CommandEntry
