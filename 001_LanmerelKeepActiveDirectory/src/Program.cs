@@ -40,12 +40,15 @@ namespace Lanmerel.Keep.ActiveDirectory
             catch (Exception e)
             {
                 Log.Error(e, "Ldap Service: cannot reach the API at {url}", configuration.InstanceUrl);
+                cancellationTokenSource.Cancel();
                 Log.CloseAndFlush();
                 return 1;
             }
             if (agent == null)
             {
                 Log.Error("Ldap Service: no LdapAgent is linked to {user}", configuration.Username);
+                cancellationTokenSource.Cancel();
+                Log.CloseAndFlush();
                 return 1;
             }
             Log.Information("Ldap Service: agent {agent}", agent.CommonName);

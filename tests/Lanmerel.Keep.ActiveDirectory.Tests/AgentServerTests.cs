@@ -100,6 +100,28 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
             Assert.Equal(0, agentProcess.ExitCode);
         }
 
+        [Fact]
+        public async Task The_start_with_no_agent_linked_to_its_user_exits_at_once()
+        {
+            var (client, root) = await server.LoginAsync();
+            var user = await client.AddUserAsync(root, new UserInfo { CommonName = "No agent", Username = "noagent" + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            try { await client.ChangePasswordAsync(user, server.Password); } catch (FailedOutcomeException) { } // TEMP
+            var folder = Path.Combine(Path.GetTempPath(), "ldap" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "settings.json"), JsonConvert.SerializeObject(new Models.Configuration
+            {
+                InstanceUrl = server.BaseAddress.TrimEnd('/'), InstanceName = server.RootInstance, Username = user.Username, Password = server.Password
+            }));
+
+            var output = new StringBuilder();
+            var agentProcess = Start("mono", $"\"{new Uri(typeof(SyncRunner).Assembly.CodeBase).LocalPath}\" settings.json", folder, line => { lock (output) output.AppendLine(line); });
+            var exited = agentProcess.WaitForExit(20000);
+            if (!exited) agentProcess.Kill();
+            Assert.True(exited, output.ToString());
+            Assert.Equal(1, agentProcess.ExitCode);
+            Assert.Contains("no LdapAgent is linked to " + user.Username, output.ToString());
+        }
+
         // Adds and updates first load all access levels through the server's search (POST api/f/{id}/search), which
         // the server does not serve: only the delete branch of the sort is reachable here.
         [Fact]

@@ -90,7 +90,7 @@ namespace Lanmerel.Keep.Scanner.Tests
                 Assert.Equal("lanmerelScanner:2", reply.Item1);
                 Assert.Equal("mine", reply.Item2["requestId"].AsString);
                 Assert.Equal("Desk1", reply.Item2["scannerName"].AsString);
-                Assert.False(string.IsNullOrEmpty(reply.Item2["failureReason"].AsString), "service output:\n" + output);
+                Assert.StartsWith("The scanner SDK's objects could not be created", reply.Item2["failureReason"].AsString);
             }
             finally
             {

@@ -22,9 +22,10 @@ namespace Lanmerel.Keep.Scanner
         public static NetScanWex.CImage CImageEx;
         public static bool IsLicensed;
         public static bool NeedsCalibration;
+        private static string SdkError;
 
         /// <summary>
-        /// A missing SDK registration is logged; the scans then fail and report it as failureReason.
+        /// A missing SDK registration is logged and kept; the scans then fail with it as failureReason.
         /// </summary>
         static ScannerWrapper()
         {
@@ -53,6 +54,7 @@ namespace Lanmerel.Keep.Scanner
             }
             catch (Exception exp)
             {
+                SdkError = exp.Message;
                 Log.Error(exp, "Exception in ScannerWrapper constructor");
             }
         }
@@ -73,6 +75,7 @@ namespace Lanmerel.Keep.Scanner
         {
             // Any result other than 1 means the scan did not start; the library is re-initialised
             // so the next request can start cleanly.
+            if (SLib == null) throw new InvalidOperationException($"The scanner SDK's objects could not be created: {SdkError}");
             var i = SLib.ScanToFile("");
             if (i != 1)
             {
@@ -144,6 +147,7 @@ namespace Lanmerel.Keep.Scanner
         /// </summary>
         public static PassportModel ScanPassport()
         {
+            if (SLib == null) throw new InvalidOperationException($"The scanner SDK's objects could not be created: {SdkError}");
             var file = $"{DateTime.UtcNow.ToFileTime()}.jpg";
             var i = SLib.ScanToFile(file);
             // The ScanToFile result is overwritten before it is checked, so only the Process
