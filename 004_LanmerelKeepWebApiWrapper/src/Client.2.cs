@@ -313,16 +313,16 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         }
 
         /// <summary>
-        /// This variant sends the tag as a query parameter on "tags2" instead of as a path segment,
-        /// so Flurl encodes it and no manual UrlEncode is done.
+        /// This variant lets Flurl encode the tag fully into the path segment (a space as %20, not
+        /// +), so no manual UrlEncode is done.
         /// </summary>
         public async Task RemoveTag2Async(BaseInfo baseInfo, string tag)
         {
             try
             {
                 await BaseAddress
-                    .AppendPathSegments(baseInfo.Href, "tags2")
-                    .SetQueryParam("tag", tag)
+                    .AppendPathSegments(baseInfo.Href, "tags")
+                    .AppendPathSegment(tag, true)
                     .WithClient(FlurlClient)
                     .DeleteAsync();
             }
