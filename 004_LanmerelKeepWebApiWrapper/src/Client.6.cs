@@ -226,7 +226,9 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 			{
 				return await BaseAddress
 					.AppendPathSegment(folder.Href)
-					.AppendPathSegment("randomvisitcode")
+					// A six digit code: the folder's RandomPin, whose highValue is not drawn.
+					.AppendPathSegment(folder.Links.Single(x => x.Relation == "RandomPin"))
+					.SetQueryParams(new { lowValue = 100000, highValue = 1000000 })
 					.WithClient(FlurlClient)
 					.GetJsonAsync<long>();
 			}
