@@ -12,10 +12,10 @@ namespace Lanmerel.Keep.WebApi.Model
         public string SingleLogoutServiceUrl { get; set; }
         public string[] CertificatesBase64Encoded { get; set; }
         public string[] DefaultUserGroupIds { get; set; }
-        /// <summary>
-        /// Set by the client's SAML screen; the server's SamlIdPConfiguration has neither, so they are not stored.
-        /// </summary>
         public string[] GroupAttributeNames { get; set; }
+        /// <summary>
+        /// Sent with its $type (TypeNameHandling.Objects), which the server's KnownTypesBinder does not know, so the server keeps none.
+        /// </summary>
         public Dictionary<string, string[]> GroupMappings { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Lanmerel.Keep.DomainModel
 {
     /// <summary>
@@ -15,5 +17,7 @@ namespace Lanmerel.Keep.DomainModel
         /// Groups given to users coming in through this provider.
         /// </summary>
         public string[] DefaultUserGroupIds { get; set; }
+        public string[] GroupAttributeNames { get; set; }
+        public Dictionary<string, string[]> GroupMappings { get; set; }
     }
 }

@@ -51,6 +51,11 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
                 .ForMember(d => d.Href, o => o.MapFrom(s => $"/api/f/{s.InFolderId}/servicecontainermodules/{s.Id}"));
 
             ;
+
+            // The SAML settings that SamlAdminController hands on, alike in the domain and the model.
+            this.CreateMap<DM.Certificate, Certificate>().ReverseMap();
+            this.CreateMap<DM.SamlSpConfiguration, SamlSpConfiguration>().ReverseMap();
+            this.CreateMap<DM.SamlIdPConfiguration, SamlIdPConfiguration>().ReverseMap();
         }
 
     }
