@@ -1,7 +1,10 @@
 // Shared by the test projects that talk to a running server (link this file; reference 008 Lanmerel.Keep).
 // Starts the server (Lanmerel.Keep.exe, under mono where the tests run on Mono) on a free 127.0.0.1 port
 // with its own settings file and database, on the MongoDB at 127.0.0.1:27017 or, when nothing answers
-// there, on a MongoDB stand-in (stubs/mongod) of its own on a free port. Dispose stops what it started.
+// there, on a MongoDB stand-in (stubs/mongod) of its own on a free port. The stand-ins of the outside services
+// (stubs/aws-sns, aws-sqs, aws-s3, engage-api, sso-provider) run on free ports, each keeping its data in
+// Folder/<name>; the server reaches AWS through them (the SDK's AWS_ENDPOINT_URL_<service>, a profile of dummy
+// keys), Engage by the configuration in the S3 stand-in, SSO by SsoHost. Dispose stops what it started.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -34,13 +37,17 @@ namespace Lanmerel.Keep.Tests.Shared
         public string DatabaseName { get; } = "keeptest" + Guid.NewGuid().ToString("N").Substring(0, 8);
         public string ServerLog { get; }
         public string ConnectionString { get; }
+        public string Folder { get; }
+        public Dictionary<string, string> StandIns { get; } = new Dictionary<string, string>();
+        public string EngageAccount { get; } = "engage:EngagePassword1";
 
         readonly Process _server;
         readonly Process _mongod;
+        readonly List<Process> _standIns = new List<Process>();
 
         public KeepServerFixture()
         {
-            var folder = Path.Combine(Path.GetTempPath(), DatabaseName);
+            var folder = Folder = Path.Combine(Path.GetTempPath(), DatabaseName);
             Directory.CreateDirectory(folder);
             ServerLog = Path.Combine(folder, "server.log");
 
@@ -54,6 +61,24 @@ namespace Lanmerel.Keep.Tests.Shared
                 _mongod = Start("node", $"server.js {mongoPort} 127.0.0.1", stub, LogTo(Path.Combine(folder, "mongod.log")));
                 Wait(() => Answers(mongoPort), _mongod, "the MongoDB stand-in", TimeSpan.FromSeconds(30));
             }
+
+            foreach (var standIn in new[] { ("aws-sns", "{1}"), ("aws-sqs", "{1}"), ("aws-s3", "{1}"), ("engage-api", EngageAccount), ("sso-provider", "") })
+            {
+                var port = FreePort();
+                var data = Directory.CreateDirectory(Path.Combine(folder, standIn.Item1)).FullName;
+                _standIns.Add(Start("node", $"server.js {port} \"{string.Format(standIn.Item2, port, data)}\"", Path.Combine(RepositoryRoot(), "stubs", standIn.Item1), LogTo(data + ".log")));
+                Wait(() => Answers(port), _standIns.Last(), "the stand-in " + standIn.Item1, TimeSpan.FromSeconds(30));
+                StandIns[standIn.Item1] = $"http://127.0.0.1:{port}";
+            }
+            var account = EngageAccount.Split(':');
+            Directory.CreateDirectory(Path.Combine(folder, "aws-s3", "lanmerelconfig"));
+            File.WriteAllText(Path.Combine(folder, "aws-s3", "lanmerelconfig", "allegionconfig.json"),
+                $@"{{ ""AllegionEngageUrl"": ""{StandIns["engage-api"]}"", ""Username"": ""{account[0]}"", ""Password"": ""{account[1]}"" }}");
+            File.WriteAllText(Path.Combine(folder, "aws-credentials"), "[keep-tests]\naws_access_key_id = tests\naws_secret_access_key = tests\n");
+            foreach (var variable in new Dictionary<string, string> {
+                ["AWS_SHARED_CREDENTIALS_FILE"] = Path.Combine(folder, "aws-credentials"), ["AWS_PROFILE"] = "keep-tests", ["AWS_REGION"] = "us-east-1",
+                ["AWS_ENDPOINT_URL_SNS"] = StandIns["aws-sns"], ["AWS_ENDPOINT_URL_SQS"] = StandIns["aws-sqs"], ["AWS_ENDPOINT_URL_S3"] = StandIns["aws-s3"] })
+                Environment.SetEnvironmentVariable(variable.Key, variable.Value); // the server started below inherits them
 
             ConnectionString = $"mongodb://127.0.0.1:{mongoPort}";
             BaseAddress = $"http://127.0.0.1:{FreePort()}/";
@@ -71,7 +96,9 @@ namespace Lanmerel.Keep.Tests.Shared
   ""OrigoIdPUri"": ""{BaseAddress}origo/idp"",
   ""OrigoMaUri"": ""{BaseAddress}origo/ma"",
   ""OrigoAppId"": ""tests"",
-  ""RedisServer"": """"
+  ""RedisServer"": """",
+  ""AwsProfile"": ""keep-tests"",
+  ""SsoHost"": ""{StandIns["sso-provider"]}""
 }}");
             var exe = new Uri(typeof(Lanmerel.Keep.WebApi.Program).Assembly.CodeBase).LocalPath; // not the shadow copy
             _server = Type.GetType("Mono.Runtime") != null
@@ -208,7 +235,7 @@ namespace Lanmerel.Keep.Tests.Shared
 
         public void Dispose()
         {
-            foreach (var process in new[] { _server, _mongod })
+            foreach (var process in new[] { _server, _mongod }.Concat(_standIns))
             {
                 try { if (process != null && !process.HasExited) { process.Kill(); process.WaitForExit(5000); } }
                 catch (InvalidOperationException) { /* already gone */ }

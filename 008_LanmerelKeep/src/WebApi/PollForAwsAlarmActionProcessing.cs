@@ -11,6 +11,7 @@ using Amazon.SimpleNotificationService.Model;
 using Amazon.SQS.Model;
 using MongoDB.Bson;
 using Lanmerel.Keep.AwsClient;
+using JsonConfig;
 using Nito.AsyncEx;
 using System.Collections.Generic;
 
@@ -139,14 +140,14 @@ namespace Lanmerel.Keep.WebApi
             AwsClientWrapper clientWrapper;
             // With an assumed-role ARN the client uses that role's credentials, with the
             // destination Id passed alongside; otherwise the wrapper's default credentials are
-            // used.
+            // used: the profile named by the setting AwsProfile (shared credentials file), or the instance role.
             if (!string.IsNullOrEmpty(Destination.AssumedRoleArn))
             {
                 clientWrapper = new AwsClientWrapper(Destination.AssumedRoleArn, Destination.Id.ToString());
             }
             else
             {
-                clientWrapper = new AwsClientWrapper();
+                clientWrapper = new AwsClientWrapper((string)Config.Global.AwsProfile);
             }
             var creds = clientWrapper.GetCredentials();
             

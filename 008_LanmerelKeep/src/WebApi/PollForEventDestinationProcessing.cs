@@ -22,6 +22,7 @@ using System.IO;
 using Amazon.SimpleNotificationService;
 using Amazon.SQS;
 using Lanmerel.Keep.AwsClient;
+using JsonConfig;
 
 namespace Lanmerel.Keep.WebApi
 {
@@ -183,7 +184,8 @@ namespace Lanmerel.Keep.WebApi
             }
             else
             {
-                awsClient = new AwsClientWrapper();
+                // The profile named by the setting AwsProfile (shared credentials file); none means the instance role.
+                awsClient = new AwsClientWrapper((string)Config.Global.AwsProfile);
             }
 
             var creds = awsClient.GetCredentials();

@@ -21,6 +21,7 @@ using System.Web;
 using System.Web.Http;
 using MongoDB.Driver.Linq;
 using System.Net.Http;
+using JsonConfig;
 
 namespace Lanmerel.Keep.WebApi.Controllers
 {
@@ -34,11 +35,11 @@ namespace Lanmerel.Keep.WebApi.Controllers
             try
             {
                 var instance = await Repository.GetInstanceByFqdn(instancefqdn);
-                var oktaHost = "https://sso-provider.example";
+                var oktaHost = (string)Config.Global.SsoHost ?? "https://sso-provider.example";
                 var baseUri = $"{oktaHost}/oauth2/default";
                 var configurationManager = new ConfigurationManager<OpenIdConnectConfiguration>($"{baseUri}/.well-known/oauth-authorization-server",
                     new OpenIdConnectConfigurationRetriever(),
-                    new HttpDocumentRetriever());
+                    new HttpDocumentRetriever { RequireHttps = oktaHost.StartsWith("https:") });
 
                 // ValidateToken
                 var token = await ValidateToken(access_token, baseUri, configurationManager);

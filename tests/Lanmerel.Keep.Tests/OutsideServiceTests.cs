@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Claims;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using Lanmerel.Keep.Tests.Shared;
+using Lanmerel.Keep.WebApi.Model;
+using Microsoft.IdentityModel.Tokens;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Lanmerel.Keep.Tests
+{
+    /// <summary>
+    /// The server's jobs that call outside services, against the stand-ins the fixture starts
+    /// (stubs/aws-sns, aws-s3, engage-api, sso-provider).
+    /// </summary>
+    public class OutsideServiceTests : ServerTestBase
+    {
+        public OutsideServiceTests(KeepServerFixture server) : base(server) { }
+
+        [Fact]
+        public async Task An_event_posted_to_the_sink_reaches_the_enabled_SNS_destination_only()
+        {
+            var topic = "arn:aws:sns:us-east-1:000000000000:" + Unique("events");
+            await Client.AddCustomEventDestinationAsync(Root, new AwsSnsEventDestinationInfo { CommonName = Unique("on"), Enabled = true, TopicArn = topic });
+            await Client.AddCustomEventDestinationAsync(Root, new AwsSnsEventDestinationInfo { CommonName = Unique("off"), Enabled = false, TopicArn = topic + "off" });
+            var appKey = Unique("tests");
+            var moniker = new MonikerItem { Namespace = "TestEvents", Nickname = Unique("Door") };
+            var type = (await KeepServerFixture.AddServiceAppAsync(Client, Root, appKey, moniker)).Single();
+
+            await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = "front" });
+
+            var published = Path.Combine(Server.Folder, "aws-sns", "published.jsonl");
+            var messages = await KeepServerFixture.Eventually(() => Task.FromResult(File.ReadAllLines(published).Select(JObject.Parse).ToList()),
+                x => x.Any(m => (string)m["TopicArn"] == topic), 30);
+            // The event as the worker serialises it (MongoDB's JSON).
+            Assert.Contains($"\"EventTypeKey\" : \"{type.Key}\"", (string)messages.Single(m => (string)m["TopicArn"] == topic)["Message"]);
+            Assert.DoesNotContain(messages, m => (string)m["TopicArn"] == topic + "off");
+        }
+
+        [Fact]
+        public async Task An_Engage_site_created_through_the_client_is_read_back_from_Engage()
+        {
+            var site = await Client.AddEngageSiteAsync(Root, new EngageSiteInfo { CommonName = Unique("site") });
+
+            using (var engage = new HttpClient { BaseAddress = new Uri(Server.StandIns["engage-api"]) })
+            {
+                engage.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(Server.EngageAccount)));
+                var registered = JObject.Parse(await engage.GetStringAsync("engage/sites/" + site.SiteReference));
+                Assert.Equal(site.CommonName, (string)registered["CommonName"]);
+                Assert.Equal(site.SiteKeyBase64, (string)registered["SiteKeyBase64"]);
+                // 501 locks commissioned to the site: the server reads them in two pages of 500.
+                var locks = Enumerable.Range(0, 501).Select(i => new { FriendlyName = "Lock " + i, SerialNumberShort = i.ToString(), DeviceType = "LEB" });
+                (await engage.PostAsync("engage/devices/site/" + site.SiteReference, new StringContent(JsonConvert.SerializeObject(locks), Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+            }
+
+            var imported = (await Client.ImportEngageDevicesAsync(site)).ToList();
+            Assert.Equal(Enumerable.Range(0, 501).Select(i => "Lock " + i), imported.Select(x => x.CommonName));
+            // One site per instance.
+            await Assert.ThrowsAnyAsync<Exception>(() => Client.AddEngageSiteAsync(Root, new EngageSiteInfo { CommonName = Unique("second") }));
+        }
+
+        [Fact]
+        public async Task An_SSO_token_of_the_provider_signs_in_its_user_and_others_are_refused()
+        {
+            var issuer = Server.StandIns["sso-provider"] + "/oauth2/default";
+            using (var http = new HttpClient())
+            {
+                async Task<HttpResponseMessage> SignIn(string token) =>
+                    await http.PostAsync($"{Server.BaseAddress}sso/{Server.RootInstance}", new StringContent(JsonConvert.SerializeObject(token), Encoding.UTF8, "application/json"));
+                async Task<string> ProviderToken(string username) => (string)JObject.Parse(await (await http.PostAsync(issuer + "/v1/token",
+                    new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = username }))).Content.ReadAsStringAsync())["access_token"];
+
+                var login = await SignIn(await ProviderToken(Server.ServiceAccount));
+                var answer = JObject.Parse(await login.Content.ReadAsStringAsync());
+                Assert.Equal(HttpStatusCode.OK, login.StatusCode);
+                Assert.Equal($@"{Server.RootInstance}\{Server.ServiceAccount}", (string)answer["userName"]);
+                using (var call = new HttpRequestMessage(HttpMethod.Get, Server.BaseAddress + "api/currentUser"))
+                {
+                    call.Headers.Authorization = new AuthenticationHeaderValue("Bearer", (string)answer["access_token"]);
+                    Assert.Equal(HttpStatusCode.OK, (await http.SendAsync(call)).StatusCode);
+                }
+
+                Assert.Equal(HttpStatusCode.Forbidden, (await SignIn(await ProviderToken(Unique("nobody")))).StatusCode);
+                var foreign = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(issuer, null, new[] { new Claim("sub", Server.ServiceAccount) },
+                    null, DateTime.UtcNow.AddHours(1), new SigningCredentials(new RsaSecurityKey(RSA.Create(2048)), SecurityAlgorithms.RsaSha256)));
+                Assert.Equal(HttpStatusCode.Forbidden, (await SignIn(foreign)).StatusCode);
+            }
+        }
+    }
+}
