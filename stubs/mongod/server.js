@@ -60,16 +60,19 @@ function cursorReply(ns, docs, batchSize, singleBatch, first = true) {
   return { cursor: { [first ? 'firstBatch' : 'nextBatch']: batch, id, ns }, ok: 1 };
 }
 
+// A unique index with a partialFilterExpression holds (and checks) only the documents that match it.
+const covers = (index) => (index.partialFilterExpression ? (d) => new mingo.Query(index.partialFilterExpression).test(d) : () => true);
 function uniqueKeys(coll) {
-  return coll.indexes.filter((i) => i.unique || i.name === '_id_').map((i) => Object.keys(i.key));
+  return coll.indexes.filter((i) => i.unique || i.name === '_id_').map((i) => ({ fields: Object.keys(i.key), covered: covers(i) }));
 }
 function keyOf(doc, fields) {
   return JSON.stringify(fields.map((f) => { const v = resolve(doc, f); return v === undefined ? null : String(v); }));
 }
 function checkUnique(coll, doc, except) {
-  for (const fields of uniqueKeys(coll)) {
+  for (const { fields, covered } of uniqueKeys(coll)) {
+    if (!covered(doc)) continue;
     const key = keyOf(doc, fields);
-    if (coll.docs.some((d) => d !== except && keyOf(d, fields) === key))
+    if (coll.docs.some((d) => d !== except && covered(d) && keyOf(d, fields) === key))
       throw new CommandError(11000, 'DuplicateKey', `E11000 duplicate key error collection index: ${fields.join('_')} dup key: ${key}`);
   }
 }
@@ -251,6 +254,12 @@ const commands = {
       .run(new mingo.Aggregator([{ $project: { v: '$' + c.key } }]).run(docs).filter((d) => d.v !== undefined).map((d) => ({ v: Array.isArray(d.v) ? d.v : [d.v] })));
     return { values: values.map((d) => d._id), ok: 1 };
   },
+  collstats: (c, ctx) => {
+    const name = c[Object.keys(c)[0]]; // sent as collStats or collstats
+    const docs = (collection(ctx.db, name, false) || { docs: [] }).docs;
+    const size = docs.reduce((sum, d) => sum + BSON.calculateObjectSize(d), 0);
+    return { ns: `${ctx.db}.${name}`, count: docs.length, size, avgObjSize: docs.length ? Math.floor(size / docs.length) : 0, ok: 1 };
+  },
   create: (c, ctx) => { collection(ctx.db, c.create); return { ok: 1 }; },
   createindexes: (c, ctx) => {
     const coll = collection(ctx.db, c.createIndexes), before = coll.indexes.length;
@@ -261,7 +270,7 @@ const commands = {
         coll.indexes.push(entry);
         if (entry.unique) {
           const fields = Object.keys(entry.key), seen = new Set();
-          for (const d of coll.docs) {
+          for (const d of coll.docs.filter(covers(entry))) {
             const key = keyOf(d, fields);
             if (seen.has(key)) { coll.indexes.pop(); throw new CommandError(11000, 'DuplicateKey', `E11000 duplicate key error index: ${name}`); }
             seen.add(key);

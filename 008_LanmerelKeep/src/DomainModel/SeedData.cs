@@ -8,9 +8,10 @@ using Serilog;
 namespace Lanmerel.Keep.DomainModel
 {
     /// <summary>
-    /// What an empty database needs for the first login (the root instance and its service account, which
-    /// SystemRepo.Initialize logs in with): the root instance scoped to itself, its KeepApi app, the service
-    /// account and one right granting it every action of every system there.
+    /// What an empty database needs before SetupStaticData and the first login (SystemRepo.Initialize logs in
+    /// with the service account): the root instance scoped to itself with its InstanceSettings (as
+    /// InstancesController.Post makes them), the administrators group SetupSecurityObjects looks up (its KeepApi
+    /// metadata IsAdministratorsGroup) and the service account as a member of it.
     /// Does nothing when a root instance (one in no folder) exists.
     /// </summary>
     public static class SeedData
@@ -23,22 +24,23 @@ namespace Lanmerel.Keep.DomainModel
             var root = new Instance { Id = ObjectId.GenerateNewId(), CommonName = instanceFqdn, FullyQualifiedDomainName = instanceFqdn };
             root.SetInstanceScope(root.AsObjectLink("InstanceScope"), root.AsObjectLink("InInstance"));
 
-            var app = new App { Id = ObjectId.GenerateNewId(), CommonName = "KeepApi", ApiKey = "KeepApi" };
+            var settings = InstanceSettings.CreateDefault();
+            settings.Id = ObjectId.GenerateNewId();
+            settings.Tags = root.Tags;
+            root.ObjectLinks.Add(settings.AsObjectLink("InstanceSettings"));
+            var group = new Group
+            {
+                Id = ObjectId.GenerateNewId(), CommonName = "Administrators",
+                Metadata = new[] { new Metadata { Application = "KeepApi", Values = new BsonDocument { { "IsAdministratorsGroup", true } } } }
+            };
             var salt = Repository.GenerateSaltAsBase64String();
             var user = new User
             {
                 Id = ObjectId.GenerateNewId(), CommonName = username, Username = username, PasswordSalt = salt,
                 PasswordHash = Repository.ComputePasswordHash(password, salt), LastPasswordChange = DateTime.UtcNow
-            };
-            var right = new OperationRight
-            {
-                Id = ObjectId.GenerateNewId(), CommonName = "Service account", System = "*", Actions = new[] { "*" },
-                GrantType = GrantTypes.Grant, Enabled = true
-            };
-            right.ObjectLinks.Add(app.AsObjectLink("Application"));
-            right.ObjectLinks.Add(user.AsObjectLink("Credential"));
+            }.InGroup(group);
 
-            var inRoot = new KeepObject[] { app, user, right };
+            var inRoot = new KeepObject[] { settings, group, user };
             foreach (var o in inRoot)
             {
                 o.InFolderId = root.Id;
@@ -46,7 +48,7 @@ namespace Lanmerel.Keep.DomainModel
                 o.SetInstanceScope(root.AsObjectLink("InstanceScope"), root.AsObjectLink("InInstance"));
             }
 
-            await Repository.KeepObjects.InsertManyAsync(new List<KeepObject> { root, app, user, right });
+            await Repository.KeepObjects.InsertManyAsync(new List<KeepObject> { root, settings, group, user });
             Log.Information("Seeded root instance {instance} with service account {username}", instanceFqdn, username);
         }
     }

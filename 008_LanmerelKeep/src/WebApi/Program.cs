@@ -1,5 +1,6 @@
 // The server's start outside IIS: reads the settings (settings.conf beside the program, or the file named
-// as the first argument laid over it), seeds an empty database with its root instance, and hosts Startup
+// as the first argument laid over it), seeds an empty database with its root instance, runs the server's
+// static data setup (SetupStaticData.StartAsync), and hosts Startup
 // on the OWIN self-host at BaseAddress until the process is stopped.
 using System;
 using System.IO;
@@ -18,6 +19,7 @@ namespace Lanmerel.Keep.WebApi
                 Config.SetUserConfig(Config.ParseJson(File.ReadAllText(args[0])));
 
             SeedData.EnsureRootInstanceAsync(Config.Global.RootInstance, Config.Global.ServiceAccount, Config.Global.Password).Wait();
+            SetupStaticData.StartAsync().Wait();
 
             string url = Config.Global.BaseAddress;
             using (WebApp.Start<Startup>(url))
