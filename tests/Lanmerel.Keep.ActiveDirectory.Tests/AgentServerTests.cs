@@ -40,10 +40,13 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
         static async Task<(LdapAgentInfo, LdapQueryInfo, List<EventTypeInfo>)> AddAgentAsync(Client client, InstanceInfo root)
         {
             var types = await AddServiceAppAsync(client, root, AppKey,
-                new MonikerItem { Namespace = "LdapService", Nickname = "Ldap Initialize Deletion of Records" },
-                new MonikerItem { Namespace = "LdapService", Nickname = "Ldap Initialize Re-Synchronization" },
                 new MonikerItem { Namespace = "LdapServiceEvents", Nickname = "ldap:queryFinished" },
                 new MonikerItem { Namespace = "LdapServiceEvents", Nickname = "ldap:queryError" });
+            // The command types: named as the runner knows them, with the monikers the desktop client publishes.
+            var app = await client.GetAppByApiKeyAsync(root, AppKey);
+            foreach (var (name, nickname) in new[] { ("Ldap Initialize Deletion of Records", "ldap:queryDeleteRecords"), ("Ldap Initialize Re-Synchronization", "ldap:queryReSyncRecords") })
+                if (types.All(x => x.CommonName != name))
+                    types.Add(await client.AddEventTypeToAppAsync(app, new EventTypeInfo { CommonName = name, Monikers = new[] { new MonikerItem { Namespace = "LdapServiceEvents", Nickname = nickname } } }));
             var me = await client.GetCurrentUserAsync();
 
             var agent = (await client.GetConnectedObjectsAsync(me, "LdapAgent")).OfType<LdapAgentInfo>().FirstOrDefault();
