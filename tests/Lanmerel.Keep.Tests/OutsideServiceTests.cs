@@ -48,6 +48,28 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task Events_posted_to_the_sink_reach_an_SQS_destination_in_batches_of_at_most_its_size()
+        {
+            var queue = Unique("queue");
+            await Client.AddCustomEventDestinationAsync(Root, new AwsSqsEventDestinationInfo
+            {
+                CommonName = queue, Enabled = true, MaxBatchSize = 10, QueueUri = "https://sqs.us-east-1.amazonaws.com/000000000000/" + queue
+            });
+            var appKey = Unique("tests");
+            var moniker = new MonikerItem { Namespace = "TestEvents", Nickname = Unique("Door") };
+            var type = (await KeepServerFixture.AddServiceAppAsync(Client, Root, appKey, moniker)).Single();
+
+            for (var i = 0; i < 12; i++)
+                await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = i });
+
+            // SQS refuses a batch of more than 10 entries: each event arrives once the batches are cut at the destination's size.
+            var sent = Path.Combine(Server.Folder, "aws-sqs", queue + ".jsonl");
+            var mine = await KeepServerFixture.Eventually(() => Task.FromResult(File.Exists(sent) ? File.ReadAllLines(sent).Where(x => x.Contains(type.Key)).ToList() : new List<string>()),
+                x => x.Count == 12, 40);
+            Assert.Equal(12, mine.Count);
+        }
+
+        [Fact]
         public async Task An_Engage_site_created_through_the_client_is_read_back_from_Engage()
         {
             var site = await Client.AddEngageSiteAsync(Root, new EngageSiteInfo { CommonName = Unique("site") });

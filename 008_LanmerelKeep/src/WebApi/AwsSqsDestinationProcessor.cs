@@ -32,10 +32,9 @@ namespace Lanmerel.Keep.WebApi
                 await Submit(byTimer: false);
             }
 
-            // The check runs before the add, so a batch can hold MaxBatchSize + 1 entries. A
-            // MaxBatchSize of zero or less flushes before every add, which sends each message in a
-            // batch of its own.
-            if (Buffer.Entries.Count > Destination.MaxBatchSize || Destination.MaxBatchSize <= 0)
+            // Flushes before adding once the batch is full. A MaxBatchSize of zero or less flushes
+            // before every add, which sends each message in a batch of its own.
+            if (Buffer.Entries.Count >= Destination.MaxBatchSize || Destination.MaxBatchSize <= 0)
             {
                 await Submit(byTimer: false);
             }
@@ -73,13 +72,14 @@ namespace Lanmerel.Keep.WebApi
                     // has no attempt limit, so it keeps going for as long as SQS reports failures.
                     while (r.Failed.Count() > 0)
                     {
+                        var sent = Buffer;
                         Buffer = new SendMessageBatchRequest();
                         Buffer.QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri;
                         foreach (var i in r.Failed)
                         {
                             Buffer.Entries.Add(new SendMessageBatchRequestEntry()
                             {
-                                DelaySeconds = 0, Id = i.Id, MessageBody = i.Message
+                                DelaySeconds = 0, Id = i.Id, MessageBody = sent.Entries.Single(x => x.Id == i.Id).MessageBody
                             });
                         }
 
