@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
@@ -749,5 +751,55 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         public void AddReport() =>
             Messenger.Default.Send(new ShowDocumentRequest { Key = null, ViewModelFactory = async () => await ReportViewModel.Create(Folder, null, true, null) });
+
+        /// <summary>
+        /// Opens the chosen template's filter screen as a new document with new filter settings;
+        /// the signed-in user's person (none when the user has no person) is the first recipient
+        /// when the report is scheduled. Templates without a filter screen of their own open as a
+        /// report of the template, as the visits list opens its log book.
+        /// </summary>
+        public async Task OpenReport(GenerateReportsItemViewModel report)
+        {
+            if (report == null)
+                return;
+            PersonInfo person = null;
+            try { person = await GlobalContext.Client.GetPersonByUserAsync(GlobalContext.CurrentUser); }
+            catch (Exception) { /* no person linked to the user */ }
+            var local = new LocalMetadata();
+            var filters = new Dictionary<string, Func<Task<PanelViewModel>>>
+            {
+                [Properties.Resources.Access_Request_Report] = async () => await AccessRequestReportFilterViewModel.Create(Folder, person, new AccessRequestMetadata()),
+                [Properties.Resources.Access_Rights_for_Person_Report] = async () => await AccessRightsPeopleReportFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.Active_Cards_Last_Used_Report] = async () => await ActiveCardsLastUsedReportFilterViewModel.Create(Folder, person, new ActiveCardsLastUsedMetadata()),
+                [Properties.Resources.All_Assigned_Cards_Report] = async () => await AssignedCardsReportFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.All_Cards_by_Access_Level_Report] = async () => await AllCardsAccessLevelFilterViewModel.Create(Folder, person, new AllCardsByAccessLevelMetadata()),
+                [Properties.Resources.All_Cards_Expiring_Report] = async () => await AllCardsExpiringReportFilterViewModel.Create(Folder, person, new AllCardsExpiringMetadata()),
+                [Properties.Resources.Area_Report] = async () => await AreaReportFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.Audit_Logs_Report] = async () => await AuditLogsReportFilterViewModel.Create(Folder, person, new AuditLogsMetadata()),
+                [Properties.Resources.Badge_Type_Report] = async () => await BadgeTypeReportFilterViewModel.Create(Folder, person, new BadgeTypeMetadata()),
+                [Properties.Resources.Card_Deactivation_Report] = async () => await CardDeactivationReportFilterViewModel.Create(Folder, person, new CardDeactivationMetadata()),
+                [Properties.Resources.Cardholder_Attendance_Report] = async () => await CardholderAttendanceReportFilterViewModel.Create(Folder, person, new CardholderAttendanceMetadata()),
+                [Properties.Resources.Cardholder_Tardiness_Report] = async () => await CardholderTardinessReportFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.Entry_and_Exit_Report] = async () => await EntryExitReportFilterViewModel.Create(Folder, person, new EntryAndExitMetadata()),
+                [Properties.Resources.Event_History_Report] = async () => await EventHistoryReportFilterViewModel.Create(Folder, person, new EventHistoryMetadata()),
+                [Properties.Resources.Input_Summary_Report] = async () => await InputReportFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.Output_Summary_Report] = async () => await OutputReportFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.People_Report] = async () => await PeopleReportFilterViewModel.Create(Folder, person, new PeopleMetadata()),
+                [Properties.Resources.Reader_Summary_Report] = async () => await ReaderReportFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.Time_and_Attendance_Report] = async () => await TimeAttendenceReportFilterViewModel.Create(Folder, person, new TimeAndAttendanceMetadata()),
+                [Properties.Resources.Show_All_People_For_Selected_Access_Level] = async () => await AllPeopleAccessLevelFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.Work_Week_Summary_Report] = async () => await WorkWeekSummaryReportFilterViewModel.Create(Folder, person, new WorkWeekSummaryMetadata()),
+                [Properties.Resources.Advanced_work_week_report] = async () => await WorkWeekReportFilterViewModel.Create(Folder, person, new WorkWeekMetadata()),
+                [Properties.Resources.Contact_Tracing_Report] = async () => await ContactTracingReportFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.DorveviaReader_Modes_Report] = async () => await ReaderModesReportViewModel.Create(Folder, report.Item, null, null),
+                [Properties.Resources.Access_Rights_for_Reader_Report] = async () => await AccessRightsReadersReportFilterViewModel.Create(Folder, person, local),
+                [Properties.Resources.All_Users_By_Group_Report] = async () => await AllUsersGroupFilterViewModel.Create(Folder, person, new AllUsersByGroupMetadata()),
+            };
+            Messenger.Default.Send(new ShowDocumentRequest
+            {
+                Key = null,
+                ViewModelFactory = filters.TryGetValue(report.CommonName, out var create) ? create : async () => await ReportViewModel.Create(Folder, report.Item)
+            });
+        }
     }
 }
