@@ -131,7 +131,7 @@ namespace Lanmerel.Keep.Windows
             {
                 Exporting = true;
                 var report = new Reports.ReportLogic.AllAssignedCardsReportLogic(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), "KeepObjects", Folder);
-                var result = report.CreateAllAssignedCardsReportPerams(HidePersonDetails, SpanScope, CurrentCardsOnly, (int)CardStatus, TimeZoneInfo.Local, ExpiresAfter, ExpiresBefore);
+                var result = report.CreateAllAssignedCardsReportPerams(HidePersonDetails, SpanScope, CurrentCardsOnly, (int)CardStatus, TimeZoneInfo.Local, null, ExpiresBefore, expiresAfter: ExpiresAfter);
                 var data = await report.LoadData(result);
                 await GlobalContext.UnLoadedExport(data, ReportName ?? Properties.Resources.Input_Summary_Report);
                 Exporting = false;

@@ -77,7 +77,7 @@ namespace Lanmerel.Keep.Windows
             var generator = new AllAssignedCardsReportLogic(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), Collection, Folder);
             // The local time zone is passed with the expiry window, so the window bounds are taken
             // relative to this machine's clock.
-            var perams = generator.CreateAllAssignedCardsReportPerams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, ReportItem.CurrentOnly, (int)ReportItem.CardStatus, TimeZoneInfo.Local, ReportItem.ExpiresAfter, ReportItem.ExpiresBefore);
+            var perams = generator.CreateAllAssignedCardsReportPerams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, ReportItem.CurrentOnly, (int)ReportItem.CardStatus, TimeZoneInfo.Local, null, ReportItem.ExpiresBefore, expiresAfter: ReportItem.ExpiresAfter);
             List<object> unusedCards = await generator.LoadData(perams);
             // A null result leaves ReportData untouched, so the grid keeps whatever it showed
             // before.

@@ -21,7 +21,7 @@ namespace Reports.ReportLogic
         }
 
         #region Peram
-        public object CreateAllAssignedCardsReportPerams(bool hidePersonDetails, bool spanscope, bool currentOnly, int cardStatus, TimeZoneInfo time, DateTime? activeAfter = null, DateTime? expiresBefore = null, string start = null, string end = null)
+        public object CreateAllAssignedCardsReportPerams(bool hidePersonDetails, bool spanscope, bool currentOnly, int cardStatus, TimeZoneInfo time, DateTime? activeAfter = null, DateTime? expiresBefore = null, string start = null, string end = null, DateTime? expiresAfter = null)
         {
             dynamic expando = new ExpandoObject();
             expando.SpanScope = spanscope;
@@ -33,6 +33,7 @@ namespace Reports.ReportLogic
             // stays null and adds no filter.
             expando.ActiveAfter = activeAfter == null ? activeAfter : activeAfter.Value.ToUniversalTime();
             expando.ExpiresBefore = expiresBefore == null ? expiresBefore : expiresBefore.Value.ToUniversalTime();
+            expando.ExpiresAfter = expiresAfter?.ToUniversalTime();
             expando.TimeZone = time;
             expando.HidePersonDetails = hidePersonDetails;
             return expando;
@@ -77,6 +78,10 @@ namespace Reports.ReportLogic
                 {
                     { "$match", new BsonDocument { { "CardAssignments.ActiveOn", new BsonDocument { { "$gte", ReportPerams.ActiveAfter } } } } }
                 });
+            }
+            if (ReportPerams.ExpiresAfter != null)
+            {
+                query.Add(new BsonDocument { { "$match", new BsonDocument { { "CardAssignments.ExpiresOn", new BsonDocument { { "$gte", ReportPerams.ExpiresAfter } } } } } });
             }
             if (ReportPerams.ExpiresBefore != null)
             {
