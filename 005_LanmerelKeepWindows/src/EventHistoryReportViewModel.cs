@@ -114,8 +114,7 @@ namespace Lanmerel.Keep.Windows
         public async Task LoadFilters()
         {
             // People and group keys are resolved on the server and converted into filter strings.
-            // Any other filter type passes its keys through unchanged, with null becoming an empty
-            // array.
+            // Access level and badge type keys become the keys of their people (none for null).
             if (((EventHistoryMetadata)ReportItem).FilterBy == EventHistoryFilters.People ||
                ((EventHistoryMetadata)ReportItem).FilterBy == EventHistoryFilters.Group)
             {
@@ -123,7 +122,8 @@ namespace Lanmerel.Keep.Windows
                 var filter = await GlobalContext.ConvertPersonFilters(((EventHistoryMetadata)ReportItem).FilterBy == EventHistoryFilters.Group ? PeopleFilterType.Group : PeopleFilterType.Individual, associations, Folder);
                 Filters = filter;
             }
-            else Filters = ((EventHistoryMetadata)ReportItem).FilterByKeys ?? Array.Empty<string>();
+            else Filters = await GlobalContext.ConvertPersonFilters(((EventHistoryMetadata)ReportItem).FilterBy == EventHistoryFilters.AccessLevels ? PeopleFilterType.AccessLevels : PeopleFilterType.BadgeType,
+                (((EventHistoryMetadata)ReportItem).FilterByKeys ?? Array.Empty<string>()).Select(x => new AssociationViewModel { Key = x }), Folder);
         }
 
 

@@ -122,7 +122,7 @@ namespace Lanmerel.Keep.Windows
         public async Task LoadFilters()
         {
             // Person and User filters hold entity keys that must be fetched and turned into query
-            // filters; any other filter kind passes its saved keys through as they are.
+            // filters; access level and badge type keys become the keys of their people.
             if (ReportItem.FilterBy == TimeAndAttendanceFilters.Person || ReportItem.FilterBy == TimeAndAttendanceFilters.User){
                 var associationViewModels = (await GlobalContext.Client.GetByIdsAsync(ReportItem.FilterByKeys)).Select(x => new AssociationViewModel(x, true));
                 var filter = await GlobalContext.ConvertPersonFilters(ReportItem.FilterBy == TimeAndAttendanceFilters.User ? PeopleFilterType.Users : PeopleFilterType.People, associationViewModels, Folder);
@@ -131,9 +131,9 @@ namespace Lanmerel.Keep.Windows
             else
             {
 
-                // Null saved keys become an empty array so LoadData always passes a non-null
-                // filter list.
-                Filters = ReportItem.FilterByKeys ?? new string[0];
+                // Null saved keys select no one, so LoadData always passes a non-null filter list.
+                Filters = await GlobalContext.ConvertPersonFilters(ReportItem.FilterBy == TimeAndAttendanceFilters.AccessLevels ? PeopleFilterType.AccessLevels : PeopleFilterType.BadgeType,
+                    (ReportItem.FilterByKeys ?? new string[0]).Select(x => new AssociationViewModel { Key = x }), Folder);
             }
         }
 
