@@ -317,7 +317,7 @@ namespace Reports.ReportLogic
 
 
 
-                printData.MessageShort = item["MessageShort"].ToString();
+                printData.MessageShort = item["MessageShort"] is BsonNull ? "" : item["MessageShort"].ToString();
 
 
 
