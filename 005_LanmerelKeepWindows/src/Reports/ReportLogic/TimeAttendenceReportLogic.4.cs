@@ -112,12 +112,12 @@ namespace Reports.ReportLogic
                         expandoObj.Friday = timeSpans[DayOfWeek.Friday].ToString();
                         expandoObj.Saturday = timeSpans[DayOfWeek.Saturday].ToString();
 
-                        // The time zone comes from the first weekday group's events.
-                        // FirstOrDefault returns null when no events were grouped.
-                        var firstDayOfWeek = groupByWeekday.Values.FirstOrDefault();
-                        var controllers = firstDayOfWeek.Where(x => x["MessageSource"] != null);
+                        // The time zone comes from the first weekday group's events, none when no
+                        // events were grouped.
+                        var firstDayOfWeek = groupByWeekday.Values.FirstOrDefault() ?? new List<BsonDocument>();
+                        var controllers = firstDayOfWeek.Where(x => x["Controller"].AsBsonArray.Any());
                         // Uses the LinkedObjectId of the first Controller entry on the first event
-                        // that has a MessageSource. It is empty when no event has one.
+                        // that has a Controller link. It is empty when no event has one.
                         var mainControllerId = controllers.Count() > 0 ? controllers.AsEnumerable().Select(z => z["Controller"][0]["LinkedObjectId"])?.FirstOrDefault().ToString() : "";
                         // An id that is not found in ControllerTimeZones gives an empty name,
                         // which is then passed on for the time zone lookup.
@@ -193,8 +193,8 @@ namespace Reports.ReportLogic
                         expandoObj.Friday = timeSpans[DayOfWeek.Friday].ToString();
                         expandoObj.Saturday = timeSpans[DayOfWeek.Saturday].ToString();
 
-                        var firstDayOfWeek = groupByWeekday.Values.FirstOrDefault();
-                        var controllers = firstDayOfWeek.Where(x => x["MessageSource"] != null);
+                        var firstDayOfWeek = groupByWeekday.Values.FirstOrDefault() ?? new List<BsonDocument>();
+                        var controllers = firstDayOfWeek.Where(x => x["Controller"].AsBsonArray.Any());
                         var mainControllerId = controllers.Count() > 0 ? controllers.AsEnumerable().Select(z => z["Controller"][0]["LinkedObjectId"])?.FirstOrDefault().ToString() : "";
                         var mainController = ControllerTimeZones.TryGetValue(mainControllerId, out string foundController) ? foundController.ToString() : "";
                         expandoObj.ControllerTimeZone = GetControllerTimeZoneAsync(mainController);
