@@ -76,7 +76,7 @@ namespace Reports.ReportLogic
                 folder: Folder,
                 collectionName: "KeepObjects",
                 operations: pipeline.ToArray(),
-                queryTimeout: 60);
+                queryTimeout: QueryTimeout(60));
 
                 // Grouping by the id string before ToDictionary keeps a repeated _id from
                 // throwing; only the first document for each id is kept.
@@ -116,13 +116,13 @@ namespace Reports.ReportLogic
                 }
             };
             // The controllers are read as a stream with caching turned off and a ten-minute
-            // timeout, so each run sees current time zones.
+            // timeout (30 s outside the root), so each run sees current time zones.
             AggregateStream aggStream = await AggregateStream.Create(
                 client: StreamingClient,
                 folder: Folder,
                 collectionName: "KeepObjects",
                 operations: aggs.ToArray(),
-                queryTimeout: 600);
+                queryTimeout: QueryTimeout(600));
 
             while (await aggStream.ReadAsync())
             {

@@ -122,7 +122,7 @@ namespace Reports.ReportLogic
                     new BsonDocument{ { "$project" , new BsonDocument{ {"_id",1}, { "CommonName",1}, { "Addresses", 1}, { "Metadata", 1 }, { "ObjectLinks", 1 } }}}
                 };
 
-                var peopleInInstanceT = await StreamingClient.AggregateAsync(Folder, "KeepObjects", peoplePipeline, 60);
+                var peopleInInstanceT = await StreamingClient.AggregateAsync(Folder, "KeepObjects", peoplePipeline, QueryTimeout(60));
                 // Grouping by _id before ToDictionary keeps only the first document per id, so a
                 // repeated id cannot make ToDictionary throw on a duplicate key.
                 peopleInInstance = peopleInInstanceT.GroupBy(x => x["_id"].ToString()).ToDictionary(y => y.Key, l => l.FirstOrDefault());

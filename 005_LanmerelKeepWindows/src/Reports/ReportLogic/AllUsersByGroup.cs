@@ -58,7 +58,7 @@ namespace Reports.ReportLogic
 
 
                 //fetch the data.
-                var query = await StreamingClient.AggregateAsync(Folder, "KeepObjects", q.ToArray(), 60, false);
+                var query = await StreamingClient.AggregateAsync(Folder, "KeepObjects", q.ToArray(), QueryTimeout(60), false);
 
                 // Grouping by the string form of _id keeps one document per person even if the
                 // aggregation returns duplicates, and makes keys comparable with

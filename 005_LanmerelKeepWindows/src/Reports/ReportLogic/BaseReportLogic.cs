@@ -143,6 +143,11 @@ namespace Reports.ReportLogic
         public bool UseBucketing { get; set; }
         public IEnumerable<BsonDocument> Buckets { get; set; }
 
+        /// <summary>
+        /// The server allows aggregations longer than 30 s only to the root instance (not in a folder).
+        /// </summary>
+        protected int QueryTimeout(int seconds) => Folder?.InFolderKey == null ? seconds : Math.Min(seconds, 30);
+
         public double Entries { get; set; }
         public string Collection { get; set; }
         public FolderInfo Folder { get; set; }
@@ -165,7 +170,7 @@ namespace Reports.ReportLogic
             var q1 = GetQuery(BucketEnum.normal);
             // The stream must be disposed after reading, which happens below once combined
             // processing is done.
-            var aggStream = await AggregateStream.Create(StreamingClient, Folder, Collection, q1, 600);
+            var aggStream = await AggregateStream.Create(StreamingClient, Folder, Collection, q1, QueryTimeout(600));
             List<BsonDocument> CombinedDataObjects = new List<BsonDocument>();
             while (await aggStream.ReadAsync())
             {
@@ -310,7 +315,7 @@ namespace Reports.ReportLogic
 
         private async Task<IEnumerable<BsonDocument>> Connect(BsonDocument[] query)
         {
-            return await StreamingClient.AggregateAsync(Folder, Collection, query, 60);
+            return await StreamingClient.AggregateAsync(Folder, Collection, query, QueryTimeout(60));
         }
 
         private async Task<int> GetEntries(BsonDocument[] query)
@@ -342,7 +347,7 @@ namespace Reports.ReportLogic
             // string indexing through dynamic.
             var q1 = GetQuery(BucketEnum.normal);
 
-            var aggStream = await AggregateStream.Create(StreamingClient, Folder, Collection, q1, 600);
+            var aggStream = await AggregateStream.Create(StreamingClient, Folder, Collection, q1, QueryTimeout(600));
 
             // In export mode the stream is returned unread. The caller reads it and disposes it.
             if (export)

@@ -212,7 +212,7 @@ namespace Reports.ReportLogic
 
                 BsonDocument[] query = new BsonDocument[] { new BsonDocument { { "$match", new BsonDocument { { "_t", "Person" }, { "_id", new BsonDocument { { "$in", new BsonArray((from string x in PeopleInEvent.Select(x => x.Key).ToArray() select new BsonObjectId(new ObjectId(x))).Select(BsonValue.Create)) } } } } } },
                 new BsonDocument { { "$project", new BsonDocument { { "_id", 1 }, { "CommonName", 1 }, { "Tags", 1 }, { "Addresses", 1 }, { "Metadata", 1 }, { "ObjectLinks", 1 } } } } };
-                IEnumerable<BsonDocument> people = await StreamingClient.AggregateAsync(Folder, "KeepObjects", query, 60);
+                IEnumerable<BsonDocument> people = await StreamingClient.AggregateAsync(Folder, "KeepObjects", query, QueryTimeout(60));
                 foreach (var item in PeopleInEvent)
                 {
                     var customFormValue = "";
@@ -368,7 +368,7 @@ namespace Reports.ReportLogic
                 }
 
             };
-            AggregateStream aggStream = await AggregateStream.Create(StreamingClient, Folder, "KeepObjects", query.ToArray(), 600);
+            AggregateStream aggStream = await AggregateStream.Create(StreamingClient, Folder, "KeepObjects", query.ToArray(), QueryTimeout(600));
             while (await aggStream.ReadAsync())
             {
                 var document = aggStream.Document;

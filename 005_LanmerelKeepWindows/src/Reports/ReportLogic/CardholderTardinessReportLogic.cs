@@ -237,7 +237,7 @@ namespace Reports.ReportLogic
                 }
             };
 
-            var aggStream = await AggregateStream.Create(StreamingClient, Folder, "KeepObjects", q.ToArray(), 600, false);
+            var aggStream = await AggregateStream.Create(StreamingClient, Folder, "KeepObjects", q.ToArray(), QueryTimeout(600), false);
 
             while (await aggStream.ReadAsync())
             {
@@ -295,7 +295,7 @@ namespace Reports.ReportLogic
                         }
                     };
 
-                    var results = await StreamingClient.AggregateAsync(Folder, "KeepObjects", q, 60, false);
+                    var results = await StreamingClient.AggregateAsync(Folder, "KeepObjects", q, QueryTimeout(60), false);
 
                     // Keeps each person's earliest event of the day; people with no event have no
                     // entry and show up later as "Never".

@@ -191,7 +191,7 @@ namespace Reports.ReportLogic
                 };
                 // Loads every Person in the folder once per report, so the email, phone and badge
                 // lookups below search this in-memory list instead of querying per row.
-                peopleInInstance = await StreamingClient.AggregateAsync(Folder, "KeepObjects", personQuery.ToArray(), 60, false);
+                peopleInInstance = await StreamingClient.AggregateAsync(Folder, "KeepObjects", personQuery.ToArray(), QueryTimeout(60), false);
                 foreach (var targetPersonEvent in targetPersonEvents)
                 {
                     // SingleOrDefault throws when an event carries more than one Person link; that

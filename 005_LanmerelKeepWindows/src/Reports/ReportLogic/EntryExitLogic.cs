@@ -648,7 +648,7 @@ namespace Reports.ReportLogic
             
             // A person is matched to event rows by comparing ObjectLinks.LinkedObjectId with the
             // person's _id.
-            using (var enumerator = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline, 60, false)).GetEnumerator())
+            using (var enumerator = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline, QueryTimeout(60), false)).GetEnumerator())
             {
 
                 
@@ -749,7 +749,7 @@ namespace Reports.ReportLogic
                 }
             };
 
-            var aggStream = await AggregateStream.Create(StreamingClient, Folder, "KeepObjects", pipeline.ToArray(), 600, false);
+            var aggStream = await AggregateStream.Create(StreamingClient, Folder, "KeepObjects", pipeline.ToArray(), QueryTimeout(600), false);
 
             while (await aggStream.ReadAsync())
             {

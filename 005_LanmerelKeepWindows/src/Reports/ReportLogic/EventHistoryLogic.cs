@@ -266,7 +266,7 @@ namespace Reports.ReportLogic
 
                 // Loads every Person in the folder once, so each event row can look up names and
                 // addresses in memory instead of querying per event.
-                IEnumerable<BsonDocument> results = await StreamingClient.AggregateAsync(Folder, "KeepObjects", peopleQuery.ToArray(), 60 , false);
+                IEnumerable<BsonDocument> results = await StreamingClient.AggregateAsync(Folder, "KeepObjects", peopleQuery.ToArray(), QueryTimeout(60) , false);
 
                 // Grouping by _id keeps the first document per id, so duplicate ids in the result
                 // cannot make ToDictionary throw.

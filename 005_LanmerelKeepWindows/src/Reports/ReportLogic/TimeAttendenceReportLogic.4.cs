@@ -74,7 +74,7 @@ namespace Reports.ReportLogic
 
                 // The using declaration disposes the people cursor when the method returns,
                 // including the early return on the row cap.
-                using var cursorPeople = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", people, 60, false)).GetEnumerator();
+                using var cursorPeople = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", people, QueryTimeout(60), false)).GetEnumerator();
                 while (cursorPeople.MoveNext())
                 {
                     var item = cursorPeople.Current;
@@ -161,7 +161,7 @@ namespace Reports.ReportLogic
 
                 // The using declaration disposes the cursor when the method returns, including the
                 // early return when the row cap is reached.
-                using var cursorPeople = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", people, 60, false)).GetEnumerator();
+                using var cursorPeople = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", people, QueryTimeout(60), false)).GetEnumerator();
                 while (cursorPeople.MoveNext())
                 {
                     var item = cursorPeople.Current;

@@ -74,7 +74,7 @@ namespace Reports.ReportLogic
 
             // The pipeline keeps only the _id and TimeZone fields of documents whose _t is
             // Controller.
-            var aggStream = await AggregateStream.Create(StreamingClient, Folder, "KeepObjects", pipeline, 600, false);
+            var aggStream = await AggregateStream.Create(StreamingClient, Folder, "KeepObjects", pipeline, QueryTimeout(600), false);
 
             while (await aggStream.ReadAsync())
             {

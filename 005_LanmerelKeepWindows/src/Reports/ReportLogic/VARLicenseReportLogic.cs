@@ -193,7 +193,7 @@ namespace Reports.ReportLogic
         }
         /// <summary>
         /// Runs one aggregation per filter against the instance's KeepObjects, up to a 60 second
-        /// limit each, and stores the count in the property chosen by the filter's text.
+        /// limit each (30 s outside the root), and stores the count in the property chosen by the filter's text.
         /// </summary>
         public async Task<VARLicenseReportItemModel> GetCount(FolderInfo instance, BsonArray queries)
         {
@@ -205,7 +205,7 @@ namespace Reports.ReportLogic
                     new BsonDocument { { "$match", query } },
                     new BsonDocument { { "$sortByCount", "$"+instance.Key} }
                 };
-                var Result = await StreamingClient.AggregateAsync(instance, "KeepObjects", BucketQuery, 60);
+                var Result = await StreamingClient.AggregateAsync(instance, "KeepObjects", BucketQuery, QueryTimeout(60));
                 switch (query.ToString())
                 {
                     // The case labels must equal BsonDocument.ToString() of the filters built in

@@ -110,7 +110,7 @@ namespace Reports.ReportLogic
 
 
             // Open the aggregate stream
-            AggregateStream aggStream = await AggregateStream.Create(StreamingClient, this.Folder, "KeepObjects", aggregratePipeline.ToArray(), 600, false);
+            AggregateStream aggStream = await AggregateStream.Create(StreamingClient, this.Folder, "KeepObjects", aggregratePipeline.ToArray(), QueryTimeout(600), false);
 
             // Read the documents
             while (await aggStream.ReadAsync())

@@ -56,7 +56,7 @@ public partial class WorkWeekReportLogic : BaseReportLogic
         
                 // The query arguments match the all-people query below. Only the $match stage
                 // differs, restricting it to the requested ids.
-                var cursor = await StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline, 60, false);
+                var cursor = await StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline, QueryTimeout(60), false);
 
                 foreach (var item in cursor)
                 {
@@ -150,7 +150,7 @@ public partial class WorkWeekReportLogic : BaseReportLogic
                 new BsonDocument { { "$match", new BsonDocument { { "_t", "Person" } } } },
                 new BsonDocument { { "$project", new BsonDocument { { "_id", 1 }, { "CommonName", 1 }, { "Addresses", 1 } } } }
             };
-            var cursor3 = await StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline3, 60, false);
+            var cursor3 = await StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline3, QueryTimeout(60), false);
             foreach (var item2 in cursor3)
             {
                 for (int i = 0; i <= 6; i++)

@@ -58,7 +58,7 @@ namespace Reports.ReportLogic
                     }
                 };
 
-                var query = await this.StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline, 60, false);
+                var query = await this.StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline, QueryTimeout(60), false);
                 foreach (var item in query)
                 {
                     dynamic report = new ExpandoObject();
@@ -186,7 +186,7 @@ namespace Reports.ReportLogic
                     }
                 };
 
-                var query = await this.StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline, 60, false);
+                var query = await this.StreamingClient.AggregateAsync(Folder, "KeepObjects", pipeline, QueryTimeout(60), false);
 
                 foreach (var item in query)
                 {

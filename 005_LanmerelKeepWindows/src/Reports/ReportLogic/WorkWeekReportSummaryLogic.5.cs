@@ -134,7 +134,7 @@ namespace Reports.ReportLogic
                 Folder,
                 "KeepObjects",
                 query.ToArray(),
-                600,
+                QueryTimeout(600),
                 false);
 
             while(await aggStream.ReadAsync())
