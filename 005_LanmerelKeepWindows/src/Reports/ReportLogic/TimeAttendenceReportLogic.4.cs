@@ -101,8 +101,9 @@ namespace Reports.ReportLogic
                         expandoObj.Week = $"{week.WeekStart.Date}-{week.WeekEnd.Date}";
 
                         // Every weekday is read from the result below, so GetTimeSpans must return
-                        // an entry for all seven days.
-                        var timeSpans = GetTimeSpans(groupByWeekday, personId);
+                        // an entry for all seven days. The id is passed as the ObjectId the events'
+                        // person links hold; its text would match none of them.
+                        var timeSpans = GetTimeSpans(groupByWeekday, item["_id"]);
 
                         expandoObj.Sunday = timeSpans[DayOfWeek.Sunday].ToString();
                         expandoObj.Monday = timeSpans[DayOfWeek.Monday].ToString();
@@ -183,7 +184,7 @@ namespace Reports.ReportLogic
                         expandoObj.WorkPhone = hidePersonDetails ? string.Empty : personId != null ? item["Addresses"].AsBsonArray.Where(y => (y["_t"].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Work")).Select(z => z["Number"])?.FirstOrDefault()?.ToString() : string.Empty;
                         expandoObj.Week = $"{week.WeekStart.Date}-{week.WeekEnd.Date}";
 
-                        var timeSpans = GetTimeSpans(groupByWeekday, personId);
+                        var timeSpans = GetTimeSpans(groupByWeekday, item["_id"]);
 
                         expandoObj.Sunday = timeSpans[DayOfWeek.Sunday].ToString();
                         expandoObj.Monday = timeSpans[DayOfWeek.Monday].ToString();
