@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Lanmerel.Keep.Tests.Shared;
+using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.WebApi.Wrapper;
+using MongoDB.Bson;
+using Reports.ReportLogic;
+using Xunit;
+
+namespace Lanmerel.Keep.Windows.Tests
+{
+    /// <summary>
+    /// The client's report logic, called as its report screens call it, against the test server, on people, cards
+    /// and access events of the tests' own in the root instance. (The screens and GlobalContext need WPF, which
+    /// Mono lacks; the report logic does not.)
+    /// </summary>
+    [Collection(KeepServerFixture.Collection)]
+    public class ReportLogicTests : IAsyncLifetime
+    {
+        const string AppKey = "ReportTests";
+        static readonly MonikerItem Granted = new MonikerItem { Namespace = "ReportTests", Nickname = "Access Granted" };
+
+        readonly KeepServerFixture _server;
+        Client _client;
+        InstanceInfo _root;
+        string _granted;
+
+        public ReportLogicTests(KeepServerFixture server) => _server = server;
+
+        public async Task InitializeAsync()
+        {
+            (_client, _root) = await _server.LoginAsync();
+            _granted = (await KeepServerFixture.AddServiceAppAsync(_client, _root, AppKey, Granted)).Single(x => x.CommonName == Granted.Nickname).Key;
+        }
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
+        static string NewKey() => ObjectId.GenerateNewId().ToString();
+
+        Task<PersonInfo> AddPersonAsync() =>
+            _client.AddPersonAsync(_root, new PersonInfo { CommonName = "Pat " + Guid.NewGuid().ToString("N").Substring(0, 6), GivenName = "Pat", Surname = "Report" });
+
+        // An access event of the person at a reader of a controller, as the driver publishes one (no short message).
+        Task PublishAsync(PersonInfo person, string reader, string controller, DateTime time) =>
+            _client.PublishEventAsync(_root, AppKey, Granted, time, new { MessageTime = time },
+                new ObjectLinkItem { Relation = "Person", LinkedObjectKey = person.Key, CommonName = person.CommonName },
+                new ObjectLinkItem { Relation = "Reader", LinkedObjectKey = reader, CommonName = "Door" },
+                new ObjectLinkItem { Relation = "Controller", LinkedObjectKey = controller, CommonName = "Panel" });
+
+        // The event history of the given keys around the time, once the events have been stored.
+        async Task<List<dynamic>> EventHistoryAsync(FolderInfo folder, string[] keys, DateTime time, int rows, Client client = null)
+        {
+            var logic = new EventHistoryLogic(client ?? _client, "Events", folder);
+            object parameters = logic.CreateEventHistoryReportPerams(false, false, keys, Tuple.Create(time.AddHours(-1), time.AddHours(1)), TimeZoneInfo.Utc);
+            return (await KeepServerFixture.Eventually(() => logic.LoadData(parameters), x => x.Count == rows, 20)).Cast<dynamic>().ToList();
+        }
+
+        [Fact]
+        public async Task Time_and_attendance_adds_up_a_weeks_in_and_out_times_and_a_week_without_events_gives_zero()
+        {
+            var person = await AddPersonAsync();
+            string entry = NewKey(), exit = NewKey(), controller = NewKey();
+            var monday = new DateTime(2026, 1, 5, 8, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(person, entry, controller, monday);
+            await PublishAsync(person, exit, controller, monday.AddHours(4.5));
+
+            Task<List<object>> Week(DateTime start)
+            {
+                var logic = new TimeAttendenceReportLogic(_client, "Events", _root);
+                return logic.LoadData(logic.CreateTimeAndAttendanceReportPerams(false, false, new[] { person.Key }, new[] { entry }, new[] { exit },
+                    new[] { _granted }, Tuple.Create(start, start.AddDays(6))), true);
+            }
+            dynamic worked = (await KeepServerFixture.Eventually(() => Week(monday.Date), x => x.Count == 1 && ((dynamic)x[0]).Monday != "00:00:00", 20)).Single();
+            dynamic none = (await Week(monday.Date.AddDays(7))).Single();
+
+            Assert.Equal("04:30:00", worked.Monday);
+            Assert.Equal("00:00:00", worked.Tuesday);
+            Assert.Equal(person.CommonName, none.CommonName);
+            Assert.Equal("00:00:00", none.Monday);
+        }
+
+        [Fact]
+        public async Task Assigned_cards_expiring_after_a_date_are_those_whose_expiry_is_later()
+        {
+            var person = await AddPersonAsync();
+            var now = DateTime.UtcNow;
+            await _client.AddCardAssignmentAsync(person, new CardAssignmentInfo { EncodedCardNumber = 7001, DisplayCardNumber = "7001", ActiveOn = now.AddDays(-30), ExpiresOn = now.AddYears(1) });
+            await _client.AddCardAssignmentAsync(person, new CardAssignmentInfo { EncodedCardNumber = 7002, DisplayCardNumber = "7002", ActiveOn = now.AddDays(-1), ExpiresOn = now.AddDays(10) });
+
+            var logic = new AllAssignedCardsReportLogic(_client, "KeepObjects", _root);
+            var rows = await logic.LoadData(logic.CreateAllAssignedCardsReportPerams(false, false, false, 0, TimeZoneInfo.Utc, null, null, expiresAfter: now.AddDays(30)));
+
+            Assert.Equal(new[] { "7001" }, rows.Cast<dynamic>().Where(x => x.Person == person.CommonName).Select(x => (string)x.EncodedCardNumber));
+        }
+
+        [Fact]
+        public async Task Event_history_matches_people_so_an_access_level_filter_needs_the_people_linked_to_it()
+        {
+            var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Staff " + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            var staff = await AddPersonAsync();
+            var visitor = await AddPersonAsync();
+            await _client.SetAccessLevelForPersonAsync(staff, level);
+            var time = new DateTime(2026, 2, 2, 9, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(staff, NewKey(), NewKey(), time);
+            await PublishAsync(visitor, NewKey(), NewKey(), time);
+
+            // The people GlobalContext.ConvertPersonFilters picks for an access level: those linked to it.
+            var people = (await _client.GetPeopleAsync(_root)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "AccessLevel" && y.LinkedObjectKey == level.Key) == true).Select(x => x.Key).ToArray();
+
+            Assert.Equal(new[] { staff.Key }, people);
+            Assert.Single(await EventHistoryAsync(_root, people, time, 1));
+            Assert.Empty(await EventHistoryAsync(_root, new[] { level.Key }, time, 0));
+        }
+
+        static int Timeout(string query) => int.Parse(Regex.Match(query, "queryTimeout=(\\d+)").Groups[1].Value);
+
+        [Fact]
+        public async Task Reports_ask_the_server_for_at_most_30_s_outside_the_root_instance()
+        {
+            var person = await AddPersonAsync();
+            var time = new DateTime(2026, 3, 2, 9, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(person, NewKey(), NewKey(), time);
+            var folder = await _client.AddChildFolderAsync(_root, "Site " + Guid.NewGuid().ToString("N").Substring(0, 6));
+            var asked = new List<string>();
+            var client = new Client(_server.BaseAddress, _client.TokenResponse);
+            client.FlurlClient.Settings.BeforeCall = call => { lock (asked) asked.Add(call.Request.RequestUri.Query); };
+
+            Assert.Single(await EventHistoryAsync(_root, new[] { person.Key }, time, 1, client));
+            var fromRoot = asked.Select(Timeout).ToList();
+            asked.Clear();
+            Assert.Empty(await EventHistoryAsync(folder, new[] { person.Key }, time, 0, client)); // answered, not refused
+
+            Assert.Equal(new[] { 60, 600 }, fromRoot.Distinct().OrderBy(x => x));
+            Assert.Equal(new[] { 30 }, asked.Select(Timeout).Distinct());
+        }
+
+        [Fact]
+        public async Task Event_history_shows_an_empty_short_message_as_empty_text()
+        {
+            var person = await AddPersonAsync();
+            var time = new DateTime(2026, 4, 6, 9, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(person, NewKey(), NewKey(), time);
+
+            Assert.Equal("", (string)(await EventHistoryAsync(_root, new[] { person.Key }, time, 1)).Single().MessageShort);
+        }
+    }
+}
