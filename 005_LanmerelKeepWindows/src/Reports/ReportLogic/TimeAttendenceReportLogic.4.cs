@@ -74,7 +74,7 @@ namespace Reports.ReportLogic
 
                 // The using declaration disposes the people cursor when the method returns,
                 // including the early return on the row cap.
-                using var cursorPeople = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", people, 60, false)).GetEnumerator();
+                using var cursorPeople = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", people, QueryTimeout(60), false)).GetEnumerator();
                 while (cursorPeople.MoveNext())
                 {
                     var item = cursorPeople.Current;
@@ -101,8 +101,9 @@ namespace Reports.ReportLogic
                         expandoObj.Week = $"{week.WeekStart.Date}-{week.WeekEnd.Date}";
 
                         // Every weekday is read from the result below, so GetTimeSpans must return
-                        // an entry for all seven days.
-                        var timeSpans = GetTimeSpans(groupByWeekday, personId);
+                        // an entry for all seven days. The id is passed as the ObjectId the events'
+                        // person links hold; its text would match none of them.
+                        var timeSpans = GetTimeSpans(groupByWeekday, item["_id"]);
 
                         expandoObj.Sunday = timeSpans[DayOfWeek.Sunday].ToString();
                         expandoObj.Monday = timeSpans[DayOfWeek.Monday].ToString();
@@ -112,12 +113,12 @@ namespace Reports.ReportLogic
                         expandoObj.Friday = timeSpans[DayOfWeek.Friday].ToString();
                         expandoObj.Saturday = timeSpans[DayOfWeek.Saturday].ToString();
 
-                        // The time zone comes from the first weekday group's events.
-                        // FirstOrDefault returns null when no events were grouped.
-                        var firstDayOfWeek = groupByWeekday.Values.FirstOrDefault();
-                        var controllers = firstDayOfWeek.Where(x => x["MessageSource"] != null);
+                        // The time zone comes from the first weekday group's events, none when no
+                        // events were grouped.
+                        var firstDayOfWeek = groupByWeekday.Values.FirstOrDefault() ?? new List<BsonDocument>();
+                        var controllers = firstDayOfWeek.Where(x => x["Controller"].AsBsonArray.Any());
                         // Uses the LinkedObjectId of the first Controller entry on the first event
-                        // that has a MessageSource. It is empty when no event has one.
+                        // that has a Controller link. It is empty when no event has one.
                         var mainControllerId = controllers.Count() > 0 ? controllers.AsEnumerable().Select(z => z["Controller"][0]["LinkedObjectId"])?.FirstOrDefault().ToString() : "";
                         // An id that is not found in ControllerTimeZones gives an empty name,
                         // which is then passed on for the time zone lookup.
@@ -161,7 +162,7 @@ namespace Reports.ReportLogic
 
                 // The using declaration disposes the cursor when the method returns, including the
                 // early return when the row cap is reached.
-                using var cursorPeople = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", people, 60, false)).GetEnumerator();
+                using var cursorPeople = (await StreamingClient.AggregateAsync(Folder, "KeepObjects", people, QueryTimeout(60), false)).GetEnumerator();
                 while (cursorPeople.MoveNext())
                 {
                     var item = cursorPeople.Current;
@@ -183,7 +184,7 @@ namespace Reports.ReportLogic
                         expandoObj.WorkPhone = hidePersonDetails ? string.Empty : personId != null ? item["Addresses"].AsBsonArray.Where(y => (y["_t"].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Work")).Select(z => z["Number"])?.FirstOrDefault()?.ToString() : string.Empty;
                         expandoObj.Week = $"{week.WeekStart.Date}-{week.WeekEnd.Date}";
 
-                        var timeSpans = GetTimeSpans(groupByWeekday, personId);
+                        var timeSpans = GetTimeSpans(groupByWeekday, item["_id"]);
 
                         expandoObj.Sunday = timeSpans[DayOfWeek.Sunday].ToString();
                         expandoObj.Monday = timeSpans[DayOfWeek.Monday].ToString();
@@ -193,8 +194,8 @@ namespace Reports.ReportLogic
                         expandoObj.Friday = timeSpans[DayOfWeek.Friday].ToString();
                         expandoObj.Saturday = timeSpans[DayOfWeek.Saturday].ToString();
 
-                        var firstDayOfWeek = groupByWeekday.Values.FirstOrDefault();
-                        var controllers = firstDayOfWeek.Where(x => x["MessageSource"] != null);
+                        var firstDayOfWeek = groupByWeekday.Values.FirstOrDefault() ?? new List<BsonDocument>();
+                        var controllers = firstDayOfWeek.Where(x => x["Controller"].AsBsonArray.Any());
                         var mainControllerId = controllers.Count() > 0 ? controllers.AsEnumerable().Select(z => z["Controller"][0]["LinkedObjectId"])?.FirstOrDefault().ToString() : "";
                         var mainController = ControllerTimeZones.TryGetValue(mainControllerId, out string foundController) ? foundController.ToString() : "";
                         expandoObj.ControllerTimeZone = GetControllerTimeZoneAsync(mainController);
