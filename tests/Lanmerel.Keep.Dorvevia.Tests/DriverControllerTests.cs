@@ -96,10 +96,11 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             {
                 var payload = new byte[16];
                 scpSimCommandData(i, payload, payload.Length);
-                return BitConverter.ToInt32(payload, 8);
+                return (output: (int)BitConverter.ToInt16(payload, 4), command: BitConverter.ToInt32(payload, 8));
             }).ToList()), x => x.Any(), 30);
 
-            Assert.Equal(new[] { 2 }, sent);
+            // The output's number is the one the server gave it (the next free index), not the one posted.
+            Assert.Equal(new[] { (output: s.Output.ControllerIndex, command: 2) }, sent);
         }
     }
 }
