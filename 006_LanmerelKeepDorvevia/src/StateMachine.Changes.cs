@@ -186,7 +186,7 @@ namespace Lanmerel.Keep.Dorvevia
             }
             else if (types.Contains("Person") || types.Contains("CardAssignment"))
             {
-                var cardNumbers = types.Contains("Person")
+                var cardNumbers = !types.Contains("CardAssignment")
                     ? (document.ToPersonInfo()?.CardAssignments ?? new CardAssignmentInfo[0]).Select(x => x.EncodedCardNumber).ToList()
                     : new List<long> { document.ToCardAssignmentInfo().EncodedCardNumber };
                 await UpdateCards(cardNumbers, lastUpdatedOn);
