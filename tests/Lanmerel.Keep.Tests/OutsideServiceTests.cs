@@ -53,7 +53,7 @@ namespace Lanmerel.Keep.Tests
             var queue = Unique("queue");
             await Client.AddCustomEventDestinationAsync(Root, new AwsSqsEventDestinationInfo
             {
-                CommonName = queue, Enabled = true, MaxBatchSize = 10, QueueUri = "https://sqs.us-east-1.amazonaws.com/000000000000/" + queue
+                CommonName = queue, Enabled = true, MaxBatchSize = 10, QueueUri = Server.StandIns["aws-sqs"] + "/000000000000/" + queue
             });
             var appKey = Unique("tests");
             var moniker = new MonikerItem { Namespace = "TestEvents", Nickname = Unique("Door") };
