@@ -24,6 +24,7 @@ namespace DevExpress.Mvvm.UI {
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(nameof(CommandParameter), typeof(object), typeof(EventToCommand));
         public static readonly DependencyProperty EventArgsConverterProperty = DependencyProperty.Register(nameof(EventArgsConverter), typeof(IEventArgsConverter), typeof(EventToCommand));
         public static readonly DependencyProperty PassEventArgsToCommandProperty = DependencyProperty.Register(nameof(PassEventArgsToCommand), typeof(bool), typeof(EventToCommand));
+        public static readonly DependencyProperty DispatcherPriorityProperty = DependencyProperty.Register(nameof(DispatcherPriority), typeof(System.Windows.Threading.DispatcherPriority?), typeof(EventToCommand));
 
         Delegate handler;
         EventInfo eventInfo;
@@ -34,6 +35,8 @@ namespace DevExpress.Mvvm.UI {
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public IEventArgsConverter EventArgsConverter { get => (IEventArgsConverter)GetValue(EventArgsConverterProperty); set => SetValue(EventArgsConverterProperty, value); }
         public bool PassEventArgsToCommand { get => (bool)GetValue(PassEventArgsToCommandProperty); set => SetValue(PassEventArgsToCommandProperty, value); }
+        // When set, the command runs later through the dispatcher at this priority (after the bindings of the event's change have updated).
+        public System.Windows.Threading.DispatcherPriority? DispatcherPriority { get => (System.Windows.Threading.DispatcherPriority?)GetValue(DispatcherPriorityProperty); set => SetValue(DispatcherPriorityProperty, value); }
 
         protected override void OnAttached() {
             base.OnAttached();
@@ -57,7 +60,9 @@ namespace DevExpress.Mvvm.UI {
 
         void OnEvent(object sender, object args) {
             var parameter = EventArgsConverter != null ? EventArgsConverter.Convert(sender, args) : PassEventArgsToCommand ? args : CommandParameter;
-            if (Command != null && Command.CanExecute(parameter)) Command.Execute(parameter);
+            if (DispatcherPriority is System.Windows.Threading.DispatcherPriority priority)
+                Dispatcher.BeginInvoke(priority, new Action(() => { if (Command != null && Command.CanExecute(parameter)) Command.Execute(parameter); }));
+            else if (Command != null && Command.CanExecute(parameter)) Command.Execute(parameter);
         }
 
         protected override Freezable CreateInstanceCore() => new EventToCommand();
