@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Mono.Cecil;
+using Xunit;
+
+namespace Lanmerel.Keep.Windows.Tests
+{
+    /// <summary>
+    /// The hardware and device views bind only members their view models have: a property, or a command that ViewModelSource
+    /// makes from a public method (Ok -> OkCommand); grid columns name members of the rows of the list the grid shows.
+    /// WPF types don't load under Mono, so the client is read as metadata.
+    /// </summary>
+    public class HardwareViewBindingTests
+    {
+        static readonly string[] Views = ("AddElevatorFloors AddFlag AssignReader BoschService BoschServicesList CreateZenitelExchange CustomResistorTable Door " +
+            "Downstream ExecuteProcedure Gateway Input IntrusionImport IsonosReader IstarController IstarInput IstarOutput IstarReader KioskController " +
+            "KoneCabinAccess KoneControllerFlags LockDown ModifyElevatorFloor OSDPPassthrough Output Port PulseElevatorReader RepeatedPulse SafrController " +
+            "ScanCard SelectAdFirmware Server ServiceContainer SetKeypadDisplayText SetLateToClose SetSkedTime SimulateCardRead UpdateAllPasscodes " +
+            "UpdateControllerFirmware UpdateFirmware").Split(' ');
+
+        [Fact]
+        public void EveryBindingNamesAMemberOfTheViewModel()
+        {
+            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            var resolver = new DefaultAssemblyResolver();
+            resolver.AddSearchDirectory(bin);
+            var client = AssemblyDefinition.ReadAssembly(Path.Combine(bin, "Lanmerel.Keep.Windows.exe"), new ReaderParameters { AssemblyResolver = resolver });
+            var src = Path.GetFullPath(Path.Combine(bin, "../../../../../005_LanmerelKeepWindows/src"));
+            var faults = new List<string>();
+            foreach (var view in Views)
+                Walk(XDocument.Load(Path.Combine(src, view + "View.xaml")).Root, client.MainModule.GetType("Lanmerel.Keep.Windows." + view + "ViewModel"), view, faults);
+            Assert.Empty(faults);
+        }
+
+        static void Walk(XElement element, TypeReference context, string view, List<string> faults)
+        {
+            foreach (var attribute in element.Attributes())
+            {
+                var binding = Regex.Match(attribute.Value, @"^\{Binding\s*(?:Path=)?([\w.]+)");
+                if (binding.Success && !Regex.IsMatch(attribute.Value, "ElementName=|RelativeSource|Source="))
+                    Resolve(context, binding.Groups[1].Value, view, faults);
+            }
+            if (element.Name.LocalName == "GridControl")
+            {
+                var source = Regex.Match(element.Attribute("ItemsSource")?.Value ?? "", @"\{Binding ([\w.]+)\}");
+                var rows = (source.Success ? Resolve(context, source.Groups[1].Value, view, faults) : null) as GenericInstanceType;
+                foreach (var column in element.Descendants().Where(e => e.Name.LocalName == "GridColumn"))
+                    if (rows == null) faults.Add(view + ": no row type for " + column.Attribute("FieldName")?.Value);
+                    else Resolve(rows.GenericArguments[0], column.Attribute("FieldName")?.Value ?? "", view, faults);
+            }
+            foreach (var child in element.Elements().Where(e => e.Name.LocalName != "DataTemplate"))
+                Walk(child, context, view, faults);
+        }
+
+        // The type the path ends at, generic arguments of base classes filled in; null where a step names no member (a fault) or a command.
+        static TypeReference Resolve(TypeReference type, string path, string view, List<string> faults)
+        {
+            foreach (var step in path.Split('.'))
+            {
+                TypeReference found = null;
+                var commands = false;
+                for (var current = type; current != null && found == null; )
+                {
+                    var definition = current.Resolve();
+                    if (definition == null) break;
+                    var arguments = (current as GenericInstanceType)?.GenericArguments;
+                    found = definition.Properties.Where(p => p.Name == step && p.GetMethod?.IsPublic == true).Select(p => Fill(p.PropertyType, definition, arguments)).FirstOrDefault();
+                    commands |= definition.Methods.Any(m => m.Name + "Command" == step && m.IsPublic && !m.IsStatic && m.Parameters.Count <= 1
+                        && (m.ReturnType.FullName == "System.Void" || m.ReturnType.FullName == "System.Threading.Tasks.Task"));
+                    current = definition.BaseType == null ? null : Fill(definition.BaseType, definition, arguments);
+                }
+                if (found != null) { type = found; continue; }
+                if (!commands) faults.Add($"{view}: '{step}' of '{path}' is not a member of {type.Name}");
+                return null;
+            }
+            return type;
+        }
+
+        static TypeReference Fill(TypeReference type, TypeDefinition owner, IList<TypeReference> arguments)
+        {
+            if (arguments == null) return type;
+            if (type is GenericParameter parameter) return arguments[owner.GenericParameters.IndexOf(owner.GenericParameters.First(p => p.Name == parameter.Name))];
+            if (!(type is GenericInstanceType generic)) return type;
+            var filled = new GenericInstanceType(generic.ElementType);
+            foreach (var argument in generic.GenericArguments) filled.GenericArguments.Add(Fill(argument, owner, arguments));
+            return filled;
+        }
+    }
+}
