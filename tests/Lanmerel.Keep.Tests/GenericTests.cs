@@ -23,7 +23,7 @@ namespace Lanmerel.Keep.Tests
             await Client.UpdateGenericAsync(generic);
             Assert.Contains("2", (await Client.GetByHrefAsync<GenericInfo>(generic.Href)).Values);
 
-            // Deleted by flag: lists keep showing it until the folder is obliterated.
+            // Deleted by flag: lists no longer show it.
             await Client.DeleteGenericAsync(generic);
         }
 

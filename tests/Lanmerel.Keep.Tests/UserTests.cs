@@ -25,7 +25,7 @@ namespace Lanmerel.Keep.Tests
 
             await Client.RemoveUserFromGroupAsync(user, group);
             Assert.DoesNotContain(await Client.GetUsersInGroupAsync(group), x => x.Key == user.Key);
-            // Users and groups are deleted by flag (lists still show them until the folder is obliterated).
+            // Users and groups are deleted by flag (lists no longer show them).
             await Client.DeleteUserAsync(user);
             await Client.DeleteGroupAsync(group);
         }

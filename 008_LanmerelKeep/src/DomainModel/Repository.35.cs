@@ -69,6 +69,7 @@ namespace Lanmerel.Keep.DomainModel
                 // own discriminator is not matched when querying its base type.
                 var filter = Builders<T>.Filter.And(
                         Builders<T>.Filter.Eq("_t", typeof (T).Name),
+                        Builders<T>.Filter.Eq(x => x.IsDeleted, false),
                         predicate);
 
                 var cursor = KeepObjects.OfType<T>().Find(filter);

@@ -174,7 +174,7 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<(bool visible, T obj)> VerifyObjectVisiblity<T>(string id, string action) where T : KeepObject
         {
             var oid = id.AsObjectId();
-            var obj = await KeepObjects.OfType<T>().Find(x => x.Id == oid).SingleOrDefaultAsync();
+            var obj = await KeepObjects.OfType<T>().Find(x => x.Id == oid && !x.IsDeleted).SingleOrDefaultAsync();
             if (obj == null)
                 return (false, null);
 
@@ -198,13 +198,13 @@ namespace Lanmerel.Keep.DomainModel
         #region Find in folder
 
         /// <summary>
-        /// The IRepository form of LiteralFindAsync (Repository.34.cs).
+        /// The IRepository form of LiteralFindAsync (Repository.34.cs), over objects not deleted.
         /// </summary>
         public Task<IFindFluent<T, T>> GetInFolderAsync<T>(Collections collectionName, string folderId, bool includeChildFolders = false,
             bool includeParents = false, bool onlyInScope = true, bool onlyInInstance = true, bool includeRoot = false,
             FilterDefinition<T> predicate = null, string action = "Read", bool bypassPermissions = false) where T : KeepObject =>
             LiteralFindAsync(collectionName, folderId, includeChildFolders, action, bypassPermissions, includeRoot, includeParents,
-                onlyInInstance, onlyInScope, predicate);
+                onlyInInstance, onlyInScope, Builders<T>.Filter.And(Builders<T>.Filter.Eq(x => x.IsDeleted, false), predicate ?? Builders<T>.Filter.Empty));
 
         #endregion
 

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Flurl;
+using Flurl.Http;
+using Lanmerel.Keep.Tests.Shared;
+using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.WebApi.Wrapper;
+using MongoDB.Bson;
+using MongoDB.Bson.Serialization;
+using Xunit;
+
+namespace Lanmerel.Keep.Tests
+{
+    /// <summary>
+    /// Edits, deletes and links: what the server keeps, drops and links.
+    /// </summary>
+    public class EditDeleteLinkTests : ServerTestBase
+    {
+        public EditDeleteLinkTests(KeepServerFixture server) : base(server) { }
+
+        static async Task<HttpStatusCode> StatusOf(Func<Task> call)
+        {
+            try { await call(); return HttpStatusCode.OK; }
+            catch (FailedOutcomeException ex) { return ex.HttpStatus ?? 0; }
+            catch (FlurlHttpException ex) { return ex.Call.HttpStatus ?? 0; }
+        }
+
+        [Fact]
+        public async Task Deleted_objects_are_no_longer_listed_or_read()
+        {
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Gone "), GivenName = "Gone", Surname = "Person" });
+            var building = await Client.AddBuildingAsync(Root, new BuildingInfo { CommonName = Unique("Hall ") });
+
+            await Client.DeletePersonAsync(person);
+            await Client.DeleteBuildingAsync(building);
+
+            Assert.DoesNotContain(await Client.GetPeopleAsync(Root), x => x.Key == person.Key);
+            Assert.DoesNotContain(await Client.GetBuildingsAsync(Root), x => x.Key == building.Key);
+            Assert.Equal(HttpStatusCode.NotFound, await StatusOf(() => Client.GetByHrefAsync<PersonInfo>(person.Href)));
+            // A second delete finds nothing to delete.
+            Assert.Equal(HttpStatusCode.BadRequest, await StatusOf(() => Client.DeletePersonAsync(person)));
+        }
+
+    }
+}
