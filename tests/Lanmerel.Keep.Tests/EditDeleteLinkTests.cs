@@ -44,5 +44,24 @@ namespace Lanmerel.Keep.Tests
             Assert.Equal(HttpStatusCode.BadRequest, await StatusOf(() => Client.DeletePersonAsync(person)));
         }
 
+        [Fact]
+        public async Task Edited_objects_keep_their_place_in_the_lists()
+        {
+            var schedule = await Client.AddScheduleAsync(Root, new ScheduleInfo { CommonName = Unique("Days ") });
+            var holiday = await Client.AddHolidayAsync(Root, new HolidayInfo { CommonName = Unique("Feast ") });
+            var level = await Client.AddAccessLevelAsync(Root, new AccessLevelInfo { CommonName = Unique("Level ") });
+
+            schedule.CommonName += " edited";
+            holiday.CommonName += " edited";
+            level.CommonName += " edited";
+            await Client.UpdateScheduleAsync(schedule);
+            await Client.UpdateHolidayAsync(holiday);
+            await Client.UpdateAccessLevelAsync(level);
+
+            Assert.Contains(await Client.GetSchedulesAsync(Root), x => x.CommonName == schedule.CommonName);
+            Assert.Contains(await Client.GetHolidaysAsync(Root), x => x.CommonName == holiday.CommonName);
+            Assert.Contains(await Client.GetAccessLevelsAsync(Root), x => x.CommonName == level.CommonName);
+        }
+
     }
 }

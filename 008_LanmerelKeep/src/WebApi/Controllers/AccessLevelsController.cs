@@ -109,7 +109,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // after data.
                 var beforeData = Mapper.Map<AccessLevelInfo>(await repo.SingleByIdAsync<AccessLevel>(id.AsObjectId(),"Update"));
 
-                AccessLevel item = Mapper.Map<AccessLevel>(infoItem);
+                AccessLevel item = Mapper.Map(infoItem, await repo.SingleByIdAsync<AccessLevel>(id.AsObjectId(), "Update"));
                 // The id and folder from the URL override whatever the body holds.
                 item.Id = id.AsObjectId();
                 item.InFolderId = folderId.AsObjectId();

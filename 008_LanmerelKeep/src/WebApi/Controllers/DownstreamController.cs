@@ -128,6 +128,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // The lookup is scoped by folder, controller and downstream, so a downstream under
                 // another controller is not returned here.
                 var downstream = await repo.GetDownstreamForControllerById(folderId, id, downstreamId).ConfigureAwait(false);
+                if (downstream == null)
+                    return NotFound();
 
                 return Ok(Mapper.Map<DownstreamInfo>(downstream));
             }
@@ -221,7 +223,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             {
                 var repo = await Repository.ConfigureAwait(false);
 
-                var item = Mapper.Map<Downstream>(itemInfo);
+                var item = Mapper.Map(itemInfo, await repo.SingleByIdAsync<Downstream>(downstreamId.AsObjectId(), "Update"));
 
                 // AsObjectId is applied to the raw route value. A malformed id fails here, before
                 // anything is written.

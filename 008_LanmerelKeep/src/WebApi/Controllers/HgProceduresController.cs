@@ -177,7 +177,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             {
                 var repo = await Repository;
 
-                var item = Mapper.Map<HgProcedure>(itemInfo);
+                var item = Mapper.Map(itemInfo, await repo.SingleByIdAsync<HgProcedure>(id.AsObjectId(), "Update"));
 
                 item.Id = id.AsObjectId();
                 // InFolderId is not part of the procedureInfo so the folder id needs to be part of the PUT url

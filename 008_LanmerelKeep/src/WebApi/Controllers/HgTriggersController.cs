@@ -114,7 +114,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             try
             {
                 IRepository repo = await Repository;
-                HgTrigger hgTrigger = Mapper.Map<HgTrigger>(itemInfo);
+                HgTrigger hgTrigger = Mapper.Map(itemInfo, await repo.SingleByIdAsync<HgTrigger>(id.AsObjectId(), "Update"));
                 // The ids from the URL override whatever the body carried, so a PUT cannot move a
                 // trigger to another id or folder.
                 hgTrigger.Id = id.AsObjectId();

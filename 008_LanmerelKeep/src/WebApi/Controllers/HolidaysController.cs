@@ -37,7 +37,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
             // cannot redirect the update to another record.
             try {
                 var repo = await this.Repository;
-                var item = Mapper.Map<Holiday>(itemInfo);
+                var item = Mapper.Map(itemInfo, await repo.SingleByIdAsync<Holiday>(id.AsObjectId(), "Update"));
                 item.Id                = id.AsObjectId();
                 item.InFolderId        = folderId.AsObjectId();
 

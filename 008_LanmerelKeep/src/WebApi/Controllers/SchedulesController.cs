@@ -85,7 +85,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				// The client body is mapped first, and then the id and folder come from the route,
 				// so any id or folder placed in the body is overwritten and cannot redirect the
 				// update to another item.
-				var item = Mapper.Map<DomainLib.Schedule>(itemInfo);
+				var item = Mapper.Map(itemInfo, await repo.SingleByIdAsync<DomainLib.Schedule>(id.AsObjectId(), "Update"));
 				item.Id = id.AsObjectId();
 				item.InFolderId = folderId.AsObjectId();
 
