@@ -63,5 +63,15 @@ namespace Lanmerel.Keep.Tests
             Assert.Contains(await Client.GetAccessLevelsAsync(Root), x => x.CommonName == level.CommonName);
         }
 
+        [Fact]
+        public async Task A_sub_instance_and_a_bosch_service_are_added_where_no_licence_refuses_them()
+        {
+            var instance = await Client.AddInstanceAsync(Root, new InstanceInfo { CommonName = "Branch", FullyQualifiedDomainName = Unique("branch") + ".keep.local" }, false);
+            var bosch = await Client.AddBoschServiceAsync(Root, new BoschServiceInfo { CommonName = Unique("Bosch ") });
+
+            Assert.NotNull(instance.Key);
+            Assert.NotNull(bosch.Key);
+        }
+
     }
 }

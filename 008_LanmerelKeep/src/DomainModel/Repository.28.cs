@@ -77,9 +77,12 @@ namespace Lanmerel.Keep.DomainModel
         {
             var tuple = await GetLicensesForInstance(instanceId);
             Serilog.Log.Verbose("License count {count}", tuple.Item2.Count());
-            // Only the newest licence by ObjectId creation time is read; with no licences
-            // FirstOrDefault returns null and this throws.
-            var xml = System.Xml.Linq.XDocument.Parse(tuple.Item2.OrderByDescending(x => x.Id.CreationTime).FirstOrDefault().Certificate)
+            // Only the newest licence by ObjectId creation time is read; with no licences the
+            // instance type is empty.
+            var newest = tuple.Item2.OrderByDescending(x => x.Id.CreationTime).FirstOrDefault();
+            if (newest == null)
+                return string.Empty;
+            var xml = System.Xml.Linq.XDocument.Parse(newest.Certificate)
                 .Root
                 ?.Element("LicenseAttributes")
                 ?.Elements("Attribute")

@@ -155,7 +155,7 @@ namespace Lanmerel.Keep.DomainModel
 
             if (!bypassScope && !string.IsNullOrEmpty(folderId) && CurrentInstance != null
                 && obj.InstanceScopeId != CurrentInstance.InstanceScopeId && obj.Id != CurrentInstance.Id
-                && !obj.ParentFolderIds.Contains(folderId.AsObjectId()))
+                && obj.Id != folderId.AsObjectId() && !obj.ParentFolderIds.Contains(folderId.AsObjectId()))
                 return null;
 
             if (!bypassPermission && await HoldsRightAsync(obj, action ?? "Read") != true)
