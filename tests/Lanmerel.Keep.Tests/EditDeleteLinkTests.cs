@@ -73,5 +73,27 @@ namespace Lanmerel.Keep.Tests
             Assert.NotNull(bosch.Key);
         }
 
+        [Fact]
+        public async Task A_controller_is_added_and_keeps_its_status_downstream_peripherals_and_areas()
+        {
+            // No licence here: a controller without destination dispatch needs none.
+            var controller = await Client.AddControllerAsync(Root, new Ep1502Info { CommonName = Unique("Panel "), MacAddress = Unique("00:11:22:"), TimeZone = "" });
+
+            await Client.UpdateControllerStatusAsync(controller, new ControllerStatusItem { IsOnline = true });
+            Assert.True((await Client.GetByHrefAsync<ControllerInfo>(controller.Href)).Status?.IsOnline);
+
+            var downstream = await Client.AddDownstreamToController(controller, new Ep1502OnBoardInfo { CommonName = "Onboard", SioNumber = 0, PanelAddress = 0, DriverNumber = 0 });
+            downstream.CommonName = "Onboard edited";
+            await Client.UpdateDownstreamAsync(downstream);
+            Assert.Contains(await Client.GetDownstreamForControllerAsync(controller), x => x.CommonName == "Onboard edited");
+            Assert.Equal(HttpStatusCode.NotFound, await StatusOf(() => Client.GetByHrefAsync<DownstreamInfo>(downstream.Href.Replace(downstream.Key, ObjectId.GenerateNewId().ToString()))));
+
+
+            var procedure = await Client.AddProcedureToControllerAsync(controller, new HgProcedureInfo { CommonName = "Proc" });
+            procedure.CommonName = "Proc edited";
+            await Client.UpdateProcedureAsync(procedure);
+            Assert.Contains(await Client.GetProceduresForControllerAsync(controller), x => x.CommonName == "Proc edited");
+        }
+
     }
 }

@@ -177,7 +177,8 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
                 .ForMember(d => d.ActivePorts, o => { o.Ignore(); });
             //DorveviaController -> DorveviaControllerInfo
             CreateMap<DorveviaController, DorveviaControllerInfo>()
-                .IncludeBase<Controller, ControllerInfo>();
+                .IncludeBase<Controller, ControllerInfo>()
+                .ForMember(d => d.Status, o => o.MapFrom(s => s.Status));
 
             //Ep1501Info -> Ep1501
             CreateMap<Ep1501Info, Ep1501>()
