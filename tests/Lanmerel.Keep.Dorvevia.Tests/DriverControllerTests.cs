@@ -39,10 +39,6 @@ namespace Lanmerel.Keep.Dorvevia.Tests
                 new OperationRightInfo { CommonName = "All Access for DorveviaCommands", System = "*", Actions = new[] { "*" }, GrantType = GrantTypes.Grant, Enabled = true });
             var downstream = await s.Client.AddDownstreamToController(s.Controller, new Ep1502OnBoardInfo { CommonName = "Onboard", SioNumber = 0, PanelAddress = 0, DriverNumber = 0 });
             s.Output = await s.Client.AddPeripheralToDownStreamAsync(downstream, new DorveviaOutputInfo { CommonName = "Strike 1", ControllerIndex = 3, SioNumber = 0, SioIndex = 3 });
-            // The server reads a controller's peripherals from its "Peripheral" links, which adding one to a
-            // downstream doesn't write (asked in coord/notes-008.md); the link is written here as stored.
-            controller.ObjectLinks.Add(new Domain.ObjectLink { CommonName = s.Output.CommonName, LinkedObjectId = ObjectId.Parse(s.Output.Key), Relation = "Peripheral" });
-            await objects.ReplaceOneAsync(x => x.Id == controller.Id, controller);
             scpSimConnect(Mac);
             return s;
         }

@@ -88,6 +88,10 @@ namespace Lanmerel.Keep.Tests
             Assert.Contains(await Client.GetDownstreamForControllerAsync(controller), x => x.CommonName == "Onboard edited");
             Assert.Equal(HttpStatusCode.NotFound, await StatusOf(() => Client.GetByHrefAsync<DownstreamInfo>(downstream.Href.Replace(downstream.Key, ObjectId.GenerateNewId().ToString()))));
 
+            var output = await Client.AddPeripheralToDownStreamAsync(downstream, new DorveviaOutputInfo { CommonName = "Strike", ControllerIndex = 3, SioNumber = 0, SioIndex = 3 });
+            var area = await Client.AddLocalAreaToControllerAsync(controller, new LocalAreaInfo { CommonName = "Lobby" });
+            Assert.Contains(await Client.GetPeripheralsForControllerAsync(controller), x => x.Key == output.Key);
+            Assert.Contains(await Client.GetLocalAreasForControllerAsync(controller), x => x.Key == area.Key);
 
             var procedure = await Client.AddProcedureToControllerAsync(controller, new HgProcedureInfo { CommonName = "Proc" });
             procedure.CommonName = "Proc edited";

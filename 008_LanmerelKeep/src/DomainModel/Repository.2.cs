@@ -182,6 +182,7 @@ namespace Lanmerel.Keep.DomainModel
                                {new ObjectLink{CommonName = controller.CommonName, LinkedObjectId = controller.Id, Relation = "Controller"}};
 
             var localArea = await AddAsync(item, folderId);
+            await KeepObjects.UpdateOneAsync(x => x.Id == controller.Id, Builders<KeepObject>.Update.Push(x => x.ObjectLinks, localArea.AsObjectLink("LocalArea")));
 
             return new Tuple<Controller, LocalArea>(controller, localArea);
         }

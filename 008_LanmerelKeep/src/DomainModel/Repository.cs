@@ -392,6 +392,7 @@ namespace Lanmerel.Keep.DomainModel
             };
             // From here on, item refers to the object returned by AddAsync.
             item = await AddAsync(item, folderId);
+            await KeepObjects.UpdateOneAsync(x => x.Id == controller.Id, Builders<KeepObject>.Update.Push(x => x.ObjectLinks, item.AsObjectLink("Peripheral")));
 
             return new Tuple<Controller, Downstream, DorveviaPeripheral>(controller, updated, item);
         }
