@@ -99,5 +99,18 @@ namespace Lanmerel.Keep.Tests
             Assert.Contains(await Client.GetProceduresForControllerAsync(controller), x => x.CommonName == "Proc edited");
         }
 
+        [Fact]
+        public async Task A_card_number_is_assigned_once()
+        {
+            var number = DateTime.UtcNow.Ticks % 1000000000;
+            var card = new CardAssignmentInfo { EncodedCardNumber = number, DisplayCardNumber = number.ToString(), ActiveOn = DateTime.UtcNow.AddDays(-1), ExpiresOn = DateTime.UtcNow.AddYears(1) };
+            var first = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("First "), GivenName = "First", Surname = "Holder" });
+            var second = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Second "), GivenName = "Second", Surname = "Holder" });
+
+            await Client.AddCardAssignmentAsync(first, card);
+            Assert.Equal(HttpStatusCode.Conflict, await StatusOf(() => Client.AddCardAssignmentAsync(second, card)));
+            Assert.Equal(first.Key, (await Client.GetPersonByActiveCardAsync(Root, number)).Key);
+        }
+
     }
 }

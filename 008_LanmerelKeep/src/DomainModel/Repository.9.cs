@@ -389,7 +389,7 @@ namespace Lanmerel.Keep.DomainModel
         {
             var result = data.Select(x => x.EncodedCardNumber).ToList();
                       
-            var match0 = new BsonDocument { { "$match", new BsonDocument { { "Instance", instanceScope }, { "_t", "Person" } } } };
+            var match0 = new BsonDocument { { "$match", new BsonDocument { { "InstanceScopeId", instanceScope }, { "_t", "Person" } } } };
 
             var unwind = new BsonDocument { { "$unwind", "$CardAssignments" } };
 
@@ -398,7 +398,7 @@ namespace Lanmerel.Keep.DomainModel
             var pipeline = new[] { match0, unwind, projection };
 
             // The whole unwound card list of the scope is loaded into memory and filtered there.
-            var cardAssignments =  (await KeepObjects.Aggregate<CardAssignment>(pipeline).ToListAsync());
+            var cardAssignments =  (await KeepObjects.Aggregate<JoinPersonCardAssignment>(pipeline).ToListAsync()).Select(x => x.CardAssignments);
             
             var queryResult = cardAssignments.Where(x => result.Contains(x.EncodedCardNumber));
 
@@ -413,7 +413,7 @@ namespace Lanmerel.Keep.DomainModel
             // using aggregate to find all cards where CardType = PIN and PinCode has a value in pinCodes
             var aggregatePipeline = new[]
             {
-                        new BsonDocument("$match", new BsonDocument { {"Instance", instance.Id }, { "_t", "Person" } }),
+                        new BsonDocument("$match", new BsonDocument { {"InstanceScopeId", instance.Id }, { "_t", "Person" } }),
                         new BsonDocument("$unwind", "$CardAssignments"),
                         new BsonDocument("$match", new BsonDocument { { "CardAssignments.CardType", "Pin" }, { "CardAssignments.PinCode", new BsonDocument { { "$in", new BsonArray(pinCodes) } } } } )
             };
@@ -591,6 +591,7 @@ namespace Lanmerel.Keep.DomainModel
 /// This is the result shape for the PIN pipeline. After the unwind, CardAssignments holds one card,
 /// not a list.
 /// </summary>
+[BsonIgnoreExtraElements]
 public class JoinPersonCardAssignment
 {
     [BsonId]

@@ -137,21 +137,15 @@ namespace Lanmerel.Keep.DomainModel
         #region Cards and Origo
 
         /// <summary>
-        /// Adds a card to the person; a card without ActiveOn becomes active now.
+        /// Adds a card to the person (AssignCardAsync checks card number and PIN); a card without
+        /// ActiveOn becomes active now.
         /// </summary>
         public async Task<ObjectId> AddCardAssignment(string folderId, string id, CardAssignment data)
         {
-            var person = await SingleByIdAsync<Person>(id, Actions.Update);
-
-            data.Id = ObjectId.GenerateNewId();
             if (data.ActiveOn == DateTime.MinValue)
                 data.ActiveOn = DateTime.UtcNow;
 
-            await KeepObjects.OfType<Person>().UpdateOneAsync(
-                Builders<Person>.Filter.Eq(p => p.Id, person.Id),
-                Builders<Person>.Update.AddToSet(p => p.CardAssignments, data));
-
-            return data.Id;
+            return await AssignCardAsync(id, data);
         }
 
         /// <summary>
