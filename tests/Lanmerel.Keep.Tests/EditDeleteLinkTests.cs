@@ -112,5 +112,19 @@ namespace Lanmerel.Keep.Tests
             Assert.Equal(first.Key, (await Client.GetPersonByActiveCardAsync(Root, number)).Key);
         }
 
+        [Fact]
+        public async Task Checking_an_attendee_in_and_out_sets_the_status_of_its_link()
+        {
+            var visitor = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Vera "), GivenName = "Vera", Surname = "Visitor" });
+            var visit = await Client.AddVisitAsync(Root, new VisitInfo { CommonName = Unique("Call "), StartingOn = DateTime.UtcNow, EndingOn = DateTime.UtcNow.AddHours(1) });
+            await Client.AddAttendeeToVisitAsync(visit, visitor);
+
+            await Client.SetAttendeeStatusAsync(visit, visitor.Key, AttendeeStatus.CheckedIn);
+            await Client.SetAttendeeStatusAsync(visit, visitor.Key, AttendeeStatus.CheckedOut);
+
+            var link = (await Client.GetVisitAsync(visit.Href)).ObjectLinks.Single(x => x.Relation == "Attendee");
+            Assert.Equal((int)AttendeeStatus.CheckedOut, BsonSerializer.Deserialize<BsonDocument>(link.MetaDataBson)["Status"].ToInt32());
+        }
+
     }
 }

@@ -419,9 +419,9 @@ namespace Lanmerel.Keep.DomainModel
 
             var objlink = await GetByIdAsync<T1>(folderId, linkedObjectId) ?? throw this.CreateVisibilityException<T1>();
 
-            // The new link is appended even if one with the same relation and target already
-            // exists.
-            obj.ObjectLinks = obj.ObjectLinks.Concat(new[] { new ObjectLink { LinkedObjectId = objlink.Id, Relation = relation } }).ToArray();
+            // The metadata is set on the existing links with this relation and target.
+            foreach (var link in obj.ObjectLinks.Where(x => x.Relation == relation && x.LinkedObjectId == objlink.Id))
+                link.Metadata = metaData.ToBsonDocument(metaData.GetType());
 
             await KeepObjects.UpdateOneAsync(x => x.Id == obj.Id, Builders<KeepObject>.Update.Set(x => x.ObjectLinks, obj.ObjectLinks));
 
