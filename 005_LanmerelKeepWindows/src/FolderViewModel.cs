@@ -129,7 +129,7 @@ namespace Lanmerel.Keep.Windows
 
                     // The metadata flag is set before obliterating, matching the comment above
                     // about marking the item as being deleted.
-                    await GlobalContext.Client.SetMetadataAsync(Item, "KeepApiInstance", new { Data = true });
+                    await GlobalContext.Client.SetMetadataAsync(Item, "KeepApiInstance", new { CanObliterate = true });
 
                     await GlobalContext.Client.BaseAddress
                         .AppendPathSegment(Item.Href)

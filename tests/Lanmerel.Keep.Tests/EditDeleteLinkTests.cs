@@ -126,5 +126,22 @@ namespace Lanmerel.Keep.Tests
             Assert.Equal((int)AttendeeStatus.CheckedOut, BsonSerializer.Deserialize<BsonDocument>(link.MetaDataBson)["Status"].ToInt32());
         }
 
+        [Fact]
+        public async Task A_folder_flagged_for_obliteration_is_obliterated()
+        {
+            var folder = await Client.AddChildFolderAsync(Root, Unique("Old site "));
+            var generic = await Client.AddGenericAsync(folder, new GenericInfo { CommonName = "Locker", TypeName = "Locker", Values = "{}" });
+            // As the client's FolderViewModel does.
+            await Client.SetMetadataAsync(folder, "KeepApiInstance", new { CanObliterate = true });
+            var url = Client.BaseAddress.TrimEnd('/') + folder.Href;
+            var numbers = await (url + "/instanceStatus").WithClient(Client.FlurlClient).GetJsonAsync();
+
+            await (url + "/obliterate").SetQueryParams(new { objectCount = (long)numbers.ObjectCount, eventCount = (long)numbers.EventCount })
+                .WithClient(Client.FlurlClient).PostJsonAsync(new { });
+
+            Assert.DoesNotContain(await Client.GetChildFoldersAsync(Root), x => x.Key == folder.Key);
+            Assert.Equal(HttpStatusCode.NotFound, await StatusOf(() => Client.GetByHrefAsync<GenericInfo>(generic.Href)));
+        }
+
     }
 }

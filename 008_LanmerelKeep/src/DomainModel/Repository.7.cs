@@ -463,9 +463,9 @@ namespace Lanmerel.Keep.DomainModel
         }
 
         /// <summary>
-        ///     Obliterates deleted items in a folder.
+        ///     Obliterates a folder and the items in it.
         /// </summary>
-        /// <param name="folderId">the folder to remove deleted items</param>
+        /// <param name="folderId">the folder to remove</param>
         /// <returns>task to be waited on</returns>
         public async Task ObliterateFolderAsync(string folderId)
         {
@@ -476,7 +476,7 @@ namespace Lanmerel.Keep.DomainModel
             if (folder.ParentFolderIds.Length == 1)
             {
                 // then actually kill off the folder as well
-                await KeepObjects.DeleteManyAsync((FilterDefinition<KeepObject>)Filters.ObliterateDeleted(folder.Id));
+                await KeepObjects.DeleteManyAsync(Filters.Folder(folderId));
             }
             else if (folder.ParentFolderIds.Length > 1)
             {

@@ -61,14 +61,6 @@ namespace Lanmerel.Keep.DomainModel
                     Builders<KeepObject>.Filter.Eq(x => x.Id, id),
                     Builders<KeepObject>.Filter.AnyEq(x => x.ParentFolderIds, id));
             }
-
-            /// <summary>
-            /// The deleted objects in and below a folder.
-            /// </summary>
-            public static FilterDefinition<KeepObject> ObliterateDeleted(ObjectId folderId) =>
-                Builders<KeepObject>.Filter.And(
-                    Builders<KeepObject>.Filter.AnyEq(x => x.ParentFolderIds, folderId),
-                    Builders<KeepObject>.Filter.Eq(x => x.IsDeleted, true));
         }
 
         #endregion
