@@ -143,5 +143,27 @@ namespace Lanmerel.Keep.Tests
             Assert.Equal(HttpStatusCode.NotFound, await StatusOf(() => Client.GetByHrefAsync<GenericInfo>(generic.Href)));
         }
 
+        [Fact]
+        public async Task A_user_accepts_the_eula_and_changes_passwords_and_two_factor()
+        {
+            var username = Unique("pat");
+            var user = await Client.AddUserAsync(Root, new UserInfo { CommonName = "Pat", Username = username });
+            // An administrator sets the password of a user with no person.
+            await Client.ChangePasswordAsync(user, "FirstPassword1!");
+
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Pat "), GivenName = "Pat", Surname = "User" });
+            await Client.AddAddressAsync(person, new PhoneInfo { Type = "Mobile", Number = "+15550100" });
+            await Client.SetUserForPersonAsync(person, user);
+
+            var pat = new Client(Server.BaseAddress);
+            Assert.True((await pat.LoginAsync(Server.RootInstance, username, "FirstPassword1!")).Item1);
+            await pat.AcceptEulaAsync();
+            Assert.True((await pat.GetCurrentUserAsync()).AcceptedEULA);
+            // Without rights of its own, the user reaches its own person and instance.
+            await pat.ResetPasswordAsync("FirstPassword1!", "SecondPassword2!");
+            await pat.EnableTfaAsync("SecondPassword2!");
+            await pat.RemoveTfaAsync("SecondPassword2!");
+        }
+
     }
 }

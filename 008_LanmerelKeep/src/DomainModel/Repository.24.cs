@@ -50,7 +50,7 @@ namespace Lanmerel.Keep.DomainModel
                     return null;
                 }
 
-                var inInstance = await SingleByIdAsync<Instance>(inFolder.ResourceInstanceId);
+                var inInstance = await QueryFor<Instance>().SingleOrDefaultAsync(x => x.Id == inFolder.ResourceInstanceId);
 
                 if (inInstance == null)
                 {

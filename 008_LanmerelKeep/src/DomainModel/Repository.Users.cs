@@ -60,7 +60,8 @@ namespace Lanmerel.Keep.DomainModel
             var personId = user.ObjectLinks.SingleOrDefault(x => x.Relation == "Person")?.LinkedObjectId;
             if (personId == null)
                 throw new KeepException(KeepExceptionMessages.MissingPersonForUser, $"User {user.Username} does not have an associated Person object");
-            return await SingleByIdAsync<Person>(personId.Value, "Read");
+            // The user's own person, read as ChangePasswordAsync reads it: without a Read right on people.
+            return await KeepObjects.OfType<Person>().Find(x => x.Id == personId.Value).SingleOrDefaultAsync();
         }
 
         /// <summary>
@@ -166,19 +167,11 @@ namespace Lanmerel.Keep.DomainModel
         #region EULA
 
         /// <summary>
-        /// Records the current user's acceptance of the EULA in the user's metadata (application
-        /// "Eula"); returns the user before and after.
+        /// Records the current user's acceptance of the EULA (AcknowledgeCurrentEula sets
+        /// AcceptedEULA); returns the user before and after.
         /// </summary>
-        public async Task<(bool hasAcceptedCurrentEula, User theUser, User theRequestingUser, string forcePostEulaMessage)> AcceptEulaAsync()
-        {
-            var before = await SingleByIdAsync<User>(CurrentUser.Id, "Read");
-            var metadata = before.Metadata.Where(x => x.Application != "Eula")
-                .Concat(new[] { new Metadata { Application = "Eula", Values = new BsonDocument("AcceptedOn", DateTime.UtcNow) } })
-                .ToArray();
-            await KeepObjects.UpdateOneAsync(x => x.Id == before.Id, Builders<KeepObject>.Update.Set(x => x.Metadata, metadata));
-            var after = await SingleByIdAsync<User>(CurrentUser.Id, "Read");
-            return (true, before, after, null);
-        }
+        public async Task<(bool hasAcceptedCurrentEula, User theUser, User theRequestingUser, string forcePostEulaMessage)> AcceptEulaAsync() =>
+            await AcknowledgeCurrentEula();
 
         #endregion
 

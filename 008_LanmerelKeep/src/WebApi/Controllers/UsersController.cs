@@ -187,8 +187,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                        }.ToBsonDocument(),
                      true,
                      false,
-                     result.Item1.AsObjectLink("Person"),
-                     result.Item2.AsObjectLink("TargetUser"));
+                     new[] { result.Item1?.AsObjectLink("Person"), result.Item2.AsObjectLink("TargetUser") }.Where(x => x != null).ToArray());
 
                 return Ok();
             }
