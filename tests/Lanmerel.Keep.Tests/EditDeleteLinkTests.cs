@@ -165,5 +165,18 @@ namespace Lanmerel.Keep.Tests
             await pat.RemoveTfaAsync("SecondPassword2!");
         }
 
+        [Fact]
+        public async Task An_ldap_query_keeps_its_person_fields_mapping()
+        {
+            var query = await Client.AddLdapQueryAsync(Root, new LdapQueryInfo
+            {
+                CommonName = Unique("Staff "), HostName = "127.0.0.1", Query = "(objectClass=user)",
+                PersonFieldsMapping = new Dictionary<string, string> { { "GivenName", "givenName" }, { "Surname", "sn" } }
+            });
+
+            var read = await Client.GetByHrefAsync<LdapQueryInfo>(query.Href);
+
+            Assert.Equal("sn", read.PersonFieldsMapping?["Surname"]);
+        }
     }
 }

@@ -40,6 +40,7 @@ namespace Lanmerel.Keep.WebApi
                         return base.BindToType(assemblyName, typeName);
                     case "System.Int32":
                     case "System.Int32[]":
+                    case "System.Collections.Generic.Dictionary`2[[System.String, mscorlib],[System.String, mscorlib]]":
                         return base.BindToType(assemblyName, typeName);
                     default:
                         var match = GenericCollectionPattern.Match(typeName);
