@@ -61,14 +61,6 @@ namespace Lanmerel.Keep.DomainModel
                     Builders<KeepObject>.Filter.Eq(x => x.Id, id),
                     Builders<KeepObject>.Filter.AnyEq(x => x.ParentFolderIds, id));
             }
-
-            /// <summary>
-            /// The deleted objects in and below a folder.
-            /// </summary>
-            public static FilterDefinition<KeepObject> ObliterateDeleted(ObjectId folderId) =>
-                Builders<KeepObject>.Filter.And(
-                    Builders<KeepObject>.Filter.AnyEq(x => x.ParentFolderIds, folderId),
-                    Builders<KeepObject>.Filter.Eq(x => x.IsDeleted, true));
         }
 
         #endregion
@@ -155,7 +147,7 @@ namespace Lanmerel.Keep.DomainModel
 
             if (!bypassScope && !string.IsNullOrEmpty(folderId) && CurrentInstance != null
                 && obj.InstanceScopeId != CurrentInstance.InstanceScopeId && obj.Id != CurrentInstance.Id
-                && !obj.ParentFolderIds.Contains(folderId.AsObjectId()))
+                && obj.Id != folderId.AsObjectId() && !obj.ParentFolderIds.Contains(folderId.AsObjectId()))
                 return null;
 
             if (!bypassPermission && await HoldsRightAsync(obj, action ?? "Read") != true)
@@ -174,7 +166,7 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<(bool visible, T obj)> VerifyObjectVisiblity<T>(string id, string action) where T : KeepObject
         {
             var oid = id.AsObjectId();
-            var obj = await KeepObjects.OfType<T>().Find(x => x.Id == oid).SingleOrDefaultAsync();
+            var obj = await KeepObjects.OfType<T>().Find(x => x.Id == oid && !x.IsDeleted).SingleOrDefaultAsync();
             if (obj == null)
                 return (false, null);
 
@@ -198,13 +190,13 @@ namespace Lanmerel.Keep.DomainModel
         #region Find in folder
 
         /// <summary>
-        /// The IRepository form of LiteralFindAsync (Repository.34.cs).
+        /// The IRepository form of LiteralFindAsync (Repository.34.cs), over objects not deleted.
         /// </summary>
         public Task<IFindFluent<T, T>> GetInFolderAsync<T>(Collections collectionName, string folderId, bool includeChildFolders = false,
             bool includeParents = false, bool onlyInScope = true, bool onlyInInstance = true, bool includeRoot = false,
             FilterDefinition<T> predicate = null, string action = "Read", bool bypassPermissions = false) where T : KeepObject =>
             LiteralFindAsync(collectionName, folderId, includeChildFolders, action, bypassPermissions, includeRoot, includeParents,
-                onlyInInstance, onlyInScope, predicate);
+                onlyInInstance, onlyInScope, Builders<T>.Filter.And(Builders<T>.Filter.Eq(x => x.IsDeleted, false), predicate ?? Builders<T>.Filter.Empty));
 
         #endregion
 

@@ -60,7 +60,8 @@ namespace Lanmerel.Keep.DomainModel
             var personId = user.ObjectLinks.SingleOrDefault(x => x.Relation == "Person")?.LinkedObjectId;
             if (personId == null)
                 throw new KeepException(KeepExceptionMessages.MissingPersonForUser, $"User {user.Username} does not have an associated Person object");
-            return await SingleByIdAsync<Person>(personId.Value, "Read");
+            // The user's own person, read as ChangePasswordAsync reads it: without a Read right on people.
+            return await KeepObjects.OfType<Person>().Find(x => x.Id == personId.Value).SingleOrDefaultAsync();
         }
 
         /// <summary>
@@ -137,21 +138,15 @@ namespace Lanmerel.Keep.DomainModel
         #region Cards and Origo
 
         /// <summary>
-        /// Adds a card to the person; a card without ActiveOn becomes active now.
+        /// Adds a card to the person (AssignCardAsync checks card number and PIN); a card without
+        /// ActiveOn becomes active now.
         /// </summary>
         public async Task<ObjectId> AddCardAssignment(string folderId, string id, CardAssignment data)
         {
-            var person = await SingleByIdAsync<Person>(id, Actions.Update);
-
-            data.Id = ObjectId.GenerateNewId();
             if (data.ActiveOn == DateTime.MinValue)
                 data.ActiveOn = DateTime.UtcNow;
 
-            await KeepObjects.OfType<Person>().UpdateOneAsync(
-                Builders<Person>.Filter.Eq(p => p.Id, person.Id),
-                Builders<Person>.Update.AddToSet(p => p.CardAssignments, data));
-
-            return data.Id;
+            return await AssignCardAsync(id, data);
         }
 
         /// <summary>
@@ -172,19 +167,11 @@ namespace Lanmerel.Keep.DomainModel
         #region EULA
 
         /// <summary>
-        /// Records the current user's acceptance of the EULA in the user's metadata (application
-        /// "Eula"); returns the user before and after.
+        /// Records the current user's acceptance of the EULA (AcknowledgeCurrentEula sets
+        /// AcceptedEULA); returns the user before and after.
         /// </summary>
-        public async Task<(bool hasAcceptedCurrentEula, User theUser, User theRequestingUser, string forcePostEulaMessage)> AcceptEulaAsync()
-        {
-            var before = await SingleByIdAsync<User>(CurrentUser.Id, "Read");
-            var metadata = before.Metadata.Where(x => x.Application != "Eula")
-                .Concat(new[] { new Metadata { Application = "Eula", Values = new BsonDocument("AcceptedOn", DateTime.UtcNow) } })
-                .ToArray();
-            await KeepObjects.UpdateOneAsync(x => x.Id == before.Id, Builders<KeepObject>.Update.Set(x => x.Metadata, metadata));
-            var after = await SingleByIdAsync<User>(CurrentUser.Id, "Read");
-            return (true, before, after, null);
-        }
+        public async Task<(bool hasAcceptedCurrentEula, User theUser, User theRequestingUser, string forcePostEulaMessage)> AcceptEulaAsync() =>
+            await AcknowledgeCurrentEula();
 
         #endregion
 

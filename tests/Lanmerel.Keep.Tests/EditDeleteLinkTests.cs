@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Flurl;
+using Flurl.Http;
+using Lanmerel.Keep.Tests.Shared;
+using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.WebApi.Wrapper;
+using MongoDB.Bson;
+using MongoDB.Bson.Serialization;
+using Xunit;
+
+namespace Lanmerel.Keep.Tests
+{
+    /// <summary>
+    /// Edits, deletes and links: what the server keeps, drops and links.
+    /// </summary>
+    public class EditDeleteLinkTests : ServerTestBase
+    {
+        public EditDeleteLinkTests(KeepServerFixture server) : base(server) { }
+
+        static async Task<HttpStatusCode> StatusOf(Func<Task> call)
+        {
+            try { await call(); return HttpStatusCode.OK; }
+            catch (FailedOutcomeException ex) { return ex.HttpStatus ?? 0; }
+            catch (FlurlHttpException ex) { return ex.Call.HttpStatus ?? 0; }
+        }
+
+        [Fact]
+        public async Task Deleted_objects_are_no_longer_listed_or_read()
+        {
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Gone "), GivenName = "Gone", Surname = "Person" });
+            var building = await Client.AddBuildingAsync(Root, new BuildingInfo { CommonName = Unique("Hall ") });
+
+            await Client.DeletePersonAsync(person);
+            await Client.DeleteBuildingAsync(building);
+
+            Assert.DoesNotContain(await Client.GetPeopleAsync(Root), x => x.Key == person.Key);
+            Assert.DoesNotContain(await Client.GetBuildingsAsync(Root), x => x.Key == building.Key);
+            Assert.Equal(HttpStatusCode.NotFound, await StatusOf(() => Client.GetByHrefAsync<PersonInfo>(person.Href)));
+            // A second delete finds nothing to delete.
+            Assert.Equal(HttpStatusCode.BadRequest, await StatusOf(() => Client.DeletePersonAsync(person)));
+        }
+
+        [Fact]
+        public async Task Edited_objects_keep_their_place_in_the_lists()
+        {
+            var schedule = await Client.AddScheduleAsync(Root, new ScheduleInfo { CommonName = Unique("Days ") });
+            var holiday = await Client.AddHolidayAsync(Root, new HolidayInfo { CommonName = Unique("Feast ") });
+            var level = await Client.AddAccessLevelAsync(Root, new AccessLevelInfo { CommonName = Unique("Level ") });
+
+            schedule.CommonName += " edited";
+            holiday.CommonName += " edited";
+            level.CommonName += " edited";
+            await Client.UpdateScheduleAsync(schedule);
+            await Client.UpdateHolidayAsync(holiday);
+            await Client.UpdateAccessLevelAsync(level);
+
+            Assert.Contains(await Client.GetSchedulesAsync(Root), x => x.CommonName == schedule.CommonName);
+            Assert.Contains(await Client.GetHolidaysAsync(Root), x => x.CommonName == holiday.CommonName);
+            Assert.Contains(await Client.GetAccessLevelsAsync(Root), x => x.CommonName == level.CommonName);
+        }
+
+        [Fact]
+        public async Task A_sub_instance_and_a_bosch_service_are_added_where_no_licence_refuses_them()
+        {
+            var instance = await Client.AddInstanceAsync(Root, new InstanceInfo { CommonName = "Branch", FullyQualifiedDomainName = Unique("branch") + ".keep.local" }, false);
+            var bosch = await Client.AddBoschServiceAsync(Root, new BoschServiceInfo { CommonName = Unique("Bosch ") });
+
+            Assert.NotNull(instance.Key);
+            Assert.NotNull(bosch.Key);
+        }
+
+        [Fact]
+        public async Task A_controller_is_added_and_keeps_its_status_downstream_peripherals_and_areas()
+        {
+            // No licence here: a controller without destination dispatch needs none.
+            var controller = await Client.AddControllerAsync(Root, new Ep1502Info { CommonName = Unique("Panel "), MacAddress = Unique("00:11:22:"), TimeZone = "" });
+
+            await Client.UpdateControllerStatusAsync(controller, new ControllerStatusItem { IsOnline = true });
+            Assert.True((await Client.GetByHrefAsync<ControllerInfo>(controller.Href)).Status?.IsOnline);
+
+            var downstream = await Client.AddDownstreamToController(controller, new Ep1502OnBoardInfo { CommonName = "Onboard", SioNumber = 0, PanelAddress = 0, DriverNumber = 0 });
+            downstream.CommonName = "Onboard edited";
+            await Client.UpdateDownstreamAsync(downstream);
+            Assert.Contains(await Client.GetDownstreamForControllerAsync(controller), x => x.CommonName == "Onboard edited");
+            Assert.Equal(HttpStatusCode.NotFound, await StatusOf(() => Client.GetByHrefAsync<DownstreamInfo>(downstream.Href.Replace(downstream.Key, ObjectId.GenerateNewId().ToString()))));
+
+            var output = await Client.AddPeripheralToDownStreamAsync(downstream, new DorveviaOutputInfo { CommonName = "Strike", ControllerIndex = 3, SioNumber = 0, SioIndex = 3 });
+            var area = await Client.AddLocalAreaToControllerAsync(controller, new LocalAreaInfo { CommonName = "Lobby" });
+            Assert.Contains(await Client.GetPeripheralsForControllerAsync(controller), x => x.Key == output.Key);
+            Assert.Contains(await Client.GetLocalAreasForControllerAsync(controller), x => x.Key == area.Key);
+
+            var procedure = await Client.AddProcedureToControllerAsync(controller, new HgProcedureInfo { CommonName = "Proc" });
+            procedure.CommonName = "Proc edited";
+            await Client.UpdateProcedureAsync(procedure);
+            Assert.Contains(await Client.GetProceduresForControllerAsync(controller), x => x.CommonName == "Proc edited");
+        }
+
+        [Fact]
+        public async Task A_card_number_is_assigned_once()
+        {
+            var number = DateTime.UtcNow.Ticks % 1000000000;
+            var card = new CardAssignmentInfo { EncodedCardNumber = number, DisplayCardNumber = number.ToString(), ActiveOn = DateTime.UtcNow.AddDays(-1), ExpiresOn = DateTime.UtcNow.AddYears(1) };
+            var first = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("First "), GivenName = "First", Surname = "Holder" });
+            var second = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Second "), GivenName = "Second", Surname = "Holder" });
+
+            await Client.AddCardAssignmentAsync(first, card);
+            Assert.Equal(HttpStatusCode.Conflict, await StatusOf(() => Client.AddCardAssignmentAsync(second, card)));
+            Assert.Equal(first.Key, (await Client.GetPersonByActiveCardAsync(Root, number)).Key);
+        }
+
+        [Fact]
+        public async Task Checking_an_attendee_in_and_out_sets_the_status_of_its_link()
+        {
+            var visitor = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Vera "), GivenName = "Vera", Surname = "Visitor" });
+            var visit = await Client.AddVisitAsync(Root, new VisitInfo { CommonName = Unique("Call "), StartingOn = DateTime.UtcNow, EndingOn = DateTime.UtcNow.AddHours(1) });
+            await Client.AddAttendeeToVisitAsync(visit, visitor);
+
+            await Client.SetAttendeeStatusAsync(visit, visitor.Key, AttendeeStatus.CheckedIn);
+            await Client.SetAttendeeStatusAsync(visit, visitor.Key, AttendeeStatus.CheckedOut);
+
+            var link = (await Client.GetVisitAsync(visit.Href)).ObjectLinks.Single(x => x.Relation == "Attendee");
+            Assert.Equal((int)AttendeeStatus.CheckedOut, BsonSerializer.Deserialize<BsonDocument>(link.MetaDataBson)["Status"].ToInt32());
+        }
+
+        [Fact]
+        public async Task A_folder_flagged_for_obliteration_is_obliterated()
+        {
+            var folder = await Client.AddChildFolderAsync(Root, Unique("Old site "));
+            var generic = await Client.AddGenericAsync(folder, new GenericInfo { CommonName = "Locker", TypeName = "Locker", Values = "{}" });
+            // As the client's FolderViewModel does.
+            await Client.SetMetadataAsync(folder, "KeepApiInstance", new { CanObliterate = true });
+            var url = Client.BaseAddress.TrimEnd('/') + folder.Href;
+            var numbers = await (url + "/instanceStatus").WithClient(Client.FlurlClient).GetJsonAsync();
+
+            await (url + "/obliterate").SetQueryParams(new { objectCount = (long)numbers.ObjectCount, eventCount = (long)numbers.EventCount })
+                .WithClient(Client.FlurlClient).PostJsonAsync(new { });
+
+            Assert.DoesNotContain(await Client.GetChildFoldersAsync(Root), x => x.Key == folder.Key);
+            Assert.Equal(HttpStatusCode.NotFound, await StatusOf(() => Client.GetByHrefAsync<GenericInfo>(generic.Href)));
+        }
+
+        [Fact]
+        public async Task A_user_accepts_the_eula_and_changes_passwords_and_two_factor()
+        {
+            var username = Unique("pat");
+            var user = await Client.AddUserAsync(Root, new UserInfo { CommonName = "Pat", Username = username });
+            // An administrator sets the password of a user with no person.
+            await Client.ChangePasswordAsync(user, "FirstPassword1!");
+
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Pat "), GivenName = "Pat", Surname = "User" });
+            await Client.AddAddressAsync(person, new PhoneInfo { Type = "Mobile", Number = "+15550100" });
+            await Client.SetUserForPersonAsync(person, user);
+
+            var pat = new Client(Server.BaseAddress);
+            Assert.True((await pat.LoginAsync(Server.RootInstance, username, "FirstPassword1!")).Item1);
+            await pat.AcceptEulaAsync();
+            Assert.True((await pat.GetCurrentUserAsync()).AcceptedEULA);
+            // Without rights of its own, the user reaches its own person and instance.
+            await pat.ResetPasswordAsync("FirstPassword1!", "SecondPassword2!");
+            await pat.EnableTfaAsync("SecondPassword2!");
+            await pat.RemoveTfaAsync("SecondPassword2!");
+        }
+
+        [Fact]
+        public async Task An_ldap_query_keeps_its_person_fields_mapping()
+        {
+            var query = await Client.AddLdapQueryAsync(Root, new LdapQueryInfo
+            {
+                CommonName = Unique("Staff "), HostName = "127.0.0.1", Query = "(objectClass=user)",
+                PersonFieldsMapping = new Dictionary<string, string> { { "GivenName", "givenName" }, { "Surname", "sn" } }
+            });
+
+            var read = await Client.GetByHrefAsync<LdapQueryInfo>(query.Href);
+
+            Assert.Equal("sn", read.PersonFieldsMapping?["Surname"]);
+        }
+    }
+}
