@@ -108,7 +108,7 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
         {
             var (client, root) = await server.LoginAsync();
             var user = await client.AddUserAsync(root, new UserInfo { CommonName = "No agent", Username = "noagent" + Guid.NewGuid().ToString("N").Substring(0, 6) });
-            try { await client.ChangePasswordAsync(user, server.Password); } catch (FailedOutcomeException) { } // TEMP
+            await client.ChangePasswordAsync(user, server.Password);
             var folder = Path.Combine(Path.GetTempPath(), "ldap" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "settings.json"), JsonConvert.SerializeObject(new Models.Configuration

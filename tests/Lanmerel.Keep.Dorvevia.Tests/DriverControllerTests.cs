@@ -16,8 +16,7 @@ namespace Lanmerel.Keep.Dorvevia.Tests
         static Task<Started> connected;
 
         /// <summary>
-        /// The controller the device stand-in connects, written as the server stores one (the root
-        /// instance holds no licence, so the server refuses to add controllers to it), with a blank
+        /// The controller the device stand-in connects, written as the server stores one, with a blank
         /// database (LastUpdatedOn MinValue) and an output on its onboard downstream.
         /// </summary>
         static async Task<Started> Connect(Started s, KeepServerFixture server)
