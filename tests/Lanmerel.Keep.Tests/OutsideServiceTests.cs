@@ -40,10 +40,10 @@ namespace Lanmerel.Keep.Tests
             await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = "front" });
 
             var published = Path.Combine(Server.Folder, "aws-sns", "published.jsonl");
+            // The event as the worker serialises it (MongoDB's JSON), beside the server's own audit events.
             var messages = await KeepServerFixture.Eventually(() => Task.FromResult(File.ReadAllLines(published).Select(JObject.Parse).ToList()),
-                x => x.Any(m => (string)m["TopicArn"] == topic), 30);
-            // The event as the worker serialises it (MongoDB's JSON).
-            Assert.Contains($"\"EventTypeKey\" : \"{type.Key}\"", (string)messages.Single(m => (string)m["TopicArn"] == topic)["Message"]);
+                x => x.Any(m => (string)m["TopicArn"] == topic && ((string)m["Message"]).Contains($"\"EventTypeKey\" : \"{type.Key}\"")), 30);
+            Assert.Contains(messages, m => (string)m["TopicArn"] == topic && ((string)m["Message"]).Contains($"\"EventTypeKey\" : \"{type.Key}\""));
             Assert.DoesNotContain(messages, m => (string)m["TopicArn"] == topic + "off");
         }
 
