@@ -156,8 +156,8 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// After a token is issued: reads the current user, the root instance and the server's
-        /// flags, starts the token refresh loop and connects to the event publisher.
+        /// After a token is issued: reads the current user, the root instance, the server's flags,
+        /// the user's settings and rights, starts the token refresh loop and connects to the event publisher.
         /// </summary>
         private static async Task StartSessionAsync()
         {
@@ -167,6 +167,7 @@ namespace Lanmerel.Keep.Windows
             var sysInfo = await Client.GetSysInfo();
             IsUsingMqtt = sysInfo.EventPublisherUrl?.StartsWith("mqtt", StringComparison.OrdinalIgnoreCase) == true;
             UserSettings = await LoadUserSettings() ?? new UserSettingsModel();
+            await LoadOperationRights();
             await LoadEventTypes();
             StartTokenLoop();
             await ConnectToEventPublisher();
@@ -316,15 +317,42 @@ namespace Lanmerel.Keep.Windows
             return Task.FromResult(current as InstanceInfo ?? RootInstance);
         }
 
+        /// <summary>
+        /// The rights the screens ask about (Has*Permission): Read, Create and Update on each system they name and on
+        /// each editor's item type with its base types (as GetTypeNames names them); and the instance's custom admin rights.
+        /// </summary>
+        private static readonly Tuple<string, string>[] AskedRights = new[]
+            {
+                "AccessLevel", "AlarmAction", "AlarmDefinition", "AreaAssignment", "Attendee", "AwsAlarmAction",
+                "AwsKinesisAlarmAction", "AwsKinesisEventDestination", "AwsSnsAlarmAction", "AwsSnsEventDestination",
+                "AwsSqsAlarmAction", "AwsSqsEventDestination", "BadgeType", "BadgeTypeField", "BoschArea",
+                "BoschAuthorityLevel", "BoschDevice", "BoschDoor", "BoschOutput", "BoschPanel", "BoschPoint", "BoschService",
+                "BoschSked", "BoschUser", "Building", "Camera", "CardFormat", "Controller", "CronJob",
+                "CustomAwsEventDestination", "CustomEventDestination", "Door", "DorveviaController", "DorveviaDownstream",
+                "DorveviaInput", "DorveviaOutput", "DorveviaPeripheral", "DorveviaReader", "Downstream", "ElevatorAccessLevel",
+                "EngageDevice", "EngageIpGateway", "EngageReader", "EngageSite", "EventType", "ExecuteProcedureAction",
+                "Floor", "Floorplan", "FloorplanItem", "Folder", "Generic", "Group", "HgProcedure", "HgTrigger", "Holiday",
+                "HolidayDay", "ImagePointer", "Input", "InputScanner", "Instance", "InstanceSettings", "IsonasRC",
+                "iStarController", "iStarDoor", "iStarInput", "iStarOutput", "iStarReader", "KioskController",
+                "KoneCabinAccess", "LdapAgent", "LdapQuery", "License", "LocalArea", "LocalOrigo", "MessageTemplate",
+                "NotificationAction", "Output", "Peripheral", "Person", "Reader", "SafrController", "SamlCredential",
+                "Schedule", "ServiceContainer", "User", "Visit", "VisitorManagementSettings", "WebHook"
+            }
+            .SelectMany(system => new[] { "Read", "Create", "Update" }.Select(action => Tuple.Create(system, action)))
+            .Concat(new[] { Tuple.Create("Instance", "OrigoAdmin"), Tuple.Create("Instance", "SamlAdmin") })
+            .ToArray();
+
+        /// <summary>
+        /// Verifies the rights the screens ask about in app KeepApi, for the current folder (a right set in a child folder
+        /// holds there only).
+        /// </summary>
         public static async Task LoadOperationRights()
         {
-            var rights = await Client.GetOperationRightsAsync(RootInstance);
-            var request = rights
-                .SelectMany(x => (x.Actions ?? new string[0]).Select(action => new VerifyRightsRequest { System = x.System, Action = action, AppliesToKey = RootInstance.Key, IncludeChildren = true }))
+            var folder = CurrentFolder ?? RootInstance;
+            var request = AskedRights
+                .Select(x => new VerifyRightsRequest { AppKey = "KeepApi", System = x.Item1, Action = x.Item2, AppliesToKey = folder.Key })
                 .ToArray();
-            OperationRights = new ObservableCollection<VerifytRightsResponse>(request.Any()
-                ? await Client.VerifyOperationRightsAsync(RootInstance, request)
-                : new VerifytRightsResponse[0]);
+            OperationRights = new ObservableCollection<VerifytRightsResponse>(await Client.VerifyOperationRightsAsync(folder, request));
         }
 
         private static bool HasPermission(string type, string action)
@@ -352,7 +380,7 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         public static async Task LoadFavorites()
         {
-            var favorites = await Client.GetMetadataAsync<FavoriteModel[]>(CurrentUser, "Favorites") ?? new FavoriteModel[0];
+            var favorites = await GetUserMetadata<FavoriteModel[]>("Favorites") ?? new FavoriteModel[0];
             var items = new List<BaseInfo>();
             foreach (var favorite in favorites)
             {
@@ -370,7 +398,22 @@ namespace Lanmerel.Keep.Windows
 
         public static async Task<UserSettingsModel> LoadUserSettings()
         {
-            return await Client.GetMetadataAsync<UserSettingsModel>(CurrentUser, "UserSettings");
+            return await GetUserMetadata<UserSettingsModel>("UserSettings");
+        }
+
+        /// <summary>
+        /// The current user's metadata of an application; null while the user has none (the server answers 404).
+        /// </summary>
+        private static async Task<T> GetUserMetadata<T>(string application) where T : class
+        {
+            try
+            {
+                return await Client.GetMetadataAsync<T>(CurrentUser, application);
+            }
+            catch (FailedOutcomeException ex) when (ex.HttpStatus == HttpStatusCode.NotFound)
+            {
+                return null;
+            }
         }
 
         public static async Task SaveUserSettings()
