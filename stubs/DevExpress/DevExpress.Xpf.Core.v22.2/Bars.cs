@@ -203,18 +203,25 @@ namespace DevExpress.Xpf.Bars {
             return menuItem;
         }
 
+        // An item outside the logical tree (in a ribbon group or a tool bar) takes the DataContext of the element that shows it.
+        static T Host<T>(BarItem item, T element) where T : FrameworkElement {
+            if (item.ReadLocalValue(FrameworkContentElement.DataContextProperty) == DependencyProperty.UnsetValue)
+                BindingOperations.SetBinding(item, FrameworkContentElement.DataContextProperty, new Binding(nameof(FrameworkElement.DataContext)) { Source = element });
+            return element;
+        }
+
         public static object CreateButton(IBarItem barItem) {
             var item = Resolve(barItem);
             if (item == null || item is BarItemSeparator) return new Separator();
             if (item is BarSubItem) {
                 var menu = new Menu();
                 menu.Items.Add(CreateMenuItem(item));
-                return menu;
+                return Host(item, menu);
             }
             if (item is BarStaticItem) {
                 var label = new Label();
                 Bind(label, ContentControl.ContentProperty, item, nameof(BarItem.Content));
-                return label;
+                return Host(item, label);
             }
             ButtonBase button;
             if (item is BarCheckItem checkItem) {
@@ -227,7 +234,7 @@ namespace DevExpress.Xpf.Bars {
             }
             Bind(button, ContentControl.ContentProperty, item, nameof(BarItem.Content));
             Bind(button, UIElement.IsEnabledProperty, item, nameof(BarItem.IsEnabled));
-            return button;
+            return Host(item, button);
         }
     }
 }
