@@ -78,6 +78,11 @@ namespace Lanmerel.Keep.Tests
         {
             // No licence here: a controller without destination dispatch needs none.
             var controller = await Client.AddControllerAsync(Root, new Ep1502Info { CommonName = Unique("Panel "), MacAddress = Unique("00:11:22:"), TimeZone = "" });
+            // Destination dispatch is a licensed feature: refused.
+            Assert.Equal(HttpStatusCode.Conflict, await StatusOf(() => Client.AddControllerAsync(Root, new Ep1502Info
+            {
+                CommonName = Unique("Lift "), MacAddress = Unique("00:11:23:"), TimeZone = "", DestinationDispatchSettings = new OtisDestinationDispatchSettings()
+            })));
 
             await Client.UpdateControllerStatusAsync(controller, new ControllerStatusItem { IsOnline = true });
             Assert.True((await Client.GetByHrefAsync<ControllerInfo>(controller.Href)).Status?.IsOnline);
@@ -110,6 +115,9 @@ namespace Lanmerel.Keep.Tests
             await Client.AddCardAssignmentAsync(first, card);
             Assert.Equal(HttpStatusCode.Conflict, await StatusOf(() => Client.AddCardAssignmentAsync(second, card)));
             Assert.Equal(first.Key, (await Client.GetPersonByActiveCardAsync(Root, number)).Key);
+            // A deleted person's cards hold no number.
+            await Client.DeletePersonAsync(first);
+            await Client.AddCardAssignmentAsync(second, card);
         }
 
         [Fact]

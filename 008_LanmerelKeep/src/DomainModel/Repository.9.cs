@@ -389,7 +389,7 @@ namespace Lanmerel.Keep.DomainModel
         {
             var result = data.Select(x => x.EncodedCardNumber).ToList();
                       
-            var match0 = new BsonDocument { { "$match", new BsonDocument { { "InstanceScopeId", instanceScope }, { "_t", "Person" } } } };
+            var match0 = new BsonDocument { { "$match", new BsonDocument { { "InstanceScopeId", instanceScope }, { "_t", "Person" }, { "IsDeleted", false } } } };
 
             var unwind = new BsonDocument { { "$unwind", "$CardAssignments" } };
 
@@ -413,7 +413,7 @@ namespace Lanmerel.Keep.DomainModel
             // using aggregate to find all cards where CardType = PIN and PinCode has a value in pinCodes
             var aggregatePipeline = new[]
             {
-                        new BsonDocument("$match", new BsonDocument { {"InstanceScopeId", instance.Id }, { "_t", "Person" } }),
+                        new BsonDocument("$match", new BsonDocument { {"InstanceScopeId", instance.Id }, { "_t", "Person" }, { "IsDeleted", false } }),
                         new BsonDocument("$unwind", "$CardAssignments"),
                         new BsonDocument("$match", new BsonDocument { { "CardAssignments.CardType", "Pin" }, { "CardAssignments.PinCode", new BsonDocument { { "$in", new BsonArray(pinCodes) } } } } )
             };

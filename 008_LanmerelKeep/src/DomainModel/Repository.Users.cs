@@ -60,8 +60,10 @@ namespace Lanmerel.Keep.DomainModel
             var personId = user.ObjectLinks.SingleOrDefault(x => x.Relation == "Person")?.LinkedObjectId;
             if (personId == null)
                 throw new KeepException(KeepExceptionMessages.MissingPersonForUser, $"User {user.Username} does not have an associated Person object");
-            // The user's own person, read as ChangePasswordAsync reads it: without a Read right on people.
-            return await KeepObjects.OfType<Person>().Find(x => x.Id == personId.Value).SingleOrDefaultAsync();
+            // The user's own person is read as ChangePasswordAsync reads it, without a Read right on people.
+            return user.Id == CurrentUser.Id
+                ? await KeepObjects.OfType<Person>().Find(x => x.Id == personId.Value && !x.IsDeleted).SingleOrDefaultAsync()
+                : await SingleByIdAsync<Person>(personId.Value, "Read");
         }
 
         /// <summary>
