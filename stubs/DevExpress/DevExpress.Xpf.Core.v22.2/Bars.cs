@@ -193,17 +193,17 @@ namespace DevExpress.Xpf.Bars {
                 foreach (var child in subItem.Items) menuItem.Items.Add(CreateMenuItem(child));
                 if (subItem.ItemLinksSource is System.Collections.IEnumerable links)
                     foreach (var child in links.OfType<IBarItem>()) menuItem.Items.Add(CreateMenuItem(child));
-                return menuItem;
+                return Host(item, menuItem);
             }
             if (item is BarCheckItem checkItem) {
                 menuItem.IsCheckable = true;
                 Bind(menuItem, MenuItem.IsCheckedProperty, checkItem, nameof(BarCheckItem.IsChecked));
             }
             menuItem.Click += (sender, e) => item.PerformClick();
-            return menuItem;
+            return Host(item, menuItem);
         }
 
-        // An item outside the logical tree (in a ribbon group or a tool bar) takes the DataContext of the element that shows it.
+        // An item outside the logical tree (in a ribbon group, a tool bar or a menu) takes the DataContext of the element that shows it.
         static T Host<T>(BarItem item, T element) where T : FrameworkElement {
             if (item.ReadLocalValue(FrameworkContentElement.DataContextProperty) == DependencyProperty.UnsetValue)
                 BindingOperations.SetBinding(item, FrameworkContentElement.DataContextProperty, new Binding(nameof(FrameworkElement.DataContext)) { Source = element });
