@@ -10,17 +10,20 @@ using Xunit;
 namespace Lanmerel.Keep.Windows.Tests
 {
     /// <summary>
-    /// The hardware and device views bind only members their view models have: a property, or a command that ViewModelSource
+    /// The views bind, and bind only members their view models have: a property, or a command that ViewModelSource
     /// makes from a public method (Ok -> OkCommand); grid columns name members of the rows of the list the grid shows.
     /// WPF types don't load under Mono, so the client is read as metadata.
     /// </summary>
     public class HardwareViewBindingTests
     {
-        static readonly string[] Views = ("AddElevatorFloors AddFlag AssignReader BoschService BoschServicesList CreateZenitelExchange CustomResistorTable Door " +
-            "Downstream ExecuteProcedure Gateway Input IntrusionImport IsonosReader IstarController IstarInput IstarOutput IstarReader KioskController " +
-            "KoneCabinAccess KoneControllerFlags LockDown ModifyElevatorFloor OSDPPassthrough Output Port PulseElevatorReader RepeatedPulse SafrController " +
-            "ScanCard SelectAdFirmware Server ServiceContainer SetKeypadDisplayText SetLateToClose SetSkedTime SimulateCardRead UpdateAllPasscodes " +
-            "UpdateControllerFirmware UpdateFirmware").Split(' ');
+        // A view's view model is XViewModel for XView (X for X, e.g. CustomForm), unless named after it: "View=ViewModel".
+        static readonly string[] Views = ("AddElevatorFloorsView AddFlagView AssignReaderView BoschServiceView BoschServicesListView CreateZenitelExchangeView " +
+            "CustomResistorTableView DoorView DownstreamView ExecuteProcedureView GatewayView InputView IntrusionImportView " +
+            "IsonosReaderView IstarControllerView IstarInputView IstarOutputView IstarReaderView KioskControllerView " +
+            "KoneCabinAccessView KoneControllerFlagsView LockDownView ModifyElevatorFloorView OSDPPassthroughView OutputView " +
+            "PortView PulseElevatorReaderView RepeatedPulseView SafrControllerView ScanCardView SelectAdFirmwareView ServerView " +
+            "ServiceContainerView SetKeypadDisplayTextView SetLateToCloseView SetSkedTimeView SimulateCardReadView " +
+            "UpdateAllPasscodesView UpdateControllerFirmwareView UpdateFirmwareView").Split(' ');
 
         [Fact]
         public void EveryBindingNamesAMemberOfTheViewModel()
@@ -31,8 +34,14 @@ namespace Lanmerel.Keep.Windows.Tests
             var client = AssemblyDefinition.ReadAssembly(Path.Combine(bin, "Lanmerel.Keep.Windows.exe"), new ReaderParameters { AssemblyResolver = resolver });
             var src = Path.GetFullPath(Path.Combine(bin, "../../../../../005_LanmerelKeepWindows/src"));
             var faults = new List<string>();
-            foreach (var view in Views)
-                Walk(XDocument.Load(Path.Combine(src, view + "View.xaml")).Root, client.MainModule.GetType("Lanmerel.Keep.Windows." + view + "ViewModel"), view, faults);
+            foreach (var entry in Views)
+            {
+                var view = entry.Split('=')[0];
+                var model = entry.Contains("=") ? entry.Split('=')[1] : (view.EndsWith("View") ? view + "Model" : view + "ViewModel");
+                var xaml = XDocument.Load(Path.Combine(src, view + ".xaml"));
+                if (!xaml.ToString().Contains("{Binding")) faults.Add(view + ": binds nothing");
+                Walk(xaml.Root, client.MainModule.GetType("Lanmerel.Keep.Windows." + model), view, faults);
+            }
             Assert.Empty(faults);
         }
 
