@@ -322,17 +322,20 @@ namespace DevExpress.Xpf.Editors {
             return -1;
         }
 
-        object GetMember(object item, string member) =>
+        protected object GetMember(object item, string member) =>
             item == null || string.IsNullOrEmpty(member) ? item : item.GetType().GetProperty(member)?.GetValue(item);
 
+        // A multiple-selection editor keeps the values of all its selected items in EditValue (ListBoxEdit).
+        protected virtual bool IsMultiSelect => false;
+
         void OnSelectedItemChanged(object item) {
-            if (selecting) return;
+            if (selecting || IsMultiSelect) return;
             selecting = true;
             try { EditValue = GetMember(item, ValueMember); } finally { selecting = false; }
         }
 
         void SyncSelection() {
-            if (selecting) return;
+            if (selecting || IsMultiSelect) return;
             selecting = true;
             try { SelectedItem = ActualItems.Cast<object>().FirstOrDefault(item => Equals(GetMember(item, ValueMember), EditValue)); } finally { selecting = false; }
         }
@@ -369,6 +372,13 @@ namespace DevExpress.Xpf.Editors {
 
     public class ListBoxEdit : LookUpEditBase {
         static ListBoxEdit() { EditorTemplates.Use<ListBoxEdit>(EditorTemplates.List()); }
+
+        // Multiple or Extended: EditValue is a List<object> of the selected items' values (ValueMember).
+        public static readonly DependencyProperty SelectionModeProperty = Dp.Reg<ListBoxEdit, SelectionMode>(nameof(SelectionMode));
+        public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
+        protected override bool IsMultiSelect => SelectionMode != SelectionMode.Single;
+
+        internal void SelectItems(IList items) => EditValue = items.Cast<object>().Select(item => GetMember(item, ValueMember)).ToList();
     }
 
     // The editors are drawn by the stock WPF controls, bound to the editor's properties.
@@ -458,6 +468,11 @@ namespace DevExpress.Xpf.Editors {
             Bind(list, ItemsControl.ItemsSourceProperty, nameof(LookUpEditBase.ItemsSource));
             Bind(list, ItemsControl.DisplayMemberPathProperty, nameof(LookUpEditBase.DisplayMember));
             Bind(list, System.Windows.Controls.Primitives.Selector.SelectedItemProperty, nameof(LookUpEditBase.SelectedItem), true);
+            Bind(list, ListBox.SelectionModeProperty, nameof(ListBoxEdit.SelectionMode));
+            list.AddHandler(System.Windows.Controls.Primitives.Selector.SelectionChangedEvent, new SelectionChangedEventHandler((sender, e) => {
+                var box = (ListBox)sender;
+                if (box.TemplatedParent is ListBoxEdit editor && editor.SelectionMode != SelectionMode.Single) editor.SelectItems(box.SelectedItems);
+            }));
             return list;
         }
     }
