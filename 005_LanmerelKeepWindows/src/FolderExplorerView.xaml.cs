@@ -16,6 +16,27 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
+        /// The main view model follows the selected folder through the FolderChanged message (it
+        /// sets GlobalContext.CurrentFolder); only folder and instance nodes change the folder.
+        /// </summary>
+        private void FolderTreeViewSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if (e.NewValue is FolderNodeViewModel node && node.Folder.Key != GlobalContext.CurrentFolder?.Key)
+                Messenger.Default.Send(node.Folder, Tokens.FolderChanged);
+        }
+
+        /// <summary>
+        /// A node loads its children when it expands: the container nodes and the item nodes with
+        /// children each offer ExpandingAsync.
+        /// </summary>
+        private async void FolderTreeViewItemExpanded(object sender, RoutedEventArgs e)
+        {
+            var node = ((FrameworkElement)e.OriginalSource).DataContext;
+            if (node?.GetType().GetMethod("ExpandingAsync") != null)
+                await ((dynamic)node).ExpandingAsync();
+        }
+
+        /// <summary>
         /// Adds one import entry per installed video plugin to the sender, which must be a
         /// BarSubItem.
         /// </summary>
