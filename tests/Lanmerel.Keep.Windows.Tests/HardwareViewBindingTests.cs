@@ -23,7 +23,11 @@ namespace Lanmerel.Keep.Windows.Tests
             "KoneCabinAccessView KoneControllerFlagsView LockDownView ModifyElevatorFloorView OSDPPassthroughView OutputView " +
             "PortView PulseElevatorReaderView RepeatedPulseView SafrControllerView ScanCardView SelectAdFirmwareView ServerView " +
             "ServiceContainerView SetKeypadDisplayTextView SetLateToCloseView SetSkedTimeView SimulateCardReadView " +
-            "UpdateAllPasscodesView UpdateControllerFirmwareView UpdateFirmwareView").Split(' ');
+            "UpdateAllPasscodesView UpdateControllerFirmwareView UpdateFirmwareView " +
+            "AddLDAPAgentView AlarmPriorityDefaultsView CustomForm CustomFormView EventDestinationsListView EventSourcesView EventTypesListView " +
+            "ExpressionEditorView FolderExplorerView HolidayGeneratorView HolidayGroupPickerView HolidayTemplateBuilderView HolidayTemplateView " +
+            "HolidaysListView InstanceView LanmerelOneManagementView LdapAgentsListView LdapQueryListView ManageLicenseView " +
+            "keep4admin-MFK-MFK-AddHoliday-NewHolidayView=NewHolidayViewModel SamlConfigView SoundEffectsView TextMessageTemplateView").Split(' ');
 
         [Fact]
         public void EveryBindingNamesAMemberOfTheViewModel()
@@ -61,7 +65,8 @@ namespace Lanmerel.Keep.Windows.Tests
                     if (rows == null) faults.Add(view + ": no row type for " + column.Attribute("FieldName")?.Value);
                     else Resolve(rows.GenericArguments[0], column.Attribute("FieldName")?.Value ?? "", view, faults);
             }
-            foreach (var child in element.Elements().Where(e => e.Name.LocalName != "DataTemplate"))
+            // Item templates and item container styles bind the rows, not the view model.
+            foreach (var child in element.Elements().Where(e => !e.Name.LocalName.EndsWith("DataTemplate") && !e.Name.LocalName.EndsWith(".ItemContainerStyle")))
                 Walk(child, context, view, faults);
         }
 
