@@ -6,7 +6,7 @@ namespace Lanmerel.Keep.Windows
     {
         public FloorplanSettingsView()
         {
-            // Loads the XAML, whose layout is a single empty Grid.
+            // Loads the XAML, whose Grid holds a row per device type.
             InitializeComponent();
         }
     }
