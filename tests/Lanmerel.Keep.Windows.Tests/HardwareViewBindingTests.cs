@@ -27,7 +27,10 @@ namespace Lanmerel.Keep.Windows.Tests
             "AddLDAPAgentView AlarmPriorityDefaultsView CustomForm CustomFormView EventDestinationsListView EventSourcesView EventTypesListView " +
             "ExpressionEditorView FolderExplorerView HolidayGeneratorView HolidayGroupPickerView HolidayTemplateBuilderView HolidayTemplateView " +
             "HolidaysListView InstanceView LanmerelOneManagementView LdapAgentsListView LdapQueryListView ManageLicenseView " +
-            "keep4admin-MFK-MFK-AddHoliday-NewHolidayView=NewHolidayViewModel SamlConfigView SoundEffectsView TextMessageTemplateView").Split(' ');
+            "keep4admin-MFK-MFK-AddHoliday-NewHolidayView=NewHolidayViewModel SamlConfigView SoundEffectsView TextMessageTemplateView " +
+            "ActivityLogView AddElevatorSettingView CreateFloorView ElevatorAccessLevelsListView ElevatorStatusView EngageSiteView GatewaysListView " +
+            "ImportCamerasView TemporaryReaderModeView VideoPlayerView ViewFloorplanView FloorplanSettingsView BuildingView BuildingListView " +
+            "ZenitelExchangeListView ZenitelExchangeView ZenitelStationListView ZenitelStationView VisualVerificationView ConfigureLockdownView").Split(' ');
 
         [Fact]
         public void EveryBindingNamesAMemberOfTheViewModel()
