@@ -16,7 +16,7 @@ namespace Lanmerel.Keep.Windows
 
         public static SaveAsViewModel ShowDialog(string displayName, ObservableCollection<GridLayoutsItemViewModel> items, ImageSource icon)
         {
-            var viewModel = new SaveAsViewModel { DisplayName = displayName, Items = items };
+            var viewModel = new SaveAsViewModel() { DisplayName = displayName, Items = items };
             var view = new SaveAsView { Owner = GlobalContext.MainView, DataContext = viewModel, Icon = icon };
             view.DisplayName.EditValue = displayName;
             view.ShowDialog();

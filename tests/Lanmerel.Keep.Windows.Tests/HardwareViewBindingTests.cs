@@ -30,7 +30,15 @@ namespace Lanmerel.Keep.Windows.Tests
             "keep4admin-MFK-MFK-AddHoliday-NewHolidayView=NewHolidayViewModel SamlConfigView SoundEffectsView TextMessageTemplateView " +
             "ActivityLogView AddElevatorSettingView CreateFloorView ElevatorAccessLevelsListView ElevatorStatusView EngageSiteView GatewaysListView " +
             "ImportCamerasView TemporaryReaderModeView VideoPlayerView ViewFloorplanView FloorplanSettingsView BuildingView BuildingListView " +
-            "ZenitelExchangeListView ZenitelExchangeView ZenitelStationListView ZenitelStationView VisualVerificationView ConfigureLockdownView").Split(' ');
+            "ZenitelExchangeListView ZenitelExchangeView ZenitelStationListView ZenitelStationView VisualVerificationView ConfigureLockdownView " +
+            "AccessRequestFilterView=AccessRequestReportFilterViewModel AccessRequestReportView AccessRightsPeopleReportFilterView " +
+            "AccessRightsPeopleReportView AccessRightsReadersReportFilterView AccessRightsReadersReportView ActiveCardsLastUsedReportFilterView " +
+            "ActiveCardsLastUsedReportView AddReportView AllCardsExpiringReportFilterView AllPeopleAccessLevelFilterView AllPeopleAccessLevelView " +
+            "AllUsersGroupFilterView AllUsersGroupView=AllUsersByGroupViewModel AreaReportFilterView CardDeactivationReportFilterView " +
+            "cardholderattendancereportfilterview=CardholderAttendanceReportFilterViewModel CardholderTardinessReportFilterView " +
+            "CardholderTardinessReportView EventHistoryReportFilterView ExportOrPrintView ExportReportView InputReportFilterView InputReportView " +
+            "OutputReportFilterView OutputReportView PeopleReportFilterView ReaderModesReportView ReportView ScheduledReportView " +
+            "TimeAttendenceReportFilterView WorkWeekReportFilterView WorkWeekSummaryReportFilterView GridLayoutsView SaveAsTreeView SaveAsView").Split(' ');
 
         [Fact]
         public void EveryBindingNamesAMemberOfTheViewModel()
