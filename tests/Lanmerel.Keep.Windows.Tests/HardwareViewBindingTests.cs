@@ -38,7 +38,13 @@ namespace Lanmerel.Keep.Windows.Tests
             "cardholderattendancereportfilterview=CardholderAttendanceReportFilterViewModel CardholderTardinessReportFilterView " +
             "CardholderTardinessReportView EventHistoryReportFilterView ExportOrPrintView ExportReportView InputReportFilterView InputReportView " +
             "OutputReportFilterView OutputReportView PeopleReportFilterView ReaderModesReportView ReportView ScheduledReportView " +
-            "TimeAttendenceReportFilterView WorkWeekReportFilterView WorkWeekSummaryReportFilterView GridLayoutsView SaveAsTreeView SaveAsView").Split(' ');
+            "TimeAttendenceReportFilterView WorkWeekReportFilterView WorkWeekSummaryReportFilterView GridLayoutsView SaveAsTreeView SaveAsView " +
+            "AddNoteView AssignedObjectsView AttendeeListView BadgeTypeView BadgeUpdaterView BatchPeopleView CardFormatView CardPinView " +
+            "ChangeUsernameView CopyCardPinView CreateVisitorView CustomAppointmentFormView ErrorDetailsView=ErrorDetailsViewModel EulaView " +
+            "ExtendCardsExpiryView GlobalSearchView GroupView PasswordView Permissions=PermissionsViewModel PersonView RestrictVisitorView " +
+            "TwoFactorAuthenticationView WelcomePageView " +
+            "controllerview=ControllerViewModel ReaderView IPBridgeControllerView EngageReaderView IntrusionPanelView TriggerAndProcedureView " +
+            "CameraView ConfigurationTemplateView DorveviaControllerDataView").Split(' ');
 
         [Fact]
         public void EveryBindingNamesAMemberOfTheViewModel()
@@ -55,14 +61,20 @@ namespace Lanmerel.Keep.Windows.Tests
                 var model = entry.Contains("=") ? entry.Split('=')[1] : (view.EndsWith("View") ? view + "Model" : view + "ViewModel");
                 var xaml = XDocument.Load(Path.Combine(src, view + ".xaml"));
                 if (!xaml.ToString().Contains("{Binding")) faults.Add(view + ": binds nothing");
-                Walk(xaml.Root, client.MainModule.GetType("Lanmerel.Keep.Windows." + model), view, faults);
+                var type = client.MainModule.GetType("Lanmerel.Keep.Windows." + model);
+                if (type == null) faults.Add(view + ": no view model " + model);
+                else Walk(xaml.Root, type, view, faults);
             }
-            Assert.Empty(faults);
+            Assert.True(faults.Count == 0, string.Join("\n", faults));
         }
 
         static void Walk(XElement element, TypeReference context, string view, List<string> faults)
         {
-            foreach (var attribute in element.Attributes())
+            // An element whose DataContext binds a member of the view model binds that member's type, as do its children.
+            var dataContext = Regex.Match(element.Attribute("DataContext")?.Value ?? "", @"^\{Binding (?:Path=)?([\w.]+)\}$");
+            if (dataContext.Success && (context = Resolve(context, dataContext.Groups[1].Value, view, faults)) == null)
+                return;
+            foreach (var attribute in element.Attributes().Where(a => a.Name.LocalName != "DataContext"))
             {
                 var binding = Regex.Match(attribute.Value, @"^\{Binding\s*(?:Path=)?([\w.]+)");
                 if (binding.Success && !Regex.IsMatch(attribute.Value, "ElementName=|RelativeSource|Source="))
@@ -72,9 +84,9 @@ namespace Lanmerel.Keep.Windows.Tests
             {
                 var source = Regex.Match(element.Attribute("ItemsSource")?.Value ?? "", @"\{Binding ([\w.]+)\}");
                 var rows = (source.Success ? Resolve(context, source.Groups[1].Value, view, faults) : null) as GenericInstanceType;
-                foreach (var column in element.Descendants().Where(e => e.Name.LocalName == "GridColumn"))
+                foreach (var column in element.Descendants().Where(e => e.Name.LocalName == "GridColumn" && e.Attribute("FieldName") != null))
                     if (rows == null) faults.Add(view + ": no row type for " + column.Attribute("FieldName")?.Value);
-                    else Resolve(rows.GenericArguments[0], column.Attribute("FieldName")?.Value ?? "", view, faults);
+                    else Resolve(rows.GenericArguments[0], column.Attribute("FieldName").Value, view, faults);
             }
             // Item templates and item container styles bind the rows, not the view model.
             foreach (var child in element.Elements().Where(e => !e.Name.LocalName.EndsWith("DataTemplate") && !e.Name.LocalName.EndsWith(".ItemContainerStyle")))
