@@ -8,7 +8,9 @@
  * posted command with a command status reply, and connects simulated IP controllers once the
  * listening channel (command 12) is configured: each MAC address in SCPD_NET_CONTROLLERS (separated
  * by ';' or ',') or passed to scpSimConnect gets the next ID of the assigned range, a
- * communication status reply (online) and an ID report. Tests read the commands received (their numbers and
+ * communication status reply (online) and an ID report. On command 301 (reset) a controller reboots as a
+ * controller does: it drops its connection (a communication status reply, failed) and connects again with
+ * the same ID (online, ID report). Tests read the commands received (their numbers and
  * the first bytes of each payload) through scpSimCommandCount/scpSimCommand/scpSimCommandData.
  */
 #define _GNU_SOURCE
@@ -51,6 +53,7 @@ static int n_cmds;
 static int last_tag;
 static int channel_open;
 static int next_scp = 1, high_scp = 16383;
+static char macs[16384][18];     /* the MAC connected on each ID */
 
 static void push(int type, int scp, const void *body, int len)
 {
@@ -62,14 +65,17 @@ static void push(int type, int scp, const void *body, int len)
     q_count++;
 }
 
-static int connect_mac(const char *mac)
+static int connect_mac(const char *mac, int scp)
 {
     unsigned int b[6];
     if (sscanf(mac, "%x:%x:%x:%x:%x:%x", &b[0], &b[1], &b[2], &b[3], &b[4], &b[5]) != 6 &&
         sscanf(mac, "%x-%x-%x-%x-%x-%x", &b[0], &b[1], &b[2], &b[3], &b[4], &b[5]) != 6)
         return -1;
-    if (next_scp > high_scp) return -1;
-    int scp = next_scp++;
+    if (scp < 0) {
+        if (next_scp > high_scp) return -1;
+        scp = next_scp++;
+        if (scp < 16384) snprintf(macs[scp], sizeof macs[scp], "%s", mac);
+    }
     comm_t c = { 2, 0 };
     push(R_COMM_STATUS, scp, &c, sizeof c);
     id_t_ id;
@@ -88,7 +94,7 @@ static void connect_from_env(void)
     if (!env) return;
     char *copy = strdup(env), *save = NULL;
     for (char *t = strtok_r(copy, ";, ", &save); t; t = strtok_r(NULL, ";, ", &save))
-        connect_mac(t);
+        connect_mac(t, -1);
     free(copy);
 }
 
@@ -144,6 +150,13 @@ int scpCfgCmnd(void *cfg)
     } else if (command == 12 && !channel_open) {   /* CC_CHANNEL: the listening channel is up */
         channel_open = 1;
         connect_from_env();
+    } else if (command == 301) {    /* CC_RESET: scp_number (short); the controller reboots and connects again */
+        short scp = *(const short *)payload;
+        if (scp > 0 && scp < 16384 && macs[scp][0]) {
+            comm_t c = { 1, 0 };
+            push(R_COMM_STATUS, scp, &c, sizeof c);
+            connect_mac(macs[scp], scp);
+        }
     }
     pthread_mutex_unlock(&lock);
     return 1;
@@ -181,7 +194,7 @@ int scpGetMessage(void *buffer, int size)
 int scpSimConnect(const char *mac)
 {
     pthread_mutex_lock(&lock);
-    int scp = channel_open ? connect_mac(mac) : -1;
+    int scp = channel_open ? connect_mac(mac, -1) : -1;
     pthread_mutex_unlock(&lock);
     return scp;
 }

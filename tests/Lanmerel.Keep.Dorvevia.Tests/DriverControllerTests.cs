@@ -13,6 +13,7 @@ namespace Lanmerel.Keep.Dorvevia.Tests
 {
     public partial class DriverServiceTests
     {
+        const string AddedMac = "02:4B:45:45:50:02";
         static Task<Started> connected;
 
         /// <summary>
@@ -57,8 +58,28 @@ namespace Lanmerel.Keep.Dorvevia.Tests
 
             // Only a controller the server knows by its MAC gets its device specification, then its
             // elevator and card database specifications and the time.
-            var configuration = commands.SkipWhile(x => x != 1107).Where(x => new short[] { 1107, 501, 1105, 302 }.Contains(x)).ToArray();
+            var configuration = commands.SkipWhile(x => x != 1107).TakeWhile(x => x != 303).Where(x => new short[] { 1107, 501, 1105, 302 }.Contains(x)).ToArray();
             Assert.Equal(new short[] { 1107, 501, 1105, 302 }, configuration);
+        }
+
+        [Fact]
+        public async Task Controller_added_through_the_client_is_rebooted_and_configured_when_it_comes_back()
+        {
+            var s = await Connected();
+            await Eventually(() => Task.FromResult(Commands()), x => x.Contains(303));
+            // Added as the client's controller screen adds one: no LastUpdatedOn, so the driver reboots it (301).
+            await s.Client.AddControllerAsync(s.Root, new Ep1502Info { CommonName = "Added EP1502", MacAddress = AddedMac, TimeZone = "" });
+            var before = scpSimCommandCount();
+            var scp = scpSimConnect(AddedMac);
+
+            // The commands to this controller (scp_number is each payload's first short).
+            var commands = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before)
+                .Where(i => { var payload = new byte[2]; scpSimCommandData(i, payload, 2); return BitConverter.ToInt16(payload, 0) == scp; })
+                .Select(i => (short)scpSimCommand(i)).ToList()), x => x.Contains(303), 60);
+
+            // After the reboot the controller connects again and gets its device specification, its elevator
+            // and card database specifications, the time and the transaction log index.
+            Assert.Equal(new short[] { 1107, 301, 1107, 501, 1105, 302, 303 }, commands.Where(x => new short[] { 1107, 301, 501, 1105, 302, 303 }.Contains(x)).ToArray());
         }
 
         [Fact]
