@@ -58,6 +58,13 @@ namespace Lanmerel.Keep.Windows.Tests
             return (await KeepServerFixture.Eventually(() => logic.LoadData(parameters), x => x.Count == rows, 20)).Cast<dynamic>().ToList();
         }
 
+        // The time & attendance rows of the people from the start to the end, in at the entry reader and out at the exit.
+        Task<List<object>> TimeAttendanceAsync(string[] people, string entry, string exit, DateTime start, DateTime end)
+        {
+            var logic = new TimeAttendenceReportLogic(_client, "Events", _root);
+            return logic.LoadData(logic.CreateTimeAndAttendanceReportPerams(false, false, people, new[] { entry }, new[] { exit }, new[] { _granted }, Tuple.Create(start, end)), true);
+        }
+
         [Fact]
         public async Task Time_and_attendance_adds_up_a_weeks_in_and_out_times_and_a_week_without_events_gives_zero()
         {
@@ -67,12 +74,7 @@ namespace Lanmerel.Keep.Windows.Tests
             await PublishAsync(person, entry, controller, monday);
             await PublishAsync(person, exit, controller, monday.AddHours(4.5));
 
-            Task<List<object>> Week(DateTime start)
-            {
-                var logic = new TimeAttendenceReportLogic(_client, "Events", _root);
-                return logic.LoadData(logic.CreateTimeAndAttendanceReportPerams(false, false, new[] { person.Key }, new[] { entry }, new[] { exit },
-                    new[] { _granted }, Tuple.Create(start, start.AddDays(6))), true);
-            }
+            Task<List<object>> Week(DateTime start) => TimeAttendanceAsync(new[] { person.Key }, entry, exit, start, start.AddDays(6));
             dynamic worked = (await KeepServerFixture.Eventually(() => Week(monday.Date), x => x.Count == 1 && ((dynamic)x[0]).Monday != "00:00:00", 20)).Single();
             dynamic none = (await Week(monday.Date.AddDays(7))).Single();
 
@@ -80,6 +82,24 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Equal("00:00:00", worked.Tuesday);
             Assert.Equal(person.CommonName, none.CommonName);
             Assert.Equal("00:00:00", none.Monday);
+        }
+
+        [Fact]
+        public async Task Time_and_attendance_over_two_weeks_gives_each_week_only_its_own_times()
+        {
+            var person = await AddPersonAsync();
+            string entry = NewKey(), exit = NewKey(), controller = NewKey();
+            var monday = new DateTime(2026, 5, 4, 8, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(person, entry, controller, monday);
+            await PublishAsync(person, exit, controller, monday.AddHours(4.5));
+            await PublishAsync(person, entry, controller, monday.AddDays(8));
+            await PublishAsync(person, exit, controller, monday.AddDays(8).AddHours(1));
+
+            var weeks = (await KeepServerFixture.Eventually(() => TimeAttendanceAsync(new[] { person.Key }, entry, exit, monday.Date, monday.Date.AddDays(13)),
+                x => x.Count == 2 && ((dynamic)x[0]).Monday != "00:00:00" && ((dynamic)x[1]).Tuesday != "00:00:00", 20)).Cast<dynamic>().ToList();
+
+            Assert.Equal(new[] { "04:30:00", "00:00:00" }, weeks.Select(x => (string)x.Monday));
+            Assert.Equal(new[] { "00:00:00", "01:00:00" }, weeks.Select(x => (string)x.Tuesday));
         }
 
         [Fact]

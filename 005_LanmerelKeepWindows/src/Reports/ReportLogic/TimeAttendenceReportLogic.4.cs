@@ -81,9 +81,9 @@ namespace Reports.ReportLogic
 
                     foreach (var week in weeks)
                     {
-                        // Groups every supplied event by the weekday of its MessageTime. Events on
+                        // Groups the week's own events by the weekday of their MessageTime. Events on
                         // Sunday are left out, so Sunday never becomes a key here.
-                        var groupByWeekday = items.Where(x => ((DateTime)x["EventData"]["MessageTime"].AsBsonDateTime).DayOfWeek != DayOfWeek.Sunday).GroupBy(x => ((DateTime)x["EventData"]["MessageTime"].AsBsonDateTime).DayOfWeek).ToDictionary(y => y.Key, l => l.ToList());
+                        var groupByWeekday = items.Where(x => ((DateTime)x["EventData"]["MessageTime"].AsBsonDateTime).DayOfWeek != DayOfWeek.Sunday && (DateTime)x["EventData"]["MessageTime"].AsBsonDateTime >= week.WeekStart && (DateTime)x["EventData"]["MessageTime"].AsBsonDateTime < week.WeekStart.AddDays(7)).GroupBy(x => ((DateTime)x["EventData"]["MessageTime"].AsBsonDateTime).DayOfWeek).ToDictionary(y => y.Key, l => l.ToList());
 
                         dynamic expandoObj = new ExpandoObject();
                         var personId = item["_id"].ToString();
@@ -171,7 +171,7 @@ namespace Reports.ReportLogic
                     {
                         // Events are grouped by weekday exactly as in the supplied-list branch, so
                         // rows from both branches match in shape.
-                        var groupByWeekday = items.Where(x => ((DateTime)x["EventData"]["MessageTime"].AsBsonDateTime).DayOfWeek != DayOfWeek.Sunday).GroupBy(x => ((DateTime)x["EventData"]["MessageTime"].AsBsonDateTime).DayOfWeek).ToDictionary(y => y.Key, l => l.ToList());
+                        var groupByWeekday = items.Where(x => ((DateTime)x["EventData"]["MessageTime"].AsBsonDateTime).DayOfWeek != DayOfWeek.Sunday && (DateTime)x["EventData"]["MessageTime"].AsBsonDateTime >= week.WeekStart && (DateTime)x["EventData"]["MessageTime"].AsBsonDateTime < week.WeekStart.AddDays(7)).GroupBy(x => ((DateTime)x["EventData"]["MessageTime"].AsBsonDateTime).DayOfWeek).ToDictionary(y => y.Key, l => l.ToList());
 
                         dynamic expandoObj = new ExpandoObject();
                         var personId = item["_id"].ToString();
