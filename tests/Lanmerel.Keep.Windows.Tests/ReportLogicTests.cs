@@ -65,6 +65,19 @@ namespace Lanmerel.Keep.Windows.Tests
             return logic.LoadData(logic.CreateTimeAndAttendanceReportPerams(false, false, people, new[] { entry }, new[] { exit }, new[] { _granted }, Tuple.Create(start, end)), true);
         }
 
+        // The work-week rows and the work-week summary rows of the people in the week of the day, in at the entry reader and
+        // out at the exit, once the summary's cells list the given number of reads.
+        async Task<(List<dynamic> Days, List<dynamic> Summary)> WorkWeekAsync(string[] people, string entry, string exit, DateTime day, int reads)
+        {
+            var week = new WorkWeekReportLogic(_client, "Events", _root);
+            var summary = new WorkWeekReportSummaryLogic(_client, "Events", _root);
+            object parameters = summary.CreateWorkWeekSummaryReportPerams(false, false, people, new[] { entry }, new[] { exit }, new[] { _granted }, Tuple.Create(day, day.AddDays(6)));
+            var rows = await KeepServerFixture.Eventually(() => summary.LoadData(parameters, true),
+                x => x.Cast<dynamic>().Sum(y => Regex.Matches((string)(y.Sunday + y.Monday + y.Tuesday + y.Wednesday + y.Thursday + y.Friday + y.Saturday), "Reader").Count) == reads, 20);
+            var days = await week.LoadData(week.CreateWorkWeekReportPerams(false, false, people, new[] { entry }, new[] { exit }, new[] { _granted }, Tuple.Create(day, day.AddDays(6)), 0, 0), true);
+            return (days.Cast<dynamic>().ToList(), rows.Cast<dynamic>().ToList());
+        }
+
         [Fact]
         public async Task Time_and_attendance_adds_up_a_weeks_in_and_out_times_and_a_week_without_events_gives_zero()
         {
@@ -100,6 +113,24 @@ namespace Lanmerel.Keep.Windows.Tests
 
             Assert.Equal(new[] { "04:30:00", "00:00:00" }, weeks.Select(x => (string)x.Monday));
             Assert.Equal(new[] { "00:00:00", "01:00:00" }, weeks.Select(x => (string)x.Tuesday));
+        }
+
+        [Fact]
+        public async Task Work_week_and_its_summary_add_up_an_in_and_out_pair()
+        {
+            var person = await AddPersonAsync();
+            string entry = NewKey(), exit = NewKey();
+            var monday = new DateTime(2026, 6, 1, 8, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(person, entry, NewKey(), monday);
+            await PublishAsync(person, exit, NewKey(), monday.AddHours(8.5));
+
+            var (days, summary) = await WorkWeekAsync(new[] { person.Key }, entry, exit, monday.Date, 2);
+            var worked = days.Single(x => x.date == monday.Date);
+
+            Assert.Equal("08:30:00", summary.Single().MondayTotal);
+            Assert.Equal(monday.ToShortTimeString(), worked.InTime);
+            Assert.Equal(monday.AddHours(8.5).ToShortTimeString(), worked.OutTime);
+            Assert.Equal(TimeSpan.FromHours(8.5), worked.Total);
         }
 
         [Fact]

@@ -81,7 +81,7 @@ public partial class WorkWeekReportLogic : BaseReportLogic
                         DateTime day = ReportPerams.EventStart;
                         day = day.AddDays(i);
                         var date = day.DayOfWeek;
-                        var times = GetTimeSpans(date, events, id);
+                        var times = GetTimeSpans(date, events, item["_id"]);
                         exObject.date = ReportPerams.EventStart.AddDays(i);
                         exObject.InTime = times?.Item1?.ToShortTimeString() ?? "";
                         exObject.OutTime = times?.Item2?.ToShortTimeString() ?? "";
@@ -172,7 +172,7 @@ public partial class WorkWeekReportLogic : BaseReportLogic
                     day2 = day2.AddDays(i);
 
                     var date2 = day2.DayOfWeek;
-                    var times2 = GetTimeSpans(date2, events3, id2);
+                    var times2 = GetTimeSpans(date2, events3, item2["_id"]);
                     exObject2.date = ReportPerams.EventStart.AddDays(i);
                     exObject2.InTime = times2?.Item1?.ToShortTimeString() ?? "";
                     exObject2.OutTime = times2?.Item2?.ToShortTimeString() ?? "";

@@ -139,7 +139,7 @@ namespace Reports.ReportLogic
 
                     // Each weekday is indexed directly, so GetTimeSpans must return an entry for
                     // all seven days, including days without hits.
-                    var timeSpans = GetTimeSpans(dailyResults, objectId);
+                    var timeSpans = GetTimeSpans(dailyResults, item["_id"]);
                     report.SundayTotal = timeSpans[DayOfWeek.Sunday].ToString();
                     report.MondayTotal = timeSpans[DayOfWeek.Monday].ToString();
                     report.TuesdayTotal = timeSpans[DayOfWeek.Tuesday].ToString();
@@ -254,7 +254,7 @@ namespace Reports.ReportLogic
                         return $"{((DateTime)x["EventData"]["MessageTime"]).ToShortTimeString()}:{x["OLinks"]["CommonName"]}: {(((string[])ReportPerams.InReaders).Any(r => x["OLinks"]["LinkedObjectId"].ToString() == r) ? "IN Reader" : "OUT Reader")}";
                     })) : "";
 
-                    var timeSpans = GetTimeSpans(dailyResults, objectId);
+                    var timeSpans = GetTimeSpans(dailyResults, item["_id"]);
                     report.SundayTotal = timeSpans[DayOfWeek.Sunday].ToString();
                     report.MondayTotal = timeSpans[DayOfWeek.Monday].ToString();
                     report.TuesdayTotal = timeSpans[DayOfWeek.Tuesday].ToString();
