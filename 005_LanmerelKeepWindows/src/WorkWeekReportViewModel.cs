@@ -96,14 +96,19 @@ namespace Lanmerel.Keep.Windows
         public async Task LoadFilters()
         {
             var reportItem = (JobRunner.Jobs.WorkWeekMetadata)ReportItem;
-            // Site and group keys are turned into person filters; any other filter type uses the
-            // chosen keys as they are.
+            // Site and group keys are turned into person filters, and access level and badge type
+            // keys into the keys of their people; person keys are used as they are.
             if (reportItem.FilterBy == JobRunner.Jobs.WorkWeekFilters.Sites || reportItem.FilterBy  == JobRunner.Jobs.WorkWeekFilters.Groups)
             {
                 var associations = (await GlobalContext.Client.GetByIdsAsync(reportItem.FilterByKeys)).Select(x => new AssociationViewModel(x, true)); ;
                 var filters = await GlobalContext.ConvertPersonFilters(reportItem.FilterBy == JobRunner.Jobs.WorkWeekFilters.Sites ? PeopleFilterType.Site : PeopleFilterType.Group, associations, Folder);
                 Filters = filters;
             } 
+            else if (reportItem.FilterBy == JobRunner.Jobs.WorkWeekFilters.AccessLevels || reportItem.FilterBy == JobRunner.Jobs.WorkWeekFilters.BadgeTypes)
+            {
+                Filters = await GlobalContext.ConvertPersonFilters(reportItem.FilterBy == JobRunner.Jobs.WorkWeekFilters.AccessLevels ? PeopleFilterType.AccessLevels : PeopleFilterType.BadgeType,
+                    (reportItem.FilterByKeys ?? Array.Empty<string>()).Select(x => new AssociationViewModel { Key = x }), Folder);
+            }
             else
             {
                 // A null key list becomes an empty array, so LoadData never receives a null

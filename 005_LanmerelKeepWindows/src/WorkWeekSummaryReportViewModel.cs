@@ -107,12 +107,15 @@ namespace Lanmerel.Keep.Windows {
 
         public async Task LoadFilters() {
             // Users and user-group filters hold object keys that must be fetched and expanded into
-            // person filters for the folder; any other filter type passes its keys through
-            // unchanged.
+            // person filters for the folder; access level and badge type keys become the keys of
+            // their people, and person keys pass through unchanged.
             if ((ReportItem as WorkWeekSummaryMetadata).FilterBy == WorkWeekSummaryFilters.UserGroups || (ReportItem as WorkWeekSummaryMetadata).FilterBy == WorkWeekSummaryFilters.Users) {
                 var filters = (await GlobalContext.Client.GetByIdsAsync((ReportItem as WorkWeekSummaryMetadata).FilterByKeys)).Select(x => new AssociationViewModel(x, true));
                 var collections = await GlobalContext.ConvertPersonFilters((ReportItem as WorkWeekSummaryMetadata).FilterBy == WorkWeekSummaryFilters.Users ? PeopleFilterType.Users : PeopleFilterType.UserGroups, filters, Folder);
                 Filters = collections;
+            } else if ((ReportItem as WorkWeekSummaryMetadata).FilterBy == WorkWeekSummaryFilters.AccessLevels || (ReportItem as WorkWeekSummaryMetadata).FilterBy == WorkWeekSummaryFilters.BadgeTypes) {
+                Filters = await GlobalContext.ConvertPersonFilters((ReportItem as WorkWeekSummaryMetadata).FilterBy == WorkWeekSummaryFilters.AccessLevels ? PeopleFilterType.AccessLevels : PeopleFilterType.BadgeType,
+                    ((ReportItem as WorkWeekSummaryMetadata).FilterByKeys ?? new string[] { }).Select(x => new AssociationViewModel { Key = x }), Folder);
             } else {
                 // A null key list becomes an empty array so the report parameters never receive
                 // null filters.

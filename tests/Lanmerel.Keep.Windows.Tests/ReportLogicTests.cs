@@ -43,6 +43,10 @@ namespace Lanmerel.Keep.Windows.Tests
         Task<PersonInfo> AddPersonAsync() =>
             _client.AddPersonAsync(_root, new PersonInfo { CommonName = "Pat " + Guid.NewGuid().ToString("N").Substring(0, 6), GivenName = "Pat", Surname = "Report" });
 
+        // The people GlobalContext.ConvertPersonFilters picks for an access level: those linked to it.
+        async Task<string[]> PeopleOfAsync(AccessLevelInfo level) =>
+            (await _client.GetPeopleAsync(_root)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "AccessLevel" && y.LinkedObjectKey == level.Key) == true).Select(x => x.Key).ToArray();
+
         // An access event of the person at a reader of a controller, as the driver publishes one (no short message).
         Task PublishAsync(PersonInfo person, string reader, string controller, DateTime time) =>
             _client.PublishEventAsync(_root, AppKey, Granted, time, new { MessageTime = time },
@@ -134,6 +138,25 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Work_week_and_its_summary_filtered_by_an_access_level_report_the_people_linked_to_it()
+        {
+            var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Shift " + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            var staff = await AddPersonAsync();
+            await _client.SetAccessLevelForPersonAsync(staff, level);
+            string entry = NewKey(), exit = NewKey();
+            var monday = new DateTime(2026, 6, 8, 8, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(staff, entry, NewKey(), monday);
+            await PublishAsync(staff, exit, NewKey(), monday.AddHours(8.5));
+
+            // The work-week screens hand the logic the people of the access level, as time & attendance does.
+            var (days, summary) = await WorkWeekAsync(await PeopleOfAsync(level), entry, exit, monday.Date, 2);
+
+            Assert.Equal(staff.CommonName, summary.Single().CommonName);
+            Assert.Equal("08:30:00", summary.Single().MondayTotal);
+            Assert.Equal(TimeSpan.FromHours(8.5), days.Single(x => x.CommonName == staff.CommonName && x.date == monday.Date).Total);
+        }
+
+        [Fact]
         public async Task Assigned_cards_expiring_after_a_date_are_those_whose_expiry_is_later()
         {
             var person = await AddPersonAsync();
@@ -158,8 +181,7 @@ namespace Lanmerel.Keep.Windows.Tests
             await PublishAsync(staff, NewKey(), NewKey(), time);
             await PublishAsync(visitor, NewKey(), NewKey(), time);
 
-            // The people GlobalContext.ConvertPersonFilters picks for an access level: those linked to it.
-            var people = (await _client.GetPeopleAsync(_root)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "AccessLevel" && y.LinkedObjectKey == level.Key) == true).Select(x => x.Key).ToArray();
+            var people = await PeopleOfAsync(level);
 
             Assert.Equal(new[] { staff.Key }, people);
             Assert.Single(await EventHistoryAsync(_root, people, time, 1));
