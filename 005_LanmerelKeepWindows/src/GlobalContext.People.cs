@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Lanmerel.Keep.WebApi.Model;
+using MongoDB.Bson;
 
 namespace Lanmerel.Keep.Windows
 {
@@ -16,7 +17,8 @@ namespace Lanmerel.Keep.Windows
         /// <summary>
         /// The keys of the people a filter selects: the picked people themselves, or the people
         /// linked to the picked access levels or badge types, or the people in the picked folders.
-        /// An empty array stands for everyone (All).
+        /// An empty array stands for everyone (All), so access levels or badge types that no one is
+        /// linked to give the empty id, which is no one's.
         /// </summary>
         public static async Task<string[]> ConvertPersonFilters(PeopleFilterType filterType, IEnumerable<AssociationViewModel> items, FolderInfo folder)
         {
@@ -26,9 +28,9 @@ namespace Lanmerel.Keep.Windows
                 case PeopleFilterType.All:
                     return new string[0];
                 case PeopleFilterType.AccessLevels:
-                    return (await GetPeopleAsync(folder)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "AccessLevel" && keys.Contains(y.LinkedObjectKey)) == true).Select(x => x.Key).ToArray();
+                    return (await GetPeopleAsync(folder)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "AccessLevel" && keys.Contains(y.LinkedObjectKey)) == true).Select(x => x.Key).DefaultIfEmpty(ObjectId.Empty.ToString()).ToArray();
                 case PeopleFilterType.BadgeType:
-                    return (await GetPeopleAsync(folder)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "BadgeType" && keys.Contains(y.LinkedObjectKey)) == true).Select(x => x.Key).ToArray();
+                    return (await GetPeopleAsync(folder)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "BadgeType" && keys.Contains(y.LinkedObjectKey)) == true).Select(x => x.Key).DefaultIfEmpty(ObjectId.Empty.ToString()).ToArray();
                 case PeopleFilterType.Folder:
                     return (await GetPeopleAsync(folder)).Where(x => keys.Contains(x.InFolderKey)).Select(x => x.Key).ToArray();
                 default:

@@ -43,9 +43,9 @@ namespace Lanmerel.Keep.Windows.Tests
         Task<PersonInfo> AddPersonAsync() =>
             _client.AddPersonAsync(_root, new PersonInfo { CommonName = "Pat " + Guid.NewGuid().ToString("N").Substring(0, 6), GivenName = "Pat", Surname = "Report" });
 
-        // The people GlobalContext.ConvertPersonFilters picks for an access level: those linked to it.
+        // The people GlobalContext.ConvertPersonFilters picks for an access level: those linked to it, or the empty id, no one's.
         async Task<string[]> PeopleOfAsync(AccessLevelInfo level) =>
-            (await _client.GetPeopleAsync(_root)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "AccessLevel" && y.LinkedObjectKey == level.Key) == true).Select(x => x.Key).ToArray();
+            (await _client.GetPeopleAsync(_root)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "AccessLevel" && y.LinkedObjectKey == level.Key) == true).Select(x => x.Key).DefaultIfEmpty(ObjectId.Empty.ToString()).ToArray();
 
         // An access event of the person at a reader of a controller, as the driver publishes one (no short message).
         Task PublishAsync(PersonInfo person, string reader, string controller, DateTime time) =>
@@ -154,6 +154,18 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Equal(staff.CommonName, summary.Single().CommonName);
             Assert.Equal("08:30:00", summary.Single().MondayTotal);
             Assert.Equal(TimeSpan.FromHours(8.5), days.Single(x => x.CommonName == staff.CommonName && x.date == monday.Date).Total);
+        }
+
+        [Fact]
+        public async Task An_access_level_without_people_gives_no_rows_not_everyones()
+        {
+            var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Empty " + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            await AddPersonAsync();
+            var people = await PeopleOfAsync(level);
+            var sunday = new DateTime(2026, 6, 14, 0, 0, 0, DateTimeKind.Utc);
+
+            Assert.Empty(await TimeAttendanceAsync(people, NewKey(), NewKey(), sunday, sunday.AddDays(6)));
+            Assert.Empty((await WorkWeekAsync(people, NewKey(), NewKey(), sunday, 0)).Days);
         }
 
         [Fact]
