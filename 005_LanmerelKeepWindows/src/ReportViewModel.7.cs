@@ -195,7 +195,7 @@ namespace Lanmerel.Keep.Windows
 			};
 				// Results from each access level are appended, and duplicates are removed only
 				// once at the end.
-				retVal = retVal.Concat((await GlobalContext.Client.AggregateAsync(Folder, "KeepObjects", pipeline)).Select(x => x["_id"].ToString())).ToArray();
+				retVal = retVal.Concat((await GlobalContext.Client.AggregateAsync(Folder, "KeepObjects", pipeline, Folder?.InFolderKey == null ? 60 : 30)).Select(x => x["_id"].ToString())).ToArray();
 			}
 			return retVal.Distinct().ToArray();
 		}
