@@ -43,6 +43,10 @@ namespace Lanmerel.Keep.Windows.Tests
         Task<PersonInfo> AddPersonAsync() =>
             _client.AddPersonAsync(_root, new PersonInfo { CommonName = "Pat " + Guid.NewGuid().ToString("N").Substring(0, 6), GivenName = "Pat", Surname = "Report" });
 
+        // The people GlobalContext.ConvertPersonFilters picks for an access level: those linked to it, or the empty id, no one's.
+        async Task<string[]> PeopleOfAsync(AccessLevelInfo level) =>
+            (await _client.GetPeopleAsync(_root)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "AccessLevel" && y.LinkedObjectKey == level.Key) == true).Select(x => x.Key).DefaultIfEmpty(ObjectId.Empty.ToString()).ToArray();
+
         // An access event of the person at a reader of a controller, as the driver publishes one (no short message).
         Task PublishAsync(PersonInfo person, string reader, string controller, DateTime time) =>
             _client.PublishEventAsync(_root, AppKey, Granted, time, new { MessageTime = time },
@@ -58,6 +62,26 @@ namespace Lanmerel.Keep.Windows.Tests
             return (await KeepServerFixture.Eventually(() => logic.LoadData(parameters), x => x.Count == rows, 20)).Cast<dynamic>().ToList();
         }
 
+        // The time & attendance rows of the people from the start to the end, in at the entry reader and out at the exit.
+        Task<List<object>> TimeAttendanceAsync(string[] people, string entry, string exit, DateTime start, DateTime end)
+        {
+            var logic = new TimeAttendenceReportLogic(_client, "Events", _root);
+            return logic.LoadData(logic.CreateTimeAndAttendanceReportPerams(false, false, people, new[] { entry }, new[] { exit }, new[] { _granted }, Tuple.Create(start, end)), true);
+        }
+
+        // The work-week rows and the work-week summary rows of the people in the week of the day, in at the entry reader and
+        // out at the exit, once the summary's cells list the given number of reads.
+        async Task<(List<dynamic> Days, List<dynamic> Summary)> WorkWeekAsync(string[] people, string entry, string exit, DateTime day, int reads)
+        {
+            var week = new WorkWeekReportLogic(_client, "Events", _root);
+            var summary = new WorkWeekReportSummaryLogic(_client, "Events", _root);
+            object parameters = summary.CreateWorkWeekSummaryReportPerams(false, false, people, new[] { entry }, new[] { exit }, new[] { _granted }, Tuple.Create(day, day.AddDays(6)));
+            var rows = await KeepServerFixture.Eventually(() => summary.LoadData(parameters, true),
+                x => x.Cast<dynamic>().Sum(y => Regex.Matches((string)(y.Sunday + y.Monday + y.Tuesday + y.Wednesday + y.Thursday + y.Friday + y.Saturday), "Reader").Count) == reads, 20);
+            var days = await week.LoadData(week.CreateWorkWeekReportPerams(false, false, people, new[] { entry }, new[] { exit }, new[] { _granted }, Tuple.Create(day, day.AddDays(6)), 0, 0), true);
+            return (days.Cast<dynamic>().ToList(), rows.Cast<dynamic>().ToList());
+        }
+
         [Fact]
         public async Task Time_and_attendance_adds_up_a_weeks_in_and_out_times_and_a_week_without_events_gives_zero()
         {
@@ -67,12 +91,7 @@ namespace Lanmerel.Keep.Windows.Tests
             await PublishAsync(person, entry, controller, monday);
             await PublishAsync(person, exit, controller, monday.AddHours(4.5));
 
-            Task<List<object>> Week(DateTime start)
-            {
-                var logic = new TimeAttendenceReportLogic(_client, "Events", _root);
-                return logic.LoadData(logic.CreateTimeAndAttendanceReportPerams(false, false, new[] { person.Key }, new[] { entry }, new[] { exit },
-                    new[] { _granted }, Tuple.Create(start, start.AddDays(6))), true);
-            }
+            Task<List<object>> Week(DateTime start) => TimeAttendanceAsync(new[] { person.Key }, entry, exit, start, start.AddDays(6));
             dynamic worked = (await KeepServerFixture.Eventually(() => Week(monday.Date), x => x.Count == 1 && ((dynamic)x[0]).Monday != "00:00:00", 20)).Single();
             dynamic none = (await Week(monday.Date.AddDays(7))).Single();
 
@@ -80,6 +99,73 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Equal("00:00:00", worked.Tuesday);
             Assert.Equal(person.CommonName, none.CommonName);
             Assert.Equal("00:00:00", none.Monday);
+        }
+
+        [Fact]
+        public async Task Time_and_attendance_over_two_weeks_gives_each_week_only_its_own_times()
+        {
+            var person = await AddPersonAsync();
+            string entry = NewKey(), exit = NewKey(), controller = NewKey();
+            var monday = new DateTime(2026, 5, 4, 8, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(person, entry, controller, monday);
+            await PublishAsync(person, exit, controller, monday.AddHours(4.5));
+            await PublishAsync(person, entry, controller, monday.AddDays(8));
+            await PublishAsync(person, exit, controller, monday.AddDays(8).AddHours(1));
+
+            var weeks = (await KeepServerFixture.Eventually(() => TimeAttendanceAsync(new[] { person.Key }, entry, exit, monday.Date, monday.Date.AddDays(13)),
+                x => x.Count == 2 && ((dynamic)x[0]).Monday != "00:00:00" && ((dynamic)x[1]).Tuesday != "00:00:00", 20)).Cast<dynamic>().ToList();
+
+            Assert.Equal(new[] { "04:30:00", "00:00:00" }, weeks.Select(x => (string)x.Monday));
+            Assert.Equal(new[] { "00:00:00", "01:00:00" }, weeks.Select(x => (string)x.Tuesday));
+        }
+
+        [Fact]
+        public async Task Work_week_and_its_summary_add_up_an_in_and_out_pair()
+        {
+            var person = await AddPersonAsync();
+            string entry = NewKey(), exit = NewKey();
+            var monday = new DateTime(2026, 6, 1, 8, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(person, entry, NewKey(), monday);
+            await PublishAsync(person, exit, NewKey(), monday.AddHours(8.5));
+
+            var (days, summary) = await WorkWeekAsync(new[] { person.Key }, entry, exit, monday.Date, 2);
+            var worked = days.Single(x => x.date == monday.Date);
+
+            Assert.Equal("08:30:00", summary.Single().MondayTotal);
+            Assert.Equal(monday.ToShortTimeString(), worked.InTime);
+            Assert.Equal(monday.AddHours(8.5).ToShortTimeString(), worked.OutTime);
+            Assert.Equal(TimeSpan.FromHours(8.5), worked.Total);
+        }
+
+        [Fact]
+        public async Task Work_week_and_its_summary_filtered_by_an_access_level_report_the_people_linked_to_it()
+        {
+            var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Shift " + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            var staff = await AddPersonAsync();
+            await _client.SetAccessLevelForPersonAsync(staff, level);
+            string entry = NewKey(), exit = NewKey();
+            var monday = new DateTime(2026, 6, 8, 8, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(staff, entry, NewKey(), monday);
+            await PublishAsync(staff, exit, NewKey(), monday.AddHours(8.5));
+
+            // The work-week screens hand the logic the people of the access level, as time & attendance does.
+            var (days, summary) = await WorkWeekAsync(await PeopleOfAsync(level), entry, exit, monday.Date, 2);
+
+            Assert.Equal(staff.CommonName, summary.Single().CommonName);
+            Assert.Equal("08:30:00", summary.Single().MondayTotal);
+            Assert.Equal(TimeSpan.FromHours(8.5), days.Single(x => x.CommonName == staff.CommonName && x.date == monday.Date).Total);
+        }
+
+        [Fact]
+        public async Task An_access_level_without_people_gives_no_rows_not_everyones()
+        {
+            var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Empty " + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            await AddPersonAsync();
+            var people = await PeopleOfAsync(level);
+            var sunday = new DateTime(2026, 6, 14, 0, 0, 0, DateTimeKind.Utc);
+
+            Assert.Empty(await TimeAttendanceAsync(people, NewKey(), NewKey(), sunday, sunday.AddDays(6)));
+            Assert.Empty((await WorkWeekAsync(people, NewKey(), NewKey(), sunday, 0)).Days);
         }
 
         [Fact]
@@ -107,8 +193,7 @@ namespace Lanmerel.Keep.Windows.Tests
             await PublishAsync(staff, NewKey(), NewKey(), time);
             await PublishAsync(visitor, NewKey(), NewKey(), time);
 
-            // The people GlobalContext.ConvertPersonFilters picks for an access level: those linked to it.
-            var people = (await _client.GetPeopleAsync(_root)).Where(x => x.ObjectLinks?.Any(y => y.Relation == "AccessLevel" && y.LinkedObjectKey == level.Key) == true).Select(x => x.Key).ToArray();
+            var people = await PeopleOfAsync(level);
 
             Assert.Equal(new[] { staff.Key }, people);
             Assert.Single(await EventHistoryAsync(_root, people, time, 1));
