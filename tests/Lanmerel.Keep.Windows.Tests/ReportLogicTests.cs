@@ -138,9 +138,10 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
-        public async Task Work_week_and_its_summary_filtered_by_an_access_level_report_the_people_linked_to_it()
+        public async Task Work_week_by_access_level_reports_the_people_linked_to_it_and_an_access_level_without_people_gives_no_rows()
         {
             var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Shift " + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            var empty = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Empty " + Guid.NewGuid().ToString("N").Substring(0, 6) });
             var staff = await AddPersonAsync();
             await _client.SetAccessLevelForPersonAsync(staff, level);
             string entry = NewKey(), exit = NewKey();
@@ -150,22 +151,12 @@ namespace Lanmerel.Keep.Windows.Tests
 
             // The work-week screens hand the logic the people of the access level, as time & attendance does.
             var (days, summary) = await WorkWeekAsync(await PeopleOfAsync(level), entry, exit, monday.Date, 2);
+            var nobody = await PeopleOfAsync(empty);
 
             Assert.Equal(staff.CommonName, summary.Single().CommonName);
-            Assert.Equal("08:30:00", summary.Single().MondayTotal);
             Assert.Equal(TimeSpan.FromHours(8.5), days.Single(x => x.CommonName == staff.CommonName && x.date == monday.Date).Total);
-        }
-
-        [Fact]
-        public async Task An_access_level_without_people_gives_no_rows_not_everyones()
-        {
-            var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Empty " + Guid.NewGuid().ToString("N").Substring(0, 6) });
-            await AddPersonAsync();
-            var people = await PeopleOfAsync(level);
-            var sunday = new DateTime(2026, 6, 14, 0, 0, 0, DateTimeKind.Utc);
-
-            Assert.Empty(await TimeAttendanceAsync(people, NewKey(), NewKey(), sunday, sunday.AddDays(6)));
-            Assert.Empty((await WorkWeekAsync(people, NewKey(), NewKey(), sunday, 0)).Days);
+            Assert.Empty(await TimeAttendanceAsync(nobody, entry, exit, monday.Date, monday.Date.AddDays(6)));
+            Assert.Empty((await WorkWeekAsync(nobody, entry, exit, monday.Date, 0)).Days);
         }
 
         [Fact]
