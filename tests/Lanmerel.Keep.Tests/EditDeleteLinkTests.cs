@@ -105,6 +105,20 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task A_MAC_address_is_available_until_another_controller_holds_it()
+        {
+            string Mac() => string.Join(":", Guid.NewGuid().ToByteArray().Take(6).Select(b => b.ToString("X2")));
+            var held = Mac();
+            var controller = await Client.AddControllerAsync(Root, new Ep1502Info { CommonName = Unique("Panel "), MacAddress = held, TimeZone = "" });
+            await Client.AddControllerAsync(Root, new Ep1502Info { CommonName = Unique("Panel "), MacAddress = Mac(), TimeZone = "" });
+
+            // As the client's controller screen asks before it saves.
+            Assert.True((await Client.ValidateMacAddress(Mac(), null)).IsAvailable);
+            Assert.False((await Client.ValidateMacAddress(held, null)).IsAvailable);
+            Assert.True((await Client.ValidateMacAddress(held, controller.Key)).IsAvailable);
+        }
+
+        [Fact]
         public async Task A_card_number_is_assigned_once()
         {
             var number = DateTime.UtcNow.Ticks % 1000000000;

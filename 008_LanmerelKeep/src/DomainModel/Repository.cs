@@ -678,7 +678,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns></returns>
         public async Task<Controller> GetControllerByMacAddressAsync(string macAddress)
         {
-            // Exact string match. IsMacAddressAvailableAsync compares upper-cased values instead.
+            // Exact string match, as IsMacAddressAvailableAsync and Controller.BeforeAdd compare.
             var result = await SingleByPredicateAsync<Controller>(x => x.MacAddress == macAddress, "Read");
             return result;
         }
@@ -704,9 +704,9 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns></returns>
         public async Task<bool> IsMacAddressAvailableAsync(string macAddress, string controllerId)
         {
-            var result = await SingleByPredicateAsync<Controller>(x => x.Id != controllerId.AsObjectId(), "Read");
-            // With no matching controller, the address counts as available.
-            return result is Controller ? result.MacAddress.ToUpper() != macAddress.ToUpper() : true;         
+            var result = await SecureQueryFor<Controller>(x => x.Id != controllerId.AsObjectId() && x.MacAddress == macAddress && !x.IsDeleted, "Read");
+            // With no other controller holding the address, it counts as available.
+            return !result.Any();
         }
 
         /// <summary>
