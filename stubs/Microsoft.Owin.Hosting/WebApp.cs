@@ -91,6 +91,7 @@ namespace Microsoft.Owin.Hosting
             var env = new Dictionary<string, object>(StringComparer.Ordinal);
             var body = new ResponseStream(response.OutputStream, () => SendHeaders(env, responseHeaders, response, false));
             var query = request.Url.Query;
+            var requestBody = new MemoryStream();
 
             env["owin.Version"] = "1.0";
             env["owin.CallCancelled"] = _stopping.Token;
@@ -101,7 +102,7 @@ namespace Microsoft.Owin.Hosting
             env["owin.RequestPath"] = Uri.UnescapeDataString(request.Url.AbsolutePath);
             env["owin.RequestQueryString"] = query.StartsWith("?") ? query.Substring(1) : query;
             env["owin.RequestHeaders"] = requestHeaders;
-            env["owin.RequestBody"] = request.InputStream;
+            env["owin.RequestBody"] = requestBody;
             env["owin.ResponseHeaders"] = responseHeaders;
             env["owin.ResponseBody"] = body;
             env["server.RemoteIpAddress"] = request.RemoteEndPoint?.Address.ToString();
@@ -112,6 +113,10 @@ namespace Microsoft.Owin.Hosting
 
             try
             {
+                // The whole body is read before the response is closed: Web API disposes the body it is handed,
+                // and bytes left unread would be taken as the next request on the connection.
+                await request.InputStream.CopyToAsync(requestBody);
+                requestBody.Position = 0;
                 await _app(env);
                 if (!body.Started)
                     SendHeaders(env, responseHeaders, response, true);
