@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Lanmerel.Keep.Tests.Shared;
 using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.WebApi.Wrapper;
 using Xunit;
 
 namespace Lanmerel.Keep.Tests
@@ -28,6 +29,26 @@ namespace Lanmerel.Keep.Tests
             // Users and groups are deleted by flag (lists no longer show them).
             await Client.DeleteUserAsync(user);
             await Client.DeleteGroupAsync(group);
+        }
+
+        [Fact]
+        public async Task A_password_set_without_keeping_TFA_leaves_the_user_without_it()
+        {
+            var username = Unique("tess");
+            var user = await Client.AddUserAsync(Root, new UserInfo { CommonName = "Tess", Username = username });
+            await Client.ChangePasswordAsync(user, "FirstPassword1!");
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Tess "), GivenName = "Tess", Surname = "User" });
+            await Client.AddAddressAsync(person, new PhoneInfo { Type = "Mobile", Number = "+15550101" });
+            await Client.SetUserForPersonAsync(person, user);
+            var tess = new Client(Server.BaseAddress);
+            await tess.LoginAsync(Server.RootInstance, username, "FirstPassword1!");
+            await tess.EnableTfaAsync("FirstPassword1!");
+            Assert.True((await Client.GetByHrefAsync<UserInfo>(user.Href)).TwoFactorEnabled);
+
+            // As the client's user screen does with Reset TFA checked.
+            await Client.ChangePasswordAsync(user, "SecondPassword2!", keepTFA: false);
+
+            Assert.False((await Client.GetByHrefAsync<UserInfo>(user.Href)).TwoFactorEnabled);
         }
     }
 }

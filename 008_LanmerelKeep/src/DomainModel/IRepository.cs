@@ -1153,7 +1153,7 @@ namespace Lanmerel.Keep.DomainModel
 		/// <param name="userId"></param>
 		/// <param name="newPassword"></param>
 		/// <returns></returns>
-		Task<Tuple<Person, User>> ChangePasswordAsync(string userId, string newPassword);
+		Task<Tuple<Person, User>> ChangePasswordAsync(string userId, string newPassword, bool keepTFA = true);
 
 		/// <summary>
 		/// Convenience function for changing the accepted status for the eula

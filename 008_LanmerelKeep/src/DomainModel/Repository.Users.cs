@@ -85,13 +85,15 @@ namespace Lanmerel.Keep.DomainModel
 
         #region Passwords and two factor
 
-        public async Task<Tuple<Person, User>> ChangePasswordAsync(string userId, string newPassword)
+        public async Task<Tuple<Person, User>> ChangePasswordAsync(string userId, string newPassword, bool keepTFA = true)
         {
             var user = await SingleByIdAsync<User>(userId, "Update");
             var instance = await KeepObjects.OfType<Instance>().Find(x => x.Id == user.InstanceScopeId).SingleOrDefaultAsync();
             var policy = user.PasswordPolicy ?? instance?.PasswordPolicy;
             SetPassword(user, newPassword, policy, false);
             await ReplaceOneAsync(user, true);
+            if (!keepTFA)
+                await KeepObjects.UpdateOneAsync(x => x.Id == user.Id, Builders<KeepObject>.Update.Unset(nameof(User.EncodedSecret)));
             var personId = user.ObjectLinks.SingleOrDefault(x => x.Relation == "Person")?.LinkedObjectId;
             var person = personId == null ? null : await KeepObjects.OfType<Person>().Find(x => x.Id == personId.Value).SingleOrDefaultAsync();
             return Tuple.Create(person, user);

@@ -157,12 +157,12 @@ namespace Lanmerel.Keep.WebApi.Controllers
         /// </summary>
         [Route("{id}/password")]
         [HttpPost]
-        public async Task<IHttpActionResult> SetPassword([FromUri] string folderId, [FromUri] string id,  [FromBody] string newPassword)
+        public async Task<IHttpActionResult> SetPassword([FromUri] string folderId, [FromUri] string id,  [FromBody] string newPassword, [FromUri] bool keepTFA = true)
         {
             try
             {
                 var repo = await this.Repository;
-                var result = await repo.ChangePasswordAsync(id, newPassword);
+                var result = await repo.ChangePasswordAsync(id, newPassword, keepTFA);
                 var instance = await repo.GetInstanceOf(result.Item2);
 
                 // This event is not wrapped in a try, so a publish failure escapes after the
