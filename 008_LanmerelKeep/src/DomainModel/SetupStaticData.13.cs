@@ -5,12 +5,269 @@ namespace Lanmerel.Keep.DomainModel
     using MongoDB.Driver.Linq;
     using Serilog;
     using System;
+    using System.Collections.Generic;
     using System.Linq;
     using System.Linq.Expressions;
     using System.Threading.Tasks;
 
     public partial class SetupStaticData
     {
+        public static async Task Version16()
+        {
+            try
+            {
+                // This read fails the same way when the KeepApi app is missing or duplicated.
+                var app = await Repository.KeepObjects.AsQueryable().OfType<App>().SingleOrDefaultAsync(x => x.ApiKey == "KeepApi");
+                var allEventTypes = new List<EventType>
+                {
+                    new EventType
+                    {
+                        CommonName = "Message Sent",
+                        NonLogging = false,
+                        InFolderId = app.InFolderId,
+                        ParentFolderIds = app.ParentFolderIds,
+                        MessageTemplateLong = "Message sent to {Person} by {User}",
+                        MessageTemplateShort = "Message sent to {Person} by {User}",
+                        Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "PushNotificationSent" } },
+                        Priority = EventPriority.Low,
+                        ObjectLinks = new[] {
+                            new ObjectLink { CommonName = app.CommonName, LinkedObjectId = app.Id, Relation = "App" },
+                            app.ObjectLinks.Single(x => x.Relation == "InstanceScope"),
+                            app.ObjectLinks.Single(x => x.Relation == "InInstance")
+                        }
+                    },
+                    new EventType
+                    {
+                        CommonName = "Message Delivery Failed",
+                        NonLogging = false,
+                        InFolderId = app.InFolderId,
+                        ParentFolderIds = app.ParentFolderIds,
+                        MessageTemplateLong = "Failed to send message to {Person} by {User}",
+                        MessageTemplateShort = "Failed to send message to {Person} by {User}",
+                        Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "PushNotificationFailed" } },
+                        Priority = EventPriority.Critical,
+                        ObjectLinks = new[] {
+                            new ObjectLink { CommonName = app.CommonName, LinkedObjectId = app.Id, Relation = "App" },
+                            app.ObjectLinks.Single(x => x.Relation == "InstanceScope"),
+                            app.ObjectLinks.Single(x => x.Relation == "InInstance")
+                        }
+                    }
+                };
+                await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
+                await UpdateToBuild(17);
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "Unable to proceed.  SetupStaticData failed with exception {message}", ex.Message);
+                throw;
+            }
+        }
+
+        public static async Task Version15()
+        {
+            try
+            {
+                // This read fails the same way when the KeepApi app is missing or duplicated.
+                var app = await Repository.KeepObjects.AsQueryable().OfType<App>().SingleOrDefaultAsync(x => x.ApiKey == "KeepApi");
+                var allEventTypes = new List<EventType>
+                {
+                    new EventType
+                    {
+                        CommonName = "Alarm Acknowledged",
+                        NonLogging = true,
+                        InFolderId = app.InFolderId,
+                        ParentFolderIds = app.ParentFolderIds,
+                        MessageTemplateLong = "{MessageLong} acknowledgement updated by {User.CommonName}",
+                        MessageTemplateShort = "{MessageLong} acknowledgement updated by {User.CommonName}",
+                        Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "AddedAlarmAck" } },
+                        Priority = EventPriority.Noteworthy,
+                        ObjectLinks = new[] {
+                            new ObjectLink { CommonName = app.CommonName, LinkedObjectId = app.Id, Relation = "App" },
+                            app.ObjectLinks.Single(x => x.Relation == "InstanceScope"),
+                            app.ObjectLinks.Single(x => x.Relation == "InInstance")
+                        }
+                    }
+                };
+                await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
+                await UpdateToBuild(16);
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "Unable to proceed.  SetupStaticData failed with exception {message}", ex.Message);
+                throw;
+            }
+        }
+
+        public static async Task Version14()
+        {
+            try
+            {
+                // This read fails the same way when the KeepApi app is missing or duplicated.
+                var app = await Repository.KeepObjects.AsQueryable().OfType<App>().SingleOrDefaultAsync(x => x.ApiKey == "KeepApi");
+                var allEventTypes = new List<EventType>
+                {
+                    new EventType
+                    {
+                        CommonName = "Visitor Status Changed",
+                        InFolderId = app.InFolderId,
+                        ParentFolderIds = app.ParentFolderIds,
+                        MessageTemplateLong = "{TargetPerson.CommonName} visit status changed to {Status}",
+                        MessageTemplateShort = "{TargetPerson.CommonName} visit status changed to {Status}",
+                        Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "VisitorStatusChanged" } },
+                        Priority = EventPriority.Elevated,
+                        ObjectLinks = new[] {
+                            new ObjectLink { CommonName = app.CommonName, LinkedObjectId = app.Id, Relation = "App" },
+                            app.ObjectLinks.Single(x => x.Relation == "InstanceScope"),
+                            app.ObjectLinks.Single(x => x.Relation == "InInstance")
+                        }
+                    }
+                };
+                await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
+                await UpdateToBuild(15);
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "Unable to proceed.  SetupStaticData failed with exception {message}", ex.Message);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// The private steps below have no try/catch, so any exception goes straight to the caller
+        /// before UpdateToBuild runs.
+        /// </summary>
+        private static async Task Version10()
+        {
+            // A null app or a missing or duplicate InstanceScope or InInstance link throws here,
+            // and the build is left unchanged.
+            var app = await Repository.KeepObjects.AsQueryable().OfType<App>().SingleOrDefaultAsync(x => x.ApiKey == "KeepApi");
+            var allEventTypes = new List<EventType>
+            {
+                new EventType
+                {
+                    CommonName = "User Removed TFA",
+                    InFolderId = app.InFolderId,
+                    ParentFolderIds = app.ParentFolderIds,
+                    MessageTemplateLong = "{TargetPerson.CommonName} ({TargetUser.Username}) has removed Two Factor Authentication",
+                    MessageTemplateShort = "{TargetPerson.CommonName} removed TFA",
+                    Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "RemovedTFA" } },
+                    Priority = EventPriority.Critical,
+                    ObjectLinks = new[] {
+                        new ObjectLink { CommonName = app.CommonName, LinkedObjectId = app.Id, Relation = "App" },
+                        app.ObjectLinks.Single(x => x.Relation == "InstanceScope"),
+                        app.ObjectLinks.Single(x => x.Relation == "InInstance")
+                    }
+                }
+            };
+            await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
+            await UpdateToBuild(11);
+        }
+
+        private static async Task Version9()
+        {
+            // The same preconditions on the KeepApi app and its links apply here.
+            var app = await Repository.KeepObjects.AsQueryable().OfType<App>().SingleOrDefaultAsync(x => x.ApiKey == "KeepApi");
+            var allEventTypes = new List<EventType>
+            {
+                new EventType
+                {
+                    CommonName = "User Enabled TFA",
+                    InFolderId = app.InFolderId,
+                    ParentFolderIds = app.ParentFolderIds,
+                    MessageTemplateLong = "{TargetPerson.CommonName} ({TargetUser.Username}) has enabled Two Factor Authentication",
+                    MessageTemplateShort = "{TargetPerson.CommonName} enabled TFA",
+                    Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "EnabledTFA" } },
+                    Priority = EventPriority.Critical,
+                    ObjectLinks = new[] {
+                        new ObjectLink { CommonName = app.CommonName, LinkedObjectId = app.Id, Relation = "App" },
+                        app.ObjectLinks.Single(x => x.Relation == "InstanceScope"),
+                        app.ObjectLinks.Single(x => x.Relation == "InInstance")
+                    }
+                }
+            };
+            await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
+            await UpdateToBuild(10);
+        }
+
+        private static async Task Version8()
+        {
+            // The same preconditions on the KeepApi app and its links apply here.
+            var app = await Repository.KeepObjects.AsQueryable().OfType<App>().SingleOrDefaultAsync(x => x.ApiKey == "KeepApi");
+            var allEventTypes = new List<EventType>
+            {
+                new EventType
+                {
+                    CommonName = "User changed Password",
+                    InFolderId = app.InFolderId,
+                    ParentFolderIds = app.ParentFolderIds,
+                    MessageTemplateLong = "{TargetPerson.CommonName} ({TargetUser.Username}) changed password",
+                    MessageTemplateShort = "{TargetPerson.CommonName} changed password",
+                    Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "PasswordChanged" } },
+                    Priority = EventPriority.Critical,
+                    ObjectLinks = new[] {
+                        new ObjectLink { CommonName = app.CommonName, LinkedObjectId = app.Id, Relation = "App" },
+                        app.ObjectLinks.Single(x => x.Relation == "InstanceScope"),
+                        app.ObjectLinks.Single(x => x.Relation == "InInstance")
+                    }
+                }
+            };
+            await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
+            await UpdateToBuild(9);
+        }
+
+        private static async Task Version7()
+        {
+            // The same preconditions on the KeepApi app and its links apply here.
+            var app = await Repository.KeepObjects.AsQueryable().OfType<App>().SingleOrDefaultAsync(x => x.ApiKey == "KeepApi");
+            var allEventTypes = new List<EventType>
+            {
+                new EventType
+                {
+                    CommonName = "Login Failed",
+                    InFolderId = app.InFolderId,
+                    ParentFolderIds = app.ParentFolderIds,
+                    MessageTemplateLong = "{TargetPerson.CommonName} ({TargetUser.Username}) login failed",
+                    MessageTemplateShort = "{TargetPerson.CommonName} login failed",
+                    Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "LoginFailed" } },
+                    Priority = EventPriority.Critical,
+                    ObjectLinks = new[] {
+                        new ObjectLink { CommonName = app.CommonName, LinkedObjectId = app.Id, Relation = "App" },
+                        app.ObjectLinks.Single(x => x.Relation == "InstanceScope"),
+                        app.ObjectLinks.Single(x => x.Relation == "InInstance")
+                    }
+                }
+            };
+            await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
+            await UpdateToBuild(8);
+        }
+
+        private static async Task Version6()
+        {
+            // The same preconditions on the KeepApi app and its links apply here.
+            var app = await Repository.KeepObjects.AsQueryable().OfType<App>().SingleOrDefaultAsync(x => x.ApiKey == "KeepApi");
+            var allEventTypes = new List<EventType>
+            {
+                new EventType
+                {
+                    CommonName = "Reset password for User",
+                    InFolderId = app.InFolderId,
+                    ParentFolderIds = app.ParentFolderIds,
+                    MessageTemplateLong = "{TargetPerson.CommonName} ({TargetUser.Username}) password has been reset",
+                    MessageTemplateShort = "{TargetPerson.CommonName} password has been reset",
+                    Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "SetPasswordForUser" } },
+                    Priority = EventPriority.Critical,
+                    ObjectLinks = new[] {
+                        new ObjectLink { CommonName = app.CommonName, LinkedObjectId = app.Id, Relation = "App" },
+                        app.ObjectLinks.Single(x => x.Relation == "InstanceScope"),
+                        app.ObjectLinks.Single(x => x.Relation == "InInstance")
+                    }
+                }
+            };
+            // The build moves forward only once the insert has completed without an exception.
+            await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
+            await UpdateToBuild(7);
+        }
+
         /// <summary>
         /// Inserts the "Set User for Person" event type and then records build 6. Unlike Version1
         /// and Version2, this step has no try/catch, so failures propagate without the fatal log

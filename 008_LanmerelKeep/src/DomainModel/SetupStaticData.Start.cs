@@ -25,7 +25,9 @@ namespace Lanmerel.Keep.DomainModel
             var steps = new (int Build, Func<Task> Step)[]
             {
                 (1, Version1), (2, Version2), (3, Version3), (4, KeepImageCapture), (5, Version5),
+                (6, Version6), (7, Version7), (8, Version8), (9, Version9), (10, Version10),
                 (11, SetupEventDataObjects), (12, AddMobileAndroidPlatformAsync), (13, AddMobileIosPlatformAsync),
+                (14, Version14), (15, Version15), (16, Version16),
                 (17, AddServiceContainerAppAsync), (18, AddServiceContainerCommandsAppAsync),
                 (25, () => new SetupStaticData().ApplicationStartup()), (27, Version27), (30, Version30),
                 (31, UpdateToBuild32), (32, UpdateToBuild33), (33, Version33), (33, ApplyVersion33), (34, Version34),
