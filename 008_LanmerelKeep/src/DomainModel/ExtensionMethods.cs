@@ -129,7 +129,7 @@ namespace Lanmerel.Keep.DomainModel
 
 
         /// <summary>
-        /// Walks a dotted path through nested documents; throws when any step is not a document.
+        /// Walks a dotted path through nested documents; throws when a step is neither a document nor null.
         /// </summary>
         public static BsonValue GetPath(this BsonValue bson, string path, TimeZoneInfo timezoneInfo = null)
         {
@@ -141,9 +141,9 @@ namespace Lanmerel.Keep.DomainModel
             if (segments.Length == 0)
                 return d;
 
-            // A missing field returns BsonNull, which ReplacePlaceholders turns into an empty
-            // string.
-            if (!d.Contains(segments[0]))
+            // A missing field, or one stored as null (also one the path goes through), returns
+            // BsonNull, which ReplacePlaceholders turns into an empty string.
+            if (!d.Contains(segments[0]) || d[segments[0]].IsBsonNull)
                 return BsonNull.Value;
 
             if (segments.Length > 1)

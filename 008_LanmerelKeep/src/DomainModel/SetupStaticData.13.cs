@@ -414,9 +414,9 @@ namespace Lanmerel.Keep.DomainModel
                                             InFolderId = keepApi.InFolderId,
                                             ParentFolderIds = keepApi.ParentFolderIds,
                                             MessageTemplateLong = "Login attempted by user "
-                                                                  + "{User.CommonName}.  Outcome: {Outcome}",
+                                                                  + "{user.username}.  Outcome: {result}",
                                             MessageTemplateShort = "Login attempted by user "
-                                                                   + "{User.CommonName}.  Outcome: {Outcome}",
+                                                                   + "{user.username}.  Outcome: {result}",
                                             Monikers = new[]
                                             {
                                                 new Moniker

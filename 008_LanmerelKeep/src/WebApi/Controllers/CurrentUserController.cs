@@ -150,7 +150,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                                        new Moniker{Namespace="KeepApiEvents", Nickname="PasswordChanged"}, 
                                                        DateTime.Now, 
                                                        ClientDeviceId,  
-                                                       new {Person = person, User = repo.CurrentUser}.ToBsonDocument(), 
+                                                       new {TargetPerson = person, TargetUser = repo.CurrentUser}.ToBsonDocument(), 
                                                        true, false, relatedObjects.ToArray()
                                                        );
                 }
@@ -231,7 +231,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                                        new Moniker{Namespace="KeepApiEvents", Nickname="EnabledTFA"}, 
                                                        DateTime.Now, 
                                                        ClientDeviceId,  
-                                                       new {Person = person, User = repo.CurrentUser}.ToBsonDocument(), 
+                                                       new {TargetPerson = person, TargetUser = repo.CurrentUser}.ToBsonDocument(), 
                                                        true, false, relatedObjects.ToArray()
                                                        );
                 return Ok();
@@ -248,7 +248,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                                        new Moniker{Namespace="KeepApiEvents", Nickname="RemovedTFA"}, 
                                                        DateTime.Now, 
                                                        ClientDeviceId,  
-                                                       new {Person = person, User = repo.CurrentUser}.ToBsonDocument(), 
+                                                       new {TargetPerson = person, TargetUser = repo.CurrentUser}.ToBsonDocument(), 
                                                        true, false, relatedObjects.ToArray()
                                                        );
                 return Ok();

@@ -588,7 +588,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // This event uses local time while the others use UtcNow.
                 await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
                     folderId, WebApiAppKey, new Moniker { Namespace = "KeepApiEvents", Nickname = "SetUserForPerson" }, DateTime.Now, ClientDeviceId,
-                    new { Instance = instance, Person = result.Item2, User = result.Item1 }.ToBsonDocument(),
+                    new { Instance = instance, TargetPerson = result.Item2, TargetUser = result.Item1 }.ToBsonDocument(),
                     true, false, new[] { result.Item1.AsObjectLink("TargetUser"), result.Item2.AsObjectLink("Person") });
 
                 return Ok();

@@ -182,7 +182,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                        new
                        {
                            Instance = instance,
-                           Person = result.Item1,
+                           TargetPerson = result.Item1,
                            TargetUser = result.Item2
                        }.ToBsonDocument(),
                      true,
