@@ -9,6 +9,7 @@ using System.Net.Http.Headers;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Lanmerel.Keep.Tests.Shared;
 using Lanmerel.Keep.WebApi.Model;
@@ -67,6 +68,36 @@ namespace Lanmerel.Keep.Tests
             var mine = await KeepServerFixture.Eventually(() => Task.FromResult(File.Exists(sent) ? File.ReadAllLines(sent).Where(x => x.Contains(type.Key)).ToList() : new List<string>()),
                 x => x.Count == 12, 40);
             Assert.Equal(12, mine.Count);
+        }
+
+        [Fact]
+        public async Task A_burst_of_events_reaches_an_SQS_destination_whole_while_its_timer_sends_a_batch()
+        {
+            var queue = Unique("burst");
+            await Client.AddCustomEventDestinationAsync(Root, new AwsSqsEventDestinationInfo
+            {
+                CommonName = queue, Enabled = true, MaxBatchSize = 10, QueueUri = Server.StandIns["aws-sqs"] + "/000000000000/" + queue
+            });
+            var appKey = Unique("tests");
+            var moniker = new MonikerItem { Namespace = "TestEvents", Nickname = Unique("Door") };
+            var type = (await KeepServerFixture.AddServiceAppAsync(Client, Root, appKey, moniker)).Single();
+
+            // The first event starts the destination's timer, which sends what is buffered every 10 s: the burst, from ten
+            // publishers at once, spans its next two sends.
+            var published = 1;
+            await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = 0 });
+            await Task.Delay(9000);
+            var until = DateTime.UtcNow.AddSeconds(12);
+            await Task.WhenAll(Enumerable.Range(0, 10).Select(async w =>
+            {
+                while (DateTime.UtcNow < until)
+                    await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = Interlocked.Increment(ref published) });
+            }));
+
+            var sent = Path.Combine(Server.Folder, "aws-sqs", queue + ".jsonl");
+            var mine = await KeepServerFixture.Eventually(() => Task.FromResult(File.Exists(sent) ? File.ReadAllLines(sent).Where(x => x.Contains(type.Key)).ToList() : new List<string>()),
+                x => x.Count == published, 40);
+            Assert.Equal(published, mine.Count);
         }
 
         [Fact]

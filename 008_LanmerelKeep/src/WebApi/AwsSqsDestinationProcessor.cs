@@ -40,11 +40,13 @@ namespace Lanmerel.Keep.WebApi
             }
 
             // The Id is the entry's position in the buffer, which keeps it unique within the
-            // batch. It is also the key for matching entries in the Failed list.
-            Buffer.Entries.Add(new SendMessageBatchRequestEntry()
-            {
-                DelaySeconds = 0, Id = Buffer.Entries.Count.ToString(), MessageBody = item.ToJson()
-            });
+            // batch. It is also the key for matching entries in the Failed list. The entry is added
+            // under the lock, so it waits while the timer's Submit sends the buffer.
+            using (await _mutex.LockAsync())
+                Buffer.Entries.Add(new SendMessageBatchRequestEntry()
+                {
+                    DelaySeconds = 0, Id = Buffer.Entries.Count.ToString(), MessageBody = item.ToJson()
+                });
         }
 
         public override async Task Submit(bool byTimer = true)
@@ -89,14 +91,14 @@ namespace Lanmerel.Keep.WebApi
                             Buffer.Entries.Count, Destination.CommonName, batchId.ToString());
                         r = await ((AmazonSQSClient) DestinationClient).SendMessageBatchAsync(Buffer);
                     }
-                }
 
-                // A new request replaces the one just sent so the next batch starts empty. This
-                // runs after the lock is released.
-                Buffer = new SendMessageBatchRequest()
-                {
-                    QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
-                };
+                    // A new request replaces the one just sent so the next batch starts empty. This
+                    // runs before the lock is released.
+                    Buffer = new SendMessageBatchRequest()
+                    {
+                        QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
+                    };
+                }
             }
             catch (Exception ex)
             {

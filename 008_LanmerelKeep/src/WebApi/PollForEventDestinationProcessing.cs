@@ -263,7 +263,9 @@ namespace Lanmerel.Keep.WebApi
             // of the event.
             value.PartitionKey = Buffer.Records.Count().ToString();
             value.Data = new MemoryStream(Encoding.UTF8.GetBytes(item.ToJson()));
-            Buffer.Records.Add(value);
+            // Added under the lock, so the record waits while the timer's Submit sends the buffer.
+            using (await _mutex.LockAsync())
+                Buffer.Records.Add(value);
         }
 
         public override async Task Submit(bool byTimer = true)
