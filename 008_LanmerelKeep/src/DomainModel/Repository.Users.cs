@@ -59,7 +59,7 @@ namespace Lanmerel.Keep.DomainModel
             var user = await SingleByIdAsync<User>(userId, "Read");
             var personId = user.ObjectLinks.SingleOrDefault(x => x.Relation == "Person")?.LinkedObjectId;
             if (personId == null)
-                throw new KeepException(KeepExceptionMessages.MissingPersonForUser, $"User {user.Username} does not have an associated Person object");
+                return null;
             // The user's own person is read as ChangePasswordAsync reads it, without a Read right on people.
             return user.Id == CurrentUser.Id
                 ? await KeepObjects.OfType<Person>().Find(x => x.Id == personId.Value && !x.IsDeleted).SingleOrDefaultAsync()
