@@ -48,24 +48,36 @@ namespace Lanmerel.Keep.Tests
             Assert.DoesNotContain(messages, m => (string)m["TopicArn"] == topic + "off");
         }
 
-        [Fact]
-        public async Task Events_posted_to_the_sink_reach_an_SQS_destination_in_batches_of_at_most_its_size()
+        // An SQS destination (batches of at most 10) of the stand-in's queue, and an app with one event type to publish to it.
+        async Task<(string AppKey, MonikerItem Moniker, EventTypeInfo Type)> AddSqsDestinationAsync(string queue)
         {
-            var queue = Unique("queue");
             await Client.AddCustomEventDestinationAsync(Root, new AwsSqsEventDestinationInfo
             {
                 CommonName = queue, Enabled = true, MaxBatchSize = 10, QueueUri = Server.StandIns["aws-sqs"] + "/000000000000/" + queue
             });
             var appKey = Unique("tests");
             var moniker = new MonikerItem { Namespace = "TestEvents", Nickname = Unique("Door") };
-            var type = (await KeepServerFixture.AddServiceAppAsync(Client, Root, appKey, moniker)).Single();
+            return (appKey, moniker, (await KeepServerFixture.AddServiceAppAsync(Client, Root, appKey, moniker)).Single());
+        }
+
+        // The messages of the event type that the SQS stand-in keeps for the queue.
+        Task<List<string>> SentToQueueAsync(string queue, EventTypeInfo type)
+        {
+            var sent = Path.Combine(Server.Folder, "aws-sqs", queue + ".jsonl");
+            return Task.FromResult(File.Exists(sent) ? File.ReadAllLines(sent).Where(x => x.Contains(type.Key)).ToList() : new List<string>());
+        }
+
+        [Fact]
+        public async Task Events_posted_to_the_sink_reach_an_SQS_destination_in_batches_of_at_most_its_size()
+        {
+            var queue = Unique("queue");
+            var (appKey, moniker, type) = await AddSqsDestinationAsync(queue);
 
             for (var i = 0; i < 12; i++)
                 await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = i });
 
             // SQS refuses a batch of more than 10 entries: each event arrives once the batches are cut at the destination's size.
-            var sent = Path.Combine(Server.Folder, "aws-sqs", queue + ".jsonl");
-            var mine = await KeepServerFixture.Eventually(() => Task.FromResult(File.Exists(sent) ? File.ReadAllLines(sent).Where(x => x.Contains(type.Key)).ToList() : new List<string>()),
+            var mine = await KeepServerFixture.Eventually(() => SentToQueueAsync(queue, type),
                 x => x.Count == 12, 40);
             Assert.Equal(12, mine.Count);
         }
@@ -74,13 +86,7 @@ namespace Lanmerel.Keep.Tests
         public async Task A_burst_of_events_reaches_an_SQS_destination_whole_while_its_timer_sends_a_batch()
         {
             var queue = Unique("burst");
-            await Client.AddCustomEventDestinationAsync(Root, new AwsSqsEventDestinationInfo
-            {
-                CommonName = queue, Enabled = true, MaxBatchSize = 10, QueueUri = Server.StandIns["aws-sqs"] + "/000000000000/" + queue
-            });
-            var appKey = Unique("tests");
-            var moniker = new MonikerItem { Namespace = "TestEvents", Nickname = Unique("Door") };
-            var type = (await KeepServerFixture.AddServiceAppAsync(Client, Root, appKey, moniker)).Single();
+            var (appKey, moniker, type) = await AddSqsDestinationAsync(queue);
 
             // The first event starts the destination's timer, which sends what is buffered every 10 s: the burst, from ten
             // publishers at once, spans its next two sends.
@@ -94,8 +100,7 @@ namespace Lanmerel.Keep.Tests
                     await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = Interlocked.Increment(ref published) });
             }));
 
-            var sent = Path.Combine(Server.Folder, "aws-sqs", queue + ".jsonl");
-            var mine = await KeepServerFixture.Eventually(() => Task.FromResult(File.Exists(sent) ? File.ReadAllLines(sent).Where(x => x.Contains(type.Key)).ToList() : new List<string>()),
+            var mine = await KeepServerFixture.Eventually(() => SentToQueueAsync(queue, type),
                 x => x.Count == published, 40);
             Assert.Equal(published, mine.Count);
         }
