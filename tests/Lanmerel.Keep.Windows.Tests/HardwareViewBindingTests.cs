@@ -45,6 +45,7 @@ namespace Lanmerel.Keep.Windows.Tests
             "TwoFactorAuthenticationView WelcomePageView " +
             "controllerview=ControllerViewModel ReaderView IPBridgeControllerView EngageReaderView IntrusionPanelView TriggerAndProcedureView " +
             "AreaOccupantsListView ContactTracingReportFilterView ControllersListView UserSettingsView ViewExpiringCardsView " +
+            "LiveMonitoringView EventHistoryView AuditLogsView HardwareView EventDetailsView " +
             "CameraView ConfigurationTemplateView DorveviaControllerDataView").Split(' ');
 
         [Fact]
