@@ -44,7 +44,7 @@ namespace Lanmerel.Keep.Windows.Tests
             "ExtendCardsExpiryView GlobalSearchView GroupView PasswordView Permissions=PermissionsViewModel PersonView RestrictVisitorView " +
             "TwoFactorAuthenticationView WelcomePageView " +
             "controllerview=ControllerViewModel ReaderView IPBridgeControllerView EngageReaderView IntrusionPanelView TriggerAndProcedureView " +
-            "AccessLevelView AlarmDefinitionView ElevatorAccessLevelView VisitorManagmentSettingsView=VisitorManagementSettingsViewModel " +
+            "AccessLevelView AlarmDefinitionView ElevatorAccessLevelView VisitorManagmentSettingsView=VisitorManagementSettingsViewModel EditFloorplanView " +
             "CameraView ConfigurationTemplateView DorveviaControllerDataView").Split(' ');
 
         [Fact]
