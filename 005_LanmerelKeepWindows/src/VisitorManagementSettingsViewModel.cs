@@ -118,6 +118,8 @@ namespace Lanmerel.Keep.Windows
 			var viewModel = DevExpress.Mvvm.POCO.ViewModelSource.Create(() => new VisitorManagementSettingsViewModel());
 			viewModel.Folder = folder;
 			viewModel.Caption = Properties.Resources.Visitor_Management_Settings;
+			// LoadData matches the stored country against this list, so it is filled before loading.
+			viewModel.Countries = new ObservableCollection<BaseInfo>(GlobalContext.Countries.Select(x => new BaseInfo { CommonName = x }));
 			return Task.FromResult(viewModel);
 		}
 
