@@ -46,6 +46,7 @@ namespace Lanmerel.Keep.Windows.Tests
             "controllerview=ControllerViewModel ReaderView IPBridgeControllerView EngageReaderView IntrusionPanelView TriggerAndProcedureView " +
             "AreaOccupantsListView ContactTracingReportFilterView ControllersListView UserSettingsView ViewExpiringCardsView " +
             "LiveMonitoringView EventHistoryView AuditLogsView HardwareView EventDetailsView " +
+            "AccessLevelView AlarmDefinitionView ElevatorAccessLevelView VisitorManagmentSettingsView=VisitorManagementSettingsViewModel EditFloorplanView " +
             "CameraView ConfigurationTemplateView DorveviaControllerDataView").Split(' ');
 
         [Fact]
