@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Bars;
 using Lanmerel.Keep.WebApi.Model;
@@ -34,6 +35,17 @@ namespace Lanmerel.Keep.Windows
             var node = ((FrameworkElement)e.OriginalSource).DataContext;
             if (node?.GetType().GetMethod("ExpandingAsync") != null)
                 await ((dynamic)node).ExpandingAsync();
+        }
+
+        /// <summary>
+        /// A double-click runs the clicked node's DoubleClick, which opens the node's document; the
+        /// item nodes and most container nodes offer it.
+        /// </summary>
+        private void FolderTreeViewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            var node = (e.OriginalSource as FrameworkElement)?.DataContext;
+            if (node?.GetType().GetMethod("DoubleClick") != null)
+                ((dynamic)node).DoubleClick();
         }
 
         /// <summary>
