@@ -159,6 +159,8 @@ namespace Lanmerel.Keep.Windows
                     RaisePropertyChanged(() => temp);
                 }
 
+                AddNavigationNodes();
+
                 // Sort order is: navigation groups in fixed order, then plain folders, then shared
                 // instances, then other instances. Each group is sorted by name. The collection is
                 // replaced rather than sorted in place, so anything bound to the old Nodes
