@@ -44,7 +44,7 @@ namespace Lanmerel.Keep.Windows.Tests
             "ExtendCardsExpiryView GlobalSearchView GroupView PasswordView Permissions=PermissionsViewModel PersonView RestrictVisitorView " +
             "TwoFactorAuthenticationView WelcomePageView " +
             "controllerview=ControllerViewModel ReaderView IPBridgeControllerView EngageReaderView IntrusionPanelView TriggerAndProcedureView " +
-            "CameraView ConfigurationTemplateView DorveviaControllerDataView").Split(' ');
+            "CameraView ConfigurationTemplateView DorveviaControllerDataView InputDialogView=InputDialogViewModel`1").Split(' ');
 
         [Fact]
         public void EveryBindingNamesAMemberOfTheViewModel()
