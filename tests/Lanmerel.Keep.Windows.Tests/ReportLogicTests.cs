@@ -120,6 +120,17 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Time_and_attendance_lists_one_row_a_week_for_one_two_and_seven_weeks()
+        {
+            var person = await AddPersonAsync();
+            var sunday = new DateTime(2026, 10, 25, 0, 0, 0, DateTimeKind.Utc);
+
+            // Sun 25 Oct - Sat 12 Dec is seven weeks (48 days).
+            foreach (var weeks in new[] { 1, 2, 7 })
+                Assert.Equal(weeks, (await TimeAttendanceAsync(new[] { person.Key }, NewKey(), NewKey(), sunday, sunday.AddDays(weeks * 7 - 1))).Count);
+        }
+
+        [Fact]
         public async Task Work_week_and_its_summary_add_up_an_in_and_out_pair()
         {
             var person = await AddPersonAsync();

@@ -19,10 +19,10 @@ namespace Reports.ReportLogic
             var end = (DateTime)ReportPerams.EventEnd;
 
             var diff = end - day;
-            // Integer division of whole days by 6 gives the week count, so 20 days gives 3 weeks
-            // and 5 days gives none, which means no rows are produced. Abs keeps the count
-            // positive when EventEnd is before EventStart.
-            var weeky = Math.Abs((int)diff.TotalDays / 6);
+            // The chosen period holds one week for every 7 days it spans, a part week counting as
+            // one: EventEnd is the last second of the last day, so Sun 25 Oct - Sat 12 Dec gives
+            // 7 weeks. Abs keeps the count positive when EventEnd is before EventStart.
+            var weeky = (int)Math.Ceiling(Math.Abs(diff.TotalDays) / 7);
             // Each week starts 7 days after the previous one and ends 6 days after its own start,
             // so a start on the 1st gives weeks 1st–7th, 8th–14th and so on.
             var weeks = Enumerable.Range(0, weeky).Select(x => new { WeekStart = day.AddDays(x * 7), WeekEnd = day.AddDays(x * 7 + 6) });
