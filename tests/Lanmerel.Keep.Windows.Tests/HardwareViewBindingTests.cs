@@ -47,7 +47,7 @@ namespace Lanmerel.Keep.Windows.Tests
             "AreaOccupantsListView ContactTracingReportFilterView ControllersListView UserSettingsView ViewExpiringCardsView " +
             "LiveMonitoringView EventHistoryView AuditLogsView HardwareView EventDetailsView " +
             "AccessLevelView AlarmDefinitionView ElevatorAccessLevelView VisitorManagmentSettingsView=VisitorManagementSettingsViewModel EditFloorplanView " +
-            "CameraView ConfigurationTemplateView DorveviaControllerDataView").Split(' ');
+            "CameraView ConfigurationTemplateView DorveviaControllerDataView InputDialogView=InputDialogViewModel`1").Split(' ');
 
         [Fact]
         public void EveryBindingNamesAMemberOfTheViewModel()
