@@ -453,9 +453,10 @@ namespace Lanmerel.Keep.Dorvevia
                             .ConfigureAwait(false);
                     }
                     await RemoveDisabledMetaDataAsync();
-                    // DateTime.MinValue marks a controller whose database is blank after a reboot.
-                    // The full queue is sent, and LastUpdatedOn is then set to the current time.
-                    if (dorveviaController.LastUpdatedOn.Value == DateTime.MinValue)
+                    // DateTime.MinValue marks a controller whose database is blank after a reboot,
+                    // and Preparing one that comes back from a reboot the driver asked for. The full
+                    // queue is sent, and LastUpdatedOn is then set to the current time.
+                    if (dorveviaController.LastUpdatedOn.Value == DateTime.MinValue || RebuildMode == RebuildModes.Preparing)
                     {
                         Log.Information("{instance}/{macAddress} database on controller is blank after reboot", AssignedToClient?.CommonName, (object)MacAddress);
                         await Task.Delay(TimeSpan.FromSeconds(3));

@@ -78,7 +78,9 @@ namespace Lanmerel.Keep.Dorvevia
         private Channel<Message> IncomingMessages { get; set; }
 
 
-        public RebuildModes RebuildMode { get; set; }
+        // Kept per MAC address, so the machine of a controller that comes back from a reboot still sees it.
+        public RebuildModes RebuildMode { get => RebuildModesByMac.TryGetValue(MacAddress, out var mode) ? mode : RebuildModes.None; set => RebuildModesByMac[MacAddress] = value; }
+        private static readonly ConcurrentDictionary<string, RebuildModes> RebuildModesByMac = new ConcurrentDictionary<string, RebuildModes>();
 
         public TimeZoneHelper TimeZoneHelper { get; set; }
 
