@@ -433,10 +433,11 @@ namespace Lanmerel.Keep.Dorvevia
                 }
 
                 // A controller with no LastUpdatedOn value is rebooted instead of configured. Its
-                // configuration and listeners are set up when it identifies again after the
-                // reboot.
+                // configuration, full queue and listeners are set up when it identifies again after
+                // the reboot.
                 if (!dorveviaController.LastUpdatedOn.HasValue)
                 {
+                    RebuildMode = RebuildModes.Preparing;
                     RebootBoard301();
                 }
                 else

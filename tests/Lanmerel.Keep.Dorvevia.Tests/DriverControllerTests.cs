@@ -63,23 +63,46 @@ namespace Lanmerel.Keep.Dorvevia.Tests
         }
 
         [Fact]
-        public async Task Controller_added_through_the_client_is_rebooted_and_configured_when_it_comes_back()
+        public async Task Controller_added_through_the_client_is_rebooted_and_configured_and_gets_its_database_when_it_comes_back()
         {
             var s = await Connected();
             await Eventually(() => Task.FromResult(Commands()), x => x.Contains(303));
             // Added as the client's controller screen adds one: no LastUpdatedOn, so the driver reboots it (301).
-            await s.Client.AddControllerAsync(s.Root, new Ep1502Info { CommonName = "Added EP1502", MacAddress = AddedMac, TimeZone = "" });
+            var added = await s.Client.AddControllerAsync(s.Root, new Ep1502Info { CommonName = "Added EP1502", MacAddress = AddedMac, TimeZone = "" });
+            // The access level's reader is on this controller, written as the server stores one (the server adds readers only under a licence refused here).
+            var rootId = ObjectId.Parse(s.Root.Key);
+            var reader = new Domain.DorveviaReader { Id = ObjectId.GenerateNewId(), CommonName = "Door", InFolderId = rootId, ParentFolderIds = new[] { rootId },
+                ObjectLinks = new System.Collections.Generic.List<Domain.ObjectLink> { new Domain.ObjectLink { CommonName = added.CommonName, LinkedObjectId = ObjectId.Parse(added.Key), Relation = "Controller" } } };
+            reader.SetInstanceScope(new Domain.ObjectLink { CommonName = s.Root.CommonName, LinkedObjectId = rootId, Relation = "InstanceScope" },
+                new Domain.ObjectLink { CommonName = s.Root.CommonName, LinkedObjectId = rootId, Relation = "InInstance" });
+            var objects = new MongoClient(server.ConnectionString).GetDatabase(server.DatabaseName).GetCollection<Domain.KeepObject>("KeepObjects");
+            await objects.InsertOneAsync(reader);
+            await objects.UpdateOneAsync(x => x.Id == ObjectId.Parse(added.Key), Builders<Domain.KeepObject>.Update.Push(x => x.ObjectLinks, new Domain.ObjectLink { CommonName = "Door", LinkedObjectId = reader.Id, Relation = "Peripheral" }));
+            // Before it connects, the folder holds an output (the first controller's), and an access level on its reader with a card.
+            var schedule = await s.Client.AddScheduleAsync(s.Root, new ScheduleInfo { CommonName = "Always", IsAlways = true });
+            var accessLevel = await s.Client.AddAccessLevelAsync(s.Root, new AccessLevelInfo { CommonName = "Staff", AccessLevelEntries = new[] { new AccessLevelEntryItem { ReaderId = reader.Id.ToString(), ScheduleId = schedule.Key } } });
+            var person = await s.Client.AddPersonAsync(s.Root, new PersonInfo { CommonName = "Staff Member", GivenName = "Staff", Surname = "Member" });
+            await s.Client.SetAccessLevelForPersonAsync(person, accessLevel);
+            var card = await s.Client.AddCardAssignmentAsync(person, new CardAssignmentInfo
+            {
+                EncodedCardNumber = 3601, DisplayCardNumber = "3601", ActiveOn = DateTime.UtcNow.AddDays(-1), ExpiresOn = DateTime.UtcNow.AddYears(1)
+            });
             var before = scpSimCommandCount();
             var scp = scpSimConnect(AddedMac);
 
-            // The commands to this controller (scp_number is each payload's first short).
+            // The commands to this controller (scp_number is each payload's first short), with their payloads.
             var commands = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before)
-                .Where(i => { var payload = new byte[2]; scpSimCommandData(i, payload, 2); return BitConverter.ToInt16(payload, 0) == scp; })
-                .Select(i => (short)scpSimCommand(i)).ToList()), x => x.Contains(303), 60);
+                .Select(i => { var payload = new byte[24]; scpSimCommandData(i, payload, payload.Length); return (command: (short)scpSimCommand(i), payload); })
+                .Where(x => BitConverter.ToInt16(x.payload, 0) == scp).ToList()), x => x.Any(c => c.command == 303), 60);
 
             // After the reboot the controller connects again and gets its device specification, its elevator
             // and card database specifications, the time and the transaction log index.
-            Assert.Equal(new short[] { 1107, 301, 1107, 501, 1105, 302, 303 }, commands.Where(x => new short[] { 1107, 301, 501, 1105, 302, 303 }.Contains(x)).ToArray());
+            Assert.Equal(new short[] { 1107, 301, 1107, 501, 1105, 302, 303 }, commands.Select(c => c.command).Where(x => new short[] { 1107, 301, 501, 1105, 302, 303 }.Contains(x)).ToArray());
+            // Between the time and the transaction log index comes its full queue, from the demand poll mode to the card
+            // database save, with the access level and the card (8304, CC_ADBC_I64DTIC32A255FF: card_number at 12).
+            var queue = commands.SkipWhile(c => c.command != 302).TakeWhile(c => c.command != 303).ToList();
+            Assert.Equal(new short[] { 214, 116, 8304, 211 }, queue.Select(c => c.command).Where(x => new short[] { 214, 116, 8304, 211 }.Contains(x)).Distinct().ToArray());
+            Assert.Equal(new[] { card.EncodedCardNumber }, queue.Where(c => c.command == 8304).Select(c => BitConverter.ToInt64(c.payload, 12)).ToArray());
         }
 
         [Fact]
