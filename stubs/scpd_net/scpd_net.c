@@ -10,7 +10,9 @@
  * by ';' or ',') or passed to scpSimConnect gets the next ID of the assigned range, a
  * communication status reply (online) and an ID report. On command 301 (reset) a controller reboots as a
  * controller does: it drops its connection (a communication status reply, failed) and connects again with
- * the same ID (online, ID report). Tests read the commands received (their numbers and
+ * the same ID (online, ID report). A controller that has not been configured (no command 1107 for its ID
+ * since it connected) sends its ID report again every 30 s, as a controller does until the driver takes it.
+ * Tests read the commands received (their numbers and
  * the first bytes of each payload) through scpSimCommandCount/scpSimCommand/scpSimCommandData.
  */
 #define _GNU_SOURCE
@@ -21,6 +23,7 @@
 #include <string.h>
 #include <strings.h>
 #include <stdint.h>
+#include <time.h>
 
 #define CFG_CMND_SIZE 1052
 #define MAX_REPLY 1024
@@ -54,6 +57,8 @@ static int last_tag;
 static int channel_open;
 static int next_scp = 1, high_scp = 16383;
 static char macs[16384][18];     /* the MAC connected on each ID */
+static char configured[16384];   /* the driver sent the ID its device specification (1107) */
+static time_t reported[16384];   /* when the ID last reported */
 
 static void push(int type, int scp, const void *body, int len)
 {
@@ -65,7 +70,7 @@ static void push(int type, int scp, const void *body, int len)
     q_count++;
 }
 
-static int connect_mac(const char *mac, int scp)
+static int connect_mac(const char *mac, int scp, int report_only)
 {
     unsigned int b[6];
     if (sscanf(mac, "%x:%x:%x:%x:%x:%x", &b[0], &b[1], &b[2], &b[3], &b[4], &b[5]) != 6 &&
@@ -76,8 +81,8 @@ static int connect_mac(const char *mac, int scp)
         scp = next_scp++;
         if (scp < 16384) snprintf(macs[scp], sizeof macs[scp], "%s", mac);
     }
-    comm_t c = { 2, 0 };
-    push(R_COMM_STATUS, scp, &c, sizeof c);
+    if (!report_only) { comm_t c = { 2, 0 }; push(R_COMM_STATUS, scp, &c, sizeof c); }
+    if (scp < 16384) { configured[scp] = 0; reported[scp] = time(NULL); }
     id_t_ id;
     memset(&id, 0, sizeof id);
     id.device_ver = 1; id.sft_rev_major = 1; id.sft_rev_minor = 0; id.cumulative_bld_cnt = 1;
@@ -94,7 +99,7 @@ static void connect_from_env(void)
     if (!env) return;
     char *copy = strdup(env), *save = NULL;
     for (char *t = strtok_r(copy, ";, ", &save); t; t = strtok_r(NULL, ";, ", &save))
-        connect_mac(t, -1);
+        connect_mac(t, -1, 0);
     free(copy);
 }
 
@@ -150,12 +155,15 @@ int scpCfgCmnd(void *cfg)
     } else if (command == 12 && !channel_open) {   /* CC_CHANNEL: the listening channel is up */
         channel_open = 1;
         connect_from_env();
+    } else if (command == 1107) {   /* the driver took the controller */
+        short scp = *(const short *)payload;
+        if (scp > 0 && scp < 16384) configured[scp] = 1;
     } else if (command == 301) {    /* CC_RESET: scp_number (short); the controller reboots and connects again */
         short scp = *(const short *)payload;
         if (scp > 0 && scp < 16384 && macs[scp][0]) {
             comm_t c = { 1, 0 };
             push(R_COMM_STATUS, scp, &c, sizeof c);
-            connect_mac(macs[scp], scp);
+            connect_mac(macs[scp], scp, 0);
         }
     }
     pthread_mutex_unlock(&lock);
@@ -180,6 +188,8 @@ int scpGetMessage(void *buffer, int size)
 {
     int got = 0;
     pthread_mutex_lock(&lock);
+    for (int scp = 1; q_count == 0 && scp < next_scp && scp < 16384; scp++)
+        if (macs[scp][0] && !configured[scp] && time(NULL) - reported[scp] >= 30) connect_mac(macs[scp], scp, 1);
     if (q_count > 0 && size >= 12 + MAX_REPLY) {
         reply_t *r = &queue[q_head];
         memcpy(buffer, r, 12 + MAX_REPLY);
@@ -194,7 +204,7 @@ int scpGetMessage(void *buffer, int size)
 int scpSimConnect(const char *mac)
 {
     pthread_mutex_lock(&lock);
-    int scp = channel_open ? connect_mac(mac, -1) : -1;
+    int scp = channel_open ? connect_mac(mac, -1, 0) : -1;
     pthread_mutex_unlock(&lock);
     return scp;
 }
