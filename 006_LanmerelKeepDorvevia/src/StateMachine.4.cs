@@ -433,10 +433,11 @@ namespace Lanmerel.Keep.Dorvevia
                 }
 
                 // A controller with no LastUpdatedOn value is rebooted instead of configured. Its
-                // configuration and listeners are set up when it identifies again after the
-                // reboot.
+                // configuration, full queue and listeners are set up when it identifies again after
+                // the reboot.
                 if (!dorveviaController.LastUpdatedOn.HasValue)
                 {
+                    RebuildMode = RebuildModes.Preparing;
                     RebootBoard301();
                 }
                 else
@@ -453,9 +454,10 @@ namespace Lanmerel.Keep.Dorvevia
                             .ConfigureAwait(false);
                     }
                     await RemoveDisabledMetaDataAsync();
-                    // DateTime.MinValue marks a controller whose database is blank after a reboot.
-                    // The full queue is sent, and LastUpdatedOn is then set to the current time.
-                    if (dorveviaController.LastUpdatedOn.Value == DateTime.MinValue)
+                    // DateTime.MinValue marks a controller whose database is blank after a reboot,
+                    // and Preparing one that comes back from a reboot the driver asked for. The full
+                    // queue is sent, and LastUpdatedOn is then set to the current time.
+                    if (dorveviaController.LastUpdatedOn.Value == DateTime.MinValue || RebuildMode == RebuildModes.Preparing)
                     {
                         Log.Information("{instance}/{macAddress} database on controller is blank after reboot", AssignedToClient?.CommonName, (object)MacAddress);
                         await Task.Delay(TimeSpan.FromSeconds(3));
