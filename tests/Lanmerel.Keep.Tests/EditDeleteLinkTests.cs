@@ -119,6 +119,24 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task The_MAC_check_agrees_with_the_add_for_a_deleted_controller_and_a_downstream()
+        {
+            string Mac() => string.Join(":", Guid.NewGuid().ToByteArray().Take(6).Select(b => b.ToString("X2")));
+            var deleted = await Client.AddControllerAsync(Root, new Ep1502Info { CommonName = Unique("Panel "), MacAddress = Mac(), TimeZone = "" });
+            await Client.DeleteControllerAsync(deleted);
+            var controller = await Client.AddControllerAsync(Root, new Ep1502Info { CommonName = Unique("Panel "), MacAddress = Mac(), TimeZone = "" });
+            var board = new Mr51EInfo { CommonName = "Board", MacAddress = Mac(), SioNumber = 1, PanelAddress = 1, DriverNumber = 1 };
+            await Client.AddDownstreamToController(controller, board);
+
+            // The add refuses any stored object holding the address, so the client's check says it is taken.
+            foreach (var held in new[] { deleted.MacAddress, board.MacAddress })
+            {
+                Assert.False((await Client.ValidateMacAddress(held, null)).IsAvailable);
+                Assert.Equal(HttpStatusCode.BadRequest, await StatusOf(() => Client.AddControllerAsync(Root, new Ep1502Info { CommonName = Unique("Panel "), MacAddress = held, TimeZone = "" })));
+            }
+        }
+
+        [Fact]
         public async Task A_card_number_is_assigned_once()
         {
             var number = DateTime.UtcNow.Ticks % 1000000000;

@@ -704,9 +704,12 @@ namespace Lanmerel.Keep.DomainModel
         /// <returns></returns>
         public async Task<bool> IsMacAddressAvailableAsync(string macAddress, string controllerId)
         {
-            var result = await SecureQueryFor<Controller>(x => x.Id != controllerId.AsObjectId() && x.MacAddress == macAddress && !x.IsDeleted, "Read");
-            // With no other controller holding the address, it counts as available.
-            return !result.Any();
+            // As Controller.BeforeAdd and BeforeUpdate decide: any other stored object holding the
+            // address (a deleted one or a downstream too) makes it unavailable.
+            var filter = Builders<KeepObject>.Filter.And(
+                Builders<KeepObject>.Filter.Ne(x => x.Id, controllerId.AsObjectId()),
+                Builders<KeepObject>.Filter.Eq("MacAddress", macAddress));
+            return !await KeepObjectFindAsync(filter).AnyAsync();
         }
 
         /// <summary>
