@@ -72,6 +72,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
             {
                 var repo = await Repository;
                 var person = await repo.GetPersonForUserAsync(repo.CurrentUser.InFolderId.ToString(), repo.CurrentUser.Id.ToString());
+                if (person == null)
+                    throw new KeepException(KeepExceptionMessages.MissingPersonForUser, $"User {repo.CurrentUser.Username} does not have an associated Person object");
 
 
 
@@ -163,6 +165,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // The person comes from the signed-in user's own folder and id, not from the route
                 // folderId.
                 var person = await repo.GetPersonForUserAsync(repo.CurrentUser.InFolderId.ToString(), repo.CurrentUser.Id.ToString());
+                if (person == null)
+                    throw new KeepException(KeepExceptionMessages.MissingPersonForUser, $"User {repo.CurrentUser.Username} does not have an associated Person object");
 
                 // an existing endpoint is only refreshed when it is registered
                 // against this person; otherwise a new endpoint is created.
