@@ -50,5 +50,32 @@ namespace Lanmerel.Keep.Tests
 
             Assert.False((await Client.GetByHrefAsync<UserInfo>(user.Href)).TwoFactorEnabled);
         }
+
+        [Fact]
+        public async Task A_user_with_a_person_registers_a_device_again_by_its_ARN_and_removes_it()
+        {
+            var appKey = Unique("mobile");
+            var mobileApp = (MobileAppInfo)await Client.AddAppAsync(Root, new MobileAppInfo { CommonName = appKey, ApiKey = appKey });
+            await Client.AddMobilePlatformAppAsync(mobileApp, new MobilePlatformAppInfo { CommonName = "Android", Platform = "GCM", AmazonResourceName = "arn:aws:sns:us-east-1:000000000000:app/GCM/" + appKey });
+            var username = Unique("mo");
+            var user = await Client.AddUserAsync(Root, new UserInfo { CommonName = "Mo", Username = username });
+            await Client.ChangePasswordAsync(user, "FirstPassword1!");
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Mo "), GivenName = "Mo", Surname = "User" });
+            await Client.SetUserForPersonAsync(person, user);
+            await Client.AddUserToGroupAsync(user, (await Client.GetGroupsAsync(Root)).Single(x => x.CommonName == "Administrators"));
+            var mo = new Client(Server.BaseAddress);
+            await mo.LoginAsync(Server.RootInstance, username, "FirstPassword1!");
+
+            // As the mobile app registers its device, then again with the ARN it was given.
+            var request = new MobilePlatformAppEndpointRegisterRequest { MobileAppKey = appKey, Platform = "GCM", DeviceName = "Phone", DeviceToken = Unique("token") };
+            var arn = await mo.RegisterMobileAppEndpoint(Root, request);
+            request.AmazonResourceName = arn;
+            Assert.Equal(arn, await mo.RegisterMobileAppEndpoint(Root, request));
+
+            // One record: the first removal finds it, the second none.
+            await mo.DeleteMobilePlatformEndpointAsync(Root, arn);
+            var second = await Assert.ThrowsAsync<FailedOutcomeException>(() => mo.DeleteMobilePlatformEndpointAsync(Root, arn));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, second.HttpStatus);
+        }
     }
 }

@@ -481,6 +481,7 @@ namespace Lanmerel.Keep.DomainModel
                 throw new KeepException(KeepExceptionMessages.ObjectNotFound, "Unable to locate parent MobileApplication");
 
             app.InFolderId = ExtensionMethods.AsNullableObjectId(folderId);
+            app.ObjectLinks.Add(mobileApp.AsObjectLink("MobileApp"));
             return Tuple.Create(mobileApp, await AddAsync(app, folderId));
         }
 

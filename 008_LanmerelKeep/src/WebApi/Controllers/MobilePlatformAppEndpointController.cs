@@ -210,9 +210,11 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     }
                 );
 
-                // The record is saved only after the provider call has produced an ARN value. Its
+                // The record is saved only after the provider call has produced an ARN value, and
+                // only for a new ARN: one already stored for this person is only refreshed. Its
                 // result is the only thing returned to the client.
-                await repo.AddMobilePlatformAppEndpointAsync(
+                if (endpointArn != existingEndpointArn)
+                    await repo.AddMobilePlatformAppEndpointAsync(
                         folderId,
                         mobilePlatformApp,
                         person,
