@@ -26,8 +26,8 @@ namespace Lanmerel.Keep.DomainModel
                         NonLogging = false,
                         InFolderId = app.InFolderId,
                         ParentFolderIds = app.ParentFolderIds,
-                        MessageTemplateLong = "Message sent to {Person} by {User}",
-                        MessageTemplateShort = "Message sent to {Person} by {User}",
+                        MessageTemplateLong = "Message sent to {ToUserName} by {FromUserName}",
+                        MessageTemplateShort = "Message sent to {ToUserName} by {FromUserName}",
                         Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "PushNotificationSent" } },
                         Priority = EventPriority.Low,
                         ObjectLinks = new[] {
@@ -226,8 +226,8 @@ namespace Lanmerel.Keep.DomainModel
                     CommonName = "Login Failed",
                     InFolderId = app.InFolderId,
                     ParentFolderIds = app.ParentFolderIds,
-                    MessageTemplateLong = "{TargetPerson.CommonName} ({TargetUser.Username}) login failed",
-                    MessageTemplateShort = "{TargetPerson.CommonName} login failed",
+                    MessageTemplateLong = "{account.name} login failed",
+                    MessageTemplateShort = "{account.name} login failed",
                     Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "LoginFailed" } },
                     Priority = EventPriority.Critical,
                     ObjectLinks = new[] {

@@ -542,10 +542,11 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         DateTime.UtcNow, ClientDeviceId, new
                         {
                             alarmAcknowlegement = ack,
+                            MessageLong = (await repo.GetEventMessageAsync(folderId, id)).MessageLong,
                             method = "POST",
                             Key = id,
                             UserKey = oid,
-                            user = new ObjectLinkItem()
+                            User = new ObjectLinkItem()
                             {
                                 CommonName = repo.CurrentUser.CommonName,
                                 LinkedObjectKey = repo.CurrentUser.Id.ToString(),
