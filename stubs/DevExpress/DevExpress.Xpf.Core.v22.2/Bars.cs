@@ -43,6 +43,7 @@ namespace DevExpress.Xpf.Bars {
         public static readonly DependencyProperty CommandParameterProperty = Dp.Reg<BarItem, object>(nameof(CommandParameter));
         public static readonly DependencyProperty BarItemDisplayModeProperty = Dp.Reg<BarItem, BarItemDisplayMode>(nameof(BarItemDisplayMode));
         public static readonly DependencyProperty BarItemNameProperty = Dp.Reg<BarItem, string>(nameof(BarItemName));
+        public static readonly DependencyProperty IsVisibleProperty = Dp.Reg<BarItem, bool>(nameof(IsVisible), true);
 
         public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public ImageSource Glyph { get => (ImageSource)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
@@ -50,6 +51,7 @@ namespace DevExpress.Xpf.Bars {
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public BarItemDisplayMode BarItemDisplayMode { get => (BarItemDisplayMode)GetValue(BarItemDisplayModeProperty); set => SetValue(BarItemDisplayModeProperty, value); }
         public string BarItemName { get => (string)GetValue(BarItemNameProperty) ?? Name; set => SetValue(BarItemNameProperty, value); }
+        public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
 
         public static readonly RoutedEvent ItemClickEvent = EventManager.RegisterRoutedEvent(nameof(ItemClick), RoutingStrategy.Bubble, typeof(ItemClickEventHandler), typeof(BarItem));
 
@@ -179,8 +181,8 @@ namespace DevExpress.Xpf.Bars {
         static BarItem Resolve(IBarItem item) => item as BarItem ?? (item as BarItemLink)?.Item;
 
         // One way: a click reaches the item through PerformClick alone (a check item toggles once).
-        static void Bind(DependencyObject target, DependencyProperty property, BarItem source, string path) =>
-            BindingOperations.SetBinding(target, property, new Binding(path) { Source = source, Mode = BindingMode.OneWay });
+        static void Bind(DependencyObject target, DependencyProperty property, BarItem source, string path, IValueConverter converter = null) =>
+            BindingOperations.SetBinding(target, property, new Binding(path) { Source = source, Mode = BindingMode.OneWay, Converter = converter });
 
         public static object CreateMenuItem(IBarItem barItem) {
             var item = Resolve(barItem);
@@ -188,6 +190,7 @@ namespace DevExpress.Xpf.Bars {
             var menuItem = new MenuItem();
             Bind(menuItem, HeaderedItemsControl.HeaderProperty, item, nameof(BarItem.Content));
             Bind(menuItem, UIElement.IsEnabledProperty, item, nameof(BarItem.IsEnabled));
+            Bind(menuItem, UIElement.VisibilityProperty, item, nameof(BarItem.IsVisible), new BooleanToVisibilityConverter());
             if (item.Glyph != null) menuItem.Icon = new Image { Source = item.Glyph, Width = 16, Height = 16 };
             if (item is BarSubItem subItem) {
                 foreach (var child in subItem.Items) menuItem.Items.Add(CreateMenuItem(child));
@@ -234,6 +237,7 @@ namespace DevExpress.Xpf.Bars {
             }
             Bind(button, ContentControl.ContentProperty, item, nameof(BarItem.Content));
             Bind(button, UIElement.IsEnabledProperty, item, nameof(BarItem.IsEnabled));
+            Bind(button, UIElement.VisibilityProperty, item, nameof(BarItem.IsVisible), new BooleanToVisibilityConverter());
             return Host(item, button);
         }
     }
