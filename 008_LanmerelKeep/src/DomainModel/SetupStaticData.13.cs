@@ -42,8 +42,8 @@ namespace Lanmerel.Keep.DomainModel
                         NonLogging = false,
                         InFolderId = app.InFolderId,
                         ParentFolderIds = app.ParentFolderIds,
-                        MessageTemplateLong = "Failed to send message to {Person} by {User}",
-                        MessageTemplateShort = "Failed to send message to {Person} by {User}",
+                        MessageTemplateLong = "Failed to send message to {ToUserName} by {FromUserName}",
+                        MessageTemplateShort = "Failed to send message to {ToUserName} by {FromUserName}",
                         Monikers = new[] { new Moniker { Namespace = "KeepApiEvents", Nickname = "PushNotificationFailed" } },
                         Priority = EventPriority.Critical,
                         ObjectLinks = new[] {
