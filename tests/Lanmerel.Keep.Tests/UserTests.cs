@@ -11,6 +11,19 @@ namespace Lanmerel.Keep.Tests
     {
         public UserTests(KeepServerFixture server) : base(server) { }
 
+        // A user with a password and a person of its own, and a client logged in as that user.
+        async Task<(UserInfo User, PersonInfo Person, Client Client)> AddUserWithPersonAsync(string name)
+        {
+            var username = Unique(name.ToLower());
+            var user = await Client.AddUserAsync(Root, new UserInfo { CommonName = name, Username = username });
+            await Client.ChangePasswordAsync(user, "FirstPassword1!");
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique(name + " "), GivenName = name, Surname = "User" });
+            await Client.SetUserForPersonAsync(person, user);
+            var client = new Client(Server.BaseAddress);
+            await client.LoginAsync(Server.RootInstance, username, "FirstPassword1!");
+            return (user, person, client);
+        }
+
         [Fact]
         public async Task A_user_joins_a_group_and_both_are_updated_and_deleted()
         {
@@ -34,14 +47,8 @@ namespace Lanmerel.Keep.Tests
         [Fact]
         public async Task A_password_set_without_keeping_TFA_leaves_the_user_without_it()
         {
-            var username = Unique("tess");
-            var user = await Client.AddUserAsync(Root, new UserInfo { CommonName = "Tess", Username = username });
-            await Client.ChangePasswordAsync(user, "FirstPassword1!");
-            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Tess "), GivenName = "Tess", Surname = "User" });
+            var (user, person, tess) = await AddUserWithPersonAsync("Tess");
             await Client.AddAddressAsync(person, new PhoneInfo { Type = "Mobile", Number = "+15550101" });
-            await Client.SetUserForPersonAsync(person, user);
-            var tess = new Client(Server.BaseAddress);
-            await tess.LoginAsync(Server.RootInstance, username, "FirstPassword1!");
             await tess.EnableTfaAsync("FirstPassword1!");
             Assert.True((await Client.GetByHrefAsync<UserInfo>(user.Href)).TwoFactorEnabled);
 
@@ -57,14 +64,8 @@ namespace Lanmerel.Keep.Tests
             var appKey = Unique("mobile");
             var mobileApp = (MobileAppInfo)await Client.AddAppAsync(Root, new MobileAppInfo { CommonName = appKey, ApiKey = appKey });
             await Client.AddMobilePlatformAppAsync(mobileApp, new MobilePlatformAppInfo { CommonName = "Android", Platform = "GCM", AmazonResourceName = "arn:aws:sns:us-east-1:000000000000:app/GCM/" + appKey });
-            var username = Unique("mo");
-            var user = await Client.AddUserAsync(Root, new UserInfo { CommonName = "Mo", Username = username });
-            await Client.ChangePasswordAsync(user, "FirstPassword1!");
-            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Mo "), GivenName = "Mo", Surname = "User" });
-            await Client.SetUserForPersonAsync(person, user);
+            var (user, _, mo) = await AddUserWithPersonAsync("Mo");
             await Client.AddUserToGroupAsync(user, (await Client.GetGroupsAsync(Root)).Single(x => x.CommonName == "Administrators"));
-            var mo = new Client(Server.BaseAddress);
-            await mo.LoginAsync(Server.RootInstance, username, "FirstPassword1!");
 
             // As the mobile app registers its device, then again with the ARN it was given.
             var request = new MobilePlatformAppEndpointRegisterRequest { MobileAppKey = appKey, Platform = "GCM", DeviceName = "Phone", DeviceToken = Unique("token") };
