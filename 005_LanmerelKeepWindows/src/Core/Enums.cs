@@ -1,15 +1,16 @@
 namespace Lanmerel.Keep.Windows
 {
     /// <summary>
-    /// What a ChangeTracker records for an item.
+    /// What a ChangeTracker records for an item. An added row is recorded as Create; Add, New and Insert are other
+    /// names of the same value, under which some saves read it.
     /// </summary>
     public enum ChangeType
     {
         None,
-        Add,
-        New,
         Create,
-        Insert,
+        Add = Create,
+        New = Create,
+        Insert = Create,
         Update,
         Delete
     }
