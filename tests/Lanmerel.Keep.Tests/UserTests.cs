@@ -59,7 +59,7 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
-        public async Task A_user_with_a_person_registers_a_device_again_by_its_ARN_and_removes_it()
+        public async Task A_user_with_a_person_registers_a_device_again_by_its_token_and_by_its_ARN_and_removes_it()
         {
             var appKey = Unique("mobile");
             var mobileApp = (MobileAppInfo)await Client.AddAppAsync(Root, new MobileAppInfo { CommonName = appKey, ApiKey = appKey });
@@ -67,9 +67,10 @@ namespace Lanmerel.Keep.Tests
             var (user, _, mo) = await AddUserWithPersonAsync("Mo");
             await Client.AddUserToGroupAsync(user, (await Client.GetGroupsAsync(Root)).Single(x => x.CommonName == "Administrators"));
 
-            // As the mobile app registers its device, then again with the ARN it was given.
+            // As the mobile app registers its device, again by its token alone, then with the ARN it was given.
             var request = new MobilePlatformAppEndpointRegisterRequest { MobileAppKey = appKey, Platform = "GCM", DeviceName = "Phone", DeviceToken = Unique("token") };
             var arn = await mo.RegisterMobileAppEndpoint(Root, request);
+            Assert.Equal(arn, await mo.RegisterMobileAppEndpoint(Root, request));
             request.AmazonResourceName = arn;
             Assert.Equal(arn, await mo.RegisterMobileAppEndpoint(Root, request));
 

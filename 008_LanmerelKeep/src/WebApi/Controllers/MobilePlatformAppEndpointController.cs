@@ -211,9 +211,19 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 );
 
                 // The record is saved only after the provider call has produced an ARN value, and
-                // only for a new ARN: one already stored for this person is only refreshed. Its
-                // result is the only thing returned to the client.
-                if (endpointArn != existingEndpointArn)
+                // only when this person holds none with that ARN (the provider hands back the
+                // endpoint it already holds for the token): one already stored is only refreshed.
+                // Its result is the only thing returned to the client.
+                try
+                {
+                    await repo.SingleByPredicateAsync<MobilePlatformAppEndpoint>(
+                        x => x.ObjectLinks.Any(l => l.LinkedObjectId == person.Id && l.Relation == "Person") &&
+                             x.AmazonResourceName == endpointArn,
+                        "Read"
+                    );
+                }
+                catch (KeepException lookupEx) when (lookupEx.Error == KeepExceptionMessages.ObjectNotFound)
+                {
                     await repo.AddMobilePlatformAppEndpointAsync(
                         folderId,
                         mobilePlatformApp,
@@ -226,6 +236,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             AmazonResourceName = endpointArn
                         }
                     );
+                }
 
                 // only return the resulting generated resource name if 
                 // the person was updated successfully.
