@@ -24,6 +24,7 @@ namespace DevExpress.Xpf.Grid {
     public enum MultiSelectMode { None, Row, MultipleRow, Cell }
     public enum AutoGenerateColumnsMode { None, AddNew, KeepOld, RemoveOld }
     public enum ShowSearchPanelMode { Default, Always, Never }
+    public enum NewItemRowPosition { None, Top, Bottom }
 
     public class AutoGeneratingColumnEventArgs : RoutedEventArgs {
         public AutoGeneratingColumnEventArgs(GridColumn column) { Column = column; }
@@ -361,6 +362,9 @@ namespace DevExpress.Xpf.Grid {
         public void ScrollIntoView(object rowHandleOrRow) { }
         internal FrameworkElement EditingElement { get; set; }
 
+        // The pending row edit (a row added in the new item row among them) is written to the list.
+        public bool CommitEditing() => Grid?.Presenter?.CommitEdit(DataGridEditingUnit.Row, true) ?? true;
+
         // The value being typed is written to the row at once (the cell stays in edit mode).
         public void PostEditor() {
             if (EditingElement is TextBox box) BindingOperations.GetBindingExpression(box, TextBox.TextProperty)?.UpdateSource();
@@ -390,6 +394,15 @@ namespace DevExpress.Xpf.Grid {
 
         public static readonly DependencyProperty ShowGroupPanelProperty = Dp.Reg<GridViewBase, bool>(nameof(ShowGroupPanel), true);
         public bool ShowGroupPanel { get => (bool)GetValue(ShowGroupPanelProperty); set => SetValue(ShowGroupPanelProperty, value); }
+
+        // The row that the new item row adds, for rows without a parameterless constructor.
+        public event System.ComponentModel.AddingNewEventHandler AddingNewRow;
+
+        internal object RaiseAddingNewRow() {
+            var args = new System.ComponentModel.AddingNewEventArgs();
+            AddingNewRow?.Invoke(this, args);
+            return args.NewObject;
+        }
     }
 
     public class TableView : GridViewBase, DevExpress.Xpf.Printing.IPrintableControl {
@@ -397,10 +410,12 @@ namespace DevExpress.Xpf.Grid {
         public static readonly DependencyProperty AllowResizingProperty = Dp.Reg<TableView, bool>(nameof(AllowResizing), true);
         public static readonly DependencyProperty RowStyleProperty = Dp.Reg<TableView, Style>(nameof(RowStyle));
         public static readonly DependencyProperty CellStyleProperty = Dp.Reg<TableView, Style>(nameof(CellStyle));
+        public static readonly DependencyProperty NewItemRowPositionProperty = Dp.Reg<TableView, NewItemRowPosition>(nameof(NewItemRowPosition));
         public bool AutoWidth { get => (bool)GetValue(AutoWidthProperty); set => SetValue(AutoWidthProperty, value); }
         public bool AllowResizing { get => (bool)GetValue(AllowResizingProperty); set => SetValue(AllowResizingProperty, value); }
         public Style RowStyle { get => (Style)GetValue(RowStyleProperty); set => SetValue(RowStyleProperty, value); }
         public Style CellStyle { get => (Style)GetValue(CellStyleProperty); set => SetValue(CellStyleProperty, value); }
+        public NewItemRowPosition NewItemRowPosition { get => (NewItemRowPosition)GetValue(NewItemRowPositionProperty); set => SetValue(NewItemRowPositionProperty, value); }
 
         public event EventHandler<CellValueChangedEventArgs> CellValueChanging;
         public event EventHandler<CellValueChangedEventArgs> CellValueChanged;
@@ -455,6 +470,11 @@ namespace DevExpress.Xpf.Grid {
             dataGrid.SelectionMode = grid.SelectionMode == MultiSelectMode.MultipleRow || grid.SelectionMode == MultiSelectMode.Cell
                 ? DataGridSelectionMode.Extended : DataGridSelectionMode.Single;
             dataGrid.Items.Filter = grid.IsRowVisible;
+            // The new item row is the DataGrid's (at the bottom), its row made by AddingNewRow.
+            if (grid.View is TableView newItemView && newItemView.NewItemRowPosition != NewItemRowPosition.None) {
+                dataGrid.AddingNewItem += (sender, e) => e.NewItem = newItemView.RaiseAddingNewRow();
+                dataGrid.CanUserAddRows = true;
+            }
             BuildColumns(dataGrid, grid);
             grid.Columns.CollectionChanged += (sender, e) => BuildColumns(dataGrid, grid);
             dataGrid.SelectionChanged += (sender, e) => {
