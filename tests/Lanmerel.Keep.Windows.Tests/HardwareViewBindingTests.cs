@@ -71,6 +71,61 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.True(faults.Count == 0, string.Join("\n", faults));
         }
 
+        // The lists of AssociationViewModel that a screen shows as the object's assigned or chosen items ("View:List,List").
+        static readonly string[] AssociationLists = (
+            "AccessLevelView:AssignedPeople AccessRequestFilterView:AssignedPeople,AssignedReaders,EventTypes,BadgeTypes,AccessLevels " +
+            "AccessRightsPeopleReportFilterView:AssignedPeople AccessRightsReadersReportFilterView:AssignedReaders " +
+            "ActiveCardsLastUsedReportFilterView:AssignedPeople,BadgeTypes,AccessLevels " +
+            "AlarmDefinitionView:AssignedAlarmActions,AssignedEventSources,AssignedEventTypes AreaAssignmentView:AssignedPeople " +
+            "BadgeTypeView:AssignedAccessLevels CameraView:AssignedHardware " +
+            "CardDeactivationReportFilterView:AssignedPeople,BadgeTypes,AccessLevels " +
+            "cardholderattendancereportfilterview:AssignedPeople,BadgeTypes,AccessLevels " +
+            "CardholderTardinessReportFilterView:AssignedPeople,BadgeTypes,AccessLevels CompanyView:AssignedEmployees,AssignedProjects " +
+            "controllerview:AssignedCardFormats EngageReaderView:AssignedCameras,AssignedViews " +
+            "EntryExitReportFilterView:AssignedPeople,BadgeTypes,AccessLevels,InReaders,OutReaders " +
+            "EventHistoryReportFilterView:AssignedPeople,BadgeTypes,AccessLevels EventSourcesView:AssignedEventSources " +
+            "ExecuteProcedureView:AssignedProcedures InputView:AssignedCameras,AssignedViews IstarControllerView:AssignedCardFormats " +
+            "NotificationView:AssignedRecipients OutputView:AssignedCameras,AssignedViews " +
+            "PersonView:AssignedAccessLevels,AssignedAreaAssignments,AssignedScheduledAccessLevels,AssignedGroups " +
+            "ReaderView:AssignedCameras,AssignedViews " +
+            "ReportFilterView:AssignedAccessLevels,AssignedBadgeTypes,AssignedEventTypes,AssignedInReaders,AssignedOtherReaders,AssignedOutReaders,AssignedPeople,AssignedReaders " +
+            "SafrControllerView:AssignedCardFormats SamlConfigView:AssignedGroups " +
+            "TimeAttendenceReportFilterView:AssignedPeople,BadgeTypes,AccessLevels,InReaders,OutReaders ViewView:AssignedHardware " +
+            "WorkWeekReportFilterView:AssignedPeople,BadgeTypes,AccessLevels,InReaders,OutReaders " +
+            "WorkWeekSummaryReportFilterView:AssignedPeople,BadgeTypes,AccessLevels,InReaders,OutReaders " +
+            "ZenitelStationView:AssignedCameras,AssignedViews").Split(' ');
+
+        /// <summary>
+        /// Each of those grids adds rows (its new item row, whose row the SearchBox's Candidates or SearchType makes), picks a
+        /// row's object and removes a row (App.xaml's AssociationTemplate: a SearchBox on the row and SearchBox.RemoveCommand).
+        /// </summary>
+        [Fact]
+        public void EveryAssociationListAddsPicksAndRemovesRows()
+        {
+            var src = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_LanmerelKeepWindows/src"));
+            var faults = new List<string>();
+            var template = XDocument.Load(Path.Combine(src, "App.xaml")).Descendants().SingleOrDefault(e => e.Attributes().Any(a => a.Name.LocalName == "Key" && a.Value == "AssociationTemplate"));
+            if (template == null || !template.Descendants().Any(e => e.Name.LocalName == "SearchBox" && (string)e.Attribute("Row") == "{Binding RowData.Row}")
+                || !template.Descendants().Any(e => (string)e.Attribute("Command") == "{x:Static local:SearchBox.RemoveCommand}"))
+                faults.Add("App.xaml: AssociationTemplate picks no row's object or removes no row");
+            foreach (var entry in AssociationLists)
+            {
+                var view = entry.Split(':')[0];
+                var xaml = XDocument.Load(Path.Combine(src, view + ".xaml"));
+                foreach (var list in entry.Split(':')[1].Split(','))
+                {
+                    var grid = xaml.Descendants().SingleOrDefault(e => e.Name.LocalName == "GridControl" && (string)e.Attribute("ItemsSource") == "{Binding " + list + "}");
+                    var table = grid?.Descendants().SingleOrDefault(e => e.Name.LocalName == "TableView");
+                    if (table == null || (string)table.Attribute("AllowEditing") == "False" || !new[] { "Top", "Bottom" }.Contains((string)table.Attribute("NewItemRowPosition"))
+                        || !table.Attributes().Any(a => a.Name.LocalName == "SearchBox.Candidates" || a.Name.LocalName == "SearchBox.SearchType"))
+                        faults.Add($"{view}: {list} can't add a row");
+                    if (grid == null || !grid.Descendants().Any(e => e.Name.LocalName == "GridColumn" && (string)e.Attribute("CellTemplate") == "{StaticResource AssociationTemplate}"))
+                        faults.Add($"{view}: {list} can't pick or remove a row");
+                }
+            }
+            Assert.True(faults.Count == 0, string.Join("\n", faults));
+        }
+
         static void Walk(XElement element, TypeReference context, string view, List<string> faults)
         {
             // An element whose DataContext binds a member of the view model binds that member's type, as do its children.
