@@ -19,9 +19,10 @@ namespace Lanmerel.Keep.Windows
     /// <summary>
     /// The screens' search-as-you-type picker: a combo box whose list comes from SearchBoxItemsSourceConverter.
     /// In the cell of a list of AssociationViewModel (App.xaml's AssociationTemplate) it picks the row's object: from the
-    /// Candidates that the grid's view names, less the rows already listed, or, where the view names a SearchType instead,
-    /// from a search of the server for the typed text (insert mode). Such a view adds rows through its new item row, and its
-    /// RefreshCommand, which the view hands to its view model, commits a pending row edit; RemoveCommand removes a row.
+    /// Candidates that the grid's view names, less the rows already listed, or, where it names none or the list is null,
+    /// from a search of the server for the view's SearchType and the typed text (insert mode). Such a view adds rows through
+    /// its new item row, and its RefreshCommand, which the view hands to its view model, commits a pending row edit;
+    /// RemoveCommand removes a row.
     /// </summary>
     public class SearchBox : ComboBoxEdit
     {
