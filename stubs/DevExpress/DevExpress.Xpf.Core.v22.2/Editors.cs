@@ -2,6 +2,7 @@
 // their text/check/selection state kept in step. Templates, masks and popups are not rebuilt.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -531,19 +532,43 @@ namespace DevExpress.Xpf.Editors.DateNavigator {
     public enum DateNavigatorCalendarView { Month, Year, Years, YearsGroup }
 
     // Over the WPF Calendar: CurrentDateText follows the shown month, and the visible range is the six weeks a month page shows.
+    // A range of days is picked by dragging over them (or with Shift): SelectedDates holds the picked days in order, and dates
+    // set to it are picked as the range from the first to the last.
     public class DateNavigator : Calendar {
         public static readonly DependencyProperty CalendarViewProperty = Dp.Reg<DateNavigator, DateNavigatorCalendarView>(nameof(CalendarView));
         public static readonly DependencyProperty CurrentDateTextProperty = Dp.Reg<DateNavigator, string>(nameof(CurrentDateText));
+        public static readonly DependencyProperty SelectedDatesProperty = DependencyProperty.Register(nameof(SelectedDates), typeof(IList<DateTime>), typeof(DateNavigator),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DateNavigator)d).PickDates()));
+
+        bool picking;
 
         public DateNavigator() {
             DisplayDateChanged += (sender, e) => UpdateCurrentDateText();
             DisplayModeChanged += (sender, e) => CalendarView = DisplayMode == CalendarMode.Year ? DateNavigatorCalendarView.Year
                 : DisplayMode == CalendarMode.Decade ? DateNavigatorCalendarView.Years : DateNavigatorCalendarView.Month;
+            SelectionMode = CalendarSelectionMode.SingleRange;
+            SelectedDatesChanged += (sender, e) => OnDatesPicked();
             UpdateCurrentDateText();
         }
 
         public DateNavigatorCalendarView CalendarView { get => (DateNavigatorCalendarView)GetValue(CalendarViewProperty); set => SetValue(CalendarViewProperty, value); }
         public string CurrentDateText { get => (string)GetValue(CurrentDateTextProperty); private set => SetValue(CurrentDateTextProperty, value); }
+        public new IList<DateTime> SelectedDates { get => (IList<DateTime>)GetValue(SelectedDatesProperty); set => SetValue(SelectedDatesProperty, value); }
+
+        void OnDatesPicked() {
+            if (picking || base.SelectedDates.Count == 0) return;
+            picking = true;
+            try { SelectedDates = new ObservableCollection<DateTime>(base.SelectedDates.OrderBy(date => date)); } finally { picking = false; }
+        }
+
+        void PickDates() {
+            if (picking) return;
+            picking = true;
+            try {
+                base.SelectedDates.Clear();
+                if (SelectedDates?.Count > 0) base.SelectedDates.AddRange(SelectedDates.Min(), SelectedDates.Max());
+            } finally { picking = false; }
+        }
 
         void UpdateCurrentDateText() => CurrentDateText = DisplayDate.ToString("Y", System.Globalization.CultureInfo.CurrentCulture);
 
