@@ -129,5 +129,22 @@ namespace Lanmerel.Keep.Windows.Tests
             foreach (var argument in generic.GenericArguments) filled.GenericArguments.Add(Fill(argument, owner, arguments));
             return filled;
         }
+
+        // The user settings' startup pickers list names that GlobalContext.LoadStartupWindows opens: a public MainViewModel method
+        // without parameters of that name, spaces dropped.
+        [Fact]
+        public void StartupWindowsNameMainViewModelCommands()
+        {
+            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            var main = AssemblyDefinition.ReadAssembly(Path.Combine(bin, "Lanmerel.Keep.Windows.exe")).MainModule.GetType("Lanmerel.Keep.Windows.MainViewModel");
+            var xaml = XDocument.Load(Path.GetFullPath(Path.Combine(bin, "../../../../../005_LanmerelKeepWindows/src/UserSettingsView.xaml")));
+            foreach (var setting in new[] { "StartupDocumentWindow", "StartupPanelWindow" })
+            {
+                var names = xaml.Descendants().Single(e => e.Name.LocalName == "ComboBoxEdit" && e.Attribute("EditValue")?.Value == "{Binding UserSettings." + setting + "}")
+                    .Descendants().Where(e => e.Name.LocalName == "String").Select(e => e.Value).ToList();
+                Assert.NotEmpty(names);
+                Assert.All(names, name => Assert.Contains(main.Methods, m => m.Name == name.Replace(" ", "") && m.IsPublic && !m.IsStatic && !m.HasParameters));
+            }
+        }
     }
 }

@@ -349,13 +349,50 @@ namespace DevExpress.Xpf.Editors {
         protected override string FormatEditValue(object value) => GetMember(SelectedItem, DisplayMember)?.ToString() ?? base.FormatEditValue(value);
     }
 
+    // The operation modes of a ComboBoxEdit (StyleSettings).
+    public class BaseEditStyleSettings { }
+
+    // Checked: EditValue is a List<object> of the checked items' values (ValueMember).
+    public class CheckedComboBoxStyleSettings : BaseEditStyleSettings { }
+
     public class ComboBoxEdit : LookUpEditBase {
         static ComboBoxEdit() { EditorTemplates.Use<ComboBoxEdit>(EditorTemplates.Combo()); }
+        public static readonly DependencyProperty StyleSettingsProperty = DependencyProperty.Register(nameof(StyleSettings), typeof(BaseEditStyleSettings), typeof(ComboBoxEdit),
+            new FrameworkPropertyMetadata(null, (d, e) => ((ComboBoxEdit)d).OnStyleSettingsChanged()));
         EditStrategyBase editStrategy;
+        ItemsControl checkList;
 
         public ComboBoxEdit() {
             Loaded += (sender, e) => OnLoadedInternal();
         }
+
+        public BaseEditStyleSettings StyleSettings { get => (BaseEditStyleSettings)GetValue(StyleSettingsProperty); set => SetValue(StyleSettingsProperty, value); }
+        protected override bool IsMultiSelect => StyleSettings is CheckedComboBoxStyleSettings;
+
+        // The checked modes are drawn as a check box per item.
+        void OnStyleSettingsChanged() {
+            if (IsMultiSelect) Template = new ControlTemplate(typeof(ComboBoxEdit)) { VisualTree = EditorTemplates.Checked() };
+        }
+
+        // Each item's check box is checked when its value is in EditValue; a click sets EditValue to the checked values.
+        internal void ShowChecked(ItemsControl list = null) {
+            checkList = list ?? checkList;
+            if (checkList == null || !IsMultiSelect) return;
+            var values = (EditValue as IList)?.Cast<object>().ToList() ?? new List<object>();
+            var boxes = ActualItems.Cast<object>().Select(item => new CheckBox { Content = GetMember(item, DisplayMember), Tag = GetMember(item, ValueMember) }).ToList();
+            foreach (var box in boxes) {
+                box.IsChecked = values.Contains(box.Tag);
+                box.Click += (sender, e) => EditValue = boxes.Where(x => x.IsChecked == true).Select(x => x.Tag).ToList();
+            }
+            checkList.ItemsSource = boxes;
+        }
+
+        protected override void OnEditValueChanged(object oldValue, object newValue) {
+            base.OnEditValueChanged(oldValue, newValue);
+            ShowChecked();
+        }
+
+        protected override string FormatEditValue(object value) => IsMultiSelect ? string.Empty : base.FormatEditValue(value);
 
         internal EditStrategyBase EditStrategy => editStrategy ?? (editStrategy = CreateEditStrategy());
 
@@ -462,6 +499,15 @@ namespace DevExpress.Xpf.Editors {
             Bind(combo, ComboBox.IsReadOnlyProperty, nameof(BaseEdit.IsReadOnly));
             Bind(combo, ComboBox.IsDropDownOpenProperty, nameof(PopupBaseEdit.IsPopupOpen), true);
             return combo;
+        }
+
+        // Checked modes: the check boxes ComboBoxEdit.ShowChecked makes, side by side.
+        public static FrameworkElementFactory Checked() {
+            var list = new FrameworkElementFactory(typeof(ItemsControl));
+            list.SetValue(ItemsControl.ItemsPanelProperty, new ItemsPanelTemplate(new FrameworkElementFactory(typeof(WrapPanel))));
+            list.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler((sender, e) =>
+                (((FrameworkElement)sender).TemplatedParent as ComboBoxEdit)?.ShowChecked((ItemsControl)sender)));
+            return list;
         }
 
         public static FrameworkElementFactory List() {
