@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -55,8 +56,6 @@ namespace DevExpress.Xpf.Editors {
         public static readonly DependencyProperty NullTextProperty = Dp.Reg<BaseEdit, string>(nameof(NullText));
         public static readonly DependencyProperty HasValidationErrorProperty = Dp.Reg<BaseEdit, bool>(nameof(HasValidationError));
 
-        bool cancelledChange;
-
         public object EditValue { get => GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public bool ShowBorder { get => (bool)GetValue(ShowBorderProperty); set => SetValue(ShowBorderProperty, value); }
@@ -75,21 +74,23 @@ namespace DevExpress.Xpf.Editors {
             if (EditValueChanging == null || Equals(old, value)) return value;
             var args = new EditValueChangingEventArgs(old, value);
             EditValueChanging(this, args);
-            cancelledChange = args.IsCancel;
             return args.IsCancel ? old : value;
         }
 
         protected virtual void OnEditValueChanged(object oldValue, object newValue) {
-            if (cancelledChange) { cancelledChange = false; return; }
             EditValueChanged?.Invoke(this, new EditValueChangedEventArgs(oldValue, newValue));
         }
 
         public bool DoValidate() {
+            CommitText();
             var args = new ValidationEventArgs(EditValue);
             Validate?.Invoke(this, args);
             HasValidationError = !args.IsValid;
             return args.IsValid;
         }
+
+        // Validation first takes what is typed (a token editor makes it a token).
+        internal virtual void CommitText() { }
 
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e) {
             base.OnGotKeyboardFocus(e);
@@ -355,6 +356,10 @@ namespace DevExpress.Xpf.Editors {
     // Checked: EditValue is a List<object> of the checked items' values (ValueMember).
     public class CheckedComboBoxStyleSettings : BaseEditStyleSettings { }
 
+    // Token and checked token: as checked, and a typed entry becomes a token, added to EditValue (the value of the item it names, else the text).
+    public class TokenComboBoxStyleSettings : BaseEditStyleSettings { }
+    public class CheckedTokenComboBoxStyleSettings : CheckedComboBoxStyleSettings { }
+
     public class ComboBoxEdit : LookUpEditBase {
         static ComboBoxEdit() { EditorTemplates.Use<ComboBoxEdit>(EditorTemplates.Combo()); }
         public static readonly DependencyProperty StyleSettingsProperty = DependencyProperty.Register(nameof(StyleSettings), typeof(BaseEditStyleSettings), typeof(ComboBoxEdit),
@@ -367,19 +372,23 @@ namespace DevExpress.Xpf.Editors {
         }
 
         public BaseEditStyleSettings StyleSettings { get => (BaseEditStyleSettings)GetValue(StyleSettingsProperty); set => SetValue(StyleSettingsProperty, value); }
-        protected override bool IsMultiSelect => StyleSettings is CheckedComboBoxStyleSettings;
+        protected override bool IsMultiSelect => StyleSettings is CheckedComboBoxStyleSettings || StyleSettings is TokenComboBoxStyleSettings;
+        bool IsTokenEditor => StyleSettings is TokenComboBoxStyleSettings || StyleSettings is CheckedTokenComboBoxStyleSettings;
 
-        // The checked modes are drawn as a check box per item.
+        // The checked modes are drawn as a check box per item, the token modes with a text box above them for a new token.
         void OnStyleSettingsChanged() {
-            if (IsMultiSelect) Template = new ControlTemplate(typeof(ComboBoxEdit)) { VisualTree = EditorTemplates.Checked() };
+            if (IsMultiSelect) Template = new ControlTemplate(typeof(ComboBoxEdit)) { VisualTree = EditorTemplates.Checked(IsTokenEditor) };
+            Text = FormatEditValue(EditValue);
         }
 
-        // Each item's check box is checked when its value is in EditValue; a click sets EditValue to the checked values.
+        // Each item's check box (and one for each entry of EditValue that is no item's value, a token) is checked when its value is
+        // in EditValue; a click sets EditValue to the checked values.
         internal void ShowChecked(ItemsControl list = null) {
             checkList = list ?? checkList;
             if (checkList == null || !IsMultiSelect) return;
             var values = (EditValue as IList)?.Cast<object>().ToList() ?? new List<object>();
             var boxes = ActualItems.Cast<object>().Select(item => new CheckBox { Content = GetMember(item, DisplayMember), Tag = GetMember(item, ValueMember) }).ToList();
+            boxes.AddRange(values.Where(value => !boxes.Any(box => Equals(box.Tag, value))).Select(value => new CheckBox { Content = value, Tag = value }));
             foreach (var box in boxes) {
                 box.IsChecked = values.Contains(box.Tag);
                 box.Click += (sender, e) => EditValue = boxes.Where(x => x.IsChecked == true).Select(x => x.Tag).ToList();
@@ -394,13 +403,31 @@ namespace DevExpress.Xpf.Editors {
 
         protected override string FormatEditValue(object value) => IsMultiSelect ? string.Empty : base.FormatEditValue(value);
 
+        internal override void CommitText() {
+            var text = Text?.Trim();
+            if (!IsTokenEditor || string.IsNullOrEmpty(text)) return;
+            var item = ActualItems.Cast<object>().FirstOrDefault(x => string.Equals(GetMember(x, DisplayMember)?.ToString(), text, StringComparison.CurrentCultureIgnoreCase));
+            EditValue = ((EditValue as IList)?.Cast<object>() ?? Enumerable.Empty<object>()).Concat(new[] { item == null ? text : GetMember(item, ValueMember) }).ToList();
+        }
+
+        // Items that come or go (a list filled later) are shown.
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e) {
+            base.OnPropertyChanged(e);
+            if (e.Property != ItemsSourceProperty) return;
+            if (e.OldValue is INotifyCollectionChanged old) CollectionChangedEventManager.RemoveHandler(old, OnItemsChanged);
+            if (e.NewValue is INotifyCollectionChanged items) CollectionChangedEventManager.AddHandler(items, OnItemsChanged);
+            ShowChecked();
+        }
+
+        void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => ShowChecked();
+
         internal EditStrategyBase EditStrategy => editStrategy ?? (editStrategy = CreateEditStrategy());
 
         protected virtual void OnLoadedInternal() { }
         protected virtual EditStrategyBase CreateEditStrategy() => new ComboBoxEditStrategy(this);
 
         protected override void OnTextChanged(string text) {
-            if (IsSyncingText) return;
+            if (IsSyncingText || IsMultiSelect) return;
             if (EditStrategy is ComboBoxEditStrategy strategy) strategy.ChangeText(text, ImmediatePopup);
             else base.OnTextChanged(text);
         }
@@ -501,13 +528,20 @@ namespace DevExpress.Xpf.Editors {
             return combo;
         }
 
-        // Checked modes: the check boxes ComboBoxEdit.ShowChecked makes, side by side.
-        public static FrameworkElementFactory Checked() {
+        // Checked modes: the check boxes ComboBoxEdit.ShowChecked makes, side by side; token modes: under the text box for a new token.
+        public static FrameworkElementFactory Checked(bool tokens) {
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
+            if (tokens) {
+                var text = Text();
+                text.SetValue(DockPanel.DockProperty, Dock.Top);
+                panel.AppendChild(text);
+            }
             var list = new FrameworkElementFactory(typeof(ItemsControl));
             list.SetValue(ItemsControl.ItemsPanelProperty, new ItemsPanelTemplate(new FrameworkElementFactory(typeof(WrapPanel))));
             list.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler((sender, e) =>
                 (((FrameworkElement)sender).TemplatedParent as ComboBoxEdit)?.ShowChecked((ItemsControl)sender)));
-            return list;
+            panel.AppendChild(list);
+            return panel;
         }
 
         public static FrameworkElementFactory List() {
