@@ -2,7 +2,9 @@
 // their text/check/selection state kept in step. Templates, masks and popups are not rebuilt.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -54,8 +56,6 @@ namespace DevExpress.Xpf.Editors {
         public static readonly DependencyProperty NullTextProperty = Dp.Reg<BaseEdit, string>(nameof(NullText));
         public static readonly DependencyProperty HasValidationErrorProperty = Dp.Reg<BaseEdit, bool>(nameof(HasValidationError));
 
-        bool cancelledChange;
-
         public object EditValue { get => GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public bool ShowBorder { get => (bool)GetValue(ShowBorderProperty); set => SetValue(ShowBorderProperty, value); }
@@ -74,21 +74,23 @@ namespace DevExpress.Xpf.Editors {
             if (EditValueChanging == null || Equals(old, value)) return value;
             var args = new EditValueChangingEventArgs(old, value);
             EditValueChanging(this, args);
-            cancelledChange = args.IsCancel;
             return args.IsCancel ? old : value;
         }
 
         protected virtual void OnEditValueChanged(object oldValue, object newValue) {
-            if (cancelledChange) { cancelledChange = false; return; }
             EditValueChanged?.Invoke(this, new EditValueChangedEventArgs(oldValue, newValue));
         }
 
         public bool DoValidate() {
+            CommitText();
             var args = new ValidationEventArgs(EditValue);
             Validate?.Invoke(this, args);
             HasValidationError = !args.IsValid;
             return args.IsValid;
         }
+
+        // Validation first takes what is typed (a token editor makes it a token).
+        internal virtual void CommitText() { }
 
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e) {
             base.OnGotKeyboardFocus(e);
@@ -348,13 +350,76 @@ namespace DevExpress.Xpf.Editors {
         protected override string FormatEditValue(object value) => GetMember(SelectedItem, DisplayMember)?.ToString() ?? base.FormatEditValue(value);
     }
 
+    // The operation modes of a ComboBoxEdit (StyleSettings).
+    public class BaseEditStyleSettings { }
+
+    // Checked: EditValue is a List<object> of the checked items' values (ValueMember).
+    public class CheckedComboBoxStyleSettings : BaseEditStyleSettings { }
+
+    // Token and checked token: as checked, and a typed entry becomes a token, added to EditValue (the value of the item it names, else the text).
+    public class TokenComboBoxStyleSettings : BaseEditStyleSettings { }
+    public class CheckedTokenComboBoxStyleSettings : CheckedComboBoxStyleSettings { }
+
     public class ComboBoxEdit : LookUpEditBase {
         static ComboBoxEdit() { EditorTemplates.Use<ComboBoxEdit>(EditorTemplates.Combo()); }
+        public static readonly DependencyProperty StyleSettingsProperty = DependencyProperty.Register(nameof(StyleSettings), typeof(BaseEditStyleSettings), typeof(ComboBoxEdit),
+            new FrameworkPropertyMetadata(null, (d, e) => ((ComboBoxEdit)d).OnStyleSettingsChanged()));
         EditStrategyBase editStrategy;
+        ItemsControl checkList;
 
         public ComboBoxEdit() {
             Loaded += (sender, e) => OnLoadedInternal();
         }
+
+        public BaseEditStyleSettings StyleSettings { get => (BaseEditStyleSettings)GetValue(StyleSettingsProperty); set => SetValue(StyleSettingsProperty, value); }
+        protected override bool IsMultiSelect => StyleSettings is CheckedComboBoxStyleSettings || StyleSettings is TokenComboBoxStyleSettings;
+        bool IsTokenEditor => StyleSettings is TokenComboBoxStyleSettings || StyleSettings is CheckedTokenComboBoxStyleSettings;
+
+        // The checked modes are drawn as a check box per item, the token modes with a text box above them for a new token.
+        void OnStyleSettingsChanged() {
+            if (IsMultiSelect) Template = new ControlTemplate(typeof(ComboBoxEdit)) { VisualTree = EditorTemplates.Checked(IsTokenEditor) };
+            Text = FormatEditValue(EditValue);
+        }
+
+        // Each item's check box (and one for each entry of EditValue that is no item's value, a token) is checked when its value is
+        // in EditValue; a click sets EditValue to the checked values.
+        internal void ShowChecked(ItemsControl list = null) {
+            checkList = list ?? checkList;
+            if (checkList == null || !IsMultiSelect) return;
+            var values = (EditValue as IList)?.Cast<object>().ToList() ?? new List<object>();
+            var boxes = ActualItems.Cast<object>().Select(item => new CheckBox { Content = GetMember(item, DisplayMember), Tag = GetMember(item, ValueMember) }).ToList();
+            boxes.AddRange(values.Where(value => !boxes.Any(box => Equals(box.Tag, value))).Select(value => new CheckBox { Content = value, Tag = value }));
+            foreach (var box in boxes) {
+                box.IsChecked = values.Contains(box.Tag);
+                box.Click += (sender, e) => EditValue = boxes.Where(x => x.IsChecked == true).Select(x => x.Tag).ToList();
+            }
+            checkList.ItemsSource = boxes;
+        }
+
+        protected override void OnEditValueChanged(object oldValue, object newValue) {
+            base.OnEditValueChanged(oldValue, newValue);
+            ShowChecked();
+        }
+
+        protected override string FormatEditValue(object value) => IsMultiSelect ? string.Empty : base.FormatEditValue(value);
+
+        internal override void CommitText() {
+            var text = Text?.Trim();
+            if (!IsTokenEditor || string.IsNullOrEmpty(text)) return;
+            var item = ActualItems.Cast<object>().FirstOrDefault(x => string.Equals(GetMember(x, DisplayMember)?.ToString(), text, StringComparison.CurrentCultureIgnoreCase));
+            EditValue = ((EditValue as IList)?.Cast<object>() ?? Enumerable.Empty<object>()).Concat(new[] { item == null ? text : GetMember(item, ValueMember) }).ToList();
+        }
+
+        // Items that come or go (a list filled later) are shown.
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e) {
+            base.OnPropertyChanged(e);
+            if (e.Property != ItemsSourceProperty) return;
+            if (e.OldValue is INotifyCollectionChanged old) CollectionChangedEventManager.RemoveHandler(old, OnItemsChanged);
+            if (e.NewValue is INotifyCollectionChanged items) CollectionChangedEventManager.AddHandler(items, OnItemsChanged);
+            ShowChecked();
+        }
+
+        void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => ShowChecked();
 
         internal EditStrategyBase EditStrategy => editStrategy ?? (editStrategy = CreateEditStrategy());
 
@@ -362,7 +427,7 @@ namespace DevExpress.Xpf.Editors {
         protected virtual EditStrategyBase CreateEditStrategy() => new ComboBoxEditStrategy(this);
 
         protected override void OnTextChanged(string text) {
-            if (IsSyncingText) return;
+            if (IsSyncingText || IsMultiSelect) return;
             if (EditStrategy is ComboBoxEditStrategy strategy) strategy.ChangeText(text, ImmediatePopup);
             else base.OnTextChanged(text);
         }
@@ -463,6 +528,22 @@ namespace DevExpress.Xpf.Editors {
             return combo;
         }
 
+        // Checked modes: the check boxes ComboBoxEdit.ShowChecked makes, side by side; token modes: under the text box for a new token.
+        public static FrameworkElementFactory Checked(bool tokens) {
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
+            if (tokens) {
+                var text = Text();
+                text.SetValue(DockPanel.DockProperty, Dock.Top);
+                panel.AppendChild(text);
+            }
+            var list = new FrameworkElementFactory(typeof(ItemsControl));
+            list.SetValue(ItemsControl.ItemsPanelProperty, new ItemsPanelTemplate(new FrameworkElementFactory(typeof(WrapPanel))));
+            list.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler((sender, e) =>
+                (((FrameworkElement)sender).TemplatedParent as ComboBoxEdit)?.ShowChecked((ItemsControl)sender)));
+            panel.AppendChild(list);
+            return panel;
+        }
+
         public static FrameworkElementFactory List() {
             var list = new FrameworkElementFactory(typeof(ListBox));
             Bind(list, ItemsControl.ItemsSourceProperty, nameof(LookUpEditBase.ItemsSource));
@@ -531,19 +612,43 @@ namespace DevExpress.Xpf.Editors.DateNavigator {
     public enum DateNavigatorCalendarView { Month, Year, Years, YearsGroup }
 
     // Over the WPF Calendar: CurrentDateText follows the shown month, and the visible range is the six weeks a month page shows.
+    // A range of days is picked by dragging over them (or with Shift): SelectedDates holds the picked days in order, and dates
+    // set to it are picked as the range from the first to the last.
     public class DateNavigator : Calendar {
         public static readonly DependencyProperty CalendarViewProperty = Dp.Reg<DateNavigator, DateNavigatorCalendarView>(nameof(CalendarView));
         public static readonly DependencyProperty CurrentDateTextProperty = Dp.Reg<DateNavigator, string>(nameof(CurrentDateText));
+        public static readonly DependencyProperty SelectedDatesProperty = DependencyProperty.Register(nameof(SelectedDates), typeof(IList<DateTime>), typeof(DateNavigator),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DateNavigator)d).PickDates()));
+
+        bool picking;
 
         public DateNavigator() {
             DisplayDateChanged += (sender, e) => UpdateCurrentDateText();
             DisplayModeChanged += (sender, e) => CalendarView = DisplayMode == CalendarMode.Year ? DateNavigatorCalendarView.Year
                 : DisplayMode == CalendarMode.Decade ? DateNavigatorCalendarView.Years : DateNavigatorCalendarView.Month;
+            SelectionMode = CalendarSelectionMode.SingleRange;
+            SelectedDatesChanged += (sender, e) => OnDatesPicked();
             UpdateCurrentDateText();
         }
 
         public DateNavigatorCalendarView CalendarView { get => (DateNavigatorCalendarView)GetValue(CalendarViewProperty); set => SetValue(CalendarViewProperty, value); }
         public string CurrentDateText { get => (string)GetValue(CurrentDateTextProperty); private set => SetValue(CurrentDateTextProperty, value); }
+        public new IList<DateTime> SelectedDates { get => (IList<DateTime>)GetValue(SelectedDatesProperty); set => SetValue(SelectedDatesProperty, value); }
+
+        void OnDatesPicked() {
+            if (picking || base.SelectedDates.Count == 0) return;
+            picking = true;
+            try { SelectedDates = new ObservableCollection<DateTime>(base.SelectedDates.OrderBy(date => date)); } finally { picking = false; }
+        }
+
+        void PickDates() {
+            if (picking) return;
+            picking = true;
+            try {
+                base.SelectedDates.Clear();
+                if (SelectedDates?.Count > 0) base.SelectedDates.AddRange(SelectedDates.Min(), SelectedDates.Max());
+            } finally { picking = false; }
+        }
 
         void UpdateCurrentDateText() => CurrentDateText = DisplayDate.ToString("Y", System.Globalization.CultureInfo.CurrentCulture);
 
