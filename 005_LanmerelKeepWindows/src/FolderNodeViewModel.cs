@@ -34,6 +34,13 @@ namespace Lanmerel.Keep.Windows
                 if (IsSelected)
                 {
                     IsExpanded = true;
+                    // A loaded node gets back the groups it lost with the selection: an expanded node
+                    // does not load again, and GetFolders keeps the nodes while its folders are unchanged.
+                    if (!Nodes.Any(x => x is DummyNodeViewModel || (x is ContainerNodeViewModel && !(x is FolderNodeViewModel))))
+                    {
+                        AddNavigationNodes();
+                        SortNodes();
+                    }
                 }
                 else
                 {
@@ -51,8 +58,7 @@ namespace Lanmerel.Keep.Windows
 
         /// <summary>
         /// When EnableNavigation is set, adds the navigation groups in display order. The video
-        /// group appears only if at least one video player plugin is loaded. Every child is then
-        /// collapsed, including folder nodes that were already present.
+        /// group appears only if at least one video player plugin is loaded.
         /// </summary>
         private void AddNavigationNodes()
         {
@@ -66,9 +72,25 @@ namespace Lanmerel.Keep.Windows
                     Nodes.Add(VideoManagementContainerNodeViewModel.Create(Folder));
                 Nodes.Add(VisitorManagementContainerNodeViewModel.Create(Folder));
             }
+        }
 
-            foreach (NodeViewModel node in Nodes)
-                node.IsExpanded = false;
+        /// <summary>
+        /// Sort order is: navigation groups in fixed order, then plain folders, then shared
+        /// instances, then other instances. Each group is sorted by name. The collection is
+        /// replaced rather than sorted in place, so anything bound to the old Nodes instance must
+        /// rebind.
+        /// </summary>
+        private void SortNodes()
+        {
+            Nodes = new ObservableCollection<NodeViewModel>(Nodes.OrderByDescending(x => x is AccessControlContainerNodeViewModel)
+                                                                 .ThenByDescending(x => x is AccessConfigurationContainerNodeViewModel)
+                                                                 .ThenByDescending(x => x is GeneralConfigurationContainerNodeViewModel)
+                                                                 .ThenByDescending(x => x is HardwareProvisioningContainerNodeViewModel)
+                                                                 .ThenByDescending(x => x is VideoManagementContainerNodeViewModel)
+                                                                 .ThenByDescending(x => x is VisitorManagementContainerNodeViewModel)
+                                                                 .ThenByDescending(x => !(x is InstanceNodeViewModel))
+                                                                 .ThenByDescending(x => x is InstanceNodeViewModel && (((InstanceNodeViewModel)x).Folder as InstanceInfo)?.IsSharedInstance() == true)
+                                                                 .ThenBy(x => x.CommonName));
         }
 
         protected FolderNodeViewModel(FolderInfo folder) : base(folder)
@@ -161,19 +183,11 @@ namespace Lanmerel.Keep.Windows
 
                 AddNavigationNodes();
 
-                // Sort order is: navigation groups in fixed order, then plain folders, then shared
-                // instances, then other instances. Each group is sorted by name. The collection is
-                // replaced rather than sorted in place, so anything bound to the old Nodes
-                // instance must rebind.
-                Nodes = new ObservableCollection<NodeViewModel>(Nodes.OrderByDescending(x => x is AccessControlContainerNodeViewModel)
-                                                                     .ThenByDescending(x => x is AccessConfigurationContainerNodeViewModel)
-                                                                     .ThenByDescending(x => x is GeneralConfigurationContainerNodeViewModel)
-                                                                     .ThenByDescending(x => x is HardwareProvisioningContainerNodeViewModel)
-                                                                     .ThenByDescending(x => x is VideoManagementContainerNodeViewModel)
-                                                                     .ThenByDescending(x => x is VisitorManagementContainerNodeViewModel)
-                                                                     .ThenByDescending(x => !(x is InstanceNodeViewModel))
-                                                                     .ThenByDescending(x => x is InstanceNodeViewModel && (((InstanceNodeViewModel)x).Folder as InstanceInfo)?.IsSharedInstance() == true)
-                                                                     .ThenBy(x => x.CommonName));
+                // Every child is collapsed, the folder nodes as well.
+                foreach (NodeViewModel node in Nodes)
+                    node.IsExpanded = false;
+
+                SortNodes();
             }
             catch (Exception e)
             {
