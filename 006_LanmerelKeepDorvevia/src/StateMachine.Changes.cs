@@ -116,7 +116,7 @@ namespace Lanmerel.Keep.Dorvevia
                 await DaylightSavingsTimeConfig1116(DateTime.Now.Year, lastUpdatedOn);
                 await SetTime302(false);
             }
-            else if (types.Contains("AccessLevel"))
+            else if (types.Contains("AccessLevel") && !types.Contains("Person"))
             {
                 var accessLevel = document.ToAccessLevelInfo();
                 AccessLevels.RemoveAll(x => x.Key == accessLevel.Key);

@@ -39,6 +39,14 @@ namespace Lanmerel.Keep.Dorvevia.Tests
                 new OperationRightInfo { CommonName = "All Access for DorveviaCommands", System = "*", Actions = new[] { "*" }, GrantType = GrantTypes.Grant, Enabled = true });
             var downstream = await s.Client.AddDownstreamToController(s.Controller, new Ep1502OnBoardInfo { CommonName = "Onboard", SioNumber = 0, PanelAddress = 0, DriverNumber = 0 });
             s.Output = await s.Client.AddPeripheralToDownStreamAsync(downstream, new DorveviaOutputInfo { CommonName = "Strike 1", ControllerIndex = 3, SioNumber = 0, SioIndex = 3 });
+            // A reader on that downstream, written as the server stores one (the server adds readers only under a licence refused here).
+            var reader = new Domain.DorveviaReader { Id = ObjectId.GenerateNewId(), CommonName = "Door 1", InFolderId = rootId, ParentFolderIds = new[] { rootId },
+                ObjectLinks = new System.Collections.Generic.List<Domain.ObjectLink> { new Domain.ObjectLink { CommonName = downstream.CommonName, LinkedObjectId = ObjectId.Parse(downstream.Key), Relation = "Downstream" },
+                    new Domain.ObjectLink { CommonName = controller.CommonName, LinkedObjectId = controller.Id, Relation = "Controller" } } };
+            reader.SetInstanceScope(new Domain.ObjectLink { CommonName = s.Root.CommonName, LinkedObjectId = rootId, Relation = "InstanceScope" },
+                new Domain.ObjectLink { CommonName = s.Root.CommonName, LinkedObjectId = rootId, Relation = "InInstance" });
+            await objects.InsertOneAsync(reader);
+            s.ReaderId = reader.Id.ToString();
             scpSimConnect(Mac);
             return s;
         }
@@ -103,6 +111,36 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             var queue = commands.SkipWhile(c => c.command != 302).TakeWhile(c => c.command != 303).ToList();
             Assert.Equal(new short[] { 214, 116, 8304, 211 }, queue.Select(c => c.command).Where(x => new short[] { 214, 116, 8304, 211 }.Contains(x)).Distinct().ToArray());
             Assert.Equal(new[] { card.EncodedCardNumber }, queue.Where(c => c.command == 8304).Select(c => BitConverter.ToInt64(c.payload, 12)).ToArray());
+        }
+
+        [Fact]
+        public async Task Access_level_given_to_a_person_sends_the_persons_card_again_with_the_level()
+        {
+            var s = await Connected();
+            await Eventually(() => Task.FromResult(Commands()), x => x.Contains(303));
+            var schedule = await s.Client.AddScheduleAsync(s.Root, new ScheduleInfo { CommonName = "Always", IsAlways = true });
+            var accessLevel = await s.Client.AddAccessLevelAsync(s.Root, new AccessLevelInfo { CommonName = "Door 1", AccessLevelEntries = new[] { new AccessLevelEntryItem { ReaderId = s.ReaderId, ScheduleId = schedule.Key } } });
+            var person = await s.Client.AddPersonAsync(s.Root, new PersonInfo { CommonName = "New Starter", GivenName = "New", Surname = "Starter" });
+            var before = scpSimCommandCount();
+            var card = await s.Client.AddCardAssignmentAsync(person, new CardAssignmentInfo
+            {
+                EncodedCardNumber = 4601, DisplayCardNumber = "4601", ActiveOn = DateTime.UtcNow.AddDays(-1), ExpiresOn = DateTime.UtcNow.AddYears(1)
+            });
+            // Without a level the card is deleted (3305) before the level is given.
+            await Eventually(() => Task.FromResult(Commands().Skip(before).ToList()), x => x.Contains(3305), 30);
+            before = scpSimCommandCount();
+
+            await s.Client.SetAccessLevelForPersonAsync(person, accessLevel);
+
+            // The card command 8304 (CC_ADBC_I64DTIC32A255FF: card_number at 12, the first access level at 40).
+            var sent = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 8304).Select(i =>
+            {
+                var payload = new byte[48];
+                scpSimCommandData(i, payload, payload.Length);
+                return (card: BitConverter.ToInt64(payload, 12), level: (int)BitConverter.ToInt16(payload, 40));
+            }).ToList()), x => x.Any(), 30);
+
+            Assert.Equal(new[] { (card: card.EncodedCardNumber, level: accessLevel.Index) }, sent);
         }
 
         [Fact]

@@ -30,6 +30,7 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             public InstanceInfo Root;
             public ControllerInfo Controller;
             public DorveviaOutputInfo Output;
+            public string ReaderId;
         }
 
         [DllImport("libscpd_net.so")] static extern int scpSimConnect(string mac);
