@@ -224,8 +224,10 @@ namespace Lanmerel.Keep.Dorvevia
                 }
                 // This flag records that this machine holds a slot of
                 // MaximumNewConnectionsSemaphore. Every early return below clears it and releases
-                // the slot, so the slot is not lost.
+                // the slot, so the slot is not lost. The active slot the pump took for this report
+                // is given back with it where the connection is refused, and by Shutdown otherwise.
                 AcquiredSemaphore = true;
+                AcquiredActiveSlot = true;
                 MacAddress = idReport.MACAddress;
                 DorveviaControllerInfo dorveviaController;
                 try
@@ -244,6 +246,8 @@ namespace Lanmerel.Keep.Dorvevia
                         LocalCache.AddOrUpdate(idReport.MACAddress, idReport.MACAddress);
                         AcquiredSemaphore = false;
                         MessagePump.MaximumNewConnectionsSemaphore.Release();
+                        AcquiredActiveSlot = false;
+                        MessagePump.MaximumActiveConnectionsSemaphore.Release();
                         return;
                     }
                 }
@@ -253,6 +257,8 @@ namespace Lanmerel.Keep.Dorvevia
                     LocalCache.AddOrUpdate(idReport.MACAddress, idReport.MACAddress);
                     AcquiredSemaphore = false;
                     MessagePump.MaximumNewConnectionsSemaphore.Release();
+                    AcquiredActiveSlot = false;
+                    MessagePump.MaximumActiveConnectionsSemaphore.Release();
                     return;
                 }
 
@@ -266,6 +272,8 @@ namespace Lanmerel.Keep.Dorvevia
                     Log.Error(exn, "{macAddress} Unable to get instance for Controller {@controller}", idReport.MACAddress, dorveviaController);
                     AcquiredSemaphore = false;
                     MessagePump.MaximumNewConnectionsSemaphore.Release();
+                    AcquiredActiveSlot = false;
+                    MessagePump.MaximumActiveConnectionsSemaphore.Release();
                     return;
                 }
 

@@ -236,6 +236,8 @@ namespace Lanmerel.Keep.Dorvevia
 
         public bool AcquiredSemaphore { get; set; }
 
+        public bool AcquiredActiveSlot { get; set; }
+
         public DateTime LastReportedBacklog { get; set; }
 
         // OTIS SPECIFIC

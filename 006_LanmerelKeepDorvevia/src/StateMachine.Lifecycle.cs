@@ -70,6 +70,9 @@ namespace Lanmerel.Keep.Dorvevia
                 IsDisconnected = true;
                 MessagePump.ChangesReceivedEvent -= AddToChangesQueue;
                 MessagePump.CommandsReceivedEvent -= AddToListenerQueue;
+                // A connection that ends gives back the active slot it still holds.
+                if (AcquiredActiveSlot) MessagePump.MaximumActiveConnectionsSemaphore.Release();
+                AcquiredActiveSlot = false;
             }
             TokenSource.Cancel();
             await WaitOnAllPrivateTasks();
