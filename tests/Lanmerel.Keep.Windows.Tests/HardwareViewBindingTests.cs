@@ -84,7 +84,7 @@ namespace Lanmerel.Keep.Windows.Tests
             "controllerview:AssignedCardFormats EngageReaderView:AssignedCameras,AssignedViews " +
             "EntryExitReportFilterView:AssignedPeople,BadgeTypes,AccessLevels,InReaders,OutReaders " +
             "EventHistoryReportFilterView:AssignedPeople,BadgeTypes,AccessLevels EventSourcesView:AssignedEventSources " +
-            "ExecuteProcedureView:AssignedProcedures InputView:AssignedCameras,AssignedViews IstarControllerView:AssignedCardFormats " +
+            "ExecuteProcedureView:AssignedProcedures InputView:AssignedCameras,AssignedViews IstarControllerView:AssignedCardFormats LdapQueryView:AssignedCustomForms " +
             "NotificationView:AssignedRecipients OutputView:AssignedCameras,AssignedViews " +
             "PersonView:AssignedAccessLevels,AssignedAreaAssignments,AssignedGroups " +
             "ReaderView:AssignedCameras,AssignedViews " +
