@@ -114,7 +114,7 @@ namespace Lanmerel.Keep.Dorvevia.Tests
         }
 
         [Fact]
-        public async Task Access_level_given_to_a_person_sends_the_persons_card_again_with_the_level()
+        public async Task Access_level_given_to_a_person_sends_the_persons_card_again_with_the_level_and_taken_away_deletes_it()
         {
             var s = await Connected();
             await Eventually(() => Task.FromResult(Commands()), x => x.Contains(303));
@@ -141,6 +141,11 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             }).ToList()), x => x.Any(), 30);
 
             Assert.Equal(new[] { (card: card.EncodedCardNumber, level: accessLevel.Index) }, sent);
+
+            // Taken away again, the card that no level grants on the controller any more is deleted from it.
+            before = scpSimCommandCount();
+            await s.Client.RemoveAccessLevelFromPersonAsync(person, accessLevel);
+            Assert.Contains((short)3305, await Eventually(() => Task.FromResult(Commands().Skip(before).ToList()), x => x.Contains(3305), 30));
         }
 
         [Fact]

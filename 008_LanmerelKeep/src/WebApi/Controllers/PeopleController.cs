@@ -715,6 +715,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             Types = new[] { "Person", "AccessLevel" },
                             User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
                             BeforeData = Mapper.Map<AccessLevelInfo>(result.Item2), //we don't read the access level, the repo method has that for us
+                            AfterData = Mapper.Map<PersonInfo>(result.Item1), // the person as it now stands, whose cards the controllers send again
                         }.ToBsonDocument(),
                         true, false, new[] { person.AsObjectLink(person.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
                 }
