@@ -188,7 +188,7 @@ namespace Lanmerel.Keep.Windows
 			{
 				// These loads run at the same time. Any load that fails before initialization is
 				// finished rethrows, so the catch below reports the error and closes the screen.
-				await Task.WhenAll(LoadItem(), LoadCustomForms(), LoadAssignedAccessLevels(), LoadAssignedScheduledAccessLevels(), LoadPanels(), LoadAssignedIntrusionUsers(), LoadIntrusionUsers(), LoadAssignedAreaAssignments(), LoadAreaAssignments(), LoadPhotoId(), LoadSignature(), LoadBadgeTypes(), LoadInstanceSettings(), LoadAssignedAccess(), LoadEngageReaders(), LoadLanmerelOneInvitations());
+				await Task.WhenAll(LoadItem(), LoadCustomForms(), LoadAssignedAccessLevels(), LoadAssignedScheduledAccessLevels(), LoadScheduledAccessLevels(), LoadPanels(), LoadAssignedIntrusionUsers(), LoadIntrusionUsers(), LoadAssignedAreaAssignments(), LoadAreaAssignments(), LoadPhotoId(), LoadSignature(), LoadBadgeTypes(), LoadInstanceSettings(), LoadAssignedAccess(), LoadEngageReaders(), LoadLanmerelOneInvitations());
 				// This runs after the loads above because it reads Href and SecurePin from the
 				// loaded item.
 				LoadPersonPin();

@@ -133,6 +133,36 @@ namespace Lanmerel.Keep.Windows
             }
         }
 
+        public async Task LoadScheduledAccessLevels()
+        {
+            try
+            {
+                if (Folder != null && GlobalContext.HasReadPermission("AccessLevel"))
+                {
+                    // Each of the folder's access levels is offered as the ScheduledAccessLevelInfo a row
+                    // needs; its Active On and Expires On are set on the row.
+                    var accessLevels = await GlobalContext.Client.SearchAsync(Folder, "type:AccessLevel");
+                    ScheduledAccessLevels = new ObservableCollection<AssociationViewModel>(accessLevels.OfType<AccessLevelInfo>().OrderBy(x => x.CommonName).Select(x => new AssociationViewModel(new ScheduledAccessLevelInfo()
+                    {
+                        CommonName = x.CommonName,
+                        Key = x.Key,
+                        Href = x.Href
+                    })));
+                }
+            }
+            catch (Exception ex)
+            {
+                if (!IsInitialized)
+                {
+                    throw ex;
+                }
+                else
+                {
+                    GlobalContext.HandleException(ex, "PersonViewModel", "LoadScheduledAccessLevels");
+                }
+            }
+        }
+
         /// <summary>
         /// Loads the connected intrusion users associated with the person.
         /// </summary>

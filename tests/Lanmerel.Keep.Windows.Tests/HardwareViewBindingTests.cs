@@ -86,7 +86,7 @@ namespace Lanmerel.Keep.Windows.Tests
             "EventHistoryReportFilterView:AssignedPeople,BadgeTypes,AccessLevels EventSourcesView:AssignedEventSources " +
             "ExecuteProcedureView:AssignedProcedures InputView:AssignedCameras,AssignedViews IstarControllerView:AssignedCardFormats LdapQueryView:AssignedCustomForms " +
             "NotificationView:AssignedRecipients OutputView:AssignedCameras,AssignedViews " +
-            "PersonView:AssignedAccessLevels,AssignedAreaAssignments,AssignedGroups " +
+            "PersonView:AssignedAccessLevels,AssignedAreaAssignments,AssignedScheduledAccessLevels,AssignedGroups " +
             "ReaderView:AssignedCameras,AssignedViews " +
             "ReportFilterView:AssignedAccessLevels,AssignedBadgeTypes,AssignedEventTypes,AssignedInReaders,AssignedOtherReaders,AssignedOutReaders,AssignedPeople,AssignedReaders " +
             "SafrControllerView:AssignedCardFormats SamlConfigView:AssignedGroups " +
