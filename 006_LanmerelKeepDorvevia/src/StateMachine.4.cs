@@ -246,8 +246,7 @@ namespace Lanmerel.Keep.Dorvevia
                         LocalCache.AddOrUpdate(idReport.MACAddress, idReport.MACAddress);
                         AcquiredSemaphore = false;
                         MessagePump.MaximumNewConnectionsSemaphore.Release();
-                        AcquiredActiveSlot = false;
-                        MessagePump.MaximumActiveConnectionsSemaphore.Release();
+                        GiveBackActiveSlot();
                         return;
                     }
                 }
@@ -257,8 +256,7 @@ namespace Lanmerel.Keep.Dorvevia
                     LocalCache.AddOrUpdate(idReport.MACAddress, idReport.MACAddress);
                     AcquiredSemaphore = false;
                     MessagePump.MaximumNewConnectionsSemaphore.Release();
-                    AcquiredActiveSlot = false;
-                    MessagePump.MaximumActiveConnectionsSemaphore.Release();
+                    GiveBackActiveSlot();
                     return;
                 }
 
@@ -272,8 +270,7 @@ namespace Lanmerel.Keep.Dorvevia
                     Log.Error(exn, "{macAddress} Unable to get instance for Controller {@controller}", idReport.MACAddress, dorveviaController);
                     AcquiredSemaphore = false;
                     MessagePump.MaximumNewConnectionsSemaphore.Release();
-                    AcquiredActiveSlot = false;
-                    MessagePump.MaximumActiveConnectionsSemaphore.Release();
+                    GiveBackActiveSlot();
                     return;
                 }
 

@@ -61,6 +61,17 @@ namespace Lanmerel.Keep.Dorvevia
         }
 
         /// <summary>
+        /// Gives back the MaximumActiveConnectionsSemaphore slot that the pump took for this
+        /// machine's ID report, once: where the connection is refused or when it ends.
+        /// </summary>
+        private void GiveBackActiveSlot()
+        {
+            if (!AcquiredActiveSlot) return;
+            AcquiredActiveSlot = false;
+            MessagePump.MaximumActiveConnectionsSemaphore.Release();
+        }
+
+        /// <summary>
         /// Stops the machine: no more feeds, commands or messages; its tasks end on the token.
         /// </summary>
         public async Task Shutdown()
@@ -71,8 +82,7 @@ namespace Lanmerel.Keep.Dorvevia
                 MessagePump.ChangesReceivedEvent -= AddToChangesQueue;
                 MessagePump.CommandsReceivedEvent -= AddToListenerQueue;
                 // A connection that ends gives back the active slot it still holds.
-                if (AcquiredActiveSlot) MessagePump.MaximumActiveConnectionsSemaphore.Release();
-                AcquiredActiveSlot = false;
+                GiveBackActiveSlot();
             }
             TokenSource.Cancel();
             await WaitOnAllPrivateTasks();
