@@ -482,14 +482,14 @@ namespace Lanmerel.Keep.Windows
             set
             {
                 // Submitting can only be switched on when there is something to save; switching
-                // off is always allowed. The raised names make the view re-query errors for those
-                // fields.
+                // off is always allowed. ErrorsChanged makes the view re-query errors for those
+                // fields without raising them as edits that would mark the account dirty.
                 if (!value || IsDirty || ChangeTrackers.Any())
                 {
                     isSubmitting = value;
-                    RaisePropertyChanged(() => Username);
-                    RaisePropertyChanged(() => Password);
-                    RaisePropertyChanged(() => ConfirmPassword);
+                    RaiseErrorsChanged(nameof(Username));
+                    RaiseErrorsChanged(nameof(Password));
+                    RaiseErrorsChanged(nameof(ConfirmPassword));
                     RaisePropertyChanged(() => IsSubmitting);
                 }
             }
