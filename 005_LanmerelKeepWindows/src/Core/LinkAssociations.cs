@@ -58,11 +58,12 @@ namespace Lanmerel.Keep.Windows
                 List<BaseInfo> credentials = (await GlobalContext.Client.GetGroupsAsync(viewModel.Folder)).Cast<BaseInfo>().Concat(await GlobalContext.Client.GetUsersAsync(viewModel.Folder)).ToList();
                 // The folder's rights on Keep objects (those of the Keep API application, as the
                 // group screen's KeepObjectPermissions) whose Credential is one of its groups or
-                // users, shown under the holder's name.
+                // users, shown under the holder's name; a user's own account right, which applies
+                // to its holder, is no folder right and stays out.
                 foreach (OperationRightInfo right in (await GlobalContext.Client.GetOperationRightsAsync(viewModel.Folder)).Where(x => x.ObjectLinks.Any(y => y.Relation == "Application" && y.LinkedObjectKey == GlobalContext.KeepApiApp.Key)))
                 {
                     BaseInfo credential = credentials.SingleOrDefault(x => right.ObjectLinks.Any(y => y.Relation == "Credential" && y.LinkedObjectKey == x.Key));
-                    if (credential != null)
+                    if (credential != null && !right.ObjectLinks.Any(y => y.Relation == "AppliesTo" && y.LinkedObjectKey == credential.Key))
                     {
                         right.CommonName = credential.CommonName;
                         var permission = new PermissionItemViewModel(right, null);
