@@ -37,15 +37,43 @@ function collection(dbName, name, create = true) {
 const options = (dbName) => ({ collectionResolver: (name) => (collection(dbName, name, false) || { docs: [] }).docs });
 const clone = (doc) => BSON.deserialize(BSON.serialize(doc));
 
+// $text (which mingo lacks) matches, case- and diacritic-insensitively, the documents whose text index fields hold any word
+// of $search, every "quoted phrase" and no -negated word or phrase, as MongoDB does (without its stemming and stop words).
+// The project's code builds no text index (a deployment makes one), so without one every string is searched, as "$**" does.
+const fold = (s) => s.normalize('NFD').replace(/\p{M}/gu, '').toLowerCase();
+const words = (s) => fold(s).split(/[^\p{L}\p{N}]+/u).filter(Boolean);
+const strings = (v) => (typeof v === 'string' ? [v] : Array.isArray(v) ? v.flatMap(strings) : v && v.constructor === Object ? Object.values(v).flatMap(strings) : []);
+function textMatch(coll, { $search }) {
+  const index = coll && coll.indexes.find((i) => Object.values(i.key).includes('text'));
+  const fields = index ? Object.keys(index.key).filter((k) => index.key[k] === 'text') : ['$**'];
+  const terms = [], phrases = [], negated = [], negatedPhrases = [];
+  for (const [, minus, phrase, word] of String($search).matchAll(/(-?)"([^"]*)"?|(\S+)/g)) {
+    if (phrase === undefined) (word.startsWith('-') ? negated : terms).push(...words(word));
+    else if (minus) negatedPhrases.push(fold(phrase));
+    else { phrases.push(fold(phrase)); terms.push(...words(phrase)); }
+  }
+  return function () {
+    const texts = fields.flatMap((f) => strings(f === '$**' ? this : resolve(this, f))).map(fold), found = new Set(texts.flatMap(words));
+    const holds = (p) => texts.some((t) => t.includes(p));
+    return terms.some((w) => found.has(w)) && phrases.every(holds) && !negated.some((w) => found.has(w)) && !negatedPhrases.some(holds);
+  };
+}
+function withText(coll, filter) {
+  if (!filter || typeof filter !== 'object') return filter;
+  const { $text, ...rest } = filter;
+  for (const k of ['$and', '$or', '$nor']) if (Array.isArray(rest[k])) rest[k] = rest[k].map((f) => withText(coll, f));
+  return $text ? { ...rest, $where: textMatch(coll, $text) } : rest;
+}
+
 function find(dbName, coll, filter, sort, projection, skip, limit) {
-  let cursor = new mingo.Query(filter || {}, options(dbName)).find(coll ? coll.docs : [], projection && Object.keys(projection).length ? projection : undefined);
+  let cursor = new mingo.Query(withText(coll, filter) || {}, options(dbName)).find(coll ? coll.docs : [], projection && Object.keys(projection).length ? projection : undefined);
   if (sort && Object.keys(sort).length) cursor = cursor.sort(sort);
   if (skip) cursor = cursor.skip(skip);
   if (limit) cursor = cursor.limit(Math.abs(limit));
   return cursor.all();
 }
 function matching(dbName, coll, filter) {
-  const query = new mingo.Query(filter || {}, options(dbName));
+  const query = new mingo.Query(withText(coll, filter) || {}, options(dbName));
   return coll.docs.filter((d) => query.test(d));
 }
 

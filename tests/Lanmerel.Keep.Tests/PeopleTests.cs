@@ -39,5 +39,17 @@ namespace Lanmerel.Keep.Tests
 
             await Client.DeletePersonAsync(person);
         }
+
+        [Fact]
+        public async Task The_search_finds_a_person_by_a_word_of_the_name_in_any_case()
+        {
+            var surname = Unique("Searched");
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = "Jane " + surname, GivenName = "Jane", Surname = surname });
+
+            // As the main window's search sends a word, alone or after a type filter (a full-text search on the server).
+            Assert.Contains(await Client.SearchAsync(Root, surname.ToLower()), x => x.Key == person.Key);
+            Assert.Contains(await Client.SearchAsync(Root, "type:Person " + surname.ToUpper()), x => x.Key == person.Key);
+            Assert.DoesNotContain(await Client.SearchAsync(Root, "type:Person " + Unique("Nobody")), x => x.Key == person.Key);
+        }
     }
 }
