@@ -9,6 +9,7 @@ require('mingo/init/system'); // registers every query, update and pipeline oper
 const mingo = require('mingo');
 const { update: applyUpdate } = require('mingo/updater');
 const { resolve } = require('mingo/util');
+const { Context, OpType, computeValue, getOperator } = require('mingo/core');
 
 // mingo compares objects it does not know by toString(): give binaries (GUIDs) a faithful one.
 const binaryToString = Binary.prototype.toString;
@@ -34,7 +35,14 @@ function collection(dbName, name, create = true) {
   if (!d.has(name) && create) d.set(name, { docs: [], indexes: [{ v: 2, key: { _id: 1 }, name: '_id_' }] });
   return d.get(name);
 }
-const options = (dbName) => ({ collectionResolver: (name) => (collection(dbName, name, false) || { docs: [] }).docs });
+// MongoDB's $first of an empty array gives nothing (the field is left out), where mingo's throws.
+const first = getOperator(OpType.EXPRESSION, '$first', { useGlobalContext: true });
+const context = Context.init({ [OpType.EXPRESSION]: { $first: (obj, expr, o) => {
+  if (Array.isArray(obj)) return first(obj, expr, o);
+  const arr = computeValue(obj, expr, null, o);
+  return Array.isArray(arr) && !arr.length ? undefined : first(obj, { $literal: arr }, o);
+} } });
+const options = (dbName) => ({ context, collectionResolver: (name) => (collection(dbName, name, false) || { docs: [] }).docs });
 const clone = (doc) => BSON.deserialize(BSON.serialize(doc));
 
 // $text (which mingo lacks) matches, case- and diacritic-insensitively, the documents whose text index fields hold any word
