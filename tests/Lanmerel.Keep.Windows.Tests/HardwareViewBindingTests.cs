@@ -126,6 +126,34 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.True(faults.Count == 0, string.Join("\n", faults));
         }
 
+        /// <summary>
+        /// App.xaml's documents whose view model is a PanelViewModel run its Loaded (which runs Initialize, the loads): their XAML
+        /// binds LoadedCommand (an EventToCommand on Loaded), or their code-behind calls Loaded().
+        /// </summary>
+        [Fact]
+        public void EveryDocumentViewRunsItsViewModelsLoaded()
+        {
+            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            var resolver = new DefaultAssemblyResolver();
+            resolver.AddSearchDirectory(bin);
+            var client = AssemblyDefinition.ReadAssembly(Path.Combine(bin, "Lanmerel.Keep.Windows.exe"), new ReaderParameters { AssemblyResolver = resolver }).MainModule;
+            var src = Path.GetFullPath(Path.Combine(bin, "../../../../../005_LanmerelKeepWindows/src"));
+            var xamls = Directory.GetFiles(src, "*.xaml").Select(File.ReadAllText).ToList();
+            bool IsPanel(TypeReference t) { for (var d = t?.Resolve(); d != null; d = d.BaseType?.Resolve()) if (d.FullName == "Lanmerel.Keep.Windows.PanelViewModel") return true; return false; }
+            IEnumerable<TypeDefinition> WithNested(TypeDefinition t) => new[] { t }.Concat(t.NestedTypes.SelectMany(WithNested));
+            var faults = new List<string>();
+            foreach (var template in XDocument.Load(Path.Combine(src, "App.xaml")).Descendants().Where(e => e.Name.LocalName == "DataTemplate"))
+            {
+                var model = Regex.Match((string)template.Attribute("DataType") ?? "", @"^\{x:Type local:(\w+)\}$").Groups[1].Value;
+                var view = client.GetType("Lanmerel.Keep.Windows." + template.Elements().FirstOrDefault()?.Name.LocalName);
+                if (view == null || !IsPanel(client.GetType("Lanmerel.Keep.Windows." + model))) continue;
+                if (!xamls.Any(x => x.Contains("x:Class=\"" + view.FullName + "\"") && x.Contains("{Binding LoadedCommand}"))
+                    && !WithNested(view).SelectMany(t => t.Methods).Any(m => m.HasBody && m.Body.Instructions.Any(i => i.Operand is MethodReference r && r.Name == "Loaded" && !r.HasParameters && IsPanel(r.DeclaringType))))
+                    faults.Add(view.Name + " never runs " + model + ".Loaded");
+            }
+            Assert.True(faults.Count == 0, string.Join("\n", faults));
+        }
+
         static void Walk(XElement element, TypeReference context, string view, List<string> faults)
         {
             // An element whose DataContext binds a member of the view model binds that member's type, as do its children.
