@@ -477,7 +477,8 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<Tuple<Person, AccessLevel>> DeleteAccessLevelFromPersonAsync(string folderId, string id, string accessLevelId)
         {
             var response = await RemoveLinkedObjectAsync<Person, AccessLevel>(folderId, id, "AccessLevel", accessLevelId);
-            return new Tuple<Person, AccessLevel>(response.Item1, response.Item2.SingleOrDefault());
+            // response.Item2 holds the levels the person still has: the removed one is read by its id
+            return new Tuple<Person, AccessLevel>(response.Item1, await GetByIdAsync<AccessLevel>(folderId, accessLevelId));
         }
 
         /// <summary>
