@@ -374,7 +374,8 @@ namespace Lanmerel.Keep.DomainModel
             {
                 var folder = target.AsType<Folder>();
 
-                if (folder.InstanceScopeId == folder.Id)
+                // an instance folder scopes to itself; a plain folder's scope is the instance of the folder it is in
+                if (folder.InstanceScopeId != ObjectId.Empty)
                 {
                     var instance = (await this.GetByIdsAsync<KeepObject>(target.InstanceScopeId)).SingleOrDefault(x => x.IsA(KeepObjectTypes.Instance));
 
