@@ -41,10 +41,7 @@ namespace Lanmerel.Keep.WebApi
                     {
                         lastSeen = message.Id;
                         LagLoggerService.ReportReceivedEvent(message.PublishedOn);
-                        var itemInfo = mapper.Map<EventMessageData>(message);
-                        // the mapping leaves the payload out; the hub's subscribers read it
-                        if (message.EventData != null)
-                            itemInfo.EventDataBsonBase64 = Convert.ToBase64String(message.EventData.ToBson());
+                        var itemInfo = mapper.Map<EventMessageData>(message); // the mapping carries the payload the hub's subscribers read
                         await EventMessageController.PushEvent(itemInfo, message);
                     }
 

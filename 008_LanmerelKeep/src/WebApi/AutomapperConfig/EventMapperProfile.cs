@@ -51,7 +51,7 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
             // Outbound event mapping. Key, folder key and Href all come from the stored ids. App
             // and event type keys are read from the "PublishingApp" and "PublishingEventType"
             // relations, not from AppId or EventTypeId. Links is ignored here and filled in by
-            // AfterMap. The raw BSON payload is not sent back as base64.
+            // AfterMap. The BSON payload goes out as base64 (the events routes, the hub push).
             this.CreateMap<Keep.DomainModel.EventMessage, EventMessageData>()
                 .ForMember(d => d.InFolderKey, o => o.MapFrom(s => s.InFolderId.ToString()))
                 .ForMember(d => d.Href, o => o.MapFrom(s => string.Format("/api/f/{0}/events/{1}", s.InFolderId, s.Id)))
@@ -59,7 +59,7 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
                 .ForMember(d => d.Key, o => o.MapFrom(s => s.Id.ToString()))
                 .ForMember(d => d.AppKey, o => o.MapFrom(s => s.GetRelation("PublishingApp").LinkedObjectId.ToString()))
                 .ForMember(d => d.EventTypeKey, o => o.MapFrom(s => s.GetRelation("PublishingEventType").LinkedObjectId.ToString()))
-                .ForMember(d => d.EventDataBsonBase64, o => o.Ignore())
+                .ForMember(d => d.EventDataBsonBase64, o => o.MapFrom((s, d) => s.EventData == null ? null : System.Convert.ToBase64String(s.EventData.ToBson())))
                 .AfterMap((s, d) =>
                           {
                               if (d.Links.All(x => x.Relation != "Acknowlegements"))
