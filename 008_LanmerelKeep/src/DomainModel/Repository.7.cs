@@ -265,6 +265,15 @@ namespace Lanmerel.Keep.DomainModel
                     }
                 } }.Concat(operations).ToArray();
 
+                // $keepLookup { as, localField }: the Keep objects (by _id, within the scope above) whose id is
+                // in localField, one to a row in "as"
+                var scope = bsonoperations[0];
+                bsonoperations = bsonoperations.SelectMany(x => !x.Contains("$keepLookup") ? new[] { x } : new[] {
+                    new BsonDocument("$lookup", new BsonDocument { { "from", KeepObjectsCollectionName }, { "let", new BsonDocument("ids", "$" + x["$keepLookup"]["localField"]) },
+                        { "pipeline", new BsonArray { BsonDocument.Parse("{ $match: { $expr: { $in: ['$_id', { $cond: [{ $isArray: '$$ids' }, '$$ids', ['$$ids']] }] } } }"), scope } },
+                        { "as", x["$keepLookup"]["as"] } }),
+                    new BsonDocument("$unwind", "$" + x["$keepLookup"]["as"]) }).ToArray();
+
                 var result = collection.Aggregate<BsonDocument>(bsonoperations, new AggregateOptions{
                     MaxTime = TimeSpan.FromSeconds(queryTimeout)
                 });
