@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Lanmerel.Keep.Tests.Shared;
 using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.WebApi.Wrapper;
+using MongoDB.Bson;
 using Xunit;
 
 namespace Lanmerel.Keep.Tests
@@ -38,6 +41,41 @@ namespace Lanmerel.Keep.Tests
             Assert.DoesNotContain(await Client.GetAddressesForPersonAsync(person) ?? new AddressInfo[0], x => x.Key == address.Key);
 
             await Client.DeletePersonAsync(person);
+        }
+
+        [Fact]
+        public async Task A_level_taken_from_three_is_the_change_read_back_a_sub_folder_person_gets_an_account_and_a_keepLookup_finds_the_rest()
+        {
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Lee "), GivenName = "Lee", Surname = "Levels" });
+            var levels = new List<AccessLevelInfo>();
+            foreach (var name in new[] { "A ", "B ", "C " })
+            {
+                levels.Add(await Client.AddAccessLevelAsync(Root, new AccessLevelInfo { CommonName = Unique(name) }));
+                await Client.SetAccessLevelForPersonAsync(person, levels.Last());
+            }
+
+            await Client.RemoveAccessLevelFromPersonAsync(person, levels[0]);
+            Assert.Equal(2, (await Client.GetAccessLevelsForPersonAsync(person)).Count());
+            // The published change, read back with its data through {folder}/events, holds the removed level.
+            BsonDocument change = null;
+            Assert.True(await Eventually(async () => (change = (await Client.GetEventsAsync(Root, forKeys: new[] { person.Key }))
+                .Select(x => x.EventDataBsonBase64?.ToBsonDocumentFromBase64()).FirstOrDefault(x => x?["Action"] == "DELETE")) != null, TimeSpan.FromSeconds(20)));
+            Assert.Equal(levels[0].Key, change["BeforeData"]["Key"]);
+
+            // The person screen's User tab and the user screen's password, for a person and user in a sub-folder.
+            var folder = await Client.AddChildFolderAsync(Root, Unique("Wing "));
+            var user = await Client.AddUserAsync(folder, new UserInfo { CommonName = "Wing user", Username = Unique("wing") });
+            await Client.SetUserForPersonAsync(await Client.AddPersonAsync(folder, new PersonInfo { CommonName = Unique("Wu "), GivenName = "Wu", Surname = "Wing" }), user);
+            await Client.ChangePasswordAsync(user, "WingPassword1!");
+
+            // As the Access Rights report looks up a person's levels.
+            var rows = await Client.AggregateAsync(Root, "KeepObjects", new[]
+            {
+                new BsonDocument("$match", new BsonDocument("_id", ObjectId.Parse(person.Key))), new BsonDocument("$unwind", "$ObjectLinks"),
+                new BsonDocument("$match", new BsonDocument("ObjectLinks.Relation", "AccessLevel")),
+                new BsonDocument("$keepLookup", new BsonDocument { { "as", "AccessLevel" }, { "localField", "ObjectLinks.LinkedObjectId" } })
+            });
+            Assert.Equal(levels.Skip(1).Select(x => x.CommonName).OrderBy(x => x), rows.Select(x => x["AccessLevel"]["CommonName"].AsString).OrderBy(x => x));
         }
     }
 }
