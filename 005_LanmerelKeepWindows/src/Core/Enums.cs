@@ -16,15 +16,16 @@ namespace Lanmerel.Keep.Windows
     }
 
     /// <summary>
-    /// Which people a report's filter selects.
+    /// Which people a report's filter selects. The picked people are People, the value a new filter opens on; Person and
+    /// AssignedPeople are other names of it, under which some filters read it.
     /// </summary>
     public enum PeopleFilterType
     {
-        All,
         People,
-        Person,
+        Person = People,
+        AssignedPeople = People,
+        All,
         Individual,
-        AssignedPeople,
         AccessLevels,
         BadgeType,
         Badges,
