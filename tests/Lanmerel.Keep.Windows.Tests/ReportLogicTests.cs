@@ -49,7 +49,7 @@ namespace Lanmerel.Keep.Windows.Tests
 
         // An access event of the person at a reader of a controller, as the driver publishes one (no short message).
         Task PublishAsync(PersonInfo person, string reader, string controller, DateTime time) =>
-            _client.PublishEventAsync(_root, AppKey, Granted, time, new { MessageTime = time },
+            _client.PublishEventAsync(_root, AppKey, Granted, time, new { MessageTime = time, Reader = "Door", DisplayedCardNumber = "7001" },
                 new ObjectLinkItem { Relation = "Person", LinkedObjectKey = person.Key, CommonName = person.CommonName },
                 new ObjectLinkItem { Relation = "Reader", LinkedObjectKey = reader, CommonName = "Door" },
                 new ObjectLinkItem { Relation = "Controller", LinkedObjectKey = controller, CommonName = "Panel" });
@@ -131,7 +131,7 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
-        public async Task Work_week_and_its_summary_add_up_an_in_and_out_pair()
+        public async Task Work_week_and_its_summary_add_up_an_in_and_out_pair_which_entry_exit_and_attendance_list()
         {
             var person = await AddPersonAsync();
             string entry = NewKey(), exit = NewKey();
@@ -141,6 +141,13 @@ namespace Lanmerel.Keep.Windows.Tests
 
             var (days, summary) = await WorkWeekAsync(new[] { person.Key }, entry, exit, monday.Date, 2);
             var worked = days.Single(x => x.date == monday.Date);
+            var entryExit = new EntryExitLogic(_client, "Events", _root);
+            var listed = await entryExit.LoadData((object)entryExit.CreateEntryExitReportPerams(false, false, new[] { person.Key }, new[] { entry }, new[] { exit }, new[] { _granted }, Tuple.Create(monday.Date, monday.Date.AddDays(6))), true);
+            var attendance = new CardholderAttendanceReportLogic(_client, "Events", _root);
+            var arrived = await attendance.LoadData((object)attendance.CreateCardholderAttendanceReportParams(false, false, false, new[] { _granted }, new[] { person.Key }, TimeZoneInfo.Utc, monday.Date), true);
+
+            Assert.Equal(person.CommonName, ((dynamic)listed.Single()).CommonName);
+            Assert.Equal(monday, ((dynamic)arrived.Single()).ArrivalTime);
 
             Assert.Equal("08:30:00", summary.Single().MondayTotal);
             Assert.Equal(monday.ToShortTimeString(), worked.InTime);

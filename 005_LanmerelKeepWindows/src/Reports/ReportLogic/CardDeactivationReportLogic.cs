@@ -80,7 +80,7 @@ namespace Reports.ReportLogic {
             
             // An empty ForKeys means every person is included. The keys must be valid ObjectId
             // strings, or building the stage throws.
-            if (ReportPerams.ForKeys.Any()) {
+            if (((IEnumerable<string>)ReportPerams.ForKeys).Any()) {
                 baseDataMatch.Add(new BsonDocument { { "$match", 
                     new BsonDocument { { "ObjectLinks.LinkedObjectId", new BsonDocument { { "$in", new BsonArray(((IEnumerable<string>)ReportPerams.ForKeys).Select(x => new BsonObjectId(new ObjectId(x)))) } } } } } });
             }

@@ -117,7 +117,7 @@ namespace Reports.ReportLogic
             // An empty ForKeys means all cardholders. A non-empty list narrows the result to those
             // person ids, and each entry must be a valid 24-hex ObjectId or the ObjectId
             // constructor throws.
-            if (ReportPerams.ForKeys.Any())
+            if (((IEnumerable<string>)ReportPerams.ForKeys).Any())
             {
                 query.Add(new BsonDocument
                 {

@@ -178,7 +178,7 @@ namespace Reports.ReportLogic
                     };
                     // The person filter is added only when people were chosen. With none chosen,
                     // every person linked to a matching event is kept.
-                    if (ReportPerams.ForPeople.Any())
+                    if (((string[])ReportPerams.ForPeople).Any())
                     {
                         pipline.Add(new BsonDocument()
                         {
@@ -367,7 +367,7 @@ namespace Reports.ReportLogic
                             }
                         },
                     };
-                    if (ReportPerams.ForPeople.Any())
+                    if (((string[])ReportPerams.ForPeople).Any())
                     {
                         pipline.Add(new BsonDocument()
                         {
@@ -509,7 +509,7 @@ namespace Reports.ReportLogic
                             }
                         },
                     };
-                    if (ReportPerams.ForPeople.Any())
+                    if (((string[])ReportPerams.ForPeople).Any())
                     {
                         pipline.Add(new BsonDocument()
                         {
@@ -613,7 +613,7 @@ namespace Reports.ReportLogic
             // When people were chosen, the person list is narrowed to those ids. Otherwise every
             // Person in the folder gets a row, including people with no events, whose weekday
             // cells are empty.
-            if (ReportPerams.ForPeople.Any())
+            if (((string[])ReportPerams.ForPeople).Any())
             {
                 pipeline = new BsonDocument[]
                 {
