@@ -164,6 +164,17 @@ namespace Lanmerel.Keep.Windows
 
 		protected PersonViewModel(PersonInfo person = null) : base(person)
 		{
+			AssignedAccessLevels = new ObservableCollection<AssociationViewModel>();
+			DefaultAccessLevels = new ObservableCollection<AssociationViewModel>();
+			AssignedScheduledAccessLevels = new ObservableCollection<AssociationViewModel>();
+			AssignedIntrusionUsers = new ObservableCollection<UserItemViewModel>();
+			AssignedAreaAssignments = new ObservableCollection<AssociationViewModel>();
+			AssignedAccesses = new ObservableCollection<EngageAccessItemViewModel>();
+			AssignedUserSettings = new ObservableCollection<ElevatorSettingViewModel>();
+			CurrentlyAssignedCards = new ObservableCollection<CardAssignmentViewModel>();
+			PreviouslyAssignedCards = new ObservableCollection<CardAssignmentViewModel>();
+			BadgeTypeFields = new ObservableCollection<IDragResize>();
+			Expressions = new ObservableCollection<ExpressionModel>();
 		}
 
 		public static Task<PersonViewModel> Create(FolderInfo folder, PersonInfo person = null, bool viewUser = false)
