@@ -556,6 +556,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
             try
             {
                 var user = await (await Repository).GetUserForPersonAsync(folderId, id);
+                if (user == null)
+                    return NotFound();
                 return Ok(Mapper.Map<UserInfo>(user));
             }
             catch (KeepException ke)
