@@ -19,7 +19,12 @@ namespace Lanmerel.Keep.Windows
     {
         bool isSubmitting;
 
-        protected VisitViewModel(VisitInfo item) : base(item) { }
+        protected VisitViewModel(VisitInfo item) : base(item)
+        {
+            Visitors = new ObservableCollection<VisitorViewModel>();
+            Hosts = new ObservableCollection<HostViewModel>();
+            CreatedVisitors = new ObservableCollection<AttendeeInfo>();
+        }
 
         [DevExpress.Mvvm.DataAnnotations.BindableProperty(true)]
         public override string Caption

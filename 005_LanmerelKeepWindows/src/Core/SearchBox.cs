@@ -22,7 +22,8 @@ namespace Lanmerel.Keep.Windows
     /// Candidates that the grid's view names, less the rows already listed, or, where it names none or the list is null,
     /// from a search of the server for the view's SearchType and the typed text (insert mode). Such a view adds rows through
     /// its new item row, and its RefreshCommand, which the view hands to its view model, commits a pending row edit;
-    /// RemoveCommand removes a row.
+    /// RemoveCommand removes a row. A cell whose row is no AssociationViewModel (a visit's host) and whose ItemsSource is the
+    /// row's list of AssociationViewModel gets what the search finds in that list; its EditValue binding takes the pick.
     /// </summary>
     public class SearchBox : ComboBoxEdit
     {
@@ -51,7 +52,7 @@ namespace Lanmerel.Keep.Windows
         public static void SetRefreshCommand(DependencyObject view, DelegateCommand value) => view.SetValue(RefreshCommandProperty, value);
 
         /// <summary>
-        /// The AssociationViewModel of the cell's row.
+        /// The AssociationViewModel of the cell's row, or a row that lists its choices as the box's ItemsSource.
         /// </summary>
         public object Row
         {
@@ -104,11 +105,11 @@ namespace Lanmerel.Keep.Windows
 
         async Task Search(string text)
         {
-            var row = (AssociationViewModel)Row;
             var found = await GlobalContext.Client.SearchAsync((Grid.DataContext as PanelViewModel)?.Folder ?? GlobalContext.CurrentFolder,
                 $"type:{GetSearchType(Grid.View)} /{Regex.Escape(text)}/i");
-            row.SearchResults.Clear();
-            row.SearchResults.AddRange(found.Select(x => new AssociationViewModel(x)));
+            var results = (Row as AssociationViewModel)?.SearchResults ?? (ICollection<AssociationViewModel>)ItemsSource;
+            results.Clear();
+            results.AddRange(found.Select(x => new AssociationViewModel(x)));
             UpdateItems();
         }
 
@@ -132,7 +133,7 @@ namespace Lanmerel.Keep.Windows
             // Typed text in insert mode searches the server.
             protected override void ProcessChangeText(ChangeTextItem item, bool showPopup = true)
             {
-                if (Editor is SearchBox box && box.IsInsertMode && box.Row is AssociationViewModel)
+                if (Editor is SearchBox box && box.IsInsertMode && box.Row != null)
                     _ = box.Search(item.Text);
                 base.ProcessChangeText(item, showPopup);
             }
