@@ -49,7 +49,7 @@ namespace Lanmerel.Keep.Windows
         {
             // The web-player flag is fixed at construction from the item's plugin id; changing
             // PluginId later does not update IsWeb.
-            IsWeb = item.PluginId == "YourSix";
+            IsWeb = Item.PluginId == "YourSix";
 
             // Refreshes only the hardware lists affected by the changed type; messages before
             // Initialize completes are ignored because the lists are not loaded yet.
@@ -211,7 +211,8 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                var referencingObjects = (await GlobalContext.Client.GetReferencingObjectsAsync<BaseInfo>(Item, "Camera"));
+                // A new camera (no key yet) has nothing linked to it.
+                var referencingObjects = Item.Key != null ? (await GlobalContext.Client.GetReferencingObjectsAsync<BaseInfo>(Item, "Camera")) : Enumerable.Empty<BaseInfo>();
 
                 AssignedHardware = new ObservableCollection<AssociationViewModel>(referencingObjects.OrderBy(x => x.CommonName).Select(x => new AssociationViewModel(x, true)));
             }
