@@ -89,7 +89,7 @@ namespace Lanmerel.Keep.Windows.Tests
             "PersonView:AssignedAccessLevels,AssignedAreaAssignments,AssignedScheduledAccessLevels,AssignedGroups " +
             "ReaderView:AssignedCameras,AssignedViews " +
             "ReportFilterView:AssignedAccessLevels,AssignedBadgeTypes,AssignedEventTypes,AssignedInReaders,AssignedOtherReaders,AssignedOutReaders,AssignedPeople,AssignedReaders " +
-            "SafrControllerView:AssignedCardFormats SamlConfigView:AssignedGroups " +
+            "SamlConfigView:AssignedGroups " +
             "TimeAttendenceReportFilterView:AssignedPeople,BadgeTypes,AccessLevels,InReaders,OutReaders ViewView:AssignedHardware " +
             "WorkWeekReportFilterView:AssignedPeople,BadgeTypes,AccessLevels,InReaders,OutReaders " +
             "WorkWeekSummaryReportFilterView:AssignedPeople,BadgeTypes,AccessLevels,InReaders,OutReaders " +
