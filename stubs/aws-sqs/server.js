@@ -1,5 +1,5 @@
 // Stand-in for Amazon SQS (the AWS JSON 1.0 protocol as AWSSDK.SQS 3.7 sends it): SendMessageBatch, with SQS's limits
-// on a batch (at most 10 entries with distinct Ids, at most 256 KiB). Each message sent is appended as one JSON line
+// on a batch (at most 10 entries with distinct Ids, at most 1 MiB). Each message sent is appended as one JSON line
 // to <data>/<queue name>.jsonl, the queue name being the last segment of the QueueUrl. Signatures are not checked.
 // Usage: node server.js [port] [data folder]   (defaults: 4576 and the current folder)
 'use strict';
@@ -22,7 +22,7 @@ const actions = {
     if (entries.length > 10) throw new SqsError('TooManyEntriesInBatchRequest', `Maximum number of entries per request are 10. You have sent ${entries.length}.`);
     if (new Set(entries.map(x => x.Id)).size !== entries.length) throw new SqsError('BatchEntryIdsNotDistinct', 'Two or more batch entries in the request have the same Id.');
     const size = entries.reduce((n, x) => n + Buffer.byteLength(x.MessageBody || ''), 0);
-    if (size > 262144) throw new SqsError('BatchRequestTooLong', `Batch requests cannot be longer than 262144 bytes. You have sent ${size} bytes.`);
+    if (size > 1048576) throw new SqsError('BatchRequestTooLong', `Batch requests cannot be longer than 1048576 bytes. You have sent ${size} bytes.`);
     const queue = String(request.QueueUrl || '').split('/').pop();
     if (!queue) throw new SqsError('QueueDoesNotExist', 'The specified queue does not exist.');
     const successful = entries.map(x => {

@@ -83,6 +83,21 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task Large_events_reach_an_SQS_destination_in_batches_of_at_most_1_MiB()
+        {
+            var queue = Unique("large");
+            var (appKey, moniker, type) = await AddSqsDestinationAsync(queue);
+
+            // Ten events of 120 KB of data each: together past 1 MiB, so the batch is cut before the message that would pass it.
+            for (var i = 0; i < 10; i++)
+                await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = i, data = new string('x', 120000) });
+
+            var mine = await KeepServerFixture.Eventually(() => SentToQueueAsync(queue, type),
+                x => x.Count == 10, 40);
+            Assert.Equal(10, mine.Count);
+        }
+
+        [Fact]
         public async Task A_burst_of_events_reaches_an_SQS_destination_whole_while_its_timer_sends_a_batch()
         {
             var queue = Unique("burst");

@@ -24,10 +24,11 @@ namespace Lanmerel.Keep.WebApi
 
         public override async Task Post(EventMessagePayload item)
         {
-            // Checks the bytes already buffered, not counting the new item, so a batch can go past
-            // 1048576 by up to one message before it is flushed.
+            // Checks the bytes already buffered together with the new item's, and flushes first if
+            // adding it would take the batch past 1048576.
+            var body = item.ToJson();
             if (Buffer.Entries
-                .Sum(x => x.MessageBody.Length) > 1048576)
+                .Sum(x => x.MessageBody.Length) + body.Length > 1048576)
             {
                 await Submit(byTimer: false);
             }
@@ -45,7 +46,7 @@ namespace Lanmerel.Keep.WebApi
             using (await _mutex.LockAsync())
                 Buffer.Entries.Add(new SendMessageBatchRequestEntry()
                 {
-                    DelaySeconds = 0, Id = Buffer.Entries.Count.ToString(), MessageBody = item.ToJson()
+                    DelaySeconds = 0, Id = Buffer.Entries.Count.ToString(), MessageBody = body
                 });
         }
 
