@@ -22,7 +22,7 @@ namespace Lanmerel.Keep.Windows
     /// Candidates that the grid's view names, less the rows already listed, or, where it names none or the list is null,
     /// from a search of the server for the view's SearchType and the typed text (insert mode). Such a view adds rows through
     /// its new item row, and its RefreshCommand, which the view hands to its view model, commits a pending row edit;
-    /// RemoveCommand removes a row. A cell whose row is no AssociationViewModel (a visit's host) and whose ItemsSource is the
+    /// RemoveCommand removes a row. A cell whose row is no AssociationViewModel (a visit's host or visitor) and whose ItemsSource is the
     /// row's list of AssociationViewModel gets what the search finds in that list; its EditValue binding takes the pick.
     /// </summary>
     public class SearchBox : ComboBoxEdit
