@@ -383,9 +383,11 @@ namespace Lanmerel.Keep.Windows
 
                 if (!HasErrors)
                 {
-                    // The camera record is sent only when edited, but association changes are
-                    // still pushed.
-                    if (IsDirty)
+                    // A new camera (no key) is added to the folder; a stored one is sent only when
+                    // edited, but association changes are still pushed.
+                    if (Item.Key == null)
+                        Item = await GlobalContext.Client.AddCameraAsync(Folder, Item);
+                    else if (IsDirty)
                         await GlobalContext.Client.UpdateCameraAsync(Item);
 
                     RefreshAssociationsCommand?.Execute(null);
