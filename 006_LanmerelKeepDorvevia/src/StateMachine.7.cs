@@ -53,6 +53,7 @@ namespace Lanmerel.Keep.Dorvevia
             PrivateTasks.Add(Task.Run(ReadChangesQueue));
 
             var page = 0;
+            var backlog = new List<EventMessageData>();
 
 
             var keys = new List<string>
@@ -84,20 +85,23 @@ namespace Lanmerel.Keep.Dorvevia
                             (MessagePump.MassCardUpdateEvent != null && e.EventTypeKey == MessagePump.MassCardUpdateEvent.Key) ||
                             (MessagePump.BatchPersonAddCompleteEvent != null && e.EventTypeKey == MessagePump.BatchPersonAddCompleteEvent.Key));
 
-                    // Events are queued oldest first within each page so changes reach the
-                    // controller in the order they happened.
-                    foreach (var e in eventMessages.OrderBy(x => x.OccurredOn).ToList())
-                    {
-                        if (Token.IsCancellationRequested) return;
-
-                        await AddToChangesQueue(new object(), new EventDataEventArgs { Data = e });
-                    }
+                    // The server answers newest first, so every page is read before any is queued.
+                    backlog.AddRange(eventMessages);
 
                     // A page shorter than 1000 is taken as the last page. A page of exactly 1000
                     // always costs one more request, and that request may come back empty.
                     if (eventMessages.Count() < 1000) break;
 
                     page++;
+                }
+
+                // Events are queued oldest first across all pages so changes reach the
+                // controller in the order they happened.
+                foreach (var e in backlog.OrderBy(x => x.OccurredOn).ToList())
+                {
+                    if (Token.IsCancellationRequested) return;
+
+                    await AddToChangesQueue(new object(), new EventDataEventArgs { Data = e });
                 }
             }
             catch (Exception)

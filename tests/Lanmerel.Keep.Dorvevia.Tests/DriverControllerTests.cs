@@ -14,6 +14,7 @@ namespace Lanmerel.Keep.Dorvevia.Tests
     public partial class DriverServiceTests
     {
         const string AddedMac = "02:4B:45:45:50:02";
+        const string LateMac = "02:4B:45:45:50:03";
         static Task<Started> connected;
 
         /// <summary>
@@ -111,6 +112,40 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             var queue = commands.SkipWhile(c => c.command != 302).TakeWhile(c => c.command != 303).ToList();
             Assert.Equal(new short[] { 214, 116, 8304, 211 }, queue.Select(c => c.command).Where(x => new short[] { 214, 116, 8304, 211 }.Contains(x)).Distinct().ToArray());
             Assert.Equal(new[] { card.EncodedCardNumber }, queue.Where(c => c.command == 8304).Select(c => BitConverter.ToInt64(c.payload, 12)).ToArray());
+        }
+
+        [Fact]
+        public async Task Changes_waiting_over_two_pages_at_start_reach_the_controller_oldest_first()
+        {
+            var s = await Connected();
+            await Eventually(() => Task.FromResult(Commands()), x => x.Contains(303));
+            var late = await s.Client.AddControllerAsync(s.Root, new Ep1502Info { CommonName = "Late EP1502", MacAddress = LateMac, TimeZone = "" });
+            await s.Client.SetLastUpdatedOnForControllerAsync(late, DateTime.UtcNow.AddSeconds(-2));
+            // While it is away a schedule is added as Always, 1000 other changes follow (copies of that change
+            // without its data, written as the server stores events), then the schedule is set to daily hours.
+            var schedule = await s.Client.AddScheduleAsync(s.Root, new ScheduleInfo { CommonName = "Late shift", IsAlways = true });
+            var events = new MongoClient(server.ConnectionString).GetDatabase(server.DatabaseName).GetCollection<BsonDocument>("Events");
+            var ofSchedule = Builders<BsonDocument>.Filter.Eq("ObjectLinks.LinkedObjectId", ObjectId.Parse(schedule.Key));
+            var added = await events.Find(ofSchedule).SingleAsync();
+            added.Remove("EventData");
+            added["OccurredOn"]["Date"] = added["OccurredOn"]["Date"].ToUniversalTime().AddMilliseconds(1);
+            await events.InsertManyAsync(Enumerable.Range(0, 1000).Select(i => added.DeepClone().AsBsonDocument.Set("_id", ObjectId.GenerateNewId())));
+            schedule.IsAlways = false;
+            await s.Client.UpdateScheduleAsync(schedule);
+            var newest = (await events.Find(ofSchedule).Sort(Builders<BsonDocument>.Sort.Descending("OccurredOn.Date")).FirstAsync())["OccurredOn"]["Date"].ToUniversalTime();
+            var before = scpSimCommandCount();
+            var scp = scpSimConnect(LateMac);
+
+            // The schedule's time zone commands 1103 (CC_SCP_TZ: scp_number, number at 8, mode at 12: 1 Always, 2 daily), oldest change first.
+            var modes = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 1103).Select(i =>
+            {
+                var payload = new byte[16];
+                scpSimCommandData(i, payload, payload.Length);
+                return (scp: (int)BitConverter.ToInt16(payload, 0), number: (int)BitConverter.ToInt16(payload, 8), mode: BitConverter.ToInt32(payload, 12));
+            }).Where(x => x.scp == scp && x.number == schedule.Index).Select(x => x.mode).ToList()), x => x.Count == 2, 60);
+            Assert.Equal(new[] { 1, 2 }, modes);
+            var controller = await Eventually(() => s.Client.GetControllerByMacAddressAsync(s.Root, LateMac), x => x.LastUpdatedOn?.ToUniversalTime() == newest, 30);
+            Assert.Equal(newest, controller.LastUpdatedOn?.ToUniversalTime());
         }
 
         [Fact]
