@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Lanmerel.Keep.Tests.Shared;
 using Lanmerel.Keep.WebApi.Model;
+using Lanmerel.Keep.WebApi.Wrapper;
 using Xunit;
 
 namespace Lanmerel.Keep.Tests
@@ -36,6 +37,26 @@ namespace Lanmerel.Keep.Tests
             await Client.DeleteScheduleAsync(schedule);
             Assert.DoesNotContain(await Client.GetAccessLevelsAsync(Root), x => x.Key == level.Key);
             Assert.DoesNotContain(await Client.GetSchedulesAsync(Root), x => x.Key == schedule.Key);
+        }
+
+        [Fact]
+        public async Task A_group_s_right_removed_takes_its_member_s_access_away()
+        {
+            var folder = await Client.AddChildFolderAsync(Root, Unique("Shared "));
+            var person = await Client.AddPersonAsync(folder, new PersonInfo { CommonName = Unique("Pat "), GivenName = "Pat", Surname = "Shared" });
+            var group = await Client.AddGroupAsync(Root, new GroupInfo { CommonName = Unique("Shared readers ") });
+            var user = await Client.AddUserAsync(Root, new UserInfo { CommonName = "Reader", Username = Unique("reader") });
+            await Client.ChangePasswordAsync(user, "ReaderPassword1!");
+            await Client.AddUserToGroupAsync(user, group);
+            // As the Permissions dialog gives and then removes the group's right on the folder.
+            var right = await Client.AddOperationRightsAsync(folder, "KeepApi", group.Key,
+                new OperationRightInfo { CommonName = group.CommonName, System = "*", Actions = new[] { "Read", "List" }, GrantType = GrantTypes.Grant, Enabled = true });
+            var reader = new Client(Server.BaseAddress);
+            await reader.LoginAsync(Server.RootInstance, user.Username, "ReaderPassword1!");
+            Assert.Contains(await reader.GetPeopleAsync(folder), x => x.Key == person.Key);
+
+            await Client.DeleteOperationRightsAsync(right);
+            Assert.DoesNotContain(await reader.GetPeopleAsync(folder) ?? new PersonInfo[0], x => x.Key == person.Key);
         }
     }
 }

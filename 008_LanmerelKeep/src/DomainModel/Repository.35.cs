@@ -200,11 +200,12 @@ namespace Lanmerel.Keep.DomainModel
                 actionFilter.Add(Builders<OperationRight>.Filter.AnyEq(x => x.Actions, $"{actionBits[0]}:*"));
             }
 
-            // A right applies only when it is enabled, linked to this app, names the action (or a
-            // wildcard), and is linked to at least one of the current user's groups.
+            // A right applies only when it is enabled and not deleted, linked to this app, names the
+            // action (or a wildcard), and is linked to at least one of the current user's groups.
             FilterDefinition<OperationRight> filter = Builders<OperationRight>.Filter.And(
                 Builders<OperationRight>.Filter.Eq("_t", "OperationRight"),
                 Builders<OperationRight>.Filter.Eq(x=>x.Enabled,true),
+                Builders<OperationRight>.Filter.Eq(x=>x.IsDeleted,false),
                 Builders<OperationRight>.Filter.ElemMatch(r=>r.ObjectLinks, l => l.Relation == "Application" && l.LinkedObjectId == app.Id),
                 Builders<OperationRight>.Filter.Or(actionFilter),
                 Builders<OperationRight>.Filter.ElemMatch(r => r.ObjectLinks, l => l.Relation == "Credential" && CurrentUserGroupIds.Contains(l.LinkedObjectId))
