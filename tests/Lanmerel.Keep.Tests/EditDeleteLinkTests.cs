@@ -97,6 +97,13 @@ namespace Lanmerel.Keep.Tests
             var area = await Client.AddLocalAreaToControllerAsync(controller, new LocalAreaInfo { CommonName = "Lobby" });
             Assert.Contains(await Client.GetPeripheralsForControllerAsync(controller), x => x.Key == output.Key);
             Assert.Contains(await Client.GetLocalAreasForControllerAsync(controller), x => x.Key == area.Key);
+            // An edited area keeps its links to the controller and the instance.
+            area.CommonName = "Lobby edited";
+            await Client.UpdateLocalAreaAsync(area);
+            var links = (await Client.GetByHrefAsync<LocalAreaInfo>(area.Href)).ObjectLinks;
+            Assert.Contains(links, x => x.Relation == "Controller" && x.LinkedObjectKey == controller.Key);
+            Assert.Contains(links, x => x.Relation == "InInstance" && x.LinkedObjectKey == Root.Key);
+            Assert.Contains(await Client.GetLocalAreasForControllerAsync(controller), x => x.CommonName == "Lobby edited");
 
             var procedure = await Client.AddProcedureToControllerAsync(controller, new HgProcedureInfo { CommonName = "Proc" });
             procedure.CommonName = "Proc edited";

@@ -216,8 +216,8 @@ namespace Lanmerel.Keep.WebApi.Controllers
 												 [FromUri]string localAreaId, 
 												 [FromBody]ApiModel.LocalAreaInfo itemInfo)
 		{
-			// Replaces the whole area with the body. Fields missing from the body are set to
-			// whatever the mapper gives them.
+			// Maps the body onto the stored area, so what the mapping ignores (links, folders,
+			// instance scope) is kept.
 			try
 			{
 				var repo = await Repository;
@@ -227,7 +227,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 				// "Controller" object link.
 				var controller = await repo.SingleByIdAsync<Controller>(id.AsObjectId(), @"Read");
 
-				var item = Mapper.Map<LocalArea>(itemInfo);
+				var item = Mapper.Map(itemInfo, await repo.SingleByIdAsync<LocalArea>(localAreaId.AsObjectId(), @"Update"));
 				// Id and folder always come from the route, so any Id or folder in the body is
 				// ignored and cannot move the area to another folder.
 				item.Id = localAreaId.AsObjectId();
