@@ -22,6 +22,8 @@ namespace Lanmerel.Keep.Tests
 
             var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Sam "), GivenName = "Sam", Surname = "Staff" });
             await Client.SetAccessLevelForPersonAsync(person, level);
+            // The person's link carries the level's name, as the reports print it.
+            Assert.Contains((await Client.GetByHrefAsync<PersonInfo>(person.Href)).ObjectLinks, x => x.Relation == "AccessLevel" && x.CommonName == level.CommonName);
             Assert.Contains(await Client.GetAccessLevelsForPersonAsync(person), x => x.Key == level.Key);
             await Client.RemoveAccessLevelFromPersonAsync(person, level);
             Assert.DoesNotContain(await Client.GetAccessLevelsForPersonAsync(person) ?? new AccessLevelInfo[0], x => x.Key == level.Key);

@@ -405,7 +405,7 @@ namespace Lanmerel.Keep.DomainModel
 
             var objlink = await GetByIdAsync<T1>(folderId, linkedObjectId, null, null, bypassPermissions, bypassPermissions) ?? throw this.CreateVisibilityException<T1>();
 
-            obj.ObjectLinks = obj.ObjectLinks.Concat(new[] { new ObjectLink { LinkedObjectId = objlink.Id, Relation = relation, Metadata = metaData } }).ToArray();
+            obj.ObjectLinks = obj.ObjectLinks.Concat(new[] { new ObjectLink { CommonName = objlink.CommonName, LinkedObjectId = objlink.Id, Relation = relation, Metadata = metaData } }).ToArray();
 
             await KeepObjects.UpdateOneAsync(x => x.Id == obj.Id, Builders<KeepObject>.Update.Set(x => x.ObjectLinks, obj.ObjectLinks));
 
