@@ -56,7 +56,7 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
-        public async Task A_level_taken_from_three_is_the_change_read_back_a_sub_folder_person_gets_an_account_and_a_keepLookup_finds_the_rest()
+        public async Task A_level_taken_from_three_is_the_change_read_back_a_sub_folder_person_gets_an_account_and_a_keepLookup_finds_the_rest_and_the_folder()
         {
             var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Lee "), GivenName = "Lee", Surname = "Levels" });
             var levels = new List<AccessLevelInfo>();
@@ -85,9 +85,12 @@ namespace Lanmerel.Keep.Tests
             {
                 new BsonDocument("$match", new BsonDocument("_id", ObjectId.Parse(person.Key))), new BsonDocument("$unwind", "$ObjectLinks"),
                 new BsonDocument("$match", new BsonDocument("ObjectLinks.Relation", "AccessLevel")),
-                new BsonDocument("$keepLookup", new BsonDocument { { "as", "AccessLevel" }, { "localField", "ObjectLinks.LinkedObjectId" } })
+                new BsonDocument("$keepLookup", new BsonDocument { { "as", "AccessLevel" }, { "localField", "ObjectLinks.LinkedObjectId" } }),
+                // As the VAR License report looks up a licence's instance: here the folder the aggregate runs on.
+                new BsonDocument("$keepLookup", new BsonDocument { { "as", "Instance" }, { "localField", "InFolderId" } })
             });
             Assert.Equal(levels.Skip(1).Select(x => x.CommonName).OrderBy(x => x), rows.Select(x => x["AccessLevel"]["CommonName"].AsString).OrderBy(x => x));
+            Assert.All(rows, x => Assert.Equal(Root.Key, x["Instance"]["_id"].ToString()));
         }
     }
 }

@@ -265,9 +265,10 @@ namespace Lanmerel.Keep.DomainModel
                     }
                 } }.Concat(operations).ToArray();
 
-                // $keepLookup { as, localField }: the Keep objects (by _id, within the scope above) whose id is
-                // in localField, one to a row in "as"
-                var scope = bsonoperations[0];
+                // $keepLookup { as, localField }: the Keep objects (by _id, within the scope above or the folder
+                // the route runs on, which is not in its own ParentFolderIds) whose id is in localField, one to a row in "as"
+                var scope = new BsonDocument("$match", new BsonDocument("$or", new BsonArray { bsonoperations[0]["$match"],
+                    new BsonDocument { { "_id", folderId.AsObjectId() }, { nameof(Folder.IsDeleted), false } } }));
                 bsonoperations = bsonoperations.SelectMany(x => !x.Contains("$keepLookup") ? new[] { x } : new[] {
                     new BsonDocument("$lookup", new BsonDocument { { "from", KeepObjectsCollectionName }, { "let", new BsonDocument("ids", "$" + x["$keepLookup"]["localField"]) },
                         { "pipeline", new BsonArray { BsonDocument.Parse("{ $match: { $expr: { $in: ['$_id', { $cond: [{ $isArray: '$$ids' }, '$$ids', ['$$ids']] }] } } }"), scope } },
