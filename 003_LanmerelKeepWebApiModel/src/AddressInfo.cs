@@ -1,7 +1,9 @@
 using System;
+using MongoDB.Bson.Serialization.Attributes;
 
 namespace Lanmerel.Keep.WebApi.Model
 {
+    [BsonKnownTypes(typeof(MailingAddressInfo), typeof(EmailAddressInfo), typeof(PhoneInfo))]
     public class AddressInfo : Item
     {
         public bool IsPrivate { get; set; }

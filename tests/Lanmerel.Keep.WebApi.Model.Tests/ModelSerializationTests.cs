@@ -50,6 +50,19 @@ namespace Lanmerel.Keep.WebApi.Model.Tests
         }
 
         [Fact]
+        public void A_persons_event_data_with_an_email_and_a_phone_address_decodes_as_the_audit_log_reads_it()
+        {
+            // The person as the server's event data holds it: each address typed by its class name, a class this process has not
+            // written to BSON.
+            var document = new BsonDocument { { "_t", "PersonInfo" }, { "Surname", "Lovelace" }, { "Addresses", new BsonArray {
+                new BsonDocument { { "_t", "EmailAddressInfo" }, { "MailTo", "ada@example.org" } }, new BsonDocument { { "_t", "PhoneInfo" }, { "Number", "555-0100" } } } } };
+
+            var person = BsonSerializer.Deserialize<PersonInfo>(document);
+            Assert.Equal("ada@example.org", Assert.IsType<EmailAddressInfo>(person.Addresses[0]).MailTo);
+            Assert.Equal("555-0100", Assert.IsType<PhoneInfo>(person.Addresses[1]).Number);
+        }
+
+        [Fact]
         public void An_event_document_with_fields_the_model_lacks_still_loads()
         {
             var document = new BsonDocument { { "Key", "e1" }, { "RequiresAcknowledgement", true }, { "FieldTheModelLacks", "x" } };
