@@ -95,9 +95,9 @@ namespace Lanmerel.Keep.Windows
             // Any setting other than None is passed on as a time-frame filter.
             var dateTimeFilterType = ((ReportItem as AccessRequestMetadata).DateTimeFilterBy == AccessRequestDateTimeFilters.None) ? DateTimeFilterType.None : DateTimeFilterType.TimeFrame;
 
-            var peopleFilterTypes = ((ReportItem as AccessRequestMetadata).FilterBy == AccessRequestFilters.Badges) ? PeopleFilterType.Badges :
-                                                                                                    ((ReportItem as AccessRequestMetadata).FilterBy == AccessRequestFilters.People) ? PeopleFilterType.Badges :
-                                                                                                                                                                       PeopleFilterType.All;
+            var peopleFilterTypes = ((ReportItem as AccessRequestMetadata).FilterBy == AccessRequestFilters.Badges) ? PeopleFilterType.BadgeType :
+                                                                                                    ((ReportItem as AccessRequestMetadata).FilterBy == AccessRequestFilters.AccessLevels) ? PeopleFilterType.AccessLevels :
+                                                                                                                                                                       PeopleFilterType.People;
 
             // Each stored key is wrapped as a selected association so the shared person-filter
             // conversion can resolve it within Folder.

@@ -103,8 +103,7 @@ namespace Lanmerel.Keep.Windows
                     var associationViewmodelList = (await GlobalContext.Client.GetByIdsAsync(metadata.FilterByKeys)).Select(x => new AssociationViewModel(x, true));
 
                     // For Persons and Certificates, the selected keys are fetched and turned into
-                    // filter strings for the folder. Keys for other filter kinds go through
-                    // unchanged.
+                    // filter strings for the folder.
                     Filters = await GlobalContext.ConvertPersonFilters(metadata.FilterBy == Lanmerel.Keep.JobRunner.Jobs.ActiveCardsLastUsedFilters.Persons ? PeopleFilterType.People : PeopleFilterType.Certificates, associationViewmodelList, Folder);
                 }
                 else
@@ -114,8 +113,10 @@ namespace Lanmerel.Keep.Windows
             }
             else
             {
-                // A null key list becomes an empty array, so Filters is never null after loading.
-                Filters = metadata.FilterByKeys == null ? new string[0] : metadata.FilterByKeys;
+                // Access level and badge type keys become the keys of their people (none for a null
+                // key list), as the filter screen's Export does.
+                Filters = await GlobalContext.ConvertPersonFilters(metadata.FilterBy == Lanmerel.Keep.JobRunner.Jobs.ActiveCardsLastUsedFilters.AccessLevels ? PeopleFilterType.AccessLevels : PeopleFilterType.BadgeType,
+                    (metadata.FilterByKeys == null ? new string[0] : metadata.FilterByKeys).Select(x => new AssociationViewModel { Key = x }), Folder);
             }
         }
 

@@ -138,9 +138,10 @@ namespace Lanmerel.Keep.Windows
             }
             else
             {
-                // Other filter types pass their stored keys straight through, and a null key list
-                // becomes an empty array.
-                Filters = ((CardDeactivationMetadata) ReportItem).FilterByKeys ?? new string[]{};
+                // Access level and badge type keys become the keys of their people (none for a null
+                // key list).
+                Filters = await GlobalContext.ConvertPersonFilters(((CardDeactivationMetadata)ReportItem).FilterBy == CardDeactivationFilters.FilterByAccessLevels ? PeopleFilterType.AccessLevels : PeopleFilterType.BadgeType,
+                    (((CardDeactivationMetadata) ReportItem).FilterByKeys ?? new string[]{}).Select(x => new AssociationViewModel { Key = x }), this.Folder);
             }
         }
 

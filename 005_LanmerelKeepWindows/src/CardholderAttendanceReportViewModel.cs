@@ -145,7 +145,8 @@ namespace Lanmerel.Keep.Windows
         public async Task LoadFilters()
         {
 
-            // For any other FilterBy value the stored keys are used unconverted.
+            // For any other FilterBy value the stored keys become the keys of their people, as the
+            // filter screen's Export does.
             if (ReportItem.FilterBy == CardholderAttendanceFilters.CardholderAndFolder || ReportItem.FilterBy == CardholderAttendanceFilters.CardholderOnly)
             {
                 if (ReportItem.FilterByKeys.Any())
@@ -170,8 +171,10 @@ namespace Lanmerel.Keep.Windows
 
             else
             {
-                // Choose All, use the filter list as is. If that's null, Emit empty list.
-                Filters = ReportItem.FilterByKeys ?? new string[] { };
+                // Person keys pass through (null becoming an empty list); access level and badge
+                // type keys become the keys of their people.
+                Filters = await GlobalContext.ConvertPersonFilters(ReportItem.FilterBy == CardholderAttendanceFilters.AccessLevels ? PeopleFilterType.AccessLevels : ReportItem.FilterBy == CardholderAttendanceFilters.BadgeTypes ? PeopleFilterType.BadgeType : PeopleFilterType.People,
+                    (ReportItem.FilterByKeys ?? new string[] { }).Select(x => new AssociationViewModel { Key = x }), Folder);
             }
         }
 

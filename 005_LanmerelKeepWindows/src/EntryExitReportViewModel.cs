@@ -125,8 +125,8 @@ namespace Lanmerel.Keep.Windows
         public async Task LoadFilters()
         {
             // For cardholder or folder filters the stored keys are looked up and converted into
-            // query filters; any other filter type passes its keys through unchanged, with null
-            // becoming an empty array.
+            // query filters; the keys the filter screen stores become the keys of their people, as
+            // its Export does (person keys pass through, with null becoming an empty array).
             if (ReportItem.FilterBy == EntryAndExitFilters.Cardholders ||
                 ReportItem.FilterBy == EntryAndExitFilters.Folder)
             {
@@ -141,7 +141,8 @@ namespace Lanmerel.Keep.Windows
             }
             else
             {
-                Filters = ReportItem.FilterByKeys ?? Array.Empty<string>();
+                Filters = await GlobalContext.ConvertPersonFilters(ReportItem.FilterBy == EntryAndExitFilters.AccessLevels ? PeopleFilterType.AccessLevels : ReportItem.FilterBy == EntryAndExitFilters.BadgeType ? PeopleFilterType.BadgeType : PeopleFilterType.People,
+                    (ReportItem.FilterByKeys ?? Array.Empty<string>()).Select(x => new AssociationViewModel { Key = x }), Folder);
             }
         }
 

@@ -1,12 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using DevExpress.Mvvm;
+using Lanmerel.Keep.JobRunner.Jobs;
 using Lanmerel.Keep.Tests.Shared;
 using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.WebApi.Wrapper;
 using MongoDB.Bson;
+using Mono.Cecil;
+using Reports.ReportItemModel;
 using Reports.ReportLogic;
 using Xunit;
 
@@ -14,8 +20,8 @@ namespace Lanmerel.Keep.Windows.Tests
 {
     /// <summary>
     /// The client's report logic, called as its report screens call it, against the test server, on people, cards
-    /// and access events of the tests' own in the root instance. (The screens and GlobalContext need WPF, which
-    /// Mono lacks; the report logic does not.)
+    /// and access events of the tests' own in the root instance; and reports run from their filter screens, whose
+    /// view models load here on WPF's reference assemblies (below).
     /// </summary>
     [Collection(KeepServerFixture.Collection)]
     public class ReportLogicTests : IAsyncLifetime
@@ -29,6 +35,39 @@ namespace Lanmerel.Keep.Windows.Tests
         string _granted;
 
         public ReportLogicTests(KeepServerFixture server) => _server = server;
+
+        // The screens and GlobalContext name WPF types, which Mono lacks: the build's WPF reference assemblies let them load, so a
+        // report runs from its filter screen; loaded without their ReferenceAssembly mark, their static constructors (empty there)
+        // and the members that name what Mono's WindowsBase lacks. What the screens would run of WPF fails (empty bodies). Set up
+        // as the test assembly loads: Mono takes an assembly it once failed to find as missing for good, and other tests load the client.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void LoadWpfFromReferenceAssemblies()
+        {
+            var folder = typeof(ReportLogicTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(x => x.Key == "ReferenceAssemblies").Value;
+            var copies = Path.Combine(Path.GetTempPath(), "keep-wpf-" + Guid.NewGuid().ToString("N"));
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                var path = Path.Combine(folder, new AssemblyName(e.Name).Name + ".dll");
+                var copy = Path.Combine(copies, Path.GetFileName(path));
+                if (!File.Exists(path)) return null;
+                lock (copies)
+                    if (!File.Exists(copy))
+                    {
+                        var assembly = AssemblyDefinition.ReadAssembly(path);
+                        assembly.CustomAttributes.Remove(assembly.CustomAttributes.Single(x => x.AttributeType.Name == "ReferenceAssemblyAttribute"));
+                        bool Missing(TypeReference t) => t.Scope?.Name == "WindowsBase" && t.Resolve() == null;
+                        foreach (var type in assembly.MainModule.GetTypes())
+                        {
+                            foreach (var method in type.Methods.Where(m => m.IsConstructor && m.IsStatic || m.Parameters.Select(p => p.ParameterType).Concat(new[] { m.ReturnType }).Concat(m.Overrides.Select(o => o.DeclaringType)).Any(Missing)).ToList()) type.Methods.Remove(method);
+                            foreach (var face in type.Interfaces.Where(i => Missing(i.InterfaceType)).ToList()) type.Interfaces.Remove(face);
+                            foreach (var field in type.Fields.Where(f => Missing(f.FieldType)).ToList()) type.Fields.Remove(field);
+                        }
+                        Directory.CreateDirectory(copies);
+                        assembly.Write(copy);
+                    }
+                return Assembly.LoadFrom(copy); // (loaded from bytes, Mono crashed at the end of the run)
+            };
+        }
 
         public async Task InitializeAsync()
         {
@@ -209,6 +248,61 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Empty(await EventHistoryAsync(_root, new[] { level.Key }, time, 0));
         }
 
+        // The rows of the report that a filter screen's Run opens, its filters and data loaded as its view's Loaded does, once there are some.
+        Task<List<T>> RunAsync<T>(Action run) => KeepServerFixture.Eventually(async () =>
+        {
+            object opened = null;
+            Messenger.Default.Register<object>(this, true, x => opened = x);
+            run();
+            Messenger.Default.Unregister(this);
+            var report = (GenericReportViewModel<T>)await ((Func<Task<PanelViewModel>>)opened.GetType().GetProperty("ViewModelFactory").GetValue(opened))();
+            await (Task)report.GetType().GetMethod("LoadFilters").Invoke(report, null);
+            await report.LoadData();
+            return report.ReportData.ToList();
+        }, x => x.Any(), 20);
+
+        [Fact]
+        public async Task Entry_exit_cardholder_attendance_and_card_deactivation_by_access_level_list_its_holders()
+        {
+            var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Hall " + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            // As the person screen adds a new person with a level (a link named, as the Card Deactivation rows read it).
+            var holder = await _client.AddPersonAsync(_root, new PersonInfo { CommonName = "Pat " + Guid.NewGuid().ToString("N").Substring(0, 6), GivenName = "Pat", Surname = "Holder", ObjectLinks = new[] { level.AsObjectLink("AccessLevel") } });
+            string entry = NewKey(), exit = NewKey();
+            var monday = new DateTime(2026, 6, 15, 8, 0, 0, DateTimeKind.Utc);
+            foreach (var (person, number) in new[] { (holder, 7003), (await AddPersonAsync(), 7004) })
+            {
+                await PublishAsync(person, entry, NewKey(), monday);
+                await PublishAsync(person, exit, NewKey(), monday.AddHours(8));
+                var card = await _client.AddCardAssignmentAsync(person, new CardAssignmentInfo { EncodedCardNumber = number, DisplayCardNumber = number.ToString(), ActiveOn = monday, ExpiresOn = monday.AddYears(1) });
+                card.IsDisabled = true; // as the person screen's Deactivate and save
+                await _client.UpdateCardAssignmentAsync(card);
+            }
+            // The DevExpress stand-in's icons are drawn with WPF; its cache is given none.
+            var images = (System.Collections.IDictionary)typeof(DevExpress.Xpf.Core.DXImageHelper).GetField("images", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            images[16] = images[32] = null;
+            typeof(GlobalContext).GetProperty(nameof(GlobalContext.Client)).SetValue(null, _client);
+            typeof(GlobalContext).GetProperty(nameof(GlobalContext.AccessGrantedEventType)).SetValue(null, new EventTypeInfo { Key = _granted });
+            var picked = new AssociationViewModel(level, true);
+
+            var entryExit = await EntryExitReportFilterViewModel.Create(_root, null, new EntryAndExitMetadata());
+            entryExit.InReaders.Add(new AssociationViewModel(new BaseInfo { Key = entry }, true));
+            entryExit.OutReaders.Add(new AssociationViewModel(new BaseInfo { Key = exit }, true));
+            entryExit.DayInWeek = monday;
+            entryExit.PeopleFilterType = PeopleFilterType.AccessLevels;
+            entryExit.AccessLevels.Add(picked);
+            var attendance = await CardholderAttendanceReportFilterViewModel.Create(_root, null, new CardholderAttendanceMetadata());
+            attendance.ReportDate = monday;
+            attendance.PeopleFilterType = PeopleFilterType.AccessLevels;
+            attendance.AccessLevels.Add(picked);
+            var deactivation = await CardDeactivationReportFilterViewModel.Create(_root, null, new CardDeactivationMetadata());
+            deactivation.PeopleFilterType = PeopleFilterType.AccessLevels;
+            deactivation.AccessLevels.Add(picked);
+
+            Assert.Equal(new[] { holder.CommonName }, (await RunAsync<EntryExitReportItemModel>(entryExit.RunTask)).Select(x => x.CommonName));
+            Assert.Equal(new[] { holder.CommonName }, (await RunAsync<CardholderAttendanceReportItemModel>(attendance.RunTask)).Select(x => x.Person));
+            Assert.Equal(new[] { holder.CommonName }, (await RunAsync<CardDeactivationReportItemModel>(deactivation.RunTask)).Select(x => x.Person));
+        }
+
         static int Timeout(string query) => int.Parse(Regex.Match(query, "queryTimeout=(\\d+)").Groups[1].Value);
 
         [Fact]
@@ -241,4 +335,10 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Equal("", (string)(await EventHistoryAsync(_root, new[] { person.Key }, time, 1)).Single().MessageShort);
         }
     }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    // The attribute the compiler reads for a module initializer, which .NET Framework lacks.
+    sealed class ModuleInitializerAttribute : Attribute { }
 }
