@@ -119,7 +119,7 @@ namespace Lanmerel.Keep.Dorvevia
             else if (types.Contains("AccessLevel") && !types.Contains("Person"))
             {
                 var accessLevel = document.ToAccessLevelInfo();
-                AccessLevels.RemoveAll(x => x.Key == accessLevel.Key);
+                var usedOwnReaders = AccessLevels.RemoveAll(x => x.Key == accessLevel.Key) > 0;
                 if (isDelete)
                 {
                     // An empty level of the same number clears it on the controller.
@@ -129,6 +129,9 @@ namespace Lanmerel.Keep.Dorvevia
                 }
                 if (UsesOwnReaders(accessLevel)) AccessLevels.Add(accessLevel);
                 await AccessLevels116(accessLevel, Readers, Schedules, ElevatorAccessLevels, lastUpdatedOn);
+                // A level that comes to use this controller's readers brings its holders' cards.
+                if (!usedOwnReaders && UsesOwnReaders(accessLevel))
+                    await UpdateCards((await MessagePump.WebClient.GetCardAssignmentsForControllerAsync(ControllerModel)).Where(x => x.AccessLevels.Contains(accessLevel.Key)).Select(x => x.CardAssignment.EncodedCardNumber).ToList(), lastUpdatedOn);
             }
             else if (types.Contains("ElevatorAccessLevel"))
             {

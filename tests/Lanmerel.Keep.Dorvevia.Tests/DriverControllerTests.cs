@@ -184,6 +184,38 @@ namespace Lanmerel.Keep.Dorvevia.Tests
         }
 
         [Fact]
+        public async Task Access_level_given_a_reader_of_the_controller_sends_its_holders_card_with_the_level()
+        {
+            var s = await Connected();
+            await Eventually(() => Task.FromResult(Commands()), x => x.Contains(303));
+            var schedule = await s.Client.AddScheduleAsync(s.Root, new ScheduleInfo { CommonName = "Always", IsAlways = true });
+            var accessLevel = await s.Client.AddAccessLevelAsync(s.Root, new AccessLevelInfo { CommonName = "Door C", AccessLevelEntries = new AccessLevelEntryItem[0] });
+            var person = await s.Client.AddPersonAsync(s.Root, new PersonInfo { CommonName = "Door C Holder", GivenName = "Door C", Surname = "Holder" });
+            await s.Client.SetAccessLevelForPersonAsync(person, accessLevel);
+            var before = scpSimCommandCount();
+            var card = await s.Client.AddCardAssignmentAsync(person, new CardAssignmentInfo
+            {
+                EncodedCardNumber = 4602, DisplayCardNumber = "4602", ActiveOn = DateTime.UtcNow.AddDays(-1), ExpiresOn = DateTime.UtcNow.AddYears(1)
+            });
+            // No level on the controller's readers grants the card, so it is deleted (3305).
+            await Eventually(() => Task.FromResult(Commands().Skip(before).ToList()), x => x.Contains(3305), 30);
+            before = scpSimCommandCount();
+
+            accessLevel.AccessLevelEntries = new[] { new AccessLevelEntryItem { ReaderId = s.ReaderId, ScheduleId = schedule.Key } };
+            await s.Client.UpdateAccessLevelAsync(accessLevel);
+
+            // The holder's card comes with the level (8304: card_number at 12, the first access level at 40).
+            var sent = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 8304).Select(i =>
+            {
+                var payload = new byte[48];
+                scpSimCommandData(i, payload, payload.Length);
+                return (card: BitConverter.ToInt64(payload, 12), level: (int)BitConverter.ToInt16(payload, 40));
+            }).ToList()), x => x.Any(), 30);
+
+            Assert.Equal(new[] { (card: card.EncodedCardNumber, level: accessLevel.Index) }, sent);
+        }
+
+        [Fact]
         public async Task Blank_controller_gets_its_database_pushed_and_stored()
         {
             var s = await Connected();
