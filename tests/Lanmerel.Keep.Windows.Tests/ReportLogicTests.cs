@@ -248,7 +248,15 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Empty(await EventHistoryAsync(_root, new[] { level.Key }, time, 0));
         }
 
-        // The rows of the report that a filter screen's Run opens, its filters and data loaded as its view's Loaded does, once there are some.
+        // The screens reach the server through GlobalContext's client; the DevExpress stand-in's icons are drawn with WPF, its cache is given none.
+        void OpenScreens()
+        {
+            var images = (System.Collections.IDictionary)typeof(DevExpress.Xpf.Core.DXImageHelper).GetField("images", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            images[16] = images[32] = null;
+            typeof(GlobalContext).GetProperty(nameof(GlobalContext.Client)).SetValue(null, _client);
+        }
+
+        // The rows of the report that a filter screen's Run opens, its filters (where it has them) and data loaded as its view's Loaded does, once there are some.
         Task<List<T>> RunAsync<T>(Action run) => KeepServerFixture.Eventually(async () =>
         {
             object opened = null;
@@ -256,7 +264,7 @@ namespace Lanmerel.Keep.Windows.Tests
             run();
             Messenger.Default.Unregister(this);
             var report = (GenericReportViewModel<T>)await ((Func<Task<PanelViewModel>>)opened.GetType().GetProperty("ViewModelFactory").GetValue(opened))();
-            await (Task)report.GetType().GetMethod("LoadFilters").Invoke(report, null);
+            await ((Task)report.GetType().GetMethod("LoadFilters")?.Invoke(report, null) ?? Task.CompletedTask);
             await report.LoadData();
             return report.ReportData.ToList();
         }, x => x.Any(), 20);
@@ -277,10 +285,7 @@ namespace Lanmerel.Keep.Windows.Tests
                 card.IsDisabled = true; // as the person screen's Deactivate and save
                 await _client.UpdateCardAssignmentAsync(card);
             }
-            // The DevExpress stand-in's icons are drawn with WPF; its cache is given none.
-            var images = (System.Collections.IDictionary)typeof(DevExpress.Xpf.Core.DXImageHelper).GetField("images", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            images[16] = images[32] = null;
-            typeof(GlobalContext).GetProperty(nameof(GlobalContext.Client)).SetValue(null, _client);
+            OpenScreens();
             typeof(GlobalContext).GetProperty(nameof(GlobalContext.AccessGrantedEventType)).SetValue(null, new EventTypeInfo { Key = _granted });
             var picked = new AssociationViewModel(level, true);
 
@@ -301,6 +306,28 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Equal(new[] { holder.CommonName }, (await RunAsync<EntryExitReportItemModel>(entryExit.RunTask)).Select(x => x.CommonName));
             Assert.Equal(new[] { holder.CommonName }, (await RunAsync<CardholderAttendanceReportItemModel>(attendance.RunTask)).Select(x => x.Person));
             Assert.Equal(new[] { holder.CommonName }, (await RunAsync<CardDeactivationReportItemModel>(deactivation.RunTask)).Select(x => x.Person));
+        }
+
+        [Fact]
+        public async Task Access_request_lists_a_persons_events_with_their_text()
+        {
+            // An event type as the controller driver adds its Access Granted, whose text names the reason and the reader.
+            var requested = new MonikerItem { Namespace = "ReportTests", Nickname = "Access Request " + Guid.NewGuid().ToString("N").Substring(0, 6) };
+            var type = await _client.AddEventTypeToAppAsync(await _client.GetAppByApiKeyAsync(_root, AppKey), new EventTypeInfo { CommonName = requested.Nickname, MessageTemplateLong = "Access Granted - {Reason} at {Reader}", Monikers = new[] { requested } });
+            var person = await AddPersonAsync();
+            var time = new DateTime(2026, 7, 6, 9, 0, 0, DateTimeKind.Utc);
+            foreach (var reader in new[] { "Back", "Front" })
+                await _client.PublishEventAsync(_root, AppKey, requested, time, new { MessageTime = time, Reader = reader, Reason = "Valid Card", EncodedCardNumber = 7005 },
+                    new ObjectLinkItem { Relation = "Person", LinkedObjectKey = person.Key, CommonName = person.CommonName },
+                    new ObjectLinkItem { Relation = "Controller", LinkedObjectKey = NewKey(), CommonName = "Panel" });
+            OpenScreens();
+            var filter = await AccessRequestReportFilterViewModel.Create(_root, null, new AccessRequestMetadata());
+            filter.AssignedEventTypes.Add(new AssociationViewModel(type, true));
+            filter.AssignedPeople.Add(new AssociationViewModel(person, true));
+
+            var rows = await RunAsync<AccessRequestReportItemModel>(filter.RunTask);
+
+            Assert.Equal(new[] { "Access Granted - Valid Card at Back", "Access Granted - Valid Card at Front" }, rows.Select(x => (string)x.Event).OrderBy(x => x));
         }
 
         static int Timeout(string query) => int.Parse(Regex.Match(query, "queryTimeout=(\\d+)").Groups[1].Value);

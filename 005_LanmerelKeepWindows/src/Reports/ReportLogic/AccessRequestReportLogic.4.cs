@@ -68,6 +68,7 @@ namespace Reports.ReportLogic
                 var timeZone = ControllerTimeZones.TryGetValue(controller, out string timeZoneObject) ? timeZoneObject.ToString() : "";
                 dynamicObject.ControllerTimeZone = GetControllerTimeZoneAsync(timeZone);
                 dynamicObject.Reader = (item["EventData"]["Reader"]).ToString();
+                dynamicObject.Event = item["MessageLong"].ToString();
                 ((IDictionary<String, Object>)dynamicObject)[ReportPerams.CustomFormProperty] = customFormResult;
                 try
                 {
