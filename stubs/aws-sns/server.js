@@ -78,9 +78,10 @@ const actions = {
 };
 
 http.createServer((req, res) => {
-  let body = '';
-  req.on('data', chunk => body += chunk);
+  const chunks = [];
+  req.on('data', chunk => chunks.push(chunk));
   req.on('end', () => {
+    const body = Buffer.concat(chunks).toString();
     const form = new URLSearchParams(body);
     const action = form.get('Action');
     const requestId = crypto.randomUUID();

@@ -35,9 +35,10 @@ const actions = {
 };
 
 http.createServer((req, res) => {
-  let body = '';
-  req.on('data', chunk => body += chunk);
+  const chunks = [];
+  req.on('data', chunk => chunks.push(chunk));
   req.on('end', () => {
+    const body = Buffer.concat(chunks).toString();
     const action = String(req.headers['x-amz-target'] || '').replace(/^AmazonSQS\./, '');
     let status = 200, answer;
     try {

@@ -32,9 +32,10 @@ function page(res, url, items) {
 }
 
 http.createServer((req, res) => {
-  let body = '';
-  req.on('data', chunk => body += chunk);
+  const chunks = [];
+  req.on('data', chunk => chunks.push(chunk));
   req.on('end', () => {
+    const body = Buffer.concat(chunks).toString();
     const url = new URL(req.url, `http://${req.headers.host}`);
     const given = Buffer.from(String(req.headers.authorization || '').replace(/^Basic /, ''), 'base64').toString();
     if (account && given !== account) return send(res, 401, { Message: 'Authorization has been denied for this request.' }, { 'WWW-Authenticate': 'Basic' });

@@ -33,9 +33,10 @@ const discovery = {
 };
 
 http.createServer((req, res) => {
-  let body = '';
-  req.on('data', chunk => body += chunk);
+  const chunks = [];
+  req.on('data', chunk => chunks.push(chunk));
   req.on('end', () => {
+    const body = Buffer.concat(chunks).toString();
     const send = (status, answer) => { res.writeHead(status, { 'Content-Type': 'application/json' }); res.end(JSON.stringify(answer)); };
     const path = new URL(req.url, issuer).pathname;
     if (req.method === 'GET' && path === '/oauth2/default/.well-known/oauth-authorization-server') return send(200, discovery);
