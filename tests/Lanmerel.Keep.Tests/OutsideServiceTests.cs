@@ -88,13 +88,16 @@ namespace Lanmerel.Keep.Tests
             var queue = Unique("large");
             var (appKey, moniker, type) = await AddSqsDestinationAsync(queue);
 
-            // Ten events of 120 KB of data each: together past 1 MiB, so the batch is cut before the message that would pass it.
+            // Ten events of a door named in 80,000 three-byte characters, 240 KB of UTF-8 each: four pass 1 MiB of bytes though not of
+            // characters, so the batch is cut before the message that would pass it, and each arrives with the name whole.
+            var door = new ObjectLinkItem { LinkedObjectKey = type.Key, CommonName = new string('\u9580', 80000), Relation = "Door" };
             for (var i = 0; i < 10; i++)
-                await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = i, data = new string('x', 120000) });
+                await Client.PublishEventAsync(Root, appKey, moniker, DateTime.UtcNow, new { door = i }, door);
 
             var mine = await KeepServerFixture.Eventually(() => SentToQueueAsync(queue, type),
                 x => x.Count == 10, 40);
             Assert.Equal(10, mine.Count);
+            Assert.All(mine, m => Assert.Contains($"\"CommonName\" : \"{door.CommonName}\"", (string)JObject.Parse(m)["MessageBody"]));
         }
 
         [Fact]

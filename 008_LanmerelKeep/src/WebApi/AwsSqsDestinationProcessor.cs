@@ -5,6 +5,7 @@ using MongoDB.Bson;
 using Serilog;
 using System;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace Lanmerel.Keep.WebApi
@@ -28,7 +29,7 @@ namespace Lanmerel.Keep.WebApi
             // adding it would take the batch past 1048576.
             var body = item.ToJson();
             if (Buffer.Entries
-                .Sum(x => x.MessageBody.Length) + body.Length > 1048576)
+                .Sum(x => Encoding.UTF8.GetByteCount(x.MessageBody)) + Encoding.UTF8.GetByteCount(body) > 1048576)
             {
                 await Submit(byTimer: false);
             }
