@@ -103,6 +103,8 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             var commands = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before)
                 .Select(i => { var payload = new byte[24]; scpSimCommandData(i, payload, payload.Length); return (command: (short)scpSimCommand(i), payload); })
                 .Where(x => BitConverter.ToInt16(x.payload, 0) == scp).ToList()), x => x.Any(c => c.command == 303), 60);
+            // Up to the transaction log index: the controller's record written back after it comes as a change that sets the time again.
+            commands = commands.Take(commands.FindIndex(c => c.command == 303) + 1).ToList();
 
             // After the reboot the controller connects again and gets its device specification, its elevator
             // and card database specifications, the time and the transaction log index.
@@ -167,13 +169,7 @@ namespace Lanmerel.Keep.Dorvevia.Tests
 
             await s.Client.SetAccessLevelForPersonAsync(person, accessLevel);
 
-            // The card command 8304 (CC_ADBC_I64DTIC32A255FF: card_number at 12, the first access level at 40).
-            var sent = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 8304).Select(i =>
-            {
-                var payload = new byte[48];
-                scpSimCommandData(i, payload, payload.Length);
-                return (card: BitConverter.ToInt64(payload, 12), level: (int)BitConverter.ToInt16(payload, 40));
-            }).ToList()), x => x.Any(), 30);
+            var sent = await CardsSentAsync(before);
 
             Assert.Equal(new[] { (card: card.EncodedCardNumber, level: accessLevel.Index) }, sent);
 
@@ -204,16 +200,19 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             accessLevel.AccessLevelEntries = new[] { new AccessLevelEntryItem { ReaderId = s.ReaderId, ScheduleId = schedule.Key } };
             await s.Client.UpdateAccessLevelAsync(accessLevel);
 
-            // The holder's card comes with the level (8304: card_number at 12, the first access level at 40).
-            var sent = await Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 8304).Select(i =>
-            {
-                var payload = new byte[48];
-                scpSimCommandData(i, payload, payload.Length);
-                return (card: BitConverter.ToInt64(payload, 12), level: (int)BitConverter.ToInt16(payload, 40));
-            }).ToList()), x => x.Any(), 30);
+            // The holder's card comes with the level.
+            var sent = await CardsSentAsync(before);
 
             Assert.Equal(new[] { (card: card.EncodedCardNumber, level: accessLevel.Index) }, sent);
         }
+
+        // The card commands 8304 (CC_ADBC_I64DTIC32A255FF: card_number at 12, the first access level at 40) sent since before, once there are some.
+        static Task<System.Collections.Generic.List<(long card, int level)>> CardsSentAsync(int before) => Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 8304).Select(i =>
+        {
+            var payload = new byte[48];
+            scpSimCommandData(i, payload, payload.Length);
+            return (card: BitConverter.ToInt64(payload, 12), level: (int)BitConverter.ToInt16(payload, 40));
+        }).ToList()), x => x.Any(), 30);
 
         [Fact]
         public async Task Blank_controller_gets_its_database_pushed_and_stored()
