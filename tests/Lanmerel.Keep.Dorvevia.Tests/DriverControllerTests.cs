@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Lanmerel.Keep.Tests.Shared;
@@ -207,7 +208,7 @@ namespace Lanmerel.Keep.Dorvevia.Tests
         }
 
         // The card commands 8304 (CC_ADBC_I64DTIC32A255FF: card_number at 12, the first access level at 40) sent since before, once there are some.
-        static Task<System.Collections.Generic.List<(long card, int level)>> CardsSentAsync(int before) => Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 8304).Select(i =>
+        static Task<List<(long card, int level)>> CardsSentAsync(int before) => Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 8304).Select(i =>
         {
             var payload = new byte[48];
             scpSimCommandData(i, payload, payload.Length);
