@@ -542,7 +542,7 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
             {
                 // ToDictionary throws if two assignments share a display card number.
                 var encodedCardCardMetaData = newPerson.CardAssignments.ToDictionary(x => x.DisplayCardNumber, y => y.DisplayCardNumber.ToString());
-                await Client.SetMetadataAsync(person, "LDAP.Cards", encodedCardCardMetaData);
+                await Client.SetMetadataAsync(newPerson, "LDAP.Cards", encodedCardCardMetaData);
             }
             return newPerson;
         }
@@ -965,7 +965,7 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
                 {
                     // Uses keepAccessLevels as filled above. When "AccessLevels" is not mapped and
                     // no list was passed, it is still null at this point.
-                    var accessLevelsToAssign = keepAccessLevels
+                    var accessLevelsToAssign = keepAccessLevels?
                         .Where(acl => badgeTypeToAssign.ObjectLinks
                             .Any(ob => ob.LinkedObjectKey == acl.Key && ob.Relation == "AccessLevel"));
                     if (accessLevelsToAssign == null)
@@ -1081,7 +1081,7 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
                 
                 // The person's current levels are taken from the cached list, matched through the
                 // person's AccessLevel links.
-                IEnumerable<AccessLevelInfo> currentAccessLevels = keepAccessLevels
+                IEnumerable<AccessLevelInfo> currentAccessLevels = keepAccessLevels?
                     .Where(acl => person.ObjectLinks
                         .Any(ob => ob.LinkedObjectKey == acl.Key && ob.Relation == "AccessLevel"));
                 if (currentAccessLevels == null)
@@ -1162,12 +1162,13 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
             bool updated = false;
 
             // The current badge type is found through the person's BadgeType links in the passed
-            // list. allBadgeTypes must be non-null here.
-            IEnumerable<BaseInfo> currentBadgeType = allBadgeTypes
+            // list, or fetched from the server when no list was passed.
+            IEnumerable<BaseInfo> currentBadgeType = allBadgeTypes?
                 .Where(bt => person.ObjectLinks
                     .Any(ob => ob.LinkedObjectKey == bt.Key && ob.Relation == "BadgeType"));
             if (currentBadgeType == null)
             {
+                currentBadgeType = new List<BaseInfo>();
                 if (person.ObjectLinks.Any(ob => ob.Relation == "BadgeType"))
                 {
                     currentBadgeType = (await Client.GetConnectedObjectsAsync(person, "BadgeType")
@@ -1889,7 +1890,9 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
 
                     if (updateRequired)
                     {
-                        await Client.SetMetadataAsync(person, deserializedModel.ApplicationName, finalFormValues).ConfigureAwait(false);
+                        await Client.SetMetadataAsync(person,
+                            string.IsNullOrWhiteSpace(deserializedModel.ApplicationName) ? customForm.CommonName : deserializedModel.ApplicationName,
+                            finalFormValues).ConfigureAwait(false);
                     }
                     updated = updated || updateRequired;
                 }
