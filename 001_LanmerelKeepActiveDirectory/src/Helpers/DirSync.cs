@@ -83,7 +83,7 @@ namespace Lanmerel.Keep.ActiveDirectory.Helpers
 
                 query.SearchScope = SearchScope.Subtree;
                 query.CacheResults = false;
-                query.Sort = new SortOption("sn", SortDirection.Ascending);
+                query.Sort = new SortOption();
                 // Tombstone lets deleted objects come back so CheckForDeletion can see isDeleted.
                 query.Tombstone = true;
 
