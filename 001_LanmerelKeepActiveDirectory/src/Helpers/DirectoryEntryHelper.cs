@@ -52,7 +52,7 @@ namespace Lanmerel.Keep.ActiveDirectory.Helpers
             }
 
             // If we have a non-default port number then append it to the host name
-            if (portNumber != 389)
+            if (portNumber != 389 && !path.ToString().EndsWith("//"))
             {
                 path.Append($":{portNumber}");
             }
