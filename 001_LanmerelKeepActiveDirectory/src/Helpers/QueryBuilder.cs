@@ -59,11 +59,10 @@ namespace Lanmerel.Keep.ActiveDirectory.Helpers
                 builder.Append(left);
                 if (!left.EndsWith(")")) builder.Append(")");
 
-                // Unlike And, right is always wrapped, so an already parenthesized right ends up
-                // doubly wrapped.
-                builder.Append('(');
+                // As in And, right is wrapped in parentheses only where missing.
+                if (!right.StartsWith("(")) builder.Append('(');
                 builder.Append(right);
-                builder.Append(')');
+                if (!right.EndsWith(")")) builder.Append(')');
                 builder.Append(')');
 
                 return builder.ToString();
