@@ -54,9 +54,10 @@ namespace Lanmerel.Keep.ActiveDirectory.Helpers
 
         public static async Task Then(this Task task, Task secondTask)
         {
-            // Both tasks are already running; this waits for the first, and the wrapped
-            // continuation does not wait for secondTask to finish.
-            await task.ContinueWith(async t => await secondTask);
+            // Both tasks are already running; this waits for the first, then for
+            // secondTask to finish.
+            await task;
+            await secondTask;
         }
     }
 }
