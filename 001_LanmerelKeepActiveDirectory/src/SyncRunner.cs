@@ -383,7 +383,7 @@ namespace Lanmerel.Keep.ActiveDirectory
                                         },
                                         LinkedObjects = linkedobjects
                                     });
-                                else
+                                if (!errorsList.Any())
                                     isFaulted = false;
 
                                 Serilog.Log.Warning($"{SyncOption.CommonName} {RunningCommandKey} | Processed {results.Count()} in {sw.ElapsedMilliseconds} ms");
@@ -403,9 +403,10 @@ namespace Lanmerel.Keep.ActiveDirectory
                             }
                             await GlobalContext.GlobalContext.UpdateLdapQueryLastSyncTime(SyncOption, DateTime.UtcNow);
                         }
-                        catch
+                        catch (Exception e)
                         {
-
+                            Serilog.Log.Error(e, SyncOption.CommonName + " " + RunningCommandKey + " | Exception in Sync Pass");
+                            errorsList.Add(e.Message);
                         }
 
                         // isFaulted stops the same error event from being published again on later
@@ -443,7 +444,7 @@ namespace Lanmerel.Keep.ActiveDirectory
 
                 RunTaskCompletionSource.TrySetResult(0);
                 Serilog.Log.Warning("{SyncOption} | SyncRunner: {SyncRunnerId} Stopping", SyncOption.CommonName, SyncOption.Key);
-            });
+            }).ContinueWith(t => RunTaskCompletionSource.TrySetException(t.Exception.InnerExceptions), TaskContinuationOptions.OnlyOnFaulted);
 
             return RunTaskCompletionSource.Task;
         }
@@ -469,7 +470,7 @@ namespace Lanmerel.Keep.ActiveDirectory
         public bool Close(TimeSpan timeout = default)
         {
             CancellationTokenSource.Cancel();
-            return RunTaskCompletionSource.Task.Wait(timeout);
+            return Task.WaitAny(new Task[] { RunTaskCompletionSource.Task }, timeout) == 0;
         }
 
         /// <summary>
@@ -572,6 +573,7 @@ namespace Lanmerel.Keep.ActiveDirectory
             do{ 
                 try
                 {
+                    batchAddFailed = false;
                     peopleAdded = await GlobalContext.GlobalContext.AddNewPeopleAsync(CurrentFolder, batchAddList);
                 }
                 catch(Exception e)
@@ -659,7 +661,7 @@ namespace Lanmerel.Keep.ActiveDirectory
                     if (monikerSet)
                     {
                         var meta = Lanmerel.Keep.ActiveDirectory.Models.PersonMetaData.GetPersonMetaDataFromProperties(item.Item2);
-                        // The chained continuations are not awaited to completion. Custom form
+                        // The chained continuations are unwrapped and awaited to completion. Custom form
                         // data is written whether or not the multi-level update failed, and only
                         // that failure is logged.
                         await GlobalContext.GlobalContext
@@ -667,6 +669,7 @@ namespace Lanmerel.Keep.ActiveDirectory
                                            .ContinueWith(async (t) =>
                                                         await GlobalContext.GlobalContext
                                                                 .UpdatePersonMultiLevelFields(newPerson, SyncOption.PersonFieldsMapping, item.Item2, SyncOption.PreserveCards ?? false, allBadgeTypes, allAccessLevels))
+                                           .Unwrap()
                                            .ContinueWith(async (t) => 
                                             {
                                                 if (t.IsFaulted)
@@ -676,7 +679,7 @@ namespace Lanmerel.Keep.ActiveDirectory
                                                  await GlobalContext.GlobalContext
                                                 .UpdatePersonCustomFormInformation(newPerson, applications, item.Item2, CustomFormMap);
 
-                                            });
+                                            }).Unwrap();
 
                     }
                 }
