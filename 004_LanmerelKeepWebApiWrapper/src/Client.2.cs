@@ -298,8 +298,8 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             {
                 // The tag goes into a path segment here, so it is URL-encoded first. A tag
                 // containing '/' or '?' would otherwise change the route. With
-                // WebUtility.UrlEncode, "a b/c" becomes "a+b%2Fc".
-                var encoded = WebUtility.UrlEncode(tag);
+                // Uri.EscapeDataString, "a b/c" becomes "a%20b%2Fc".
+                var encoded = Uri.EscapeDataString(tag);
 
                 await BaseAddress
                     .AppendPathSegments(baseInfo.Href, "tags", encoded)
@@ -338,7 +338,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             {
                 // The old tag is URL-encoded into the path. The new tag travels in the JSON body
                 // and needs no encoding.
-                var encoded = WebUtility.UrlEncode(tag);
+                var encoded = Uri.EscapeDataString(tag);
                 return await BaseAddress
                     .AppendPathSegments(baseInfo.Href, "tags", encoded)
                     .WithClient(FlurlClient)
