@@ -30,10 +30,12 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             }
 
             var serializerSettings = new Newtonsoft.Json.JsonSerializerSettings() { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Objects };
+            Newtonsoft.Json.Serialization.ISerializationBinder binder = new Newtonsoft.Json.Serialization.DefaultSerializationBinder();
             if (typeof(object).Assembly.GetName().Name == "mscorlib")
             {
-                serializerSettings.SerializationBinder = new NetCoreSerializationBinder();
+                binder = new NetCoreSerializationBinder();
             }
+            serializerSettings.SerializationBinder = new ModelTypeBinder(binder);
             FlurlClient = new FlurlClient();
             FlurlClient.Configure((x) => { x.JsonSerializer = new NewtonsoftJsonSerializer(serializerSettings); });
 
@@ -401,5 +403,38 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         }
 
         #endregion
+
+        private class ModelTypeBinder : Newtonsoft.Json.Serialization.ISerializationBinder
+        {
+            private readonly Newtonsoft.Json.Serialization.ISerializationBinder _inner;
+
+            public ModelTypeBinder(Newtonsoft.Json.Serialization.ISerializationBinder inner)
+            {
+                _inner = inner;
+            }
+
+            public Type BindToType(string assemblyName, string typeName)
+            {
+                var type = _inner.BindToType(assemblyName, typeName);
+                if (type == null || !IsAllowed(type))
+                    throw new Newtonsoft.Json.JsonSerializationException($"Type '{typeName}' is not allowed.");
+                return type;
+            }
+
+            public void BindToName(Type serializedType, out string assemblyName, out string typeName)
+            {
+                _inner.BindToName(serializedType, out assemblyName, out typeName);
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.Assembly == typeof(SysInfo).Assembly || type.IsPrimitive || type == typeof(string))
+                    return true;
+                return type.IsGenericType && type.Namespace == "System.Collections.Generic"
+                    && type.GetGenericArguments().All(IsAllowed);
+            }
+        }
     }
 }
