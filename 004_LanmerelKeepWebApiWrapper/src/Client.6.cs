@@ -140,6 +140,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 					.AppendPathSegment(collectionName)
 					.SetQueryParam("queryTimeout", queryTimeout)
 					.SetQueryParam("jsonStrict", jsonStrict)
+					.SetQueryParam("includeGlobal", includeGlobal)
 					.WithClient(FlurlClient)
 					.WithTimeout(TimeSpan.FromSeconds(queryTimeout + 1))
 					.PostJsonAsync(operations.Select(x => x.ToJson()).ToArray())
