@@ -242,7 +242,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             // The path segment "lastevent" is fixed here and not taken from the folder's links.
             // The keys are sent in the POST body, which keeps long key lists out of the URL.
             return await BaseAddress.AppendPathSegment(folder.Href).AppendPathSegment("lastevent").
-                SetQueryParam("since", since, NullValueHandling.Ignore).WithClient(FlurlClient).PostJsonAsync
+                SetQueryParam("since", $"{since.ToUniversalTime():s}z", NullValueHandling.Ignore).WithClient(FlurlClient).PostJsonAsync
                 (keys).ReceiveJson<IEnumerable<EventMessageSummaryItem>>();
         }
 
