@@ -8,6 +8,7 @@ using Lanmerel.Keep.WebApi.Model;
 using Flurl;
 using Flurl.Http;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using NullValueHandling = Flurl.NullValueHandling;
 
 namespace Lanmerel.Keep.WebApi.Wrapper
@@ -32,8 +33,20 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         #region isolate instance creation and primer methods from ctor
         private JsonSerializer _jsonSerializer = new JsonSerializer
         {
-            TypeNameHandling = TypeNameHandling.Objects
+            TypeNameHandling = TypeNameHandling.Objects,
+            SerializationBinder = new ModelTypesBinder()
         };
+
+        private sealed class ModelTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+                if (type == null || type.Assembly != typeof(EventMessageData).Assembly)
+                    throw new JsonSerializationException("Type not permitted: " + typeName);
+                return type;
+            }
+        }
 
         private EventsStream() { }
 
