@@ -30,12 +30,12 @@ namespace Lanmerel.Keep.Windows
         }
         public DateTime? StartsOn
         {
-            // The stored value is shown in local time. The setter stores what it is given with no
-            // conversion.
+            // The stored value is shown in local time. The setter stores the value converted to
+            // universal time.
             get => GetItemProperty(() => StartsOn)?.ToLocalTime();
             set
             {
-                SetItemProperty(() => StartsOn, value);
+                SetItemProperty(() => StartsOn, value?.ToUniversalTime());
                 // EndsOn is raised again so that the start-after-end check is re-validated.
                 RaisePropertyChanged(() => EndsOn);
             }
@@ -43,7 +43,7 @@ namespace Lanmerel.Keep.Windows
         public DateTime? EndsOn
         {
             get => GetItemProperty(() => EndsOn)?.ToLocalTime();
-            set => SetItemProperty(() => EndsOn, value);
+            set => SetItemProperty(() => EndsOn, value?.ToUniversalTime());
         }
         public bool IsGlobal { get => GetItemProperty(() => IsGlobal); set => SetItemProperty(() => IsGlobal, value); }
         public bool IsUpdating { get; set; } = false;
@@ -385,17 +385,22 @@ namespace Lanmerel.Keep.Windows
 
                     // Name and monikers are swapped out only while AddAccessLevelAsync runs. The
                     // copy gets a fresh numbered name and no monikers, and this document's values
-                    // are restored afterwards. If the add throws, the swapped values and IsSaving
-                    // stay as they are.
+                    // are restored afterwards, even if the add throws.
                     var commonName = self.Item.CommonName;
                     var monikers = self.Item.Monikers;
-                    self.Item.Monikers = Array.Empty<MonikerItem>();
-                    self.Item.CommonName = GlobalContext.GetNameWithNumber(self.CommonName, self.AccessLevels.Select(x => x.CommonName));
+                    AccessLevelInfo accessLevelInfo;
+                    try
+                    {
+                        self.Item.Monikers = Array.Empty<MonikerItem>();
+                        self.Item.CommonName = GlobalContext.GetNameWithNumber(self.CommonName, self.AccessLevels.Select(x => x.CommonName));
 
-                    var accessLevelInfo = await GlobalContext.Client.AddAccessLevelAsync(self.Folder, self.Item);
-
-                    Item.CommonName = commonName;
-                    Item.Monikers = monikers;
+                        accessLevelInfo = await GlobalContext.Client.AddAccessLevelAsync(self.Folder, self.Item);
+                    }
+                    finally
+                    {
+                        Item.CommonName = commonName;
+                        Item.Monikers = monikers;
+                    }
 
                     DevExpress.Mvvm.Messenger.Default.Send(new ShowDocumentRequest
                     {
@@ -414,6 +419,7 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
+                self.IsSaving = false;
                 DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(AccessLevelViewModel), nameof(CanCopy)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
@@ -633,7 +639,7 @@ namespace Lanmerel.Keep.Windows
                                     // was removed in this save. A controller with one reader that
                                     // stays, or with a removed reader that never had an entry
                                     // before, is not matched here.
-                                    var removedReaders = Readers.Where(x => previousAccessLevel.AccessLevelEntries.Select(y => y.ReaderId).Contains(x.Key)).OfType<DorveviaReaderInfo>().GroupBy(x => (x as DorveviaPeripheralInfo).ControllerHref).Where(x => x.All(y => ReadersRemoved.Exists(z => y.Key == z.Key)));
+                                    var removedReaders = Readers.Where(x => previousAccessLevel.AccessLevelEntries.Select(y => y.ReaderId).Contains(x.Key)).OfType<DorveviaReaderInfo>().GroupBy(x => (x as DorveviaPeripheralInfo).ControllerHref).Where(x => x.All(y => ReadersRemoved.Exists(z => y.Key == z?.Key)));
                                     foreach (var removedReaderByController in removedReaders)
                                     {
                                         var controller = await GlobalContext.Client.GetByHrefAsync<ControllerInfo>(removedReaderByController.Key);
