@@ -51,7 +51,7 @@ public class AccessRequestReportFilterViewModel : BaseReportFilterViewModel<Acce
             var linkItem = Folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope");
             // Span scope is offered and switched on only when the instance-scope link points back
             // at this folder.
-            if (Folder.Key == linkItem.LinkedObjectKey)
+            if (linkItem != null && Folder.Key == linkItem.LinkedObjectKey)
             {
                 ShowSpanScope = true;
                 SpanScope = true;
@@ -134,7 +134,7 @@ public class AccessRequestReportFilterViewModel : BaseReportFilterViewModel<Acce
         var scheduleReportItem = ReportItem;
         if (scheduleReportItem != null)
         {
-            TimeSpanCustomForms     = scheduleReportItem.TimeFrame;
+            TimeSpanCustomForms     = scheduleReportItem.CustomFormTimeFrame;
             StartDate               = scheduleReportItem.StartDateTime;
             EndDate                 = scheduleReportItem.EndDateTime;
             TimeSpan                = scheduleReportItem.TimeFrame;
