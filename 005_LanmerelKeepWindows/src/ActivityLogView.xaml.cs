@@ -126,12 +126,8 @@ namespace Lanmerel.Keep.Windows
                 var items = await GlobalContext.Client.GetGenericsAsync(Folder, "ActivityLog");
                 ActivityLogs = new ObservableCollection<ActivityLogItemViewModel>(items.Select(x =>
                 {
-                    // Every loaded entry gets the current time as its Date, whatever was stored
-                    // with it.
-                    return new ActivityLogItemViewModel(x)
-                    {
-                        Date = DateTime.Now
-                    };
+                    // Every loaded entry keeps the Date that was stored with it.
+                    return new ActivityLogItemViewModel(x);
                 }));
             }
             catch (Exception ex)
