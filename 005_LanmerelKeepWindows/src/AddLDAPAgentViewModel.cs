@@ -80,7 +80,10 @@ namespace Lanmerel.Keep.Windows
                     // dialog open.
                     this.AddLDAPAgentView.Close();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
 
             }
         }
