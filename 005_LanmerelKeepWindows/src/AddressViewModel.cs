@@ -160,10 +160,10 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         public override async Task Saving()
         {
-            // Trackers run in order, with one awaited server call at a time. If a call throws, the
-            // loop stops and the trackers are not cleared, so the remaining changes and the ones
-            // already sent are all still pending.
-            foreach (ChangeTracker changeTracker in ChangeTrackers)
+            // Trackers run in order, with one awaited server call at a time. Each tracker is
+            // removed once handled. If a call throws, the loop stops and only the unsent changes
+            // stay pending.
+            foreach (ChangeTracker changeTracker in ChangeTrackers.ToList())
             {
                 AddressInfo address = null;
 
@@ -241,6 +241,8 @@ namespace Lanmerel.Keep.Windows
                         await GlobalContext.Client.DeleteAddressAsync(address);
                     }
                 }
+
+                ChangeTrackers.Remove(changeTracker);
             }
             
             // Reached only when every call has succeeded. The list is cleared so the next save
