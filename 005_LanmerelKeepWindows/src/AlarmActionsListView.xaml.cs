@@ -33,10 +33,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (AlarmActionsListViewModel != null)
+                AlarmActionsListViewModel.PropertyChanged -= PropertyChanged;
             AlarmActionsListViewModel = (AlarmActionsListViewModel)DataContext;
             // When the panel closes, the print registration is removed so the closed view no
             // longer reacts to print requests.
-            AlarmActionsListViewModel.PropertyChanged += PropertyChanged;
+            if (AlarmActionsListViewModel != null)
+                AlarmActionsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         void PropertyChanged(object sender, PropertyChangedEventArgs e)
