@@ -39,10 +39,14 @@ namespace Lanmerel.Keep.Windows
 
         void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var oldViewModel = e.OldValue as AlarmDefinitionViewModel;
+            if (oldViewModel != null)
+                oldViewModel.PropertyChanged -= PropertyChanged;
             AlarmDefinitionViewModel = (AlarmDefinitionViewModel)DataContext;
-            // The handler is attached on every DataContext change and never detached from the old
-            // context.
-            AlarmDefinitionViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (AlarmDefinitionViewModel != null)
+                AlarmDefinitionViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)
