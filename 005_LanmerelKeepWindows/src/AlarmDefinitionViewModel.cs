@@ -508,14 +508,18 @@ namespace Lanmerel.Keep.Windows
 							await GlobalContext.Client.UpdateAlarmDefinitionAsync(Item);
 						}
 
-						// An empty list writes nothing, so server metadata that already exists is
-						// left as it was.
+						// An empty list removes the metadata entry instead of storing an empty
+						// value.
 						if (this.PreAcknowledgements.Any())
 						{
 							await GlobalContext.Client.SetMetadataAsync(Item, "UserAcknowledgements", new AcknowledgementModel
 							{
 								AcknowledgementItems = this.PreAcknowledgements.ToArray()
 							});
+						}
+						else
+						{
+							await GlobalContext.Client.RemoveMetadataAsync(Item, "UserAcknowledgements");
 						}
 
 						Messenger.Default.Send(new RefreshRequired
@@ -661,11 +665,11 @@ namespace Lanmerel.Keep.Windows
 		public void AddAcknowledgement()
 		{
 			// An entry is treated as new only when its Id is 0 and both its label and description
-			// are filled in. The new Id is the current count plus one, so three entries give the
-			// new one Id 4.
+			// are filled in. The new Id is the highest existing Id plus one, so entries with Ids
+			// 1, 2 and 3 give the new one Id 4.
 			if (!string.IsNullOrWhiteSpace(this.ActiveAcknowledgement.AcknowledgementLabel) && !string.IsNullOrWhiteSpace(this.ActiveAcknowledgement.AcknowledgementDescription) && this.ActiveAcknowledgement.AcknowledgementId == 0)
 			{
-				this.ActiveAcknowledgement.AcknowledgementId = this.PreAcknowledgements.Count + 1;
+				this.ActiveAcknowledgement.AcknowledgementId = this.PreAcknowledgements.Select(i => i.AcknowledgementId).DefaultIfEmpty(0).Max() + 1;
 				this.PreAcknowledgements.Add(this.ActiveAcknowledgement);
 			}
 			else if (this.ActiveAcknowledgement.AcknowledgementId != 0)
