@@ -174,9 +174,8 @@ namespace Lanmerel.Keep.Windows
             // With no area chosen, or an unknown key, area is null and so is panelKey; only
             // authority levels that have a link with a null key then match.
             var area = Areas.SingleOrDefault(x => x.Key == areaAuthority.AreaKey);
-            // An area with no BoschPanel link throws a NullReferenceException here, because
-            // .LinkedObjectKey is read without a null check.
-            var panelKey = area?.Item.ObjectLinks.SingleOrDefault(x => x.Relation == "BoschPanel").LinkedObjectKey;
+            // An area with no BoschPanel link also leaves panelKey null.
+            var panelKey = area?.Item.ObjectLinks.SingleOrDefault(x => x.Relation == "BoschPanel")?.LinkedObjectKey;
             // An authority level is offered when any of its links, of any relation, points at the
             // area's panel.
             areaAuthority.Authorities = new ObservableCollection<BaseViewModel<BoschAuthorityLevelInfo>>(Authorities.Where(x => x.Item.ObjectLinks.Select(y => y.LinkedObjectKey).Contains(panelKey)));
@@ -286,12 +285,13 @@ namespace Lanmerel.Keep.Windows
                                     await GlobalContext.Client.DeleteAreaAuthorityAsync(areaAuthority);
                                 }
                             }
+                            ChangeTrackers.Remove(changeTracker);
                         }
                         // Sent after every change is stored, so other views in the folder reload
                         // current data.
                         Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(AreaAssignmentInfo), ItemKey = Item.Key, CommonName = Item.CommonName });
-                        // Trackers are cleared only on full success; if a call throws, they stay
-                        // and a later save sends them again, including the ones already stored.
+                        // Each tracker is removed once stored; if a call throws, the remaining
+                        // ones stay and a later save sends only those again.
                         ChangeTrackers.Clear();
                         IsDirty = false;
                     }
