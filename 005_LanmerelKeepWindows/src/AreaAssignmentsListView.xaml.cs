@@ -37,10 +37,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (AreaAssignmentsListViewModel != null)
+                AreaAssignmentsListViewModel.PropertyChanged -= PropertyChanged;
             AreaAssignmentsListViewModel = (AreaAssignmentsListViewModel)DataContext;
             // Subscribing here lets the view drop its messenger registration once the view model
             // reports it is closed.
-            AreaAssignmentsListViewModel.PropertyChanged += PropertyChanged;
+            if (AreaAssignmentsListViewModel != null)
+                AreaAssignmentsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
