@@ -34,6 +34,7 @@ namespace Lanmerel.Keep.Windows
         public DispatcherTimer Dispatcher { get; set; }
         public virtual string StartStopValue { get; set; } = Properties.Resources.Start;
         public virtual ImageSource StartStopIcon { get; set; }
+        private bool tickRefreshing;
 
         public AreaOccupantsListViewModel()
         {
@@ -174,9 +175,22 @@ namespace Lanmerel.Keep.Windows
         {
             // With a frequency of 5, the refresh runs on the sixth tick after each reset, because
             // the count goes 5, 4, 3, 2, 1, 0.
+            if (tickRefreshing)
+            {
+                return;
+            }
+
             if (Countdown == 0)
             {
-                await Refresh();
+                tickRefreshing = true;
+                try
+                {
+                    await Refresh();
+                }
+                finally
+                {
+                    tickRefreshing = false;
+                }
                 Countdown = UpdateFrequency;
             }
             else
