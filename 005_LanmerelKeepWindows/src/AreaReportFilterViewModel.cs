@@ -38,7 +38,7 @@ namespace Lanmerel.Keep.Windows
                 // The sub-folder option is offered only on an enterprise instance that is its own
                 // InstanceScope link. SingleOrDefault throws if there is more than one such link
                 // and gives null when there is none.
-                if (folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder) && folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                if (folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder) && folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     ShowSpanScope = true;
                     SpanScope = true;
