@@ -16,6 +16,23 @@ namespace Lanmerel.Keep.Windows
         public AreaReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+
+            Unloaded += (sender, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             // Print and export requests go to every open report view; only the one whose key
             // matches acts.
@@ -45,15 +62,6 @@ namespace Lanmerel.Keep.Windows
                 }
             });
 
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-
-            Unloaded += (sender, e) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         public virtual void LocalUnloaded()
