@@ -26,14 +26,14 @@ namespace Lanmerel.Keep.Windows {
           // When the name changes from the current diaglog, update the corresponding list item
           if (x.CommonName != null) {
             // Several list items can share one key, so every match is renamed, not just the first.
-            foreach (var item in ItemsCollection.Where(y => y.Item.Key == x.ItemKey)) {
+            foreach (var item in AssignedObjects.Where(y => y.Item.Key == x.ItemKey)) {
               item.CommonName = x.CommonName;
             }
           }
 
           // When the tags change from the current dialog, update the corresponding list item
           if (x.Tags != null) {
-            foreach (var item in ItemsCollection.Where(y => y.Item.Key == x.ItemKey)) {
+            foreach (var item in AssignedObjects.Where(y => y.Item.Key == x.ItemKey)) {
               // Only string tags are kept; the grid needs an explicit notification because the
               // tags live on the wrapped item.
               item.Item.Tags = x.Tags.OfType<string>().ToArray();
