@@ -56,11 +56,11 @@ namespace Lanmerel.Keep.Windows {
         ItemsCollection.AddRange(attendees.Select(x => new AttendeeListItemViewModel(x, people2.SingleOrDefault(y => y.Key == x.PersonKey))));
       }
       catch (Exception exception) {
-        // Errors are only logged before initialization, so Initialize never sees them and later
-        // reload failures pass silently.
+        // Errors before initialization go to Initialize; later reload failures are logged here.
         if (!IsInitialized) {
-          GlobalContext.HandleException(exception, nameof(AttendeeListViewModel), nameof(LoadData));
+          throw;
         }
+        GlobalContext.HandleException(exception, nameof(AttendeeListViewModel), nameof(LoadData));
       }
     }
   }
