@@ -87,13 +87,13 @@ namespace Lanmerel.Keep.Windows
             // BeforeData takes precedence, and AfterData is looked at only when BeforeData is
             // null. "_t" may be a list of type names, where the last entry is the most specific
             // one.
-            if (EventData["BeforeData"] != null)
+            if (EventData.ContainsKey("BeforeData") && EventData["BeforeData"] != null)
             {
                 return ((((IDictionary<string, object>)EventData["BeforeData"])["_t"] as IEnumerable<object>)?.Last() as string)
                == "OperationRightInfo";
             }
 
-            if (EventData["AfterData"] != null)
+            if (EventData.ContainsKey("AfterData") && EventData["AfterData"] != null)
             {
                 return ((((IDictionary<string, object>)EventData["AfterData"])["_t"] as IEnumerable<object>)?.Last() as string)
                == "OperationRightInfo";
