@@ -34,7 +34,7 @@ namespace Lanmerel.Keep.Windows
         private List<int> LoadedPages { get; set; } = new List<int>();
 
         /// <summary>
-        /// Its wait handle lets LoadData drop a response that arrives after Refresh has started.
+        /// Its token lets LoadData drop a response that arrives after Refresh has started.
         /// Refresh swaps in a new source each time, so only the current load can add rows.
         /// </summary>
         private CancellationTokenSource CancellationTokenSource { get; set; } = new CancellationTokenSource();
@@ -235,7 +235,7 @@ namespace Lanmerel.Keep.Windows
                         // new list.
                         if (await Task.WhenAny(
                             getEventsAsyncTask,
-                            Task.Run(() => this.CancellationTokenSource.Token.WaitHandle.WaitOne()))
+                            Task.Delay(System.Threading.Timeout.Infinite, this.CancellationTokenSource.Token))
                         == getEventsAsyncTask)
                         {
                             // EventData is the decoded payload as a dynamic object. Its Action
@@ -1345,14 +1345,14 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// Marks every before value that is neither null nor "" as removed (red), including nested
-        /// rows.
+        /// Marks every before value that has children or is neither null nor "" as removed (red),
+        /// including nested rows.
         /// </summary>
         private void AddDeleteProperties(ObservableCollection<PropertyViewModel> beforeProperties, ObservableCollection<PropertyViewModel> properties)
         {
             foreach (var beforeProperty in beforeProperties)
             {
-                if (beforeProperty.Value != null && !((beforeProperty.Value is string) && (string)beforeProperty.Value == ""))
+                if (beforeProperty.Properties.Any() || (beforeProperty.Value != null && !((beforeProperty.Value is string) && (string)beforeProperty.Value == "")))
                 {
                     beforeProperty.Background = "#FCC6C6";
                     properties.Add(beforeProperty);
@@ -1396,6 +1396,7 @@ namespace Lanmerel.Keep.Windows
         public async Task Refresh()
         {
             this.CancellationTokenSource.Cancel();
+            this.CancellationTokenSource.Dispose();
             this.CancellationTokenSource = new CancellationTokenSource();
             this.ItemsCollection.Clear();
             this.LoadedPages.Clear();
