@@ -85,8 +85,8 @@ namespace Lanmerel.Keep.Windows
         [Display(Name = nameof(Resources.Font_Style), ResourceType = typeof(Resources))]
         public FontStyle FontStyle
         {
-            // Enum.Parse is applied to the FontStyle struct here, not to an enum.
-            get => Item.FontStyle == null ? FontStyles.Normal : (FontStyle)Enum.Parse(typeof(FontStyle), Item.FontStyle);
+            // The stored string is parsed with the FontStyle struct's type converter.
+            get => Item.FontStyle == null ? FontStyles.Normal : (FontStyle)new FontStyleConverter().ConvertFromString(Item.FontStyle);
             set
             {
                 Item.FontStyle = value.ToString();
@@ -103,8 +103,8 @@ namespace Lanmerel.Keep.Windows
         [Display(Name = nameof(Resources.Font_Weight), ResourceType = typeof(Resources))]
         public FontWeight FontWeight
         {
-            // Enum.Parse is applied to the FontWeight struct here, not to an enum.
-            get => Item.FontWeight == null ? FontWeights.Normal : (FontWeight)Enum.Parse(typeof(FontWeight), Item.FontWeight);
+            // The stored string is parsed with the FontWeight struct's type converter.
+            get => Item.FontWeight == null ? FontWeights.Normal : (FontWeight)new FontWeightConverter().ConvertFromString(Item.FontWeight);
             set
             {
                 Item.FontWeight = value.ToString();
