@@ -76,13 +76,18 @@ namespace Lanmerel.Keep.Windows
                                     // the selection must keep the Key of the FolderInfo it was
                                     // built from.
                                     FolderInfo sharedInstanceFolder = sharedInstanceFolders.Where(x => x.Key == batchAssignmentItem.Key).FirstOrDefault();
-                                    BadgeTypeInfo badgeType = await GlobalContext.Client.AddBadgeTypeAsync(sharedInstanceFolder, Item);
-
-                                    // This restore happens only after the add call returns. If
-                                    // AddBadgeTypeAsync throws, control jumps to the catch block
-                                    // and Item keeps the blanked monikers and the numbered name.
-                                    Item.CommonName = commonName;
-                                    Item.Monikers = originalMonikers;
+                                    BadgeTypeInfo badgeType;
+                                    try
+                                    {
+                                        badgeType = await GlobalContext.Client.AddBadgeTypeAsync(sharedInstanceFolder, Item);
+                                    }
+                                    finally
+                                    {
+                                        // This restore runs whether the add call returns or
+                                        // throws, so Item always gets its own name and monikers back.
+                                        Item.CommonName = commonName;
+                                        Item.Monikers = originalMonikers;
+                                    }
 
                                     // Each field is added to the new badge type in turn. Image
                                     // fields need the returned entity, because their picture is
@@ -125,8 +130,8 @@ namespace Lanmerel.Keep.Windows
                                     });
                                 }
 
-                                // IsSaving is set back to false only when the loop finishes. The
-                                // same applies to the other copy paths.
+                                // IsSaving is set back to false when the loop finishes, or in the
+                                // catch block on failure. The same applies to the other copy paths.
                                 IsSaving = false;
                                 RaiseCanExecuteChanged(() => Close());
                                 RaiseCanExecuteChanged(() => Delete(null));
@@ -150,10 +155,16 @@ namespace Lanmerel.Keep.Windows
                         Item.Monikers = Array.Empty<MonikerItem>();
                         Item.CommonName = GlobalContext.GetNameWithNumber(CommonName, BadgeTypes.Select(x => x.CommonName));
 
-                        BadgeTypeInfo badgeType = await GlobalContext.Client.AddBadgeTypeAsync(Folder, Item);
-
-                        Item.CommonName = commonName;
-                        Item.Monikers = originalMonikers;
+                        BadgeTypeInfo badgeType;
+                        try
+                        {
+                            badgeType = await GlobalContext.Client.AddBadgeTypeAsync(Folder, Item);
+                        }
+                        finally
+                        {
+                            Item.CommonName = commonName;
+                            Item.Monikers = originalMonikers;
+                        }
 
                         foreach (AssociationViewModel association in AssignedAccessLevels)
                         {
@@ -212,10 +223,16 @@ namespace Lanmerel.Keep.Windows
                     Item.Monikers = Array.Empty<MonikerItem>();
                     Item.CommonName = GlobalContext.GetNameWithNumber(CommonName, BadgeTypes.Select(x => x.CommonName));
 
-                    BadgeTypeInfo badgeType = await GlobalContext.Client.AddBadgeTypeAsync(Folder, Item);
-
-                    Item.CommonName = commonName;
-                    Item.Monikers = originalMonikers;
+                    BadgeTypeInfo badgeType;
+                    try
+                    {
+                        badgeType = await GlobalContext.Client.AddBadgeTypeAsync(Folder, Item);
+                    }
+                    finally
+                    {
+                        Item.CommonName = commonName;
+                        Item.Monikers = originalMonikers;
+                    }
 
                     foreach (AssociationViewModel association in AssignedAccessLevels)
                     {
@@ -260,6 +277,9 @@ namespace Lanmerel.Keep.Windows
             {
                 // Any failure from the searches, dialogs or server calls is reported here. Objects
                 // created before the failure stay on the server.
+                IsSaving = false;
+                RaiseCanExecuteChanged(() => Close());
+                RaiseCanExecuteChanged(() => Delete(null));
                 DXMessageBox.Show(GlobalContext.HandleException(error, nameof(BadgeTypeViewModel), nameof(CanCopy)),
                     Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
             }
