@@ -47,6 +47,10 @@ namespace Lanmerel.Keep.Windows
             if (ExpiryDateType == ExpiryDateType.SlidingExpiry)
             {
                 Years = 1;
+                if (IsInitialized)
+                {
+                    SlidingExpirySpan = new TimeSpan((365 * Years) + Days, 0, 0, 0);
+                }
                 AbsoluteExpiryDate = null;
             }
             else
