@@ -186,6 +186,12 @@ namespace Lanmerel.Keep.Windows
             try
             {
                 IsSyncing = true;
+                var continueAnswer = IsAddOnly ? System.Windows.MessageBoxResult.Yes : DXMessageBox.Show(
+                    Resources.The_option_add_remove_is_currently_selected_and_some_people_may_have_access_levels_removed_Would_you_like_to_continue,
+                    Resources.Continue_Syncing,
+                    System.Windows.MessageBoxButton.YesNo,
+                    System.Windows.MessageBoxImage.Question,
+                    System.Windows.MessageBoxResult.Cancel);
                 // Everyone is processed one after another, and each change waits for its server
                 // call before the next starts. The first failure stops the loop, and the changes
                 // already made stay in place.
@@ -199,16 +205,9 @@ namespace Lanmerel.Keep.Windows
                     //Only remove access levels if the option is set
                     if (!IsAddOnly)
                     {
-                        // The confirmation is asked again for each person. Answering No stops the
-                        // whole run, and the people already handled keep their changes. No refresh
-                        // is sent in that case.
-                        if (DXMessageBox.Show(
-                            Resources.The_option_add_remove_is_currently_selected_and_some_people_may_have_access_levels_removed_Would_you_like_to_continue,
-                            Resources.Continue_Syncing,
-                            System.Windows.MessageBoxButton.YesNo,
-                            System.Windows.MessageBoxImage.Question,
-                            System.Windows.MessageBoxResult.Cancel)
-                            == System.Windows.MessageBoxResult.Yes)
+                        // The confirmation is asked once before the run. Answering No stops the
+                        // run before any change is made. No refresh is sent in that case.
+                        if (continueAnswer == System.Windows.MessageBoxResult.Yes)
                         {
                             // Only links with the relation "AccessLevel" whose key the badge type
                             // does not carry are removed. Links with any other relation are never
@@ -257,6 +256,7 @@ namespace Lanmerel.Keep.Windows
                     throw ex;
                 }
 
+                IsSyncing = false;
                 GlobalContext.HandleException(ex, nameof(BadgeUpdaterViewModel), nameof(Syncing));
              }
 
