@@ -27,11 +27,14 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// The DataContext is assumed to be a BatchPeopleViewModel; any other value makes the cast
-        /// throw.
+        /// A null DataContext is ignored; any other value that is not a BatchPeopleViewModel makes
+        /// the cast throw.
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (DataContext == null)
+                return;
+
             BatchPeopleViewModel = (BatchPeopleViewModel) DataContext;
             BatchPeopleViewModel.DXGridData = GridControl;
 
