@@ -26,6 +26,7 @@ namespace Lanmerel.Keep.Windows
             if (openFileDialog.ShowDialog() is System.Windows.Forms.DialogResult.OK)
             {
                 (DataContext as BuildingViewModel).Map = File.ReadAllBytes(openFileDialog.FileName);
+                (DataContext as BuildingViewModel).IsPhotoDirty = true;
             }
 
             (DataContext as BuildingViewModel).MapInfo = (DataContext as BuildingViewModel).MapInfo ?? new ImageInfo();
