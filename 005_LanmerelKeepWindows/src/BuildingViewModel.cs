@@ -118,19 +118,26 @@ namespace Lanmerel.Keep.Windows
             // building in this same folder, so open copies stay current.
             Messenger.Default.Register<RefreshRequired>(this, async x =>
             {
-                if (x.FolderKey == Folder.Key && x.ForType == typeof(BuildingInfo) && Item.Key == x.ItemKey)
+                try
                 {
-                    var building = (await GlobalContext.Client.GetByIdsAsync(new[] { x.ItemKey })).OfType<BuildingInfo>().FirstOrDefault();
-                    if (building != null)
+                    if (x.FolderKey == Folder.Key && x.ForType == typeof(BuildingInfo) && Item.Key == x.ItemKey)
                     {
-                        Item = building;
-                        // The address is swapped along with the item; otherwise Street, City and
-                        // the other address fields would keep showing the old values.
-                        BuildingAddress = building.Address;
-                        // An empty property name tells WPF that every binding on this view model
-                        // must refresh.
-                        RaisePropertyChanged(string.Empty);
+                        var building = (await GlobalContext.Client.GetByIdsAsync(new[] { x.ItemKey })).OfType<BuildingInfo>().FirstOrDefault();
+                        if (building != null)
+                        {
+                            Item = building;
+                            // The address is swapped along with the item; otherwise Street, City and
+                            // the other address fields would keep showing the old values.
+                            BuildingAddress = building.Address;
+                            // An empty property name tells WPF that every binding on this view model
+                            // must refresh.
+                            RaisePropertyChanged(string.Empty);
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    GlobalContext.HandleException(ex, GetType().Name, nameof(RefreshRequired));
                 }
             });
         }
