@@ -66,7 +66,19 @@ namespace Lanmerel.Keep.Windows
                     var shouldRefresh = x.ForType == typeof(ControllerInfo) || x.ForType == typeof(DownstreamInfo);
 
                     if (shouldRefresh)
-                        shouldRefresh = !(await GlobalContext.Client.GetByIdsAsync(new[] { x.ItemKey })).Any();
+                    {
+                        try
+                        {
+                            shouldRefresh = !(await GlobalContext.Client.GetByIdsAsync(new[] { x.ItemKey })).Any();
+                        }
+                        catch (Exception ex)
+                        {
+                            shouldRefresh = false;
+#pragma warning disable CS4014
+                            GlobalContext.HandleException(ex, nameof(CameraViewModel), nameof(RefreshRequired));
+#pragma warning restore CS4014
+                        }
+                    }
 
                     if (shouldRefresh)
                         await Task.WhenAll(LoadReaders(), LoadInputs(), LoadOutputs());
@@ -421,6 +433,7 @@ namespace Lanmerel.Keep.Windows
                                 // Cleared so a later update does not unlink an item that was
                                 // already replaced.
                                 association.PreviousItem = null;
+                                ChangeTrackers.Remove(changeTracker);
                             }
                         }
                     }
@@ -430,7 +443,7 @@ namespace Lanmerel.Keep.Windows
                     Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(CameraInfo), ItemKey = Item.Key, CommonName = Item.CommonName });
 
                     // Trackers and dirty flag are reset only after every call succeeded; on an
-                    // exception they stay, so a retry resends the pending changes.
+                    // exception the unsent trackers stay, so a retry resends only the pending changes.
                     ChangeTrackers.Clear();
                     IsDirty = false;
                 }
