@@ -65,7 +65,8 @@ namespace Lanmerel.Keep.Windows
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             CamerasListViewModel = (CamerasListViewModel)DataContext;
-            CamerasListViewModel.PropertyChanged += PropertyChanged;
+            if (CamerasListViewModel != null)
+                CamerasListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)
