@@ -19,11 +19,14 @@ namespace Lanmerel.Keep.Windows
     {
         private bool isSubmitting;
 
+        private static DateTime AsLocalIfUnspecified(DateTime value) =>
+            value.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(value, DateTimeKind.Local) : value;
+
         /// <summary>
         /// Read back in local time, so the value shown differs from the stored one when the stored
         /// kind is UTC.
         /// </summary>
-        public DateTime ActiveOn { get => GetItemProperty(() => ActiveOn).ToLocalTime(); set => SetItemProperty(() => ActiveOn, value); }
+        public DateTime ActiveOn { get => GetItemProperty(() => ActiveOn).ToLocalTime(); set => SetItemProperty(() => ActiveOn, AsLocalIfUnspecified(value)); }
         public bool AntiPassbackExempt { get => GetItemProperty(() => AntiPassbackExempt); set => SetItemProperty(() => AntiPassbackExempt, value); }
         /// <summary>
         /// Setting the display number also copies it into the encoded text, so both start equal and
@@ -45,7 +48,7 @@ namespace Lanmerel.Keep.Windows
                 }
             }
         }
-        public DateTime ExpiresOn { get => GetItemProperty(() => ExpiresOn).ToLocalTime(); set => SetItemProperty(() => ExpiresOn, value); }
+        public DateTime ExpiresOn { get => GetItemProperty(() => ExpiresOn).ToLocalTime(); set => SetItemProperty(() => ExpiresOn, AsLocalIfUnspecified(value)); }
         public bool IsExpired => ExpiresOn <= DateTime.Now;
         public bool ExtendedAccess { get => GetItemProperty(() => ExtendedAccess); set => SetItemProperty(() => ExtendedAccess, value); }
         public int ManagerLevel { get => GetItemProperty(() => ManagerLevel); set => SetItemProperty(() => ManagerLevel, value); }
