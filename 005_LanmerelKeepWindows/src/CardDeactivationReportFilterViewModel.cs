@@ -49,7 +49,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // Span scope is offered and enabled only when this folder is itself the target of
                 // its InstanceScope link.
-                if(folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                if(folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     this.ShowSpanScope = true;
                     this.SpanScope = true;
