@@ -15,6 +15,24 @@ namespace Lanmerel.Keep.Windows
 		{
 			InitializeComponent();
 
+			this.Loaded += async (object sender, RoutedEventArgs e) =>
+			{
+				RegisterMessages();
+				await ((PanelViewModel)DataContext).Loaded();
+			};
+
+			this.Unloaded += (object sender, RoutedEventArgs e) =>
+			{
+				LocalUnloaded();
+			};
+
+			RegisterMessages();
+		}
+
+		private void RegisterMessages()
+		{
+			Messenger.Default.Unregister(this);
+
 			Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
 			{
 				// Print and Export messages are broadcast to every open report; the key check
@@ -49,16 +67,6 @@ namespace Lanmerel.Keep.Windows
 					GlobalContext.HandleException(error, "CardDeactivationReportView", "Export");
 				}
 			});
-
-			this.Loaded += async (object sender, RoutedEventArgs e) =>
-			{
-				await ((PanelViewModel)DataContext).Loaded();
-			};
-
-			this.Unloaded += (object sender, RoutedEventArgs e) =>
-			{
-				LocalUnloaded();
-			};
 		}
 
 		public virtual void LocalUnloaded()
