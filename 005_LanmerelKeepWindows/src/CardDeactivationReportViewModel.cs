@@ -51,9 +51,9 @@ namespace Lanmerel.Keep.Windows
             }
             catch(Exception ex)
             {
-                // A failure while loading filters or generating the report is only written to the
-                // console, so the screen stays open with no data.
-                Console.WriteLine(ex);
+                // A failure while loading filters or generating the report is shown to the user in
+                // a message box.
+                DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(CardDeactivationReportViewModel), nameof(Initialize)), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
             }
             
         }
