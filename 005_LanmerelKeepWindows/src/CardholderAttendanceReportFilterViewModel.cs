@@ -38,7 +38,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // Span scope is offered only when this folder is its own instance scope, that is,
                 // the "InstanceScope" link points back at the folder itself.
-                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     ShowSpanScope = true;
                     SpanScope = true;
@@ -187,10 +187,9 @@ namespace Lanmerel.Keep.Windows
                 var eventTypes = new string[] { GlobalContext.AccessGrantedEventType?.Key, GlobalContext.IntegrationServiceAccessGranted?.Key }.Where(x => x != null).ToArray();
                 var client = new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT);
                 var cardholderLogic = new Reports.ReportLogic.CardholderAttendanceReportLogic(client, "Events", Folder);
-                // The hide-details, child-folder and custom-form flags come from ReportItem, not
-                // from the live view model properties. ReportDate, CustomForm and
-                // CustomFormProperty come from the view model.
-                var cardholderParams = cardholderLogic.CreateCardholderAttendanceReportParams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, ReportItem.CustomForm != null, eventTypes, people, TimeZoneInfo.Local, ReportDate, "", "", CustomFormProperty?.Property, CustomForm?.ApplicationName, null, null);
+                // The hide-details, child-folder and custom-form flags, ReportDate, CustomForm and
+                // CustomFormProperty all come from the live view model properties.
+                var cardholderParams = cardholderLogic.CreateCardholderAttendanceReportParams(HidePersonDetails, SpanScope, CustomForm != null, eventTypes, people, TimeZoneInfo.Local, ReportDate, "", "", CustomFormProperty?.Property, CustomForm?.ApplicationName, null, null);
                 List<object> data = await cardholderLogic.LoadData(cardholderParams, true);
                 // ReportName falls back to the localized report title when it is unset.
                 await GlobalContext.UnLoadedExport(data, ReportName ?? Properties.Resources.Cardholder_Attendance_Report);
