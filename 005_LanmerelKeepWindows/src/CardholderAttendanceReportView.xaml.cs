@@ -21,6 +21,19 @@ namespace Lanmerel.Keep.Windows
         {
             this.InitializeComponent();
 
+            this.RegisterMessages();
+
+            this.Loaded += async (sender, e) =>
+            {
+                Messenger.Default.Unregister(this);
+                this.RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+            this.Unloaded += (sender, e) => LocalUnloaded();
+        }
+
+        private void RegisterMessages()
+        {
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
                 // The print and export messages are broadcast to every open report, so only the
@@ -48,9 +61,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(ex, "CardholderAttendanceReportView", "Export");
                 }
             });
-
-            this.Loaded += async (sender, e) => await ((PanelViewModel)DataContext).Loaded();
-            this.Unloaded += (sender, e) => LocalUnloaded();
         }
 
         public virtual void LocalUnloaded()
