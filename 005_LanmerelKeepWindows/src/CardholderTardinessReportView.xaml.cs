@@ -18,6 +18,21 @@ namespace Lanmerel.Keep.Windows
 		public CardholderTardinessReportView()
         {
 			InitializeComponent();
+			RegisterMessages();
+			Loaded += async (sender, e) =>
+			{
+				if (!_messagesRegistered)
+				{
+					RegisterMessages();
+				}
+				await ((PanelViewModel)DataContext).Loaded();
+			};
+			Unloaded += (sender, e) => LocalUnloaded();
+		}
+		private bool _messagesRegistered;
+		private void RegisterMessages()
+		{
+			_messagesRegistered = true;
 			Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
 			{
 				if(x.ItemKey == ((PanelViewModel)DataContext).Key)
@@ -46,18 +61,14 @@ namespace Lanmerel.Keep.Windows
 
 				}
 			});
-			Loaded += async (sender, e) =>
-			{
-				await ((PanelViewModel)DataContext).Loaded();
-			};
-			Unloaded += (sender, e) => LocalUnloaded();
 		}
 		public virtual void LocalUnloaded()
         {
 			((PanelViewModel)DataContext).IsLoaded = false;
 			// Drops both messenger registrations so a closed view no longer answers print or
-			// export requests; Loaded re-runs the view model load each time the view is shown.
+			// export requests; Loaded restores them and re-runs the view model load each time the view is shown.
 			Messenger.Default.Unregister(this);
+			_messagesRegistered = false;
 		}
 	}
 }
