@@ -48,6 +48,8 @@ namespace Lanmerel.Keep.Windows
             }catch(Exception e)
             {
                 Console.WriteLine(e);
+                DXMessageBox.Show(GlobalContext.HandleException(e, "CardholderTardinessReportViewModel", "Initialize"),
+                    Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
             }
         }
 
