@@ -139,12 +139,8 @@ namespace Lanmerel.Keep.Windows
             }             
             catch (FailedOutcomeException e)
             {
-                // Only a Conflict status is reported; other failed outcomes are ignored and the
-                // dialog stays open.
-                if(e.HttpStatus == HttpStatusCode.Conflict)
-                {                    
-                    GlobalContext.DisplayError(nameof(ChangePasswordViewModel), nameof(GlobalContext.Client.ResetPasswordAsync), e);
-                }
+                // Every failed outcome is reported and the dialog stays open.
+                GlobalContext.DisplayError(nameof(ChangePasswordViewModel), nameof(GlobalContext.Client.ResetPasswordAsync), e);
             }
             catch (Exception)
             {
