@@ -37,19 +37,28 @@ namespace Lanmerel.Keep.Windows
 			return Task.CompletedTask;
 		}
 
-		public void Ok()
+		public async void Ok()
 		{
 			try
 			{
 				IsSubmitting = true;
 				if (!HasErrors)
 				{
-					// The shared current user is changed before the server call, so it shows the
-					// new name even if the update fails.
+					// The shared current user is changed for the server call and restored if the
+					// update fails.
+					var previousUsername = GlobalContext.CurrentUser.Username;
 					GlobalContext.CurrentUser.Username = Username;
-					// The update is not awaited, so its errors never reach the catch below, and
-					// the dialog closes before it finishes.
-					GlobalContext.Client.UpdateUserAsync(GlobalContext.CurrentUser);
+					// The update is awaited, so its errors reach the catch below and the dialog
+					// stays open.
+					try
+					{
+						await GlobalContext.Client.UpdateUserAsync(GlobalContext.CurrentUser);
+					}
+					catch
+					{
+						GlobalContext.CurrentUser.Username = previousUsername;
+						throw;
+					}
 					// Views showing this user are told to refresh from the updated current user.
 					Messenger.Default.Send(new RefreshRequired()
 					{
