@@ -37,8 +37,11 @@ namespace Lanmerel.Keep.Windows
         {
             // Assumes the DataContext is a CompaniesListViewModel; any other type makes the cast
             // throw.
+            if (CompaniesListViewModel != null)
+                CompaniesListViewModel.PropertyChanged -= PropertyChanged;
             CompaniesListViewModel = (CompaniesListViewModel)DataContext;
-            CompaniesListViewModel.PropertyChanged += PropertyChanged;
+            if (CompaniesListViewModel != null)
+                CompaniesListViewModel.PropertyChanged += PropertyChanged;
         }
 
         void PropertyChanged(object sender, PropertyChangedEventArgs e)
