@@ -155,6 +155,7 @@ namespace Lanmerel.Keep.Windows
                 else
                 {
                     await GlobalContext.Client.RemoveTfaAsync(Password);
+                    GlobalContext.CurrentUser.TwoFactorEnabled = false;
 
                     // Turning two-factor off clears all confirmation state, so turning it back on
                     // starts the check again from the beginning.
@@ -280,6 +281,7 @@ namespace Lanmerel.Keep.Windows
             catch (Exception ex)
             {
                 GlobalContext.HandleException(ex, nameof(ConfigureTwoFactorAuthenticationViewModel), nameof(LoadCurrentPerson));
+                throw;
             }
         }
 
@@ -338,7 +340,7 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
-                GlobalContext.HandleException(ex, nameof(ConfigureTwoFactorAuthenticationViewModel), nameof(LoadCurrentPerson));
+                global::DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(ConfigureTwoFactorAuthenticationViewModel), nameof(Verify)), Windows.Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
             }
         }
 
@@ -385,10 +387,11 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
-                GlobalContext.HandleException(ex, nameof(ConfigureTwoFactorAuthenticationViewModel), nameof(AddMissingMobilePhoneNumber));
+                global::DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(ConfigureTwoFactorAuthenticationViewModel), nameof(AddMissingMobilePhoneNumber)), Windows.Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
+                return false;
             }
 
-            // Errors are handled and still return true, so Verify goes on to send a code.
+            // Errors are shown and return false, so Verify sends no code.
             return true;
         }
 
