@@ -349,11 +349,11 @@ namespace Lanmerel.Keep.Windows
             },
             {
                 Properties.Resources.UTC_13_00_Tonga_Phoenix_Islands,
-                "UTC+13"
+                "UTC-13"
             },
             {
                 Properties.Resources.UTC_14_00_Christmas_Island,
-                "UTC+14"
+                "UTC-14"
             }
         };
 
