@@ -86,6 +86,7 @@ namespace Lanmerel.Keep.Windows
 
                 if (Item.Key == null)
                     return;
+                if (tables != null)
                 foreach (var resistanceTable in tables)
                 {
                     switch (resistanceTable.Relation)
