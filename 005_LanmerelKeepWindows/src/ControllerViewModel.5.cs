@@ -243,8 +243,8 @@ namespace Lanmerel.Keep.Windows
                         },
                         new ObjectLinkItem[] { Item.AsObjectLink("Controller") });
                     // The 1500 ms pause gives the OEM-code change time to land before the metadata
-                    // is read back. Thread.Sleep blocks the calling thread for that whole time.
-                    Thread.Sleep(1500);
+                    // is read back. The wait is awaited, so the calling thread stays free.
+                    await Task.Delay(1500);
                     var item = await GlobalContext.Client.GetMetadataAsync<System.Dynamic.ExpandoObject>(Item, "OEM Code");
                     // The first metadata entry is taken as the OEM code. An empty result leaves a
                     // default pair whose null Value throws, and the catch then handles it.
