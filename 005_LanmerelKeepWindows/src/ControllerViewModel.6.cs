@@ -315,7 +315,7 @@ namespace Lanmerel.Keep.Windows
 
         public bool IsEpController => Item is Ep1502Info || Item is Ep2500Info || Item is Ep4502Info || Item is Ep1501Info;
         public bool IsLpController => Item is Lp3202Info || Item is Lp3200Info || Item is Lp4502Info || Item is Lp1501Info;
-        public bool IsMpController => Item is Mp1502Info || Item is Mp1501Info || Item is Mp2500Info || Item is Lp4502Info;
+        public bool IsMpController => Item is Mp1502Info || Item is Mp1501Info || Item is Mp2500Info || Item is Mp4502Info;
         /// <summary>
         /// Only EP and LP controllers can be switched. MP and other types get an empty label.
         /// </summary>
