@@ -73,7 +73,7 @@ namespace Lanmerel.Keep.Windows
 
                 // A number supplied by the caller always creates a new floor, even if one with
                 // that number is already assigned.
-                if (HasFloorNumber)
+                if (HasFloorNumber || AssignedFloors == null)
                 {
                     // New Floor
                     Floor = await GlobalContext.Client.AddFloorAsync(Folder, new FloorInfo { CommonName = FloorName });
