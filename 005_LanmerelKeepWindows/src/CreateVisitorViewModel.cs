@@ -741,6 +741,7 @@ namespace Lanmerel.Keep.Windows
         {
             Card = null;
             Item.Card.ExpiresOn = DateTime.UtcNow;
+            IsDirty = true;
             RaisePropertyChanged(nameof(Card));
         }
     }
