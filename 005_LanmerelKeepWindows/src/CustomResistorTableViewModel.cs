@@ -67,17 +67,28 @@ namespace Lanmerel.Keep.Windows
 
         public CustomResistorTableViewModel(InputScannerInfo resistanceInfo) : base(resistanceInfo)
         {
-            // Reloads this table when any view announces a change to InputScannerInfo items in the
-            // same folder, including this view's own save.
+            // Reloads this stored table when any view announces a change to InputScannerInfo items
+            // in the same folder, including this view's own save.
             Messenger.Default.Register<RefreshRequired>(this, async x =>
             {
-                if (x.FolderKey == Folder.Key &&
+                if (!string.IsNullOrEmpty(Item?.Key) &&
+                    x.FolderKey == Folder.Key &&
                     x.ForType == typeof(InputScannerInfo))
                 {
                     // Re-reads the whole folder and picks this table by key; if it was deleted
                     // elsewhere Item becomes null and the rows stay as they were.
-                    Item = (await GlobalContext.Client.GetInputScannersAsync(Folder))
-                        .SingleOrDefault(y => y.Key == Item.Key);
+                    try
+                    {
+                        var key = Item.Key;
+                        Item = (await GlobalContext.Client.GetInputScannersAsync(Folder))
+                            .SingleOrDefault(y => y.Key == key);
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(CustomResistorTableViewModel), nameof(RefreshRequired)), Resources.Error, MessageBoxButton.OK,
+                                MessageBoxImage.Error, MessageBoxResult.OK);
+                        return;
+                    }
 
                     if (Item is null) return;
 
