@@ -124,11 +124,14 @@ namespace Lanmerel.Keep.Windows {
 					if (match.Success) {
 						GlobalContext.UserSettings.DateTimeFilter.TimeFrame = TimeFrame.Text;
 						var measure = int.Parse(match.Groups["measure"].Value);
+						// Counts too large to subtract from now fall back to one thousand years,
+						// as for years.
+						try {
 						switch (match.Groups["selector"].Value) {
 							case "m": StartDate = DateTime.Now.AddMinutes(-measure); break;
 							case "d": StartDate = DateTime.Now.AddDays(-measure); break;
 							// Weeks are counted as seven days, so "2w" starts fourteen days back.
-							case "w": StartDate = DateTime.Now.AddDays(7 * -measure); break;
+							case "w": StartDate = DateTime.Now.AddDays(7d * -measure); break;
 							case "M": StartDate = DateTime.Now.AddMonths(-measure); break;
 							case "y": {
 								// Capped so that subtracting years from now cannot go below
@@ -142,6 +145,9 @@ namespace Lanmerel.Keep.Windows {
 								break;
 							case "h":
 							default: StartDate = DateTime.Now.AddHours(-measure); break;
+						}
+						} catch (ArgumentOutOfRangeException) {
+							StartDate = DateTime.Now.AddYears(-1000);
 						}
 						EndDate = DateTime.Now;
 						// Midnight values show only the date; all other values use the short date
