@@ -184,7 +184,7 @@ namespace Lanmerel.Keep.Windows
         [Display(AutoGenerateField = false)]
         public override async void Save()
         {
-            if (CanSave())
+            if (CanSave() && !IsSaving && !IsDeleting)
             {
                 // IsSaving wraps the tag update and the subclass save, so changes raised in
                 // between do not mark the document dirty and Close is blocked until the save
@@ -320,8 +320,8 @@ namespace Lanmerel.Keep.Windows
             }
 
             // This repeats the first check, so it only adds a result in cases the first check
-            // already returned true for. In practice the saving and deleting flags never block a
-            // save here.
+            // already returned true for. The saving and deleting flags never turn it false (a
+            // refresh reads false as no pending edits); Save checks them itself.
             if ((IsDirty || IsTagsDirty || ChangeTrackers.Any()) && !IsSaving && !IsDeleting && (Item.GetType() == typeof(BaseInfo) || (Key == null && GlobalContext.GetTypeNames(Item.GetType()).Any(x => GlobalContext.HasCreatePermission(x))) || (Key != null && GlobalContext.GetTypeNames(Item.GetType()).Any(x => GlobalContext.HasUpdatePermission(x)))))
             {
                 return true;
