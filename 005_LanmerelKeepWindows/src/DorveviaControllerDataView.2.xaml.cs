@@ -56,7 +56,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         // Every value is stored as its string form, so the grid shows text
                         // whatever type the BSON field had.
-                        values.Add(new Tuple<string, object>(key, reportValues[key].ToString()));
+                        values.Add(new Tuple<string, object>(key, reportValues[key]?.ToString()));
                     }
                     // The collection is replaced on the UI thread, and the handler waits for that
                     // before it marks the report as received.
@@ -128,13 +128,10 @@ namespace Lanmerel.Keep.Windows
                 Namespace = "DorveviaServiceCommands",
                 Nickname = "dorvevia:command-getStatus"
             }, DateTime.UtcNow, new { }, Controller.AsObjectLink("Controller"));
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)(() =>
-            {
-                // The sleep runs on the UI thread, so the window is frozen for the 4 seconds
-                // before the loading indicator is hidden, whether or not a report has come in.
-                Thread.Sleep(4000);
-                ShowLoading = false;
-            })).Wait();
+            // The wait does not block the UI thread; after 4 seconds the loading indicator is
+            // hidden, whether or not a report has come in.
+            await Task.Delay(4000);
+            ShowLoading = false;
         }
 
         public void Close()
