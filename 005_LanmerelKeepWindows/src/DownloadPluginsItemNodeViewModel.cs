@@ -82,7 +82,7 @@ namespace Lanmerel.Keep.Windows
 						// CancelAsync after the transfer has already finished.
 						downloadProgress.DownloadProgressView.Close();
 					};
-					webClient.DownloadFileAsync(new Uri("https://download.vendorhosting.example/video/" + VideoPluginDownloadModel.Name + "." + VideoPluginDownloadModel.Extension), saveFileDialog.FileName);
+					webClient.DownloadFileAsync(new Uri("https://download.vendorhosting.example/video/" + VideoPluginDownloadModel.Name + "." + (VideoPluginDownloadModel.Extension ?? "msi")), saveFileDialog.FileName);
 				}
 			}
 			catch
