@@ -219,6 +219,7 @@ namespace Lanmerel.Keep.Windows
         public DragResizeControl()
         {
             InitializeComponent();
+            this.Loaded += (sender, e) => this.UpdateZoom();
         }
 
         #endregion Constructor
@@ -279,8 +280,13 @@ namespace Lanmerel.Keep.Windows
 
         private void UpdateZoom()
         {
-            // Throws if the template has not been applied, because FindName then returns null.
+            // Does nothing if the template has not been applied, because FindName then returns null;
+            // the zoom is applied again once the control has loaded.
             var transform = (ScaleTransform)this.Root.Template.FindName("ScaleTransform", this.Root);
+            if (transform == null)
+            {
+                return;
+            }
             transform.ScaleX = this.Zoom;
             transform.ScaleY = this.Zoom;
         }
