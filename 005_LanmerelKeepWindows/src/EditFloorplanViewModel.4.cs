@@ -18,8 +18,8 @@ namespace Lanmerel.Keep.Windows
 		/// Saves the plan in a fixed order: the plan and its background image first, then the
 		/// default device icons, then the plan items. Items and icons are attached to Item, so a
 		/// new plan must already have its server key before they are sent. Any failure stops the
-		/// rest of the save and is shown in a message box. ChangeTrackers and IsDirty are then left
-		/// as they were, so a later save sends the remaining changes again.
+		/// rest of the save and is shown in a message box. Trackers already sent are removed, the
+		/// others and IsDirty are left as they were, so a later save sends the remaining changes again.
 		/// </summary>
 		private async Task SaveItem()
 		{
@@ -55,7 +55,7 @@ namespace Lanmerel.Keep.Windows
 				{
 					if (DirtyDefaultFloorplanItemImages.Contains("Reader"))
 					{
-						if (ReaderImageItem.Image != null)
+						if (ReaderImageItem?.Image != null)
 						{
 							var fileImage = ReaderImageItem.Image;
 							// The server's copy replaces the local icon, and the file picture is
@@ -73,7 +73,7 @@ namespace Lanmerel.Keep.Windows
 					}
 					if (DirtyDefaultFloorplanItemImages.Contains("Input"))
 					{
-						if (InputImageItem.Image != null)
+						if (InputImageItem?.Image != null)
 						{
 							var fileImage = InputImageItem.Image;
 							InputImageItem = await GlobalContext.Client.AddImageToObjectAsync(Item, InputImageItem, true);
@@ -87,7 +87,7 @@ namespace Lanmerel.Keep.Windows
 					}
 					if (DirtyDefaultFloorplanItemImages.Contains("Output"))
 					{
-						if (OutputImageItem.Image != null)
+						if (OutputImageItem?.Image != null)
 						{
 							var fileImage = OutputImageItem.Image;
 							OutputImageItem = await GlobalContext.Client.AddImageToObjectAsync(Item, OutputImageItem, true);
@@ -101,7 +101,7 @@ namespace Lanmerel.Keep.Windows
 					}
 					if (DirtyDefaultFloorplanItemImages.Contains("Camera"))
 					{
-						if (CameraImageItem.Image != null)
+						if (CameraImageItem?.Image != null)
 						{
 							var fileImage = CameraImageItem.Image;
 							CameraImageItem = await GlobalContext.Client.AddImageToObjectAsync(Item, CameraImageItem, true);
@@ -115,7 +115,7 @@ namespace Lanmerel.Keep.Windows
 					}
 					if (DirtyDefaultFloorplanItemImages.Contains("Area"))
 					{
-						if (AreaImageItem.Image != null)
+						if (AreaImageItem?.Image != null)
 						{
 							var fileImage = AreaImageItem.Image;
 							AreaImageItem = await GlobalContext.Client.AddImageToObjectAsync(Item, AreaImageItem, true);
@@ -129,7 +129,7 @@ namespace Lanmerel.Keep.Windows
 					}
 					if (DirtyDefaultFloorplanItemImages.Contains("Point"))
 					{
-						if (PointImageItem.Image != null)
+						if (PointImageItem?.Image != null)
 						{
 							var fileImage = PointImageItem.Image;
 							PointImageItem = await GlobalContext.Client.AddImageToObjectAsync(Item, PointImageItem, true);
@@ -143,7 +143,7 @@ namespace Lanmerel.Keep.Windows
 					}
 					if (DirtyDefaultFloorplanItemImages.Contains("Intrusion Output"))
 					{
-						if (IntrusionOutputImageItem.Image != null)
+						if (IntrusionOutputImageItem?.Image != null)
 						{
 							var fileImage = IntrusionOutputImageItem.Image;
 							IntrusionOutputImageItem = await GlobalContext.Client.AddImageToObjectAsync(Item, IntrusionOutputImageItem, true);
@@ -157,7 +157,7 @@ namespace Lanmerel.Keep.Windows
 					}
 					if (DirtyDefaultFloorplanItemImages.Contains("Station"))
 					{
-						if (StationImageItem.Image != null)
+						if (StationImageItem?.Image != null)
 						{
 							var fileImage = StationImageItem.Image;
 							StationImageItem = await GlobalContext.Client.AddImageToObjectAsync(Item, StationImageItem, true);
@@ -171,7 +171,7 @@ namespace Lanmerel.Keep.Windows
 					}
 					if (DirtyDefaultFloorplanItemImages.Contains("Floorplan Link"))
 					{
-						if (FloorplanLinkImageItem.Image != null)
+						if (FloorplanLinkImageItem?.Image != null)
 						{
 							var fileImage = FloorplanLinkImageItem.Image;
 							FloorplanLinkImageItem = await GlobalContext.Client.AddImageToObjectAsync(Item, FloorplanLinkImageItem, true);
@@ -185,7 +185,7 @@ namespace Lanmerel.Keep.Windows
 					}
 					if (DirtyDefaultFloorplanItemImages.Contains("Procedure"))
 					{
-						if (ProcedureImageItem.Image != null)
+						if (ProcedureImageItem?.Image != null)
 						{
 							var fileImage = ProcedureImageItem.Image;
 							ProcedureImageItem = await GlobalContext.Client.AddImageToObjectAsync(Item, ProcedureImageItem, true);
@@ -203,7 +203,7 @@ namespace Lanmerel.Keep.Windows
 					DirtyDefaultFloorplanItemImages.Clear();
 				}
 
-				foreach (var changeTracker in ChangeTrackers)
+				foreach (var changeTracker in ChangeTrackers.ToList())
 				{
 					// Only objects that implement IDragResize are plan items. Their Item is read
 					// through dynamic because the view-model types do not share a typed Item
@@ -341,6 +341,7 @@ namespace Lanmerel.Keep.Windows
 							}
 						}
 					}
+					ChangeTrackers.Remove(changeTracker);
 				}
 				// The trackers are cleared and IsDirty reset only after every change has gone
 				// through.
