@@ -224,10 +224,10 @@ namespace Lanmerel.Keep.Windows
                         floorplanHardwareItem.IconContainer = CustomIcons.SingleOrDefault(x => x.Key == floorPlanObjectLink.LinkedObjectKey);
 
                         // If IconContainer is null because the linked icon is no longer in
-                        // CustomIcons, reading IconContainer.Key inside this query throws. When no
+                        // CustomIcons, no icon image matches. When no
                         // icon image matches, the default image for the hardware type is used.
                         floorplanHardwareItem.Image = CustomIconsImages
-                            .Where(y => y.ObjectLinks.Any(z => z.LinkedObjectKey == floorplanHardwareItem.IconContainer.Key))
+                            .Where(y => floorplanHardwareItem.IconContainer != null && y.ObjectLinks.Any(z => z.LinkedObjectKey == floorplanHardwareItem.IconContainer.Key))
                             .FirstOrDefault()?.Image ??  GetDefaultFloorplanItemImage(floorplanHardwareItem.HardwareType);
                     }
                     else
@@ -250,7 +250,7 @@ namespace Lanmerel.Keep.Windows
                         floorplanLinkItem.IconContainer = CustomIcons.SingleOrDefault(x => x.Key == floorPlanObjectLink.LinkedObjectKey);
 
                         floorplanLinkItem.Image = CustomIconsImages
-                            .Where(y => y.ObjectLinks.Any(z => z.LinkedObjectKey == floorplanLinkItem.IconContainer.Key))
+                            .Where(y => floorplanLinkItem.IconContainer != null && y.ObjectLinks.Any(z => z.LinkedObjectKey == floorplanLinkItem.IconContainer.Key))
                             .FirstOrDefault()?.Image ??  GetDefaultFloorplanItemImage("Floorplan Link");
                     }
                     else
@@ -267,7 +267,7 @@ namespace Lanmerel.Keep.Windows
                         floorplanProcedureItem.IconContainer = CustomIcons.SingleOrDefault(y => y.Key == floorPlanObjectLink.LinkedObjectKey);
 
                         floorplanProcedureItem.Image = CustomIconsImages
-                            .Where(y => y.ObjectLinks.Any(z => z.LinkedObjectKey == floorplanProcedureItem.IconContainer.Key))
+                            .Where(y => floorplanProcedureItem.IconContainer != null && y.ObjectLinks.Any(z => z.LinkedObjectKey == floorplanProcedureItem.IconContainer.Key))
                             .FirstOrDefault()?.Image ??  GetDefaultFloorplanItemImage("Procedure");
                     }
                     else
