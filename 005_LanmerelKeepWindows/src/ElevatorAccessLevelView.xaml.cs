@@ -33,10 +33,14 @@ namespace Lanmerel.Keep.Windows
                     foreach (var flooredNumber in floor.FloorMap)
                     {
                         // A floor this entry has itself selected stays enabled so it can still be
-                        // cleared. Nothing here enables a floor again once it has been freed.
+                        // cleared. A floor that has been freed is enabled again.
                         if (visibleFlooreds.Contains(flooredNumber.Floor) && !flooredNumber.Selected)
                         {
                             flooredNumber.IsEnabled = false;
+                        }
+                        else
+                        {
+                            flooredNumber.IsEnabled = true;
                         }
                     }
                 }
