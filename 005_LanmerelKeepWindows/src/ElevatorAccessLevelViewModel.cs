@@ -49,7 +49,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     await LoadSchedules();
                 }
-                if (x.FolderKey == Folder.Key && x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(ElevatorAccessLevelInfo))
+                if (x.FolderKey == Folder.Key && (x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(ElevatorAccessLevelInfo)))
                 {
                     // IsUpdating stays set while LoadReaders assigns DefaultReader. That keeps
                     // OnPropertyChanged from treating the assignment as a user change and
@@ -66,6 +66,7 @@ namespace Lanmerel.Keep.Windows
                 }
                 if (x.FolderKey == Folder.Key && x.ForType == typeof(FloorInfo))
                 {
+                    var wasDirty = IsDirty || ChangeTrackers.Any();
                     IsUpdating = true;
                     var floors = await GlobalContext.Client.GetFloorsAsync(Folder);
                     Floors = floors.ToList();
@@ -97,8 +98,11 @@ namespace Lanmerel.Keep.Windows
                     }
 
                     IsUpdating = false;
-                    IsDirty = false;
-                    ChangeTrackers.Clear();
+                    if (!wasDirty)
+                    {
+                        IsDirty = false;
+                        ChangeTrackers.Clear();
+                    }
                     RaisePropertyChanged(nameof(Caption));
                 }
             });
