@@ -440,6 +440,7 @@ namespace Lanmerel.Keep.Windows
                         if (floorArray.Floors.Contains(floor))
                         {
                             DXMessageBox.Show($"{Properties.Resources.Floor_Already_Unlocked}", $"{Properties.Resources.Error}", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
+                            return;
                         }
                         else
                         {
@@ -458,6 +459,11 @@ namespace Lanmerel.Keep.Windows
                     // gives Floors = [5].
                     var floorList = new List<int> { floor };
                     floorArray = ElevatorFloorEntryViewModel.Create(FloorMap, floorList);
+                }
+
+                if (alwaysSchedule == null)
+                {
+                    return;
                 }
 
                 if (elevatorSchedules!= null)
