@@ -82,7 +82,9 @@ namespace Lanmerel.Keep.Windows
 
         protected EmailTemplateViewModel(MessageTemplateInfo item) :
             base(item)
-        { }
+        {
+            RichEditDocumentServer.Options.Import.Html.AsyncImageLoading = false;
+        }
 
         public static Task<EmailTemplateViewModel> Create(FolderInfo folder, MessageTemplateInfo emailTemplate = null, ObservableCollection<PropertyViewModel> expressionTemplate = null)
         {
@@ -221,10 +223,22 @@ namespace Lanmerel.Keep.Windows
                     else
                     {
                         await GlobalContext.Client.UpdateMessageTemplateAsync(Item);
-                        // Image was set either by LoadTemplate or by an earlier save from this
-                        // document.
-                        Image.Image = Encoding.UTF8.GetBytes(ConvertedHtml);
-                        await GlobalContext.Client.UpdateImageAsync(Image);
+                        // Image is set by LoadTemplate or by an earlier save from this document.
+                        // Otherwise the body is attached to the template now.
+                        if (Image == null)
+                        {
+                            Image = await GlobalContext.Client.AddImageToObjectAsync(Item, new ImageInfo()
+                            {
+                                CommonName = Item.CommonName,
+                                Category = "Email Template",
+                                Image = Encoding.UTF8.GetBytes(ConvertedHtml)
+                            }, false);
+                        }
+                        else
+                        {
+                            Image.Image = Encoding.UTF8.GetBytes(ConvertedHtml);
+                            await GlobalContext.Client.UpdateImageAsync(Image);
+                        }
                     }
 
                     IsDirty = false;
