@@ -642,10 +642,10 @@ namespace Lanmerel.Keep.Windows
 
         public void AddUnlockSchedule()
         {
-            // Takes the lowest free slot from 0 to 15, but the row is appended rather than placed
-            // by index. Throws when all 16 are used.
+            // Takes the lowest free slot from 0 to 15, and the row is placed in slot order.
+            // Throws when all 16 are used.
             var index = Enumerable.Range(0, 16).Except(AssignedUnlockSchedules.Select(x => x.Index)).First();
-            AssignedUnlockSchedules.Add(new EngageUnlockScheduleItemViewModel(index, null));
+            AssignedUnlockSchedules.Insert(AssignedUnlockSchedules.Count(x => x.Index < index), new EngageUnlockScheduleItemViewModel(index, null));
         }
 
         public void DeleteUnlockSchedule(EngageUnlockScheduleItemViewModel scheduleDuration)
@@ -746,8 +746,8 @@ namespace Lanmerel.Keep.Windows
                             // The arrays are rebuilt from the rows so the reader update carries
                             // them. Holidays are not copied back into the reader here; they are
                             // saved only per slot below.
-                            Item.ScheduleDurations = AssignedScheduleDurations.Select(x => x.Item).ToArray();
-                            Item.AutoUnlockSchedules = AssignedUnlockSchedules.Select(x => x.Item).ToArray();
+                            Item.ScheduleDurations = Enumerable.Range(0, 16).Select(i => AssignedScheduleDurations.FirstOrDefault(x => x.Index == i)?.Item).ToArray();
+                            Item.AutoUnlockSchedules = Enumerable.Range(0, 16).Select(i => AssignedUnlockSchedules.FirstOrDefault(x => x.Index == i)?.Item).ToArray();
                             await GlobalContext.Client.UpdateEngageReaderAsync(Item);
                             IsDirty = false;
                         }
