@@ -17,6 +17,20 @@ namespace Lanmerel.Keep.Windows
         {
             InitializeComponent();
 
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+
+            Unloaded += (sender, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
             // Print and Export messages go to every registered view, so each handler acts only
             // when the message's ItemKey matches this panel's own key; otherwise every open report
             // would print or export.
@@ -50,16 +64,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(E, "EntryExitReportView", "Export");
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-
-            Unloaded += (sender, e) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         public virtual void LocalUnloaded()
