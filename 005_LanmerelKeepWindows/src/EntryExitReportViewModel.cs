@@ -69,7 +69,10 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception e)
             {
-                Console.WriteLine(e);
+                DXMessageBox.Show(GlobalContext.HandleException(e, nameof(EntryExitReportViewModel), nameof(Initialize)),
+                    Resources.Error,
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand,
+                    System.Windows.MessageBoxResult.OK);
             }
         }
 
