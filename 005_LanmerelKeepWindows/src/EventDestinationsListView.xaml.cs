@@ -38,7 +38,10 @@ public partial class EventDestinationsListView : UserControl
         // The view model is picked up on each DataContext change for the print caption and close
         // tracking.
         EventDestinationsListViewModel = (EventDestinationsListViewModel)DataContext;
-        EventDestinationsListViewModel.PropertyChanged += PropertyChanged;
+        if (EventDestinationsListViewModel != null)
+        {
+            EventDestinationsListViewModel.PropertyChanged += PropertyChanged;
+        }
     }
 
     private void PropertyChanged(object sender, PropertyChangedEventArgs e)
