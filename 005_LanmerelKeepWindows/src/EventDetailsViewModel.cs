@@ -316,53 +316,60 @@ namespace Lanmerel.Keep.Windows
 
         public async void VideoPlayer(EventMessageViewModel eventMessage, string sourceKey)
         {
-            var baseInfo = (await GlobalContext.Client.GetByIdsAsync(new[] { sourceKey })).SingleOrDefault();
-            if (baseInfo != null)
+            try
             {
-                if (baseInfo is CameraInfo camera)
+                var baseInfo = (await GlobalContext.Client.GetByIdsAsync(new[] { sourceKey })).SingleOrDefault();
+                if (baseInfo != null)
                 {
-                    if (camera.PluginId == "YourSix")
+                    if (baseInfo is CameraInfo camera)
                     {
-                        var url = GlobalContext.GetUrl(camera);
-                        if (url != null)
+                        if (camera.PluginId == "YourSix")
                         {
-                            // This opens the camera's own URL with a Unix timestamp in seconds.
-                            // The timestamp is the event time, with milliseconds stripped, minus
-                            // the pre-event seconds. Playback then stays out of the in-app player.
-                            System.Diagnostics.Process.Start(url + string.Format("&timestamp={0}", new DateTimeOffset(eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-camera.PreEventDeafult)).ToUnixTimeSeconds()));
-                            return;
+                            var url = GlobalContext.GetUrl(camera);
+                            if (url != null)
+                            {
+                                // This opens the camera's own URL with a Unix timestamp in seconds.
+                                // The timestamp is the event time, with milliseconds stripped, minus
+                                // the pre-event seconds. Playback then stays out of the in-app player.
+                                System.Diagnostics.Process.Start(url + string.Format("&timestamp={0}", new DateTimeOffset(eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-camera.PreEventDeafult)).ToUnixTimeSeconds()));
+                                return;
+                            }
                         }
                     }
-                }
-                // The player is created once and shared through GlobalContext. Later calls reuse
-                // it and only retarget camera and time range.
-                if (GlobalContext.VideoPlayer == null)
-                {
-                    GlobalContext.VideoPlayer = VideoPlayerViewModel.ShowDialog(Folder, eventMessage);
-                }
-                if (GlobalContext.VideoPlayer != null)
-                {
-                    var pre = baseInfo is CameraInfo ci
-                        ? ci.PreEventDeafult
-                        : new ViewItemViewModel(baseInfo as GenericInfo).PreEventDefault;
-                    var post = baseInfo is CameraInfo ci2
-                        ? ci2.PostEventDefault
-                        : new ViewItemViewModel(baseInfo as GenericInfo).PreEventDefault;
+                    // The player is created once and shared through GlobalContext. Later calls reuse
+                    // it and only retarget camera and time range.
+                    if (GlobalContext.VideoPlayer == null)
+                    {
+                        GlobalContext.VideoPlayer = VideoPlayerViewModel.ShowDialog(Folder, eventMessage);
+                    }
+                    if (GlobalContext.VideoPlayer != null)
+                    {
+                        var pre = baseInfo is CameraInfo ci
+                            ? ci.PreEventDeafult
+                            : new ViewItemViewModel(baseInfo as GenericInfo).PreEventDefault;
+                        var post = baseInfo is CameraInfo ci2
+                            ? ci2.PostEventDefault
+                            : new ViewItemViewModel(baseInfo as GenericInfo).PostEventDefault;
 
-                    GlobalContext.VideoPlayer.IsPlayback = true;
-                    // Milliseconds are stripped before the pre-event offset is applied. For
-                    // example, an event at 10:00:05.750 with pre = 10 starts at 09:59:55.000.
-                    GlobalContext.VideoPlayer.Start = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-pre);
-                    // The end is padded to the last millisecond of the event's second. With post =
-                    // 20 it becomes 10:00:25.999, and Total below truncates 30.999 to 30.
-                    GlobalContext.VideoPlayer.End = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddMilliseconds(999).AddSeconds(post);
-                    GlobalContext.VideoPlayer.Total = (int)GlobalContext.VideoPlayer.End.Value.Subtract(GlobalContext.VideoPlayer.Start.Value).TotalSeconds;
-                    GlobalContext.VideoPlayer.EventMessage = eventMessage;
-                    await GlobalContext.VideoPlayer.SetCamera(baseInfo);
-                    // The null-conditional is used because the player may be cleared by the time
-                    // SetCamera completes.
-                    GlobalContext.VideoPlayer?.Playback(true);
+                        GlobalContext.VideoPlayer.IsPlayback = true;
+                        // Milliseconds are stripped before the pre-event offset is applied. For
+                        // example, an event at 10:00:05.750 with pre = 10 starts at 09:59:55.000.
+                        GlobalContext.VideoPlayer.Start = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-pre);
+                        // The end is padded to the last millisecond of the event's second. With post =
+                        // 20 it becomes 10:00:25.999, and Total below truncates 30.999 to 30.
+                        GlobalContext.VideoPlayer.End = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddMilliseconds(999).AddSeconds(post);
+                        GlobalContext.VideoPlayer.Total = (int)GlobalContext.VideoPlayer.End.Value.Subtract(GlobalContext.VideoPlayer.Start.Value).TotalSeconds;
+                        GlobalContext.VideoPlayer.EventMessage = eventMessage;
+                        await GlobalContext.VideoPlayer.SetCamera(baseInfo);
+                        // The null-conditional is used because the player may be cleared by the time
+                        // SetCamera completes.
+                        GlobalContext.VideoPlayer?.Playback(true);
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EventDetailsViewModel), nameof(VideoPlayer)), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
             }
         }
 
