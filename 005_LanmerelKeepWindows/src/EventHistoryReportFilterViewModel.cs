@@ -65,9 +65,9 @@ namespace Lanmerel.Keep.Windows {
 
             // The span-scope option is shown, and turned on by default, only for an enterprise
             // instance whose "InstanceScope" link points back to itself. SingleOrDefault throws if
-            // more than one such link exists, and the property access throws if there is none.
+            // more than one such link exists, and the option stays hidden if there is none.
             if(showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder)) {
-                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey) {
+                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey) {
                     ShowSpanScope = true;
                     SpanScope = true;
                 }
@@ -203,7 +203,7 @@ namespace Lanmerel.Keep.Windows {
         /// </summary>
         public override void RunReport() {
             Messenger.Default.Send(new ShowDocumentRequest {
-                Key = new Guid().ToString() + Folder.Key,
+                Key = Guid.NewGuid().ToString() + Folder.Key,
                 ViewModelFactory = async () => await EventHistoryReportViewModel.Create(Folder, new GenericInfo(), ReportItem, ReportItem.GetType(), ScheduledReportItemViewModel.CommonName),
             });
         }
