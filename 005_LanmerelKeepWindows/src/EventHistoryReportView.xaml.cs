@@ -13,6 +13,7 @@ namespace Lanmerel.Keep.Windows
 {
     public partial class EventHistoryReportView : UserControl
     {
+        private bool messagesUnregistered;
         /// <summary>
         /// Code-behind for the event-history report panel. DataContext must be an
         /// EventHistoryReportViewModel that is also a PanelViewModel, since every handler casts it
@@ -21,7 +22,10 @@ namespace Lanmerel.Keep.Windows
         public EventHistoryReportView()
         {
             InitializeComponent();
+            RegisterMessages();
 
+            void RegisterMessages()
+            {
             // Print and export requests are broadcast to every open panel, so each handler acts
             // only when the request's ItemKey matches this panel's Key.
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
@@ -50,18 +54,25 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(e, nameof(EventHistoryReportView), "Export");
                 }                
             });          
+            }
 
             // Data is loaded each time the panel is shown, not when it is constructed.
             Loaded += async (s, e) =>
             {
+                if (messagesUnregistered)
+                {
+                    messagesUnregistered = false;
+                    RegisterMessages();
+                }
                 await ((PanelViewModel)DataContext).Loaded();
             };
 
             Unloaded += (s, e) =>
             {
-                // Unloading drops all message registrations, so a panel that is unloaded and shown
-                // again no longer answers print or export requests.
+                // Unloading drops all message registrations; they are made again when the panel
+                // is shown.
                 LocalUnloaded();
+                messagesUnregistered = true;
             };
         }
 
