@@ -41,18 +41,26 @@ namespace Lanmerel.Keep.Windows
                     if (result != MessageBoxResult.Cancel)
                     {
                         LoadingDecorator.IsSplashScreenShown = true;
+                        try
+                        {
+                            // Yes loads the larger set before printing; No prints only what the grid
+                            // holds now.
+                            if (result == MessageBoxResult.Yes)
+                                await EventHistoryViewModel.LoadAllData();
 
-                        // Yes loads the larger set before printing; No prints only what the grid
-                        // holds now.
-                        if (result == MessageBoxResult.Yes)
-                            await EventHistoryViewModel.LoadAllData();
-
-                        GlobalContext.PrintTableView((TableView)GridControl.View,
-                                  Properties.Resources.Event_History_Report + " " + Properties.Resources._in + " " + EventHistoryViewModel.Folder.CommonName);
-
-                        // Not reached if loading or printing throws, so the splash screen can stay
-                        // shown.
-                        LoadingDecorator.IsSplashScreenShown = false;
+                            GlobalContext.PrintTableView((TableView)GridControl.View,
+                                      Properties.Resources.Event_History_Report + " " + Properties.Resources._in + " " + EventHistoryViewModel.Folder.CommonName);
+                        }
+                        catch (Exception ex)
+                        {
+                            DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EventHistoryView), nameof(Tokens.Print)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
+                        finally
+                        {
+                            // Runs even if loading or printing throws, so the splash screen is
+                            // always hidden.
+                            LoadingDecorator.IsSplashScreenShown = false;
+                        }
                     }
                     
                 }
@@ -84,13 +92,13 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                // The layout manager is created only when the view model is not yet initialized;
-                // when that check is false it stays null and the column and layout handlers will
-                // fail.
-                if (!EventHistoryViewModel.IsInitialized)
-                {
+                // The layout manager is created once per view; the stored layout is loaded only
+                // when the view model is not yet initialized.
+                if (GridLayoutManager == null)
                     GridLayoutManager = new GridLayoutManager(APPLICATION, GridControl, LoadLayoutButton);
 
+                if (!EventHistoryViewModel.IsInitialized)
+                {
                     await GridLayoutManager.LoadGridLayout();
                 }
             }
