@@ -153,8 +153,8 @@ namespace Lanmerel.Keep.Windows {
 						}
 					}
 					if (x.ForType == typeof(EventMessageData)) {
-						// SingleOrDefault throws if the same event key was loaded twice.
-						if (ItemsCollection.SingleOrDefault(y => y.Item.Key == x.ItemKey) is EventMessageViewModel eventMessage) {
+						// Every loaded copy is updated, since the same event key can be loaded twice.
+						foreach (EventMessageViewModel eventMessage in ItemsCollection.Where(y => y.Item.Key == x.ItemKey).ToList()) {
 							eventMessage.AlarmAcknowledgements = (await GlobalContext.Client.GetByHrefAsync<EventMessageData>(eventMessage.Item.Href)).AlarmAcknowledgements;
 						}
 					}
@@ -214,10 +214,10 @@ namespace Lanmerel.Keep.Windows {
 						null,
 						"{ $and : [ " + (GlobalContext.HardwareStatusChangedEventType != null ? "{ 'ObjectLinks.LinkedObjectId' : { $ne : ObjectId('" + GlobalContext.HardwareStatusChangedEventType.Key + "') } }," : string.Empty) + (GlobalContext.BoschHardwareStatusChangedEventType != null ? "{ 'ObjectLinks.LinkedObjectId' : { $ne : ObjectId('" + GlobalContext.BoschHardwareStatusChangedEventType.Key + "') } }," : string.Empty) + (GlobalContext.EngageHardwareStatusChangedEventType != null ? "{ 'ObjectLinks.LinkedObjectId' : { $ne : ObjectId('" + GlobalContext.EngageHardwareStatusChangedEventType.Key + "') } }," : string.Empty) + "] }"
 					);
-				// The fetch races a background wait on the current token's handle; when Refresh
+				// The fetch races a wait on the current token; when Refresh
 				// cancels first, the page is dropped and null is returned, so results from an
 				// older filter set never reach ItemsCollection.
-				if (await Task.WhenAny(getEventsAsyncTask, Task.Run(() => CancellationTokenSource.Token.WaitHandle.WaitOne())) == getEventsAsyncTask) {
+				if (await Task.WhenAny(getEventsAsyncTask, Task.Delay(Timeout.Infinite, CancellationTokenSource.Token)) == getEventsAsyncTask) {
 					ObservableCollection<EventMessageViewModel> eventMessages = new ObservableCollection<EventMessageViewModel>((await getEventsAsyncTask).Select(x => EventMessageViewModel.Create(x)));
 					List<string> inFoldersNotFound = new List<string>();
 					foreach (EventMessageViewModel eventMessage in eventMessages) {
@@ -260,13 +260,14 @@ namespace Lanmerel.Keep.Windows {
 					// In the limited mode whole pages are fetched until at least 10000 items are
 					// held, so the count can pass the limit by up to one page (10000 is reached
 					// exactly after 50 full pages of 200).
-					while (ItemsCollection.Count() < (int)EventMaximum.Max10 && !CancellationTokenSource.IsCancellationRequested && !IsAllEventsLoaded) {
+					CancellationToken token = CancellationTokenSource.Token;
+					while (ItemsCollection.Count() < (int)EventMaximum.Max10 && !token.IsCancellationRequested && !IsAllEventsLoaded) {
 						int page = LoadedPages.Count();
 						LoadedPages.Add(page);
 						ObservableCollection<EventMessageViewModel> eventMessages = await LoadEvents(page);
 						// A short or missing page marks the end of the history. With 200 per page,
 						// a page of 137 stops the loop, as does a failed or cancelled fetch.
-						if (eventMessages == null || eventMessages.Count() != PAGE_SIZE) {
+						if (!token.IsCancellationRequested && (eventMessages == null || eventMessages.Count() != PAGE_SIZE)) {
 							IsAllEventsLoaded = true;
 						}
 					}
@@ -577,7 +578,7 @@ namespace Lanmerel.Keep.Windows {
 				}
 				if (GlobalContext.VideoPlayer != null) {
 					int preEventDeafult = source is CameraInfo ? ((CameraInfo)source).PreEventDeafult : new ViewItemViewModel((GenericInfo)source).PreEventDefault;
-					int postEventDefault = source is CameraInfo ? ((CameraInfo)source).PostEventDefault : new ViewItemViewModel((GenericInfo)source).PreEventDefault;
+					int postEventDefault = source is CameraInfo ? ((CameraInfo)source).PostEventDefault : new ViewItemViewModel((GenericInfo)source).PostEventDefault;
 
 					GlobalContext.VideoPlayer.IsPlayback = true;
 					GlobalContext.VideoPlayer.Start = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-preEventDeafult);
