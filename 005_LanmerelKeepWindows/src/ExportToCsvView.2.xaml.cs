@@ -144,9 +144,9 @@ namespace Lanmerel.Keep.Windows
                                 isComma = true;
                             }
                         }
-                        // isComma is set only when a value was written, so a column that produced
-                        // nothing adds no separator.
-                        if ((i + 1) < columnList.Count && isComma)
+                        // A separator follows every column but the last, even one that produced
+                        // nothing, so later values stay under their headers.
+                        if ((i + 1) < columnList.Count)
                         {
                             dataValues.Append(",");
                             isComma = false;
