@@ -169,8 +169,8 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                // The window closes before uploads start, so any failure in the loop is swallowed
-                // without feedback.
+                // The window closes before uploads start, so any failure in the loop is reported
+                // in a message box afterwards.
                 FloorplanCustomImageView.Close();
                 foreach (var generic in LibraryImages)
                 {
@@ -195,9 +195,9 @@ namespace Lanmerel.Keep.Windows
                     ItemKey = Parent.Key
                 });
             }
-            catch
+            catch (Exception ex)
             {
-                // ignore
+                DXMessageBox.Show(ex.Message, @Properties.Resources.Warning, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
     }
