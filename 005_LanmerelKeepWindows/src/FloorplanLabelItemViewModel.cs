@@ -59,9 +59,9 @@ namespace Lanmerel.Keep.Windows
         [Display( Name = "Font_Style",  ResourceType = typeof( Resources ) )]
         public FontStyle FontStyle
         {
-            // Enum.Parse throws on text it cannot match, so a stored value that is not a FontStyle
+            // The converter throws on text it cannot match, so a stored value that is not a FontStyle
             // name breaks this getter.
-            get { return Item.FontStyle == null ? FontStyles.Normal : ( FontStyle ) Enum.Parse( typeof( FontStyle ), Item.FontStyle ); }
+            get { return Item.FontStyle == null ? FontStyles.Normal : ( FontStyle ) new FontStyleConverter().ConvertFromString( Item.FontStyle ); }
             set
             {
                 Item.FontStyle = value.ToString();
@@ -81,7 +81,7 @@ namespace Lanmerel.Keep.Windows
         [Display( Name = "Font_Weight", ResourceType = typeof( Resources ) )]
         public FontWeight FontWeight
         {
-            get { return Item.FontWeight == null ? FontWeights.Normal : ( FontWeight ) Enum.Parse( typeof( FontWeight ), Item.FontWeight ); }
+            get { return Item.FontWeight == null ? FontWeights.Normal : ( FontWeight ) new FontWeightConverter().ConvertFromString( Item.FontWeight ); }
             set
             {
                 Item.FontWeight = value.ToString();
