@@ -105,8 +105,8 @@ namespace Lanmerel.Keep.Windows
 
         /// <summary>
         /// The editor window closes before the password and agreement prompts, so those prompts are
-        /// not stacked over it. Being async void, any exception from the HTTP calls below is not
-        /// caught here.
+        /// not stacked over it. Being async void, any exception from the HTTP calls below is
+        /// caught and shown here.
         /// </summary>
         public override async void Delete(Action action)
         {
@@ -120,6 +120,8 @@ namespace Lanmerel.Keep.Windows
 
                 if (deleteAgreementViewModel.IsAccepted)
                 {
+                    try
+                    {
                     // if any instances are running, unregister them and mark as in the process of being deleted
                     var numbers = await GlobalContext.Client.BaseAddress
                         .AppendPathSegment(Item.Href)
@@ -143,6 +145,11 @@ namespace Lanmerel.Keep.Windows
                     Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(InstanceInfo), ItemKey = Item.Key });
 
                     FolderView.Close();
+                    }
+                    catch (Exception e)
+                    {
+                        DXMessageBox.Show(GlobalContext.HandleException(e, "FolderViewModel", "Delete"), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                    }
                 }
             }
         }
