@@ -35,7 +35,8 @@ namespace Lanmerel.Keep.Windows
             this.GatewaysListViewModel = (GatewaysListViewModel)this.DataContext;
 
             // The handler is never detached, so a second DataContext change subscribes again.
-            this.GatewaysListViewModel.PropertyChanged += PropertyChanged;
+            if (this.GatewaysListViewModel != null)
+                this.GatewaysListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)
