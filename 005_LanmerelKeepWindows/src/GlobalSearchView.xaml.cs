@@ -34,7 +34,8 @@ namespace Lanmerel.Keep.Windows
 		{
 			GlobalSearchViewModel = (GlobalSearchViewModel)DataContext;
 			// Handlers are added on every DataContext change and are never removed here.
-			GlobalSearchViewModel.PropertyChanged += PropertyChanged;
+			if (GlobalSearchViewModel != null)
+				GlobalSearchViewModel.PropertyChanged += PropertyChanged;
 		}
 
 		void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
