@@ -45,6 +45,8 @@ namespace Lanmerel.Keep.Windows
 
 		List<int> LoadedPages { get; set; } = new List<int>();
 
+		int LoadedResultCount { get; set; }
+
 		public virtual ObservableCollection<GlobalSearchItemViewModel> GlobalSearchItems { get; set; } = new ObservableCollection<GlobalSearchItemViewModel>();
 
 		private CancellationTokenSource CancellationTokenSource { get; set; } = new CancellationTokenSource();
@@ -120,9 +122,9 @@ namespace Lanmerel.Keep.Windows
 				// Can start a new search if the displayed items matches the current list of loaded items.
 				if (GlobalSearchItems.Count == itemCount)
 				{
-					// The page index is based on whole pages. For example, 400 loaded items gives
-					// page 2.
-					int page = itemCount / PAGE_SIZE;
+					// The page index is based on whole pages of results returned by the server,
+					// before any client-side filtering. For example, 400 loaded results gives page 2.
+					int page = LoadedResultCount / PAGE_SIZE;
 					// Do not request pages we have already requested.
 					if (LoadedPages.Contains(page) == false)
 					{
@@ -139,12 +141,14 @@ namespace Lanmerel.Keep.Windows
 						// Allow for the cancelation of the search task. Break if stopped.
 						var task = await Task.WhenAny(
 							searchObjectsTask,
-							Task.Run(() => CancellationTokenSource.Token.WaitHandle.WaitOne())
+							Task.Delay(Timeout.Infinite, CancellationTokenSource.Token)
 						);
 
 						if (task == searchObjectsTask)
 						{
 							var results = (await searchObjectsTask);
+
+							LoadedResultCount += results?.Count() ?? 0;
 
 							if(FilterType?.Type == "type:Folder")
 							{
@@ -198,6 +202,7 @@ namespace Lanmerel.Keep.Windows
 			ItemsCollection.Clear();
 			GlobalSearchItems.Clear();
 			LoadedPages.Clear();
+			LoadedResultCount = 0;
 			await Search();
 		}
 	}
