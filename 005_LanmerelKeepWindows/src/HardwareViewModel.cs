@@ -181,7 +181,7 @@ namespace Lanmerel.Keep.Windows
                         }
                         // The combined status list is rebuilt only for hardware kinds the panel
                         // lists. Notices that only carry a name or tag action do not rebuild it.
-                        if (x.ForType == typeof(ControllerInfo) || x.ForType == typeof(DownstreamInfo) || x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(IsonasReaderInfo) || x.ForType == typeof(iStarReaderInfo) || x.ForType == typeof(DorveviaInputInfo) || x.ForType == typeof(DorveviaOutputInfo) || x.ForType == typeof(BoschPanelInfo)
+                        if (x.ForType == typeof(ControllerInfo) || x.ForType == typeof(DownstreamInfo) || x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(IsonasReaderInfo) || x.ForType == typeof(iStarReaderInfo) || x.ForType == typeof(SafrReaderInfo) || x.ForType == typeof(DorveviaInputInfo) || x.ForType == typeof(DorveviaOutputInfo) || x.ForType == typeof(BoschPanelInfo)
                                              || x.ForType == typeof(BoschAreaInfo) || x.ForType == typeof(BoschPointInfo) || x.ForType == typeof(BoschOutputInfo) || x.ForType == typeof(EngageIpGatewayInfo)
                                              || x.ForType == typeof(EngageReaderInfo) || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo"))
                         {
@@ -422,10 +422,9 @@ namespace Lanmerel.Keep.Windows
 
                     RaisePropertyChanged(nameof(ShowDownstreams));
                 }
-                // The first half does not test IsonasReaderInfo, so a result holding only Isonas
-                // readers replaces Readers only through the second half, which needs Readers to be
-                // non-empty and the query to be AllReaders or DownstreamPeripherals.
-                if (hardware.Any(x => (x is DorveviaReaderInfo) || (x is iStarReaderInfo) || x is SafrReaderInfo) || (Readers.Any() && !hardware.Any(x => (x is DorveviaReaderInfo) || (x is IsonasReaderInfo) || (x is IsonasRCInfo) || (x is iStarReaderInfo) || x is SafrReaderInfo)
+                // The second half empties Readers only when it has items, the search found none
+                // and the query is AllReaders or DownstreamPeripherals.
+                if (hardware.Any(x => (x is DorveviaReaderInfo) || (x is IsonasReaderInfo) || (x is iStarReaderInfo) || x is SafrReaderInfo) || (Readers.Any() && !hardware.Any(x => (x is DorveviaReaderInfo) || (x is IsonasReaderInfo) || (x is IsonasRCInfo) || (x is iStarReaderInfo) || x is SafrReaderInfo)
                                                                                                                                && (query == AllReaders || query == DownstreamPeripherals)))
                 {
                     var foundReaders = hardware.Where(x => (x is DorveviaReaderInfo) || (x is IsonasReaderInfo) || (x is iStarReaderInfo) || x is SafrReaderInfo).Select(x => x);
