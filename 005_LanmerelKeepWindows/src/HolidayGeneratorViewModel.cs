@@ -265,7 +265,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         // Matching is by name, exact date and ForDays. (item.Item2 - item.Item2)
                         // is always zero, so only existing single-day entries count as matches.
-                        var similarHolidays = holidays.Where(y => y.CommonName == holiday.CommonName && y.DayOfHoliday == item.Item2 && y.ForDays == (item.Item2 - item.Item2).TotalDays);
+                        var similarHolidays = holidays.Where(y => (y.CommonName == holiday.CommonName || y.CommonName == (holiday.LongName ?? holiday.CommonName)) && y.DayOfHoliday == item.Item2 && y.ForDays == (item.Item2 - item.Item2).TotalDays);
                         if (similarHolidays.Any())
                         {
                             // For each duplicate, the existing group flags and the newly picked
@@ -283,15 +283,15 @@ namespace Lanmerel.Keep.Windows
                             }
                         }
                     }
-                    var currentHolidays = holidays.Where(x => x.CommonName == holiday.CommonName);
-                    // A date is added only when no stored day with the preset's CommonName already
-                    // has that date. New records are named with LongName when it exists, so a
-                    // later lookup by CommonName may not find them.
-                    await Task.WhenAll(validHolidays.Where(x => !currentHolidays.Any(y => y.DayOfHoliday == x.Item2 && y.ForDays == (x.Item2 - x.Item2).TotalDays)).Select(y => new HolidayDayInfo { DayOfHoliday = y.Item2, CommonName = holiday.LongName ?? holiday.CommonName, ForDays = 0, HolidayExceptionType = holidayGroups.Value }).Select(z => GlobalContext.Client.AddHolidayDayAsync(Folder, z)));
-                    // Both counters rise by every valid date, including dates that already existed
-                    // and were not added again.
-                    TotalAddedHolidays += validHolidays.Count;
-                    TotalHolidayDays += validHolidays.Count;
+                    var currentHolidays = holidays.Where(x => x.CommonName == holiday.CommonName || x.CommonName == (holiday.LongName ?? holiday.CommonName));
+                    // A date is added only when no stored day with the preset's CommonName or
+                    // LongName already has that date. New records are named with LongName when it
+                    // exists.
+                    var newHolidays = validHolidays.Where(x => !currentHolidays.Any(y => y.DayOfHoliday == x.Item2 && y.ForDays == (x.Item2 - x.Item2).TotalDays)).Select(y => new HolidayDayInfo { DayOfHoliday = y.Item2, CommonName = holiday.LongName ?? holiday.CommonName, ForDays = 0, HolidayExceptionType = holidayGroups.Value }).ToList();
+                    await Task.WhenAll(newHolidays.Select(z => GlobalContext.Client.AddHolidayDayAsync(Folder, z)));
+                    // Both counters rise by the dates that were actually added.
+                    TotalAddedHolidays += newHolidays.Count;
+                    TotalHolidayDays += newHolidays.Count;
                 }
                 else
                 {
@@ -316,12 +316,12 @@ namespace Lanmerel.Keep.Windows
 
         public async Task Generate()
         {
-            // The non-opt-in path loads holidays and never returns null, so generation always
-            // proceeds. On the opt-in path, null means the picker was cancelled.
+            // The non-opt-in path loads holidays and returns null only when no holidays could be
+            // loaded. On the opt-in path, null means the picker was cancelled.
             var holidayGroups = Instance.Holiday2OptIn ? await SetHolidayGroups() : Task.Run(async () =>
                                             {
                                                 await LoadHolidays();
-                                                return new HolidayExceptionTypes();
+                                                return Holidays == null ? null : (HolidayExceptionTypes?)new HolidayExceptionTypes();
                                             }).Result;
             if (holidayGroups != null)
             {
