@@ -117,18 +117,18 @@ namespace Lanmerel.Keep.Windows
         public void AddHoliday()
         {
             int added = 0;
-            // One item is reused across iterations except in the all-months loop, so each view
-            // model wraps the same item object that gets changed on the next pass.
-            var durationItem = new HolidayDurationItem();
             for (var addYear = 0; addYear <= EndYear - Year; addYear++)
             {
+                // Each year, and each month of the all-months loop, gets its own item, so every
+                // view model keeps its own date.
+                var durationItem = new HolidayDurationItem();
                 if (255 - HolidayDurationViewModels.Count > 0)
                 {
                     if (HType == Properties.Resources.Fixed_Date)
                     {
-                        // Throws when the picked day does not exist in a target year, such as 29
-                        // February in a non-leap year.
-                        DateTime fixedHolidayDate = new (Year + addYear, HolidayDate.Month, HolidayDate.Day);
+                        // When the picked day does not exist in a target year, such as 29
+                        // February in a non-leap year, the last day of that month is used.
+                        DateTime fixedHolidayDate = new (Year + addYear, HolidayDate.Month, Math.Min(HolidayDate.Day, DateTime.DaysInMonth(Year + addYear, HolidayDate.Month)));
                         durationItem.CommonName = HolidayName;
                         durationItem.StartingOn = GetDateBasedOnPolicy(fixedHolidayDate, Policy);
                         // Every duration spans one day, with EndingOn exclusive at the next
@@ -178,9 +178,9 @@ namespace Lanmerel.Keep.Windows
                                 durationItem.StartingOn = GetHolidayDate(Year + addYear, MonthDictionary[Month], dayOfWeek, Itteration).Value;
                                 durationItem.EndingOn = durationItem.StartingOn.AddDays(1);
                                 HolidayDurationViewModels.Add(new HolidayDurationViewModel(durationItem));
-                                // The fields are cleared on the first year, so later years look up
-                                // a null Month or DayOfTheWeek.
-                                ResetFeilds();
+                                // The fields are cleared only after the last year, so every year
+                                // can look up Month and DayOfTheWeek.
+                                if (addYear == EndYear - Year) ResetFeilds();
                             }
                             else
                             {
@@ -188,7 +188,7 @@ namespace Lanmerel.Keep.Windows
                                               $"{Properties.Resources.There_Are_Not} {Itteration} {dayOfWeek}{Properties.Resources.S_In_Selected_Month}",
                                               title: Properties.Resources.Holiday_Generator_New, button: MessageBoxButton.OK, icon: MessageBoxImage.Asterisk);
                             }
-                            ResetFeilds();
+                            if (addYear == EndYear - Year) ResetFeilds();
                         }
                     }
                     else if (HType == Properties.Resources.Special_Date)
@@ -285,7 +285,7 @@ namespace Lanmerel.Keep.Windows
             {
                 DataIsReady = true;
             }
-            else if (RealitiveVisablity && !string.IsNullOrEmpty(HolidayName) && Policy != null && DayOfTheWeek != null &&  Itteration != 0 && years >= 0)
+            else if (RealitiveVisablity && !string.IsNullOrEmpty(HolidayName) && Policy != null && Month != null && DayOfTheWeek != null &&  Itteration != 0 && years >= 0)
             {
                 DataIsReady = true;
             }
