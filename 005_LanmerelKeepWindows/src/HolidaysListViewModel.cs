@@ -16,6 +16,8 @@ namespace Lanmerel.Keep.Windows
             // run in turn.
             Messenger.Default.Register(this, async (RefreshRequired x) =>
             {
+                try
+                {
                 if (x.FolderKey == Folder.Key && x.ForType == typeof(HolidayInfo))
                 {
                     await LoadData();
@@ -35,6 +37,11 @@ namespace Lanmerel.Keep.Windows
                     {
                         Close();
                     }
+                }
+                }
+                catch (Exception ex)
+                {
+                    GlobalContext.HandleException(ex, nameof(HolidaysListViewModel), nameof(RefreshRequired));
                 }
             });
         }
@@ -104,8 +111,8 @@ namespace Lanmerel.Keep.Windows
         {
             Messenger.Default.Send(new ShowDocumentRequest()
             {
-                Key = $"{nameof(HolidayGeneratorViewModel)}{GlobalContext.CurrentFolder.Key}",
-                ViewModelFactory = async () => await HolidayGeneratorViewModel.Create(GlobalContext.CurrentFolder),
+                Key = $"{nameof(HolidayGeneratorViewModel)}{Folder.Key}",
+                ViewModelFactory = async () => await HolidayGeneratorViewModel.Create(Folder),
             });
         }
 
@@ -113,8 +120,8 @@ namespace Lanmerel.Keep.Windows
         {
             Messenger.Default.Send(new ShowDocumentRequest()
             {
-                Key = $"{nameof(HolidayTemplateBuilderViewModel)}{GlobalContext.CurrentFolder.Key}",
-                ViewModelFactory = async () => await HolidayTemplateBuilderViewModel.Create(GlobalContext.CurrentFolder),
+                Key = $"{nameof(HolidayTemplateBuilderViewModel)}{Folder.Key}",
+                ViewModelFactory = async () => await HolidayTemplateBuilderViewModel.Create(Folder),
             });
         }
 
