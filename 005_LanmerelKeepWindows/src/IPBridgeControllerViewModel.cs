@@ -1020,18 +1020,19 @@ namespace Lanmerel.Keep.Windows
         {
             if (!string.IsNullOrEmpty(MacAddress))
             {
+                var baseMac = Regex.Replace(MacAddress, @";[0-9]$", "");
                 if (!AddingIPBridge3)
                 {
-                    Item2.MacAddress = MacAddress + ";2";
+                    Item2.MacAddress = baseMac + ";2";
                 }
                 if (AddingIPBridge3)
                 {
-                    Item2a.MacAddress = MacAddress + ";2";
-                    Item3.MacAddress = MacAddress + ";3";
+                    Item2a.MacAddress = baseMac + ";2";
+                    Item3.MacAddress = baseMac + ";3";
                 }
 
 
-                Item.MacAddress = MacAddress + ";1";
+                Item.MacAddress = baseMac + ";1";
             }
         }
         public override async Task Saving()
@@ -1122,7 +1123,7 @@ namespace Lanmerel.Keep.Windows
                                 await SaveDualAuthentication(dict, DualAuthentication, Item);
                                 await SaveDualAuthentication(dict2, DualAuthentication2, Item2);
                                 await SaveCardFormat(dict, CardFormat, Item);
-                                await SaveCardFormat(dict2, CardFormat, Item2);
+                                await SaveCardFormat(dict2, CardFormat2, Item2);
 
                             }
                             else if (AddingIPBridge3)
