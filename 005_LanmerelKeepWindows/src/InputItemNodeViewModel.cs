@@ -25,10 +25,19 @@ namespace Lanmerel.Keep.Windows
         {
             // The editor needs the downstream object the input hangs off, so it is fetched before
             // the request is sent.
-            var inputs = await GlobalContext.Client.GetConnectedObjectsAsync(Item, "Downstream");
-            // SingleOrDefault gives null when there is no downstream and throws when there is more
-            // than one.
-            var downstream = inputs.OfType<DorveviaDownstreamInfo>().SingleOrDefault();
+            DorveviaDownstreamInfo downstream;
+            try
+            {
+                var inputs = await GlobalContext.Client.GetConnectedObjectsAsync(Item, "Downstream");
+                // SingleOrDefault gives null when there is no downstream and throws when there is more
+                // than one.
+                downstream = inputs.OfType<DorveviaDownstreamInfo>().SingleOrDefault();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+                return;
+            }
 
             // The key is the node Id, so a second double-click on the same input targets the same
             // document.
