@@ -473,16 +473,16 @@ namespace Lanmerel.Keep.Windows
                     switch (input.Relation)
                     {
                         case "InputScanner.0":
-                            behaviorNames[behaviorNames.IndexOf(Properties.Resources.Custom_Table1)] = input.CommonName;
+                            ReplaceBehaviorName(behaviorNames, Properties.Resources.Custom_Table1, input.CommonName);
                             break;
                         case "InputScanner.1":
-                            behaviorNames[behaviorNames.IndexOf(Properties.Resources.Custom_Table2)] = input.CommonName;
+                            ReplaceBehaviorName(behaviorNames, Properties.Resources.Custom_Table2, input.CommonName);
                             break;
                         case "InputScanner.2":
-                            behaviorNames[behaviorNames.IndexOf(Properties.Resources.Custom_Table3)] = input.CommonName;
+                            ReplaceBehaviorName(behaviorNames, Properties.Resources.Custom_Table3, input.CommonName);
                             break;
                         case "InputScanner.3":
-                            behaviorNames[behaviorNames.IndexOf(Properties.Resources.Custom_Table4)] = input.CommonName;
+                            ReplaceBehaviorName(behaviorNames, Properties.Resources.Custom_Table4, input.CommonName);
                             break;
 
                     }
@@ -510,6 +510,13 @@ namespace Lanmerel.Keep.Windows
                     throw e;
                 GlobalContext.HandleException(e, nameof(InputViewModel), nameof(LoadBehaviors));
             }
+        }
+
+        private static void ReplaceBehaviorName(ObservableCollection<string> names, string label, string name)
+        {
+            var index = names.IndexOf(label);
+            if (index >= 0)
+                names[index] = name;
         }
 
         [Display(AutoGenerateField = false)]
