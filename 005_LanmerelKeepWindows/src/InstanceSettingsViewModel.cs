@@ -278,10 +278,10 @@ namespace Lanmerel.Keep.Windows
                 // A stored value of 0 is replaced with 10000, the same default a new site gets.
                 if (Item.TransactionNumber == 0) { TransactionNumber = 10000; }
             }
-            catch (FailedOutcomeException f)
+            catch (FailedOutcomeException f) when (f.HttpStatus == HttpStatusCode.NotFound)
             {
                 // A site with no saved settings gets these defaults instead of an error. Any other
-                // failed outcome is swallowed here without a message.
+                // failed outcome goes to the general catch below.
                 if (f.HttpStatus == HttpStatusCode.NotFound)
                 {
                     Item = new InstanceSettingsInfo()
@@ -434,7 +434,7 @@ namespace Lanmerel.Keep.Windows
                                 int floorNumber = floor.ObjectLinks.SingleOrDefault(z => z.Relation == "ElevatorReader" && z.LinkedObjectKey == reader.Key)?.MetaDataBson.FromBson<FloorStatus>().Floor ?? 0;
                                 if (floorNumber > MaxElevatorFloors)
                                 {
-                                    await GlobalContext.Client.RemoveConnectedObjectAsync(floor, Item, "ElevatorReader");
+                                    await GlobalContext.Client.RemoveConnectedObjectAsync(floor, reader, "ElevatorReader");
                                 }
                             }
                         }
@@ -468,7 +468,7 @@ namespace Lanmerel.Keep.Windows
                     // the error.
                     await GlobalContext.Client.SaveSettingsForInstanceAsync(Instance, Item);
                     await GlobalContext.Client.SetMetadataAsync(Instance, "WelcomePage", WelcomePage);
-                    await GlobalContext.Client.SetMetadataAsync(Instance, "VarInfo", VarInfo);
+                    if (ShowVarInfo) await GlobalContext.Client.SetMetadataAsync(Instance, "VarInfo", VarInfo);
 
                     // Other views showing these settings for this folder are told to reload.
                     // IsDirty is cleared only after all three saves have succeeded.
