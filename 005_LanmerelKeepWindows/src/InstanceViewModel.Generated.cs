@@ -71,6 +71,9 @@ namespace Lanmerel.Keep.Windows
                 RaisePropertyChanged(() => ForcePasswordChangeSpan);
                 RaisePropertyChanged(() => PasswordHistoryTimeToKeep);
                 RaisePropertyChanged(() => LockoutDuration);
+                RaisePropertyChanged(() => PasswordComplexity);
+                RaisePropertyChanged(() => MinimumPasswordLength);
+                RaisePropertyChanged(() => MaximumFailedAttempts);
             }
         }
 
