@@ -536,6 +536,10 @@ namespace Lanmerel.Keep.Windows
 
                         if (GlobalContext.IsEnterpriseInstance(Item))
                         {
+                            // The child list must be known before anything is disabled.
+                            if (ChildInstances == null) await LoadChildInstances();
+                            if (ChildInstances == null) throw new InvalidOperationException("Child instances could not be loaded.");
+
                             // Unlike enabling, the enterprise instance is disabled first, then its
                             // children.
                             await url.WithHeader("Authorization", "Bearer " + GlobalContext.Client.TokenResponse.access_token)
@@ -543,8 +547,7 @@ namespace Lanmerel.Keep.Windows
                                 .WithHeader("Accept-Type", "application/json")
                                 .PostJsonAsync(jsonobj);
 
-                            // Not checked for null, unlike EnableInstance; a null list throws and
-                            // is reported by the catch after the parent is already disabled.
+                            // The list was loaded above, before the parent was disabled.
                             foreach (var instance in ChildInstances)
                             {
                                 if (!instance.IsDisabled)
