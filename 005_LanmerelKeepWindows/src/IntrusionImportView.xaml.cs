@@ -27,7 +27,8 @@ namespace Lanmerel.Keep.Windows
         {
             // Cached so OnClosed can reach the view model even if DataContext has changed or been
             // cleared by then.
-            IntrusionImportViewModel = (IntrusionImportViewModel)DataContext;
+            if (DataContext != null)
+                IntrusionImportViewModel = (IntrusionImportViewModel)DataContext;
         }
 
         private void OnClosed(object sender, System.EventArgs e)
