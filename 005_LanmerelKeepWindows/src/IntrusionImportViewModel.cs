@@ -643,6 +643,7 @@ namespace Lanmerel.Keep.Windows
                 intrusionImportItem.IntrusionSyncType = IntrusionSyncType.Synced;
                 OutputSyncType = Outputs.All(x => x.IntrusionSyncType == IntrusionSyncType.Synced) ? IntrusionSyncType.Synced : IntrusionSyncType.NotSynced;
             }
+            RaisePropertyChanged(() => IsSynced);
         }
         #endregion
     }
