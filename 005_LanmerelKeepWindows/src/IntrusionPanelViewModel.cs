@@ -204,8 +204,8 @@ namespace Lanmerel.Keep.Windows
             { Properties.Resources.UTC_12_00_Russia_Zone_11_Kamchatka, "PETT-12PETST,M3.5.0/2,M10.5.0/3" },
             { Properties.Resources.UTC_12_00_New_Zealand, "NZST-12NZDT,M9.5.0/2,M4.1.0/3" },
             { Properties.Resources.UTC_12_45_Chatham_Island, "CHAST-12:45CHADT,M9.5.0/2,M4.1.0/3" },
-            { Properties.Resources.UTC_13_00_Tonga_Phoenix_Islands, "UTC+13" },
-            { Properties.Resources.UTC_14_00_Christmas_Island, "UTC+14" }
+            { Properties.Resources.UTC_13_00_Tonga_Phoenix_Islands, "UTC-13" },
+            { Properties.Resources.UTC_14_00_Christmas_Island, "UTC-14" }
 
         };
 
@@ -461,6 +461,9 @@ namespace Lanmerel.Keep.Windows
                     // Each user's linked person is loaded in parallel after the user list has been
                     // replaced.
                     await Task.WhenAll(AssignedUsers.Select(x => LoadAssignedUserPerson(x)));
+
+                    if (IsInitialized)
+                        AddCollectionChangedEventHandler(AssignedUsers);
                 }
             }
 
@@ -698,7 +701,7 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// This is async void, so an exception from publishing is not caught by any caller. The
+        /// This is async void, so an exception from publishing is reported here instead. The
         /// command is only sent after the dialog returns Ok.
         /// </summary>
         public async void SetKeypad(DeviceItemViewModel device)
@@ -709,9 +712,17 @@ namespace Lanmerel.Keep.Windows
             {
                 // Sends the command as an event linked to both the panel and the device, so the
                 // receiving service can resolve which panel and which device it targets.
-                await GlobalContext.Client.PublishEventAsync(Folder, "BoschCommands",
-                    new MonikerItem { Namespace = "BoschServiceCommands", Nickname = "bosch:command-keypad" }, DateTime.UtcNow, new { ask.DisplayText },
-                    Item.AsObjectLink("BoschPanel"), device.Item.AsObjectLink("BoschDevice"));
+                try
+                {
+                    await GlobalContext.Client.PublishEventAsync(Folder, "BoschCommands",
+                        new MonikerItem { Namespace = "BoschServiceCommands", Nickname = "bosch:command-keypad" }, DateTime.UtcNow, new { ask.DisplayText },
+                        Item.AsObjectLink("BoschPanel"), device.Item.AsObjectLink("BoschDevice"));
+                }
+
+                catch (Exception ex)
+                {
+                    DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(IntrusionPanelViewModel), nameof(SetKeypad)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                }
             }
         }
 
@@ -721,9 +732,17 @@ namespace Lanmerel.Keep.Windows
 
             if (ask.ButtonResult == PromptButtons.Ok)
             {
-                await GlobalContext.Client.PublishEventAsync(Folder, "BoschCommands",
-                    new MonikerItem { Namespace = "BoschServiceCommands", Nickname = "bosch:command-setSkedTime" }, DateTime.UtcNow, new { ask.Time.Hour, ask.Time.Minute, ask.Disabled },
-                    Item.AsObjectLink("BoschPanel"), sked.Item.AsObjectLink("BoschSked"));
+                try
+                {
+                    await GlobalContext.Client.PublishEventAsync(Folder, "BoschCommands",
+                        new MonikerItem { Namespace = "BoschServiceCommands", Nickname = "bosch:command-setSkedTime" }, DateTime.UtcNow, new { ask.Time.Hour, ask.Time.Minute, ask.Disabled },
+                        Item.AsObjectLink("BoschPanel"), sked.Item.AsObjectLink("BoschSked"));
+                }
+
+                catch (Exception ex)
+                {
+                    DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(IntrusionPanelViewModel), nameof(SetTime)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                }
             }
         }
 
