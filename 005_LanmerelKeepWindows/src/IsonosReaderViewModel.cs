@@ -261,9 +261,9 @@ namespace Lanmerel.Keep.Windows
                 }
                 else if (x.Action == "Settings Copy" && IsInitialized)
                 {
-                    // If the user already had unsaved edits, they are written back with Save after
-                    // the reload, so those edits are kept on the server rather than left only in
-                    // the editor.
+                    // Another reader's copy may have changed this reader's settings on the server,
+                    // so the item is reloaded; if the user had unsaved edits, Save then runs, writing
+                    // the open state, reloaded fields included, back to the server.
                     alreadyDirty = IsDirty;
                     await LoadItem();
                     await Initialize();
@@ -627,7 +627,7 @@ namespace Lanmerel.Keep.Windows
             // Saving is allowed when there are edits or tracked changes, no save or delete is in
             // progress, and the user holds create permission for a new controller or update
             // permission for an existing one.
-            return (IsDirty || ChangeTrackers.Any() && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || (Key != null && GlobalContext.HasUpdatePermission("Controller"))));
+            return ((IsDirty || ChangeTrackers.Any()) && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || (Key != null && GlobalContext.HasUpdatePermission("Controller"))));
         }
 
         /// <summary>
@@ -1342,7 +1342,7 @@ namespace Lanmerel.Keep.Windows
                         return new[] { Resources.The_value_entered_does_not_appear_to_be_a_valid_mac_address };
                     }
                 }
-                else if (IsSubmitting && !IsMacAddressAvailable)
+                if (IsSubmitting && !IsMacAddressAvailable)
                 {
                     return new[] { Resources.Mac_address_is_not_available };
                 }
