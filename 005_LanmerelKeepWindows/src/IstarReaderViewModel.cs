@@ -744,7 +744,7 @@ namespace Lanmerel.Keep.Windows
                 // treats a null result as passing.
                 if (!HasErrors && Door?.HasErrors != true && Rex?.HasErrors != true && Contact?.HasErrors != true && Strike?.HasErrors != true)
                 {
-                    if (IsDirty)
+                    if (IsDirty || IsCustomFormDirty)
                     {
                         // An empty Href marks a reader that has never been stored: it is added,
                         // then linked both ways to the controller, Controller to Reader and Reader
