@@ -53,10 +53,9 @@ namespace Lanmerel.Keep.Windows
             // row keeps the window open.
             if (!Items.Any(x => x.HasErrors))
             {
-                if (IsDirty)
+                if (IsDirty || (ComboBox.Items != null && !ComboBox.Items.SequenceEqual(Items.Select(x => x.Item))))
                 {
-                    // Without the dirty flag the combo box keeps its original array, so an edit
-                    // that only retypes text is not saved.
+                    // Rows added, removed or retyped replace the combo box's original array.
                     ComboBox.Items = Items.Select(x => x.Item).ToArray();
                 }
                 ItemsEditorView.Close();
