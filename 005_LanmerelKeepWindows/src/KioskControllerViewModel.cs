@@ -138,7 +138,6 @@ namespace Lanmerel.Keep.Windows
                 // Loading raises change notifications, so the dirty flag is cleared only after
                 // everything is in place.
                 IsDirty = false;
-                Item.IsDisabled = true;
             }
             catch (Exception ex)
             {
