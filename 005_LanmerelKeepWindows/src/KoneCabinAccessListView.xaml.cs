@@ -29,12 +29,13 @@ namespace Lanmerel.Keep.Windows
     }
 
     /// <summary>
-    /// Throws if the DataContext is not a KoneCabinAccessListViewModel.
+    /// Throws if a non-null DataContext is not a KoneCabinAccessListViewModel.
     /// </summary>
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
       KoneCabinAccessListViewModel = (KoneCabinAccessListViewModel)DataContext;
-      KoneCabinAccessListViewModel.PropertyChanged += PropertyChanged;
+      if (KoneCabinAccessListViewModel != null)
+        KoneCabinAccessListViewModel.PropertyChanged += PropertyChanged;
     }
 
     private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
