@@ -409,7 +409,7 @@ namespace Lanmerel.Keep.Windows
         protected void BottomResize(object sender, DragDeltaEventArgs e)
         {
             // Rounded to whole pixels and clamped at MINIMUM_SIZE: a height of 15 becomes 20.
-            var currentHeight = Math.Round(ActualHeight + e.VerticalChange);
+            var currentHeight = Math.Round((CustomFormControl.VerticalAlignment == VerticalAlignment.Bottom ? OrignalHeight : ActualHeight) + e.VerticalChange);
             Height = currentHeight > MINIMUM_SIZE ? currentHeight : MINIMUM_SIZE;
             e.Handled = true;
         }
