@@ -329,9 +329,9 @@ namespace Lanmerel.Keep.Windows
                         }
                      }
 
-                     // The chosen user is linked only when no user referenced the agent when the
-                     // list above was fetched.
-                     if (assignedUsers.Count() == 0)
+                     // The chosen user is linked only when it did not already reference the agent
+                     // when the list above was fetched.
+                     if (!assignedUsers.Any(x => x.Key == user.Key))
                      {
                         await GlobalContext.Client.AssignConnectedObjectAsync(user, this.Item, "LdapAgent", true);
                      }
@@ -348,8 +348,9 @@ namespace Lanmerel.Keep.Windows
                      }
                   }
 
-                  // ToList iterates over a snapshot of the trackers. The trackers are cleared only
-                  // at the end, after every step has succeeded.
+                  // ToList iterates over a snapshot of the trackers, so a create tracker can be
+                  // removed once its query is stored and linked. The other trackers are cleared
+                  // only at the end, after every step has succeeded.
                   foreach (var changeTracker in this.ChangeTrackers.ToList())
                   {
                      if (changeTracker.KeepObject is LdapQueryViewModel)
@@ -362,6 +363,7 @@ namespace Lanmerel.Keep.Windows
                         {
                            ((LdapQueryViewModel)changeTracker.KeepObject).Item = await GlobalContext.Client.AddLdapQueryAsync(this.Folder, ldapQuery);
                            await GlobalContext.Client.AddLdapQueryToAgent(this.Item, ((LdapQueryViewModel)changeTracker.KeepObject).Item);
+                           this.ChangeTrackers.Remove(changeTracker);
                         }
                         else if (changeTracker.ChangeType == ChangeType.Update)
                         {
