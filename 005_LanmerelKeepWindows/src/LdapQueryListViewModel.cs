@@ -59,8 +59,12 @@ namespace Lanmerel.Keep.Windows
             {
                 if (x.FolderKey == Folder.Key && x.ForType == typeof(LdapQueryInfo))
                 {
+                    var wasDirty = IsDirty;
+                    var pendingUserKey = AssignedUserKey;
                     await LoadData();
-                    IsDirty = false;
+                    if (wasDirty)
+                        AssignedUserKey = pendingUserKey;
+                    IsDirty = wasDirty;
                 }
             });
         }
@@ -236,10 +240,10 @@ namespace Lanmerel.Keep.Windows
 
                     await GlobalContext.Client.UpdateLdapAgentAsync(Item);
                     Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(LdapAgentInfo), ItemKey = Item.Key, CommonName = Item.CommonName });
+                    // Cleared only after a successful save, so the save commands stay disabled
+                    // until the next edit.
+                    IsDirty = false;
                 }
-                // Cleared even when validation failed, so the save commands stay disabled until
-                // the next edit.
-                IsDirty = false;
             }
             catch (Exception ex)
             {
