@@ -480,6 +480,8 @@ namespace Lanmerel.Keep.Windows
                     || e.PropertyName == "BadgeType"
                     || e.PropertyName == "Pin"
                     || e.PropertyName == "AccessLevels"
+                    || e.PropertyName == "AccessLevelFilter"
+                    || e.PropertyName == "EnableCards"
                     || e.PropertyName == "IsHomeAddressChecked")
                     IsDirty = true;
 
