@@ -34,13 +34,16 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// Assumes the new DataContext is always a LiveMonitoringViewModel; each change adds
-        /// another PropertyChanged handler to it.
+        /// Assumes the new DataContext is a LiveMonitoringViewModel or null; each change to a
+        /// view-model adds another PropertyChanged handler to it.
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             LiveMonitoringViewModel = (LiveMonitoringViewModel) DataContext;
-            LiveMonitoringViewModel.PropertyChanged += PropertyChanged;
+            if (LiveMonitoringViewModel != null)
+            {
+                LiveMonitoringViewModel.PropertyChanged += PropertyChanged;
+            }
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
