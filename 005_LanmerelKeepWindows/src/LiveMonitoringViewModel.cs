@@ -427,13 +427,13 @@ namespace Lanmerel.Keep.Windows
                             {
                                 // Live events pass this filter only if they match the selected
                                 // sources when any are set, lie in this folder or have a
-                                // ParentFolder link to it, and are not hardware-status events. The
-                                // first hardware-status check has no null guard, unlike the Bosch
-                                // and Engage checks.
+                                // ParentFolder link to it, and are not hardware-status events. Each
+                                // hardware-status check is skipped when that event type is not
+                                // configured.
                                 if ((KeepObjects?.Any() != true || message.Data.ObjectLinks.Any(x => KeepObjects.Select(y => y.Key).Contains(x.LinkedObjectKey)))
                                     && (message.Data.InFolderKey == Folder.Key
                                         || (IncludeChildFolders && message.Data.ObjectLinks.Any(x => x.Relation == "ParentFolder" && x.LinkedObjectKey == Folder.Key)))
-                                    && GlobalContext.HardwareStatusChangedEventType.Key != message.Data.EventTypeKey
+                                    && (GlobalContext.HardwareStatusChangedEventType == null || GlobalContext.HardwareStatusChangedEventType.Key != message.Data.EventTypeKey)
                                     && (GlobalContext.BoschHardwareStatusChangedEventType == null || GlobalContext.BoschHardwareStatusChangedEventType.Key != message.Data.EventTypeKey)
                                     && (GlobalContext.EngageHardwareStatusChangedEventType == null || GlobalContext.EngageHardwareStatusChangedEventType.Key != message.Data.EventTypeKey))
                                 {
@@ -687,6 +687,8 @@ namespace Lanmerel.Keep.Windows
 
         public async void VideoPlayer(EventMessageViewModel eventMessage, string sourceKey)
         {
+            try
+            {
 
 
             var item = (await GlobalContext.Client.GetByIdsAsync(new[] { sourceKey })).SingleOrDefault();
@@ -746,6 +748,11 @@ namespace Lanmerel.Keep.Windows
                     
 
                 }
+            }
+            }
+            catch (Exception e)
+            {
+                GlobalContext.HandleException(e, nameof(LiveMonitoringViewModel), nameof(VideoPlayer));
             }
         }
 
