@@ -609,6 +609,10 @@ namespace Lanmerel.Keep.Windows
         private async Task LoggedIn()
         {
            await ShowEula();
+            if (!GlobalContext.CurrentUser.AcceptedEULA)
+            {
+                return;
+            }
 
             // Connection details are saved on every successful login, regardless of RememberMe.
             ObjectPersistence.SerializeToProtectedJsonFile(new ConnectionDetailsModel() { ServerAddress = ServerAddress, InstanceName = InstanceName }, ConnectionDetailsFile);
