@@ -452,7 +452,7 @@ namespace Lanmerel.Keep.Windows
                                     
                                     //begin download
                                     w.DownloadFileAsync(
-                                        new Uri($"https://updates.example/video/{plugin.Name}.{plugin.Extension}"),
+                                        new Uri($"https://updates.example/video/{plugin.Name}.{plugin.Extension ?? "msi"}"),
                                         sfd.FileName);
                                 }
                             }
