@@ -22,6 +22,8 @@ namespace Lanmerel.Keep.Windows
 		{
 			Messenger.Default.Register<RefreshRequired>(this, async x =>
 			{
+				try
+				{
 				if (x.FolderKey == Folder.Key && x.ForType == typeof(InstanceInfo))
 				{
 					var folders = await GlobalContext.Client.GetByIdsAsync(new string[] { x.FolderKey });
@@ -50,13 +52,19 @@ namespace Lanmerel.Keep.Windows
 					// Suppresses change tracking while group names are reloaded into every row, so
 					// renaming groups does not mark the document dirty.
 					UpdatingConfigurationNames = true;
-					WebApiClient client = GlobalContext.Client;
-					HolidayExceptionSets = await client.GetHolidayTypesConfigurationAsync(await GlobalContext.GetInstanceForFolder(Folder));
-					foreach (var holidaysViewModel in HolidaysViewModels)
+					try
 					{
-						holidaysViewModel.UpdateTypeNames(HolidayExceptionSets);
+						WebApiClient client = GlobalContext.Client;
+						HolidayExceptionSets = await client.GetHolidayTypesConfigurationAsync(await GlobalContext.GetInstanceForFolder(Folder));
+						foreach (var holidaysViewModel in HolidaysViewModels)
+						{
+							holidaysViewModel.UpdateTypeNames(HolidayExceptionSets);
+						}
 					}
-					UpdatingConfigurationNames = false;
+					finally
+					{
+						UpdatingConfigurationNames = false;
+					}
 				}
 
 				if (x.FolderKey == Folder.Key && x.ForType == typeof(InstanceSettingsInfo))
@@ -64,6 +72,11 @@ namespace Lanmerel.Keep.Windows
 					await LoadSettings();
 					RaisePropertyChanged(() => CanImportGlobalHoliday);
 					RaisePropertyChanged(() => CanSetGlobalHoliday);
+				}
+				}
+				catch (Exception ex)
+				{
+					GlobalContext.HandleException(ex, nameof(NewHolidayViewModel), nameof(RefreshRequired));
 				}
 			});
 		}
@@ -255,7 +268,7 @@ namespace Lanmerel.Keep.Windows
 				var holidayTemplateDialog = HolidayTemplateViewModel.ShowDialog(globalHolidays, HolidaysViewModels.Count);
 				
 				// Importing stays true until the end of this method and suppresses change tracking
-				// in CollectionChanged. If an exception is thrown it is never reset to false.
+				// in CollectionChanged. It is reset to false in the finally block.
 				Importing = holidayTemplateDialog.Importing;
 				if (Importing)
 				{
@@ -276,6 +289,10 @@ namespace Lanmerel.Keep.Windows
 			catch (Exception ex)
 			{
 				GlobalContext.HandleException(ex, nameof(HolidayViewModel), nameof(ImportMasterHoliday));
+			}
+			finally
+			{
+				Importing = false;
 			}
 		}
 
@@ -362,7 +379,7 @@ namespace Lanmerel.Keep.Windows
 
 		/// <summary>
 		/// Changes are sent in tracker order. If a call throws, the remaining changes are not sent
-		/// and the tracker is not cleared.
+		/// and stay in the tracker.
 		/// </summary>
 		public override async Task Saving()
 		{
@@ -371,7 +388,7 @@ namespace Lanmerel.Keep.Windows
 				IsSubmitting = true;
 				if (!HasErrors && !HolidaysViewModels.Any(x => x.HasErrors))
 				{
-					foreach (ChangeTracker change in ChangeTrackers)
+					foreach (ChangeTracker change in ChangeTrackers.ToList())
 					{
 						if (change.KeepObject.GetType() == typeof(NewHolidayListItemViewModel))
 						{
@@ -399,6 +416,7 @@ namespace Lanmerel.Keep.Windows
 								await GlobalContext.Client.DeleteHolidayDayAsync(changedHoliday.Item);
 							}
 						}
+						ChangeTrackers.Remove(change);
 					}
 					IsDirty = false;
 					ChangeTrackers.Clear();
