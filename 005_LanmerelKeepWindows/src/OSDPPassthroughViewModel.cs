@@ -91,7 +91,7 @@ namespace Lanmerel.Keep.Windows
                 if (GlobalContext.OsdpCommandReturnEvent != null &&
                     GlobalContext.OsdpCommandReturnEvent.Key == x.Data.EventTypeKey
                     && x.Data.ObjectLinks.Any(y => y.LinkedObjectKey == Reader.Key))
-                    if (ActiveCommand.Count > 0)
+                    if (ActiveCommand?.Count > 0)
                     {
                         // Stop then Start resets the 30 s interval rather than letting the old
                         // countdown run on.
@@ -263,7 +263,7 @@ namespace Lanmerel.Keep.Windows
         public void TypeChanged()
         {
             // A type change resets the custom list to one blank command, losing any entered data.
-            CustomCommands = new ObservableCollection<OsdpPassthroughCommand> { new OsdpPassthroughCommand { SequenceNumber = 1, Data = "", MessageType = OsdpMessageType.OsdpMfg } };
+            CustomCommands = new ObservableCollection<OsdpPassthroughCommand> { new OsdpPassthroughCommand { SequenceNumber = 1, Data = "", MessageType = SelectedCommandType } };
             RaisePropertyChanged(() => CustomCommands);
             RaisePropertyChanged(() => CanRemove);
         }
@@ -315,6 +315,7 @@ namespace Lanmerel.Keep.Windows
                     ActiveCommand.Enqueue(command);
                 // Registration is repeated because the "sent" handler unregistered after the
                 // previous run.
+                Messenger.Default.Unregister<EventMessageReceived>(this);
                 OSDPPassthroughViewModelRegister();
                 ProgressBar = DownloadProgressViewModel.ShowDialog();
                 ProgressBar.DownloadProgressView.IsProgress = true;
