@@ -131,7 +131,7 @@ namespace Lanmerel.Keep.Windows {
 
                 var reportitem = MetadataBson.FromBson<Jobs.PeopleMetadata>();
 
-                Guid guid = new Guid();
+                Guid guid = Guid.NewGuid();
                 // In this key the Guid text comes before the folder key, unlike the other
                 // handlers, which use the folder key followed by the object key.
                 Messenger.Default.Send(new ShowDocumentRequest { Key = $"{guid.ToString()}{Object.Folder.Key}", ViewModelFactory = async () => { return await PeopleReportFilterViewModel.ShowDialog(cronjob, reportitem); } });
