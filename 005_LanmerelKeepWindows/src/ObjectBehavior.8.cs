@@ -28,10 +28,10 @@ namespace Lanmerel.Keep.Windows
         // null if none does, which fails on the MetaDataBson access; both cases end in the catch
         // block.
         var reportitem = cronjob.ObjectLinks.SingleOrDefault(y => y.Relation == "JobDefinition").MetaDataBson.FromBson<Lanmerel.Keep.JobRunner.Jobs.BadgeTypeMetadata>();
-        // The document key joins Guid.Empty with the folder key, so for a given folder the same
-        // key is sent each time. The view model is built only when the factory runs, and it loads
+        // The document key joins the job key with the folder key, so each job in a folder gets
+        // its own key. The view model is built only when the factory runs, and it loads
         // the job together with the folder resolved above.
-        Messenger.Default.Send(new Keep.Windows.ShowDocumentRequest { Key = Guid.Empty + Folder.Key, ViewModelFactory = async () => await new PropertiesPanelViewModel().Load(cronjob, Folder) });
+        Messenger.Default.Send(new Keep.Windows.ShowDocumentRequest { Key = cronjob.Key + Folder.Key, ViewModelFactory = async () => await new PropertiesPanelViewModel().Load(cronjob, Folder) });
       }
       catch (Exception ex)
       {
