@@ -71,7 +71,7 @@ namespace Lanmerel.Keep.Windows
                 var request = new ShowDocumentRequest();
                 // The key ends with the folder key, so a null Folder throws here and reaches the
                 // catch below.
-                request.Key = new Guid().ToString() + CurrentObject.Folder.Key;
+                request.Key = Guid.NewGuid().ToString() + CurrentObject.Folder.Key;
                 // The panel view model is created only when the messenger handler calls this
                 // factory, not here.
                 request.ViewModelFactory = async () => new PanelViewModel();
@@ -117,7 +117,7 @@ namespace Lanmerel.Keep.Windows
 
                 var reportitem = cronjob.ObjectLinks.SingleOrDefault(y => y.Relation == "JobDefinition").MetaDataBson.FromBson<CardDeactivationMetadata>();
                 var request = new ShowDocumentRequest();
-                request.Key = new Guid().ToString() + CurrentObject.Folder.Key;
+                request.Key = Guid.NewGuid().ToString() + CurrentObject.Folder.Key;
                 request.ViewModelFactory = async () => new PanelViewModel();
 				Messenger.Default.Send(request);
             }
@@ -160,7 +160,7 @@ namespace Lanmerel.Keep.Windows
 
                 var reportitem = cronjob.ObjectLinks.SingleOrDefault(y => y.Relation == "JobDefinition").MetaDataBson.FromBson<CardholderAttendanceMetadata>();
                 var request = new ShowDocumentRequest();
-                request.Key = new Guid().ToString() + CurrentObject.Folder.Key;
+                request.Key = Guid.NewGuid().ToString() + CurrentObject.Folder.Key;
                 request.ViewModelFactory = async () => new PanelViewModel();
 				Messenger.Default.Send(request);
             }
@@ -203,7 +203,7 @@ namespace Lanmerel.Keep.Windows
 
                 var reportitem = cronjob.ObjectLinks.SingleOrDefault(y => y.Relation == "JobDefinition").MetaDataBson.FromBson<EntryAndExitMetadata>();
                 var request = new ShowDocumentRequest();
-                request.Key = new Guid().ToString() + CurrentObject.Folder.Key;
+                request.Key = Guid.NewGuid().ToString() + CurrentObject.Folder.Key;
                 request.ViewModelFactory = async () => new PanelViewModel();
 				Messenger.Default.Send(request);
             }
