@@ -209,7 +209,7 @@ namespace Lanmerel.Keep.Windows
 
             // A null MaskDoorForcedOpen counts as unmasked, so a reader whose mask state is
             // unknown still gets the Mask command; a reader already masked gets no event.
-            if (!(status.MaskDoorForcedOpen ?? false))
+            if (controller != null && !(status.MaskDoorForcedOpen ?? false))
             {
                 // Mask and Unmask share the forced-open-masking nickname and differ only by the
                 // Status field in the payload, so that string is what selects the direction.
@@ -243,7 +243,7 @@ namespace Lanmerel.Keep.Windows
 
             // A null MaskDoorHeldOpen is treated as unmasked, so the Mask command is sent; a
             // reader already masked is skipped.
-            if (!(status.MaskDoorHeldOpen ?? false))
+            if (controller != null && !(status.MaskDoorHeldOpen ?? false))
             { 
                 await GlobalContext.Client.PublishEventAsync(Folder, "DorveviaCommands", new MonikerItem { Namespace = "DorveviaServiceCommands", Nickname = "dorvevia:held-open-masking" }, DateTime.UtcNow,
                     new
@@ -276,7 +276,7 @@ namespace Lanmerel.Keep.Windows
 
             // Only a reader whose MaskDoorForcedOpen is explicitly true gets the Unmask command;
             // null or false is treated as already unmasked and nothing is published.
-            if (status.MaskDoorForcedOpen ?? false)
+            if (controller != null && (status.MaskDoorForcedOpen ?? false))
             {
                 await GlobalContext.Client.PublishEventAsync(Folder, "DorveviaCommands", new MonikerItem { Namespace = "DorveviaServiceCommands", Nickname = "dorvevia:forced-open-masking" }, DateTime.UtcNow,
                     new
@@ -305,7 +305,7 @@ namespace Lanmerel.Keep.Windows
             var status = (ReaderStatusItem)readerInfo.Status;
 
             // Only an explicit true sends Unmask; null and false both leave the reader untouched.
-            if (status.MaskDoorHeldOpen ?? false)
+            if (controller != null && (status.MaskDoorHeldOpen ?? false))
             {
                 await GlobalContext.Client.PublishEventAsync(Folder, "DorveviaCommands", new MonikerItem { Namespace = "DorveviaServiceCommands", Nickname = "dorvevia:held-open-masking" }, DateTime.UtcNow,
                     new
@@ -405,6 +405,10 @@ namespace Lanmerel.Keep.Windows
             // here the passed object is the controller and the reader is looked up from it, which
             // is why the payload swaps roles.
             IsonasReaderInfo assocDoor = (await GlobalContext.Client.GetReferencingObjectsAsync<IsonasReaderInfo>(reader, "Controller")).SingleOrDefault();
+            if (assocDoor == null)
+            {
+                return;
+            }
 
 
 
