@@ -118,6 +118,7 @@ namespace Lanmerel.Keep.Windows
                 item.ConfigurationObject = configurations;
                 RaisePropertyChanged(() => ClientId);
                 RaisePropertyChanged(() => CustomerId);
+                RaisePropertyChanged(() => ClientSecret);
                 RaisePropertyChanged(() => DefaultPartNumber);
                 RaisePropertyChanged(() => GrantType);
             }
@@ -166,7 +167,7 @@ namespace Lanmerel.Keep.Windows
 
         public override void Delete(Action action)
         {
-            // The lambda is assigned only to the parameter, so the caller never gets it.
+            // The lambda replaces the parameter and is handed to base.Delete, which asks first.
             action = async () =>
             {
                 try
@@ -180,6 +181,7 @@ namespace Lanmerel.Keep.Windows
                 
                 }
             };
+            base.Delete(action);
         }
 
         protected override void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
