@@ -138,13 +138,19 @@ namespace OscarWpfSample.Model
         }
 
         /// <summary>
-        /// Both calls start without waiting, so the zoom stop can be dropped while the pan/tilt
-        /// stop still holds the flag.
+        /// Sends the pan/tilt stop and then the zoom stop in turn, without taking the flag, so
+        /// neither stop is dropped. Failures are swallowed.
         /// </summary>
-        public void StopPtz(string cameraId)
+        public async void StopPtz(string cameraId)
         {
-            this.PanTilt(cameraId, 0, 0);
-            this.Zoom(cameraId, 0);
+            try
+            {
+                await oscarDvr.PanTilt(cameraId, 0, 0);
+                await oscarDvr.Zoom(cameraId, 0);
+            }
+            catch (Exception)
+            {
+            }
         }
     }
     
