@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using OscarWpfSample.Model;
 
@@ -14,6 +15,8 @@ namespace OscarWpfSample.Wrapper {
         /// keeps only the function pointer.
         /// </summary>
         private readonly ApiDefs.OscarCallback onErrorDelegate = OnErrorCallback;
+
+        private GCHandle thisHandle;
 
         private const ApiDefs.OscarCodecType defaultCodec = ApiDefs.OscarCodecType.PCM_S16LE;
         /// <summary>
@@ -34,7 +37,8 @@ namespace OscarWpfSample.Wrapper {
         
         internal OscarAudioStreamer(UInt32 oscarDvrHandle, String[] cameraIds, ApiDefs.OscarCodecType codecType, UInt32 sampleRate) {
             // Passed as cbContext so the static OnErrorCallback can find this instance again.
-            var thisContext = (IntPtr)GCHandle.Alloc(this);
+            thisHandle = GCHandle.Alloc(this);
+            var thisContext = (IntPtr)thisHandle;
             codec = codecType;
             // Sample rates above Int32.MaxValue turn negative in SampleRate.
             this.sampleRate = (int)sampleRate;
@@ -47,6 +51,7 @@ namespace OscarWpfSample.Wrapper {
                 ref oscarStreamerHandle);
 
             if (result != (Int32)ApiDefs.OscarResultCodes.ORESULT_OK) {
+                thisHandle.Free();
                 throw new ApiException(result, "ApiWrapper.oscarCreateAudioStreamer Failed");
             }
         }
@@ -65,9 +70,13 @@ namespace OscarWpfSample.Wrapper {
         private static void OnErrorCallback(IntPtr context, Int32 result) {
             // The callback is static so the delegate captures no instance. The instance is
             // recovered from the GCHandle passed as context.
-            var gcHandle = GCHandle.FromIntPtr(context);
-            var audioStreamer = (OscarAudioStreamer) gcHandle.Target;
-            audioStreamer?.OnError(result);
+            try {
+                var gcHandle = GCHandle.FromIntPtr(context);
+                var audioStreamer = (OscarAudioStreamer) gcHandle.Target;
+                audioStreamer?.OnError(result);
+            } catch (Exception ex) {
+                Debug.WriteLine(ex);
+            }
         }
 
         private void OnError(Int32 result) {
@@ -80,6 +89,7 @@ namespace OscarWpfSample.Wrapper {
             if (result != (Int32)ApiDefs.OscarResultCodes.ORESULT_OK) {
                 throw new ApiException(result, "ApiWrapper.oscarDestroyAudioStreamer Failed");
             }
+            thisHandle.Free();
         }
     }
 }
