@@ -47,6 +47,7 @@ namespace OscarWpfSample.Wrapper
         private GCHandle gcOscarExportImageCallback;
         private GCHandle gcOscarDvr;
         private Stream outputFile;
+        private Stream outputImageFile;
 
         public event EventHandler<EventArgs> ExportFinished;
         public event EventHandler<EventArgs> Connected;
@@ -236,17 +237,18 @@ namespace OscarWpfSample.Wrapper
 
         public Task RefreshDvrInfo()
         {
-            // The source is replaced on every call, so a call made while one is pending gets a
-            // task that is already done.
-            refreshSource = new TaskCompletionSource<object>(this);
+            // A call made while one is pending, or without a connection, gets a task that is
+            // already done, and the pending source is kept.
             if (!IsConnected || refreshOpHandle != 0)
             {
-                refreshSource.SetResult(null);
-                return refreshSource.Task;
+                TaskCompletionSource<object> done = new TaskCompletionSource<object>(this);
+                done.SetResult(null);
+                return done.Task;
             }
 
-            // A fresh GCHandle is allocated for every call, and no callback frees it.
-            IntPtr context = (IntPtr)GCHandle.Alloc(this);
+            refreshSource = new TaskCompletionSource<object>(this);
+            // The context is the handle made in the constructor, which Dispose frees.
+            IntPtr context = (IntPtr)gcOscarDvr;
             int result = oscarRefreshDvrInfo(oscarDvrHandle, refreshDelegate, context, ref refreshOpHandle);
             if (result != 0)
             {
@@ -289,13 +291,14 @@ namespace OscarWpfSample.Wrapper
                 tcs.SetResult(null);
                 return tcs.Task;
             }
-            IntPtr context = (IntPtr)GCHandle.Alloc(this);
+            IntPtr context = (IntPtr)gcOscarDvr;
             int result = oscarPanTilt(oscarDvrHandle, cameraId, pan, tilt, panTiltDelegate, context, ref panTiltOpHandle);
             if (result != 0)
             {
                 tcs.SetException(new ApiException(result, "ApiWrapper.oscarPanTilt failed"));
+                return tcs.Task;
             }
-            // The source is stored even when the native call failed synchronously, so later
+            // The source is stored only when the native call started, so later
             // PanTilt calls are ignored until a callback clears it.
             panTiltSource = tcs;
             return tcs.Task;
@@ -336,14 +339,15 @@ namespace OscarWpfSample.Wrapper
                 tcs.SetResult(null);
                 return tcs.Task;
             }
-            IntPtr context = (IntPtr)GCHandle.Alloc(this);
+            IntPtr context = (IntPtr)gcOscarDvr;
             int result = oscarZoom(oscarDvrHandle, cameraId, zoom, zoomDelegate, context, ref zoomOpHandle);
             if (result != 0)
             {
                 tcs.SetException(new ApiException(result, "ApiWrapper.oscarZoom failed"));
+                return tcs.Task;
             }
-            // A faulted source is still stored, so further zooms are dropped until a callback
-            // comes.
+            // The source is stored only when the call started, so further zooms are dropped
+            // until a callback comes.
             zoomSource = tcs;
             return tcs.Task;
         }
@@ -428,9 +432,12 @@ namespace OscarWpfSample.Wrapper
 
         void OnExportDone(int result, int finished, IntPtr data, int size)
         {
-            // Cleared on each chunk, so a later StartExport can begin while chunks are still
-            // arriving.
-            exportHandle = 0;
+            // Cleared on the last chunk or on failure, so a later StartExport waits until this
+            // export ends.
+            if (result != 0 || finished != 0)
+            {
+                exportHandle = 0;
+            }
             if (result != 0)
             {
                 outputFile = null;
@@ -463,11 +470,19 @@ namespace OscarWpfSample.Wrapper
                     ExportFinished?.Invoke(null, new EventArgs());
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // A write error drops the stream without closing it, and the export task is never
-                // completed.
+                // A write error closes the stream and faults the export task.
+                Stream stream = outputFile;
                 outputFile = null;
+                exportSource.TrySetException(e);
+                try
+                {
+                    stream?.Close();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -495,15 +510,13 @@ namespace OscarWpfSample.Wrapper
                 return tcs.Task;
             }
 
-            // This uses the same outputFile field as clip export, so an image export started
-            // during a clip export takes over the stream.
-            outputFile = new FileStream(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+            // Image export writes to its own stream, separate from the clip export stream.
+            outputImageFile = new FileStream(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
             exportImageSource = new TaskCompletionSource<object>(this);
 
             IntPtr context = (IntPtr)gcOscarDvr;
-            // The operation handle is written to exportHandle rather than exportImageHandle, so
-            // the busy check above never trips.
-            int result = oscarExportImage(oscarDvrHandle, cameraId, streamType, startTime, width, height, oscarExportImageCallback, context, ref exportHandle);
+            // The operation handle is kept in exportImageHandle for the busy check above.
+            int result = oscarExportImage(oscarDvrHandle, cameraId, streamType, startTime, width, height, oscarExportImageCallback, context, ref exportImageHandle);
 
             if (result != 0)
             {
@@ -528,53 +541,57 @@ namespace OscarWpfSample.Wrapper
 
         void OnExportImageDone(int result, int finished, IntPtr data, int size)
         {
-            exportHandle = 0;
+            if (result != 0 || finished != 0)
+            {
+                exportImageHandle = 0;
+            }
             if (result != 0)
             {
-                outputFile = null;
+                outputImageFile = null;
                 exportImageSource.SetException(new Exception("Image Export failed with code: " + result));
                 return;
             }
 
             try
             {
-                if (size > 0 && outputFile != null)
+                if (size > 0 && outputImageFile != null)
                 {
                     byte[] bytes = new byte[size];
                     Marshal.Copy(data, bytes, 0, size);
-                    outputFile.Write(bytes, 0, size);
+                    outputImageFile.Write(bytes, 0, size);
                 }
 
                 if (finished != 0)
                 {
-                    if (outputFile != null)
+                    if (outputImageFile != null)
                     {
-                        outputFile.Flush();
-                        outputFile.Close();
+                        outputImageFile.Flush();
+                        outputImageFile.Close();
                     }
 
-                    outputFile = null;
+                    outputImageFile = null;
                     exportImageSource.SetResult(null);
                 }
             }
             catch (Exception)
             {
-                outputFile = null;
+                outputImageFile = null;
             }
         }
 
         public Task<DateTime> GetSystemTime()
         {
-            // A call made while one is pending replaces the source, and the earlier task is never
-            // completed.
-            systemTimeSource = new TaskCompletionSource<DateTime>(this);
+            // A call made while one is pending gets a faulted task, and the pending source is
+            // kept.
             if (!IsConnected || systemTimeOpHandle != 0)
             {
-                systemTimeSource.SetException(new Exception("ApiWrapper.oscarGetSystemTime is not valid at this time."));
-                return systemTimeSource.Task;
+                TaskCompletionSource<DateTime> failed = new TaskCompletionSource<DateTime>(this);
+                failed.SetException(new Exception("ApiWrapper.oscarGetSystemTime is not valid at this time."));
+                return failed.Task;
             }
 
-            IntPtr context = (IntPtr)GCHandle.Alloc(this);
+            systemTimeSource = new TaskCompletionSource<DateTime>(this);
+            IntPtr context = (IntPtr)gcOscarDvr;
             int result = oscarGetSystemTime(oscarDvrHandle, systemTimeDelegate, context, ref systemTimeOpHandle);
             if (result != 0)
             {
