@@ -200,11 +200,12 @@ namespace OscarWpfSample.Wrapper
             gchandle.Free();
 
             // Get the correct frame
-            gchandle = GCHandle.Alloc(GetFrameBytes(out frameInfo), GCHandleType.Pinned);
+            var frameBytes = GetFrameBytes(out frameInfo);
+            gchandle = GCHandle.Alloc(frameBytes, GCHandleType.Pinned);
             frameBuffer = gchandle.AddrOfPinnedObject();
 
-            // frameBufferSize now has the correct size
-            error = ApiWrapper.oscarGetCurrentFrame(streamHandle, 0, OscarFrameFormat.OscarFormatRgb24, ref frameInfo, frameBuffer, frameBufferSize, ref frameBufferSize);
+            // The size passed is the length of the buffer actually pinned
+            error = ApiWrapper.oscarGetCurrentFrame(streamHandle, 0, OscarFrameFormat.OscarFormatRgb24, ref frameInfo, frameBuffer, frameBytes?.Length ?? 0, ref frameBufferSize);
             gchandle.Free();
 
             return frameInfo;
