@@ -22,10 +22,18 @@ namespace Lanmerel.Keep.Windows
         }
         public virtual async void DoubleClick()
         {
-            // The editor needs the downstream object the output hangs off, so it is fetched first.
-            var outputs = await GlobalContext.Client.GetConnectedObjectsAsync(Item, "Downstream");
-            // Null when there is no downstream; more than one throws and no document is opened.
-            var downstream = outputs.OfType<DorveviaDownstreamInfo>().SingleOrDefault();
+            DorveviaDownstreamInfo downstream;
+            try
+            {
+                // The editor needs the downstream object the output hangs off, so it is fetched first.
+                var outputs = await GlobalContext.Client.GetConnectedObjectsAsync(Item, "Downstream");
+                // Null when there is no downstream; more than one throws and no document is opened.
+                downstream = outputs.OfType<DorveviaDownstreamInfo>().SingleOrDefault();
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             Messenger.Default.Send(new ShowDocumentRequest
             {
