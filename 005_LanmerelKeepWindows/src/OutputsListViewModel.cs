@@ -27,7 +27,14 @@ namespace Lanmerel.Keep.Windows
             Messenger.Default.Register<RefreshRequired>(this, async x =>
             {
                 //refreshes the list when any output is modified
-                if (x.FolderKey == Folder.Key && x.ForType == typeof(DorveviaOutputInfo)) await LoadData();
+                try
+                {
+                    if (x.FolderKey == Folder.Key && x.ForType == typeof(DorveviaOutputInfo)) await LoadData();
+                }
+                catch (Exception ex)
+                {
+                    GlobalContext.HandleException(ex, nameof(OutputsListViewModel), nameof(LoadData));
+                }
             });
         }
 
