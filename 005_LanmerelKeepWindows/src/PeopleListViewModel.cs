@@ -65,10 +65,14 @@ namespace Lanmerel.Keep.Windows
         {
             ItemsCollection.Clear();
 
+            LoadedPages.Clear();
+
             // Choosing the letter that is already active clears the filter.
             Letter = (Letter == letter) ? Letter.None : letter;
 
             SearchText = null;
+
+            Timer?.Dispose();
 
             if (Letter == Letter.None)
             {
