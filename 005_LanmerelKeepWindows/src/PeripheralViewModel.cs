@@ -42,7 +42,7 @@ namespace Lanmerel.Keep.Windows
 
         public void OnBacnetReadOnlyChanged()
         {
-            Item.BacnetReadOnly = BacnetReadOnly;
+            Item.BacnetReadOnly = EnableBacnet ? (bool?) BacnetReadOnly : null;
         }
         
         protected PeripheralViewModel(DorveviaPeripheralInfo peripheral) : base(peripheral)
