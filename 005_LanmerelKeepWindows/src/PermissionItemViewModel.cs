@@ -232,9 +232,9 @@ namespace Lanmerel.Keep.Windows
             // all five basic flags above.
             AdvancedActions = operationRightActions.Where(x => x != "Create" && x != "Read" && x != "Update" && x != "Delete" && x != "Publish" && !x.Contains("AddLink") && !x.Contains("RemoveLink")).OfType<object>().ToList();
             // A "*" action expands to the wildcard pair "AddLink:*" and "RemoveLink:*". Otherwise
-            // Linking keeps every action that is not one of the five basic rights. Assigning it
+            // Linking keeps only the AddLink and RemoveLink actions. Assigning it
             // rebuilds Item.Actions through SetActions.
-            Linking = operationRightActions.Any(x => x == "*") ? new string[] { "AddLink:*", "RemoveLink:*" } : operationRightActions.Where(x => x != "Create" && x != "Read" && x != "Update" && x != "Delete" && x != "Publish").ToArray();
+            Linking = operationRightActions.Any(x => x == "*") ? new string[] { "AddLink:*", "RemoveLink:*" } : operationRightActions.Where(x => x != "Create" && x != "Read" && x != "Update" && x != "Delete" && x != "Publish" && (x.Contains("AddLink") || x.Contains("RemoveLink"))).ToArray();
             AppliesTo = operationRight?.ObjectLinks.Where(x => x.Relation == nameof(AppliesTo)).Select(x => new BaseInfo
             {
                 Key = x.LinkedObjectKey,
