@@ -649,6 +649,10 @@ namespace Lanmerel.Keep.Windows
                                                                                                             MessageBoxImage.Error,
                                                                                                             MessageBoxResult.OK);
                                                                                                     }
+                                                                                                    else
+                                                                                                    {
+                                                                                                        throw foe;
+                                                                                                    }
                                                                                                 }
                                                                                             }
                                                                                             #endregion New Card assignment
