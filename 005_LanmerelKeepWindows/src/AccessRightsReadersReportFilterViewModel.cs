@@ -27,7 +27,7 @@ namespace Lanmerel.Keep.Windows
             CanSchedule = folder is InstanceInfo;
             IsSaved = Job?.Key != null;
             Key = folder.Key + Job?.Key;
-            if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder) && folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+            if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder) && folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
             {
                 ShowSpanScope = true;
                 SpanScope = true;

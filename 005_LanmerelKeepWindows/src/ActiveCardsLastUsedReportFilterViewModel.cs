@@ -44,9 +44,9 @@ namespace Lanmerel.Keep.Windows
             if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder))
             {
                 // Span scope is offered only when this folder is the instance-scope root itself.
-                // SingleOrDefault throws if more than one "InstanceScope" link exists, and the
-                // member access throws if there is none.
-                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                // SingleOrDefault throws if more than one "InstanceScope" link exists; none leaves
+                // span scope off.
+                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     ShowSpanScope = true;
                     SpanScope = true;

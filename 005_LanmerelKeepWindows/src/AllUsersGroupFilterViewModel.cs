@@ -39,7 +39,7 @@ namespace Lanmerel.Keep.Windows
 
             if (showSpanScope && this.Folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(this.Folder))
             {
-                if (this.Folder.Key == this.Folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                if (this.Folder.Key == this.Folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     this.ShowSpanScope = true;
                     this.SpanScope = true;

@@ -35,7 +35,7 @@ namespace Lanmerel.Keep.Windows
 
             if (showSpanScope && folder is InstanceInfo &&
                 GlobalContext.IsEnterpriseInstance(Folder) && // Only show for Enterprise instances
-                folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
             {
                 ShowSpanScope = true;
                 SpanScope = true;

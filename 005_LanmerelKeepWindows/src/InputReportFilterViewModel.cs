@@ -26,7 +26,7 @@ namespace Lanmerel.Keep.Windows
             CanSchedule = false;
             Key = folder.Key + Job?.Key;
             IsSaved = Job?.Key != null;
-            if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder) && folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+            if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder) && folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
             {
                 ShowSpanScope = true;
                 SpanScope = true;

@@ -25,7 +25,7 @@ namespace Lanmerel.Keep.Windows
 
             if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder))
             {
-                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     ShowSpanScope = true;
                     SpanScope = true;

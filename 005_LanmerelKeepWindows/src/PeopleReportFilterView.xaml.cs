@@ -56,7 +56,7 @@ namespace Lanmerel.Keep.Windows
 
             if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder))
             {
-                var pscope = folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey;
+                var pscope = folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey;
                 if (folder.Key == pscope)
                 {
                     ShowSpanScope = true;

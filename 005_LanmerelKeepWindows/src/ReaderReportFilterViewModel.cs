@@ -34,7 +34,7 @@ namespace Lanmerel.Keep.Windows
             this.IsSaved = Job?.Key != null;
             if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(this.Folder))
             {
-                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     this.ShowSpanScope = true;
                     this.SpanScope = true;

@@ -79,8 +79,8 @@ namespace Lanmerel.Keep.Windows
             if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder))
             {
                 // SingleOrDefault throws if the folder has more than one InstanceScope link. If it
-                // has none, reading LinkedObjectKey on the null result throws instead.
-                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                // has none, span scope stays off.
+                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     ShowSpanScope = true;
                     SpanScope = true;

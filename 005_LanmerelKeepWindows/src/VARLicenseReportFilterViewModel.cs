@@ -31,7 +31,7 @@ namespace Lanmerel.Keep.Windows
 
             if (showSpanScope == true && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder) == true)
             {
-                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     ShowSpanScope = true;
                     SpanScope = true;

@@ -61,9 +61,9 @@ namespace Lanmerel.Keep.Windows
             base.Key = folder.Key + Job?.Key;
 
             // Span scope is offered only when the folder is the instance named by its own
-            // InstanceScope link. SingleOrDefault throws if more than one such link exists, and
-            // the member access fails if there is none.
-            if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder) && folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+            // InstanceScope link. SingleOrDefault throws if more than one such link exists; none
+            // leaves span scope off.
+            if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder) && folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
             {
                 ShowSpanScope = true;
                 SpanScope = true;

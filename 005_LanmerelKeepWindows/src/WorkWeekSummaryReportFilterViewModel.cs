@@ -73,9 +73,9 @@ public class WorkWeekSummaryReportFilterViewModel : BaseReportFilterViewModel<Wo
         if (showSpanScope && Folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder))
         {
             // Span scope is offered only when this folder is its own instance scope;
-            // SingleOrDefault throws if the folder has more than one InstanceScope link, and a
-            // missing link makes the property access throw.
-            if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+            // SingleOrDefault throws if the folder has more than one InstanceScope link; a
+            // missing link leaves span scope off.
+            if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
             {
                 ShowSpanScope = true;
                 SpanScope = true;
