@@ -67,7 +67,7 @@ namespace Lanmerel.Keep.Windows
                     if (GlobalContext.IsEnterpriseInstance(Folder))
                     {
                         var instanceScope = folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope");
-                        if (folder.Key == instanceScope.LinkedObjectKey)
+                        if (folder.Key == instanceScope?.LinkedObjectKey)
                         {
                             ShowSpanScope = true;
                             SpanScope = true;
