@@ -29,8 +29,11 @@ namespace Lanmerel.Keep.Windows
         }
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (AccessRightsListViewModel != null)
+                AccessRightsListViewModel.PropertyChanged -= PropertyChanged;
             AccessRightsListViewModel = (AccessRightsListViewModel)DataContext;
-            AccessRightsListViewModel.PropertyChanged += PropertyChanged;
+            if (AccessRightsListViewModel != null)
+                AccessRightsListViewModel.PropertyChanged += PropertyChanged;
         }
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {

@@ -33,9 +33,12 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (AlarmDefinitionsListViewModel != null)
+                AlarmDefinitionsListViewModel.PropertyChanged -= PropertyChanged;
             AlarmDefinitionsListViewModel = (AlarmDefinitionsListViewModel)DataContext;
 			// Closing the panel removes this view's print registration.
-			AlarmDefinitionsListViewModel.PropertyChanged += PropertyChanged;
+			if (AlarmDefinitionsListViewModel != null)
+			    AlarmDefinitionsListViewModel.PropertyChanged += PropertyChanged;
         }
 
 		void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -31,9 +31,12 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (ApplicationsListViewModel != null)
+                ApplicationsListViewModel.PropertyChanged -= PropertyChanged;
             ApplicationsListViewModel = (ApplicationsListViewModel)DataContext;
             // Closing the panel unregisters this view from print requests.
-            ApplicationsListViewModel.PropertyChanged += PropertyChanged;
+            if (ApplicationsListViewModel != null)
+                ApplicationsListViewModel.PropertyChanged += PropertyChanged;
         }
 
 		void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -39,8 +39,11 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (AreaOccupantsListViewModel != null)
+                AreaOccupantsListViewModel.PropertyChanged -= PropertyChanged;
             AreaOccupantsListViewModel = (AreaOccupantsListViewModel)DataContext;
-            AreaOccupantsListViewModel.PropertyChanged += PropertyChanged;
+            if (AreaOccupantsListViewModel != null)
+                AreaOccupantsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -24,10 +24,13 @@ namespace Lanmerel.Keep.Windows {
     }
 
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
+      if (AssignedObjectsViewModel != null)
+        AssignedObjectsViewModel.PropertyChanged -= PropertyChanged;
       // The cast assumes DataContext is always an AssignedObjectsViewModel; any other context
       // throws here.
       AssignedObjectsViewModel = (AssignedObjectsViewModel) DataContext;
-      AssignedObjectsViewModel.PropertyChanged += PropertyChanged;
+      if (AssignedObjectsViewModel != null)
+        AssignedObjectsViewModel.PropertyChanged += PropertyChanged;
     }
 
     private void PropertyChanged(object sender, PropertyChangedEventArgs e) {

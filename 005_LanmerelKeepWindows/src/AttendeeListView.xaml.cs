@@ -23,9 +23,12 @@ namespace Lanmerel.Keep.Windows {
     }
 
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
+      if (AttendeeListViewModel != null)
+        AttendeeListViewModel.PropertyChanged -= PropertyChanged;
       // The cast assumes DataContext is always an AttendeeListViewModel.
       AttendeeListViewModel = (AttendeeListViewModel) DataContext;
-      AttendeeListViewModel.PropertyChanged += PropertyChanged;
+      if (AttendeeListViewModel != null)
+        AttendeeListViewModel.PropertyChanged += PropertyChanged;
     }
 
     private void PropertyChanged(object sender, PropertyChangedEventArgs e) {

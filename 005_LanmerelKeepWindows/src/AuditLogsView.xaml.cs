@@ -146,10 +146,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (this.AuditLogViewModel != null)
+                this.AuditLogViewModel.PropertyChanged -= PropertyChanged;
             this.AuditLogViewModel = (AuditLogsViewModel)this.DataContext;
-            // A new handler is attached each time the DataContext changes, and the old view model
-            // is never detached.
-            this.AuditLogViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (this.AuditLogViewModel != null)
+                this.AuditLogViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

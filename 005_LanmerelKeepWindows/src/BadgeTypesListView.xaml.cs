@@ -30,8 +30,11 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (BadgeTypesListViewModel != null)
+                BadgeTypesListViewModel.PropertyChanged -= PropertyChanged;
             BadgeTypesListViewModel = (BadgeTypesListViewModel)DataContext;
-            BadgeTypesListViewModel.PropertyChanged += PropertyChanged;
+            if (BadgeTypesListViewModel != null)
+                BadgeTypesListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -27,8 +27,11 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (BoschServicesListViewModel != null)
+                BoschServicesListViewModel.PropertyChanged -= PropertyChanged;
             BoschServicesListViewModel = (BoschServicesListViewModel)DataContext;
-            BoschServicesListViewModel.PropertyChanged += PropertyChanged;
+            if (BoschServicesListViewModel != null)
+                BoschServicesListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -43,10 +43,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Each change of DataContext adds another PropertyChanged handler; the handler is
-            // never removed.
+            if (CameraViewModel != null)
+                CameraViewModel.PropertyChanged -= PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
             CameraViewModel = (CameraViewModel)DataContext;
-            CameraViewModel.PropertyChanged += PropertyChanged;
+            if (CameraViewModel != null)
+                CameraViewModel.PropertyChanged += PropertyChanged;
         }
 
         #region Manualy resize VideoPlayer

@@ -33,10 +33,13 @@ namespace Lanmerel.Keep.Windows
 
         void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (CardFormatsListViewModel != null)
+                CardFormatsListViewModel.PropertyChanged -= PropertyChanged;
             // The cast assumes the DataContext is always a CardFormatsListViewModel; any other
             // type throws here.
             CardFormatsListViewModel = (CardFormatsListViewModel)DataContext;
-            CardFormatsListViewModel.PropertyChanged += PropertyChanged;
+            if (CardFormatsListViewModel != null)
+                CardFormatsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         void PropertyChanged(object sender, PropertyChangedEventArgs e)

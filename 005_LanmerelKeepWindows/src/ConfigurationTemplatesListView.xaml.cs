@@ -33,10 +33,13 @@ namespace Lanmerel.Keep.Windows
 
         void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (ConfigurationTemplatesListViewModel != null)
+                ConfigurationTemplatesListViewModel.PropertyChanged -= PropertyChanged;
             // The cast assumes a ConfigurationTemplatesListViewModel; any other DataContext throws
             // here.
             ConfigurationTemplatesListViewModel = (ConfigurationTemplatesListViewModel)DataContext;
-            ConfigurationTemplatesListViewModel.PropertyChanged += PropertyChanged;
+            if (ConfigurationTemplatesListViewModel != null)
+                ConfigurationTemplatesListViewModel.PropertyChanged += PropertyChanged;
         }
 
         void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -30,8 +30,11 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (ControllersListViewModel != null)
+                ControllersListViewModel.PropertyChanged -= PropertyChanged;
             ControllersListViewModel = (ControllersListViewModel)DataContext;
-            ControllersListViewModel.PropertyChanged += PropertyChanged;
+            if (ControllersListViewModel != null)
+                ControllersListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -29,10 +29,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // A new DataContext hooks a new handler; the previous view model's handler is not
-            // removed.
+            if (CustomFormViewModel != null)
+                CustomFormViewModel.PropertyChanged -= PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
             CustomFormViewModel = (CustomFormViewModel)DataContext;
-            CustomFormViewModel.PropertyChanged += PropertyChanged;
+            if (CustomFormViewModel != null)
+                CustomFormViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -30,8 +30,11 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (CustomFormsListViewModel != null)
+                CustomFormsListViewModel.PropertyChanged -= PropertyChanged;
             CustomFormsListViewModel = (CustomFormsListViewModel)DataContext;
-            CustomFormsListViewModel.PropertyChanged += PropertyChanged;
+            if (CustomFormsListViewModel != null)
+                CustomFormsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -35,8 +35,11 @@ namespace Lanmerel.Keep.Windows
 
 		private void OnDataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
 		{
+			if (this.DownstreamsListViewModel != null)
+				this.DownstreamsListViewModel.PropertyChanged -= this.PropertyChanged;
 			this.DownstreamsListViewModel = (DownstreamsListViewModel)this.DataContext;
-			this.DownstreamsListViewModel.PropertyChanged += this.PropertyChanged;
+			if (this.DownstreamsListViewModel != null)
+				this.DownstreamsListViewModel.PropertyChanged += this.PropertyChanged;
 		}
 
 		private void PropertyChanged(object sender, PropertyChangedEventArgs e)

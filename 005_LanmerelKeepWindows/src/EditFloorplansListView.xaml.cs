@@ -32,9 +32,12 @@ namespace Lanmerel.Keep.Windows
 		
 		private void OnDataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
 		{
+			if (this.EditFloorplansListViewModel != null)
+				this.EditFloorplansListViewModel.PropertyChanged -= this.PropertyChanged;
 			// The cast assumes this view is only ever bound to an EditFloorplansListViewModel.
 			this.EditFloorplansListViewModel = (EditFloorplansListViewModel)this.DataContext;
-			this.EditFloorplansListViewModel.PropertyChanged += this.PropertyChanged;
+			if (this.EditFloorplansListViewModel != null)
+				this.EditFloorplansListViewModel.PropertyChanged += this.PropertyChanged;
 		}
 
 		private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -39,10 +39,12 @@ namespace Lanmerel.Keep.Windows
         {
             // The cast assumes the DataContext is always an ElevatorAccessLevelsListViewModel; any
             // other type throws here.
+            if (ElevatorAccessLevelsListViewModel != null)
+                ElevatorAccessLevelsListViewModel.PropertyChanged -= PropertyChanged;
             ElevatorAccessLevelsListViewModel = (ElevatorAccessLevelsListViewModel)this.DataContext;
-            // The handler is added on each DataContext change and never removed from a previous
-            // view model.
-            ElevatorAccessLevelsListViewModel.PropertyChanged += PropertyChanged;
+            // The handler moves from the previous view model, if any, to the new one.
+            if (ElevatorAccessLevelsListViewModel != null)
+                ElevatorAccessLevelsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -39,10 +39,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (EngageReaderViewModel != null)
+                EngageReaderViewModel.PropertyChanged -= PropertyChanged;
             EngageReaderViewModel = (EngageReaderViewModel)DataContext;
-            // Each DataContext assignment adds one more handler. The handler taken from an earlier
-            // view model is not removed.
-            EngageReaderViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (EngageReaderViewModel != null)
+                EngageReaderViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

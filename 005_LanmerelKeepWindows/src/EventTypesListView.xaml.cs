@@ -38,8 +38,11 @@ public partial class EventTypesListView : UserControl
 
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
+        if (EventTypesListViewModel != null)
+            EventTypesListViewModel.PropertyChanged -= PropertyChanged;
         EventTypesListViewModel = (EventTypesListViewModel)DataContext;
-        EventTypesListViewModel.PropertyChanged += PropertyChanged;
+        if (EventTypesListViewModel != null)
+            EventTypesListViewModel.PropertyChanged += PropertyChanged;
     }
 
     private void PropertyChanged(object sender, PropertyChangedEventArgs e)

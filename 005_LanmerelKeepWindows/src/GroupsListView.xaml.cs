@@ -30,10 +30,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (GroupsListViewModel != null)
+                GroupsListViewModel.PropertyChanged -= PropertyChanged;
             GroupsListViewModel = (GroupsListViewModel)DataContext;
-            // This handler is attached on every DataContext change and never detached from the
-            // previous model.
-            GroupsListViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (GroupsListViewModel != null)
+                GroupsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -31,10 +31,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (HolidaysListViewModel != null)
+                HolidaysListViewModel.PropertyChanged -= PropertyChanged;
             HolidaysListViewModel = (HolidaysListViewModel)this.DataContext;
-            // The handler is attached to every context assigned here and never detached from a
-            // previous one.
-            HolidaysListViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (HolidaysListViewModel != null)
+                HolidaysListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -34,8 +34,11 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
+      if (InputsListViewModel != null)
+        InputsListViewModel.PropertyChanged -= PropertyChanged;
       InputsListViewModel = (InputsListViewModel)DataContext;
-      InputsListViewModel.PropertyChanged += PropertyChanged;
+      if (InputsListViewModel != null)
+        InputsListViewModel.PropertyChanged += PropertyChanged;
     }
 
     private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -52,8 +52,11 @@ public partial class LanmerelOneManagementView : UserControl
 
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
+        if (LanmerelOneManagementViewModel != null)
+            LanmerelOneManagementViewModel.PropertyChanged -= PropertyChanged;
         LanmerelOneManagementViewModel = (LanmerelOneManagementViewModel)DataContext;
-        LanmerelOneManagementViewModel.PropertyChanged += PropertyChanged;
+        if (LanmerelOneManagementViewModel != null)
+            LanmerelOneManagementViewModel.PropertyChanged += PropertyChanged;
     }
 
     private void PropertyChanged(object sender, PropertyChangedEventArgs e)

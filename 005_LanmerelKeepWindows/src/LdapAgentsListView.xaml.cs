@@ -33,10 +33,13 @@ namespace Lanmerel.Keep.Windows
 
 		private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
+			if (LdapAgentsListViewModel != null)
+				LdapAgentsListViewModel.PropertyChanged -= PropertyChanged;
 			LdapAgentsListViewModel = (LdapAgentsListViewModel) DataContext;
-			// Each data context change adds another handler, and a context that is not this view
+			// The handler moves to each new data context, and a context that is not this view
 			// model type throws here.
-			LdapAgentsListViewModel.PropertyChanged += PropertyChanged;
+			if (LdapAgentsListViewModel != null)
+				LdapAgentsListViewModel.PropertyChanged += PropertyChanged;
 		}
 
 		private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

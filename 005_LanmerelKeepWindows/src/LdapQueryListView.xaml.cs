@@ -33,10 +33,13 @@ namespace Lanmerel.Keep.Windows
 
 		private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
+			if (LdapQueryListViewModel != null)
+				LdapQueryListViewModel.PropertyChanged -= PropertyChanged;
 			LdapQueryListViewModel = (LdapQueryListViewModel)DataContext;
-			// The cast throws for a context of another type, and each context change subscribes
-			// again.
-			LdapQueryListViewModel.PropertyChanged += PropertyChanged;
+			// The cast throws for a context of another type, and each context change moves the
+			// subscription.
+			if (LdapQueryListViewModel != null)
+				LdapQueryListViewModel.PropertyChanged += PropertyChanged;
 		}
 
 		private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -34,11 +34,14 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (LocalAreaListViewModel != null)
+                LocalAreaListViewModel.PropertyChanged -= PropertyChanged;
             LocalAreaListViewModel = (LocalAreaListViewModel)DataContext;
             
             // Subscribes to the view model so the view can drop its messenger registration when
             // the view model closes.
-            LocalAreaListViewModel.PropertyChanged += PropertyChanged;
+            if (LocalAreaListViewModel != null)
+                LocalAreaListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -34,10 +34,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (MessageTemplatesListViewModel != null)
+                MessageTemplatesListViewModel.PropertyChanged -= PropertyChanged;
             MessageTemplatesListViewModel = (MessageTemplatesListViewModel)DataContext;
 
             // Watches the view model so the messenger registration can be removed when it closes.
-            MessageTemplatesListViewModel.PropertyChanged += PropertyChanged;
+            if (MessageTemplatesListViewModel != null)
+                MessageTemplatesListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -33,10 +33,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (OutputsListViewModel != null)
+                OutputsListViewModel.PropertyChanged -= PropertyChanged;
             OutputsListViewModel = (OutputsListViewModel)DataContext;
 
             // Subscribes so the view can unregister from the messenger when the view model closes.
-            OutputsListViewModel.PropertyChanged += PropertyChanged;
+            if (OutputsListViewModel != null)
+                OutputsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -34,10 +34,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (PanelsListViewModel != null)
+                PanelsListViewModel.PropertyChanged -= PropertyChanged;
             PanelsListViewModel = (PanelsListViewModel)DataContext;
 
             // Listens for IsClosed so the messenger registration can be dropped.
-            PanelsListViewModel.PropertyChanged += PropertyChanged;
+            if (PanelsListViewModel != null)
+                PanelsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

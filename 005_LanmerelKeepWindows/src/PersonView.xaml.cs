@@ -32,11 +32,14 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Every DataContext change adds another PropertyChanged handler, and a DataContext
+            if (PersonViewModel != null)
+                PersonViewModel.PropertyChanged -= PersonViewModelPropertyChanged;
+            // Every DataContext change moves the PropertyChanged handler, and a DataContext
             // that is not a PersonViewModel throws here.
             PersonViewModel = (PersonViewModel)this.DataContext;
 
-            PersonViewModel.PropertyChanged += PersonViewModelPropertyChanged;
+            if (PersonViewModel != null)
+                PersonViewModel.PropertyChanged += PersonViewModelPropertyChanged;
         }
 
         private void PersonViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -26,11 +26,14 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(Object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
+            if (ProjectsListViewModel != null)
+                ProjectsListViewModel.PropertyChanged -= PropertyChanged;
             ProjectsListViewModel = (ProjectsListViewModel)DataContext;
 
-            // Handler is attached on every DataContext change and never detached from the previous
-            // view model.
-            ProjectsListViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (ProjectsListViewModel != null)
+                ProjectsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(Object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -25,11 +25,14 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
+            if (ReadersListViewModel != null)
+                ReadersListViewModel.PropertyChanged -= PropertyChanged;
             ReadersListViewModel = (ReadersListViewModel)DataContext;
 
-            // Subscribes on each DataContext change; earlier view models keep this handler
-            // attached.
-            ReadersListViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (ReadersListViewModel != null)
+                ReadersListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

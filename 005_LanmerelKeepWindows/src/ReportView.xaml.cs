@@ -54,8 +54,11 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (ReportViewModel != null)
+                ReportViewModel.ReportColumnChanged -= ReportColumnChanged;
             ReportViewModel = (ReportViewModel)DataContext;
-            ReportViewModel.ReportColumnChanged += ReportColumnChanged;
+            if (ReportViewModel != null)
+                ReportViewModel.ReportColumnChanged += ReportColumnChanged;
         }
 
         private void ReportColumnChanged(object sender, EventArgs e)

@@ -57,10 +57,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (RestrictedAccessListViewModel != null)
+                RestrictedAccessListViewModel.PropertyChanged -= PropertyChanged;
             RestrictedAccessListViewModel = (RestrictedAccessListViewModel)DataContext;
-            // Each DataContext change adds another subscription and the old view model keeps its
-            // handler.
-            RestrictedAccessListViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (RestrictedAccessListViewModel != null)
+                RestrictedAccessListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -25,10 +25,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Assumes every DataContext assigned is a ScheduleViewModel; handlers on a previous
-            // context stay attached.
+            if (ScheduleViewModel != null)
+                ScheduleViewModel.PropertyChanged -= PropertyChanged;
+            // Assumes every DataContext assigned is a ScheduleViewModel; the handler is detached
+            // from a previous context.
             ScheduleViewModel = (ScheduleViewModel)DataContext;
-            ScheduleViewModel.PropertyChanged += PropertyChanged;
+            if (ScheduleViewModel != null)
+                ScheduleViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

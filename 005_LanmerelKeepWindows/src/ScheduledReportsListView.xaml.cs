@@ -33,10 +33,13 @@ namespace Lanmerel.Keep.Windows
 
         void OnDataContextChanged(Object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
+            if (ScheduledReportListViewModel != null)
+                ScheduledReportListViewModel.PropertyChanged -= PropertyChanged;
             // The cast assumes the DataContext is always this view model; any other type throws
             // here.
             ScheduledReportListViewModel = (ScheduledReportListViewModel)DataContext;
-            ScheduledReportListViewModel.PropertyChanged += PropertyChanged;
+            if (ScheduledReportListViewModel != null)
+                ScheduledReportListViewModel.PropertyChanged += PropertyChanged;
         }
 
         void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -29,10 +29,13 @@ namespace Lanmerel.Keep.Windows
 
         void OnDataContextChanged(Object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
+            if (SchedulesListViewModel != null)
+                SchedulesListViewModel.PropertyChanged -= PropertyChanged;
             // The cast assumes the DataContext is always this view model; any other type throws
             // here.
             SchedulesListViewModel = (SchedulesListViewModel)DataContext;
-            SchedulesListViewModel.PropertyChanged += PropertyChanged;
+            if (SchedulesListViewModel != null)
+                SchedulesListViewModel.PropertyChanged += PropertyChanged;
         }
 
         void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

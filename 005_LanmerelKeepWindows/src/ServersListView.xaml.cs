@@ -31,10 +31,13 @@ namespace Lanmerel.Keep.Windows
 
         void OnDataContextChanged(Object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
+            if (ServersListViewModel != null)
+                ServersListViewModel.PropertyChanged -= PropertyChanged;
             // The cast assumes the DataContext is always this view model; any other type throws
             // here.
             ServersListViewModel = (ServersListViewModel)DataContext;
-            ServersListViewModel.PropertyChanged += PropertyChanged;
+            if (ServersListViewModel != null)
+                ServersListViewModel.PropertyChanged += PropertyChanged;
         }
 
         void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -32,9 +32,12 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (ServiceContainersListViewModel != null)
+                ServiceContainersListViewModel.PropertyChanged -= PropertyChanged;
             // The cast throws if the DataContext is anything other than this view model type.
             ServiceContainersListViewModel = (ServiceContainersListViewModel)DataContext;
-            ServiceContainersListViewModel.PropertyChanged += PropertyChanged;
+            if (ServiceContainersListViewModel != null)
+                ServiceContainersListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

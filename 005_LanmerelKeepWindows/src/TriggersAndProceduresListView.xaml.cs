@@ -32,9 +32,12 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (TriggersAndProceduresListViewModel != null)
+                TriggersAndProceduresListViewModel.PropertyChanged -= PropertyChanged;
             // The cast fails unless the DataContext is this view model type.
             TriggersAndProceduresListViewModel = (TriggersAndProceduresListViewModel)DataContext;
-            TriggersAndProceduresListViewModel.PropertyChanged += PropertyChanged;
+            if (TriggersAndProceduresListViewModel != null)
+                TriggersAndProceduresListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -30,9 +30,12 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (UsersListViewModel != null)
+                UsersListViewModel.PropertyChanged -= PropertyChanged;
             // The cast throws if the DataContext is not a UsersListViewModel.
             UsersListViewModel = (UsersListViewModel)DataContext;
-            UsersListViewModel.PropertyChanged += PropertyChanged;
+            if (UsersListViewModel != null)
+                UsersListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

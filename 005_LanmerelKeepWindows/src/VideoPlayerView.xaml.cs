@@ -82,10 +82,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (VideoPlayerViewModel != null)
+                VideoPlayerViewModel.PropertyChanged -= PropertyChanged;
             VideoPlayerViewModel = (VideoPlayerViewModel)DataContext;
-            // The subscription is never removed, so a later DataContext swap leaves the old view
-            // model still driving this window's tiles.
-            VideoPlayerViewModel.PropertyChanged += PropertyChanged;
+            // The subscription moves with the DataContext, so an old view model no longer drives
+            // this window's tiles.
+            if (VideoPlayerViewModel != null)
+                VideoPlayerViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -55,10 +55,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (ViewExpiringCardsViewModel != null)
+                ViewExpiringCardsViewModel.PropertyChanged -= PropertyChanged;
             ViewExpiringCardsViewModel = (ViewExpiringCardsViewModel)DataContext;
-            // Subscribed on every DataContext change; a second assignment adds a second handler to
-            // the new view model without removing the first.
-            ViewExpiringCardsViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (ViewExpiringCardsViewModel != null)
+                ViewExpiringCardsViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

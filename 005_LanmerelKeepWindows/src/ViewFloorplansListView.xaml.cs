@@ -25,10 +25,13 @@ namespace Lanmerel.Keep.Windows {
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (ViewFloorplansListViewModel != null)
+                ViewFloorplansListViewModel.PropertyChanged -= PropertyChanged;
             ViewFloorplansListViewModel = (ViewFloorplansListViewModel)DataContext;
             // Subscribes so the messenger registration can be dropped once the view model reports
             // it is closed.
-            ViewFloorplansListViewModel.PropertyChanged += PropertyChanged;
+            if (ViewFloorplansListViewModel != null)
+                ViewFloorplansListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

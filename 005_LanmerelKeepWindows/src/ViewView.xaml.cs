@@ -76,11 +76,14 @@ namespace Lanmerel.Keep.Windows
     /// <param name="e"></param>
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
+      if (ViewViewModel != null)
+        ViewViewModel.PropertyChanged -= PropertyChanged;
       // Cast the data context to the view view model.
       ViewViewModel = (ViewViewModel) DataContext;
 
       // Set the property changed event handler.
-      ViewViewModel.PropertyChanged += PropertyChanged;
+      if (ViewViewModel != null)
+        ViewViewModel.PropertyChanged += PropertyChanged;
     }
 
     /// <summary>

@@ -28,11 +28,14 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (this.ViewsListViewModel != null)
+                this.ViewsListViewModel.PropertyChanged -= this.PropertyChanged;
             this.ViewsListViewModel = (ViewsListViewModel)this.DataContext;
             
             // Closing is watched so the print registration can be dropped; otherwise the closed
             // control keeps receiving print messages.
-            this.ViewsListViewModel.PropertyChanged += this.PropertyChanged;
+            if (this.ViewsListViewModel != null)
+                this.ViewsListViewModel.PropertyChanged += this.PropertyChanged;
         }
         
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -28,10 +28,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (this.VisitorsListViewModel != null)
+                this.VisitorsListViewModel.PropertyChanged -= this.PropertyChanged;
             this.VisitorsListViewModel = (VisitorsListViewModel)this.DataContext;
             
             // Watches for closing so the messenger registration can be released.
-            this.VisitorsListViewModel.PropertyChanged += this.PropertyChanged;
+            if (this.VisitorsListViewModel != null)
+                this.VisitorsListViewModel.PropertyChanged += this.PropertyChanged;
         }
         
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

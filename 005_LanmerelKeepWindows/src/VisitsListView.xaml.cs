@@ -38,8 +38,11 @@ namespace Lanmerel.Keep.Windows
 
         void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (VisitsListViewModel != null)
+                VisitsListViewModel.PropertyChanged -= PropertyChanged;
             VisitsListViewModel = (VisitsListViewModel)DataContext;
-            VisitsListViewModel.PropertyChanged += PropertyChanged;
+            if (VisitsListViewModel != null)
+                VisitsListViewModel.PropertyChanged += PropertyChanged;
         }
 
         void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

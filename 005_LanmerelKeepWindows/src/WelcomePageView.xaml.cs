@@ -56,11 +56,14 @@ namespace Lanmerel.Keep.Windows
         
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (WelcomePageViewModel != null)
+                WelcomePageViewModel.PropertyChanged -= PropertyChanged;
             WelcomePageViewModel = (WelcomePageViewModel)DataContext;
 
-            // The handler is never removed, so a DataContext that is replaced keeps this view
-            // subscribed. Every change adds one more subscription.
-            WelcomePageViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (WelcomePageViewModel != null)
+                WelcomePageViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)
