@@ -38,7 +38,7 @@ namespace Lanmerel.Keep.Windows
             AlarmDefinitionsListViewModel = (AlarmDefinitionsListViewModel)DataContext;
 			// Closing the panel removes this view's print registration.
 			if (AlarmDefinitionsListViewModel != null)
-			    AlarmDefinitionsListViewModel.PropertyChanged += PropertyChanged;
+				AlarmDefinitionsListViewModel.PropertyChanged += PropertyChanged;
         }
 
 		void PropertyChanged(object sender, PropertyChangedEventArgs e)
