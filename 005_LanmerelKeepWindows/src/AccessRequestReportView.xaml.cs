@@ -22,6 +22,20 @@ namespace Lanmerel.Keep.Windows
         public AccessRequestReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+           {
+                RegisterMessages();
+               await (DataContext as PanelViewModel).Loaded();
+           };
+            Unloaded += (sender, e) => LocalUnloaded();
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
+
             // Print and export both arrive as RefreshRequired messages; the token picks the
             // handler and ItemKey is compared with this panel's Key, so only the matching panel
             // acts.
@@ -57,12 +71,6 @@ namespace Lanmerel.Keep.Windows
                 }
 
             });
-
-            Loaded += async (sender, e) =>
-           {
-               await (DataContext as PanelViewModel).Loaded();
-           };
-            Unloaded += (sender, e) => LocalUnloaded();
         }
 
         /// <summary>
@@ -71,7 +79,7 @@ namespace Lanmerel.Keep.Windows
         public virtual void LocalUnloaded()
         {
             (DataContext as PanelViewModel).IsLoaded = false;
-            // Drops both registrations made in the constructor, so a closed panel no longer prints
+            // Drops both registrations until Loaded; a closed panel no longer prints
             // or exports.
             Messenger.Default.Unregister(this);
         }

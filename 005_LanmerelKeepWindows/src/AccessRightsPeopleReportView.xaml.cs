@@ -19,6 +19,15 @@ namespace Lanmerel.Keep.Windows
         public AccessRightsPeopleReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (_, __) => { RegisterMessages(); await ((PanelViewModel)DataContext).Loaded(); };
+            Unloaded += (_, __) => LocalUnloaded();
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, (x) =>
             {
@@ -42,9 +51,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(e, GetType().Name, "Export");
                 }
             });
-
-            Loaded += async (_, __) => await ((PanelViewModel)DataContext).Loaded();
-            Unloaded += (_, __) => LocalUnloaded();
         }
         public virtual void LocalUnloaded()
         {

@@ -14,6 +14,23 @@ namespace Lanmerel.Keep.Windows
         public ActiveCardsLastUsedReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await (DataContext as PanelViewModel).Loaded();
+            };
+            Unloaded += (sender, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
+
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, (x) =>
             {
                 // Print and Export messages reach every registered panel, so each acts only when
@@ -42,21 +59,12 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(err, nameof(ActiveCardsLastUsedReportView), "Export");
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await (DataContext as PanelViewModel).Loaded();
-            };
-            Unloaded += (sender, e) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         public virtual void LocalUnloaded()
         {
             (DataContext as PanelViewModel).IsLoaded = false;
-            // Drops both the Print and Export registrations made in the constructor. Without this,
+            // Drops both the Print and Export registrations until Loaded. Without this,
             // a closed panel would keep answering requests for its key.
             Messenger.Default.Unregister(this);
         }

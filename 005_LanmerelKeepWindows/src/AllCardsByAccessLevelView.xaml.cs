@@ -18,6 +18,23 @@ namespace Lanmerel.Keep.Windows
         public AllCardsByAccessLevelView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+
+            Unloaded += (sender, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print,
                 x =>
@@ -49,16 +66,6 @@ namespace Lanmerel.Keep.Windows
                          GlobalContext.HandleException(ex, "AllPeopleAccessLevelView", "Export");
                     }
                 });
-
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-
-            Unloaded += (sender, e) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         public virtual void LocalUnloaded()

@@ -20,6 +20,15 @@ public partial class AllCardsExpiringReportView : UserControl
     public AllCardsExpiringReportView()
     {
         InitializeComponent();
+        RegisterMessages();
+
+        Loaded += async (sender, e) => { RegisterMessages(); await ((PanelViewModel)DataContext).Loaded(); };
+        Unloaded += (sender, e) => LocalUnloaded();
+    }
+
+    private void RegisterMessages()
+    {
+        Messenger.Default.Unregister(this);
 
         Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
         {
@@ -49,9 +58,6 @@ public partial class AllCardsExpiringReportView : UserControl
                 GlobalContext.HandleException(err, nameof(AllCardsExpiringReportView), "Export");
             }
         });
-
-        Loaded += async (sender, e) => await ((PanelViewModel)DataContext).Loaded();
-        Unloaded += (sender, e) => LocalUnloaded();
     }
 
     public virtual void LocalUnloaded()

@@ -16,6 +16,23 @@ namespace Lanmerel.Keep.Windows
         public AllPeopleAccessLevelView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+
+            Unloaded += (sender, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
@@ -41,16 +58,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(ex, nameof(AllPeopleAccessLevelView), "Export");
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-
-            Unloaded += (sender, e) =>
-            {
-                LocalUnloaded();
-            };
         }
         public virtual void LocalUnloaded()
         {

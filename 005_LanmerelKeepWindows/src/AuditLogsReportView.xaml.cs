@@ -18,6 +18,23 @@ namespace Lanmerel.Keep.Windows
         public AuditLogsReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+
+            Unloaded += (sender, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, (x) =>
             {
@@ -43,16 +60,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(e, nameof(AuditLogsReportView), "Export");
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-
-            Unloaded += (sender, e) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         public virtual void LocalUnloaded()

@@ -17,6 +17,20 @@ namespace Lanmerel.Keep.Windows
         public BadgeTypeReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+            Unloaded += (sender, e) => LocalUnloaded();
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
+
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
                 if (x.ItemKey == ((PanelViewModel)DataContext).Key)
@@ -39,12 +53,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(ex, "BadgeTypeReportView", "Export");
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-            Unloaded += (sender, e) => LocalUnloaded();
         }
 
         public virtual void LocalUnloaded()

@@ -17,6 +17,23 @@ namespace Lanmerel.Keep.Windows
         public ContactTracingReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (s, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+
+            Unloaded += (s, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
@@ -50,16 +67,6 @@ namespace Lanmerel.Keep.Windows
                 }
 
             });
-
-            Loaded += async (s, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-
-            Unloaded += (s, e) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         public virtual void LocalUnloaded()

@@ -17,6 +17,16 @@ namespace Lanmerel.Keep.Windows
         public InputReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) => { RegisterMessages(); await ((PanelViewModel)DataContext).Loaded(); };
+            Unloaded += (sender, e) => LocalUnloaded();
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
+
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
                 if (x.ItemKey == ((PanelViewModel)DataContext).Key) GlobalContext.PrintReport((PanelViewModel)DataContext, x.ItemKey, ((InputReportViewModel)DataContext).Caption, (DevExpress.Xpf.Grid.TableView)GridControl.View);
@@ -37,8 +47,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(ex, nameof(InputReportView), "Export");
                 }
             });
-            Loaded += async (sender, e) => await ((PanelViewModel)DataContext).Loaded();
-            Unloaded += (sender, e) => LocalUnloaded();
         }
 
         public virtual void LocalUnloaded()

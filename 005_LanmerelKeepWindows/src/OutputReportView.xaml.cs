@@ -17,6 +17,23 @@ namespace Lanmerel.Keep.Windows
         public OutputReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+
+            Unloaded += (sender, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
@@ -42,16 +59,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(ex, "OutputReportView", "Export");
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-
-            Unloaded += (sender, e) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         public virtual void LocalUnloaded()

@@ -19,6 +19,16 @@ namespace Lanmerel.Keep.Windows
         public PeopleReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) => { RegisterMessages(); await ((PanelViewModel)DataContext).Loaded(); };
+            Unloaded += (sender, e) => LocalUnloaded();
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
+
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
                 if (x.ItemKey == ((PanelViewModel)DataContext).Key)
@@ -42,9 +52,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(ex, "PeopleListViewModel", "Export");
                 }
             });
-
-            Loaded += async (sender, e) => await ((PanelViewModel)DataContext).Loaded();
-            Unloaded += (sender, e) => LocalUnloaded();
         }
 
         public virtual void LocalUnloaded()

@@ -10,6 +10,23 @@ namespace Lanmerel.Keep.Windows
         public ReaderModesReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+
+            Unloaded += (sender, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             // Every panel receives the same Print broadcast, so only the one whose view model key
             // matches the message prints. The handler casts DataContext, so a message arriving
@@ -23,21 +40,11 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.PrintTableView((TableView)GridControl.View, caption, true);
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-
-            Unloaded += (sender, e) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         /// <summary>
         /// Unregistering stops an unloaded panel from answering later print requests; reloading
-        /// does not re-register, since registration happens only in the constructor.
+        /// registers again.
         /// </summary>
         public virtual void LocalUnloaded()
         {

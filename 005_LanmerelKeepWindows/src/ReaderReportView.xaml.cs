@@ -15,6 +15,15 @@ namespace Lanmerel.Keep.Windows
         public ReaderReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) => { RegisterMessages(); await ((PanelViewModel)DataContext).Loaded(); };
+            Unloaded += (sender, e) => LocalUnloaded();
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
@@ -43,8 +52,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(e, nameof(ReaderReportView), "Export");
                 }
             });
-            Loaded += async (sender, e) => await ((PanelViewModel)DataContext).Loaded();
-            Unloaded += (sender, e) => LocalUnloaded();
         }
 
         public virtual void LocalUnloaded()

@@ -18,6 +18,15 @@ namespace Lanmerel.Keep.Windows
             InitializeComponent();
 
             DataContextChanged += OnDataContextChanged;
+            RegisterMessages();
+
+            Loaded += async (sender, e) => { RegisterMessages(); await ((PanelViewModel)DataContext).Loaded(); };
+            Unloaded += (sender, e) => LocalUnloaded();
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             // The Print token is shared by every open report view, so only the view whose panel
             // key matches prints.
@@ -47,9 +56,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.PrintTableView((TableView)GridControl.View, header, true);
                 }
             });
-
-            Loaded += async (sender, e) => await ((PanelViewModel)DataContext).Loaded();
-            Unloaded += (sender, e) => LocalUnloaded();
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

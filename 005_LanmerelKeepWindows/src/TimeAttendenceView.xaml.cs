@@ -19,7 +19,23 @@ namespace Lanmerel.Keep.Windows
         public TimeAttendenceReportView()
         {
             InitializeComponent();
-       
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+            Unloaded += (o, eventArgs) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
+
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print,
             x =>
             {
@@ -52,14 +68,6 @@ namespace Lanmerel.Keep.Windows
                 }
             }
       );
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-            Unloaded += (o, eventArgs) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         public virtual void LocalUnloaded()

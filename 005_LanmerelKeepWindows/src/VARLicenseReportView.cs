@@ -24,6 +24,23 @@ namespace Lanmerel.Keep.Windows
         public VARLicenseReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+
+            Unloaded += (sender, e) =>
+            {
+                LocalUnloaded();
+            };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, (x) =>
             {
@@ -56,16 +73,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(ex, nameof(VARLicenseReportView), nameof(Tokens.Export));
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-
-            Unloaded += (sender, e) =>
-            {
-                LocalUnloaded();
-            };
         }
 
         /// <summary>

@@ -15,6 +15,19 @@ namespace Lanmerel.Keep.Windows
         public WorkWeekReportView()
         {
             InitializeComponent();
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await ((PanelViewModel)DataContext).Loaded();
+            };
+            Unloaded += (sender, e) => LocalUnloaded();
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
 
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
@@ -48,12 +61,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(ex, nameof(WorkWeekReportView), "Export");
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await ((PanelViewModel)DataContext).Loaded();
-            };
-            Unloaded += (sender, e) => LocalUnloaded();
         }
 
         public virtual void LocalUnloaded()

@@ -18,7 +18,21 @@ namespace Lanmerel.Keep.Windows
         public WorkWeekSummaryReportView()
         {
             InitializeComponent();
-            // Registration happens in the constructor, before any DataContext is set, so each
+            RegisterMessages();
+
+            Loaded += async (sender, e) =>
+            {
+                RegisterMessages();
+                await (DataContext as PanelViewModel).Loaded();
+            };
+            Unloaded += (sender, e) => { LocalUnloaded(); };
+        }
+
+        private void RegisterMessages()
+        {
+            Messenger.Default.Unregister(this);
+
+            // Registration happens in the constructor and on Loaded, so each
             // handler reads DataContext when the message arrives.
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
             {
@@ -48,13 +62,6 @@ namespace Lanmerel.Keep.Windows
                     GlobalContext.HandleException(ex, nameof(WorkWeekSummaryReportView), nameof(Tokens.Export));
                 }
             });
-
-            Loaded += async (sender, e) =>
-            {
-                await (DataContext as PanelViewModel).Loaded();
-            };
-            Unloaded += (sender, e) => { LocalUnloaded(); };
-
         }
         public virtual void LocalUnloaded()
         {
