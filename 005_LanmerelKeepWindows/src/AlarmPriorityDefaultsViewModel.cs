@@ -90,7 +90,7 @@ namespace Lanmerel.Keep.Windows
                 // attempt.
                 if (!AlarmPriorityDefaults.Any(x => x.HasErrors))
                 {
-                    foreach (var tracker in ChangeTrackers)
+                    foreach (var tracker in ChangeTrackers.ToList())
                     {
                         var item = ((AlarmPriorityDefaultItemViewModel)(object)tracker.KeepObject).Item;
                         if (tracker.ChangeType == ChangeType.Add)
@@ -108,9 +108,11 @@ namespace Lanmerel.Keep.Windows
                         {
                             await GlobalContext.Client.DeleteGenericAsync(item);
                         }
+
+                        ChangeTrackers.Remove(tracker);
                     }
-                    // Cleared only after every call succeeds; if one fails, the trackers stay and
-                    // a later save sends them again, including any already sent.
+                    // Each tracker is removed once sent, so if a call fails only the unsent ones stay
+                    // for a later save.
                     ChangeTrackers.Clear();
                     IsDirty = false;
                     // Tells other views of this folder to reload their alarm priority defaults.

@@ -204,6 +204,8 @@ namespace Lanmerel.Keep.Windows
                                 }
                             }
                         }
+
+                        ChangeTrackers.Remove(change);
                     }
                 }
 
@@ -218,8 +220,7 @@ namespace Lanmerel.Keep.Windows
                 });
 
                 // Trackers and IsDirty are cleared only after every step succeeds. If a step
-                // throws, the trackers stay, and the next save repeats all of them, including the
-                // ones already applied.
+                // throws, only the trackers not yet applied stay for the next save.
                 ChangeTrackers.Clear();
                 IsDirty = false;
             }

@@ -281,13 +281,15 @@ namespace Lanmerel.Keep.Windows
                                 association.PreviousItem = null;
                             }
                         }
+
+                        ChangeTrackers.Remove(changeTracker);
                     }
 
                     // Other open screens get the new name and key; this also runs when nothing was
                     // dirty, since links may have changed.
                     Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(GenericInfo), GenericTypeName = "Company", ItemKey = Item.Key, CommonName = Item.CommonName });
-                    // Trackers are cleared only after every link call has succeeded; if one
-                    // throws, all are still pending and the next save replays them.
+                    // Each tracker is removed once its link call has succeeded; if one throws,
+                    // only the unsent ones are still pending for the next save.
                     ChangeTrackers.Clear();
                     IsDirty = false;
                 }

@@ -443,6 +443,8 @@ namespace Lanmerel.Keep.Windows
                                 }
                                 reader.PreviousItem = null;
                             }
+
+                            ChangeTrackers.Remove(changeTracker);
                         }
 
                         Messenger.Default.Send(new RefreshRequired

@@ -243,6 +243,8 @@ namespace Lanmerel.Keep.Windows
                                     association.PreviousItem = null;
                                 }
                             }
+
+                            ChangeTrackers.Remove(change);
                         }
                     }
 

@@ -950,15 +950,16 @@ namespace Lanmerel.Keep.Windows
                                         }
                                         break;
                                 }
+
+                                ChangeTrackers.Remove(changeTracker);
                             }
 
                             // Reloads the global rights so that rights checks elsewhere in the
                             // client see the saved changes.
                             await GlobalContext.LoadOperationRights();
                             Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(GroupInfo), ItemKey = Item.Key, CommonName = Item.CommonName });
-                            // Trackers are cleared only when every call has succeeded. If any call
-                            // fails, the remaining changes, and any that have already been sent,
-                            // are tried again on the next save.
+                            // Each tracker is removed once sent. If any call fails, only the
+                            // remaining changes are tried again on the next save.
                             ChangeTrackers.Clear();
                             IsDirty = false;
                         }

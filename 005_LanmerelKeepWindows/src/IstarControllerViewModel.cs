@@ -503,6 +503,8 @@ namespace Lanmerel.Keep.Windows
                                     association.PreviousItem = null;
                                 }
                             }
+
+                            ChangeTrackers.Remove(changeTracker);
                         }
                         // Other open windows are told about the save, including the possibly new
                         // name, before local tracking is reset.

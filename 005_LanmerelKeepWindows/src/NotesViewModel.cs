@@ -103,6 +103,8 @@ namespace Lanmerel.Keep.Windows
                         {
                             await GlobalContext.Client.RemoveNoteAsync(Item, note.Item);
                         }
+
+                        ChangeTrackers.Remove(changeTracker);
                     }
                 }
 

@@ -337,6 +337,8 @@ namespace Lanmerel.Keep.Windows
                                 association.PreviousItem = null;
                             }
                         }
+
+                        ChangeTrackers.Remove(change);
                     }
                     // Trigger a refresh
                     Messenger.Default.Send<RefreshRequired>(new RefreshRequired()

@@ -720,7 +720,7 @@ namespace Lanmerel.Keep.Windows
                     // The association lists are refreshed before ChangeTrackers is read.
                     RefreshCameraAssociationsCommand?.Execute(null);
                     RefreshViewAssociationsCommand?.Execute(null);
-                    foreach (var pair in ChangeTrackers)
+                    foreach (var pair in ChangeTrackers.ToList())
                     {
                         var association = pair.KeepObject as AssociationViewModel;
                         if (association != null)
@@ -763,6 +763,8 @@ namespace Lanmerel.Keep.Windows
                             // Cleared so a later save does not treat this link as replaced again.
                             association.PreviousItem = null;
                         }
+
+                        ChangeTrackers.Remove(pair);
                     }
                     
                     ChangeTrackers.Clear();

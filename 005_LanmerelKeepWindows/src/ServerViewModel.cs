@@ -219,7 +219,7 @@ namespace Lanmerel.Keep.Windows
 
                     // Camera changes are replayed after the server is saved so that a new server
                     // already has a key to link the cameras to.
-                    foreach (ChangeTracker tracker in ChangeTrackers)
+                    foreach (ChangeTracker tracker in ChangeTrackers.ToList())
                     {
                         if (tracker.KeepObject as CameraItemViewModel is not null)
                         {
@@ -238,6 +238,8 @@ namespace Lanmerel.Keep.Windows
                                 await GlobalContext.Client.RemoveConnectedObjectAsync(Item, ((CameraItemViewModel)tracker.KeepObject).Item, "Camera");
                             }
                         }
+
+                        ChangeTrackers.Remove(tracker);
                     }
                     // Trackers are cleared only after every change succeeds; if one fails, the
                     // rest are kept and run again on the next save.

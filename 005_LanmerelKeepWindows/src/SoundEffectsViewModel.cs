@@ -204,7 +204,7 @@ namespace Lanmerel.Keep.Windows
                 // are.
                 if (!SoundEffects.Any(x => x.HasErrors))
                 {
-                    foreach (ChangeTracker changeTracker in ChangeTrackers)
+                    foreach (ChangeTracker changeTracker in ChangeTrackers.ToList())
                     {
                         if (changeTracker.ChangeType == ChangeType.Insert)
                         {
@@ -238,10 +238,12 @@ namespace Lanmerel.Keep.Windows
                             await GlobalContext.Client.DeleteImageAsync(image);
                             await GlobalContext.Client.DeleteGenericAsync(soundEffect.Item);
                         }
+
+                        ChangeTrackers.Remove(changeTracker);
                     }
 
-                    // Trackers are cleared only after every change succeeds. If a call throws, all
-                    // trackers remain, including those already applied.
+                    // Each tracker is removed once applied. If a call throws, only the trackers not
+                    // yet applied remain.
                     ChangeTrackers.Clear();
                     IsDirty = false;
                     DevExpress.Mvvm.Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(GenericInfo), GenericTypeName = "SoundEffect" });

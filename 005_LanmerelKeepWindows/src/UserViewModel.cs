@@ -447,6 +447,8 @@ namespace Lanmerel.Keep.Windows
                                     association.PreviousItem = null;
                                 }
                             }
+
+                            ChangeTrackers.Remove(previousItem);
                         }
 
                         SetProperty(() => IsTagsDirty, true);

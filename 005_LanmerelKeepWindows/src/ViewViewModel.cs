@@ -603,6 +603,8 @@ namespace Lanmerel.Keep.Windows
                                 association.PreviousItem = null;
                             }
                         }
+
+                        ChangeTrackers.Remove(tracker);
                     }
 
                     // Other open screens are told that this view changed, including its new name.

@@ -373,7 +373,7 @@ namespace Lanmerel.Keep.Windows
                     // Tracked association changes are applied in the order they were recorded. The
                     // relation name is chosen by the item's type: CameraInfo uses Camera and
                     // GenericInfo uses View.
-                    foreach (var changeTracker in ChangeTrackers)
+                    foreach (var changeTracker in ChangeTrackers.ToList())
                     {
                         if (changeTracker.KeepObject.GetType() == typeof(AssociationViewModel))
                         {
@@ -429,6 +429,7 @@ namespace Lanmerel.Keep.Windows
                                 association.PreviousItem = null;
                             }
                         }
+                        ChangeTrackers.Remove(changeTracker);
                     }
 
                     // Other editors and lists are told about the saved station, including its new
