@@ -77,8 +77,9 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
-                // Errors here are only written to the console; LoadData shows its own error box.
+                // Errors here are written to the console and shown in a message box.
                 Console.WriteLine(ex);
+                DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(CardholderAttendanceReportViewModel), nameof(Initialize)), Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
             }
         }
 

@@ -52,7 +52,7 @@ namespace Lanmerel.Keep.Windows
                 await LoadFilters();
                 await GenerateReport();
             }
-            catch (Exception ex) { Console.WriteLine(ex); }
+            catch (Exception ex) { Console.WriteLine(ex); DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EventHistoryReportViewModel), nameof(Initialize)), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error); }
         }
 
         public override async Task LoadData()

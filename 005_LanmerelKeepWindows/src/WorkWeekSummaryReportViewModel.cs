@@ -65,9 +65,10 @@ namespace Lanmerel.Keep.Windows {
                 await LoadFilters();
                 await GenerateReport();
             } catch (Exception ex) {
-                // Any failure in filter loading or report generation is only logged, so the view
-                // stays open without data.
+                // Any failure in filter loading or report generation is logged and shown in a
+                // message box.
                 Console.WriteLine(ex);
+                DXMessageBox.Show(GlobalContext.HandleException(ex, "WorkWeekSummaryReportViewModel", "Initialize"), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
             }
 
         }
