@@ -85,10 +85,17 @@ namespace Lanmerel.Keep.Windows
                         if (x.ForType == typeof(InstanceInfo))
                         {
                             // refresh holiday from for current folder
-                            var folders = await GlobalContext.Client.GetByIdsAsync(x.FolderKey);
-                            Folder = folders.FirstOrDefault() as FolderInfo;
-                            RaisePropertyChanged(() => IsHolidayUpdated);
-                            await Initialize();
+                            try
+                            {
+                                var folders = await GlobalContext.Client.GetByIdsAsync(x.FolderKey);
+                                Folder = folders.FirstOrDefault() as FolderInfo;
+                                RaisePropertyChanged(() => IsHolidayUpdated);
+                                await Initialize();
+                            }
+                            catch (Exception ex)
+                            {
+                                GlobalContext.HandleException(ex, nameof(ScheduleViewModel), nameof(RefreshRequired));
+                            }
                         }
 
                         if (x.ForType == typeof(HolidayInfo))
@@ -121,10 +128,17 @@ namespace Lanmerel.Keep.Windows
                         //refresh holiday from for parent folder 
                         if (x.ForType == typeof(InstanceInfo))
                         {
-                            var instances = await GlobalContext.Client.GetByIdsAsync(x.FolderKey);
-                            InstanceForFolder = instances.FirstOrDefault() as InstanceInfo;
-                            RaisePropertyChanged(() => IsHolidayUpdated);
-                            await Initialize();
+                            try
+                            {
+                                var instances = await GlobalContext.Client.GetByIdsAsync(x.FolderKey);
+                                InstanceForFolder = instances.FirstOrDefault() as InstanceInfo;
+                                RaisePropertyChanged(() => IsHolidayUpdated);
+                                await Initialize();
+                            }
+                            catch (Exception ex)
+                            {
+                                GlobalContext.HandleException(ex, nameof(ScheduleViewModel), nameof(RefreshRequired));
+                            }
 
                         }
 

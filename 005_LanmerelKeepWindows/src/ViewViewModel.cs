@@ -128,12 +128,19 @@ namespace Lanmerel.Keep.Windows
 
                     // A controller or downstream change reloads readers, inputs and outputs only
                     // when the key no longer resolves, meaning the device was deleted.
-                    if ((x.ForType == typeof(ControllerInfo) || x.ForType == typeof(DownstreamInfo)) && !(await GlobalContext.Client.GetByIdsAsync(new string[] { x.ItemKey })).Any())
+                    try
                     {
-                        await Task.WhenAll(
-                            LoadReaders(),
-                            LoadInputs(),
-                            LoadOutputs());
+                        if ((x.ForType == typeof(ControllerInfo) || x.ForType == typeof(DownstreamInfo)) && !(await GlobalContext.Client.GetByIdsAsync(new string[] { x.ItemKey })).Any())
+                        {
+                            await Task.WhenAll(
+                                LoadReaders(),
+                                LoadInputs(),
+                                LoadOutputs());
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalContext.HandleException(ex, nameof(ViewViewModel), nameof(RefreshRequired));
                     }
 
                     if (x.ForType == typeof(DorveviaReaderInfo))

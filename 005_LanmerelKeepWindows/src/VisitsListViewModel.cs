@@ -58,30 +58,37 @@ namespace Lanmerel.Keep.Windows
             // to its own type.
             Messenger.Default.Register<RefreshRequired>(this, async x =>
             {
-                if (x.FolderKey == Folder.Key && x.ForType == typeof(VisitInfo)) 
-                    DispatcherService?.BeginInvoke(() =>
-                        UpdateVisitActionBlock.Post(x.ItemKey));
-                if (x.FolderKey == Folder.Key && x.ForType == typeof(AttendeeInfo))
+                try
                 {
-                    // A visitor notice carries the visitor's key, so the visit is found through
-                    // the visitor's "Visit" link. SingleOrDefault throws if a visitor has more
-                    // than one such link.
-                    var newVisitorVisitKey = (await GlobalContext.Client.GetByIdsAsync(new [] {x.ItemKey}))
-                        .FirstOrDefault(y => y is AttendeeInfo)?.ObjectLinks.SingleOrDefault(z => z.Relation == "Visit")?.LinkedObjectKey;
-
-                    var item = ItemsCollection.SingleOrDefault(y => y.Key ==
-                                                                    newVisitorVisitKey);
-                    // Visits not already listed are skipped here, so a visitor change never adds a
-                    // row; only a visit notice can.
-                    if(item != null) 
+                    if (x.FolderKey == Folder.Key && x.ForType == typeof(VisitInfo)) 
                         DispatcherService?.BeginInvoke(() =>
-                        UpdateVisitActionBlock.Post(item.Key));
+                            UpdateVisitActionBlock.Post(x.ItemKey));
+                    if (x.FolderKey == Folder.Key && x.ForType == typeof(AttendeeInfo))
+                    {
+                        // A visitor notice carries the visitor's key, so the visit is found through
+                        // the visitor's "Visit" link. SingleOrDefault throws if a visitor has more
+                        // than one such link.
+                        var newVisitorVisitKey = (await GlobalContext.Client.GetByIdsAsync(new [] {x.ItemKey}))
+                            .FirstOrDefault(y => y is AttendeeInfo)?.ObjectLinks.SingleOrDefault(z => z.Relation == "Visit")?.LinkedObjectKey;
 
+                        var item = ItemsCollection.SingleOrDefault(y => y.Key ==
+                                                                        newVisitorVisitKey);
+                        // Visits not already listed are skipped here, so a visitor change never adds a
+                        // row; only a visit notice can.
+                        if(item != null) 
+                            DispatcherService?.BeginInvoke(() =>
+                            UpdateVisitActionBlock.Post(item.Key));
+
+                    }
+                    if (x.FolderKey == Folder.Key && x.ForType == typeof(VisitorManagementSettingsInfo))
+                    {
+                        //This should only be for Visitors List, so don't worry about specific ItemKey
+                        Settings = (await GlobalContext.Client.GetVisitorManagementSettingsInfoAsync(Folder)).FirstOrDefault();
+                    }
                 }
-                if (x.FolderKey == Folder.Key && x.ForType == typeof(VisitorManagementSettingsInfo))
+                catch (Exception ex)
                 {
-                    //This should only be for Visitors List, so don't worry about specific ItemKey
-                    Settings = (await GlobalContext.Client.GetVisitorManagementSettingsInfoAsync(Folder)).FirstOrDefault();
+                    GlobalContext.HandleException(ex, nameof(VisitsListViewModel), nameof(RefreshRequired));
                 }
             });
         }
