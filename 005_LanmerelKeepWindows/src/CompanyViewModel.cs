@@ -37,7 +37,16 @@ namespace Lanmerel.Keep.Windows
                 // Any project refresh for this folder reloads the project list, so the picker
                 // reflects projects added or renamed elsewhere.
                 if (x.FolderKey == Folder.Key && x.ForType == typeof(GenericInfo) && x.GenericTypeName == "Project")
-                    await LoadProjects();
+                {
+                    try
+                    {
+                        await LoadProjects();
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalContext.HandleException(ex, nameof(CompanyViewModel), nameof(LoadProjects));
+                    }
+                }
 
                 // A rename of a person updates the displayed name of every matching contact or
                 // employee entry; a message with no key or no name skips this step.

@@ -19,7 +19,14 @@ namespace Lanmerel.Keep.Windows
             {
                 if (x.FolderKey == Folder.Key && x.ForType == typeof(GenericInfo) && x.GenericTypeName == "CustomForm")
                 {
-                    await LoadData();
+                    try
+                    {
+                        await LoadData();
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalContext.HandleException(ex, nameof(CustomFormsListViewModel), nameof(LoadData));
+                    }
                 }
             });
         }

@@ -21,7 +21,14 @@ namespace Lanmerel.Keep.Windows
       {
         if (x.FolderKey == Folder.Key && x.ForType == typeof(DorveviaInputInfo))
         {
-          await LoadData();
+          try
+          {
+            await LoadData();
+          }
+          catch (Exception ex)
+          {
+            GlobalContext.HandleException(ex, nameof(InputsListViewModel), nameof(LoadData));
+          }
         }
       });
     }

@@ -19,7 +19,14 @@ namespace Lanmerel.Keep.Windows
       {
         if (x.FolderKey == Folder.Key && x.ForType == typeof(KoneCabinAccessInfo))
         {
-          await LoadData();
+          try
+          {
+            await LoadData();
+          }
+          catch (Exception ex)
+          {
+            GlobalContext.HandleException(ex, nameof(KoneCabinAccessListViewModel), nameof(LoadData));
+          }
         }
       });
     }

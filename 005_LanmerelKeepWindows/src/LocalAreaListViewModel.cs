@@ -27,7 +27,14 @@ namespace Lanmerel.Keep.Windows
             Messenger.Default.Register<RefreshRequired>(this, async x =>
             {
                 //refreshes the list when any local area is modified
-                if (x.FolderKey == Folder.Key && x.ForType == typeof(LocalAreaInfo)) await LoadData();
+                try
+                {
+                    if (x.FolderKey == Folder.Key && x.ForType == typeof(LocalAreaInfo)) await LoadData();
+                }
+                catch (Exception ex)
+                {
+                    GlobalContext.HandleException(ex, nameof(LocalAreaListViewModel), nameof(LoadData));
+                }
             });
         }
 

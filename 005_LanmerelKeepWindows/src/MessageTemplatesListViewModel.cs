@@ -27,7 +27,14 @@ namespace Lanmerel.Keep.Windows
             Messenger.Default.Register<RefreshRequired>(this, async x =>
             {
                 //refreshes the list when any message template is modified
-                if (x.FolderKey == Folder.Key && x.ForType == typeof(MessageTemplateInfo)) await LoadData();
+                try
+                {
+                    if (x.FolderKey == Folder.Key && x.ForType == typeof(MessageTemplateInfo)) await LoadData();
+                }
+                catch (Exception ex)
+                {
+                    GlobalContext.HandleException(ex, nameof(MessageTemplatesListViewModel), nameof(LoadData));
+                }
             });            
         }
 

@@ -34,8 +34,15 @@ namespace Lanmerel.Keep.Windows
             // other folders and generic types are ignored.
             Messenger.Default.Register<RefreshRequired>(this, async x =>
             {
-                if (x.FolderKey == Folder.Key && x.ForType == typeof(GenericInfo) && x.GenericTypeName == "Project")
-                    await LoadData();
+                try
+                {
+                    if (x.FolderKey == Folder.Key && x.ForType == typeof(GenericInfo) && x.GenericTypeName == "Project")
+                        await LoadData();
+                }
+                catch (Exception ex)
+                {
+                    GlobalContext.HandleException(ex, nameof(ProjectsListViewModel), nameof(LoadData));
+                }
             });
         }
 

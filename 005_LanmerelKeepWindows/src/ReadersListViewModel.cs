@@ -36,7 +36,16 @@ namespace Lanmerel.Keep.Windows
                 if (x.FolderKey == Folder.Key && (x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(EngageReaderInfo) || x.ForType == typeof(ControllerInfo)
                       || x.ForType == typeof(IsonasDownstreamInfo) || x.ForType == typeof(IsonasReaderInfo) || x.ForType == typeof(iStarReaderInfo)
                       || x.ForType == typeof(iStarControllerInfo) || x.ForType == typeof(SafrReaderInfo)) || x.Action == "IsonasNameChange" || x.Action == "SafrNameChange")
-                    await LoadData();
+                {
+                    try
+                    {
+                        await LoadData();
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalContext.HandleException(ex, nameof(ReadersListViewModel), nameof(LoadData));
+                    }
+                }
             });
         }
 

@@ -166,7 +166,14 @@ namespace Lanmerel.Keep.Windows
                 // "AlarmPriorityDefault" generic type in this window's folder.
                 if (x.FolderKey == Folder.Key && x.ForType == typeof(GenericInfo) && x.GenericTypeName == "AlarmPriorityDefault")
                 {
-                    await LoadAlarmPriorityDefaults();
+                    try
+                    {
+                        await LoadAlarmPriorityDefaults();
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalContext.HandleException(ex, nameof(VideoPlayerViewModel), nameof(LoadAlarmPriorityDefaults));
+                    }
                 }
             });
         }

@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows
         {
             // Reloads only when a floorplan change is announced for this exact folder; other
             // refresh messages are ignored.
-            Messenger.Default.Register<RefreshRequired>(this, async x => { if (x.FolderKey == Folder.Key && x.ForType == typeof(FloorplanInfo)) { await LoadData(); } });
+            Messenger.Default.Register<RefreshRequired>(this, async x => { try { if (x.FolderKey == Folder.Key && x.ForType == typeof(FloorplanInfo)) { await LoadData(); } } catch (Exception ex) { GlobalContext.HandleException(ex, nameof(ViewFloorplansListViewModel), nameof(LoadData)); } });
         }
 
         #endregion
