@@ -37,9 +37,17 @@ namespace Lanmerel.Keep.Windows
         {
             // Loads the reader's downstream first, so the editor opens with its parent.
             // SingleOrDefault gives null when none is connected and throws when there is more than
-            // one.
-            var connectedObjects = await GlobalContext.Client.GetConnectedObjectsAsync(this.Item, "Downstream");
-            var downstream = connectedObjects.OfType<DorveviaDownstreamInfo>().SingleOrDefault();
+            // one; then no document is opened.
+            DorveviaDownstreamInfo downstream;
+            try
+            {
+                var connectedObjects = await GlobalContext.Client.GetConnectedObjectsAsync(this.Item, "Downstream");
+                downstream = connectedObjects.OfType<DorveviaDownstreamInfo>().SingleOrDefault();
+            }
+            catch (System.Exception)
+            {
+                return;
+            }
 
             // The document is keyed by the reader Id, so opening the same reader again targets the
             // same document key.
