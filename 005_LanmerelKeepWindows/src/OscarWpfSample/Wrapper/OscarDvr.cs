@@ -573,9 +573,19 @@ namespace OscarWpfSample.Wrapper
                     exportImageSource.SetResult(null);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // A write error closes the stream and faults the image export task.
+                Stream stream = outputImageFile;
                 outputImageFile = null;
+                exportImageSource.TrySetException(e);
+                try
+                {
+                    stream?.Close();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
