@@ -140,15 +140,15 @@ namespace Lanmerel.Keep.Windows
                 
                 AccessRightsForPeople PeopleReport = new AccessRightsForPeople(client, "KeepObjects", Folder);
                 var reportParams = PeopleReport.CreateAccessRightsReportPerams(
-                                        ReportItem.HidePersonalInfo,
-                                        ReportItem.IncludeChildFolders,
+                                        HidePersonDetails,
+                                        SpanScope,
                                         assignedPersonKeys,
-                                        ReportItem.CustomForm != null,
+                                        CustomForm != null,
                                         ActiveAccessLevelsOnly,
                                         "",
                                         "",
-                                        ReportItem.CustomFormProperty,
-                                        ReportItem.CustomForm);
+                                        CustomFormProperty?.Property,
+                                        CustomForm?.ApplicationName);
 
                 List<object> reportData = await PeopleReport.LoadData(reportParams);
                 await GlobalContext.UnLoadedExport(reportData, ReportName ?? "Access Rights For People");

@@ -128,7 +128,7 @@ namespace Lanmerel.Keep.Windows
             {
                 Exporting = true;
                 AccessRightsReadersReportLogic reportLogic = new(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), "KeepObjects", Folder);
-                var perams = reportLogic.CreateAccessRightsReadersReportPerams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, ReportItem.CustomForm != null, AssignedReaders.Select(x => x.Item.Key).ToArray(), "", "", ReportItem.CustomFormProperty, ReportItem.CustomForm);
+                var perams = reportLogic.CreateAccessRightsReadersReportPerams(HidePersonDetails, SpanScope, CustomForm != null, AssignedReaders.Select(x => x.Item.Key).ToArray(), "", "", CustomFormProperty?.Property, CustomForm?.ApplicationName);
                 List<object> report = await reportLogic.LoadData(perams);
                 await GlobalContext.UnLoadedExport(report, ReportName ?? Properties.Resources.Access_Rights_for_Reader_Report);
                 Exporting = false;

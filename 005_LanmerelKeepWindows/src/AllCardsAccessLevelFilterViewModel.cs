@@ -151,7 +151,7 @@ namespace Lanmerel.Keep.Windows
 
                 var report = new AllCardsForAccessLevel(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, userAgent: GlobalContext.USER_AGENT), "KeepObjects", Folder);
                 
-                var param = report.CreateAllCardsReportPerams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders,ActiveCardsOnly , ShowPeopleWithoutCards, "", "");
+                var param = report.CreateAllCardsReportPerams(HidePersonDetails, SpanScope,ActiveCardsOnly , ShowPeopleWithoutCards, "", "");
 
                 List<object> data = await report.LoadData(param);
                  

@@ -110,8 +110,8 @@ namespace Lanmerel.Keep.Windows
                 var logic = new AllCardsExpiringReportLogic(new Lanmerel.Keep.WebApi.Wrapper.Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), "KeepObjects", Folder);
 
                 dynamic _params = logic.CreateAllCardsExpiringReportParams(
-                ReportItem.HidePersonalInfo,
-                ReportItem.IncludeChildFolders,
+                HidePersonDetails,
+                SpanScope,
                 TimeZoneInfo.Local,
                 ReportItem.BadgeTypes,
                 ReportItem.ExpiresBefore,

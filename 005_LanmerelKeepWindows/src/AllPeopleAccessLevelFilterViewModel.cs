@@ -165,14 +165,14 @@ namespace Lanmerel.Keep.Windows
                     Folder);
                 List<object> reportData = await reportLogic
                     .LoadData(reportLogic
-                    .CreateAllPeopleForAccessLevelReportPerams(ReportItem.HidePersonalInfo,
-                                                                ReportItem.IncludeChildFolders,
+                    .CreateAllPeopleForAccessLevelReportPerams(HidePersonDetails,
+                                                                SpanScope,
                                                                 AccessLevelKey,
-                                                                ReportItem.CustomForm != null,
+                                                                CustomForm != null,
                                                                 "",
                                                                 "",
-                                                                ReportItem.CustomFormProperty,
-                                                                ReportItem.CustomForm));
+                                                                CustomFormProperty?.Property,
+                                                                CustomForm?.ApplicationName));
                 await GlobalContext.UnLoadedExport(reportData, ReportName ?? Properties.Resources.Show_All_People_For_Selected_Access_Level);
 
                 Exporting = false;

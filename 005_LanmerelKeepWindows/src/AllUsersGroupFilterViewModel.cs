@@ -76,7 +76,7 @@ namespace Lanmerel.Keep.Windows
 
                 AllUsersByGroup allUsersByGroup = new AllUsersByGroup(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), "KeepObjects", this.Folder);
 
-                dynamic parameters = allUsersByGroup.CreateAllUserForGroupReportPerams(this.ReportItem.HidePersonalInfo, this.ReportItem.IncludeChildFolders, this.ReportItem.Groups, "", "");
+                dynamic parameters = allUsersByGroup.CreateAllUserForGroupReportPerams(this.HidePersonDetails, this.SpanScope, this.ReportItem.Groups, "", "");
 
                 List<object> data = await allUsersByGroup.LoadData(parameters);
                 await GlobalContext.UnLoadedExport(data, this.ReportName ?? Lanmerel.Keep.Windows.Properties.Resources.All_Users_By_Group_Report);

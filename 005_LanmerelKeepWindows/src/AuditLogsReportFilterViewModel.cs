@@ -177,7 +177,7 @@ namespace Lanmerel.Keep.Windows
 
                 var dates = GetDateRange();
 
-                var parameters = auditLogsReportInstance.CreateAuditLogsReportParams(ReportItem.IncludeChildFolders, dates, TimeZoneInfo.Local, "", "");
+                var parameters = auditLogsReportInstance.CreateAuditLogsReportParams(SpanScope, dates, TimeZoneInfo.Local, "", "");
 
                 List<object> data = await auditLogsReportInstance.LoadData(parameters);
                 await GlobalContext.UnLoadedExport(data, ReportName ?? Resources.Audit_Logs_Report);

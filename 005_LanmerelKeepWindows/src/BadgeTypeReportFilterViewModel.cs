@@ -151,13 +151,13 @@ namespace Lanmerel.Keep.Windows
 
                 BadgeTypeReportLogic globalReport = new BadgeTypeReportLogic(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), "KeepObjects", Folder);
                 dynamic parameters = globalReport.CreateBadgeTypeReportParams(
-                                      ReportItem.HidePersonalInfo,
-                                      ReportItem.IncludeChildFolders,
-                                      ReportItem.CustomForm != null,
+                                      HidePersonDetails,
+                                      SpanScope,
+                                      CustomForm != null,
                                       "",
                                       "",
-                                      ReportItem.CustomFormProperty,
-                                      ReportItem.CustomForm);
+                                      CustomFormProperty?.Property,
+                                      CustomForm?.ApplicationName);
 
                 List<object> list = await globalReport.LoadData(parameters);
 

@@ -288,7 +288,7 @@ namespace Lanmerel.Keep.Windows
                 var tandeems = new[] { GlobalContext.IntegrationServiceAccessGranted?.Key, GlobalContext.AccessGrantedEventType?.Key }.Where(x => x != null).ToArray();
                 // A missing start or end date leaves that side of the range open by using
                 // DateTime.MinValue or DateTime.MaxValue.
-                dynamic exports = reportLogic.CreateTimeAndAttendanceReportPerams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, people, InReaders.Select(x => x.Item.Key).ToArray(), OutReaders.Select(x => x.Item.Key).ToArray(), tandeems, new Tuple<DateTime, DateTime>(ReportItem.StartDate ?? DateTime.MinValue, ReportItem.EndDate ?? DateTime.MaxValue), "", "");
+                dynamic exports = reportLogic.CreateTimeAndAttendanceReportPerams(HidePersonDetails, SpanScope, people, InReaders.Select(x => x.Item.Key).ToArray(), OutReaders.Select(x => x.Item.Key).ToArray(), tandeems, new Tuple<DateTime, DateTime>(ReportItem.StartDate ?? DateTime.MinValue, ReportItem.EndDate ?? DateTime.MaxValue), "", "");
                 List<object> data = await reportLogic.LoadData(exports, true);
                 await GlobalContext.UnLoadedExport(data, ReportName ?? Properties.Resources.Time_and_Attendance_Report);
                 Exporting = false;

@@ -282,7 +282,7 @@ namespace Lanmerel.Keep.Windows
                 // when ReportDate is null. For example, a Sunday ReportDate covers that Sunday
                 // through the following Saturday. The values come from ReportItem, not from the
                 // bound properties, so they reflect what was last written there.
-                dynamic data = db.CreateWorkWeekReportPerams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, studentIds, InReaders.Select(x => x.Item.Key).ToArray(), OutReaders.Select(x => x.Item.Key).ToArray(), mergeArray, new Tuple<DateTime, DateTime>(ReportItem.ReportDate ?? ObjectPersistence.StartOfWeek(DateTime.Today, DayOfWeek.Sunday), ReportItem.ReportDate?.AddDays(6) ?? ObjectPersistence.StartOfWeek(DateTime.Today, DayOfWeek.Sunday).AddDays(6)), GlobalContext.ConvertScheduledReporting(ReportItem.TimeAdjustment), ReportItem.UnpaidLunchMinues, "", "");
+                dynamic data = db.CreateWorkWeekReportPerams(HidePersonDetails, SpanScope, studentIds, InReaders.Select(x => x.Item.Key).ToArray(), OutReaders.Select(x => x.Item.Key).ToArray(), mergeArray, new Tuple<DateTime, DateTime>(ReportItem.ReportDate ?? ObjectPersistence.StartOfWeek(DateTime.Today, DayOfWeek.Sunday), ReportItem.ReportDate?.AddDays(6) ?? ObjectPersistence.StartOfWeek(DateTime.Today, DayOfWeek.Sunday).AddDays(6)), GlobalContext.ConvertScheduledReporting(ReportItem.TimeAdjustment), ReportItem.UnpaidLunchMinues, "", "");
                 List<object> rows = await db.LoadData(data, true);
                 await GlobalContext.UnLoadedExport(rows, ReportName ?? Properties.Resources.Advanced_work_week_report);
                 Exporting = false;

@@ -299,7 +299,7 @@ public class WorkWeekSummaryReportFilterViewModel : BaseReportFilterViewModel<Wo
             // stored, with six days added, and only when it is null does it fall back to the
             // Sunday-based start of the current week; for a null date on a Wednesday the range
             // runs from the previous Sunday through the following Saturday.
-            var res = logic.CreateWorkWeekSummaryReportPerams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, converted,
+            var res = logic.CreateWorkWeekSummaryReportPerams(HidePersonDetails, SpanScope, converted,
                 InReaders.Select(x => x.Item.Key).ToArray(), OutReaders.Select(x => x.Item.Key).ToArray(), accessFilters,
                 new Tuple<DateTime, DateTime>(ReportItem.ReportDate ?? DateTime.Today.StartOfWeek(DayOfWeek.Sunday), ReportItem.ReportDate?.AddDays(6) ?? DateTime.Today.StartOfWeek(DayOfWeek.Sunday).AddDays(6)));
 
