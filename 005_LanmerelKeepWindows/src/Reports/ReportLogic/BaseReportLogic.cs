@@ -100,8 +100,8 @@ namespace Reports.ReportLogic
             { "(UTC+12:00) Russia Zone 11 - Kamchatka","PETT-12PETST,M3.5.0/2,M10.5.0/3"},
             { "(UTC+12:00) New Zealand","NZST-12NZDT,M9.5.0/2,M4.1.0/3"},
             { "(UTC+12:45) Chatham Island","CHAST-12:45CHADT,M9.5.0/2,M4.1.0/3"},
-            { "(UTC+13:00) Tonga, Phoenix Islands","UTC+13"},
-            { "(UTC+14:00) Christmas Island","UTC+14"}
+            { "(UTC+13:00) Tonga, Phoenix Islands","UTC-13"},
+            { "(UTC+14:00) Christmas Island","UTC-14"}
         };
 
         public enum BucketEnum
