@@ -207,8 +207,8 @@ namespace Lanmerel.Keep.Windows
             { Resources.UTC_12_00_Russia_Zone_11_Kamchatka, "PETT-12PETST,M3.5.0/2,M10.5.0/3" },
             { Resources.UTC_12_00_New_Zealand, "NZST-12NZDT,M9.5.0/2,M4.1.0/3" },
             { Resources.UTC_12_45_Chatham_Island, "CHAST-12:45CHADT,M9.5.0/2,M4.1.0/3" },
-            { Resources.UTC_13_00_Tonga_Phoenix_Islands, "UTC+13" },
-            { Resources.UTC_14_00_Christmas_Island, "UTC+14" },
+            { Resources.UTC_13_00_Tonga_Phoenix_Islands, "UTC-13" },
+            { Resources.UTC_14_00_Christmas_Island, "UTC-14" },
         };
 
         /// <summary>
