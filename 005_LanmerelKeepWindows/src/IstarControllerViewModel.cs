@@ -396,9 +396,9 @@ namespace Lanmerel.Keep.Windows
 
         }
 
-        public override bool CanSave() => IsDirty || ChangeTrackers.Any() || IsCustomFormDirty && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || Key != null && GlobalContext.HasUpdatePermission("Controller"));
+        public override bool CanSave() => (IsDirty || ChangeTrackers.Any() || IsCustomFormDirty) && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || Key != null && GlobalContext.HasUpdatePermission("Controller"));
 
-        public override bool CanSaveClose() => IsDirty || ChangeTrackers.Any() || IsCustomFormDirty && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || Key != null && GlobalContext.HasUpdatePermission("Controller"));
+        public override bool CanSaveClose() => (IsDirty || ChangeTrackers.Any() || IsCustomFormDirty) && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || Key != null && GlobalContext.HasUpdatePermission("Controller"));
 
         public override async Task Saving()
         {

@@ -222,15 +222,14 @@ namespace Lanmerel.Keep.Windows
         }
         public override bool CanSave()
         {
-            // Permission and saving-state checks apply only to the custom-form branch; an ordinary
-            // dirty item can be saved without them.
-            return IsDirty || ChangeTrackers.Any() || (IsCustomFormDirty && !IsSaving && !IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) ||
+            // Permission and saving-state checks apply to every change, custom-form or not.
+            return (IsDirty || ChangeTrackers.Any() || IsCustomFormDirty) && (!IsSaving && !IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) ||
                 (Key != null && GlobalContext.HasUpdatePermission("Controller"))));
         }
 
         public override bool CanSaveClose()
         {
-            return IsDirty || ChangeTrackers.Any() || (IsCustomFormDirty && !IsSaving && !IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) ||
+            return (IsDirty || ChangeTrackers.Any() || IsCustomFormDirty) && (!IsSaving && !IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) ||
                 (Key != null && GlobalContext.HasUpdatePermission("Controller"))));
         }
 

@@ -316,14 +316,14 @@ namespace Lanmerel.Keep.Windows
 
         public override bool CanSave()
         {
-            // Save is enabled for any edit or pending tracker; the saving, deleting and permission
-            // checks only apply when custom form data alone has changed.
-            return this.IsDirty || this.ChangeTrackers.Any() || (this.IsCustomFormDirty && !this.IsSaving && !this.IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) || Key != null && GlobalContext.HasUpdatePermission("Controller")));
+            // Save is enabled for any edit, pending tracker or custom form change, when no save or
+            // delete is running and the user holds the permission.
+            return (this.IsDirty || this.ChangeTrackers.Any() || this.IsCustomFormDirty) && (!this.IsSaving && !this.IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) || Key != null && GlobalContext.HasUpdatePermission("Controller")));
         }
 
         public override bool CanSaveClose()
         {
-            return this.IsDirty || this.ChangeTrackers.Any() || (this.IsCustomFormDirty && !this.IsSaving && !this.IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) || Key != null && GlobalContext.HasUpdatePermission("Controller")));
+            return (this.IsDirty || this.ChangeTrackers.Any() || this.IsCustomFormDirty) && (!this.IsSaving && !this.IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) || Key != null && GlobalContext.HasUpdatePermission("Controller")));
         }
 
         public override async Task Saving()
