@@ -398,6 +398,8 @@ public class VisualVerificationViewModel : PanelViewModel
     }
     public async void VideoPlayer(EventMessageViewModel eventMessage, string sourceKey)
     {
+        try
+        {
         // SingleOrDefault means the source is skipped when nothing is found for the key.
         var source= (await GlobalContext.Client.GetByIdsAsync(sourceKey)).SingleOrDefault();
 
@@ -432,6 +434,11 @@ public class VisualVerificationViewModel : PanelViewModel
                 await GlobalContext.VideoPlayer.SetCamera(source);
                 GlobalContext.VideoPlayer?.Playback(true);
             }
+        }
+        }
+        catch (Exception exception)
+        {
+            DXMessageBox.Show(GlobalContext.HandleException(exception, nameof(VisualVerificationViewModel), nameof(VideoPlayer)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
         }
     }
     /// <summary>
