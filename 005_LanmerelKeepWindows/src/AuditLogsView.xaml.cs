@@ -129,11 +129,13 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                // The layout manager is created only on the first load. Reloading a reattached
-                // view would otherwise register it twice.
+                // The layout manager is created once per view, so a reattached view does not
+                // register it twice; the stored layout is loaded only on the first load.
+                if (this.GridLayoutManager == null)
+                    this.GridLayoutManager = new GridLayoutManager(APPLICATION, this.AuditLogsList, this.LoadLayoutButton);
+
                 if (!this.AuditLogViewModel.IsInitialized)
                 {
-                    this.GridLayoutManager = new GridLayoutManager(APPLICATION, this.AuditLogsList, this.LoadLayoutButton);
                     var h = ((AuditLogsViewModel)this.DataContext);
                     await this.GridLayoutManager.LoadGridLayout();
                 }
