@@ -417,7 +417,7 @@ public class VisualVerificationViewModel : PanelViewModel
             {
                 // A camera gives its own default time. Any other source is read as a view item.
                 int preEventDefault = source is Lanmerel.Keep.WebApi.Model.CameraInfo cam ? cam.PreEventDeafult : new ViewItemViewModel((Lanmerel.Keep.WebApi.Model.GenericInfo)source).PreEventDefault;
-            int postEventDefault = source is Lanmerel.Keep.WebApi.Model.CameraInfo camera ? camera.PostEventDefault : new ViewItemViewModel((Lanmerel.Keep.WebApi.Model.GenericInfo)source).PreEventDefault;
+            int postEventDefault = source is Lanmerel.Keep.WebApi.Model.CameraInfo camera ? camera.PostEventDefault : new ViewItemViewModel((Lanmerel.Keep.WebApi.Model.GenericInfo)source).PostEventDefault;
             GlobalContext.VideoPlayer.IsPlayback = true;
             // The window is built from whole seconds. For an event at 10:15:42.637 with pre 10 and
             // post 20, the milliseconds are dropped to get 10:15:42.000, so Start is 10:15:32.000.
