@@ -37,9 +37,9 @@ namespace Lanmerel.Keep.Windows
 
         /// <summary>
         /// The cast throws if DataContext is not an AssignReaderViewModel. Setting DataContext to
-        /// null leaves the reference null.
+        /// null keeps the last view model, which OnClosed releases.
         /// </summary>
-        void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) => AssignReaderViewModel = (AssignReaderViewModel)DataContext;
+        void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) => AssignReaderViewModel = (AssignReaderViewModel)DataContext ?? AssignReaderViewModel;
 
         /// <summary>
         /// Unsubscribes when the window closes, which releases the view model's subscriptions. This

@@ -82,13 +82,15 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // A cleared DataContext keeps the last view model, which OnClosed releases.
+            if (DataContext == null)
+                return;
             if (VideoPlayerViewModel != null)
                 VideoPlayerViewModel.PropertyChanged -= PropertyChanged;
             VideoPlayerViewModel = (VideoPlayerViewModel)DataContext;
             // The subscription moves with the DataContext, so an old view model no longer drives
             // this window's tiles.
-            if (VideoPlayerViewModel != null)
-                VideoPlayerViewModel.PropertyChanged += PropertyChanged;
+            VideoPlayerViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)
