@@ -1,8 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
+using Lanmerel.Keep.Tests.Shared;
+using Lanmerel.Keep.WebApi.Model;
 using Lanmerel.Keep.Windows;
 using Xunit;
 
@@ -12,8 +16,13 @@ namespace Lanmerel.Keep.Windows.Tests
     /// The editors' change tracking against what their saves read. A view model doesn't load under Mono (PanelViewModel
     /// holds a WPF ImageSource), so DocumentViewModel's own handler is read from the built client as metadata.
     /// </summary>
+    [Collection(KeepServerFixture.Collection)]
     public class ChangeTrackerTests
     {
+        readonly KeepServerFixture _server;
+
+        public ChangeTrackerTests(KeepServerFixture server) => _server = server;
+
         [Fact]
         public void A_row_added_to_a_tracked_list_is_recorded_as_the_change_every_save_reads_as_added()
         {
@@ -24,6 +33,25 @@ namespace Lanmerel.Keep.Windows.Tests
             var recorded = (ChangeType)(set.Previous.OpCode.Code - Code.Ldc_I4_0);
 
             Assert.All(new[] { ChangeType.Add, ChangeType.New, ChangeType.Create, ChangeType.Insert }, x => Assert.Equal(x, recorded));
+        }
+
+        [Fact]
+        public async Task A_save_that_fails_partway_keeps_only_the_changes_it_did_not_send()
+        {
+            // The editor loads on WPF's reference assemblies (ReportLogicTests), without its caption image.
+            var (client, root) = await _server.LoginAsync();
+            var images = (System.Collections.IDictionary)typeof(DevExpress.Xpf.Core.DXImageHelper).GetField("images", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            images[16] = images[32] = null;
+            typeof(GlobalContext).GetProperty(nameof(GlobalContext.Client)).SetValue(null, client);
+            var person = await client.AddPersonAsync(root, new PersonInfo { CommonName = "Lee, Sam", GivenName = "Sam", Surname = "Lee" });
+            var editor = await AreaAssignmentViewModel.Create(root, await client.AddAreaAssignmentInfoAsync(root, new AreaAssignmentInfo { CommonName = "Lobby" }));
+            // Two people added to the assignment; the second was never stored, so linking it fails.
+            foreach (var added in new[] { person, new PersonInfo { CommonName = "Unsaved" } })
+                editor.ChangeTrackers.Add(new DocumentViewModel<AreaAssignmentInfo>.ChangeTracker { KeepObject = new AssociationViewModel(added, true), ChangeType = ChangeType.Add });
+
+            await Record.ExceptionAsync(editor.Saving); // its error box doesn't run here
+
+            Assert.Equal(new[] { "Unsaved" }, editor.ChangeTrackers.Select(x => ((AssociationViewModel)x.KeepObject).CommonName));
         }
     }
 }
