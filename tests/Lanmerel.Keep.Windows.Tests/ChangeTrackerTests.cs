@@ -53,5 +53,19 @@ namespace Lanmerel.Keep.Windows.Tests
 
             Assert.Equal(new[] { "Unsaved" }, editor.ChangeTrackers.Select(x => ((AssociationViewModel)x.KeepObject).CommonName));
         }
+
+        [Fact]
+        public async Task A_save_refused_for_a_missing_name_keeps_the_ldap_agents_edits_unsaved()
+        {
+            // As ReportLogicTests' screens: the DevExpress stand-in's icons are drawn with WPF, its cache is given none.
+            var images = (System.Collections.IDictionary)typeof(DevExpress.Xpf.Core.DXImageHelper).GetField("images", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            images[16] = images[32] = null;
+            var agent = await LdapQueryListViewModel.Create(new FolderInfo(), new LdapAgentInfo());
+            agent.IsDirty = true; // as an edit that clears the display name
+
+            await agent.Saving();
+
+            Assert.True(agent.IsDirty);
+        }
     }
 }
