@@ -330,6 +330,18 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Equal(new[] { "Access Granted - Valid Card at Back", "Access Granted - Valid Card at Front" }, rows.Select(x => (string)x.Event).OrderBy(x => x));
         }
 
+        [Fact]
+        public async Task Access_request_filter_opens_a_saved_job_on_its_custom_form_time_frame()
+        {
+            OpenScreens();
+            var filter = await AccessRequestReportFilterViewModel.Create(_root, null, new AccessRequestMetadata { TimeFrame = "1d", CustomFormTimeFrame = "12M" });
+
+            filter.LoadScheduledReportData();
+
+            Assert.Equal("12M", filter.TimeSpanCustomForms);
+            Assert.Equal("1d", filter.TimeSpan);
+        }
+
         static int Timeout(string query) => int.Parse(Regex.Match(query, "queryTimeout=(\\d+)").Groups[1].Value);
 
         [Fact]
