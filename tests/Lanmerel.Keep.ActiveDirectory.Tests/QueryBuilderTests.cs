@@ -16,10 +16,10 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
         }
 
         [Fact]
-        public void An_unbalanced_query_is_returned_unchanged_and_Or_always_wraps_the_right_side()
+        public void An_unbalanced_query_is_returned_unchanged_and_Or_wraps_the_right_side_only_where_needed()
         {
             Assert.Equal("(&(objectClass=user)", QueryBuilder.And("(&(objectClass=user)", "(sn=Lee)"));
-            Assert.Equal("(|(sn=Lee)((sn=Li)))", QueryBuilder.Or("sn=Lee", "(sn=Li)"));
+            Assert.Equal("(|(sn=Lee)(sn=Li))", QueryBuilder.Or("sn=Lee", "(sn=Li)"));
         }
 
         [Fact]
