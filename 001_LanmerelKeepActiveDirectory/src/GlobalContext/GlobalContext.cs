@@ -883,7 +883,7 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
                     {
                         customFormFields.Add(new MetadataItem
                         {
-                            Application = deserializedModel.ApplicationName,
+                            Application = string.IsNullOrWhiteSpace(deserializedModel.ApplicationName) ? application.CommonName : deserializedModel.ApplicationName,
                             Values = JsonConvert.SerializeObject(valuesJson)
                         });
                     }
