@@ -152,12 +152,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     var trigger = Triggers.SingleOrDefault(x => x.ObjectLinks.Any(y => y.Relation == "Procedure" && y.LinkedObjectKey == entry.Mode.Key));
                     
-                    var actionList = JsonConvert
-                        .DeserializeObject<ActionList>(entry.Mode.Actions, new JsonSerializerSettings
-                        {
-                            TypeNameHandling = TypeNameHandling.Objects,
-                            TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Full
-                        })
+                    var actionList = ReaderViewModel.DeserializeActionList(entry.Mode.Actions)
                         .Actions
                         .SingleOrDefault();
                     

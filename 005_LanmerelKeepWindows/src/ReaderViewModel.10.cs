@@ -432,7 +432,7 @@ namespace Lanmerel.Keep.Windows
                         else if (InactiveHgProcedure != null && IsDorveviaReaderAccessMethodChanged)
                         {
                             var currentActions = InactiveHgProcedure.Actions;
-                            var oldActions = JsonConvert.DeserializeObject<ActionList>(currentActions, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple });
+                            var oldActions = DeserializeActionList(currentActions);
 
                             var relevantChange = oldActions.Actions.OfType<ChangeACRMode>();
 

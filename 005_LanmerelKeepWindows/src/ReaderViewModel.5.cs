@@ -270,7 +270,7 @@ namespace Lanmerel.Keep.Windows
         /// <summary>
         /// Deserializes procedure actions, accepting only type names from the action assemblies
         /// </summary>
-        private static ActionList DeserializeActionList(string json)
+        internal static ActionList DeserializeActionList(string json)
         {
             var assemblies = new[] { typeof(ActionList).Assembly.GetName().Name, typeof(ChangeACRMode).Assembly.GetName().Name };
             // Only objects and arrays can hold "$type" properties; a bare value skips the check
