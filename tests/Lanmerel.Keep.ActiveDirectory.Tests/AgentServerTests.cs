@@ -125,6 +125,23 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
             Assert.Contains("no LdapAgent is linked to " + user.Username, output.ToString());
         }
 
+        [Fact]
+        public async Task A_person_added_singly_keeps_its_card_numbers_under_LDAP_Cards()
+        {
+            var (client, root) = await server.LoginAsync();
+            await Context.SetupWebClient(server.BaseAddress.TrimEnd('/'), server.RootInstance, server.ServiceAccount, server.Password);
+            var now = DateTime.UtcNow;
+
+            var added = await Context.AddNewPersonAsync(root, new PersonInfo
+            {
+                CommonName = "Card, Cy", GivenName = "Cy", Surname = "Card",
+                CardAssignments = new[] { new CardAssignmentInfo { EncodedCardNumber = 8101, DisplayCardNumber = "8101", ActiveOn = now.AddDays(-1), ExpiresOn = now.AddYears(1) } }
+            });
+
+            var stored = await client.GetByHrefAsync<PersonInfo>(added.Href);
+            Assert.Contains(stored.Metadata, m => m.Application == "LDAP.Cards" && m.Values.Contains("8101"));
+        }
+
         // Adds and updates first load all access levels through the server's search (POST api/f/{id}/search), which
         // the server does not serve: only the delete branch of the sort is reachable here.
         [Fact]
