@@ -37,6 +37,19 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task A_tag_with_a_space_is_removed_and_replaced_by_its_path()
+        {
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Tagged "), GivenName = "Tia", Surname = "Tag" });
+            await Client.AddTagAsync(person, "back door");
+            await Client.AddTagAsync(person, "side door");
+
+            await Client.RemoveTagAsync(person, "back door");
+            await Client.ReplaceTagAsync(person, "side door", "lobby");
+
+            Assert.Equal(new[] { "lobby" }, (await Client.GetByHrefAsync<PersonInfo>(person.Href)).Tags);
+        }
+
+        [Fact]
         public async Task The_saml_service_provider_is_saved_read_downloaded_and_removed()
         {
             await Client.SetSamlServiceProviderConfiguration(new SamlSpConfiguration
