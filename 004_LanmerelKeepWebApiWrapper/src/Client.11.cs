@@ -359,7 +359,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             // Parameters left null are dropped from the query string, so passing null for page or
             // pageSize leaves those values to the server. The defaults ask for page 0 with up to
             // 1000 visits.
-            return await BaseAddress.AppendPathSegment(folder.Href).AppendPathSegment(folder.Links.Single(l => l.Relation == "Visits")).SetQueryParam("page", page, NullValueHandling.Ignore).SetQueryParam("pageSize", pageSize, NullValueHandling.Ignore).SetQueryParam("dateRangeStarting", dateRangeStarting, NullValueHandling.Ignore).SetQueryParam("dateRangeEnding", dateRangeEnding, NullValueHandling.Ignore).WithClient(FlurlClient).GetJsonAsync<IEnumerable<VisitInfo>>();
+            return await BaseAddress.AppendPathSegment(folder.Href).AppendPathSegment(folder.Links.Single(l => l.Relation == "Visits")).SetQueryParam("page", page, NullValueHandling.Ignore).SetQueryParam("pageSize", pageSize, NullValueHandling.Ignore).SetQueryParam("dateRangeStarting", dateRangeStarting.HasValue ? $"{dateRangeStarting.Value.ToUniversalTime():s}z" : null, NullValueHandling.Ignore).SetQueryParam("dateRangeEnding", dateRangeEnding.HasValue ? $"{dateRangeEnding.Value.ToUniversalTime():s}z" : null, NullValueHandling.Ignore).WithClient(FlurlClient).GetJsonAsync<IEnumerable<VisitInfo>>();
         }
         catch (FlurlHttpException exc)
         {

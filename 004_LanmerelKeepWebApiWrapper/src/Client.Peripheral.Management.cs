@@ -51,8 +51,8 @@ namespace Lanmerel.Keep.WebApi.Wrapper
                     .AppendPathSegment(person.Links.Single(l => l.Relation == "Visitors"))
                     .SetQueryParam("page", page, NullValueHandling.Remove)
                     .SetQueryParam("pageSize", pageSize, NullValueHandling.Remove)
-                    .SetQueryParam("dateRangeStarting", dateRangeStarting, NullValueHandling.Remove)
-                    .SetQueryParam("dateRangeEnding", dateRangeEnding, NullValueHandling.Remove)
+                    .SetQueryParam("dateRangeStarting", dateRangeStarting.HasValue ? $"{dateRangeStarting.Value.ToUniversalTime():s}z" : null, NullValueHandling.Remove)
+                    .SetQueryParam("dateRangeEnding", dateRangeEnding.HasValue ? $"{dateRangeEnding.Value.ToUniversalTime():s}z" : null, NullValueHandling.Remove)
                     .WithClient(FlurlClient)
                     .GetJsonAsync<IEnumerable<VisitInfo>>();
             }
@@ -79,8 +79,8 @@ namespace Lanmerel.Keep.WebApi.Wrapper
                     .AppendPathSegment(person.Links.Single(l => l.Relation == "Visiting"))
                     .SetQueryParam("page", page, NullValueHandling.Remove)
                     .SetQueryParam("pageSize", pageSize, NullValueHandling.Remove)
-                    .SetQueryParam("dateRangeStarting", dateRangeStarting, NullValueHandling.Remove)
-                    .SetQueryParam("dateRangeEnding", dateRangeEnding, NullValueHandling.Remove)
+                    .SetQueryParam("dateRangeStarting", dateRangeStarting.HasValue ? $"{dateRangeStarting.Value.ToUniversalTime():s}z" : null, NullValueHandling.Remove)
+                    .SetQueryParam("dateRangeEnding", dateRangeEnding.HasValue ? $"{dateRangeEnding.Value.ToUniversalTime():s}z" : null, NullValueHandling.Remove)
                     .WithClient(FlurlClient)
                     .GetJsonAsync<IEnumerable<VisitInfo>>();
             }
