@@ -59,7 +59,7 @@ namespace Lanmerel.Keep.Windows
                 // InstanceScope link, that is, the scope root. SingleOrDefault expects at most one
                 // such link.
                 if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")
-                                    .LinkedObjectKey)
+                                    ?.LinkedObjectKey)
                 {
                     ShowSpanScope = true;
                     SpanScope = true;
