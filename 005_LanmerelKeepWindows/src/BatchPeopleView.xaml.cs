@@ -35,10 +35,12 @@ namespace Lanmerel.Keep.Windows
             if (DataContext == null)
                 return;
 
+            if (BatchPeopleViewModel != null)
+                BatchPeopleViewModel.PropertyChanged -= OnPropertyChanged;
             BatchPeopleViewModel = (BatchPeopleViewModel) DataContext;
             BatchPeopleViewModel.DXGridData = GridControl;
 
-            // The handler is attached on every DataContext change and never removed.
+            // The handler moves from the previous view model, if any, to the new one.
             BatchPeopleViewModel.PropertyChanged += OnPropertyChanged;
         }
 

@@ -73,8 +73,11 @@ namespace Lanmerel.Keep.Windows
         {
             // The cast throws if the DataContext is not an EventHistoryViewModel; handlers here
             // assume it is set before Loaded and before any print message.
+            if (EventHistoryViewModel != null)
+                EventHistoryViewModel.PropertyChanged -= PropertyChanged;
             EventHistoryViewModel = (EventHistoryViewModel)DataContext;
-            EventHistoryViewModel.PropertyChanged += PropertyChanged;
+            if (EventHistoryViewModel != null)
+                EventHistoryViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
