@@ -45,7 +45,7 @@ namespace Lanmerel.Keep.Windows
                 // A report counts only when event type, folder and the exact message text for this
                 // controller's common name all match, and only the first one after a request is
                 // taken, because Updated then blocks later ones.
-                if (GlobalContext.HardwareStatusChangedEventType.Key == x.Data.EventTypeKey && x.Data.InFolderKey == Folder.Key && x.Data.MessageLong == $"Hardware Status Changed for {Controller.CommonName}" && !Updated)
+                if (GlobalContext.HardwareStatusChangedEventType != null && GlobalContext.HardwareStatusChangedEventType.Key == x.Data.EventTypeKey && x.Data.InFolderKey == Folder.Key && x.Data.MessageLong == $"Hardware Status Changed for {Controller.CommonName}" && !Updated)
                 {
                     // The event payload is BSON in base64; its "IdReport" entry must be a nested
                     // document, or the cast below throws.
