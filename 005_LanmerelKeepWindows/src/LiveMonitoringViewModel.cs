@@ -725,7 +725,7 @@ namespace Lanmerel.Keep.Windows
 
                     var postEventSeconds = item is CameraInfo
                         ? ((CameraInfo)item).PostEventDefault
-                        : new ViewItemViewModel((GenericInfo)item).PreEventDefault;
+                        : new ViewItemViewModel((GenericInfo)item).PostEventDefault;
 
                     GlobalContext.VideoPlayer.IsPlayback = true;
                     // The window starts at the event second minus the pre-event time and ends at
