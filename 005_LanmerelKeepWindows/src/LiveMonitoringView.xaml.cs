@@ -69,12 +69,13 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                // The layout manager is made only on the first load of a view-model that is not
-                // yet initialized. If this is skipped, the column and layout handlers find
-                // GridLayoutManager null.
+                // The layout manager is made once per view; the stored layout is loaded only
+                // when the view-model is not yet initialized.
+                if (GridLayoutManager == null)
+                    GridLayoutManager = new GridLayoutManager(APPLICATION, GridControl, LoadLayoutButton);
+
                 if (!LiveMonitoringViewModel.IsInitialized)
                 {
-                    GridLayoutManager = new GridLayoutManager(APPLICATION, GridControl, LoadLayoutButton);
                     await GridLayoutManager.LoadGridLayout();
                 }
             }
