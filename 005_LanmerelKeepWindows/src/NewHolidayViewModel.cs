@@ -114,7 +114,7 @@ namespace Lanmerel.Keep.Windows
 
 		public async override void Save()
 		{
-			if (CanSave())
+			if (CanSave() && !IsSaving && !IsDeleting)
 			{
 				IsSaving = true;
 				await Saving();
