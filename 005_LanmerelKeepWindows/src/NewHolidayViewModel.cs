@@ -467,8 +467,8 @@ namespace Lanmerel.Keep.Windows
 		{
 			Messenger.Default.Send(new ShowDocumentRequest
 			{
-				Key = "HolidayGeneratorViewModel" + GlobalContext.CurrentFolder.Key,
-				ViewModelFactory = async () => await HolidayGeneratorViewModel.Create(GlobalContext.CurrentFolder)
+				Key = "HolidayGeneratorViewModel" + Folder.Key,
+				ViewModelFactory = async () => await HolidayGeneratorViewModel.Create(Folder)
 			});
 		}
 
