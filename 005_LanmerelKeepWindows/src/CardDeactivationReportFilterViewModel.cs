@@ -279,7 +279,7 @@ namespace Lanmerel.Keep.Windows
                 // This is null when ReportItem is not CardDeactivationMetadata, and in that case
                 // it is passed on as null.
                 var dateRangeAndNote = GetDateRange();
-                dynamic exportHandlerParams = exportHandler.CreateCardDeactivationReportParams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, filters, dateRangeAndNote, TimeZoneInfo.Local, "", "", true);
+                dynamic exportHandlerParams = exportHandler.CreateCardDeactivationReportParams(HidePersonDetails, SpanScope, filters, dateRangeAndNote, TimeZoneInfo.Local, "", "", true);
                 List<object> tableData = await exportHandler.LoadData(exportHandlerParams);
                 // The export falls back to the resource report title when no report name has been
                 // set.

@@ -119,7 +119,7 @@ namespace Lanmerel.Keep.Windows
                 // Event types that are not configured come through as null and are dropped, so the
                 // search may use one event type or none.
                 var eventMonikersToSearch = new[] { GlobalContext.IntegrationServiceAccessGranted?.Key, GlobalContext.AccessGrantedEventType?.Key }.Where(x => x != null);
-                var report = PeopleReportLogic.CreateEntryExitReportPerams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, ids, InReaders.Select(x => x.Item.Key).ToArray(), OutReaders.Select(x => x.Item.Key).ToArray(), eventMonikersToSearch.ToArray(),
+                var report = PeopleReportLogic.CreateEntryExitReportPerams(HidePersonDetails, SpanScope, ids, InReaders.Select(x => x.Item.Key).ToArray(), OutReaders.Select(x => x.Item.Key).ToArray(), eventMonikersToSearch.ToArray(),
                     new Tuple<DateTime, DateTime>(ReportItem.StartDate ?? DateTime.MinValue, ReportItem.EndDate ?? DateTime.MaxValue));
                 List<object> eventsToLoad = await PeopleReportLogic.LoadData(report, true);
                 await GlobalContext.UnLoadedExport(eventsToLoad, ReportName ?? Properties.Resources.People_Report);

@@ -307,12 +307,12 @@ namespace Lanmerel.Keep.Windows {
                 // Person is the fallback.
                 var panelKeys = await GlobalContext.ConvertPersonFilters(PeopleFilterType, PeopleFilterType is PeopleFilterType.AccessLevels ? AccessLevels : PeopleFilterType is PeopleFilterType.BadgeType ? BadgeTypes : AssignedPeople, Folder);
                 // The export runs through a separate client built from the current address and
-                // token. It reads ReportItem, so it reflects the last saved or loaded metadata
-                // rather than unsaved edits on screen.
+                // token. Hide-details and span scope are read as shown; the dates come from
+                // ReportItem, so they reflect the last saved or loaded metadata.
                 var template = new Reports.ReportLogic.EventHistoryLogic(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), "Events", Folder);
                 var dates = GetDateRange();
                 // The dates are passed as local time, and both trailing text arguments are empty.
-                var excelParams = template.CreateEventHistoryReportPerams(ReportItem.HidePersonalInfo, ReportItem.IncludeChildFolders, panelKeys, dates, TimeZoneInfo.Local, "", "");
+                var excelParams = template.CreateEventHistoryReportPerams(HidePersonDetails, SpanScope, panelKeys, dates, TimeZoneInfo.Local, "", "");
                 List<object> data = await template.LoadData(excelParams);
                 // The export file is named after the report, falling back to the default
                 // event-history report title when no name is set.
