@@ -64,6 +64,8 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (CamerasListViewModel != null)
+                CamerasListViewModel.PropertyChanged -= PropertyChanged;
             CamerasListViewModel = (CamerasListViewModel)DataContext;
             if (CamerasListViewModel != null)
                 CamerasListViewModel.PropertyChanged += PropertyChanged;

@@ -37,6 +37,8 @@ public partial class EventDestinationsListView : UserControl
     {
         // The view model is picked up on each DataContext change for the print caption and close
         // tracking.
+        if (EventDestinationsListViewModel != null)
+            EventDestinationsListViewModel.PropertyChanged -= PropertyChanged;
         EventDestinationsListViewModel = (EventDestinationsListViewModel)DataContext;
         if (EventDestinationsListViewModel != null)
         {

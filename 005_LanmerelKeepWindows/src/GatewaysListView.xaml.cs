@@ -32,9 +32,11 @@ namespace Lanmerel.Keep.Windows
         {
             // Assumes the DataContext is always a GatewaysListViewModel; any other type throws
             // here.
+            if (this.GatewaysListViewModel != null)
+                this.GatewaysListViewModel.PropertyChanged -= PropertyChanged;
             this.GatewaysListViewModel = (GatewaysListViewModel)this.DataContext;
 
-            // The handler is never detached, so a second DataContext change subscribes again.
+            // The handler moves from the old view model to the new one.
             if (this.GatewaysListViewModel != null)
                 this.GatewaysListViewModel.PropertyChanged += PropertyChanged;
         }

@@ -32,8 +32,10 @@ namespace Lanmerel.Keep.Windows
 
 		void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
+			if (GlobalSearchViewModel != null)
+				GlobalSearchViewModel.PropertyChanged -= PropertyChanged;
 			GlobalSearchViewModel = (GlobalSearchViewModel)DataContext;
-			// Handlers are added on every DataContext change and are never removed here.
+			// The handler moves from the old view model to the new one.
 			if (GlobalSearchViewModel != null)
 				GlobalSearchViewModel.PropertyChanged += PropertyChanged;
 		}

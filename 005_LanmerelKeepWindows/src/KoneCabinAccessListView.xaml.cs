@@ -33,6 +33,8 @@ namespace Lanmerel.Keep.Windows
     /// </summary>
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
+      if (KoneCabinAccessListViewModel != null)
+        KoneCabinAccessListViewModel.PropertyChanged -= PropertyChanged;
       KoneCabinAccessListViewModel = (KoneCabinAccessListViewModel)DataContext;
       if (KoneCabinAccessListViewModel != null)
         KoneCabinAccessListViewModel.PropertyChanged += PropertyChanged;

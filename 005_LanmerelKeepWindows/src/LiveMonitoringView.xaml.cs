@@ -34,11 +34,13 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// Assumes the new DataContext is a LiveMonitoringViewModel or null; each change to a
-        /// view-model adds another PropertyChanged handler to it.
+        /// Assumes the new DataContext is a LiveMonitoringViewModel or null; the PropertyChanged handler
+        /// moves from the old view model to the new one.
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (LiveMonitoringViewModel != null)
+                LiveMonitoringViewModel.PropertyChanged -= PropertyChanged;
             LiveMonitoringViewModel = (LiveMonitoringViewModel) DataContext;
             if (LiveMonitoringViewModel != null)
             {
