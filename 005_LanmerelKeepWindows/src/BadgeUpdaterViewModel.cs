@@ -75,47 +75,54 @@ namespace Lanmerel.Keep.Windows
             // the parts that the changed object can affect.
             MessengerExtensions.Register(Messenger.Default, this, new Action<RefreshRequired>(async x =>
             {
-                if (x.FolderKey == Folder.Key)
+                try
                 {
-                    if (x.ForType == typeof(BadgeTypeInfo) && x.ItemKey == Item.Key)
+                    if (x.FolderKey == Folder.Key)
                     {
-                        var badgeType = await GlobalContext.Client.GetByIdsAsync(new[] { Item.Key });
-                        this.Item = badgeType.OfType<BadgeTypeInfo>().FirstOrDefault();
-                        // Each row is rebuilt around the reloaded badge type so that the rows do
-                        // not keep a reference to the replaced Item.
-                        this.People = new ObservableCollection<BadgeUpdaterItemViewModel>(
-                            People.Select(y => new BadgeUpdaterItemViewModel(y.Item, this.Item)));
-                        await LoadBadgeAccessLevels();
-                    }
-
-                    // The check runs against the current People list, so a person who has just
-                    // gained this badge type is not picked up by this branch.
-                    if (x.ForType == typeof(PersonInfo) && People.Any(y => y.Item.Key == x.ItemKey))
-                    {
-                        // The selection is cleared before the reload because LoadPeople replaces
-                        // every row, and the old selection would then point at a row that is no
-                        // longer in the list.
-                        if (SelectedPerson?.Key == x.ItemKey)
+                        if (x.ForType == typeof(BadgeTypeInfo) && x.ItemKey == Item.Key)
                         {
-                            SelectedPerson = null;
-                            this.PersonAccessLevels.Clear();
-                        }
-                        await LoadPeople();
-                    }
-
-                    if (x.ForType == typeof(AccessLevelInfo))
-                    {
-                        if (this.BadgeAssignedAccessLevels.Any(y => y.Item.Key == x.ItemKey))
-                        {
+                            var badgeType = await GlobalContext.Client.GetByIdsAsync(new[] { Item.Key });
+                            this.Item = badgeType.OfType<BadgeTypeInfo>().FirstOrDefault();
+                            // Each row is rebuilt around the reloaded badge type so that the rows do
+                            // not keep a reference to the replaced Item.
+                            this.People = new ObservableCollection<BadgeUpdaterItemViewModel>(
+                                People.Select(y => new BadgeUpdaterItemViewModel(y.Item, this.Item)));
                             await LoadBadgeAccessLevels();
                         }
-                        if (this.PersonAccessLevels.Any(y => y.Item.Key == x.ItemKey))
+
+                        // The check runs against the current People list, so a person who has just
+                        // gained this badge type is not picked up by this branch.
+                        if (x.ForType == typeof(PersonInfo) && People.Any(y => y.Item.Key == x.ItemKey))
                         {
-                            // The person is not fetched again here, so the list is rebuilt from
-                            // the links that SelectedPerson already holds.
-                            LoadPersonAccessLevels(SelectedPerson);
+                            // The selection is cleared before the reload because LoadPeople replaces
+                            // every row, and the old selection would then point at a row that is no
+                            // longer in the list.
+                            if (SelectedPerson?.Key == x.ItemKey)
+                            {
+                                SelectedPerson = null;
+                                this.PersonAccessLevels.Clear();
+                            }
+                            await LoadPeople();
+                        }
+
+                        if (x.ForType == typeof(AccessLevelInfo))
+                        {
+                            if (this.BadgeAssignedAccessLevels.Any(y => y.Item.Key == x.ItemKey))
+                            {
+                                await LoadBadgeAccessLevels();
+                            }
+                            if (this.PersonAccessLevels.Any(y => y.Item.Key == x.ItemKey))
+                            {
+                                // The person is not fetched again here, so the list is rebuilt from
+                                // the links that SelectedPerson already holds.
+                                LoadPersonAccessLevels(SelectedPerson);
+                            }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    GlobalContext.HandleException(ex, nameof(BadgeUpdaterViewModel), nameof(RefreshRequired));
                 }
             }));
         }

@@ -80,40 +80,47 @@ namespace Lanmerel.Keep.Windows
                         }
                     }
 
-                    if (shouldRefresh)
-                        await Task.WhenAll(LoadReaders(), LoadInputs(), LoadOutputs());
+                    try
+                    {
+                        if (shouldRefresh)
+                            await Task.WhenAll(LoadReaders(), LoadInputs(), LoadOutputs());
 
-                    if (x.ForType == typeof(DorveviaReaderInfo))
-                        await LoadReaders();
+                        if (x.ForType == typeof(DorveviaReaderInfo))
+                            await LoadReaders();
 
-                    if (x.ForType == typeof(DorveviaInputInfo))
-                        await LoadInputs();
+                        if (x.ForType == typeof(DorveviaInputInfo))
+                            await LoadInputs();
 
-                    if (x.ForType == typeof(DorveviaOutputInfo))
-                        await LoadOutputs();
+                        if (x.ForType == typeof(DorveviaOutputInfo))
+                            await LoadOutputs();
 
-                    if (x.ForType == typeof(BoschPanelInfo))
-                        await Task.WhenAll(LoadAreas(), LoadPoints(), LoadIntrusionOutputs());
+                        if (x.ForType == typeof(BoschPanelInfo))
+                            await Task.WhenAll(LoadAreas(), LoadPoints(), LoadIntrusionOutputs());
 
-                    if (x.ForType == typeof(EngageReaderInfo))
-                        await LoadEngageReader();
+                        if (x.ForType == typeof(EngageReaderInfo))
+                            await LoadEngageReader();
 
-                    if (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")
-                        await LoadStations();
+                        if (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")
+                            await LoadStations();
 
-                    // Hardware is rebuilt from the per-type lists after any reload, since it is a
-                    // snapshot copy and does not follow them.
-                    if (
-                        x.ForType == typeof(ControllerInfo)
-                        || x.ForType == typeof(DownstreamInfo)
-                        || x.ForType == typeof(DorveviaReaderInfo)
-                        || x.ForType == typeof(DorveviaInputInfo)
-                        || x.ForType == typeof(DorveviaOutputInfo)
-                        || x.ForType == typeof(BoschPanelInfo)
-                        || x.ForType == typeof(EngageReaderInfo)
-                        || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")
-                        )
-                        SetHardware();
+                        // Hardware is rebuilt from the per-type lists after any reload, since it is a
+                        // snapshot copy and does not follow them.
+                        if (
+                            x.ForType == typeof(ControllerInfo)
+                            || x.ForType == typeof(DownstreamInfo)
+                            || x.ForType == typeof(DorveviaReaderInfo)
+                            || x.ForType == typeof(DorveviaInputInfo)
+                            || x.ForType == typeof(DorveviaOutputInfo)
+                            || x.ForType == typeof(BoschPanelInfo)
+                            || x.ForType == typeof(EngageReaderInfo)
+                            || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")
+                            )
+                            SetHardware();
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalContext.HandleException(ex, nameof(CameraViewModel), nameof(RefreshRequired));
+                    }
                 }
 
                 // Renames apply to any message with a name, in any folder, so the displayed

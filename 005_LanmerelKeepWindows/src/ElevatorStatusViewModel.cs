@@ -58,58 +58,65 @@ namespace Lanmerel.Keep.Windows
             // the first block returns early, it also reaches the full reload in the second block.
             Messenger.Default.Register<RefreshRequired>(this, async (x) =>
             {
-                if (x.FolderKey == Folder.Key && (x.ForType == typeof(FloorInfo) || x.ForType == typeof(ElevatorAccessLevelInfo)))
+                try
                 {
-                    // Adding a floor or changing a floor's status can change reader links as well,
-                    // so both lists are reloaded and the grid is rebuilt rather than patched.
-                    if (new string[] { "AddedNewFloor", "FloorStatus" }.Contains(x.Action))
+                    if (x.FolderKey == Folder.Key && (x.ForType == typeof(FloorInfo) || x.ForType == typeof(ElevatorAccessLevelInfo)))
+                    {
+                        // Adding a floor or changing a floor's status can change reader links as well,
+                        // so both lists are reloaded and the grid is rebuilt rather than patched.
+                        if (new string[] { "AddedNewFloor", "FloorStatus" }.Contains(x.Action))
+                        {
+                            await LoadFloors();
+                            await LoadReaders();
+                            LoadData();
+                        }
+                        else
+                        {
+                            if (x.ItemKey != null)
+                            {
+                                // If the key no longer resolves to a floor, the floor is treated as
+                                // deleted and its rows are removed from whichever view is showing.
+                                IEnumerable<BaseInfo> res = await GlobalContext.Client.GetByIdsAsync(x.ItemKey);
+                                FloorInfo item = res.OfType<FloorInfo>().FirstOrDefault();
+                                if (item == null)
+                                {
+                                    if (!IsReaderViewMode)
+                                    {
+                                        // In floor view each floor is one row. A key with no matching
+                                        // row gives null, which Remove ignores.
+                                        ItemsCollection.Remove(ItemsCollection.SingleOrDefault(y => y.Floor.Key == x.ItemKey));
+                                    }
+                                    else
+                                    {
+                                        // In reader view a floor can appear under several readers, so
+                                        // it is removed from every reader row that holds it.
+                                        ItemsCollection.Where(y => y.Floors.Any(floor => floor.Item.Key == x.ItemKey)).ForEach(status => status.Floors.Remove(status.Floors.SingleOrDefault(info => info.Item.Key == x.ItemKey)));
+                                    }
+                                    // Returning here also skips the reader reload below for this
+                                    // message.
+                                    return;
+                                }
+                                else
+                                {
+                                    // The grid is patched before Floors is replaced. Floors then drops
+                                    // the old copy and appends the new one, so a later LoadData sees
+                                    // the change.
+                                    UpdateObject(item);
+                                    Floors = Floors.Where(y => y.Key != item?.Key).Concat(new FloorInfo[] { item });
+                                }
+                            }
+                        }
+                    }
+                    if (x.FolderKey == Folder.Key && (x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(ElevatorAccessLevelInfo)))
                     {
                         await LoadFloors();
                         await LoadReaders();
                         LoadData();
                     }
-                    else
-                    {
-                        if (x.ItemKey != null)
-                        {
-                            // If the key no longer resolves to a floor, the floor is treated as
-                            // deleted and its rows are removed from whichever view is showing.
-                            IEnumerable<BaseInfo> res = await GlobalContext.Client.GetByIdsAsync(x.ItemKey);
-                            FloorInfo item = res.OfType<FloorInfo>().FirstOrDefault();
-                            if (item == null)
-                            {
-                                if (!IsReaderViewMode)
-                                {
-                                    // In floor view each floor is one row. A key with no matching
-                                    // row gives null, which Remove ignores.
-                                    ItemsCollection.Remove(ItemsCollection.SingleOrDefault(y => y.Floor.Key == x.ItemKey));
-                                }
-                                else
-                                {
-                                    // In reader view a floor can appear under several readers, so
-                                    // it is removed from every reader row that holds it.
-                                    ItemsCollection.Where(y => y.Floors.Any(floor => floor.Item.Key == x.ItemKey)).ForEach(status => status.Floors.Remove(status.Floors.SingleOrDefault(info => info.Item.Key == x.ItemKey)));
-                                }
-                                // Returning here also skips the reader reload below for this
-                                // message.
-                                return;
-                            }
-                            else
-                            {
-                                // The grid is patched before Floors is replaced. Floors then drops
-                                // the old copy and appends the new one, so a later LoadData sees
-                                // the change.
-                                UpdateObject(item);
-                                Floors = Floors.Where(y => y.Key != item?.Key).Concat(new FloorInfo[] { item });
-                            }
-                        }
-                    }
                 }
-                if (x.FolderKey == Folder.Key && (x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(ElevatorAccessLevelInfo)))
+                catch (Exception ex)
                 {
-                    await LoadFloors();
-                    await LoadReaders();
-                    LoadData();
+                    GlobalContext.HandleException(ex, nameof(ElevatorStatusViewModel), nameof(RefreshRequired));
                 }
             });
         }

@@ -128,36 +128,40 @@ namespace Lanmerel.Keep.Windows {
 
 		public EventHistoryViewModel() {
 			Messenger.Default.Register<RefreshRequired>(this, async x => {
-				if (x.FolderKey == Folder.Key) {
-					// Refresh messages for this folder only update the affected parts of the
-					// loaded items instead of reloading the list.
-					if (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "AlarmPriorityDefault") {
-						await LoadAlarmPriorityDefaults();
-						foreach (EventMessageViewModel eventMessage in ItemsCollection) {
-							eventMessage.AlarmPriorityDefaults = AlarmPriorityDefaults;
+				try {
+					if (x.FolderKey == Folder.Key) {
+						// Refresh messages for this folder only update the affected parts of the
+						// loaded items instead of reloading the list.
+						if (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "AlarmPriorityDefault") {
+							await LoadAlarmPriorityDefaults();
+							foreach (EventMessageViewModel eventMessage in ItemsCollection) {
+								eventMessage.AlarmPriorityDefaults = AlarmPriorityDefaults;
+							}
+						}
+						if (x.ForType == typeof(CameraInfo) || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "View") || x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(DorveviaInputInfo) || x.ForType == typeof(DorveviaOutputInfo) || x.ForType == typeof(BoschPanelInfo) || x.ForType == typeof(EngageReaderInfo) || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")) {
+							await LoadCameraObjectLinksOnHardware();
+							foreach (EventMessageViewModel eventMessage in ItemsCollection) {
+								InitializeCameraButton(eventMessage);
+							}
+						}
+						if (x.ForType == typeof(FloorplanInfo)) {
+							await Task.WhenAll(
+								LoadFloorplans(),
+								LoadFloorplanHardwareItems()
+							);
+							foreach (EventMessageViewModel eventMessage in ItemsCollection) {
+								InitializeFloorplanButton(eventMessage);
+							}
+						}
+						if (x.ForType == typeof(EventMessageData)) {
+							// Every loaded copy is updated, since the same event key can be loaded twice.
+							foreach (EventMessageViewModel eventMessage in ItemsCollection.Where(y => y.Item.Key == x.ItemKey).ToList()) {
+								eventMessage.AlarmAcknowledgements = (await GlobalContext.Client.GetByHrefAsync<EventMessageData>(eventMessage.Item.Href)).AlarmAcknowledgements;
+							}
 						}
 					}
-					if (x.ForType == typeof(CameraInfo) || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "View") || x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(DorveviaInputInfo) || x.ForType == typeof(DorveviaOutputInfo) || x.ForType == typeof(BoschPanelInfo) || x.ForType == typeof(EngageReaderInfo) || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")) {
-						await LoadCameraObjectLinksOnHardware();
-						foreach (EventMessageViewModel eventMessage in ItemsCollection) {
-							InitializeCameraButton(eventMessage);
-						}
-					}
-					if (x.ForType == typeof(FloorplanInfo)) {
-						await Task.WhenAll(
-							LoadFloorplans(),
-							LoadFloorplanHardwareItems()
-						);
-						foreach (EventMessageViewModel eventMessage in ItemsCollection) {
-							InitializeFloorplanButton(eventMessage);
-						}
-					}
-					if (x.ForType == typeof(EventMessageData)) {
-						// Every loaded copy is updated, since the same event key can be loaded twice.
-						foreach (EventMessageViewModel eventMessage in ItemsCollection.Where(y => y.Item.Key == x.ItemKey).ToList()) {
-							eventMessage.AlarmAcknowledgements = (await GlobalContext.Client.GetByHrefAsync<EventMessageData>(eventMessage.Item.Href)).AlarmAcknowledgements;
-						}
-					}
+				} catch (Exception ex) {
+					GlobalContext.HandleException(ex, nameof(EventHistoryViewModel), nameof(RefreshRequired));
 				}
 			});
 		}

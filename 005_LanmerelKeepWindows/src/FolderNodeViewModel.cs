@@ -110,8 +110,15 @@ namespace Lanmerel.Keep.Windows
                     if (x.ForType == typeof(InstanceInfo) || x.ForType == typeof(FolderInfo))
                     {
                         IsExpanded = true;
-                        Folder = await GlobalContext.Client.GetFolderAsync(Folder.Href);
-                        await ExpandingAsync();
+                        try
+                        {
+                            Folder = await GlobalContext.Client.GetFolderAsync(Folder.Href);
+                            await ExpandingAsync();
+                        }
+                        catch (Exception ex)
+                        {
+                            GlobalContext.HandleException(ex, nameof(FolderNodeViewModel), nameof(RefreshRequired));
+                        }
                     }
                 }
 

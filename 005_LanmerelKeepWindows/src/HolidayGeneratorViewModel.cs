@@ -35,8 +35,15 @@ namespace Lanmerel.Keep.Windows
                 // instances that have opted in.
                 if (x.FolderKey == Folder.Key && x.ForType == typeof(HolidayDayInfo) && Instance.Holiday2OptIn)
                 {
-                    TotalHolidayDays = (await GlobalContext.Client.GetHolidayDaysAsync(Folder)).Count();
-                    RaisePropertyChanged(() => TotalHolidayDays);
+                    try
+                    {
+                        TotalHolidayDays = (await GlobalContext.Client.GetHolidayDaysAsync(Folder)).Count();
+                        RaisePropertyChanged(() => TotalHolidayDays);
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalContext.HandleException(ex, nameof(HolidayGeneratorViewModel), nameof(RefreshRequired));
+                    }
                 }
             });
         }
