@@ -529,6 +529,7 @@ namespace Lanmerel.Keep.Windows
                                         }
 
                                         association.PreviousItem = null;
+                                        ChangeTrackers.Remove(changeTracker);
                                     }
 
 

@@ -621,6 +621,7 @@ namespace Lanmerel.Keep.Windows
 								// PreviousItem is cleared so that a later update starts from the
 								// link that is now saved.
 								association.PreviousItem = null;
+								ChangeTrackers.Remove(tracker);
 							}
 						}
 					}

@@ -228,12 +228,14 @@ namespace Lanmerel.Keep.Windows
                                     port.RaisePropertyChanged("IsBaudRateReadOnly");
 
                                 }
+
+                                ChangeTrackers.Remove(changeTracker);
                             }
 
                             Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(ControllerInfo), ItemKey = Item.Key, CommonName = Item.CommonName });
 
                             // Trackers are cleared only after every tracked change has been sent.
-                            // An exception leaves them to be retried on the next save.
+                            // An exception leaves the unsent ones to be retried on the next save.
                             ChangeTrackers.Clear();
                             IsDirty = false;
                         }

@@ -463,7 +463,7 @@ namespace Lanmerel.Keep.Windows
                                 // that was just created, the key comes from AddPersonAsync above.
                                 if (Person.Key != null)
                                 {
-                                    foreach (var change in ChangeTrackers)
+                                    foreach (var change in ChangeTrackers.ToList())
                                     {
                                         AddressInfo a = null;
                                         // Matches on the direct base type, so only instances whose
@@ -518,10 +518,12 @@ namespace Lanmerel.Keep.Windows
                                                 await GlobalContext.Client.DeleteAddressAsync(a);
                                             }
                                         }
+
+                                        ChangeTrackers.Remove(change);
                                     }
 
                                     // Trackers are cleared only after every address call succeeds.
-                                    // On an exception they remain for another attempt.
+                                    // On an exception the unsent ones remain for another attempt.
                                     ChangeTrackers.Clear();
                                 }
 

@@ -836,6 +836,10 @@ namespace Lanmerel.Keep.Windows
                                 }
                                 association.PreviousItem = null;
                             }
+
+                            // Person trackers stay: the person links below are read from them.
+                            if (changeTracker.KeepObject is not EngageAccessItemViewModel)
+                                ChangeTrackers.Remove(changeTracker);
                         }
                         // Each person key is handled once, however many trackers touched it. If a
                         // row for that key still exists, the link is written again with its
@@ -857,7 +861,8 @@ namespace Lanmerel.Keep.Windows
                             }
                         }
                         // This is cleared only after every call has succeeded. A failure partway
-                        // through keeps the trackers, so a retry sends the finished steps again.
+                        // through keeps the unsent trackers and the person trackers; a retry
+                        // writes those person links again from the current rows.
                         ChangeTrackers.Clear();
                         Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(EngageReaderInfo), ItemKey = Item.Key, CommonName = Item.CommonName });
                         return;

@@ -551,7 +551,7 @@ namespace Lanmerel.Keep.Windows
                     // need its key.
                     RefreshCameraAssociationsCommand?.Execute(null);
                     RefreshViewAssociationsCommand?.Execute(null);
-                    foreach (var tracker in ChangeTrackers)
+                    foreach (var tracker in ChangeTrackers.ToList())
                     {
                         if (tracker.KeepObject is AssociationViewModel association)
                         {
@@ -590,6 +590,7 @@ namespace Lanmerel.Keep.Windows
                             // PreviousItem is cleared so that a later save does not repeat the
                             // removal.
                             association.PreviousItem = null;
+                            ChangeTrackers.Remove(tracker);
                         }
                     }
                     ChangeTrackers.Clear();

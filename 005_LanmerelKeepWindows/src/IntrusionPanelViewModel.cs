@@ -1022,6 +1022,8 @@ namespace Lanmerel.Keep.Windows
                             else if (x.ChangeType == ChangeType.Delete)
                                 await GlobalContext.Client.DeleteBoschOutputAsync(output);
                         }
+
+                        ChangeTrackers.Remove(x);
                     }
 
                     // Other open views for this folder reload the panel. The trackers are cleared

@@ -577,6 +577,7 @@ namespace Lanmerel.Keep.Windows
                             // Cleared so a later update does not try to unlink a form that was
                             // already unlinked.
                             association.PreviousItem = null;
+                            ChangeTrackers.Remove(tracker);
 
 
                         }

@@ -852,6 +852,10 @@ namespace Lanmerel.Keep.Windows
                                                                                             Item.ElevatorUserSettings = Item.ElevatorUserSettings.Where(x => x.ControllerKey != ((ElevatorSettingViewModel)changeTracker.KeepObject).Item.ControllerKey).ToArray();
                                                                                         }
                                                                                     }
+
+                                                                                    // Reader trackers stay: the reader links below are read from them.
+                                                                                    if (changeTracker.KeepObject is not EngageAccessItemViewModel)
+                                                                                        ChangeTrackers.Remove(changeTracker);
                                                                                 }
 
                                                                                 // Trackers are grouped by reader, so each reader
@@ -896,7 +900,7 @@ namespace Lanmerel.Keep.Windows
 
                                                                                 // Trackers are cleared only after every change has
                                                                                 // been replayed. A throw before this point leaves
-                                                                                // them set for a retry.
+                                                                                // the unsent ones set for a retry.
                                                                                 ChangeTrackers.Clear();
 
                                                                                 #region Update Custom Form
