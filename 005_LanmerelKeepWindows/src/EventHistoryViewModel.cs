@@ -563,38 +563,42 @@ namespace Lanmerel.Keep.Windows {
 			Priority = alarmPriorityDefault.Priority;
 		}
 		public async void VideoPlayer(EventMessageViewModel eventMessage, string sourceKey) {
-			BaseInfo source = (await GlobalContext.Client.GetByIdsAsync(new string[] { sourceKey })).SingleOrDefault();
-			if (source != null) {
-				// Check if camera is YourSix
-				if (source is CameraInfo camera && camera.PluginId == "YourSix") {
-					string url = GlobalContext.GetUrl(camera);
-					if (url != null) {
-						// Milliseconds are cut and the pre-event seconds subtracted before
-						// converting to Unix seconds; for example, 10:15:30.750 with a 10 s
-						// pre-event becomes 10:15:20.
-						Process.Start($"{url}&timestamp={new DateTimeOffset(eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-camera.PreEventDeafult)).ToUnixTimeSeconds()}");
-						return;
+			try {
+				BaseInfo source = (await GlobalContext.Client.GetByIdsAsync(new string[] { sourceKey })).SingleOrDefault();
+				if (source != null) {
+					// Check if camera is YourSix
+					if (source is CameraInfo camera && camera.PluginId == "YourSix") {
+						string url = GlobalContext.GetUrl(camera);
+						if (url != null) {
+							// Milliseconds are cut and the pre-event seconds subtracted before
+							// converting to Unix seconds; for example, 10:15:30.750 with a 10 s
+							// pre-event becomes 10:15:20.
+							Process.Start($"{url}&timestamp={new DateTimeOffset(eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-camera.PreEventDeafult)).ToUnixTimeSeconds()}");
+							return;
+						}
+					}
+					// If no YourSix camera url handle in app
+					if (GlobalContext.VideoPlayer == null) {
+						GlobalContext.VideoPlayer = VideoPlayerViewModel.ShowDialog(Folder, eventMessage);
+					}
+					if (GlobalContext.VideoPlayer != null) {
+						int preEventDeafult = source is CameraInfo ? ((CameraInfo)source).PreEventDeafult : new ViewItemViewModel((GenericInfo)source).PreEventDefault;
+						int postEventDefault = source is CameraInfo ? ((CameraInfo)source).PostEventDefault : new ViewItemViewModel((GenericInfo)source).PostEventDefault;
+
+						GlobalContext.VideoPlayer.IsPlayback = true;
+						GlobalContext.VideoPlayer.Start = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-preEventDeafult);
+						// The window runs from the start of the event second minus the pre-event
+						// seconds to its end plus the post-event seconds; with 10 and 20 s around
+						// 10:15:30.750 that is 10:15:20 to 10:15:50.999, and Total is 30.
+						GlobalContext.VideoPlayer.End = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddMilliseconds(999).AddSeconds(postEventDefault);
+						GlobalContext.VideoPlayer.Total = (int)GlobalContext.VideoPlayer.End.Value.Subtract(GlobalContext.VideoPlayer.Start.Value).TotalSeconds;
+						GlobalContext.VideoPlayer.EventMessage = eventMessage;
+						await GlobalContext.VideoPlayer.SetCamera(source);
+						GlobalContext.VideoPlayer?.Playback(true);
 					}
 				}
-				// If no YourSix camera url handle in app
-				if (GlobalContext.VideoPlayer == null) {
-					GlobalContext.VideoPlayer = VideoPlayerViewModel.ShowDialog(Folder, eventMessage);
-				}
-				if (GlobalContext.VideoPlayer != null) {
-					int preEventDeafult = source is CameraInfo ? ((CameraInfo)source).PreEventDeafult : new ViewItemViewModel((GenericInfo)source).PreEventDefault;
-					int postEventDefault = source is CameraInfo ? ((CameraInfo)source).PostEventDefault : new ViewItemViewModel((GenericInfo)source).PostEventDefault;
-
-					GlobalContext.VideoPlayer.IsPlayback = true;
-					GlobalContext.VideoPlayer.Start = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-preEventDeafult);
-					// The window runs from the start of the event second minus the pre-event
-					// seconds to its end plus the post-event seconds; with 10 and 20 s around
-					// 10:15:30.750 that is 10:15:20 to 10:15:50.999, and Total is 30.
-					GlobalContext.VideoPlayer.End = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddMilliseconds(999).AddSeconds(postEventDefault);
-					GlobalContext.VideoPlayer.Total = (int)GlobalContext.VideoPlayer.End.Value.Subtract(GlobalContext.VideoPlayer.Start.Value).TotalSeconds;
-					GlobalContext.VideoPlayer.EventMessage = eventMessage;
-					await GlobalContext.VideoPlayer.SetCamera(source);
-					GlobalContext.VideoPlayer?.Playback(true);
-				}
+			} catch (Exception ex) {
+				DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EventHistoryViewModel), nameof(VideoPlayer)), Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
 			}
 		}
 
