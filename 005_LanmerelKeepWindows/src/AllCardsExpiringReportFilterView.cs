@@ -63,7 +63,7 @@ namespace Lanmerel.Keep.Windows
 
             if (showSpanScope && folder is InstanceInfo && GlobalContext.IsEnterpriseInstance(Folder))
             {
-                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                if (folder.Key == folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope")?.LinkedObjectKey)
                 {
                     ShowSpanScope = true;
                     SpanScope = true;
@@ -110,8 +110,8 @@ namespace Lanmerel.Keep.Windows
                 var logic = new AllCardsExpiringReportLogic(new Lanmerel.Keep.WebApi.Wrapper.Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), "KeepObjects", Folder);
 
                 dynamic _params = logic.CreateAllCardsExpiringReportParams(
-                ReportItem.HidePersonalInfo,
-                ReportItem.IncludeChildFolders,
+                HidePersonDetails,
+                SpanScope,
                 TimeZoneInfo.Local,
                 ReportItem.BadgeTypes,
                 ReportItem.ExpiresBefore,

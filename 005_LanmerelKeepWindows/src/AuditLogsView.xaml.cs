@@ -129,11 +129,13 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                // The layout manager is created only on the first load. Reloading a reattached
-                // view would otherwise register it twice.
+                // The layout manager is created once per view, so a reattached view does not
+                // register it twice; the stored layout is loaded only on the first load.
+                if (this.GridLayoutManager == null)
+                    this.GridLayoutManager = new GridLayoutManager(APPLICATION, this.AuditLogsList, this.LoadLayoutButton);
+
                 if (!this.AuditLogViewModel.IsInitialized)
                 {
-                    this.GridLayoutManager = new GridLayoutManager(APPLICATION, this.AuditLogsList, this.LoadLayoutButton);
                     var h = ((AuditLogsViewModel)this.DataContext);
                     await this.GridLayoutManager.LoadGridLayout();
                 }
@@ -146,10 +148,13 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (this.AuditLogViewModel != null)
+                this.AuditLogViewModel.PropertyChanged -= PropertyChanged;
             this.AuditLogViewModel = (AuditLogsViewModel)this.DataContext;
-            // A new handler is attached each time the DataContext changes, and the old view model
-            // is never detached.
-            this.AuditLogViewModel.PropertyChanged += PropertyChanged;
+            // The handler is detached from the old context and attached to the new one on every
+            // DataContext change.
+            if (this.AuditLogViewModel != null)
+                this.AuditLogViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -75,47 +75,54 @@ namespace Lanmerel.Keep.Windows
             // the parts that the changed object can affect.
             MessengerExtensions.Register(Messenger.Default, this, new Action<RefreshRequired>(async x =>
             {
-                if (x.FolderKey == Folder.Key)
+                try
                 {
-                    if (x.ForType == typeof(BadgeTypeInfo) && x.ItemKey == Item.Key)
+                    if (x.FolderKey == Folder.Key)
                     {
-                        var badgeType = await GlobalContext.Client.GetByIdsAsync(new[] { Item.Key });
-                        this.Item = badgeType.OfType<BadgeTypeInfo>().FirstOrDefault();
-                        // Each row is rebuilt around the reloaded badge type so that the rows do
-                        // not keep a reference to the replaced Item.
-                        this.People = new ObservableCollection<BadgeUpdaterItemViewModel>(
-                            People.Select(y => new BadgeUpdaterItemViewModel(y.Item, this.Item)));
-                        await LoadBadgeAccessLevels();
-                    }
-
-                    // The check runs against the current People list, so a person who has just
-                    // gained this badge type is not picked up by this branch.
-                    if (x.ForType == typeof(PersonInfo) && People.Any(y => y.Item.Key == x.ItemKey))
-                    {
-                        // The selection is cleared before the reload because LoadPeople replaces
-                        // every row, and the old selection would then point at a row that is no
-                        // longer in the list.
-                        if (SelectedPerson?.Key == x.ItemKey)
+                        if (x.ForType == typeof(BadgeTypeInfo) && x.ItemKey == Item.Key)
                         {
-                            SelectedPerson = null;
-                            this.PersonAccessLevels.Clear();
-                        }
-                        await LoadPeople();
-                    }
-
-                    if (x.ForType == typeof(AccessLevelInfo))
-                    {
-                        if (this.BadgeAssignedAccessLevels.Any(y => y.Item.Key == x.ItemKey))
-                        {
+                            var badgeType = await GlobalContext.Client.GetByIdsAsync(new[] { Item.Key });
+                            this.Item = badgeType.OfType<BadgeTypeInfo>().FirstOrDefault();
+                            // Each row is rebuilt around the reloaded badge type so that the rows do
+                            // not keep a reference to the replaced Item.
+                            this.People = new ObservableCollection<BadgeUpdaterItemViewModel>(
+                                People.Select(y => new BadgeUpdaterItemViewModel(y.Item, this.Item)));
                             await LoadBadgeAccessLevels();
                         }
-                        if (this.PersonAccessLevels.Any(y => y.Item.Key == x.ItemKey))
+
+                        // The check runs against the current People list, so a person who has just
+                        // gained this badge type is not picked up by this branch.
+                        if (x.ForType == typeof(PersonInfo) && People.Any(y => y.Item.Key == x.ItemKey))
                         {
-                            // The person is not fetched again here, so the list is rebuilt from
-                            // the links that SelectedPerson already holds.
-                            LoadPersonAccessLevels(SelectedPerson);
+                            // The selection is cleared before the reload because LoadPeople replaces
+                            // every row, and the old selection would then point at a row that is no
+                            // longer in the list.
+                            if (SelectedPerson?.Key == x.ItemKey)
+                            {
+                                SelectedPerson = null;
+                                this.PersonAccessLevels.Clear();
+                            }
+                            await LoadPeople();
+                        }
+
+                        if (x.ForType == typeof(AccessLevelInfo))
+                        {
+                            if (this.BadgeAssignedAccessLevels.Any(y => y.Item.Key == x.ItemKey))
+                            {
+                                await LoadBadgeAccessLevels();
+                            }
+                            if (this.PersonAccessLevels.Any(y => y.Item.Key == x.ItemKey))
+                            {
+                                // The person is not fetched again here, so the list is rebuilt from
+                                // the links that SelectedPerson already holds.
+                                LoadPersonAccessLevels(SelectedPerson);
+                            }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    GlobalContext.HandleException(ex, nameof(BadgeUpdaterViewModel), nameof(RefreshRequired));
                 }
             }));
         }
@@ -186,6 +193,12 @@ namespace Lanmerel.Keep.Windows
             try
             {
                 IsSyncing = true;
+                var continueAnswer = IsAddOnly ? System.Windows.MessageBoxResult.Yes : DXMessageBox.Show(
+                    Resources.The_option_add_remove_is_currently_selected_and_some_people_may_have_access_levels_removed_Would_you_like_to_continue,
+                    Resources.Continue_Syncing,
+                    System.Windows.MessageBoxButton.YesNo,
+                    System.Windows.MessageBoxImage.Question,
+                    System.Windows.MessageBoxResult.Cancel);
                 // Everyone is processed one after another, and each change waits for its server
                 // call before the next starts. The first failure stops the loop, and the changes
                 // already made stay in place.
@@ -199,16 +212,9 @@ namespace Lanmerel.Keep.Windows
                     //Only remove access levels if the option is set
                     if (!IsAddOnly)
                     {
-                        // The confirmation is asked again for each person. Answering No stops the
-                        // whole run, and the people already handled keep their changes. No refresh
-                        // is sent in that case.
-                        if (DXMessageBox.Show(
-                            Resources.The_option_add_remove_is_currently_selected_and_some_people_may_have_access_levels_removed_Would_you_like_to_continue,
-                            Resources.Continue_Syncing,
-                            System.Windows.MessageBoxButton.YesNo,
-                            System.Windows.MessageBoxImage.Question,
-                            System.Windows.MessageBoxResult.Cancel)
-                            == System.Windows.MessageBoxResult.Yes)
+                        // The confirmation is asked once before the run. Answering No stops the
+                        // run before any change is made. No refresh is sent in that case.
+                        if (continueAnswer == System.Windows.MessageBoxResult.Yes)
                         {
                             // Only links with the relation "AccessLevel" whose key the badge type
                             // does not carry are removed. Links with any other relation are never
@@ -257,6 +263,7 @@ namespace Lanmerel.Keep.Windows
                     throw ex;
                 }
 
+                IsSyncing = false;
                 GlobalContext.HandleException(ex, nameof(BadgeUpdaterViewModel), nameof(Syncing));
              }
 

@@ -27,15 +27,20 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// The DataContext is assumed to be a BatchPeopleViewModel; any other value makes the cast
-        /// throw.
+        /// A null DataContext is ignored; any other value that is not a BatchPeopleViewModel makes
+        /// the cast throw.
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (DataContext == null)
+                return;
+
+            if (BatchPeopleViewModel != null)
+                BatchPeopleViewModel.PropertyChanged -= OnPropertyChanged;
             BatchPeopleViewModel = (BatchPeopleViewModel) DataContext;
             BatchPeopleViewModel.DXGridData = GridControl;
 
-            // The handler is attached on every DataContext change and never removed.
+            // The handler moves from the previous view model, if any, to the new one.
             BatchPeopleViewModel.PropertyChanged += OnPropertyChanged;
         }
 

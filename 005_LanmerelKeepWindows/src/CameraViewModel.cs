@@ -66,42 +66,61 @@ namespace Lanmerel.Keep.Windows
                     var shouldRefresh = x.ForType == typeof(ControllerInfo) || x.ForType == typeof(DownstreamInfo);
 
                     if (shouldRefresh)
-                        shouldRefresh = !(await GlobalContext.Client.GetByIdsAsync(new[] { x.ItemKey })).Any();
+                    {
+                        try
+                        {
+                            shouldRefresh = !(await GlobalContext.Client.GetByIdsAsync(new[] { x.ItemKey })).Any();
+                        }
+                        catch (Exception ex)
+                        {
+                            shouldRefresh = false;
+#pragma warning disable CS4014
+                            GlobalContext.HandleException(ex, nameof(CameraViewModel), nameof(RefreshRequired));
+#pragma warning restore CS4014
+                        }
+                    }
 
-                    if (shouldRefresh)
-                        await Task.WhenAll(LoadReaders(), LoadInputs(), LoadOutputs());
+                    try
+                    {
+                        if (shouldRefresh)
+                            await Task.WhenAll(LoadReaders(), LoadInputs(), LoadOutputs());
 
-                    if (x.ForType == typeof(DorveviaReaderInfo))
-                        await LoadReaders();
+                        if (x.ForType == typeof(DorveviaReaderInfo))
+                            await LoadReaders();
 
-                    if (x.ForType == typeof(DorveviaInputInfo))
-                        await LoadInputs();
+                        if (x.ForType == typeof(DorveviaInputInfo))
+                            await LoadInputs();
 
-                    if (x.ForType == typeof(DorveviaOutputInfo))
-                        await LoadOutputs();
+                        if (x.ForType == typeof(DorveviaOutputInfo))
+                            await LoadOutputs();
 
-                    if (x.ForType == typeof(BoschPanelInfo))
-                        await Task.WhenAll(LoadAreas(), LoadPoints(), LoadIntrusionOutputs());
+                        if (x.ForType == typeof(BoschPanelInfo))
+                            await Task.WhenAll(LoadAreas(), LoadPoints(), LoadIntrusionOutputs());
 
-                    if (x.ForType == typeof(EngageReaderInfo))
-                        await LoadEngageReader();
+                        if (x.ForType == typeof(EngageReaderInfo))
+                            await LoadEngageReader();
 
-                    if (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")
-                        await LoadStations();
+                        if (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")
+                            await LoadStations();
 
-                    // Hardware is rebuilt from the per-type lists after any reload, since it is a
-                    // snapshot copy and does not follow them.
-                    if (
-                        x.ForType == typeof(ControllerInfo)
-                        || x.ForType == typeof(DownstreamInfo)
-                        || x.ForType == typeof(DorveviaReaderInfo)
-                        || x.ForType == typeof(DorveviaInputInfo)
-                        || x.ForType == typeof(DorveviaOutputInfo)
-                        || x.ForType == typeof(BoschPanelInfo)
-                        || x.ForType == typeof(EngageReaderInfo)
-                        || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")
-                        )
-                        SetHardware();
+                        // Hardware is rebuilt from the per-type lists after any reload, since it is a
+                        // snapshot copy and does not follow them.
+                        if (
+                            x.ForType == typeof(ControllerInfo)
+                            || x.ForType == typeof(DownstreamInfo)
+                            || x.ForType == typeof(DorveviaReaderInfo)
+                            || x.ForType == typeof(DorveviaInputInfo)
+                            || x.ForType == typeof(DorveviaOutputInfo)
+                            || x.ForType == typeof(BoschPanelInfo)
+                            || x.ForType == typeof(EngageReaderInfo)
+                            || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")
+                            )
+                            SetHardware();
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalContext.HandleException(ex, nameof(CameraViewModel), nameof(RefreshRequired));
+                    }
                 }
 
                 // Renames apply to any message with a name, in any folder, so the displayed
@@ -421,6 +440,7 @@ namespace Lanmerel.Keep.Windows
                                 // Cleared so a later update does not unlink an item that was
                                 // already replaced.
                                 association.PreviousItem = null;
+                                ChangeTrackers.Remove(changeTracker);
                             }
                         }
                     }
@@ -430,7 +450,7 @@ namespace Lanmerel.Keep.Windows
                     Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(CameraInfo), ItemKey = Item.Key, CommonName = Item.CommonName });
 
                     // Trackers and dirty flag are reset only after every call succeeded; on an
-                    // exception they stay, so a retry resends the pending changes.
+                    // exception the unsent trackers stay, so a retry resends only the pending changes.
                     ChangeTrackers.Clear();
                     IsDirty = false;
                 }

@@ -64,8 +64,11 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (CamerasListViewModel != null)
+                CamerasListViewModel.PropertyChanged -= PropertyChanged;
             CamerasListViewModel = (CamerasListViewModel)DataContext;
-            CamerasListViewModel.PropertyChanged += PropertyChanged;
+            if (CamerasListViewModel != null)
+                CamerasListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

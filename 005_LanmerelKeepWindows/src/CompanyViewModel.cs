@@ -37,7 +37,16 @@ namespace Lanmerel.Keep.Windows
                 // Any project refresh for this folder reloads the project list, so the picker
                 // reflects projects added or renamed elsewhere.
                 if (x.FolderKey == Folder.Key && x.ForType == typeof(GenericInfo) && x.GenericTypeName == "Project")
-                    await LoadProjects();
+                {
+                    try
+                    {
+                        await LoadProjects();
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalContext.HandleException(ex, nameof(CompanyViewModel), nameof(LoadProjects));
+                    }
+                }
 
                 // A rename of a person updates the displayed name of every matching contact or
                 // employee entry; a message with no key or no name skips this step.
@@ -281,13 +290,15 @@ namespace Lanmerel.Keep.Windows
                                 association.PreviousItem = null;
                             }
                         }
+
+                        ChangeTrackers.Remove(changeTracker);
                     }
 
                     // Other open screens get the new name and key; this also runs when nothing was
                     // dirty, since links may have changed.
                     Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(GenericInfo), GenericTypeName = "Company", ItemKey = Item.Key, CommonName = Item.CommonName });
-                    // Trackers are cleared only after every link call has succeeded; if one
-                    // throws, all are still pending and the next save replays them.
+                    // Each tracker is removed once its link call has succeeded; if one throws,
+                    // only the unsent ones are still pending for the next save.
                     ChangeTrackers.Clear();
                     IsDirty = false;
                 }

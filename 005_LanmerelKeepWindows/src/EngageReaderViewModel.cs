@@ -642,10 +642,10 @@ namespace Lanmerel.Keep.Windows
 
         public void AddUnlockSchedule()
         {
-            // Takes the lowest free slot from 0 to 15, but the row is appended rather than placed
-            // by index. Throws when all 16 are used.
+            // Takes the lowest free slot from 0 to 15, and the row is placed in slot order.
+            // Throws when all 16 are used.
             var index = Enumerable.Range(0, 16).Except(AssignedUnlockSchedules.Select(x => x.Index)).First();
-            AssignedUnlockSchedules.Add(new EngageUnlockScheduleItemViewModel(index, null));
+            AssignedUnlockSchedules.Insert(AssignedUnlockSchedules.Count(x => x.Index < index), new EngageUnlockScheduleItemViewModel(index, null));
         }
 
         public void DeleteUnlockSchedule(EngageUnlockScheduleItemViewModel scheduleDuration)
@@ -746,8 +746,8 @@ namespace Lanmerel.Keep.Windows
                             // The arrays are rebuilt from the rows so the reader update carries
                             // them. Holidays are not copied back into the reader here; they are
                             // saved only per slot below.
-                            Item.ScheduleDurations = AssignedScheduleDurations.Select(x => x.Item).ToArray();
-                            Item.AutoUnlockSchedules = AssignedUnlockSchedules.Select(x => x.Item).ToArray();
+                            Item.ScheduleDurations = Enumerable.Range(0, 16).Select(i => AssignedScheduleDurations.FirstOrDefault(x => x.Index == i)?.Item).ToArray();
+                            Item.AutoUnlockSchedules = Enumerable.Range(0, 16).Select(i => AssignedUnlockSchedules.FirstOrDefault(x => x.Index == i)?.Item).ToArray();
                             await GlobalContext.Client.UpdateEngageReaderAsync(Item);
                             IsDirty = false;
                         }
@@ -836,6 +836,10 @@ namespace Lanmerel.Keep.Windows
                                 }
                                 association.PreviousItem = null;
                             }
+
+                            // Person trackers stay: the person links below are read from them.
+                            if (changeTracker.KeepObject is not EngageAccessItemViewModel)
+                                ChangeTrackers.Remove(changeTracker);
                         }
                         // Each person key is handled once, however many trackers touched it. If a
                         // row for that key still exists, the link is written again with its
@@ -857,7 +861,8 @@ namespace Lanmerel.Keep.Windows
                             }
                         }
                         // This is cleared only after every call has succeeded. A failure partway
-                        // through keeps the trackers, so a retry sends the finished steps again.
+                        // through keeps the unsent trackers and the person trackers; a retry
+                        // writes those person links again from the current rows.
                         ChangeTrackers.Clear();
                         Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(EngageReaderInfo), ItemKey = Item.Key, CommonName = Item.CommonName });
                         return;

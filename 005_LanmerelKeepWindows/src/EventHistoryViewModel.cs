@@ -128,36 +128,40 @@ namespace Lanmerel.Keep.Windows {
 
 		public EventHistoryViewModel() {
 			Messenger.Default.Register<RefreshRequired>(this, async x => {
-				if (x.FolderKey == Folder.Key) {
-					// Refresh messages for this folder only update the affected parts of the
-					// loaded items instead of reloading the list.
-					if (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "AlarmPriorityDefault") {
-						await LoadAlarmPriorityDefaults();
-						foreach (EventMessageViewModel eventMessage in ItemsCollection) {
-							eventMessage.AlarmPriorityDefaults = AlarmPriorityDefaults;
+				try {
+					if (x.FolderKey == Folder.Key) {
+						// Refresh messages for this folder only update the affected parts of the
+						// loaded items instead of reloading the list.
+						if (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "AlarmPriorityDefault") {
+							await LoadAlarmPriorityDefaults();
+							foreach (EventMessageViewModel eventMessage in ItemsCollection) {
+								eventMessage.AlarmPriorityDefaults = AlarmPriorityDefaults;
+							}
+						}
+						if (x.ForType == typeof(CameraInfo) || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "View") || x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(DorveviaInputInfo) || x.ForType == typeof(DorveviaOutputInfo) || x.ForType == typeof(BoschPanelInfo) || x.ForType == typeof(EngageReaderInfo) || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")) {
+							await LoadCameraObjectLinksOnHardware();
+							foreach (EventMessageViewModel eventMessage in ItemsCollection) {
+								InitializeCameraButton(eventMessage);
+							}
+						}
+						if (x.ForType == typeof(FloorplanInfo)) {
+							await Task.WhenAll(
+								LoadFloorplans(),
+								LoadFloorplanHardwareItems()
+							);
+							foreach (EventMessageViewModel eventMessage in ItemsCollection) {
+								InitializeFloorplanButton(eventMessage);
+							}
+						}
+						if (x.ForType == typeof(EventMessageData)) {
+							// Every loaded copy is updated, since the same event key can be loaded twice.
+							foreach (EventMessageViewModel eventMessage in ItemsCollection.Where(y => y.Item.Key == x.ItemKey).ToList()) {
+								eventMessage.AlarmAcknowledgements = (await GlobalContext.Client.GetByHrefAsync<EventMessageData>(eventMessage.Item.Href)).AlarmAcknowledgements;
+							}
 						}
 					}
-					if (x.ForType == typeof(CameraInfo) || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "View") || x.ForType == typeof(DorveviaReaderInfo) || x.ForType == typeof(DorveviaInputInfo) || x.ForType == typeof(DorveviaOutputInfo) || x.ForType == typeof(BoschPanelInfo) || x.ForType == typeof(EngageReaderInfo) || (x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")) {
-						await LoadCameraObjectLinksOnHardware();
-						foreach (EventMessageViewModel eventMessage in ItemsCollection) {
-							InitializeCameraButton(eventMessage);
-						}
-					}
-					if (x.ForType == typeof(FloorplanInfo)) {
-						await Task.WhenAll(
-							LoadFloorplans(),
-							LoadFloorplanHardwareItems()
-						);
-						foreach (EventMessageViewModel eventMessage in ItemsCollection) {
-							InitializeFloorplanButton(eventMessage);
-						}
-					}
-					if (x.ForType == typeof(EventMessageData)) {
-						// SingleOrDefault throws if the same event key was loaded twice.
-						if (ItemsCollection.SingleOrDefault(y => y.Item.Key == x.ItemKey) is EventMessageViewModel eventMessage) {
-							eventMessage.AlarmAcknowledgements = (await GlobalContext.Client.GetByHrefAsync<EventMessageData>(eventMessage.Item.Href)).AlarmAcknowledgements;
-						}
-					}
+				} catch (Exception ex) {
+					GlobalContext.HandleException(ex, nameof(EventHistoryViewModel), nameof(RefreshRequired));
 				}
 			});
 		}
@@ -214,10 +218,10 @@ namespace Lanmerel.Keep.Windows {
 						null,
 						"{ $and : [ " + (GlobalContext.HardwareStatusChangedEventType != null ? "{ 'ObjectLinks.LinkedObjectId' : { $ne : ObjectId('" + GlobalContext.HardwareStatusChangedEventType.Key + "') } }," : string.Empty) + (GlobalContext.BoschHardwareStatusChangedEventType != null ? "{ 'ObjectLinks.LinkedObjectId' : { $ne : ObjectId('" + GlobalContext.BoschHardwareStatusChangedEventType.Key + "') } }," : string.Empty) + (GlobalContext.EngageHardwareStatusChangedEventType != null ? "{ 'ObjectLinks.LinkedObjectId' : { $ne : ObjectId('" + GlobalContext.EngageHardwareStatusChangedEventType.Key + "') } }," : string.Empty) + "] }"
 					);
-				// The fetch races a background wait on the current token's handle; when Refresh
+				// The fetch races a wait on the current token; when Refresh
 				// cancels first, the page is dropped and null is returned, so results from an
 				// older filter set never reach ItemsCollection.
-				if (await Task.WhenAny(getEventsAsyncTask, Task.Run(() => CancellationTokenSource.Token.WaitHandle.WaitOne())) == getEventsAsyncTask) {
+				if (await Task.WhenAny(getEventsAsyncTask, Task.Delay(Timeout.Infinite, CancellationTokenSource.Token)) == getEventsAsyncTask) {
 					ObservableCollection<EventMessageViewModel> eventMessages = new ObservableCollection<EventMessageViewModel>((await getEventsAsyncTask).Select(x => EventMessageViewModel.Create(x)));
 					List<string> inFoldersNotFound = new List<string>();
 					foreach (EventMessageViewModel eventMessage in eventMessages) {
@@ -260,13 +264,14 @@ namespace Lanmerel.Keep.Windows {
 					// In the limited mode whole pages are fetched until at least 10000 items are
 					// held, so the count can pass the limit by up to one page (10000 is reached
 					// exactly after 50 full pages of 200).
-					while (ItemsCollection.Count() < (int)EventMaximum.Max10 && !CancellationTokenSource.IsCancellationRequested && !IsAllEventsLoaded) {
+					CancellationToken token = CancellationTokenSource.Token;
+					while (ItemsCollection.Count() < (int)EventMaximum.Max10 && !token.IsCancellationRequested && !IsAllEventsLoaded) {
 						int page = LoadedPages.Count();
 						LoadedPages.Add(page);
 						ObservableCollection<EventMessageViewModel> eventMessages = await LoadEvents(page);
 						// A short or missing page marks the end of the history. With 200 per page,
 						// a page of 137 stops the loop, as does a failed or cancelled fetch.
-						if (eventMessages == null || eventMessages.Count() != PAGE_SIZE) {
+						if (!token.IsCancellationRequested && (eventMessages == null || eventMessages.Count() != PAGE_SIZE)) {
 							IsAllEventsLoaded = true;
 						}
 					}
@@ -558,38 +563,42 @@ namespace Lanmerel.Keep.Windows {
 			Priority = alarmPriorityDefault.Priority;
 		}
 		public async void VideoPlayer(EventMessageViewModel eventMessage, string sourceKey) {
-			BaseInfo source = (await GlobalContext.Client.GetByIdsAsync(new string[] { sourceKey })).SingleOrDefault();
-			if (source != null) {
-				// Check if camera is YourSix
-				if (source is CameraInfo camera && camera.PluginId == "YourSix") {
-					string url = GlobalContext.GetUrl(camera);
-					if (url != null) {
-						// Milliseconds are cut and the pre-event seconds subtracted before
-						// converting to Unix seconds; for example, 10:15:30.750 with a 10 s
-						// pre-event becomes 10:15:20.
-						Process.Start($"{url}&timestamp={new DateTimeOffset(eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-camera.PreEventDeafult)).ToUnixTimeSeconds()}");
-						return;
+			try {
+				BaseInfo source = (await GlobalContext.Client.GetByIdsAsync(new string[] { sourceKey })).SingleOrDefault();
+				if (source != null) {
+					// Check if camera is YourSix
+					if (source is CameraInfo camera && camera.PluginId == "YourSix") {
+						string url = GlobalContext.GetUrl(camera);
+						if (url != null) {
+							// Milliseconds are cut and the pre-event seconds subtracted before
+							// converting to Unix seconds; for example, 10:15:30.750 with a 10 s
+							// pre-event becomes 10:15:20.
+							Process.Start($"{url}&timestamp={new DateTimeOffset(eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-camera.PreEventDeafult)).ToUnixTimeSeconds()}");
+							return;
+						}
+					}
+					// If no YourSix camera url handle in app
+					if (GlobalContext.VideoPlayer == null) {
+						GlobalContext.VideoPlayer = VideoPlayerViewModel.ShowDialog(Folder, eventMessage);
+					}
+					if (GlobalContext.VideoPlayer != null) {
+						int preEventDeafult = source is CameraInfo ? ((CameraInfo)source).PreEventDeafult : new ViewItemViewModel((GenericInfo)source).PreEventDefault;
+						int postEventDefault = source is CameraInfo ? ((CameraInfo)source).PostEventDefault : new ViewItemViewModel((GenericInfo)source).PostEventDefault;
+
+						GlobalContext.VideoPlayer.IsPlayback = true;
+						GlobalContext.VideoPlayer.Start = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-preEventDeafult);
+						// The window runs from the start of the event second minus the pre-event
+						// seconds to its end plus the post-event seconds; with 10 and 20 s around
+						// 10:15:30.750 that is 10:15:20 to 10:15:50.999, and Total is 30.
+						GlobalContext.VideoPlayer.End = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddMilliseconds(999).AddSeconds(postEventDefault);
+						GlobalContext.VideoPlayer.Total = (int)GlobalContext.VideoPlayer.End.Value.Subtract(GlobalContext.VideoPlayer.Start.Value).TotalSeconds;
+						GlobalContext.VideoPlayer.EventMessage = eventMessage;
+						await GlobalContext.VideoPlayer.SetCamera(source);
+						GlobalContext.VideoPlayer?.Playback(true);
 					}
 				}
-				// If no YourSix camera url handle in app
-				if (GlobalContext.VideoPlayer == null) {
-					GlobalContext.VideoPlayer = VideoPlayerViewModel.ShowDialog(Folder, eventMessage);
-				}
-				if (GlobalContext.VideoPlayer != null) {
-					int preEventDeafult = source is CameraInfo ? ((CameraInfo)source).PreEventDeafult : new ViewItemViewModel((GenericInfo)source).PreEventDefault;
-					int postEventDefault = source is CameraInfo ? ((CameraInfo)source).PostEventDefault : new ViewItemViewModel((GenericInfo)source).PreEventDefault;
-
-					GlobalContext.VideoPlayer.IsPlayback = true;
-					GlobalContext.VideoPlayer.Start = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddSeconds(-preEventDeafult);
-					// The window runs from the start of the event second minus the pre-event
-					// seconds to its end plus the post-event seconds; with 10 and 20 s around
-					// 10:15:30.750 that is 10:15:20 to 10:15:50.999, and Total is 30.
-					GlobalContext.VideoPlayer.End = eventMessage.OccurredOnLocal.AddMilliseconds(-eventMessage.OccurredOnLocal.Millisecond).AddMilliseconds(999).AddSeconds(postEventDefault);
-					GlobalContext.VideoPlayer.Total = (int)GlobalContext.VideoPlayer.End.Value.Subtract(GlobalContext.VideoPlayer.Start.Value).TotalSeconds;
-					GlobalContext.VideoPlayer.EventMessage = eventMessage;
-					await GlobalContext.VideoPlayer.SetCamera(source);
-					GlobalContext.VideoPlayer?.Playback(true);
-				}
+			} catch (Exception ex) {
+				DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EventHistoryViewModel), nameof(VideoPlayer)), Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
 			}
 		}
 

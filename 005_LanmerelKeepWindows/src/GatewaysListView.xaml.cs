@@ -32,10 +32,13 @@ namespace Lanmerel.Keep.Windows
         {
             // Assumes the DataContext is always a GatewaysListViewModel; any other type throws
             // here.
+            if (this.GatewaysListViewModel != null)
+                this.GatewaysListViewModel.PropertyChanged -= PropertyChanged;
             this.GatewaysListViewModel = (GatewaysListViewModel)this.DataContext;
 
-            // The handler is never detached, so a second DataContext change subscribes again.
-            this.GatewaysListViewModel.PropertyChanged += PropertyChanged;
+            // The handler moves from the old view model to the new one.
+            if (this.GatewaysListViewModel != null)
+                this.GatewaysListViewModel.PropertyChanged += PropertyChanged;
         }
 
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -32,9 +32,12 @@ namespace Lanmerel.Keep.Windows
 
 		void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
+			if (GlobalSearchViewModel != null)
+				GlobalSearchViewModel.PropertyChanged -= PropertyChanged;
 			GlobalSearchViewModel = (GlobalSearchViewModel)DataContext;
-			// Handlers are added on every DataContext change and are never removed here.
-			GlobalSearchViewModel.PropertyChanged += PropertyChanged;
+			// The handler moves from the old view model to the new one.
+			if (GlobalSearchViewModel != null)
+				GlobalSearchViewModel.PropertyChanged += PropertyChanged;
 		}
 
 		void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

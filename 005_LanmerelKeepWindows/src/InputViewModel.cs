@@ -473,16 +473,16 @@ namespace Lanmerel.Keep.Windows
                     switch (input.Relation)
                     {
                         case "InputScanner.0":
-                            behaviorNames[behaviorNames.IndexOf(Properties.Resources.Custom_Table1)] = input.CommonName;
+                            ReplaceBehaviorName(behaviorNames, Properties.Resources.Custom_Table1, input.CommonName);
                             break;
                         case "InputScanner.1":
-                            behaviorNames[behaviorNames.IndexOf(Properties.Resources.Custom_Table2)] = input.CommonName;
+                            ReplaceBehaviorName(behaviorNames, Properties.Resources.Custom_Table2, input.CommonName);
                             break;
                         case "InputScanner.2":
-                            behaviorNames[behaviorNames.IndexOf(Properties.Resources.Custom_Table3)] = input.CommonName;
+                            ReplaceBehaviorName(behaviorNames, Properties.Resources.Custom_Table3, input.CommonName);
                             break;
                         case "InputScanner.3":
-                            behaviorNames[behaviorNames.IndexOf(Properties.Resources.Custom_Table4)] = input.CommonName;
+                            ReplaceBehaviorName(behaviorNames, Properties.Resources.Custom_Table4, input.CommonName);
                             break;
 
                     }
@@ -510,6 +510,13 @@ namespace Lanmerel.Keep.Windows
                     throw e;
                 GlobalContext.HandleException(e, nameof(InputViewModel), nameof(LoadBehaviors));
             }
+        }
+
+        private static void ReplaceBehaviorName(ObservableCollection<string> names, string label, string name)
+        {
+            var index = names.IndexOf(label);
+            if (index >= 0)
+                names[index] = name;
         }
 
         [Display(AutoGenerateField = false)]
@@ -544,7 +551,7 @@ namespace Lanmerel.Keep.Windows
                     // need its key.
                     RefreshCameraAssociationsCommand?.Execute(null);
                     RefreshViewAssociationsCommand?.Execute(null);
-                    foreach (var tracker in ChangeTrackers)
+                    foreach (var tracker in ChangeTrackers.ToList())
                     {
                         if (tracker.KeepObject is AssociationViewModel association)
                         {
@@ -583,6 +590,7 @@ namespace Lanmerel.Keep.Windows
                             // PreviousItem is cleared so that a later save does not repeat the
                             // removal.
                             association.PreviousItem = null;
+                            ChangeTrackers.Remove(tracker);
                         }
                     }
                     ChangeTrackers.Clear();

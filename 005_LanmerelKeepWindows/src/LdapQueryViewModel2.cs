@@ -480,6 +480,8 @@ namespace Lanmerel.Keep.Windows
                     || e.PropertyName == "BadgeType"
                     || e.PropertyName == "Pin"
                     || e.PropertyName == "AccessLevels"
+                    || e.PropertyName == "AccessLevelFilter"
+                    || e.PropertyName == "EnableCards"
                     || e.PropertyName == "IsHomeAddressChecked")
                     IsDirty = true;
 
@@ -575,6 +577,7 @@ namespace Lanmerel.Keep.Windows
                             // Cleared so a later update does not try to unlink a form that was
                             // already unlinked.
                             association.PreviousItem = null;
+                            ChangeTrackers.Remove(tracker);
 
 
                         }

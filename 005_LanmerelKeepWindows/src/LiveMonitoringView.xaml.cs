@@ -34,13 +34,18 @@ namespace Lanmerel.Keep.Windows
         }
 
         /// <summary>
-        /// Assumes the new DataContext is always a LiveMonitoringViewModel; each change adds
-        /// another PropertyChanged handler to it.
+        /// Assumes the new DataContext is a LiveMonitoringViewModel or null; the PropertyChanged handler
+        /// moves from the old view model to the new one.
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (LiveMonitoringViewModel != null)
+                LiveMonitoringViewModel.PropertyChanged -= PropertyChanged;
             LiveMonitoringViewModel = (LiveMonitoringViewModel) DataContext;
-            LiveMonitoringViewModel.PropertyChanged += PropertyChanged;
+            if (LiveMonitoringViewModel != null)
+            {
+                LiveMonitoringViewModel.PropertyChanged += PropertyChanged;
+            }
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -66,12 +71,13 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                // The layout manager is made only on the first load of a view-model that is not
-                // yet initialized. If this is skipped, the column and layout handlers find
-                // GridLayoutManager null.
+                // The layout manager is made once per view; the stored layout is loaded only
+                // when the view-model is not yet initialized.
+                if (GridLayoutManager == null)
+                    GridLayoutManager = new GridLayoutManager(APPLICATION, GridControl, LoadLayoutButton);
+
                 if (!LiveMonitoringViewModel.IsInitialized)
                 {
-                    GridLayoutManager = new GridLayoutManager(APPLICATION, GridControl, LoadLayoutButton);
                     await GridLayoutManager.LoadGridLayout();
                 }
             }

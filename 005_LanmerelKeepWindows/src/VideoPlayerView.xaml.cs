@@ -82,9 +82,14 @@ namespace Lanmerel.Keep.Windows
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // A cleared DataContext keeps the last view model, which OnClosed releases.
+            if (DataContext == null)
+                return;
+            if (VideoPlayerViewModel != null)
+                VideoPlayerViewModel.PropertyChanged -= PropertyChanged;
             VideoPlayerViewModel = (VideoPlayerViewModel)DataContext;
-            // The subscription is never removed, so a later DataContext swap leaves the old view
-            // model still driving this window's tiles.
+            // The subscription moves with the DataContext, so an old view model no longer drives
+            // this window's tiles.
             VideoPlayerViewModel.PropertyChanged += PropertyChanged;
         }
 

@@ -398,6 +398,8 @@ public class VisualVerificationViewModel : PanelViewModel
     }
     public async void VideoPlayer(EventMessageViewModel eventMessage, string sourceKey)
     {
+        try
+        {
         // SingleOrDefault means the source is skipped when nothing is found for the key.
         var source= (await GlobalContext.Client.GetByIdsAsync(sourceKey)).SingleOrDefault();
 
@@ -415,7 +417,7 @@ public class VisualVerificationViewModel : PanelViewModel
             {
                 // A camera gives its own default time. Any other source is read as a view item.
                 int preEventDefault = source is Lanmerel.Keep.WebApi.Model.CameraInfo cam ? cam.PreEventDeafult : new ViewItemViewModel((Lanmerel.Keep.WebApi.Model.GenericInfo)source).PreEventDefault;
-            int postEventDefault = source is Lanmerel.Keep.WebApi.Model.CameraInfo camera ? camera.PostEventDefault : new ViewItemViewModel((Lanmerel.Keep.WebApi.Model.GenericInfo)source).PreEventDefault;
+            int postEventDefault = source is Lanmerel.Keep.WebApi.Model.CameraInfo camera ? camera.PostEventDefault : new ViewItemViewModel((Lanmerel.Keep.WebApi.Model.GenericInfo)source).PostEventDefault;
             GlobalContext.VideoPlayer.IsPlayback = true;
             // The window is built from whole seconds. For an event at 10:15:42.637 with pre 10 and
             // post 20, the milliseconds are dropped to get 10:15:42.000, so Start is 10:15:32.000.
@@ -432,6 +434,11 @@ public class VisualVerificationViewModel : PanelViewModel
                 await GlobalContext.VideoPlayer.SetCamera(source);
                 GlobalContext.VideoPlayer?.Playback(true);
             }
+        }
+        }
+        catch (Exception exception)
+        {
+            DXMessageBox.Show(GlobalContext.HandleException(exception, nameof(VisualVerificationViewModel), nameof(VideoPlayer)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
         }
     }
     /// <summary>
