@@ -21,18 +21,14 @@ namespace Lanmerel.Keep.Windows
 			RegisterMessages();
 			Loaded += async (sender, e) =>
 			{
-				if (!_messagesRegistered)
-				{
-					RegisterMessages();
-				}
+				RegisterMessages();
 				await ((PanelViewModel)DataContext).Loaded();
 			};
 			Unloaded += (sender, e) => LocalUnloaded();
 		}
-		private bool _messagesRegistered;
 		private void RegisterMessages()
 		{
-			_messagesRegistered = true;
+			Messenger.Default.Unregister(this);
 			Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
 			{
 				if(x.ItemKey == ((PanelViewModel)DataContext).Key)
@@ -68,7 +64,6 @@ namespace Lanmerel.Keep.Windows
 			// Drops both messenger registrations so a closed view no longer answers print or
 			// export requests; Loaded restores them and re-runs the view model load each time the view is shown.
 			Messenger.Default.Unregister(this);
-			_messagesRegistered = false;
 		}
 	}
 }

@@ -13,7 +13,6 @@ namespace Lanmerel.Keep.Windows
 {
     public partial class EventHistoryReportView : UserControl
     {
-        private bool messagesUnregistered;
         /// <summary>
         /// Code-behind for the event-history report panel. DataContext must be an
         /// EventHistoryReportViewModel that is also a PanelViewModel, since every handler casts it
@@ -26,6 +25,8 @@ namespace Lanmerel.Keep.Windows
 
             void RegisterMessages()
             {
+            Messenger.Default.Unregister(this);
+
             // Print and export requests are broadcast to every open panel, so each handler acts
             // only when the request's ItemKey matches this panel's Key.
             Messenger.Default.Register<RefreshRequired>(this, Tokens.Print, x =>
@@ -59,11 +60,7 @@ namespace Lanmerel.Keep.Windows
             // Data is loaded each time the panel is shown, not when it is constructed.
             Loaded += async (s, e) =>
             {
-                if (messagesUnregistered)
-                {
-                    messagesUnregistered = false;
-                    RegisterMessages();
-                }
+                RegisterMessages();
                 await ((PanelViewModel)DataContext).Loaded();
             };
 
@@ -72,7 +69,6 @@ namespace Lanmerel.Keep.Windows
                 // Unloading drops all message registrations; they are made again when the panel
                 // is shown.
                 LocalUnloaded();
-                messagesUnregistered = true;
             };
         }
 
