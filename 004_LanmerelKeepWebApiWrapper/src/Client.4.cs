@@ -404,7 +404,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 
         #endregion
 
-        private class ModelTypeBinder : Newtonsoft.Json.Serialization.ISerializationBinder
+        internal class ModelTypeBinder : Newtonsoft.Json.Serialization.ISerializationBinder
         {
             private readonly Newtonsoft.Json.Serialization.ISerializationBinder _inner;
 

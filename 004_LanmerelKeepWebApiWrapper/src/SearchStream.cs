@@ -36,26 +36,10 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         private JsonSerializer _jsonSerializer = new JsonSerializer
         {
             TypeNameHandling = TypeNameHandling.Objects,
-            SerializationBinder = new ModelTypesBinder()
-        };
-
-        private class ModelTypesBinder : DefaultSerializationBinder
-        {
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                var type = base.BindToType(assemblyName, typeName);
-                if (!IsAllowed(type))
-                    throw new JsonSerializationException("Type not allowed: " + typeName);
-                return type;
-            }
-
             // Model types, and the arrays and dictionaries their members are declared with
-            // (LdapQueryInfo.PersonFieldsMapping).
-            private static bool IsAllowed(Type type) =>
-                type.IsArray ? IsAllowed(type.GetElementType())
-                : type.Assembly == typeof(BaseInfo).Assembly || typeof(BaseInfo).IsAssignableFrom(type) || type.IsPrimitive || type == typeof(string)
-                  || type.IsGenericType && type.Namespace == "System.Collections.Generic" && Array.TrueForAll(type.GetGenericArguments(), IsAllowed);
-        }
+            // (LdapQueryInfo.PersonFieldsMapping), as the client's own responses allow.
+            SerializationBinder = new Client.ModelTypeBinder(new DefaultSerializationBinder())
+        };
 
         private SearchStream() { }
 
