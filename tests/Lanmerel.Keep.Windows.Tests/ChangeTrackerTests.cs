@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
@@ -13,8 +12,8 @@ using Xunit;
 namespace Lanmerel.Keep.Windows.Tests
 {
     /// <summary>
-    /// The editors' change tracking against what their saves read. A view model doesn't load under Mono (PanelViewModel
-    /// holds a WPF ImageSource), so DocumentViewModel's own handler is read from the built client as metadata.
+    /// The editors' change tracking against what their saves read. DocumentViewModel's own handler is read from the built
+    /// client as metadata; editors whose images the DevExpress stand-in can skip are opened as the report screens are.
     /// </summary>
     [Collection(KeepServerFixture.Collection)]
     public class ChangeTrackerTests
@@ -38,11 +37,8 @@ namespace Lanmerel.Keep.Windows.Tests
         [Fact]
         public async Task A_save_that_fails_partway_keeps_only_the_changes_it_did_not_send()
         {
-            // The editor loads on WPF's reference assemblies (ReportLogicTests), without its caption image.
             var (client, root) = await _server.LoginAsync();
-            var images = (System.Collections.IDictionary)typeof(DevExpress.Xpf.Core.DXImageHelper).GetField("images", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            images[16] = images[32] = null;
-            typeof(GlobalContext).GetProperty(nameof(GlobalContext.Client)).SetValue(null, client);
+            ReportLogicTests.OpenScreens(client);
             var person = await client.AddPersonAsync(root, new PersonInfo { CommonName = "Lee, Sam", GivenName = "Sam", Surname = "Lee" });
             var editor = await AreaAssignmentViewModel.Create(root, await client.AddAreaAssignmentInfoAsync(root, new AreaAssignmentInfo { CommonName = "Lobby" }));
             // Two people added to the assignment; the second was never stored, so linking it fails.
@@ -57,9 +53,7 @@ namespace Lanmerel.Keep.Windows.Tests
         [Fact]
         public async Task A_save_refused_for_a_missing_name_keeps_the_ldap_agents_edits_unsaved()
         {
-            // As ReportLogicTests' screens: the DevExpress stand-in's icons are drawn with WPF, its cache is given none.
-            var images = (System.Collections.IDictionary)typeof(DevExpress.Xpf.Core.DXImageHelper).GetField("images", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            images[16] = images[32] = null;
+            ReportLogicTests.OpenScreens((await _server.LoginAsync()).Item1);
             var agent = await LdapQueryListViewModel.Create(new FolderInfo(), new LdapAgentInfo());
             agent.IsDirty = true; // as an edit that clears the display name
 

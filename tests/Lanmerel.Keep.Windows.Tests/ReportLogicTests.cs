@@ -249,11 +249,13 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         // The screens reach the server through GlobalContext's client; the DevExpress stand-in's icons are drawn with WPF, its cache is given none.
-        void OpenScreens()
+        void OpenScreens() => OpenScreens(_client);
+
+        internal static void OpenScreens(Client client)
         {
             var images = (System.Collections.IDictionary)typeof(DevExpress.Xpf.Core.DXImageHelper).GetField("images", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             images[16] = images[32] = null;
-            typeof(GlobalContext).GetProperty(nameof(GlobalContext.Client)).SetValue(null, _client);
+            typeof(GlobalContext).GetProperty(nameof(GlobalContext.Client)).SetValue(null, client);
         }
 
         // The rows of the report that a filter screen's Run opens, its filters (where it has them) and data loaded as its view's Loaded does, once there are some.
