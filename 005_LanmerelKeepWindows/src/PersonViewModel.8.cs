@@ -436,7 +436,8 @@ namespace Lanmerel.Keep.Windows
                     // are kept.
                     var items = await GlobalContext.Client.GetByIdsAsync(new string[] { Item.Key });
                     var item = items.OfType<PersonInfo>().FirstOrDefault();
-                    Item.Metadata = item.Metadata;
+                    if (item != null)
+                        Item.Metadata = item.Metadata;
                     LoadVisitorManagment();
                 }
             }
