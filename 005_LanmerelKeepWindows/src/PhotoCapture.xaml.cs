@@ -269,6 +269,7 @@ namespace Lanmerel.Keep.Windows
             // Fit the longer side to the crop frame. Example: 800 x 1000 gives (200/1000 - 1) *
             // 100 = -80, so the image is shown at 160 x 200.
             Zoom = PixelHeight > PixelWidth ? ((double)CropHeight / PixelHeight - 1) * 100 : ((double)CropWidth / PixelWidth - 1) * 100;
+            OnZoomChanged(this, default(DependencyPropertyChangedEventArgs));
         }
 
         private void Crop(object sender, RoutedEventArgs e)
