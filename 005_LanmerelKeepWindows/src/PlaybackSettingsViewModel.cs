@@ -21,7 +21,7 @@ namespace Lanmerel.Keep.Windows
         public virtual DateTime End { get; set; }
         /// <summary>
         /// Lets the caller tell OK from Cancel once ShowDialog returns; any other way of closing
-        /// leaves the default, Ok.
+        /// leaves Cancel.
         /// </summary>
         public PromptButtons ButtonResult { get; set; }
     
@@ -32,6 +32,7 @@ namespace Lanmerel.Keep.Windows
             viewModel.Day = new DateTime(start.Year, start.Month, start.Day);
             viewModel.Start = start;
             viewModel.End = end;
+            viewModel.ButtonResult = PromptButtons.Cancel;
             viewModel.PlaybackSettingsView = new PlaybackSettingsView { Owner = GlobalContext.VideoPlayer.VideoPlayerView };
             viewModel.PlaybackSettingsView.DataContext = viewModel;
             viewModel.PlaybackSettingsView.ShowDialog();
