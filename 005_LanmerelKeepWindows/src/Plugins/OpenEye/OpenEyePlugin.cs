@@ -56,6 +56,7 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
         private bool IsPlaybackStarted = false;
         private CancellationTokenSource CancellationTokenSource = new CancellationTokenSource();
         private double PlaybackRate = 1;
+        private EventHandler RenderingHandler;
 
         public string PluginName => "OpenEye";
 
@@ -76,12 +77,18 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
                 if (login.ShowDialog() == true && await Login(login.ServerAddress, login.Username, login.Password))
                 {
                     InitializeOscarContext();
-                    Dvr = DvrManager.GetDvr(await DvrManager.AddCloudDvr(login.ServerAddress, StunServer, CompanyId, login.Username, login.Password, DeviceId));
-                    // No player is created during import, so Disconnect will not lower the count.
-                    // This decrement balances the InitializeOscarContext above, so Dispose can
-                    // stop the context when no pane is using it.
-                    OscarCount--;
-                    Dispose();
+                    try
+                    {
+                        Dvr = DvrManager.GetDvr(await DvrManager.AddCloudDvr(login.ServerAddress, StunServer, CompanyId, login.Username, login.Password, DeviceId));
+                    }
+                    finally
+                    {
+                        // No player is created during import, so Disconnect will not lower the count.
+                        // This decrement balances the InitializeOscarContext above, so Dispose can
+                        // stop the context when no pane is using it.
+                        OscarCount--;
+                        Dispose();
+                    }
                     // The server, company and device are stored in each camera's metadata.
                     // SetCameraAsync later uses them to find saved credentials and the matching
                     // DVR.
@@ -226,7 +233,8 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
 
             // The surface is rendered on every WPF frame. The null check covers frames that arrive
             // before a surface exists.
-            CompositionTarget.Rendering += (sender, e) => RenderSurface?.Render();
+            RenderingHandler = (sender, e) => RenderSurface?.Render();
+            CompositionTarget.Rendering += RenderingHandler;
         }
 
         public async Task SetCameraAsync(Camera camera)
@@ -310,6 +318,7 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
         {
             if (Dvr != null)
             {
+                var token = CancellationTokenSource.Token;
                 Task.Run(async () =>
                 {
                     StopVideoStream();
@@ -336,7 +345,7 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
                             RenderPane.MoveRenderPane(new RECT() { top = 0, left = 0, right = Frame.width, bottom = Frame.height });
                             break;
                         }
-                        if (CancellationTokenSource.Token.IsCancellationRequested)
+                        if (token.IsCancellationRequested)
                         {
                             return;
                         }
@@ -359,7 +368,7 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
                     // thread because this code runs on the thread pool.
                     await Task.Delay(500);
                     VideoPlayerContainer.Dispatcher.Invoke(() => ((ControlHost)VideoPlayerContainer.Child).Visibility = Visibility.Visible);
-                });
+                }).ContinueWith(t => VideoPlayerContainer.Dispatcher.Invoke(() => MessageBox.Show(t.Exception.InnerException.Message)), TaskContinuationOptions.OnlyOnFaulted);
             }
         }
 
@@ -558,6 +567,7 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
             if (OscarPlayer != null)
             {
                 OscarPlayer.RemoveStream(VideoStream);
+                CompositionTarget.Rendering -= RenderingHandler;
                 OscarPlayer.Dispose();
                 OscarPlayer = null;
                 RenderSurface.Dispose();
