@@ -14,7 +14,11 @@ namespace Lanmerel.Keep.Windows
         public bool IsActive
         {
             get => GetProperty(() => IsActive);
-            set => SetProperty(() => IsActive, value);
+            set
+            {
+                SetProperty(() => IsActive, value);
+                RaisePropertyChanged(() => IsBaudRateReadOnly);
+            }
         }
 
         public int BaudRate
@@ -50,7 +54,7 @@ namespace Lanmerel.Keep.Windows
         /// are set or both are clear.
         /// </summary>
         public bool IsActiveEnabled => IsActive && !HasDownstreams || !IsActive && HasDownstreams;
-        public bool IsBaudRateReadOnly => IsActive && !Item.IsInternal && !Item.IsNetwork;
+        public bool IsBaudRateReadOnly => !IsActive || Item.IsInternal || Item.IsNetwork;
 
         /// <summary>
         /// Public so that code outside the class can raise change notifications for this item.
