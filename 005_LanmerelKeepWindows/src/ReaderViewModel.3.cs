@@ -419,9 +419,9 @@ namespace Lanmerel.Keep.Windows
             // The check uses Item, not the item parameter.
             if (Item is OsdpReaderInfo)
             {
-                // A reader without a key has not been saved yet; its baud rate is forced to
-                // Default and also written to the item.
-                if (string.IsNullOrEmpty(Item.Key))
+                // A reader without a key has not been saved yet; if its baud rate is unset it is
+                // set to Default and also written to the item.
+                if (string.IsNullOrEmpty(Item.Key) && (Item as OsdpReaderInfo).BaudRate == OsdbBaudRates.None)
                 {
                     (Item as OsdpReaderInfo).BaudRate = OsdbBaudRates.Default;
                     return OsdbBaudRates.Default;
