@@ -25,10 +25,11 @@ namespace Lanmerel.Keep.Windows
 		{
 			try
 			{
-				// Deleting is blocked only when there are unsaved changes on a dry-contact
-				// elevator reader. In every other case it goes ahead, because the reader is saved
-				// below and unsaved edits would be written with it.
-				if (!IsDirty || Item.ElevatorType != DorveviaElevatorType.DryContact)
+				// Deleting is blocked when there are unsaved changes on a dry-contact elevator
+				// reader, or pending tracked edits that saving the reader alone would not write.
+				// In every other case it goes ahead, because the reader is saved below and unsaved
+				// edits would be written with it.
+				if ((!IsDirty || Item.ElevatorType != DorveviaElevatorType.DryContact) && !ChangeTrackers.Any())
 				{
 					if (!hideWarning)
 						if (DXMessageBox.Show(Resources.Are_you_sure_you_want_to_delete_the_door_contact, Resources.Delete, MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No) != MessageBoxResult.Yes)
