@@ -49,7 +49,7 @@ namespace Lanmerel.Keep.Windows
                     if (this.Item is OsdpReaderInfo && MasterReader == null && this.Item.ObjectLinks?.Any(x => x.Relation == "Reader") != true)
                     {
                         if (IsSlaveReader)
-                            UsedAddresses = new ObservableCollection<int>(Enumerable.Range(0, MaxReaders).Where(x => x == SioIndex));
+                            UsedAddresses = new ObservableCollection<int>(Enumerable.Range(0, MaxReaders).Where(x => x != SioIndex));
 
                         // Addresses 2 and 3 are always marked used here, even after the
                         // slave-reader reset above, so a Series 3 OSDP master can only take 0, 1
