@@ -33,11 +33,18 @@ namespace Lanmerel.Keep.Windows
                 if (AssociatedType == "People" && ReportFilterViewModel.CustomForm != null)
                 {
                     IEnumerable<BsonDocument> documents = new List<BsonDocument>();
+                    var skipped = 0;
 
                     while (!IsClosed)
                     {
                         var matchPhase = new BsonDocument
                             {{"$match", new BsonDocument {{"_t", "Person"}}}};
+
+                        var sortPhase = new BsonDocument
+                            {{"$sort", new BsonDocument {{"_id", 1}}}};
+
+                        var skipPhase = new BsonDocument
+                            {{"$skip", skipped}};
 
                         var projectPhase = new BsonDocument
                         {
@@ -51,11 +58,14 @@ namespace Lanmerel.Keep.Windows
                                 }
                             }
                         };
-                        documents = await GlobalContext.Client.AggregateAsync(Folder,
+                        var page = (await GlobalContext.Client.AggregateAsync(Folder,
                             "KeepObjects",
-                            new[] {matchPhase, projectPhase}, 30, false);
+                            new[] {matchPhase, sortPhase, skipPhase, projectPhase}, 30, false)).ToList();
 
-                        if (documents.Count() != 1000)
+                        documents = documents.Concat(page).ToList();
+                        skipped += page.Count;
+
+                        if (page.Count != 1000)
                         {
                             break;
                         }
@@ -262,7 +272,7 @@ namespace Lanmerel.Keep.Windows
             {
                 BsonValue doc = document;
                 var id = doc["_id"].AsObjectId;
-                var metadata = doc["Metadata"];
+                var metadata = document.GetValue("Metadata", BsonNull.Value);
                 
                 // This covers a Metadata field that is BSON null or is not an array. Either way
                 // the person contributes no items.
