@@ -55,6 +55,7 @@ namespace Lanmerel.Keep.Windows
                                 var Person = KeepAssociation as PersonInfo;
                                 if (Person != null && Person != null && Person.CardAssignments.Any())
                                 {
+                                    var allCards = Person.CardAssignments;
                                     foreach (var card in Person.CardAssignments)
                                     {
                                         var Data = new ExpandoObject() as IDictionary<string, object>;
@@ -68,6 +69,7 @@ namespace Lanmerel.Keep.Windows
                                         AddReportData(card, Data);
                                         ReportData.Add(Data);
                                     }
+                                    Person.CardAssignments = allCards;
                                 }
                                 else
                                 {
