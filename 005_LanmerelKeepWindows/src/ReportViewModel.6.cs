@@ -320,7 +320,7 @@ namespace Lanmerel.Keep.Windows
 
                 if (this.AssignedColumns.Any(x => x.Key == "ExitDelay"))
                 {
-                    data.Add("ExitDelay", input.EntryDelay);
+                    data.Add("ExitDelay", input.ExitDelay);
                 }
 
                 if (this.AssignedColumns.Any(x => x.Key == "Input"))
@@ -670,7 +670,7 @@ namespace Lanmerel.Keep.Windows
                             { "ClockIn", firstIn.TimeOfDay == TimeSpan.Zero ? firstIn.TimeOfDay.ToString() : DateTime.Today.Add(firstIn.TimeOfDay).ToString("hh\\:mm\\:ss tt") },
                             { "Out", roundedOut == TimeSpan.Zero ? roundedOut.ToString() : DateTime.Today.Add(roundedOut).ToString("hh\\:mm\\:ss tt") },
                             { "ClockOut", lastOut.TimeOfDay == TimeSpan.Zero ? lastOut.TimeOfDay.ToString() : DateTime.Today.Add(lastOut.TimeOfDay).ToString("hh\\:mm\\:ss tt") },
-                            { "UnpaidLunch", (unpaidLunch.Minutes + unpaidLunch.Hours / 60) },
+                            { "UnpaidLunch", (unpaidLunch.Minutes + unpaidLunch.Hours * 60) },
                             { "Total", totalPaid },
                         });
                         data["Date"] = ((DateTime)data["Date"]).ToShortDateString();
