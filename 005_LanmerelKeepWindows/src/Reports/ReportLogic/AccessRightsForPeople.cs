@@ -152,8 +152,8 @@ namespace Reports.ReportLogic
 
                 // An access level is skipped only when both StartsOn and EndsOn are set and now
                 // lies outside them; if either bound is null, the level is always reported. This
-                // filter applies whatever ActiveAccessLevelsOnly holds.
-                if (!(startdate is BsonNull) && !(endDate is BsonNull))
+                // filter applies only when ActiveAccessLevelsOnly is set.
+                if ((bool)ReportPerams.ActiveAccessLevelsOnly && !(startdate is BsonNull) && !(endDate is BsonNull))
                 {
                     if (item["AccessLevel"]["StartsOn"].ToUniversalTime() > DateTime.UtcNow || item["AccessLevel"]["EndsOn"].ToUniversalTime() < DateTime.UtcNow)
                     {
