@@ -273,7 +273,7 @@ namespace Reports.ReportLogic
                 while (await stream.ReadAsync())
                 {
                     dynamic item = ConsumeData(stream.Document);
-                    if (!FilterExport(item))
+                    if (!FilterExport(item == null ? null : item as BsonDocument[] ?? new BsonDocument[] { stream.Document }))
                     {
                         csv.WriteRecord<type>(item);
                         csv.NextRecord();
