@@ -374,7 +374,8 @@ namespace Reports.ReportLogic
                 var document = aggStream.Document;
                 dynamic data = new ExpandoObject();
                 data.ControllerID = ((BsonValue)document["_id"]).ToString();
-                data.TimeZone = ((BsonValue)document["TimeZone"])?.ToString();
+                BsonValue timeZone = document.GetValue("TimeZone", BsonNull.Value);
+                data.TimeZone = timeZone.IsBsonNull ? null : timeZone.ToString();
                 // Controllers without a TimeZone are left out of the cache. A duplicate controller
                 // id makes Add throw, which stops the load.
                 if (data.TimeZone != null)
