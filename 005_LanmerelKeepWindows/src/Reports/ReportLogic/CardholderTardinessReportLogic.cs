@@ -325,7 +325,7 @@ namespace Reports.ReportLogic
                             // Kept as a TimeSpan, presumably for sorting or formatting, and null
                             // when the person never arrived.
                             item.ArrivalTimeAdjusted = val == null ? (TimeSpan?)null : ((DateTime)val["EventData"]["MessageTime"]).TimeOfDay;
-                            item.ArrivalReader = val != null ? val["EventData"]?["Reader"].ToString() : "";
+                            item.ArrivalReader = val != null ? val["EventData"].AsBsonDocument.GetValue("Reader", "").ToString() : "";
                             try
                             {
                                 // Tags are joined with a trailing space after each one; the catch
@@ -339,7 +339,7 @@ namespace Reports.ReportLogic
                             }
                             // Uses the first controller linked to the arrival event; with no event
                             // the id is empty and the time-zone lookup finds nothing.
-                            string controllerID = val != null && val["Controller"] != null ? val["Controller"].AsBsonArray.Select(z => z["LinkedObjectId"]?.ToString()).FirstOrDefault() : "";
+                            string controllerID = val != null && val["Controller"] != null ? val["Controller"].AsBsonArray.Select(z => z["LinkedObjectId"]?.ToString()).FirstOrDefault() ?? "" : "";
                             var controlerTimeZone = ControllerTimeZones.TryGetValue(controllerID, out var timeZone) ? timeZone.ToString() : "";
                             item.ControllerTimeZone = GetControllerTimeZoneAsync(controlerTimeZone);
 
