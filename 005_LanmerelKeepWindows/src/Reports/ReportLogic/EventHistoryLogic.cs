@@ -280,10 +280,10 @@ namespace Reports.ReportLogic
             }
             catch (Exception p)
             {
-                // On failure the error is only written to the console and the people map stays as
-                // before (empty on first load), so person lookups then fail and those rows are
-                // dropped.
+                // On failure the error is written to the console and rethrown, so the report does
+                // not go on with a people map that would make person lookups fail.
                 Console.WriteLine(p.ToString());
+                throw;
             }
         }
 
