@@ -41,7 +41,8 @@ namespace Reports.ReportLogic
                     var credentialInTime = ordered.FirstOrDefault(x => ((string[])ReportPerams.InReaders).Any(y => y == x["OLinks"]["LinkedObjectId"].ToString()))?["EventData"]["MessageTime"];
                     var credentialOutTime = ordered.LastOrDefault(x => ((string[])ReportPerams.OutReaders).Any(y => y == x["OLinks"]["LinkedObjectId"].ToString()))?["EventData"]["MessageTime"];
 
-                    return new Tuple<DateTime?, DateTime?>((DateTime)credentialInTime, (DateTime)credentialOutTime);
+                    return new Tuple<DateTime?, DateTime?>(credentialInTime == null ? (DateTime?)null : (DateTime)credentialInTime,
+                        credentialOutTime == null ? (DateTime?)null : (DateTime)credentialOutTime);
                 }
             }
 
@@ -120,7 +121,8 @@ namespace Reports.ReportLogic
                 dynamic keyvalue = new ExpandoObject();
 
                 keyvalue.ControllerID = ((BsonValue)item["_id"]).ToString();
-                keyvalue.TimeZone = ((BsonValue)item["TimeZone"])?.ToString();
+                BsonValue timeZone = item.GetValue("TimeZone", BsonNull.Value);
+                keyvalue.TimeZone = timeZone.IsBsonNull ? null : timeZone.ToString();
 
                 // Only controllers with a time zone are added; Dictionary.Add throws on a repeated
                 // controller id.
