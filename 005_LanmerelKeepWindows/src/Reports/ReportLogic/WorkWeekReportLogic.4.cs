@@ -39,7 +39,7 @@ namespace Reports.ReportLogic
                 {
                     List<string> inReaders = new List<string>();
                     List<string> outReaders = new List<string>();
-                    foreach (var subItem in readerDoors.Where((z) => (allIds.Contains(item["_id"].ToString()) && item["_id"].ToString() == z.ID.ToString())))
+                    foreach (var subItem in readerDoors.Where((z) => (allIds.Contains(item["Controller"][0]["LinkedObjectId"].ToString()) && item["Controller"][0]["LinkedObjectId"].ToString() == z.ID.ToString())))
                     {
                         inReaders.AddRange(subItem.Inbound);
                         outReaders.AddRange(subItem.Outbound);
