@@ -119,9 +119,9 @@ public partial class WorkWeekReportLogic : BaseReportLogic
 
                         exObject.Total = total;
           
-                        // Only reads the first weekday group in the dictionary, whichever day that
-                        // is, rather than the group for this row's day.
-                        var result = from z in events.Values.FirstOrDefault()
+                        // Reads the weekday group for this row's day, or nothing if that day has
+                        // no events.
+                        var result = from z in events.Where(g => g.Key == date).SelectMany(g => g.Value)
                             where z["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString()
                             select z;
                         // A controller is looked up only when the person has an in time. Otherwise
@@ -204,8 +204,8 @@ public partial class WorkWeekReportLogic : BaseReportLogic
 
                     exObject2.Total = total2;
 
-                    // As above, this reads only the first weekday group.
-                    var result2 = from z in events3.Values.FirstOrDefault()
+                    // As above, this reads only the weekday group for this row's day.
+                    var result2 = from z in events3.Where(g => g.Key == date2).SelectMany(g => g.Value)
                         where z["ObjectLinks"]["LinkedObjectId"].ToString() == item2["_id"].ToString()
                         select z;
 
