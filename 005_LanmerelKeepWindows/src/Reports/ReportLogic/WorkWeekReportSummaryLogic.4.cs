@@ -148,12 +148,9 @@ namespace Reports.ReportLogic
                     report.FridayTotal = timeSpans[DayOfWeek.Friday].ToString();
                     report.SaturdayTotal = timeSpans[DayOfWeek.Saturday].ToString();
 
-                    // The controller is looked up only in the first weekday group that Values
-                    // yields. A person with no hit in that group gets an empty linked id, and so
-                    // an empty time zone, even if they have hits on other days. For example, if
-                    // that group is Monday and the person only badged on Tuesday, the time zone
-                    // stays empty.
-                    var controllerEvent = (dailyResults.Values.FirstOrDefault() ?? new List<BsonDocument>()).Where(x => x["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString());
+                    // The controller is looked up across all weekday groups. A person with no hit
+                    // on any day gets an empty linked id, and so an empty time zone.
+                    var controllerEvent = dailyResults.Values.SelectMany(v => v).Where(x => x["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString());
                     // Only the first controller link of the first matching event decides the
                     // controller.
                     var linkedId = (controllerEvent.Count() > 0) ? controllerEvent.AsEnumerable().Select(z => z["Controller"][0]["LinkedObjectId"]).FirstOrDefault().ToString() : "";
@@ -263,7 +260,7 @@ namespace Reports.ReportLogic
                     report.FridayTotal = timeSpans[DayOfWeek.Friday].ToString();
                     report.SaturdayTotal = timeSpans[DayOfWeek.Saturday].ToString();
 
-                    var controllerEvent = (dailyResults.Values.FirstOrDefault() ?? new List<BsonDocument>()).Where(x => x["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString());
+                    var controllerEvent = dailyResults.Values.SelectMany(v => v).Where(x => x["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString());
                     var linkedId = (controllerEvent.Count() > 0) ? controllerEvent.AsEnumerable().Select(z => z["Controller"][0]["LinkedObjectId"]).FirstOrDefault().ToString() : "";
 
                     var controllerTimeZone = (ControllerTimeZones.TryGetValue(linkedId, out var timeZone)) ? timeZone.ToString() : "";
