@@ -268,28 +268,28 @@ namespace Lanmerel.Keep.Windows
                     }
 
                     // With no tags on the terminal, every tag on the reader is removed.
-                    if (this.Tags == null && reader.Tags.Length >= 1)
+                    if (this.Tags == null && reader.Tags?.Length >= 1)
                     {
                         foreach (var tag in reader.Tags.OfType<string>())
                         {
                             await GlobalContext.Client.RemoveTagAsync(reader, tag);
                         }
                     }
-                    else if (reader.Tags.Length >= 1 && this.Tags != null && this.Tags.Count() > 0)
+                    else if (this.Tags != null && this.Tags.Count() > 0)
                     {
                         // The two lists are compared by reference, so this branch always runs; the
                         // add and remove passes below do the real comparison.
-                        if (reader.Tags.OfType<string>().ToList() != this.Tags.Select(x => (string)x).ToList())
+                        if (reader.Tags?.OfType<string>().ToList() != this.Tags.Select(x => (string)x).ToList())
                         {
                             foreach (var tag in this.Tags)
                             {
-                                if (!reader.Tags.OfType<string>().Contains(tag.ToString()))
+                                if (reader.Tags == null || !reader.Tags.OfType<string>().Contains(tag.ToString()))
                                     await GlobalContext.Client.AddTagAsync(reader, tag.ToString());
                             }
 
                             // Tags are removed only after all additions, so a tag the reader
                             // should keep is never dropped and re-added.
-                            foreach (var tag in reader.Tags.OfType<string>())
+                            foreach (var tag in reader.Tags?.OfType<string>() ?? Enumerable.Empty<string>())
                             {
                                 if (!this.Tags.OfType<string>().Contains(tag)) await GlobalContext.Client.RemoveTagAsync(reader, tag);
                             }
@@ -400,7 +400,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         // The previous card format key comes from the links as loaded or reloaded
                         // earlier; it is null when no card format link exists.
-                        var cardOld = this.Item.ObjectLinks.Select(z => (z.Relation, z.LinkedObjectKey)).Where(x => x.Item1 == "CardFormat").Select(y => y.Item2)?.FirstOrDefault();
+                        var cardOld = this.Item.ObjectLinks?.Select(z => (z.Relation, z.LinkedObjectKey)).Where(x => x.Item1 == "CardFormat").Select(y => y.Item2)?.FirstOrDefault();
                         if (this.CardFormat != null && cardOld != null && cardOld != CardFormat.Key)
                         {
                             await GlobalContext.Client.AssignConnectedObjectAsync(this.Item, this.CardFormat, "CardFormat", true);
@@ -459,7 +459,7 @@ namespace Lanmerel.Keep.Windows
                         // Terminals that share any tag with this one, sorted by name; the list
                         // includes this terminal itself.
                         taggedReaders = (from item in controllers.OfType<SafrControllerInfo>()
-                                         where (from x in item.Tags.ToList()
+                                         where item.Tags != null && (from x in item.Tags.ToList()
                                                 select x).Intersect
                                                 (from x in this.Item.Tags.ToList()
                                                  select x).Any()
@@ -489,7 +489,7 @@ namespace Lanmerel.Keep.Windows
                                     controllers = await GlobalContext.Client.GetControllersAsync(Folder);
 
                                     taggedReaders = (from item in controllers.OfType<SafrControllerInfo>()
-                                                     where (from x in item.Tags.ToList()
+                                                     where item.Tags != null && (from x in item.Tags.ToList()
                                                             select x).Intersect
                                                             (from x in this.Item.Tags.ToList()
                                                              select x).Any()
