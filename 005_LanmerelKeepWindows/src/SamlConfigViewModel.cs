@@ -280,7 +280,7 @@ namespace Lanmerel.Keep.Windows
 
                 GroupAttributeNames = IdPConfiguration.GroupAttributeNames?.Cast<object>().ToList() ?? new List<object>();
 
-                AssignedMappings = new ObservableCollection<KeyMultiValueAssociationViewModel>(IdPConfiguration.GroupMappings.Select(m => new KeyMultiValueAssociationViewModel(Mappings[0].AvailableValues, m.Key, Mappings[0].AvailableValues.Where(v => m.Value.Contains(v.Key)).ToList(), true )));
+                AssignedMappings = new ObservableCollection<KeyMultiValueAssociationViewModel>((IdPConfiguration.GroupMappings ?? new Dictionary<string, string[]>()).Select(m => new KeyMultiValueAssociationViewModel(Mappings[0].AvailableValues, m.Key, Mappings[0].AvailableValues.Where(v => m.Value.Contains(v.Key)).ToList(), true )));
 
                 CanDeleteIdpConfig = true;
                 IdentityProviderConfiguration.PropertyChanged += OnPropertyChanged;
@@ -440,8 +440,10 @@ namespace Lanmerel.Keep.Windows
 
         public override void Close()
         {
-            ServiceProviderConfiguration.PropertyChanged -= OnPropertyChanged;
-            IdentityProviderConfiguration.PropertyChanged -= OnPropertyChanged;
+            if (ServiceProviderConfiguration != null)
+                ServiceProviderConfiguration.PropertyChanged -= OnPropertyChanged;
+            if (IdentityProviderConfiguration != null)
+                IdentityProviderConfiguration.PropertyChanged -= OnPropertyChanged;
 
             base.Close();
         }
