@@ -101,11 +101,15 @@ namespace Lanmerel.Keep.Windows
                         if (x.ForType == typeof(HolidayInfo))
                         {
                             // refresh from holiday for active folder
+                            var wasDirty = IsDirty || ChangeTrackers.Any();
                             await LoadHolidays();
-                            // Reloading holidays alone is not an edit by the operator, so the
-                            // dirty flag and change trackers are reset.
-                            IsDirty = false;
-                            ChangeTrackers.Clear();
+                            // Reloading holidays alone is not an edit by the operator, so when no
+                            // unsaved edits exist the dirty flag and change trackers are reset.
+                            if (!wasDirty)
+                            {
+                                IsDirty = false;
+                                ChangeTrackers.Clear();
+                            }
                         }
 
                         if (x.ForType == typeof(HolidayTypesConfiguration))
@@ -169,9 +173,9 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
-                // This looks up the instance of GlobalContext.CurrentFolder rather than Folder.
+                // This looks up the instance of the schedule's own Folder.
                 // IsHolidayUpdated is raised straight away because it depends on the result.
-                InstanceForFolder = Folder is InstanceInfo ? null : await GlobalContext.GetInstanceForFolder(GlobalContext.CurrentFolder);
+                InstanceForFolder = Folder is InstanceInfo ? null : await GlobalContext.GetInstanceForFolder(Folder);
                 RaisePropertyChanged(() => IsHolidayUpdated);
                 // Configuration must be loaded before the durations are built, because each
                 // duration view model receives it.
@@ -317,9 +321,11 @@ namespace Lanmerel.Keep.Windows
                 });
 
             // Finds triggers that link this schedule and access levels that use it. ObjectId.Parse
-            // throws if the key is not a valid ObjectId, and in this async void method that
-            // exception is not caught. Triggers are listed before access levels because false
+            // throws if the key is not a valid ObjectId, and that error is then shown to the
+            // operator. Triggers are listed before access levels because false
             // sorts before true.
+            try
+            {
             var associations = new ObservableCollection<InfoViewModel<BaseInfo>>(
                 (await GlobalContext.Client.SearchAsync(Folder, new BsonDocument
                 {
@@ -349,6 +355,11 @@ namespace Lanmerel.Keep.Windows
             else
             {
                 base.Delete(action);
+            }
+            }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(ScheduleViewModel), nameof(Delete)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
             }
 
         }
