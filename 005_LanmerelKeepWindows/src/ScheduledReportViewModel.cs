@@ -38,7 +38,7 @@ namespace Lanmerel.Keep.Windows
             set
             {
                 SetProperty(() => MonthlyPattern, value);
-                if (MonthlyPattern is 0 or 1)
+                if (MonthlyPattern is 0 or 1 or 2 or 3)
                 {
                     BuildMonthlyExpression();
                 }
@@ -273,7 +273,7 @@ namespace Lanmerel.Keep.Windows
             if (CronJobExpression.DayOfMonth.Contains("/") && !CronJobExpression.DayOfWeek.Contains("*") && CronJobExpression.Month.Equals("*"))
             {
                 int.TryParse(CronJobExpression.DayOfMonth.TrimStart('/'), out var weeks);
-                if (weeks != 0 && (weeks / 7) <= 4)
+                if (weeks != 0 && weeks % 7 == 0 && (weeks / 7) <= 4)
                 {
                     Weekly = weeks / 7;
                     RecurrencePatternType = 1;
