@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.Windows
 		}
 
 		/// <summary>
-		/// Defaults to false, so closing the window without Cancel reports not cancelled.
+		/// Stays true until Ok closes the window, so closing the window without Ok reports cancelled.
 		/// </summary>
 		public bool IsCanceled { get; set; }
 
@@ -46,6 +46,7 @@ namespace Lanmerel.Keep.Windows
 		public static SelectSeriesViewModel ShowDialog()
 		{
 			SelectSeriesViewModel view = ViewModelSource.Create<SelectSeriesViewModel>(() => new SelectSeriesViewModel());
+			view.IsCanceled = true;
 			view.SelectSeriesView = new SelectSeriesView { Owner = GlobalContext.MainView, Title = Resources.Select_Downstream_Series };
 			view.SelectSeriesView.DataContext = view;
 			view.SelectSeriesView.ShowDialog();
@@ -56,9 +57,10 @@ namespace Lanmerel.Keep.Windows
 		{
 			IsSubmitting = true;
 
-			// Ok only closes once at least one series is checked, and never changes IsCanceled.
+			// Ok only closes once at least one series is checked, and then clears IsCanceled.
 			if (Series2 || Series3)
 			{
+				IsCanceled = false;
 				this.SelectSeriesView.Close();
 			}
 		}
