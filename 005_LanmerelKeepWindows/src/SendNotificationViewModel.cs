@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         public void OnContactMethodChanged()
         {
-            ContactKey = null;
+            ContactKey = ContactMethod == ContactMethod.Person ? Person?.Key : null;
         }
 
         public virtual ContactType ContactType { get; set; }
@@ -164,6 +164,7 @@ namespace Lanmerel.Keep.Windows
             Message = null;
             EmailTemplateKey = null;
             SmsTemplateKey = null;
+            RaisePropertyChanged(() => EmailTemplateKey);
             RaisePropertyChanged(() => IsCustomMessage);
         }
 
