@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.Windows
         public virtual Certificate LocalCertificate
         {
             get { return GetItemProperty(() => LocalCertificate); }
-            set { SetProperty(() => LocalCertificate, value); RaisePropertyChanged(() => LocalCertificate); }
+            set { SetItemProperty(() => LocalCertificate, value); RaisePropertyChanged(() => LocalCertificate); }
         }
 
         /// <summary>
