@@ -29,9 +29,9 @@ namespace Lanmerel.Keep.Windows
             var vm = ViewModelSource.Create<TagsViewModel>();
             vm.KeepObjects = keepObjects;
             // Only tags common to every record count as previous tags; records whose Tags is null
-            // are skipped by OfType. If every record has null Tags, Aggregate throws on the empty
-            // sequence.
-            vm.PreviousTags = keepObjects.Select(x => x.Tags).OfType<IEnumerable<String>>().Aggregate((x, y) => y.Intersect(x)).ToArray();
+            // are skipped by OfType. If every record has null Tags, there are no previous
+            // tags.
+            vm.PreviousTags = keepObjects.Select(x => x.Tags).OfType<IEnumerable<String>>().DefaultIfEmpty(Enumerable.Empty<String>()).Aggregate((x, y) => y.Intersect(x)).ToArray();
             vm.Tags = vm.PreviousTags.OfType<Object>().ToList();
             vm.TagsView = new TagsView() { Owner = GlobalContext.MainView };
             vm.TagsView.DataContext = vm;
@@ -82,13 +82,18 @@ namespace Lanmerel.Keep.Windows
                     await Task.WhenAll(PreviousTags.Select(y => Task.Run(async () =>
                     {
                         // The server call is made only when the record still has the tag. The
-                        // local copy is cleaned either way, and these removals run in parallel on
-                        // the same record's Tags.
-                        if (b.Tags.OfType<String>().Contains(y))
+                        // local copy is cleaned either way, one removal at a time, while the server
+                        // calls run in parallel.
+                        if (b.Tags?.OfType<String>().Contains(y) == true)
                             await GlobalContext.Client.RemoveTag2Async(b, y);
-                        var cleaned = b.Tags.ToList();
-                        cleaned.Remove(y);
-                        b.Tags = cleaned.OfType<String>().ToArray();
+                        lock (b)
+                        {
+                            if (b.Tags == null)
+                                return;
+                            var cleaned = b.Tags.ToList();
+                            cleaned.Remove(y);
+                            b.Tags = cleaned.OfType<String>().ToArray();
+                        }
                     })));
                 }
 
@@ -120,8 +125,9 @@ namespace Lanmerel.Keep.Windows
                         var connectedObject = b is UserInfo ? (BaseInfo)await GlobalContext.Client.GetPersonByUserAsync(b as UserInfo) : await GlobalContext.Client.GetUserByPersonAsync(b as PersonInfo);
                         // Only a linked user or person checks for a duplicate key; the controller
                         // and reader branches below add without that check.
-                        if (!completeCollection.Any(x => x.Key == connectedObject.Key))
-                            completeCollection.Add(connectedObject);
+                        lock (completeCollection)
+                            if (!completeCollection.Any(x => x.Key == connectedObject.Key))
+                                completeCollection.Add(connectedObject);
                     }
 
                     //IsonasReaderInfo <-> IsonasDownstreamInfo
@@ -129,21 +135,21 @@ namespace Lanmerel.Keep.Windows
                     {
                         var controller = (await GlobalContext.Client.GetConnectedObjectsAsync(b))?.SingleOrDefault(d => d is IsonasRCInfo);
                         if (controller != null)
-                            completeCollection.Add(controller);
+                            lock (completeCollection) completeCollection.Add(controller);
                         // This runs even when no controller was found, so the lookup is made with
                         // a null controller.
                         var downstream = (await GlobalContext.Client.GetReferencingObjectsAsync<IsonasDownstreamInfo>(controller, "Controller")).SingleOrDefault();
                         if (downstream != null)
-                            completeCollection.Add(downstream);
+                            lock (completeCollection) completeCollection.Add(downstream);
                     }
                     else if (b is IsonasDownstreamInfo)
                     {
                         var controller = (await GlobalContext.Client.GetConnectedObjectsAsync(b))?.SingleOrDefault(d => d is IsonasRCInfo);
                         if (controller != null)
-                            completeCollection.Add(controller);
+                            lock (completeCollection) completeCollection.Add(controller);
                         var reader = (await GlobalContext.Client.GetReferencingObjectsAsync<IsonasReaderInfo>(controller, "Controller")).SingleOrDefault();
                         if (reader != null)
-                            completeCollection.Add(reader);
+                            lock (completeCollection) completeCollection.Add(reader);
                     }
                     else if (b is IsonasRC04Info)
                     {
@@ -151,16 +157,16 @@ namespace Lanmerel.Keep.Windows
                         // its Controller property.
                         var autogeneratedReader = (await GlobalContext.Client.GetReferencingObjectsAsync<IsonasReaderInfo>(b, "Controller")).SingleOrDefault();
                         if (autogeneratedReader != null)
-                            completeCollection.Add(autogeneratedReader);
+                            lock (completeCollection) completeCollection.Add(autogeneratedReader);
                         var downstream = (await GlobalContext.Client.GetReferencingObjectsAsync<IsonasDownstreamInfo>(b, "Controller")).SingleOrDefault();
                         if (downstream != null)
-                            completeCollection.Add(downstream);
+                            lock (completeCollection) completeCollection.Add(downstream);
                     }
                     else if (b is SafrControllerInfo)
                     {
                         var autogeneratedSafrReader = (await GlobalContext.Client.GetReferencingObjectsAsync<SafrReaderInfo>(b, "Controller")).SingleOrDefault();
                         if (autogeneratedSafrReader != null)
-                            completeCollection.Add(autogeneratedSafrReader);
+                            lock (completeCollection) completeCollection.Add(autogeneratedSafrReader);
                     }
                     // This is a separate if, not an else if, but a record cannot be both a SAFR
                     // controller and a SAFR reader, so only one branch runs.
@@ -168,7 +174,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         var controller = (await GlobalContext.Client.GetConnectedObjectsAsync(b))?.SingleOrDefault(d => d is SafrControllerInfo);
                         if (controller != null)
-                            completeCollection.Add(controller);
+                            lock (completeCollection) completeCollection.Add(controller);
                     }
                 }
                 catch (Exception)
