@@ -122,7 +122,7 @@ namespace Lanmerel.Keep.Windows
             var verticalAlignment = GetTextBlockVerticalAlignment(value);
             var textWrapping = GetTextBlockFontWrap(value);
 
-            // Half the font size is subtracted so that centred text sits on the middle of the box.
+            // Without a measured height, half the font size is subtracted so that centred text sits on the middle of the box.
             // For example, height 40 and size 10 gives 40/2 - 5 = 15.
             var halfFont = fontSize / 2.0;
             double verticalTopPadding, verticalBottomPadding;
@@ -133,7 +133,7 @@ namespace Lanmerel.Keep.Windows
             {
                 var textBlock = new TextBlock { Text = text, FontSize = fontSize, FontFamily = fontFamily, TextWrapping = textWrapping, Width = fontWidth };
                 var textHeight = CalculateTextHeight(textBlock);
-                verticalTopPadding = (height - textHeight) / 2 - halfFont;
+                verticalTopPadding = (height - textHeight) / 2;
                 verticalBottomPadding = height - textHeight;
             }
             else
