@@ -72,9 +72,9 @@ namespace Lanmerel.Keep.Windows
                     CarPreference = 0;
                     foreach (ElevatorCar car in _SetCars)
                     {
-                        // Sums the car values into the mask, so cars 1, 2 and 8 give 11; a car
+                        // Adds each car's bit into the mask, so cars 1, 2 and 8 give 131; a car
                         // listed twice would be added twice.
-                        CarPreference += (int)car;
+                        CarPreference += 1 << ((int)car - 1);
                     }
                 }
             }
@@ -114,7 +114,7 @@ namespace Lanmerel.Keep.Windows
 
         /// <summary>
         /// Rebuilds SetCars from the stored CarPreference mask by testing bits 0 to 15, so a mask
-        /// of 5 selects the cars cast from 1 and 4; bits above 15 are ignored.
+        /// of 5 selects cars 1 and 3; bits above 15 are ignored.
         /// </summary>
         public void SetPreferredCars()
         {
@@ -127,7 +127,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     if (Convert.ToBoolean(CarPreference & (int)Math.Pow(2, i)))
                     {
-                        selectedCars.Add((ElevatorCar)(int)Math.Pow(2, i));
+                        selectedCars.Add(i + 1);
                     }
                 }
 
