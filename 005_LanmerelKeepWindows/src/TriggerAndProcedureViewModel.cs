@@ -76,7 +76,7 @@ namespace Lanmerel.Keep.Windows
 
                   // Only the first switch records the stored procedure and triggers. After that,
                   // further switches still point at the stored ones, and those are what Saving
-                  // deletes once Href is set.
+                  // deletes when they were stored.
                   if (!IsControllerChanged)
                   {
                      IsControllerChanged = true;
@@ -426,7 +426,7 @@ namespace Lanmerel.Keep.Windows
                      // Later triggers are assumed to share it.
                      if (AssignedSourceType == SourceType.NoSourceType)
                      {
-                        AssignedSourceType = hgTrigger.EventTrigger.SourceType == null ? SourceType.NoSourceType : (SourceType)Enum.Parse(typeof(SourceType), hgTrigger.EventTrigger.SourceType);
+                        AssignedSourceType = hgTrigger.EventTrigger.SourceType == null ? SourceType.NoSourceType : hgTrigger.EventTrigger.SourceType == "Interface" ? SourceType.Downstream : (SourceType)Enum.Parse(typeof(SourceType), hgTrigger.EventTrigger.SourceType);
                      }
 
                      ObjectLinkItem eventSourceLink = hgTrigger.ObjectLinks.SingleOrDefault(x => x.Relation == "EventSource");
@@ -917,7 +917,7 @@ namespace Lanmerel.Keep.Windows
                if (controller != null && hgEventTrigger != null && schedule != null)
                {
                   // Delete Triggers and Procedure when Controller has changed and reset.
-                  if (IsControllerChanged && !string.IsNullOrEmpty(Href))
+                  if (IsControllerChanged && PreviousHgProcedure?.Key != null)
                   {
                      foreach (HgTriggerInfo previousHgTrigger in PreviousHgTriggers)
                      {
