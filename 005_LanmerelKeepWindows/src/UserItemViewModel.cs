@@ -63,6 +63,15 @@ namespace Lanmerel.Keep.Windows
                     CommonName = Person.Item.CommonName;
                     UserName = Person.Item.CommonName;
                 }
+                catch (Exception)
+                {
+                    // Any other lookup failure leaves the user name as it was; the display name
+                    // still comes from the person.
+                    if (Person.Item != null)
+                    {
+                        CommonName = Person.Item.CommonName;
+                    }
+                }
             }
         }
 
