@@ -113,7 +113,7 @@ namespace Lanmerel.Keep.Windows
 
             // If the theme is different, then change it as soon as we close the User Settings panel.
             // This is done to allow the user to see the different themes before changing it.
-            if (e.PropertyName == nameof(UserSettingsViewModel.IsClosed) && IsClosed)
+            if (e.PropertyName == nameof(UserSettingsViewModel.IsClosed) && IsClosed && UserSettings != null)
             {
                 // Settings are reloaded from the server, so a previewed theme that was never saved
                 // is rolled back to the stored one.
