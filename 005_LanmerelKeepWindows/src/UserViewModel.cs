@@ -284,10 +284,10 @@ namespace Lanmerel.Keep.Windows
                         {
                             // Items without InFolderKey are excluded here and in the
                             // non-enterprise branch alike.
-                            objects = (await GlobalContext.Client.SearchAsync(Folder, "type:Group", page++, 1000, true, true)).Where(x => x.InFolderKey != null);
+                            objects = (await GlobalContext.Client.SearchAsync(Folder, "type:Group", page++, 1000, true, true)).ToList();
                             if (!objects.OfType<GroupInfo>().Any())
                                 break;
-                            groups.AddRange(objects.OfType<GroupInfo>().ToList());
+                            groups.AddRange(objects.OfType<GroupInfo>().Where(x => x.InFolderKey != null).ToList());
 
                         } while (objects.Count() >= 1000);
                     }
@@ -314,7 +314,7 @@ namespace Lanmerel.Keep.Windows
                 !string.IsNullOrEmpty(Href) && string.IsNullOrWhiteSpace(Password) ||
                 !IsDirty ||
                 (passwordPolicy?.MinimumPasswordLength ?? 0) <= (Password?.Length ?? 0) &&
-               (passwordPolicy?.PasswordComplexity.HasFlag(PasswordComplexity.UpperCaseAndLowerCase) == true ? !string.IsNullOrEmpty(Password) && Regex.IsMatch(Password, @"[A-Z]") : true) &&
+               (passwordPolicy?.PasswordComplexity.HasFlag(PasswordComplexity.Lower) == true ? !string.IsNullOrEmpty(Password) && Regex.IsMatch(Password, @"[a-z]") : true) &&
                (passwordPolicy?.PasswordComplexity.HasFlag(PasswordComplexity.UpperCase) == true ? !string.IsNullOrEmpty(Password) && Regex.IsMatch(Password, @"[A-Z]") : true) &&
                (passwordPolicy?.PasswordComplexity.HasFlag(PasswordComplexity.SpecialCharacters) == true ? !string.IsNullOrEmpty(Password) && Regex.IsMatch(Password, @"[^\da-zA-Z]") : true) &&
                (passwordPolicy?.PasswordComplexity.HasFlag(PasswordComplexity.Numbers) == true ? !string.IsNullOrEmpty(Password) && Regex.IsMatch(Password, @"[\d]") : true);
