@@ -26,9 +26,8 @@ namespace Lanmerel.Keep.Windows
                 (s, e) =>
                 {
                     // Registered with handledEventsToo so it fires even when the Slider marks the
-                    // press handled; setting Handled stops the Slider's own thumb jump, and
-                    // pausing first keeps the timer from moving the value while the user drags.
-                    e.Handled = true;
+                    // press handled; the press is left unhandled so the thumb and track still work,
+                    // and pausing first keeps the timer from moving the value while the user drags.
                     VideoPlayerViewModel.Pause();
                     VideoPlayerViewModel.IsPlaybackFinished = false;
                 }), true);
@@ -119,11 +118,10 @@ namespace Lanmerel.Keep.Windows
                                 item.VideoPlayerPlugin.ShowVideoPlayer(content);
                             }                            
                         }
-                        else
+                        else if (item is not null)
                         {
-                            // Unlike the tiled layouts, a null slot is not skipped here:
-                            // item.PluginId is read on a null item, so the single-tile layout
-                            // expects a non-null camera.
+                            // As in the tiled layouts, a null slot is skipped here, since
+                            // item.PluginId can only be read on a non-null item.
                             VideoPlayerContainer.Child = GlobalContext.AddNullText(14, item.PluginId);
                         }
                     }
@@ -224,9 +222,9 @@ namespace Lanmerel.Keep.Windows
 
             if (e.SelectedCamera is not null)
             {
-                // SingleOrDefault throws if two entries share the clicked camera, so a camera must
-                // appear only once in AssignedCameras.
-                var selectedItem = VideoPlayerViewModel.AssignedCameras.SingleOrDefault(x => x?.Camera == e.SelectedCamera);
+                // FirstOrDefault picks the first entry for the clicked camera, so a camera may
+                // appear more than once in AssignedCameras.
+                var selectedItem = VideoPlayerViewModel.AssignedCameras.FirstOrDefault(x => x?.Camera == e.SelectedCamera);
                 if (selectedItem is not null)
                 {
                     VideoPlayerViewModel.SelectedCamera = selectedItem;
