@@ -587,7 +587,7 @@ namespace Lanmerel.Keep.Windows
                 {
                     // The snapshot may be null when the selected camera has no plugin or returns
                     // no data.
-                    return await EventDetailsViewModel.Create(Folder, new EventMessageViewModel[] { EventMessage }, SelectedCamera.VideoPlayerPlugin?.TakeSnapshot());
+                    return await EventDetailsViewModel.Create(Folder, new EventMessageViewModel[] { EventMessage }, SelectedCamera?.VideoPlayerPlugin?.TakeSnapshot());
                 }
             });
         }
