@@ -262,8 +262,8 @@ namespace Lanmerel.Keep.Windows
             }
             catch (FlurlHttpException flurlHttpException)
             {
-                // Only JSON error bodies are shown; any other HTTP failure is swallowed without a
-                // message.
+                // JSON error bodies are shown as sent; any other HTTP failure is reported as a
+                // general error.
                 if (GlobalContext.IsValidJson(await flurlHttpException.GetResponseStringAsync()))
                 {
                     var error = Newtonsoft.Json.JsonConvert.DeserializeObject<ExpandoObject>(
@@ -277,6 +277,10 @@ namespace Lanmerel.Keep.Windows
                                 : (string)((IDictionary<string, object>)error)["Message"], Properties.Resources.Error, MessageBoxButton.OK,
                             MessageBoxImage.Error, MessageBoxResult.OK);
                     }
+                }
+                else
+                {
+                    DXMessageBox.Show(GlobalContext.HandleException(flurlHttpException, nameof(ViewExpiringCardsViewModel), nameof(Extend)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
                 }
             }
             catch (Exception exception)
