@@ -212,7 +212,9 @@ namespace Lanmerel.Keep.Windows
                             {
                                 // Matches the returned document to a placed item by comparing its
                                 // BSON "_id", as a string, with the hardware key.
-                                FloorplanHardwareItemViewModel alarm = FloorplanItems.OfType<FloorplanHardwareItemViewModel>().Where(x => x.Hardware is BoschPanelInfo || x.Hardware is EngageIpGatewayInfo).SingleOrDefault(x => keepObject["_id"].AsObjectId.ToString() == x.Hardware.Key);
+                                FloorplanHardwareItemViewModel alarm = FloorplanItems.OfType<FloorplanHardwareItemViewModel>().Where(x => x.Hardware is BoschPanelInfo || x.Hardware is EngageIpGatewayInfo || x.Hardware is ControllerInfo).SingleOrDefault(x => keepObject["_id"].AsObjectId.ToString() == x.Hardware.Key);
+                                if (alarm != null)
+                                    newOfflineControllers.Add(alarm);
 
                                 if (alarm?.Hardware is BoschPanelInfo panel)
                                 {
@@ -415,10 +417,10 @@ namespace Lanmerel.Keep.Windows
                 FitToWindowCommand?.Execute(null);
                 SetIcons();
                 // Seeds OfflineControllers with the controllers, gateways and panels whose status
-                // currently reports them online.
-                this.OfflineControllers = new ObservableCollection<IHardwareStatus>(this.FloorplanItems.OfType<FloorplanHardwareItemViewModel>().Where(x => (x.Hardware is DorveviaControllerInfo { Status.IsOnline: true } ||
-                                                                                                                                                           x.Hardware is EngageIpGatewayInfo { Status.IsOnline: true } ||
-                                                                                                                                                           x.Hardware is BoschPanelInfo { Status.IsOnline: true })));
+                // currently reports them offline.
+                this.OfflineControllers = new ObservableCollection<IHardwareStatus>(this.FloorplanItems.OfType<FloorplanHardwareItemViewModel>().Where(x => (x.Hardware is DorveviaControllerInfo { Status.IsOnline: false } ||
+                                                                                                                                                           x.Hardware is EngageIpGatewayInfo { Status.IsOnline: false } ||
+                                                                                                                                                           x.Hardware is BoschPanelInfo { Status.IsOnline: false })));
                 Subscribe();
             }
             catch (Exception e)
