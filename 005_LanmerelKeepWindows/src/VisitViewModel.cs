@@ -200,8 +200,8 @@ namespace Lanmerel.Keep.Windows
                 // CreatedVisitors holds the new attendees the linking steps below iterate over.
                 var failedVisitors = await CreateVisitors();
 
-                // Kept on the instance so the reload and cleanup steps after linking can mark
-                // duplicate cards and keep their change trackers.
+                // Kept on the instance so the cleanup step after linking can keep their change
+                // trackers.
                 FailedVisitors = failedVisitors;
 
                 if (Item.Href == null)
@@ -291,7 +291,7 @@ namespace Lanmerel.Keep.Windows
                         if(tracker.KeepObject is HostViewModel host)
                         {
                             if (host.Item.Key == null)
-                                break;
+                                continue;
 
                             if(tracker.ChangeType == ChangeType.Insert)
                             {
@@ -432,16 +432,10 @@ namespace Lanmerel.Keep.Windows
                 await SendPushNotification();
 
                 // Failed visitors keep their change trackers so that the next save tries them
-                // again, and IsDuplicateCard takes the rejected card number so the view can mark
-                // it.
+                // again. A rejected card was already marked through IsDuplicateCard in
+                // CreateVisitors, so the view can mark it.
                 if (FailedVisitors?.Any() == true)
                 {
-                    FailedVisitors = FailedVisitors.Select(x =>
-                        {
-                            x.IsDuplicateCard = x.CardNumber;
-                            return x;
-                        }).ToList();
-
                     ChangeTrackers = ChangeTrackers.Where(x => x.KeepObject is VisitorViewModel).Where(y =>
                         FailedVisitors.Any(z => z.Equals(y.KeepObject))).ToList();
                 }
@@ -572,12 +566,21 @@ namespace Lanmerel.Keep.Windows
 
                 catch (FailedOutcomeException e)
                 {
-                    // Only a JSON response with the message "Card is already assigned" marks the
-                    // visitor as failed. Other failed outcomes are swallowed without a message.
+                    // A JSON response with the message "Card is already assigned" shows the card
+                    // message. Other failed outcomes show the general error. Either way the
+                    // visitor is marked as failed.
                     if (GlobalContext.IsValidJson(e.ResponseString) && 
                         JsonConvert.DeserializeAnonymousType(e.ResponseString, new { code = "", Message = "" }).Message.Equals("Card is already assigned"))
                     {
                         DevExpress.Xpf.Core.DXMessageBox.Show(Properties.Resources.Card_Already_Assigned, Windows.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+
+                        visitor.IsDuplicateCard = visitor.CardNumber;
+
+                        failedVisitors.Add(visitor);
+                    }
+                    else
+                    {
+                        DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(e, "VisitViewViewModel", nameof(Saving)), Windows.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
 
                         failedVisitors.Add(visitor);
                     }
@@ -729,18 +732,18 @@ namespace Lanmerel.Keep.Windows
 
             else
             {
-                // Stored times are UTC. The time of day is shown in local time, and default dates
-                // are left untouched.
+                // Stored times are UTC. The date and time of day are shown in local time, and
+                // default dates are left untouched.
                 if(Item.StartingOn != default(DateTime))
                 {
-                    StartingOn = Item.StartingOn;
+                    StartingOn = Item.StartingOn.ToLocalTime().Date;
 
                     StartingAt = Item.StartingOn.ToLocalTime().TimeOfDay;
                 }
 
                 if(Item.EndingOn != default(DateTime))
                 {
-                    EndingOn = Item.EndingOn;
+                    EndingOn = Item.EndingOn.ToLocalTime().Date;
 
                     EndingAt = Item.EndingOn.ToLocalTime().TimeOfDay;
                 }
