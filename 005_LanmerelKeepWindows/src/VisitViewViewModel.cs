@@ -36,7 +36,7 @@ namespace Lanmerel.Keep.Windows
 
         public ObjectLinkItem BadgeType { get; set; }
         public BaseViewModel<BadgeTypeInfo> AssignedBadgeType { get; set; }
-        public bool HasBadge => AssignedBadgeType == null;
+        public bool HasBadge => AssignedBadgeType != null;
         public bool IsPortrait => GlobalContext.GetBadgeOrientation(IsBack, AssignedBadgeType?.Item);
         public virtual bool IsBack { get; set; }
         public double? Width => GlobalContext.GetBadgeWidth(IsBack, AssignedBadgeType?.Item);
@@ -276,11 +276,13 @@ namespace Lanmerel.Keep.Windows
                 if (GlobalContext.IsValidJson(jsonResponse))
                 {
                     var x = JsonConvert.DeserializeAnonymousType(jsonResponse, new { Message = "", Code = "" });
-                    if (x.Message.Equals("Card is already assigned"))
+                    if (x?.Message == "Card is already assigned")
                     {
                         DXMessageBox.Show(Properties.Resources.Card_Already_Assigned, Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
                     }
                 }
+                DXMessageBox.Show(GlobalContext.HandleException(fex, nameof(VisitViewViewModel), nameof(Saving)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ex)
             {
