@@ -57,7 +57,10 @@ namespace Lanmerel.Keep.Windows
 
         private async void AppointmentsChanged(object sender, PersistentObjectsEventArgs e)
         {
-            await SaveAppointment(e.Objects[0] as Appointment).ConfigureAwait(true);
+            foreach (var changedObject in e.Objects)
+            {
+                await SaveAppointment(changedObject as Appointment).ConfigureAwait(true);
+            }
         }
 
         private async void AppointmentDeleting(object sender, PersistentObjectCancelEventArgs e)
