@@ -118,6 +118,12 @@ namespace Lanmerel.Keep.Windows
 
             var result = BatchAssignmentViewModel.ShowDialog(accessLevels, SelectedItems, Properties.Resources.Visual_Verification_Access_Level_Select);
 
+            if (result.ButtonResult != PromptButtons.Ok)
+            {
+                SelectedItems.Clear();
+                return;
+            }
+
             if (result.ButtonResult == PromptButtons.Ok)
             {
                 if (SelectedItems.Any())
