@@ -59,7 +59,14 @@ namespace Lanmerel.Keep.Windows
             {
                 if (x.FolderKey == Folder.Key && x.ForType == typeof(GenericInfo) && x.GenericTypeName == "ZenitelStationInfo")
                 {
-                    await LoadStations();
+                    try
+                    {
+                        await LoadStations();
+                    }
+                    catch (Exception)
+                    {
+                        // Already reported by LoadStations; the current list is kept.
+                    }
                 }
             });
         }
@@ -128,6 +135,7 @@ namespace Lanmerel.Keep.Windows
             catch (Exception e)
             {
                 GlobalContext.HandleException(e, "ZenitelExchangeViewModel", "LoadStations");
+                throw;
             }
         }
 
@@ -165,6 +173,10 @@ namespace Lanmerel.Keep.Windows
 
                 if (!HasErrors)
                 {
+                    var exchange = JsonConvert.DeserializeObject<global::Keep.Zenitel.Model.ZenitelNodeInfo>(Item.Values);
+                    exchange.MacAddress = MacAddress;
+                    Item.Values = exchange.Values;
+
                     // The change is announced and the dirty flag cleared only after the update
                     // returns. On failure the editor stays dirty.
                     await GlobalContext.Client.UpdateGenericAsync(Item, false);
