@@ -361,7 +361,9 @@ namespace Lanmerel.Keep.Windows
                         {
                             // The reader to unlink is looked up by the key in the item's existing
                             // link, not by the current selection, which is null here.
-                            await GlobalContext.Client.RemoveConnectedObjectAsync(Item, Readers.SingleOrDefault(y => y.Item.Key == Item.ObjectLinks.SingleOrDefault(z => z.Relation == "ZenitelConnectedReader").LinkedObjectKey).Item, "ZenitelConnectedReader");
+                            var linkedReader = Readers.SingleOrDefault(y => y.Item.Key == Item.ObjectLinks.SingleOrDefault(z => z.Relation == "ZenitelConnectedReader").LinkedObjectKey)?.Item;
+                            if (linkedReader != null)
+                                await GlobalContext.Client.RemoveConnectedObjectAsync(Item, linkedReader, "ZenitelConnectedReader");
                         }                        
                     }
 
@@ -439,7 +441,7 @@ namespace Lanmerel.Keep.Windows
                         FolderKey = Folder.Key,
                         ForType = typeof(GenericInfo),
                         ItemKey = Item.Key,
-                        ParentKey = Exchange.Key,
+                        ParentKey = Exchange?.Key,
                         CommonName = Item.CommonName,
                         Object = "ZenitelStation",
                         GenericTypeName = "ZenitelStationInfo"
