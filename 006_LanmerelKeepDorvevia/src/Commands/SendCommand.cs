@@ -258,7 +258,7 @@ namespace Lanmerel.Keep.Dorvevia.Commands
                 else
                 if( commandData is global::Dorvevia.ScpdNet.Wrapper.CC_STRSRQ ) { ( (global::Dorvevia.ScpdNet.Wrapper.CC_STRSRQ)commandData ).nScpID = (short)stateMachine.ScpId; }
                 else
-                if( commandData is global::Dorvevia.ScpdNet.Wrapper.CC_SYS ) { ( (global::Dorvevia.ScpdNet.Wrapper.CC_SYS)commandData ).nScps = (short)stateMachine.ScpId; }
+                if( commandData is global::Dorvevia.ScpdNet.Wrapper.CC_SYS ) { /* nScps is the controller count, not a controller number, so it is left as given. */ }
                 else
                 if( commandData is global::Dorvevia.ScpdNet.Wrapper.CC_TEMP_ACR_MODE ) { ( (global::Dorvevia.ScpdNet.Wrapper.CC_TEMP_ACR_MODE)commandData ).scp_number = (short)stateMachine.ScpId; }
                 else
