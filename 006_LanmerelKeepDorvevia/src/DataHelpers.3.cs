@@ -478,8 +478,9 @@ namespace Lanmerel.Keep.Dorvevia
                                ObjectLinks = source["ObjectLinks"].IsBsonNull ? new ObjectLinkItem[0] : ToObjectLinkItems(source["ObjectLinks"].AsBsonArray)
                            };
 
-                // The document keys read here ("UserName", "Passwrod", "IpAddress") are the exact
-                // names looked up in stored documents. Any other spelling in a document is not
+                // The document keys read here ("UserName", "Password" or else "Passwrod",
+                // "IpAddress") are the exact names looked up in stored documents. Any other
+                // spelling in a document is not
                 // seen and yields the default "". The key strings and the property names are
                 // matched independently, so changing either one affects only that side.
                 case "FnNl4Info":
@@ -488,7 +489,7 @@ namespace Lanmerel.Keep.Dorvevia
                     return new FnNl4Info()
                            {
                                Username = source.GetValue("UserName", BsonValue.Create("")).AsString,
-                               Password = source.GetValue("Passwrod", BsonValue.Create(string.Empty)).AsString,
+                               Password = source.GetValue("Password", source.GetValue("Passwrod", BsonValue.Create(string.Empty))).AsString,
                                IpAddress = source.GetValue("IpAddress", BsonValue.Create(string.Empty)).AsString,
 
                                DriverNumber = source["DriverNumber"].AsInt32,
