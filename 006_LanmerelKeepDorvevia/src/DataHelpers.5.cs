@@ -307,7 +307,8 @@ namespace Lanmerel.Keep.Dorvevia
             var enableLargeEncodedCardNumber = document.GetValue("EnableLargeEncodedCardNumber", BsonValue.Create(false));
             data.EnableLargeEncodedCardNumber = (enableLargeEncodedCardNumber.IsBsonNull) ? false : enableLargeEncodedCardNumber.AsBoolean;
 
-            data.ObjectLinks = document["ObjectLinks"].AsBsonArray.ToObjectLinkItems();
+            var objectLinks = document.GetValue("ObjectLinks", BsonNull.Value);
+            data.ObjectLinks = objectLinks.IsBsonNull ? new BsonArray().ToObjectLinkItems() : objectLinks.AsBsonArray.ToObjectLinkItems();
             var isDisabled = document.GetValue("IsDisabled", false);
             data.IsDisabled = isDisabled.IsBsonNull ? false : isDisabled.AsBoolean;
 
