@@ -39,9 +39,9 @@ namespace Lanmerel.Keep.Dorvevia
             //try our best to see if we can read the schema as if it were standard
             try
             {
-                // The result is discarded, so this call only probes the schema; whether it
-                // succeeds or throws, the discriminator branches below build the returned object.
-                BsonSerializer.Deserialize<DestinationDispatchSettings>(document);
+                // When the standard read succeeds its result is returned whole; only when it
+                // throws do the discriminator branches below build the returned object.
+                return BsonSerializer.Deserialize<DestinationDispatchSettings>(document);
             }
             //oh well, reading it was naive
             catch (Exception) { }
@@ -340,9 +340,9 @@ namespace Lanmerel.Keep.Dorvevia
             }
             info.Key = document.GetValue("Key", BsonValue.Create(string.Empty)).AsString;
             info.EventArg = document.GetValue("EventArg", BsonValue.Create(0)).AsInt32;
-            // The key is read as "Eventcode" with a lowercase c; a field stored as "EventCode" is
-            // not matched and falls back to 0.
-            info.EventCode = document.GetValue("Eventcode", BsonValue.Create(0)).AsInt32;
+            // The key is read as "EventCode", then as "Eventcode" with a lowercase c; if neither
+            // is present it falls back to 0.
+            info.EventCode = document.GetValue("EventCode", document.GetValue("Eventcode", BsonValue.Create(0))).AsInt32;
             info.EventSource = document.GetValue("EventSource", BsonValue.Create(0)).AsInt32;
             // A missing array defaults to one zero, so the result is [0], not empty. Elements that
             // are not Int32 are dropped silently, so [1, "x", 2] gives [1, 2].
