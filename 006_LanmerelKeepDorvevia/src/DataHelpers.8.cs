@@ -658,7 +658,7 @@ namespace Lanmerel.Keep.Dorvevia
                             (UInt64)reply.tran.c_idi64AAM.cardholder_id,
                             reply.tran.c_idi64AAM.floor_number,
                             reply.tran.c_idi64AAM.nAuthModType,
-                            GetAuthData(reply.tran.c_idi64AAM.nAuthData, reply.tran.c_fulli64AAM.nAuthDataLen),
+                            GetAuthData(reply.tran.c_idi64AAM.nAuthData, reply.tran.c_idi64AAM.nAuthDataLen),
                             reply.tran.c_idi64AAM.elev_cab);
                         break;
                     default:
