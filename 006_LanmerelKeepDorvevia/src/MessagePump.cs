@@ -1032,7 +1032,7 @@ namespace Lanmerel.Keep.Dorvevia
                     DateTime expireDate = WebClient.TokenResponse.ExpiresUtc;
                     // Refreshes one hour before expiry. For example, a token expiring in 3 hours
                     // means a 2-hour wait. A token already inside that hour is refreshed at once,
-                    // and the loop recalculates from the new expiry.
+                    // and the loop recalculates from the new expiry after a short pause.
                     TimeSpan waitTime = expireDate.Subtract(DateTime.UtcNow) - TimeSpan.FromMinutes(60);
                     if (waitTime < TimeSpan.Zero)
                     {
@@ -1048,6 +1048,7 @@ namespace Lanmerel.Keep.Dorvevia
                                 await WebClient.LoginAsync(LocalConfig.InstanceName, LocalConfig.Username, LocalConfig.Password);
                             }
                         }
+                        await Task.Delay(TimeSpan.FromSeconds(15), Token);
                         continue;
                     }
 
@@ -1074,6 +1075,7 @@ namespace Lanmerel.Keep.Dorvevia
                 catch (Exception e)
                 {
                     Log.Error(e, "Dorvevia Service Failed to Refresh Token Response");
+                    try { await Task.Delay(TimeSpan.FromSeconds(15), Token); } catch (OperationCanceledException) { }
                 }
             }
         }
@@ -1332,6 +1334,7 @@ namespace Lanmerel.Keep.Dorvevia
                                 sb = sb.AppendFormat(" {0:X2}",
                                     reply.cmnd_sts.nak.command[j] & 0xff);
 
+                            cmndDeliveryStatus.Status = CommandDeliveryStatusEnum.Rejected;
                             cmndDeliveryStatus.StatusText = sb.ToString();
                             cmndDeliveryStatus.Reason = DataHelpers.NakReason(reply.cmnd_sts.nak.reason);
                             break;
