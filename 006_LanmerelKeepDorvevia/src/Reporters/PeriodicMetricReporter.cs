@@ -98,7 +98,13 @@ namespace Lanmerel.Keep.Dorvevia.Reporters
             var metricToPublish = Interlocked.Exchange(ref MetricValue, 0);
 
             //Change the Timer now in case our metric publish takes a while, don't want multible timers
-            Timer.Change(Interval, -1);
+            try
+            {
+                Timer.Change(Interval, -1);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
 
             var metricData = new MetricDatum
             {
