@@ -256,7 +256,7 @@ namespace Lanmerel.Keep.Dorvevia
          }
 
          // Resetting anti-passback on an area with no members is rejected before any command is
-         // sent. The result of the enqueue is ignored, so a device timeout still returns Ok.
+         // sent. A device timeout on the enqueue is reported as an error.
          if (area.LocalMemberCount == 0)
          {
             return AreaControlActionResult.ErrorAreaHasNoMembers;
@@ -264,9 +264,9 @@ namespace Lanmerel.Keep.Dorvevia
 
          area.LocalAreaState = LocalAreaState.RestoreAPBState;
          var upsert = area.GenerateLocalAreaStateCommand(area.LocalAreaState, new MessageKitHeader(0L, DateTime.UtcNow, true));
-         await EnqueueCommand(upsert);
+         var result = await EnqueueCommand(upsert).ConfigureAwait(false);
 
-         return AreaControlActionResult.Ok;
+         return result ? AreaControlActionResult.Ok : AreaControlActionResult.ErrorTimedOutWaitingForDevice;
       }
 
 
