@@ -288,7 +288,7 @@ namespace Lanmerel.Keep.Dorvevia
                     break;
             }
 
-            return await EnqueueCommand(new CommandEntry { Command = 2250, CommandData = command });
+            return await EnqueueCommand(new CommandEntry { Command = 2250, CommandData = command, LastUpdatedOn = lastUpdatedOn, IsForDatabasePreparation = isForDb });
         }
         #endregion
 
