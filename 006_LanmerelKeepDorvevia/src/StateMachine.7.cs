@@ -77,6 +77,8 @@ namespace Lanmerel.Keep.Dorvevia
 
                     if (!eventMessages.Any()) break;
 
+                    var pageCount = eventMessages.Count();
+
                     // The server filter is not relied on alone; only the three known event types
                     // get through, and a type whose event object is null never matches.
                     eventMessages =
@@ -90,7 +92,7 @@ namespace Lanmerel.Keep.Dorvevia
 
                     // A page shorter than 1000 is taken as the last page. A page of exactly 1000
                     // always costs one more request, and that request may come back empty.
-                    if (eventMessages.Count() < 1000) break;
+                    if (pageCount < 1000) break;
 
                     page++;
                 }
@@ -254,8 +256,9 @@ namespace Lanmerel.Keep.Dorvevia
                         }
                     }
                 }
-                catch
+                catch (Exception exc)
                 {
+                    Log.Error(exc, "{instance}/{macAddress} Error while processing command", AssignedToClient?.CommonName, MacAddress);
                 }
             }
         }
