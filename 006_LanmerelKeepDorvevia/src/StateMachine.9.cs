@@ -229,6 +229,11 @@ namespace Lanmerel.Keep.Dorvevia
             }
 
             // Set last, so it is true only when every step above ran without cancellation.
+            if (this.Token.IsCancellationRequested)
+            {
+                return;
+            }
+
             this.Initialized = true;
         }
 
