@@ -189,7 +189,7 @@ namespace Lanmerel.Keep.Dorvevia
                     {
                         mt2_acs = new CardFormatMT2
                         {
-                            flags = facilityCodeValue == 0 ? (short)0x02 : (short)0,
+                            flags = facilityCodeValue.GetValueOrDefault() == 0 ? (short)0x02 : (short)0,
                             min_digits = (short)cardFormat.MinCardNumberDigits,
                             max_digits = (short)cardFormat.NumberOfBits,
                             fc_ln = (short)cardFormat.FacilityCodeLength,
