@@ -46,7 +46,7 @@ namespace Lanmerel.Keep.Dorvevia
                 // An empty string, an empty list or the delete flag all lead to a single clear
                 // command. In that case no steps are sent, and the caller gets the enqueue result
                 // directly.
-                if (string.IsNullOrEmpty(actions) || !actionsList.Actions.Any() || delete)
+                if (string.IsNullOrEmpty(actions) || actionsList == null || !actionsList.Actions.Any() || delete)
                 {
                     //DELETE ACTION ALL THE TIME
                     var actionSpec = new CC_ACTN(0)
