@@ -245,9 +245,9 @@ namespace Lanmerel.Keep.Dorvevia
             var areas = new Tuple<int, int>(-1, 0);
             if (LocalAreas.Any())
             {
-                // Area can be null when the reader is linked to the area under a relation other
-                // than "Reader"; the direction checks below dereference it.
-                var tempLms = LocalAreas.Where(x => x.ObjectLinks != null && x.ObjectLinks.Any(j => j.LinkedObjectKey == reader.Key))
+                // Only areas linking the reader under the "Reader" relation are kept, so Area is
+                // set for the direction checks below.
+                var tempLms = LocalAreas.Where(x => x.ObjectLinks != null && x.ObjectLinks.Any(j => j.Relation == "Reader" && j.LinkedObjectKey == reader.Key))
                     .Select(x => new { Area = x.ObjectLinks.FirstOrDefault(j => j.Relation == "Reader" && j.LinkedObjectKey == reader.Key), x.Index })
                     .ToList();
                 // A missing Direction in the metadata falls back to TransitDc, so untagged links
