@@ -74,6 +74,13 @@ namespace Lanmerel.Keep.DomainModel
                 throw new KeepException(KeepExceptionMessages.CannotDeleteCardAssignment, "Cannot delete a card assignment.  Change the Card Expiry Date");
             }
 
+            // A card added to an attendee that had none goes through the same checks as an add.
+            if (updatedAttendee.Card == null && Card != null)
+            {
+                await BeforeAdd(repository);
+                return;
+            }
+
             // The card checks only run when the serialized card differs from the stored one. An
             // attendee with no card stored and none incoming compares equal here.
             if (updatedAttendee.Card.ToJson() != Card.ToJson())
