@@ -160,9 +160,10 @@ namespace Lanmerel.Keep.DomainModel
                 // up in ObjectLinks, which must not be null here.
                 if (inInstance == null)
                     inInstance = ObjectLinks.SingleOrDefault(x => x.Relation == "InInstance");
+                if (inInstance == null)
+                    throw new KeepException(KeepExceptionMessages.MissingInInstanceLink, $"Object type {GetType().Name} {CommonName} is missing an InInstanceLink");
 
-                // This assumes an "InInstance" link was found or given. If none exists, a null
-                // entry is added and the next line throws.
+                // An "InInstance" link was found or given by this point.
                 ObjectLinks = ObjectLinks.Where(x => x.Relation != "InInstance").Concat(new[] { inInstance }).ToList();
                 // Setting the backing field keeps the getter from falling back to the link.
                 ResourceInstanceId = inInstance.LinkedObjectId;
