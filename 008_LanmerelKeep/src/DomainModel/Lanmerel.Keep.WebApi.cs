@@ -25,9 +25,13 @@ namespace Lanmerel.Keep.DomainModel {
             var busted = await Repository.KeepObjects.AsQueryable().Where(x => x.ObjectLinks.Any(ol => ol.Relation == "InstanceScope") == false || x.ObjectLinks.Any(ol => ol.Relation == "InInstance") == false).ToListAsync();
             Serilog.Log.Information("Scanned KeepObjects for missing InstanceScope or InInstance values.  Found {count} documents needing repair", busted.Count());
             foreach (var o in busted) {
-                // Single throws when the folder is missing or InFolderId matches no document,
-                // which aborts the whole startup instead of skipping that object.
-                var parent = Repository.KeepObjects.AsQueryable().Single(k => k.Id == o.InFolderId);
+                // When the folder is missing or InFolderId matches no document, the object is
+                // logged and skipped instead of aborting the whole startup.
+                var parent = Repository.KeepObjects.AsQueryable().SingleOrDefault(k => k.Id == o.InFolderId);
+                if (parent == null) {
+                    Serilog.Log.Error("Failed to fix busted object {objectId} because its parent Folder {parentFolderId} was not found", o.Id, o.InFolderId);
+                    continue;
+                }
                 var parentScope = parent.ObjectLinks.SingleOrDefault(ol => ol.Relation == "InstanceScope");
                 var parentInInstance = parent.ObjectLinks.SingleOrDefault(ol => ol.Relation == "InInstance");
                 // Both parent links are needed. A parent missing either one is logged and the
