@@ -34,8 +34,8 @@ namespace Lanmerel.Keep.DomainModel
       }).ToListAsync();
       
       
-      // Assumes the lookup found the person; an empty Person array makes the index throw.
-      return cursor.Select(x => BsonSerializer.Deserialize<Person>(x["Person"][0].AsBsonDocument.ToJson()));
+      // Skips links whose person was not found by the lookup (empty Person array).
+      return cursor.Where(x => x["Person"].AsBsonArray.Count > 0).Select(x => BsonSerializer.Deserialize<Person>(x["Person"][0].AsBsonDocument.ToJson()));
     }
 
 
