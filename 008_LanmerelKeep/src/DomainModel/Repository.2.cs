@@ -156,7 +156,7 @@ namespace Lanmerel.Keep.DomainModel
             var localAreaLink = controller.ObjectLinks.SingleOrDefault(x => x.Relation == "LocalArea" && x.LinkedObjectId == localAreaId.AsObjectId());
             if (localAreaLink != null)
             {
-                var localArea = await SingleByIdAsync<LocalArea>(localAreaLink.LinkedObjectId, Permission.Delete);
+                var localArea = await SingleByIdAsync<LocalArea>(localAreaLink.LinkedObjectId, Permission.Read);
                 return localArea;
             }
 
@@ -619,7 +619,7 @@ namespace Lanmerel.Keep.DomainModel
         {
             var accessLevel = await SingleByIdAsync<AccessLevel>(id, Permission.Read);
             var accessLevelentries = accessLevel.AccessLevelEntries.Where(x => !x.TimeRange.IsEmpty).Select(x=>x.TimeRange).ToArray();
-            return await SecureQueryFor<Person>(x => x.AccessLevels.Any(ls => ls.TimeRanges.Select(z=>z.TimeRange).Any(accessLevelentries.Contains)), Permission.Delete);
+            return await SecureQueryFor<Person>(x => x.AccessLevels.Any(ls => ls.TimeRanges.Select(z=>z.TimeRange).Any(accessLevelentries.Contains)), Permission.Read);
         }
 #endif
 
@@ -694,7 +694,7 @@ namespace Lanmerel.Keep.DomainModel
                 //run the update and return the updated LocalArea KeepObject
                 var result = await KeepObjects.OfType<LocalArea>().UpdateOneAsync(filter, update);
 
-                if (!result.IsAcknowledged || result.ModifiedCount == 0)
+                if (!result.IsAcknowledged || result.MatchedCount == 0)
                     throw new KeepException(KeepExceptionMessages.CannotClearRecords, $"Cannot clear badges from {id}");
                  var updatedLocalArea = await SingleByIdAsync<LocalArea>(id, Permission.Read);
 
