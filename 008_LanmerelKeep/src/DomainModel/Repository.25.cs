@@ -54,11 +54,13 @@ namespace Lanmerel.Keep.DomainModel
                     throw new KeepException(KeepExceptionMessages.ObjectNotFound,
                                             string.Format("Unable to find acknowledgement by key {0}", ackId));
                 }
-                // This changes the copy loaded above, and the whole array is then written back.
-                // Acknowledgements added by others between the read and the write are lost.
+                // This changes the copy loaded above, and only the matching element is then set on the server.
+                // Acknowledgements added by others between the read and the write are kept.
                 ackRecord.HasImage = value;
-                await Events.UpdateOneAsync(Builders<EventMessage>.Filter.Eq(x => x.Id, eventId),
-                                            Builders<EventMessage>.Update.Set(x => x.AlarmAcknowledgements, evnt.AlarmAcknowledgements));
+                await Events.UpdateOneAsync(Builders<EventMessage>.Filter.And(
+                                                Builders<EventMessage>.Filter.Eq(x => x.Id, eventId),
+                                                Builders<EventMessage>.Filter.ElemMatch(x => x.AlarmAcknowledgements, a => a.Key == ackId)),
+                                            Builders<EventMessage>.Update.Set(x => x.AlarmAcknowledgements.FirstMatchingElement().HasImage, value));
             }
             else
             {
