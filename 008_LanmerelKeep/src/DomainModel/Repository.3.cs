@@ -219,10 +219,9 @@ namespace Lanmerel.Keep.DomainModel
                                 ))))
                 .ToListAsync();
 
-            // Parallel.ForEach with an async lambda does not await the updates. This method can
-            // return before the linked copies are written, and a failed update is not observed by
-            // the caller.
-            Parallel.ForEach(linkedHolidaydays, async linkedHolidayday =>
+            // The updates run concurrently and are all awaited, so this method returns only after
+            // the linked copies are written, and a failed update reaches the caller.
+            await Task.WhenAll(linkedHolidaydays.Select(async linkedHolidayday =>
             {
                 linkedHolidayday.CommonName = masterHoliday.CommonName;
                 linkedHolidayday.ForDays = masterHoliday.ForDays;
@@ -237,7 +236,7 @@ namespace Lanmerel.Keep.DomainModel
                         .Set(x => x.ForDays, linkedHolidayday.ForDays)
                         .Set(x => x.DayOfHoliday, linkedHolidayday.DayOfHoliday)
                 );
-            });
+            }));
         }
 
         public async Task<T> GetByMonikerAsync<T>(string @namespace, string nickname) where T : KeepObject
@@ -253,18 +252,23 @@ namespace Lanmerel.Keep.DomainModel
 
             try
             {
-                // Remove both the old versions of the namespace and nickname values
-                // Combine as a single operation
-                var pullBuilder = Builders<KeepObject>.Update.Pull(o => o.Monikers, new Moniker { Namespace = moniker.Namespace });
+                // Remove both the old versions of the namespace and nickname values,
+                // then add the new moniker
+                var pullBuilder = Builders<KeepObject>.Update.PullFilter(o => o.Monikers, m => m.Namespace == moniker.Namespace);
                 var addBuilder = Builders<KeepObject>.Update.AddToSet(o => o.Monikers, moniker);
-                // Pulls any moniker with the same namespace, then any with the same nickname. This
-                // leaves at most one entry for each, and the new moniker is then added. All three
-                // changes go out in one UpdateOneAsync, so the document never holds a half-applied
-                // state.
-                var combinedBuilder = pullBuilder.Pull(p => p.Monikers, new Moniker { Nickname = moniker.Nickname });
+                // Pulls any moniker with the same namespace, then any with the same nickname, and
+                // the new moniker is then added. All three changes touch the same array, so each
+                // goes out as its own UpdateOneAsync call.
+                var combinedBuilder = Builders<KeepObject>.Update.PullFilter(o => o.Monikers, m => m.Nickname == moniker.Nickname);
                 await KeepObjects.UpdateOneAsync(
                     Builders<KeepObject>.Filter.Eq(p => p.Id, item.Id),
-                    Builders<KeepObject>.Update.Combine(combinedBuilder, addBuilder));
+                    pullBuilder);
+                await KeepObjects.UpdateOneAsync(
+                    Builders<KeepObject>.Filter.Eq(p => p.Id, item.Id),
+                    combinedBuilder);
+                await KeepObjects.UpdateOneAsync(
+                    Builders<KeepObject>.Filter.Eq(p => p.Id, item.Id),
+                    addBuilder);
             }
             catch (Exception exception)
             {
