@@ -97,7 +97,7 @@ namespace Lanmerel.Keep.DomainModel
             var apps =
                 KeepObjects.OfType<App>().Find(
                     Builders<App>.Filter.And(Builders<App>.Filter.AnyEq("_t", "App"),
-                        Builders<App>.Filter.In("InFolderId", instance.ParentFolderIds)));
+                        Builders<App>.Filter.In("InFolderId", new[] {instance.Id}.Concat(instance.ParentFolderIds.ToArray()).ToArray())));
             Log.Debug("Query To Find Apps: {query}", apps.ToString());
             foreach (var app in await apps.ToListAsync())
             {
