@@ -44,6 +44,8 @@ namespace Lanmerel.Keep.DomainModel
 				{
 					throw new KeepException( KeepExceptionMessages.CannotChangeRecordId , "Cannot change card's recordId once it has been set" );
 				}
+
+				data.RecordId = existingCard.RecordId;
 			}
 			else
 			{
