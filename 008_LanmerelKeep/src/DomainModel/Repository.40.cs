@@ -113,6 +113,10 @@ namespace Lanmerel.Keep.DomainModel
                 if (bypassPermissions != true)
                 {
                     var opRightSystemName = obj.GetOpRightSystemName();
+                    if (!linkedObjects.Any())
+                    {
+                        throw new KeepException(KeepExceptionMessages.ObjectNotFound, $"Unable to find linked {typeof(T1).Name} for relation {relation}");
+                    }
                     string linkedOpRightSystemName = linkedObjects.First().GetOpRightSystemName();
 
                     if (await VerifyOperationRight(folderId, false, "KeepApi", opRightSystemName, $"Read", id) != true)
