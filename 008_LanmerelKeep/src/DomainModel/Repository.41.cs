@@ -64,10 +64,10 @@ namespace Lanmerel.Keep.DomainModel
             {
                 var verbSelfSystemName = _self.GetOpRightSystemName();
                 verbSelf = _linked.GetOpRightSystemName();
-                var verbCheck = await VerifyOperationRight(folderId, false, "KeepApi", verbSelfSystemName, $"AddLink:{relation}", linkedObjectId, tags);
+                var verbCheck = await VerifyOperationRight(folderId, false, "KeepApi", verbSelfSystemName, $"AddLink:{relation}", id, tags);
                 if (verbCheck != true)
                 {
-                    throw new KeepException(KeepExceptionMessages.PermissionsError, $"User {this.CurrentUser.Username} ({this.CurrentUser.Id.ToString()}) Missing AddLink:{relation} on {verbSelf} {linkedObjectId}");
+                    throw new KeepException(KeepExceptionMessages.PermissionsError, $"User {this.CurrentUser.Username} ({this.CurrentUser.Id.ToString()}) Missing AddLink:{relation} on {verbSelfSystemName} {id}");
                 }
                 verbSelf = null;
             }
