@@ -62,6 +62,10 @@ namespace Lanmerel.Keep.DomainModel
             {
                 throw new KeepException(KeepExceptionMessages.CannotMoveSharedInstance, "Cannot move the instance because it is a shared instance. Can only move Standard or Enterprise Instances");
             }
+            if (targetInstance.Id == sourceInstance.Id || targetInstance.ParentFolderIds.Contains(sourceInstance.Id))
+            {
+                throw new KeepException(KeepExceptionMessages.CannotMoveInstanceToItself, "Cannot move an instance to itself or into one of its own descendants");
+            }
             if (sourceInstance.ParentFolderIds.Contains(targetInstance.Id))
             {
                 throw new KeepException(KeepExceptionMessages.CannotMoveInstanceAlreadyInTargetInstance, "Cannot move the instance because it already is a child of the target instance");
