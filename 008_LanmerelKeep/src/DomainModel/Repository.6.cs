@@ -57,14 +57,14 @@ namespace Lanmerel.Keep.DomainModel {
             }
 
             FilterDefinition<EventMessage> filterDenySelf = null;
-            if (rights.All(x =>
+            if (rights.Any(x =>
                 (x.GrantType == GrantTypes.Deny && (x.Tags?.Length > 0 || x.ObjectLinks.Any(l => l.Relation == "AppliesTo"))))) {
                 var linksAnySelf = new List<FilterDefinition<EventMessage>>();
-                linksAnySelf.AddRange(rights.SelectMany(x => x.ObjectLinks)
+                linksAnySelf.AddRange(rights.Where(x => x.GrantType == GrantTypes.Deny).SelectMany(x => x.ObjectLinks)
                     .Where(x => x.Relation == "AppliesTo")
                     .Select(x => Builders<EventMessage>.Filter.ElemMatch(o => o.ObjectLinks, Builders<ObjectLink>.Filter.Eq(l => l.LinkedObjectId, x.LinkedObjectId))));
                 linksAnySelf.AddRange(
-                    rights.Where(x => x.Tags.Any())
+                    rights.Where(x => x.GrantType == GrantTypes.Deny && x.Tags?.Length > 0)
                         .Select(
                             x => Builders<EventMessage>.Filter.All(z => z.Tags, x.Tags)));
                 filterDenySelf = Builders<EventMessage>.Filter.Not(Builders<EventMessage>.Filter.Or(linksAnySelf));
