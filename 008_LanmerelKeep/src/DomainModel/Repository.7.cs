@@ -242,7 +242,7 @@ namespace Lanmerel.Keep.DomainModel
             {
                 foreach (var operation in operations)
                 {
-                    if (operation.Count() != 1 || operation.Contains("$out") || operation.Contains("$lookup") || operation.Contains("$graphLookup") || operation.Contains("$merge") )
+                    if (operation.Count() != 1 || operation.Contains("$out") || operation.Contains("$lookup") || operation.Contains("$graphLookup") || operation.Contains("$merge") || ContainsForbiddenStage(operation) )
                     {
                         throw new KeepException(KeepExceptionMessages.InvalidAggregateOperation, $"Unable to process aggreation operation {operation.ToJson()}");
                     }
@@ -287,6 +287,19 @@ namespace Lanmerel.Keep.DomainModel
                 throw;
             }
 
+        }
+
+        private static bool ContainsForbiddenStage(BsonValue value)
+        {
+            if (value.IsBsonDocument)
+            {
+                return value.AsBsonDocument.Elements.Any(e => e.Name == "$out" || e.Name == "$lookup" || e.Name == "$graphLookup" || e.Name == "$merge" || e.Name == "$unionWith" || ContainsForbiddenStage(e.Value));
+            }
+            if (value.IsBsonArray)
+            {
+                return value.AsBsonArray.Any(ContainsForbiddenStage);
+            }
+            return false;
         }
 
         /// <summary>
@@ -459,7 +472,7 @@ namespace Lanmerel.Keep.DomainModel
         {
             return
             (
-                await KeepObjects.AsQueryable() 
+                await (collectionName == Events.CollectionNamespace.CollectionName ? EventObjects : KeepObjects).AsQueryable() 
                     .Where(x => x.ParentFolderIds.Contains(folderId.AsObjectId()))
                     .Where(x => x.InstanceScopeId == CurrentInstance.Id)
                     .Where(x => x.IsDeleted == false)
