@@ -31,6 +31,12 @@ namespace Lanmerel.Keep.DomainModel {
                 throw new KeepException(KeepExceptionMessages.UnableToAquireLock, "Unable to aquire lock on the instance.  Holiday 2 Opt-in operation aborted");
             }
 
+            try {
+            instance = await this.SingleByIdAsync<global::Lanmerel.Keep.DomainModel.Instance>(instanceId, "Update");
+            if (instance.Holiday2OptIn) {
+                throw new KeepException(KeepExceptionMessages.AlreadyUsingHoliday2, "Instance has already Opted-in.  Holiday 2 Opt-in operation aborted.");
+            }
+
             List<Lanmerel.Keep.DomainModel.Holiday> holidays = await (await this.GetInFolderAsync<global::Lanmerel.Keep.DomainModel.Holiday>(Lanmerel.Keep.DomainModel.Repository.Collections.KeepObjects, instance.Id.ToString(), true, false, true, true, false, action: "Read", bypassPermissions: true)).SortBy(x => x.CommonName).ToListAsync();
 
             // There are only eight holiday types, one bit each, so more than eight holidays cannot
@@ -140,13 +146,14 @@ namespace Lanmerel.Keep.DomainModel {
             await global::Lanmerel.Keep.DomainModel.Repository.KeepObjects.OfType<global::Lanmerel.Keep.DomainModel.Instance>().UpdateOneAsync(instanceFilter, instanceUpdate);
             var updated = await global::Lanmerel.Keep.DomainModel.Repository.KeepObjects.OfType<global::Lanmerel.Keep.DomainModel.Instance>().Find(instanceFilter).SingleAsync();
 
-            // The lock is released only on this success path. An exception after it is taken
-            // leaves it held.
-            await ReleaseLockAsync(objlock);
-
             // Returns the instance as it was read before opting in, together with the reloaded
             // copy that has the flag set.
             return System.Tuple.Create(instance, updated);
+            }
+            finally {
+                // The lock is released on every path once it is taken.
+                await ReleaseLockAsync(objlock);
+            }
         }
 
 
@@ -214,11 +221,9 @@ namespace Lanmerel.Keep.DomainModel {
             var asset = await KeepObjects.OfType<Asset>().Find(filter).SingleAsync();
 
             var components = asset.Components.ToList();
-            // MappedType 1 holds the live status entries. The old one is removed before the new
+            // MappedType 1 holds the live status entries. The old ones are removed before the new
             // counts are added.
-            var arming = components.SingleOrDefault(c => c.MappedType == 1);
-            if (arming != null)
-                components.Remove(arming);
+            components.RemoveAll(c => c.MappedType == 1);
 
             // Only non-zero counts are recorded, so a clear area keeps no MappedType 1 component.
             if (status.BypassCount > 0)
@@ -248,9 +253,7 @@ namespace Lanmerel.Keep.DomainModel {
             var components = asset.Components.ToList();
 
             // remove the current open/close hold open status before recording new status.
-            var oc = components.Where(c => c.MappedType == 1).SingleOrDefault();
-            if (oc != null)
-                components.Remove(oc);
+            components.RemoveAll(c => c.MappedType == 1);
 
             // the status are being used for the same object so need to clean up the old one
             var hold = components.Where(c => c.MappedType == 1).SingleOrDefault();
@@ -358,10 +361,7 @@ namespace Lanmerel.Keep.DomainModel {
             var components = asset.Components.ToList();
 
             // remove the current status before recording new status.
-            var os = components.SingleOrDefault(c => c.MappedType == 1);
-            if (os != null) {
-                components.Remove(os);
-            }
+            components.RemoveAll(c => c.MappedType == 1);
 
             // the status are being used for the same object so need to clean up the old one
             var pt = components.SingleOrDefault(c => c.MappedType == 109);
@@ -739,6 +739,9 @@ namespace Lanmerel.Keep.DomainModel {
                 //Check for explicit tags on the "Right" object
                 if (r.Tags != null && r.Tags.Length > 0) {
                     int ff = (forTags ?? new string[0]).Intersect(r.Tags).Count();
+                    if (ff <= 0)
+                        continue;
+
                     return true;
                 }
 
