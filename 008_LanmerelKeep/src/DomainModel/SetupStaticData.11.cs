@@ -84,9 +84,9 @@ namespace Lanmerel.Keep.DomainModel
                             Builders<Moniker>.Filter.And(
                                 Builders<Moniker>.Filter.Eq(x => x.Namespace, monikerInstance.Namespace),
                                 Builders<Moniker>.Filter.Eq(x => x.Nickname, monikerInstance.Nickname))));
-                        // The pull matches on Namespace alone, so every moniker in that namespace
-                        // is removed from each matching object, not only the duplicated nickname.
-                        var removeMonikers = Builders<KeepObject>.Update.PullFilter(it => it.Monikers, Builders<Moniker>.Filter.And(Builders<Moniker>.Filter.Eq(x => x.Namespace, monikerInstance.Namespace)));
+                        // The pull matches on Namespace and Nickname, so only the duplicated
+                        // moniker is removed from each matching object.
+                        var removeMonikers = Builders<KeepObject>.Update.PullFilter(it => it.Monikers, Builders<Moniker>.Filter.And(Builders<Moniker>.Filter.Eq(x => x.Namespace, monikerInstance.Namespace), Builders<Moniker>.Filter.Eq(x => x.Nickname, monikerInstance.Nickname)));
                         // Runs against every object holding the duplicate, so no copy of the
                         // moniker is left behind.
                         var results = await Repository.KeepObjects.UpdateManyAsync(objectMonikersFilter, removeMonikers);
