@@ -136,7 +136,7 @@ namespace Lanmerel.Keep.DomainModel
                 // BypassDocumentValidation false, any validation rules on the collection still
                 // apply to these inserts.
                 await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
-                await UpdateToBuild(17);
+                await UpdateToBuild(28);
             }
             catch (Exception ex)
             {
@@ -396,7 +396,7 @@ namespace Lanmerel.Keep.DomainModel
                 // Unordered insert of three event types: the server tries all three even if one
                 // fails, but the exception still stops the build update.
                 await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
-                await UpdateToBuild(19);
+                await UpdateToBuild(22);
             }
             catch (Exception ex)
             {
@@ -476,7 +476,7 @@ namespace Lanmerel.Keep.DomainModel
                 // This insert adds one event type. It does not check whether a matching one
                 // already exists.
                 await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
-                await UpdateToBuild(17);
+                await UpdateToBuild(18);
             }
             catch (Exception ex)
             {
@@ -509,6 +509,7 @@ namespace Lanmerel.Keep.DomainModel
             catch (Exception ex)
             {
                 Log.Fatal(ex, "Unable to proceed.  SetupStaticData failed with exception {message}", ex.Message);
+                throw;
             }
         }
 
@@ -554,11 +555,12 @@ namespace Lanmerel.Keep.DomainModel
                     }
                 };
                 await Repository.KeepObjects.InsertManyAsync(allEventTypes, new InsertManyOptions { BypassDocumentValidation = false, IsOrdered = false });
-                await UpdateToBuild(11);
+                await UpdateToBuild(13);
             }
             catch (Exception ex)
             {
                 Log.Fatal(ex, "Unable to proceed.  SetupStaticData failed with exception {message}", ex.Message);
+                throw;
             }
         }
 
@@ -592,6 +594,7 @@ namespace Lanmerel.Keep.DomainModel
             catch (Exception ex)
             {
                 Log.Fatal(ex, "Unable to proceed.  SetupStaticData failed with exception {message}", ex.Message);
+                throw;
             }
         }
     }
