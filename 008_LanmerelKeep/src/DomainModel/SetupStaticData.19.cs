@@ -18,7 +18,8 @@ namespace Lanmerel.Keep.DomainModel {
                 // none or several.
                 var instanceScopeObject = Repository.KeepObjects.AsQueryable().Single(x => x.InFolderId == null);
 
-                var myApp = new App {
+                var storedApp = await Repository.KeepObjects.OfType<App>().Find(x => x.ApiKey == "Lanmerel.Keep.Origo").FirstOrDefaultAsync();
+                var myApp = storedApp ?? new App {
                     CommonName = "HID Origo Integration",
                     ApiKey = "Lanmerel.Keep.Origo",
                     InFolderId = instanceScopeObject.Id,
@@ -30,9 +31,10 @@ namespace Lanmerel.Keep.DomainModel {
                     }
                 };
                 // The app is stored before the event types use myApp.Id in their App link. If a
-                // later step fails, a rerun inserts a second app with this ApiKey, and version
-                // 44's lookup then throws.
-                await Repository.KeepObjects.InsertOneAsync(myApp);
+                // later step fails, a rerun reuses the app already stored with this ApiKey.
+                if (storedApp == null) {
+                    await Repository.KeepObjects.InsertOneAsync(myApp);
+                }
 
                 // Each event type goes in the app's folder and carries an App link plus copies of
                 // the app's InstanceScope and InInstance links.
