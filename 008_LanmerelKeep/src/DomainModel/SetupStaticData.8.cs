@@ -76,8 +76,8 @@ namespace Lanmerel.Keep.DomainModel
                 Name = indexName,
                 Background = true,
                 Unique = true,
-                Sparse = true,
-                PartialFilterExpression = "Monikers.Nickname - exsits"
+                Sparse = null,
+                PartialFilterExpression = "{ 'Monikers.Nickname': { $exists: true } }"
             };
             indexModel = new CreateIndexModel<KeepObject>(indexKeys, indexOpts);
             indexResults = await Repository.KeepObjects.Indexes.CreateOneAsync(indexModel);
