@@ -131,9 +131,12 @@ namespace Lanmerel.Keep.WebApi
                             });
                     }
 
-                    // EventRecipientKeys passed the recipient check above but are never loaded
-                    // here. Only RecipientKeys produce sends.
-                    var recipients = await repo.GetSetByIdsAsync<KeepObject>(request.RecipientKeys);
+                    // Both RecipientKeys and EventRecipientKeys are loaded, and each produces sends.
+                    var recipients = new List<KeepObject>();
+                    if (request.RecipientKeys != null && request.RecipientKeys.Any())
+                        recipients.AddRange(await repo.GetSetByIdsAsync<KeepObject>(request.RecipientKeys));
+                    if (request.EventRecipientKeys != null && request.EventRecipientKeys.Any())
+                        recipients.AddRange(await repo.GetSetByIdsAsync<KeepObject>(request.EventRecipientKeys));
 
                     var additionalContent = new List<BsonElement>();
                     // Metadata is added under its Application name only when Values parses as a
