@@ -124,7 +124,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         CommonName = item.CommonName,
                         Action = "PUT",
                         Href = Request.RequestUri.AbsolutePath,
-                        Key = infoItem.Key,
+                        Key = afterData.Key,
                         Types = new[] { item.GetType().Name },
                         User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
                         BeforeData = beforeData,
