@@ -79,7 +79,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             Action = "POST",
                             Href = Request.RequestUri.AbsolutePath,
                             Key = itemInfo.Key,
-                            Types = new string[] { item.GetType().Name, typeof(Controller).Name },
+                            Types = new string[] { item.GetType().Name, typeof(BadgeType).Name },
                             RelatedObjects = new[] {
                                 new ObjectLinkItem
                                 {
