@@ -89,7 +89,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             ClientDeviceId = ClientDeviceId,
                             CommonName = result.Item2.CommonName,
                             Action = "PUT",
-                            Key = id,
+                            Key = downstreamId,
                             Href = this.Request.RequestUri.AbsolutePath,
                             Types = types,
                             User = new ObjectLinkItem
@@ -406,7 +406,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
         [HttpGet]
         public async Task<IHttpActionResult> GetReadersForDownstream([FromUri] string folderId, [FromUri] string id, [FromUri] string downstreamId)
         {
-            return await GetPeripheralsForDownstream<DorveviaPeripheral, DorveviaPeripheralInfo>(folderId, id, downstreamId).ConfigureAwait(false);
+            return await GetPeripheralsForDownstream<DorveviaReader, DorveviaReaderInfo>(folderId, id, downstreamId).ConfigureAwait(false);
         }
 
         [Route("{downstreamId}/peripherals")]
