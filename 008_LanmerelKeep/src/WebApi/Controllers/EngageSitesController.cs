@@ -125,7 +125,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 catch (FlurlHttpException e)
                 {
                     Log.Error(e, "Unable to register site with Engage");
-                    var content = await e.Call.Response.Content.ReadAsStringAsync();
+                    var content = e.Call.Response == null ? null : await e.Call.Response.Content.ReadAsStringAsync();
 
                     // When the remote call yields no HTTP status, 409 is returned. The service's
                     // response body is passed back in the message.
@@ -200,7 +200,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     await EventMessageController.PublishEventAsync(Mapper, repo, MessageService, folderId, "Lanmerel.Keep.AllegionEngage",
                         new Moniker { Namespace = "Lanmerel.Keep.AllegionEngage", Nickname = "SiteManagement" },
                         DateTime.UtcNow, ClientDeviceId,
-                        new { Action = "InviteUser", EmailAddress = emailAddress, Role = "Operator" }.ToBsonDocument(),
+                        new { Action = "InviteUser", EmailAddress = emailAddress, Role = "SiteAdmin" }.ToBsonDocument(),
                         true, false,
                         new ObjectLink[]
                         {
@@ -218,7 +218,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             catch (FlurlHttpException e)
             {
                 Log.Error(e, "Unable to invite user");
-                var content = await e.Call.Response.Content.ReadAsStringAsync();
+                var content = e.Call.Response == null ? null : await e.Call.Response.Content.ReadAsStringAsync();
 
                 return this.StatusCodeWithContent(e.Call.HttpStatus ?? (HttpStatusCode)409, new
                 {
