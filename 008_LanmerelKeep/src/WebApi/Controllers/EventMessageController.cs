@@ -389,7 +389,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
             var instanceName = repo.CurrentInstance?.CommonName ?? "Missing Instance";
             var migration =
-                repo.CurrentInstance.Metadata.SingleOrDefault(x => x.Application == "Migration");
+                repo.CurrentInstance?.Metadata.SingleOrDefault(x => x.Application == "Migration");
             // In migration mode push is always bypassed, whatever the caller asked for;
             // MigrationMode defaults to false when the key is absent.
             if (migration != null && migration.Values.GetValue("MigrationMode", BsonValue.Create(false)).AsBoolean)
