@@ -20,9 +20,10 @@ namespace Lanmerel.Keep.WebApi.Controllers
         {
             try
             {
-                // The pattern is not anchored, so any input containing six hex pairs separated by
-                // ':' or '-' passes. For example "xx01-02-03-04-05-06yy" matches.
-                Regex macCheck = new Regex(@"((?:[a-f0-9]{2}[:-]){5}[a-f0-9]{2})", RegexOptions.IgnoreCase);
+                // The pattern is anchored, so the whole input must be six hex pairs separated by
+                // ':' or '-', optionally followed by ';' and one digit (a bridge's door controller).
+                // For example "xx01-02-03-04-05-06yy" does not match.
+                Regex macCheck = new Regex(@"^((?:[a-f0-9]{2}[:-]){5}[a-f0-9]{2})(?:;[0-9])?\z", RegexOptions.IgnoreCase);
                 if( !macCheck.IsMatch(macAddress))
                     return Ok(new MacAddressQueryResult { IsAvailable = false, IsValidFormat = false });
                 // Lookups use the canonical form. For example "0a-1b-2c-3d-4e-5f" becomes
