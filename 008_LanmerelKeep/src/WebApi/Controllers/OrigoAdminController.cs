@@ -124,11 +124,11 @@ namespace Lanmerel.Keep.WebApi.Controllers {
                 return Ok();
             }
             catch (Exception exception) {
-                // Unlike the other handlers, this one returns exception.ToString(), which includes
-                // the stack trace, and it maps every failure to 400.
+                // Like the other handlers, this one returns only the exception message, and it
+                // maps every failure to 400.
                 return this.StatusCodeWithContent(HttpStatusCode.BadRequest, new ErrorResponse {
                     Error = exception.GetType().Name,
-                    Message = exception.ToString()
+                    Message = exception.Message
                 });
             }
         }
