@@ -240,26 +240,9 @@ namespace Lanmerel.Keep.WebApi.Controllers
             try
             {
                 var repo = await Repository;
-                // The person is deleted and the delete event sent before any mobile credential
-                // work, so a failure below returns an error while the person is already gone.
-                var item = await repo.DeleteObjectAsync<Person>(folderId, id);
-                var mapped = Mapper.Map<PersonInfo>(item);
-
-                //Send delete EVENT and use an object link with the relation that matches the document collection name for fast subscriptions
-                await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
-                    folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
-                    new ObjectModEventData
-                    {
-                        ClientDeviceId = ClientDeviceId,
-                        CommonName = item.CommonName,
-                        Action = WebMethodContext.Delete.ToString().ToUpper(),
-                        Href = Request.RequestUri.AbsolutePath,
-                        Key = mapped.Key,
-                        Types = new[] { item.GetType().Name },
-                        User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
-                        BeforeData = mapped
-                    }.ToBsonDocument(),
-                    true, false, new[] { item.AsObjectLink(item.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
+                // Mobile credential work runs before the person is deleted and the delete event
+                // sent, so a failure below returns an error while the person still exists.
+                var item = await repo.SingleByIdAsync<Person>(id.AsObjectId(), Permission.Read);
 
 
                 // Only cards with a positive OrigoCredentialId need revocation; with none, the
@@ -269,8 +252,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 {
                     //Revoke any mobile credentials
                     var config = await repo.GetOrigoConfigurationAsync(item.InstanceScopeId);
-                    // A missing configuration returns 409 even though the delete has already
-                    // succeeded.
+                    // A missing configuration returns 409 before the person is deleted.
                     if (config == null)
                     {
                         return this.StatusCodeWithContent(HttpStatusCode.Conflict, new ErrorResponse
@@ -347,6 +329,25 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
                     }
                 }
+
+                item = await repo.DeleteObjectAsync<Person>(folderId, id);
+                var mapped = Mapper.Map<PersonInfo>(item);
+
+                //Send delete EVENT and use an object link with the relation that matches the document collection name for fast subscriptions
+                await EventMessageController.PublishEventAsync(Mapper, repo, MessageService,
+                    folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId,
+                    new ObjectModEventData
+                    {
+                        ClientDeviceId = ClientDeviceId,
+                        CommonName = item.CommonName,
+                        Action = WebMethodContext.Delete.ToString().ToUpper(),
+                        Href = Request.RequestUri.AbsolutePath,
+                        Key = mapped.Key,
+                        Types = new[] { item.GetType().Name },
+                        User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
+                        BeforeData = mapped
+                    }.ToBsonDocument(),
+                    true, false, new[] { item.AsObjectLink(item.GetType().Name), repo.CurrentUser.AsObjectLink("User") });
 
                 return Ok();
             }
