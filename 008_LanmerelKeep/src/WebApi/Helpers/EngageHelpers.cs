@@ -59,10 +59,11 @@ namespace Lanmerel.Keep.WebApi.Helpers
                 // SingleOrDefault throws if the X-Pagination header appears more than once.
                 var paging = response.Headers.SingleOrDefault(x => x.Key == "X-Pagination").Value?.SingleOrDefault();
 
-                // A response without paging data ends the loop before its body is read, so that
-                // page's items are not added.
+                // A response without paging data ends the loop after its body is read, so that
+                // page's items are still added.
                 if (paging == null)
                 {
+                    result.AddRange(JsonConvert.DeserializeObject<IEnumerable<T>>(await response.Content.ReadAsStringAsync()));
                     // No further pages so return everthing we accumulated above
                     return result;
                 }
