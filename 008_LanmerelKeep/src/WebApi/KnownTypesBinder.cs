@@ -49,7 +49,8 @@ namespace Lanmerel.Keep.WebApi
                             var tname = match.Groups["typename"].Value;
                             // Returns null when no known type has that full name, and throws if
                             // several match.
-                            return KnownTypes.SingleOrDefault(t => t.FullName == tname);
+                            var knownType = KnownTypes.SingleOrDefault(t => t.FullName == tname);
+                            return knownType == null ? null : base.BindToType(assemblyName, typeName);
                         }
 
                         break;
