@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using MongoDB.Bson;
 using Microsoft.Owin.Security.Infrastructure;
@@ -26,7 +27,12 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders
                 return;
             }
 
-            var refreshTokenId = ObjectId.GenerateNewId();
+            var refreshTokenBytes = new byte[12];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(refreshTokenBytes);
+            }
+            var refreshTokenId = new ObjectId(refreshTokenBytes);
             // The lifetime is read as minutes; a null value converts to 0, making the token expire
             // as soon as it is issued.
             var refreshTokenLifeTime = context.OwinContext.Get<string>("as:clientRefreshTokenLifeTime");
