@@ -240,13 +240,16 @@ namespace Lanmerel.Keep.WebApi
             {
                 await Submit(false);
             }
-            var data = new PutRecordsRequestEntry();
-            // The partition key is the position within the current batch, for example "0" to "4"
-            // for five records, which spreads records across shards by position rather than by
-            // event.
-            data.PartitionKey = Buffer.Records.Count().ToString();
-            data.Data = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(item.ToJson()));
-            Buffer.Records.Add(data);
+            using (await _mutex.LockAsync())
+            {
+                var data = new PutRecordsRequestEntry();
+                // The partition key is the position within the current batch, for example "0" to "4"
+                // for five records, which spreads records across shards by position rather than by
+                // event.
+                data.PartitionKey = Buffer.Records.Count().ToString();
+                data.Data = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(item.ToJson()));
+                Buffer.Records.Add(data);
+            }
         }
 
         public override async Task Submit(bool byTimer=true)
@@ -330,12 +333,15 @@ namespace Lanmerel.Keep.WebApi
                 await Submit(false);
             }
 
-            Buffer.Entries.Add(new SendMessageBatchRequestEntry
+            using (await _mutex.LockAsync())
             {
-                DelaySeconds = 0,
-                Id = Buffer.Entries.Count.ToString(),
-                MessageBody = item.ToJson()
-            });
+                Buffer.Entries.Add(new SendMessageBatchRequestEntry
+                {
+                    DelaySeconds = 0,
+                    Id = Buffer.Entries.Count.ToString(),
+                    MessageBody = item.ToJson()
+                });
+            }
 
         }
 
@@ -374,11 +380,11 @@ namespace Lanmerel.Keep.WebApi
                         }
                         result = await ((Amazon.SQS.AmazonSQSClient)DestinationClient).SendMessageBatchAsync(Buffer);
                     }
+                    // Inside the lock: if the send throws, these lines are skipped and the current
+                    // buffer is kept for the next Submit.
+                    Buffer = new SendMessageBatchRequest();
+                    Buffer.QueueUrl = ((AwsSqsAlarmAction)Destination).QueueUri;
                 }
-                // Outside the lock: if the send throws, this line is skipped and the current
-                // buffer is kept for the next Submit.
-                Buffer = new SendMessageBatchRequest();
-                Buffer.QueueUrl = ((AwsSqsAlarmAction)Destination).QueueUri;
             }
             catch( Exception e)
             {
