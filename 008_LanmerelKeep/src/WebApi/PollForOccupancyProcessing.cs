@@ -83,7 +83,7 @@ namespace Lanmerel.Keep.WebApi
                                     // throws into the catch.
                                     var p = await Repository.QueryFor<Person>().SingleOrDefaultAsync(x => x.Id == personId);
                                     //if the person is in an area, pull them out, their most likely doing an "Out" (pending) if not, then just add them to the area          
-                                    if (p.ObjectLinks.Any(x => x.Relation == "InArea") && linkedAreas.Any(area => area.ObjectLinks.Any(ol => ol.Relation == "Reader" && ol.LinkedObjectId == reader.LinkedObjectKey.AsObjectId() && BsonSerializer.Deserialize<BsonDocument>(ol.Metadata)["Direction"].AsString == "Out")))
+                                    if (p.ObjectLinks.Any(x => x.Relation == "InArea") && linkedAreas.Any(area => area.ObjectLinks.Any(ol => ol.Relation == "Reader" && ol.LinkedObjectId == reader.LinkedObjectKey.AsObjectId() && new[] { "Out", "In" }.Contains(BsonSerializer.Deserialize<BsonDocument>(ol.Metadata)["Direction"].AsString))))
                                     {
                                         // Removes every InArea link, not just the one for this
                                         // reader's area, so a person is never left in two areas.
