@@ -100,7 +100,9 @@ namespace Lanmerel.Keep.WebApi
                                         };
 
                                     //post json to web hook here
-                                    var httpClient = new FlurlClient();
+                                    string text;
+                                    using (var httpClient = new FlurlClient())
+                                    {
                                     // TypeNameHandling.Objects writes a $type property into every
                                     // JSON object the webhook receives.
                                     httpClient.Settings.JsonSerializer = new NewtonsoftJsonSerializer(
@@ -109,7 +111,8 @@ namespace Lanmerel.Keep.WebApi
                                     // A FlurlHttpException covers timeouts after 60 seconds as
                                     // well as non-success status codes. Both are handled below by
                                     // disabling the hook.
-                                    var text = await hook.Url.WithClient(httpClient).WithTimeout(60).PostJsonAsync(payload).ReceiveString();
+                                    text = await hook.Url.WithClient(httpClient).WithTimeout(60).PostJsonAsync(payload).ReceiveString();
+                                    }
 
                                     // The response body is stored on the event only when the hook
                                     // is set to be logged.
