@@ -129,7 +129,7 @@ namespace Lanmerel.Keep.WebApi
                 var config = new HttpConfiguration
                 {
                     DependencyResolver = new TinyIocWebApiDependencyResolver(container),
-                    IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always //this gives more than just a generic server error to the client
+                    IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.LocalOnly //detailed errors only for local requests, remote clients get a generic server error
                 };
                 config.Formatters.JsonFormatter.SerializerSettings.TypeNameHandling = TypeNameHandling.Objects;
                 config.Formatters.JsonFormatter.SerializerSettings.SerializationBinder = new KnownTypesBinder();
