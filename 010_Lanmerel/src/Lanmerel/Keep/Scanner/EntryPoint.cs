@@ -163,6 +163,9 @@ namespace Lanmerel.Keep.Scanner
                 {
                     Serilog.Log.Error(ex,
                         "Lanmerel Scanner Service Failed to Refresh Token Response");
+
+                    // Pause before the next attempt; returns early when the token source is cancelled.
+                    CancellationTokenSource.Token.WaitHandle.WaitOne(TimeSpan.FromMinutes(1));
                 }
             }
         }
