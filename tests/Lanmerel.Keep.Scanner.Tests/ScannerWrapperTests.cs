@@ -88,7 +88,7 @@ namespace Lanmerel.Keep.Scanner.Tests
             Assert.Empty(Directory.GetFiles(".", "*.jpg"));
 
             File.Delete("scanner-device.json");
-            Assert.Contains("Could not Process Passport Scan", Assert.Throws<InvalidOperationException>(() => ScannerWrapper.ScanPassport()).Message);
+            Assert.Equal("Could not Start Scanning. Error: -1", Assert.Throws<InvalidOperationException>(() => ScannerWrapper.ScanPassport()).Message);
         }
     }
 }

@@ -150,8 +150,11 @@ namespace Lanmerel.Keep.Scanner
             if (SLib == null) throw new InvalidOperationException($"The scanner SDK's objects could not be created: {SdkError}");
             var file = $"{DateTime.UtcNow.ToFileTime()}.jpg";
             var i = SLib.ScanToFile(file);
-            // The ScanToFile result is overwritten before it is checked, so only the Process
-            // result decides failure.
+            // Any ScanToFile result other than 1 means the scan did not start or write its file.
+            if (i != 1)
+            {
+                throw new InvalidOperationException($"Could not Start Scanning. Error: {i}");
+            }
             i = Passport.Process("");
             // -1 is let through; only results below -1 throw.
             if(i < -1)
