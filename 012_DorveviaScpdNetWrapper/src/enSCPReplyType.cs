@@ -1,7 +1,7 @@
 namespace Dorvevia.ScpdNet.Wrapper
 {
     /// <summary>
-    /// Implicit values run from 0 to 41 (FileInfo); the later members are pinned explicitly.
+    /// Implicit values run from 0 to 40 (FileInfo); the later members are pinned explicitly.
     /// </summary>
     public enum enSCPReplyType
     {
@@ -103,7 +103,7 @@ namespace Dorvevia.ScpdNet.Wrapper
         enCcSioReply = 601,
 
         /// <summary>
-        /// The explicit values here must stay above the implicit run ending at 41, or two members
+        /// The explicit values here must stay above the implicit run ending at 40, or two members
         /// would share a value.
         /// </summary>
         enSCPReplyAdbs = 1105,
