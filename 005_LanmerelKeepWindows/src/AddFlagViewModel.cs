@@ -12,7 +12,7 @@ namespace Lanmerel.Keep.Windows
     {
         public AddFlagView AddFlagView { get; set; }
         public string Floors { get; set; }
-        public DialogButtons ButtonResult { get; set; }
+        public DialogButtons ButtonResult { get; set; } = DialogButtons.Cancel;
 
         public static AddFlagViewModel ShowDialog()
         {

@@ -33,7 +33,7 @@ namespace Lanmerel.Keep.Windows
         public virtual ObservableCollection<EngageDeviceItemViewModel> Readers { get; set; } = new ObservableCollection<EngageDeviceItemViewModel>();
         public virtual bool ShowLoading { get; set; } = true;
         public virtual bool IsScanning { get; set; }
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         /// <summary>
         /// Blocks until the window closes. The caller then reads ButtonResult from the returned

@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows
     {
         private BatchAssignmentView BatchAssignmentView { get; set; }
         public virtual ObservableCollection<BatchAssignmentItemViewModel> BatchAssignmentItems { get; set; }
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         public static BatchAssignmentViewModel ShowDialog(IList items, IList assignedItems)
         {

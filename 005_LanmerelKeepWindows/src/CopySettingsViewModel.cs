@@ -19,7 +19,7 @@ namespace Lanmerel.Keep.Windows
         private CopySettingsView CopySettingsView { get; set; }
         public virtual ObservableCollection<CopySettingsItemViewModel> Settings { get; set; }
         public virtual ObservableCollection<CopySettingsItemViewModel> Items { get; set; }
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         public static CopySettingsViewModel ShowDialog(IList items, IList assignedItems, IList settings, IList assignedSettings, string title)
         {

@@ -6,7 +6,7 @@ namespace Lanmerel.Keep.Windows
 
         public virtual CustomFormViewModel CustomFormViewModel { get; set; }
 
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         public static CustomFormDialogViewModel ShowDialog(CustomFormViewModel customFormViewModel)
         {

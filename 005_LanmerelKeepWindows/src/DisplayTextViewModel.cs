@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows
 
 		public virtual string Title { get; set; }
 		public virtual string DisplayName { get; set; }
-		public PromptButtons ButtonResult { get; set; }
+		public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
 		/// <summary>
 		/// Blocks until the window closes; ButtonResult stays at its default if the user cancels or

@@ -19,7 +19,7 @@ namespace Lanmerel.Keep.Windows
         public virtual ObservableCollection<AssociationViewModel> AssignedEventSources { get; set; }
         public virtual string GridText { get; set; }
 
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         public static EventSourcesViewModel ShowDialog(BaseInfo[] keepObjects, string gridText)
         {

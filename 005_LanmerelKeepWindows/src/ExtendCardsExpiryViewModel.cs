@@ -21,7 +21,7 @@ namespace Lanmerel.Keep.Windows
         
         public virtual DateTime NewExpiryDate { get; set; }
         
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         public static ExtendCardsExpiryViewModel ShowDialog(DateTime expiresBefore)
         {

@@ -35,7 +35,7 @@ namespace Lanmerel.Keep.Windows
 
         public virtual bool ShowLoading { get; set; } = true;
         public CriteriaOperator FilterCriteria { get; set; }
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         /// <summary>
         /// This method Works like MessageBox.Show, where ButtonResult references your button result.

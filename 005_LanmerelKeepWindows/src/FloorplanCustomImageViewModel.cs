@@ -43,7 +43,7 @@ namespace Lanmerel.Keep.Windows
         public virtual ObservableCollection<ImageInfo> Images { get; set; } = new ObservableCollection<ImageInfo>();
         public virtual ObservableCollection<GenericInfo> LibraryImages { get; set; } = new ObservableCollection<GenericInfo>();
 
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
         public virtual int Selected { get; set; }
         public virtual FolderInfo Folder { get; set; }
         public virtual BaseInfo Parent { get; set; }

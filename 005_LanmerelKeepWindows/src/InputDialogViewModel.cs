@@ -53,6 +53,6 @@ namespace Lanmerel.Keep.Windows
 
         public Action<PromptButtons> CallBack { get; set; }
 
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
     }
 }

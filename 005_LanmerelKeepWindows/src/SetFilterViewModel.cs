@@ -17,7 +17,7 @@ namespace Lanmerel.Keep.Windows {
         public virtual string Title { get; set; }
         public virtual string Filter { get; set; }
         public virtual string FilterLabel { get; set; }
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         public static SetFilterViewModel ShowDialog(string title, string filter, string filterLabel) {
             var result = ViewModelSource.Create(() => new SetFilterViewModel());

@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows {
         SetKeypadDisplayTextView SetKeypadDisplayTextView { get; set; }
 
         public virtual string DisplayText { get; set; }
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
         public static SetKeypadDisplayTextViewModel ShowDialog() {
             var result = ViewModelSource.Create(() => new SetKeypadDisplayTextViewModel());
             result.SetKeypadDisplayTextView = new SetKeypadDisplayTextView { Owner = GlobalContext.MainView };

@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.Windows {
         /// </summary>
         public virtual DateTime Time { get; set; } = DateTime.Now;
         public virtual bool Disabled { get; set; }
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         public static SetSkedTimeViewModel ShowDialog() {
             var result = ViewModelSource.Create(() => new SetSkedTimeViewModel());

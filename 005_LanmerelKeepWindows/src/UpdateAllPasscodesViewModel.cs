@@ -21,7 +21,7 @@ namespace Lanmerel.Keep.Windows
         public virtual string PassCode { get; set; }
         public virtual bool ShowPassword { get; set; }
 
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         public static UpdateAllPasscodesViewModel ShowDialog()
         {

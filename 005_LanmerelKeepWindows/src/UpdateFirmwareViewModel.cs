@@ -20,7 +20,7 @@ namespace Lanmerel.Keep.Windows
         public virtual ObservableCollection<string> Versions { get; set; }
         public virtual string Version { get; set; }
 
-        public PromptButtons ButtonResult { get; set; }
+        public PromptButtons ButtonResult { get; set; } = PromptButtons.Cancel;
 
         /// <summary>
         /// The list is read twice, once to copy it and once for the first item. An empty list
