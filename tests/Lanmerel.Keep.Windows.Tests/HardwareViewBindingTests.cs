@@ -12,7 +12,7 @@ namespace Lanmerel.Keep.Windows.Tests
     /// <summary>
     /// The views bind, and bind only members their view models have: a property, or a command that ViewModelSource
     /// makes from a public method (Ok -> OkCommand); grid columns name members of the rows of the list the grid shows.
-    /// WPF types don't load under Mono, so the client is read as metadata.
+    /// WPF types don't load under Mono, so the client is read as metadata (or a view model made by its constructor alone).
     /// </summary>
     public class HardwareViewBindingTests
     {
@@ -228,6 +228,20 @@ namespace Lanmerel.Keep.Windows.Tests
                 Assert.NotEmpty(names);
                 Assert.All(names, name => Assert.Contains(main.Methods, m => m.Name == name.Replace(" ", "") && m.IsPublic && !m.IsStatic && !m.HasParameters));
             }
+        }
+
+        // ReaderView's baud rate box on a new OSDP reader (no key yet) with default parameters off: the rate picked is the one
+        // the box shows back and the reader's save writes.
+        [Fact]
+        public void ANewOsdpReadersBaudRateIsTheOnePicked()
+        {
+            var item = new Lanmerel.Keep.WebApi.Model.OsdpReaderInfo { UseDefaultParameters = false };
+            var reader = (ReaderViewModel)Activator.CreateInstance(typeof(ReaderViewModel), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { item }, null);
+
+            reader.BaudRate = Lanmerel.Keep.WebApi.Model.OsdbBaudRates.Baud9600;
+
+            Assert.Equal(Lanmerel.Keep.WebApi.Model.OsdbBaudRates.Baud9600, reader.BaudRate);
+            Assert.Equal(Lanmerel.Keep.WebApi.Model.OsdbBaudRates.Baud9600, item.BaudRate);
         }
     }
 }
