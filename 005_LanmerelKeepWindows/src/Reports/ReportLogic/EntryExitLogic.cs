@@ -687,11 +687,9 @@ namespace Reports.ReportLogic
                         addData.Saturday = dailyResults.ContainsKey(DayOfWeek.Saturday)? string.Join("\n", dailyResults[DayOfWeek.Saturday].Where(x => x["ObjectLinks"]["LinkedObjectId"] == person["_id"]).OrderBy(z => (DateTime)z["EventData"]["MessageTime"]).Select(x => $"{((DateTime)x["EventData"]["MessageTime"]).ToShortTimeString()}:{x["OLinks"]["CommonName"]}: {(((string[])ReportPerams.InReaders).Any(r => x["OLinks"]["LinkedObjectId"].ToString() == r) ? "IN Reader" : "OUT Reader" )}")) : "";
 
 
-                        // The controller is looked for only in the first weekday group that holds
-                        // any events, using this person's rows in it. If the person has no rows in
-                        // that group, controllerID stays empty and no time zone is found.
-                        var day = dailyResults.Values.Count > 0 ?
-                            dailyResults.Values.FirstOrDefault().Where(x =>  x["ObjectLinks"]["LinkedObjectId"].ToString() == person["_id"].ToString()) : Enumerable.Empty<BsonDocument>();
+                        // The controller is looked for in this person's rows of all weekday groups.
+                        // If the person has no rows, controllerID stays empty and no time zone is found.
+                        var day = dailyResults.Values.SelectMany(v => v).Where(x =>  x["ObjectLinks"]["LinkedObjectId"].ToString() == person["_id"].ToString());
                         // This reads the first element of the Controller array that the normal
                         // pipeline adds. That array is only present when GetQuery ran in
                         // BucketEnum.normal mode.
