@@ -62,12 +62,11 @@ namespace Reports.ReportLogic
                 // Each access level ends in "; ", so "A" and "B" give "A; B; " with a trailing
                 // separator.
                 dynamicObject.AccessLevels = person.Key != null ? string.Join(string.Empty, (person.Value["ObjectLinks"] as MongoDB.Bson.BsonArray).Where(y => y["Relation"] == "AccessLevel").Select(y => y["CommonName"].ToString() + "; ")) : string.Empty;
-                var controller = item["Controller"].AsBsonArray.Select(z => z["LinkedObjectId"]?.ToString()).FirstOrDefault();
-                // An unknown controller id gives an empty zone name, while a null id throws and so
-                // drops the row.
+                var controller = item["Controller"].AsBsonArray.Select(z => z["LinkedObjectId"]?.ToString()).FirstOrDefault() ?? "";
+                // An unknown controller id, or an event with no controller link, gives an empty zone name.
                 var timeZone = ControllerTimeZones.TryGetValue(controller, out string timeZoneObject) ? timeZoneObject.ToString() : "";
                 dynamicObject.ControllerTimeZone = GetControllerTimeZoneAsync(timeZone);
-                dynamicObject.Reader = (item["EventData"]["Reader"]).ToString();
+                dynamicObject.Reader = item["EventData"].AsBsonDocument.GetValue("Reader", "").ToString();
                 dynamicObject.Event = item["MessageLong"].ToString();
                 ((IDictionary<String, Object>)dynamicObject)[ReportPerams.CustomFormProperty] = customFormResult;
                 try
