@@ -285,7 +285,7 @@ namespace Reports.ReportLogic
                     data.BadgeType = norms.Key != null ? norms.Value["ObjectLinks"].AsBsonArray.SingleOrDefault(x => x["Relation"] == "BadgeType")?["CommonName"].ToString() : string.Empty;
 
                     data.CardUsed = ((BsonValue)item.Value["EventData"]["DisplayedCardNumber"]).ToString();
-                    data.Reader = ((BsonValue)item.Value["EventData"]["Reader"]).ToString();
+                    data.Reader = item.Value["EventData"].AsBsonDocument.GetValue("Reader", "").ToString();
                     (data as IDictionary<string, object>)[ReportPerams.CustomFormProperty] = customFormValue;
                     try
                     {
