@@ -195,6 +195,23 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Work_week_lists_a_day_with_an_in_read_and_no_out_read_and_the_rest_of_the_week()
+        {
+            var person = await AddPersonAsync();
+            string entry = NewKey(), exit = NewKey();
+            var monday = new DateTime(2026, 6, 22, 8, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(person, entry, NewKey(), monday);
+
+            var (days, _) = await WorkWeekAsync(new[] { person.Key }, entry, exit, monday.Date, 1);
+            var worked = days.Single(x => x.date == monday.Date);
+
+            Assert.Equal(7, days.Count);
+            Assert.Equal(monday.ToShortTimeString(), worked.InTime);
+            Assert.Equal("", worked.OutTime);
+            Assert.Equal(TimeSpan.Zero, worked.Total);
+        }
+
+        [Fact]
         public async Task Work_week_by_access_level_reports_the_people_linked_to_it_and_an_access_level_without_people_gives_no_rows()
         {
             var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Shift " + Guid.NewGuid().ToString("N").Substring(0, 6) });
