@@ -332,8 +332,8 @@ namespace Lanmerel.Keep.Windows
 
         /// <summary>
         /// Pushes this editor's name and tags to the reader and downstream sub-devices. A null Tags
-        /// value removes all tags from them. New tags are added only when both sides already have
-        /// at least one tag. Errors are logged and not rethrown, so the save carries on.
+        /// value removes all tags from them. New tags are added whenever this editor has at least
+        /// one tag. Errors are logged and not rethrown, so the save carries on.
         /// </summary>
         public async Task SyncNameAndTags()
         {
@@ -359,7 +359,7 @@ namespace Lanmerel.Keep.Windows
                             }
                         }
                     }
-                    else if (Reader.Tags.Length >= 1 && Tags != null && Tags.Count() > 0) // exist so add the new tags and remove the stale ones
+                    else if (Tags != null && Tags.Count() > 0) // exist so add the new tags and remove the stale ones
                     {
                         if (Reader.Tags.ToList() != Tags.Select(x => (string)x).ToList())
                         {
@@ -402,7 +402,7 @@ namespace Lanmerel.Keep.Windows
                             }
                         }
                     }
-                    else if (Downstream.Tags.Length >= 1 && Tags != null && Tags.Count() > 0) // exist so add the new tags and remove the stale ones
+                    else if (Tags != null && Tags.Count() > 0) // exist so add the new tags and remove the stale ones
                     {
                         if (Downstream.Tags.ToList() != Tags.Select(x => (string)x).ToList())
                         {
