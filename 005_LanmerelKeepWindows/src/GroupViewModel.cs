@@ -563,9 +563,8 @@ namespace Lanmerel.Keep.Windows
 
                 await LoadUsers();
 
-                // The instance is looked up for GlobalContext.CurrentFolder, not for this view
-                // model's Folder.
-                var instance = await GlobalContext.GetInstanceForFolder(GlobalContext.CurrentFolder);
+                // The instance is looked up for this view model's Folder.
+                var instance = await GlobalContext.GetInstanceForFolder(Folder);
                 // When the instance has opted in, the Holiday type is swapped for HolidayDay, with
                 // the same icon. This happens after LoadOperationRights has already sorted the
                 // permissions by type label, so that sort still uses the Holiday label.
