@@ -51,7 +51,7 @@ namespace Lanmerel.Keep.Windows
                 await GlobalContext.LoadAvailableTags();
                 foreach (var item in KeepObjects)
                 {
-                    Messenger.Default.Send(new RefreshRequired { ItemKey = item.Key, Tags = item.Tags.OfType<Object>().ToList() });
+                    Messenger.Default.Send(new RefreshRequired { ItemKey = item.Key, Tags = item.Tags?.OfType<Object>().ToList() });
                 }
                 // One folder refresh is sent for each distinct folder, type and generic type name,
                 // not one for each record.
