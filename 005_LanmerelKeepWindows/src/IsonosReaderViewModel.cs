@@ -502,7 +502,7 @@ namespace Lanmerel.Keep.Windows
                         {
                             // Current links are read from Item before any assign or remove call
                             // runs. Only the first key per relation is used.
-                            var links = Item.ObjectLinks.Select(z => (z.Relation, z.LinkedObjectKey)); // Get all the links
+                            var links = (Item.ObjectLinks ?? new ObjectLinkItem[] { }).Select(z => (z.Relation, z.LinkedObjectKey)); // Get all the links
                             var auto = links.Where(x => x.Relation == "AutoUnlock").Select(y => y.LinkedObjectKey).FirstOrDefault(); // Get the ScheduleKey
                             var badge = links.Where(x => x.Relation == "BadgeUnlock").Select(y => y.LinkedObjectKey).FirstOrDefault();
                             var dual = links.Where(x => x.Relation == "DualAuthentication").Select(y => y.LinkedObjectKey).FirstOrDefault();
