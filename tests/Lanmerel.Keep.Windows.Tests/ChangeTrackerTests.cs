@@ -61,5 +61,13 @@ namespace Lanmerel.Keep.Windows.Tests
 
             Assert.True(agent.IsDirty);
         }
+
+        [Fact]
+        public void A_preferred_car_picked_from_the_list_is_saved_as_that_cars_bit()
+        {
+            var setting = new ThyssenKruppSettingViewModel(new ThyssenKruppElevatorUserSettingsInfo()) { SetCars = new System.Collections.Generic.List<object> { 3 } };
+
+            Assert.Equal(4, ((ThyssenKruppElevatorUserSettingsInfo)setting.Item).CarPreference); // car 3 alone, not cars 1 and 2
+        }
     }
 }
