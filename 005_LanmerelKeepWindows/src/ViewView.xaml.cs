@@ -288,20 +288,23 @@ namespace Lanmerel.Keep.Windows
               VideoPlayerPlugins[index].ShowVideoPlayer(GetVideoPlayerContainer(index).Child);
             }
 
+            // Keep this cell's plugin, as the plugin array can be replaced while awaiting.
+            var videoPlayerPlugin = VideoPlayerPlugins[index];
+
             // Set the plugin's user credentials from the stored plugin metadata.
-            VideoPlayerPlugins[index].SetUserCredentials(await GlobalContext.GetPluginMetadata(assignedCamera.PluginId));
+            videoPlayerPlugin.SetUserCredentials(await GlobalContext.GetPluginMetadata(assignedCamera.PluginId));
 
             // Listen for save user credentials event.
-            VideoPlayerPlugins[index].SaveUserCredentials += GlobalContext.OnSaveUserCredentials;
+            videoPlayerPlugin.SaveUserCredentials += GlobalContext.OnSaveUserCredentials;
 
             // Initialize camera.
-            await VideoPlayerPlugins[index].SetCameraAsync(camera);
+            await videoPlayerPlugin.SetCameraAsync(camera);
 
             // Do not listen to save user credentials event.
-            VideoPlayerPlugins[index].SaveUserCredentials -= GlobalContext.OnSaveUserCredentials;
+            videoPlayerPlugin.SaveUserCredentials -= GlobalContext.OnSaveUserCredentials;
 
-            // Set live video playback
-            VideoPlayerPlugins[index].Live();
+            // Set live video playback if the plugin still belongs to this cell.
+            if (videoPlayerPlugin == VideoPlayerPlugins.ElementAtOrDefault(index)) videoPlayerPlugin.Live();
           }
           else
           {
