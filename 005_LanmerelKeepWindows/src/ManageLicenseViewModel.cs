@@ -1166,6 +1166,10 @@ namespace Lanmerel.Keep.Windows
                         DXMessageBox.Show(response.Message, Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
+                else
+                {
+                    DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(ManageLicenseViewModel), nameof(Saving)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
             catch (Exception ex)
             {
