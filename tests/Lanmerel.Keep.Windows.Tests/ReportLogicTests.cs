@@ -361,6 +361,23 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Equal("1d", filter.TimeSpan);
         }
 
+        [Fact]
+        public async Task Acknowledging_an_event_in_a_view_of_several_cameras_before_picking_one_opens_its_details()
+        {
+            // A view's player has no selected camera until a tile is clicked.
+            var player = DevExpress.Mvvm.POCO.ViewModelSource.Create(() => new VideoPlayerViewModel());
+            player.Folder = _root;
+            player.EventMessage = EventMessageViewModel.Create(new EventMessageData { MessageShort = "Door Forced" });
+            object opened = null;
+            Messenger.Default.Register<object>(this, true, x => opened = x);
+            player.Acknowledge();
+            Messenger.Default.Unregister(this);
+
+            var details = await ((Func<Task<PanelViewModel>>)opened.GetType().GetProperty("ViewModelFactory").GetValue(opened))();
+
+            Assert.Same(player.EventMessage, ((EventDetailsViewModel)details).EventMessages.Single());
+        }
+
         static int Timeout(string query) => int.Parse(Regex.Match(query, "queryTimeout=(\\d+)").Groups[1].Value);
 
         [Fact]
