@@ -108,6 +108,8 @@ namespace Lanmerel.Keep.Windows
 
         private ActionBlock<string> UpdateVisitActionBlock { get; set; }
 
+        private int _loadVersion;
+
         protected override async Task Initialize()
         {
             try
@@ -125,6 +127,7 @@ namespace Lanmerel.Keep.Windows
         {
             try
             {
+                var version = ++_loadVersion;
                 ItemsCollection.Clear();
 
                 // Only the first 1000 visits are fetched. The end date is moved one day past
@@ -136,10 +139,12 @@ namespace Lanmerel.Keep.Windows
                 Settings = settings;
 
                 // Each visit costs one extra request for its visitors, so load time grows with the
-                // number of visits.
+                // number of visits. A load overtaken by a newer one stops adding rows.
                 foreach (var visit in roster)
                 {
                     var visitors = (await GlobalContext.Client.GetConnectedObjectsAsync(visit, "Visitor")).OfType<AttendeeInfo>();
+                    if (version != _loadVersion)
+                        return;
                     ItemsCollection.Add(new VisitsListItemViewModel(visit, visitors));
                 }
 
