@@ -315,13 +315,14 @@ public class VisualVerificationViewModel : PanelViewModel
                 {
                     string personCommonName = string.Empty;
                     byte[]? imageData = null;
+                    Lanmerel.Keep.WebApi.Model.PersonInfo? person = null;
                     // Pulse events carry no cardholder, so the person lookup is skipped and the
                     // placeholder is shown.
                     if (eventMessageReceived.Data.EventTypeKey != GlobalContext.PulseEventType.Key)
                     {
                         // SingleOrDefault throws if the event links more than one person. That
                         // exception escapes this lambda.
-                        var person = await LoadPerson(eventMessageReceived.Data.ObjectLinks.SingleOrDefault(x => x.Relation == "Person")?.LinkedObjectKey);
+                        person = await LoadPerson(eventMessageReceived.Data.ObjectLinks.SingleOrDefault(x => x.Relation == "Person")?.LinkedObjectKey);
                         if (person != null)
                         {
                             // LoadPhotoId writes ImageData itself, so imageData stays null on this
@@ -345,6 +346,7 @@ public class VisualVerificationViewModel : PanelViewModel
                     lock (EventLock)
                     {
                         PersonCommonName = personCommonName;
+                        Person = person;
                         if (imageData != null)
                         {
                             ImageData = imageData;
@@ -378,8 +380,8 @@ public class VisualVerificationViewModel : PanelViewModel
     {
         List<BarItem> items =new List<BarItem>();
         // An event gets a button for each Camera or View link on hardware that the event itself
-        // links to.
-        foreach (var cameraObjectLink in CameraObjectLinksOnHardware.Where(x => eventMessage.ObjectLinks.Any(y => y.LinkedObjectKey==x["_id"].ToString())))
+        // links to; none while those links are still loading.
+        foreach (var cameraObjectLink in (CameraObjectLinksOnHardware ?? Enumerable.Empty<BsonDocument>()).Where(x => eventMessage.ObjectLinks.Any(y => y.LinkedObjectKey==x["_id"].ToString())))
         {
             // The glyph follows the link relation. Camera links get the camera icon and View links
             // get the view icon.
