@@ -86,7 +86,7 @@ namespace Lanmerel.Keep.Windows {
                     ((WorkWeekSummaryMetadata)ReportItem).IncludeChildFolders, Filters, ((WorkWeekSummaryMetadata)ReportItem).InReaders, ((WorkWeekSummaryMetadata)ReportItem).OutReaders, itemNames, new Tuple<DateTime,DateTime>(((WorkWeekSummaryMetadata)ReportItem).ReportDate??ObjectPersistence.StartOfWeek(DateTime.Today, DayOfWeek.Sunday), (((WorkWeekSummaryMetadata)ReportItem).ReportDate ?? ObjectPersistence.StartOfWeek(DateTime.Today, DayOfWeek.Sunday)).AddDays(6)), "", "");
             
             // Errors from the load itself are not caught here; when called from Initialize they
-            // are only written to the console.
+            // are logged and shown to the user there.
             List<object> result = await loadData.LoadData(reportParams,true);
             Console.WriteLine(result);
             try
