@@ -50,9 +50,10 @@ namespace Lanmerel.Keep.Windows
 
         private async void AppointmentsInserted(object sender, PersistentObjectsEventArgs e)
         {
-            // Only the first inserted object is saved; the handler assumes the scheduler inserts
-            // one appointment at a time.
-            await SaveAppointment(e.Objects[0] as Appointment).ConfigureAwait(true);
+            foreach (var insertedObject in e.Objects)
+            {
+                await SaveAppointment(insertedObject as Appointment).ConfigureAwait(true);
+            }
         }
 
         private async void AppointmentsChanged(object sender, PersistentObjectsEventArgs e)
