@@ -69,5 +69,20 @@ namespace Lanmerel.Keep.Windows.Tests
 
             Assert.Equal(4, ((ThyssenKruppElevatorUserSettingsInfo)setting.Item).CarPreference); // car 3 alone, not cars 1 and 2
         }
+
+        [Fact]
+        public async Task An_exchange_saved_with_an_edited_mac_address_keeps_it()
+        {
+            var (client, root) = await _server.LoginAsync();
+            ReportLogicTests.OpenScreens(client);
+            var stored = await client.AddGenericAsync(root, new global::Keep.Zenitel.Model.ZenitelNodeInfo { CommonName = "Exchange", MacAddress = "00:11:22:33:44:55" });
+            var editor = await ZenitelExchangeViewModel.Create(root, stored);
+            editor.MacAddress = "00:11:22:33:44:66";
+
+            await editor.Saving();
+
+            var saved = (await client.GetByIdsAsync(stored.Key)).OfType<GenericInfo>().Single();
+            Assert.Equal("00:11:22:33:44:66", new global::Keep.Zenitel.Model.ZenitelNodeInfo { Values = saved.Values }.MacAddress);
+        }
     }
 }
