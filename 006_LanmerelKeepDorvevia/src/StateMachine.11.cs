@@ -9,7 +9,7 @@ namespace Lanmerel.Keep.Dorvevia
         /// <summary>
         /// Writes this panel's controller number into the command's own number field in place, so
         /// the command is stamped just before it goes out. Each command type names that field its
-        /// own way (scp_number, nScpId, nSCPId, nScpID, nScp, nScps), so there is one branch per
+        /// own way (scp_number, nScpId, nSCPId, nScpID, nScp), so there is one branch per
         /// type. A type not listed here matches no branch and is passed on with whatever number it
         /// already carried, with no log entry. A null commandData also matches no branch, so the
         /// method returns without touching anything and without logging.
@@ -493,11 +493,10 @@ namespace Lanmerel.Keep.Dorvevia
                 {
                     ccStrsrq.nScpID = (short) ScpId;
                 }
-                else if (commandData is CC_SYS ccSys)
+                else if (commandData is CC_SYS)
                 {
-                    // This type takes the value in its nScps field; the same cast range rule
-                    // applies.
-                    ccSys.nScps = (short) ScpId;
+                    // nScps is the controller count, not a controller number, so it is left as
+                    // given.
                 }
                 else if (commandData is CC_TEMP_ACR_MODE ccTempAcrMode)
                 {
