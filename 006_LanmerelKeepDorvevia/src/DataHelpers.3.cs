@@ -478,17 +478,17 @@ namespace Lanmerel.Keep.Dorvevia
                                ObjectLinks = source["ObjectLinks"].IsBsonNull ? new ObjectLinkItem[0] : ToObjectLinkItems(source["ObjectLinks"].AsBsonArray)
                            };
 
-                // The document keys read here ("UserName", "Password" or else "Passwrod",
-                // "IpAddress") are the exact names looked up in stored documents. Any other
-                // spelling in a document is not
-                // seen and yields the default "". The key strings and the property names are
-                // matched independently, so changing either one affects only that side.
+                // The document keys read here ("Username" or else "UserName", "Password" or else
+                // "Passwrod", "IpAddress") are the exact names looked up in stored documents.
+                // Any other spelling in a document is not seen and yields the default "". The key
+                // strings and the property names are matched independently, so changing either
+                // one affects only that side.
                 case "FnNl4Info":
                     // Username, Password and IpAddress default to "" only when their keys are
                     // absent; a stored BSON null still throws InvalidCastException.
                     return new FnNl4Info()
                            {
-                               Username = source.GetValue("UserName", BsonValue.Create("")).AsString,
+                               Username = source.GetValue("Username", source.GetValue("UserName", BsonValue.Create(""))).AsString,
                                Password = source.GetValue("Password", source.GetValue("Passwrod", BsonValue.Create(string.Empty))).AsString,
                                IpAddress = source.GetValue("IpAddress", BsonValue.Create(string.Empty)).AsString,
 
