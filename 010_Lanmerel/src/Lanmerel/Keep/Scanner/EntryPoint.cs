@@ -132,6 +132,10 @@ namespace Lanmerel.Keep.Scanner
                             await WebClient.LoginAsync(Config.Global.InstanceName,
                                 Config.Global.Username, Config.Global.Password);
                         }
+
+                        // Pause before the loop recalculates from the new expiry; returns early
+                        // when the token source is cancelled.
+                        CancellationTokenSource.Token.WaitHandle.WaitOne(TimeSpan.FromSeconds(15));
                     }
                     else
                     {
