@@ -69,6 +69,18 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             Assert.Equal(new[] { 2, 4 }, modes);
         }
 
+        [Fact]
+        public async Task Web_services_login_for_the_database_is_built_into_the_database()
+        {
+            var machine = Machine.Create();
+
+            Assert.True(await machine.WebServicesLogin2250(0, "admin", "secret", 2, isForDb: true));
+
+            var entry = Assert.Single(Machine.Queued(machine, 1));
+            Assert.Equal(2250, entry.Command);
+            Assert.Equal("admin", new string(Assert.IsType<CC_SCP_LOGIN>(entry.CommandData).sPSIA.cName).TrimEnd('\0'));
+        }
+
         static CardAccessItem Card(params string[] accessLevels) => new CardAccessItem
         {
             CardAssignment = new CardAssignmentInfo
