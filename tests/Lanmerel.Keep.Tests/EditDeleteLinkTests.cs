@@ -225,5 +225,17 @@ namespace Lanmerel.Keep.Tests
 
             Assert.Equal("sn", read.PersonFieldsMapping?["Surname"]);
         }
+
+        [Fact]
+        public async Task A_moniker_set_again_in_its_namespace_replaces_the_old_one()
+        {
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Mo "), GivenName = "Mo", Surname = "Niker" });
+            var ns = Unique("tests.badge.");
+
+            await Client.SetMonikerAsync(person, new MonikerItem { Namespace = ns, Nickname = "first" });
+            await Client.SetMonikerAsync(person, new MonikerItem { Namespace = ns, Nickname = "second" });
+
+            Assert.Equal(new[] { "second" }, (await Client.GetMonikersAsync(person)).Where(x => x.Namespace == ns).Select(x => x.Nickname));
+        }
     }
 }
