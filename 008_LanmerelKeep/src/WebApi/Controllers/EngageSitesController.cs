@@ -313,7 +313,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             catch (FlurlHttpException e)
             {
                 Log.Error(e, "Unable to update site name with Engage");
-                var content = await e.Call.Response.Content.ReadAsStringAsync();
+                var content = e.Call.Response == null ? null : await e.Call.Response.Content.ReadAsStringAsync();
 
                 return this.StatusCodeWithContent(e.Call.HttpStatus ?? (HttpStatusCode)409, new
                 {
@@ -381,7 +381,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             catch (FlurlHttpException e)
             {
                 Log.Error(e, "Unable to delete site with Engage");
-                var content = await e.Call.Response.Content.ReadAsStringAsync();
+                var content = e.Call.Response == null ? null : await e.Call.Response.Content.ReadAsStringAsync();
 
                 return this.StatusCodeWithContent(e.Call.HttpStatus ?? (HttpStatusCode)409, new
                 {
