@@ -99,7 +99,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                             Action = "POST",
                             Href = Request.RequestUri.AbsolutePath,
                             Key = itemInfo.Key,
-                            Types = new[] {item.GetType().Name, typeof(Controller).Name},
+                            Types = new[] {item.GetType().Name, typeof(Floorplan).Name},
                             RelatedObjects = new[]
                             {
                                 new ObjectLinkItem {CommonName = fp.CommonName, Href = fp.Href, LinkedObjectKey = fp.Key, Relation = "Floorplan"},
