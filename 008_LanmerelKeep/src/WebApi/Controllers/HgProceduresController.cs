@@ -202,7 +202,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                         CommonName = item.CommonName,
                         Action = "PUT",
                         Href = base.Request.RequestUri.AbsolutePath,
-                        Key = itemInfo.Key,
+                        Key = id,
                         Types = new[] { item.GetType().Name, typeof(DomainModel.Controller).Name },
                         RelatedObjects = new[]
                         {

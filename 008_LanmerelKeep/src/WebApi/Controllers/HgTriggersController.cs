@@ -128,7 +128,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 // Item2 of the result is the stored trigger after the update, which is published
                 // as AfterData.
                 var response = await repo.UpdateAsync(hgTrigger);
-                await EventMessageController.PublishEventAsync(Mapper, repo, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId, new ObjectModEventData { ClientDeviceId = this.ClientDeviceId, CommonName = hgTrigger.CommonName, Action = "PUT", Href = this.Request.RequestUri.AbsolutePath, Key = itemInfo.Key, Types = new[] { hgTrigger.GetType().Name, typeof(Controller).Name },
+                await EventMessageController.PublishEventAsync(Mapper, repo, MessageService, folderId, WebApiAppKey, ObjectModMoniker, DateTime.UtcNow, ClientDeviceId, new ObjectModEventData { ClientDeviceId = this.ClientDeviceId, CommonName = hgTrigger.CommonName, Action = "PUT", Href = this.Request.RequestUri.AbsolutePath, Key = id, Types = new[] { hgTrigger.GetType().Name, typeof(Controller).Name },
                     RelatedObjects = new[] { new ObjectLinkItem { CommonName = controllerInfo.CommonName, Href = controllerInfo.Href, LinkedObjectKey = controllerInfo.Key, Relation = "Controller" } },
                     User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
                     AfterData = Mapper.Map<HgTriggerInfo>(response.Item2) }.ToBsonDocument(), true, false, hgTrigger.AsObjectLink(hgTrigger.GetType().Name), repo.CurrentUser.AsObjectLink("User"));

@@ -54,7 +54,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
                         CommonName = item.CommonName,
                         Action = "PUT",
                         Href = this.Request.RequestUri.AbsolutePath,
-                        Key = itemInfo.Key,
+                        Key = id,
                         Types = new string[] { item.GetType().Name },
                         User = new ObjectLinkItem { CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User" },
                         BeforeData = Mapper.Map<HolidayInfo>(mods.Item1),
