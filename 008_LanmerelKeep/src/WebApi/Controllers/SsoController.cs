@@ -71,9 +71,14 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var localTokenResponse = GenerateLocalAccessTokenResponse(user.Username, user.Id.ToString(), instance.Id.ToString(), instance.FullyQualifiedDomainName);
 
                 // Store refresh token in db
+                var refreshTokenBytes = new byte[12];
+                using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
+                {
+                    rng.GetBytes(refreshTokenBytes);
+                }
                 var refreshTokenEntity = new RefreshToken
                 {
-                    Id = ObjectId.GenerateNewId(),
+                    Id = new ObjectId(refreshTokenBytes),
                     ClientId = "consoleApp",
                     Subject = localTokenResponse["userName"].Value<string>(),
                     IssuedUtc = DateTime.UtcNow,
