@@ -44,6 +44,21 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task A_person_whose_mobile_credential_cannot_be_revoked_is_kept_when_the_delete_is_refused()
+        {
+            var surname = Unique("Mobile");
+            var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = "Mo " + surname, GivenName = "Mo", Surname = surname });
+            await Client.AddCardAssignmentAsync(person, new CardAssignmentInfo
+            {
+                EncodedCardNumber = 4343, DisplayCardNumber = "4343", OrigoCredentialId = 7, ActiveOn = DateTime.UtcNow.AddDays(-1), ExpiresOn = DateTime.UtcNow.AddYears(1)
+            });
+
+            // The root instance has no Origo configuration, so the mobile credential can't be revoked: the delete is refused and the person stays.
+            await Assert.ThrowsAsync<FailedOutcomeException>(() => Client.DeletePersonAsync(person));
+            Assert.Equal(person.Key, (await Client.GetByHrefAsync<PersonInfo>(person.Href)).Key);
+        }
+
+        [Fact]
         public async Task The_search_finds_a_person_by_a_word_of_the_name_in_any_case()
         {
             var surname = Unique("Searched");
