@@ -64,7 +64,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
                 return this.StatusCodeWithContent(
                     HttpStatusCode.BadRequest,
                     new ErrorResponse {
-                        Error = ex.GetType().Name, Message = ex.ToString()
+                        Error = ex.GetType().Name, Message = ex.Message
                     });
             }
         }
