@@ -195,6 +195,23 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Work_week_lists_a_day_with_an_in_read_and_no_out_read_and_the_rest_of_the_week()
+        {
+            var person = await AddPersonAsync();
+            string entry = NewKey(), exit = NewKey();
+            var monday = new DateTime(2026, 6, 22, 8, 0, 0, DateTimeKind.Utc);
+            await PublishAsync(person, entry, NewKey(), monday);
+
+            var (days, _) = await WorkWeekAsync(new[] { person.Key }, entry, exit, monday.Date, 1);
+            var worked = days.Single(x => x.date == monday.Date);
+
+            Assert.Equal(7, days.Count);
+            Assert.Equal(monday.ToShortTimeString(), worked.InTime);
+            Assert.Equal("", worked.OutTime);
+            Assert.Equal(TimeSpan.Zero, worked.Total);
+        }
+
+        [Fact]
         public async Task Work_week_by_access_level_reports_the_people_linked_to_it_and_an_access_level_without_people_gives_no_rows()
         {
             var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Shift " + Guid.NewGuid().ToString("N").Substring(0, 6) });
@@ -342,6 +359,23 @@ namespace Lanmerel.Keep.Windows.Tests
 
             Assert.Equal("12M", filter.TimeSpanCustomForms);
             Assert.Equal("1d", filter.TimeSpan);
+        }
+
+        [Fact]
+        public async Task Acknowledging_an_event_in_a_view_of_several_cameras_before_picking_one_opens_its_details()
+        {
+            // A view's player has no selected camera until a tile is clicked.
+            var player = DevExpress.Mvvm.POCO.ViewModelSource.Create(() => new VideoPlayerViewModel());
+            player.Folder = _root;
+            player.EventMessage = EventMessageViewModel.Create(new EventMessageData { MessageShort = "Door Forced" });
+            object opened = null;
+            Messenger.Default.Register<object>(this, true, x => opened = x);
+            player.Acknowledge();
+            Messenger.Default.Unregister(this);
+
+            var details = await ((Func<Task<PanelViewModel>>)opened.GetType().GetProperty("ViewModelFactory").GetValue(opened))();
+
+            Assert.Same(player.EventMessage, ((EventDetailsViewModel)details).EventMessages.Single());
         }
 
         static int Timeout(string query) => int.Parse(Regex.Match(query, "queryTimeout=(\\d+)").Groups[1].Value);

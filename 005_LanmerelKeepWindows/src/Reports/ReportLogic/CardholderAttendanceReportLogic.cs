@@ -285,7 +285,7 @@ namespace Reports.ReportLogic
                     data.BadgeType = norms.Key != null ? norms.Value["ObjectLinks"].AsBsonArray.SingleOrDefault(x => x["Relation"] == "BadgeType")?["CommonName"].ToString() : string.Empty;
 
                     data.CardUsed = ((BsonValue)item.Value["EventData"]["DisplayedCardNumber"]).ToString();
-                    data.Reader = ((BsonValue)item.Value["EventData"]["Reader"]).ToString();
+                    data.Reader = item.Value["EventData"].AsBsonDocument.GetValue("Reader", "").ToString();
                     (data as IDictionary<string, object>)[ReportPerams.CustomFormProperty] = customFormValue;
                     try
                     {
@@ -374,7 +374,8 @@ namespace Reports.ReportLogic
                 var document = aggStream.Document;
                 dynamic data = new ExpandoObject();
                 data.ControllerID = ((BsonValue)document["_id"]).ToString();
-                data.TimeZone = ((BsonValue)document["TimeZone"])?.ToString();
+                BsonValue timeZone = document.GetValue("TimeZone", BsonNull.Value);
+                data.TimeZone = timeZone.IsBsonNull ? null : timeZone.ToString();
                 // Controllers without a TimeZone are left out of the cache. A duplicate controller
                 // id makes Add throw, which stops the load.
                 if (data.TimeZone != null)
