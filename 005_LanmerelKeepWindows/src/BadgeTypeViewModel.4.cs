@@ -76,18 +76,7 @@ namespace Lanmerel.Keep.Windows
                                     // the selection must keep the Key of the FolderInfo it was
                                     // built from.
                                     FolderInfo sharedInstanceFolder = sharedInstanceFolders.Where(x => x.Key == batchAssignmentItem.Key).FirstOrDefault();
-                                    BadgeTypeInfo badgeType;
-                                    try
-                                    {
-                                        badgeType = await GlobalContext.Client.AddBadgeTypeAsync(sharedInstanceFolder, Item);
-                                    }
-                                    finally
-                                    {
-                                        // This restore runs whether the add call returns or
-                                        // throws, so Item always gets its own name and monikers back.
-                                        Item.CommonName = commonName;
-                                        Item.Monikers = originalMonikers;
-                                    }
+                                    BadgeTypeInfo badgeType = await AddCopyAsync(sharedInstanceFolder, commonName, originalMonikers);
 
                                     // Each field is added to the new badge type in turn. Image
                                     // fields need the returned entity, because their picture is
@@ -155,16 +144,7 @@ namespace Lanmerel.Keep.Windows
                         Item.Monikers = Array.Empty<MonikerItem>();
                         Item.CommonName = GlobalContext.GetNameWithNumber(CommonName, BadgeTypes.Select(x => x.CommonName));
 
-                        BadgeTypeInfo badgeType;
-                        try
-                        {
-                            badgeType = await GlobalContext.Client.AddBadgeTypeAsync(Folder, Item);
-                        }
-                        finally
-                        {
-                            Item.CommonName = commonName;
-                            Item.Monikers = originalMonikers;
-                        }
+                        BadgeTypeInfo badgeType = await AddCopyAsync(Folder, commonName, originalMonikers);
 
                         foreach (AssociationViewModel association in AssignedAccessLevels)
                         {
@@ -223,16 +203,7 @@ namespace Lanmerel.Keep.Windows
                     Item.Monikers = Array.Empty<MonikerItem>();
                     Item.CommonName = GlobalContext.GetNameWithNumber(CommonName, BadgeTypes.Select(x => x.CommonName));
 
-                    BadgeTypeInfo badgeType;
-                    try
-                    {
-                        badgeType = await GlobalContext.Client.AddBadgeTypeAsync(Folder, Item);
-                    }
-                    finally
-                    {
-                        Item.CommonName = commonName;
-                        Item.Monikers = originalMonikers;
-                    }
+                    BadgeTypeInfo badgeType = await AddCopyAsync(Folder, commonName, originalMonikers);
 
                     foreach (AssociationViewModel association in AssignedAccessLevels)
                     {
@@ -282,6 +253,23 @@ namespace Lanmerel.Keep.Windows
                 RaiseCanExecuteChanged(() => Delete(null));
                 DXMessageBox.Show(GlobalContext.HandleException(error, nameof(BadgeTypeViewModel), nameof(CanCopy)),
                     Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
+        /// Adds Item, as the copy, to the folder, then puts back its own name and monikers whether
+        /// the add call returns or throws, so this view keeps showing the source badge type.
+        /// </summary>
+        private async System.Threading.Tasks.Task<BadgeTypeInfo> AddCopyAsync(FolderInfo folder, string commonName, MonikerItem[] originalMonikers)
+        {
+            try
+            {
+                return await GlobalContext.Client.AddBadgeTypeAsync(folder, Item);
+            }
+            finally
+            {
+                Item.CommonName = commonName;
+                Item.Monikers = originalMonikers;
             }
         }
     }
