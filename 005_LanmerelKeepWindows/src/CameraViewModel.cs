@@ -65,23 +65,11 @@ namespace Lanmerel.Keep.Windows
                     // inputs and outputs.
                     var shouldRefresh = x.ForType == typeof(ControllerInfo) || x.ForType == typeof(DownstreamInfo);
 
-                    if (shouldRefresh)
-                    {
-                        try
-                        {
-                            shouldRefresh = !(await GlobalContext.Client.GetByIdsAsync(new[] { x.ItemKey })).Any();
-                        }
-                        catch (Exception ex)
-                        {
-                            shouldRefresh = false;
-#pragma warning disable CS4014
-                            GlobalContext.HandleException(ex, nameof(CameraViewModel), nameof(RefreshRequired));
-#pragma warning restore CS4014
-                        }
-                    }
-
                     try
                     {
+                        if (shouldRefresh)
+                            shouldRefresh = !(await GlobalContext.Client.GetByIdsAsync(new[] { x.ItemKey })).Any();
+
                         if (shouldRefresh)
                             await Task.WhenAll(LoadReaders(), LoadInputs(), LoadOutputs());
 
