@@ -60,23 +60,11 @@ namespace Lanmerel.Keep.Windows
                                     // "Visitor (2)" rather than the same name twice.
                                     await LoadBadgeTypes();
 
-                                    string commonName = Item.CommonName;
-                                    MonikerItem[] originalMonikers = Item.Monikers;
-                                    // The copy must go out without the source's monikers and under
-                                    // a numbered name, so the server gets no duplicates. The
-                                    // original values are put back right after the add call, so
-                                    // this view keeps showing the source badge type.
-                                    Item.Monikers = Array.Empty<MonikerItem>();
-                                    // The numbered name is built against the names in BadgeTypes,
-                                    // as loaded by LoadBadgeTypes, not against the names in the
-                                    // target instance.
-                                    Item.CommonName = GlobalContext.GetNameWithNumber(CommonName, BadgeTypes.Select(x => x.CommonName));
-
                                     // The folder is looked up by the key the dialog returns, so
                                     // the selection must keep the Key of the FolderInfo it was
                                     // built from.
                                     FolderInfo sharedInstanceFolder = sharedInstanceFolders.Where(x => x.Key == batchAssignmentItem.Key).FirstOrDefault();
-                                    BadgeTypeInfo badgeType = await AddCopyAsync(sharedInstanceFolder, commonName, originalMonikers);
+                                    BadgeTypeInfo badgeType = await AddCopyAsync(sharedInstanceFolder);
 
                                     // Each field is added to the new badge type in turn. Image
                                     // fields need the returned entity, because their picture is
@@ -139,12 +127,7 @@ namespace Lanmerel.Keep.Windows
 
                         await LoadBadgeTypes();
 
-                        string commonName = Item.CommonName;
-                        MonikerItem[] originalMonikers = Item.Monikers;
-                        Item.Monikers = Array.Empty<MonikerItem>();
-                        Item.CommonName = GlobalContext.GetNameWithNumber(CommonName, BadgeTypes.Select(x => x.CommonName));
-
-                        BadgeTypeInfo badgeType = await AddCopyAsync(Folder, commonName, originalMonikers);
+                        BadgeTypeInfo badgeType = await AddCopyAsync(Folder);
 
                         foreach (AssociationViewModel association in AssignedAccessLevels)
                         {
@@ -198,12 +181,7 @@ namespace Lanmerel.Keep.Windows
 
                     await LoadBadgeTypes();
 
-                    string commonName = Item.CommonName;
-                    MonikerItem[] originalMonikers = Item.Monikers;
-                    Item.Monikers = Array.Empty<MonikerItem>();
-                    Item.CommonName = GlobalContext.GetNameWithNumber(CommonName, BadgeTypes.Select(x => x.CommonName));
-
-                    BadgeTypeInfo badgeType = await AddCopyAsync(Folder, commonName, originalMonikers);
+                    BadgeTypeInfo badgeType = await AddCopyAsync(Folder);
 
                     foreach (AssociationViewModel association in AssignedAccessLevels)
                     {
@@ -260,8 +238,17 @@ namespace Lanmerel.Keep.Windows
         /// Adds Item, as the copy, to the folder, then puts back its own name and monikers whether
         /// the add call returns or throws, so this view keeps showing the source badge type.
         /// </summary>
-        private async System.Threading.Tasks.Task<BadgeTypeInfo> AddCopyAsync(FolderInfo folder, string commonName, MonikerItem[] originalMonikers)
+        private async System.Threading.Tasks.Task<BadgeTypeInfo> AddCopyAsync(FolderInfo folder)
         {
+            string commonName = Item.CommonName;
+            MonikerItem[] originalMonikers = Item.Monikers;
+            // The copy must go out without the source's monikers and under a numbered name, so the
+            // server gets no duplicates.
+            Item.Monikers = Array.Empty<MonikerItem>();
+            // The numbered name is built against the names in BadgeTypes, as loaded by
+            // LoadBadgeTypes, not against the names in the target instance.
+            Item.CommonName = GlobalContext.GetNameWithNumber(CommonName, BadgeTypes.Select(x => x.CommonName));
+
             try
             {
                 return await GlobalContext.Client.AddBadgeTypeAsync(folder, Item);
