@@ -1831,10 +1831,10 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
                     }
 
                     var deserializedModel = JsonConvert.DeserializeAnonymousType(customForm.Values, new { ApplicationName = "" });
-                    // Stored metadata is found by the form's ApplicationName, or by its CommonName
-                    // when that is blank. SingleOrDefault throws if two items match.
-                    var metadataItem = person.Metadata?.SingleOrDefault(x => x.Application ==
-                        (string.IsNullOrWhiteSpace(deserializedModel.ApplicationName) ? customForm.CommonName : deserializedModel.ApplicationName));
+                    // Stored metadata is found, and written, by the form's ApplicationName, or by
+                    // its CommonName when that is blank. SingleOrDefault throws if two items match.
+                    var applicationName = string.IsNullOrWhiteSpace(deserializedModel.ApplicationName) ? customForm.CommonName : deserializedModel.ApplicationName;
+                    var metadataItem = person.Metadata?.SingleOrDefault(x => x.Application == applicationName);
 
                     var finalFormValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
@@ -1890,9 +1890,7 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
 
                     if (updateRequired)
                     {
-                        await Client.SetMetadataAsync(person,
-                            string.IsNullOrWhiteSpace(deserializedModel.ApplicationName) ? customForm.CommonName : deserializedModel.ApplicationName,
-                            finalFormValues).ConfigureAwait(false);
+                        await Client.SetMetadataAsync(person, applicationName, finalFormValues).ConfigureAwait(false);
                     }
                     updated = updated || updateRequired;
                 }
