@@ -130,7 +130,7 @@ namespace Reports.ReportLogic
 
                 dynamic controller = new ExpandoObject();
                 controller.ControllerID = doc["_id"].ToString();
-                controller.TimeZone = doc.Contains("TimeZone") && !doc["TimeZone"].IsBsonNull ? doc["TimeZone"].ToString() : null;
+                controller.TimeZone = GetStringOrNull(doc, "TimeZone");
 
                 // Controllers with no TimeZone value are skipped. A repeated controller id would
                 // make Dictionary-style Add throw.

@@ -384,6 +384,15 @@ namespace Reports.ReportLogic
         {
             await Task.CompletedTask;
         }
+        /// <summary>
+        /// The named field's string, or null when the field is missing or BSON null. The
+        /// LoadControllerTimeZones overrides read a controller's TimeZone with it.
+        /// </summary>
+        protected static string GetStringOrNull(BsonDocument document, string name)
+        {
+            BsonValue value = document.GetValue(name, BsonNull.Value);
+            return value.IsBsonNull ? null : value.ToString();
+        }
         protected virtual async Task<List<object>> ConsumeDataCombined(List<BsonDocument> items)
         {
             await Task.CompletedTask;

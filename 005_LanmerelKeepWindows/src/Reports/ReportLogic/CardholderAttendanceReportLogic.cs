@@ -374,8 +374,7 @@ namespace Reports.ReportLogic
                 var document = aggStream.Document;
                 dynamic data = new ExpandoObject();
                 data.ControllerID = ((BsonValue)document["_id"]).ToString();
-                BsonValue timeZone = document.GetValue("TimeZone", BsonNull.Value);
-                data.TimeZone = timeZone.IsBsonNull ? null : timeZone.ToString();
+                data.TimeZone = GetStringOrNull(document, "TimeZone");
                 // Controllers without a TimeZone are left out of the cache. A duplicate controller
                 // id makes Add throw, which stops the load.
                 if (data.TimeZone != null)

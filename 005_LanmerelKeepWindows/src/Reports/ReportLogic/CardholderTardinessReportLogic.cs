@@ -245,7 +245,7 @@ namespace Reports.ReportLogic
 
                 dynamic item = new ExpandoObject();
                 item.ControllerID = itm["_id"].ToString();
-                item.TimeZone = itm.GetValue("TimeZone", BsonNull.Value) is BsonNull ? null : itm["TimeZone"].ToString();
+                item.TimeZone = GetStringOrNull(itm, "TimeZone");
                 if (item.TimeZone != null)
                 {
                     // Add throws on a repeated key, so this relies on each controller id being

@@ -754,7 +754,7 @@ namespace Reports.ReportLogic
                 var result = aggStream.Document;
                 dynamic addData = new ExpandoObject();
                 addData.ControllerID = result["_id"].ToString();
-                addData.TimeZone = result.GetValue("TimeZone", BsonNull.Value) is BsonNull ? null : result["TimeZone"].ToString();
+                addData.TimeZone = GetStringOrNull(result, "TimeZone");
                 // The TimeZone value is null-checked so that controllers without a usable zone do
                 // not enter the cache.
                 if (addData.TimeZone != null)

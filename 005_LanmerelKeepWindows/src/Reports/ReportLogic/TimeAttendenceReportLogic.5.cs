@@ -83,7 +83,7 @@ namespace Reports.ReportLogic
                 dynamic record = new ExpandoObject();
 
                 record.ControllerID = item["_id"].ToString();
-                record.TimeZone = item.GetValue("TimeZone", BsonNull.Value).IsBsonNull ? null : item["TimeZone"].ToString();
+                record.TimeZone = GetStringOrNull(item, "TimeZone");
 
                 // Controllers without a time zone are left out of ControllerTimeZones.
                 if(record.TimeZone != null)

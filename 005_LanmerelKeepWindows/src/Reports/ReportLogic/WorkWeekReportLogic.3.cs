@@ -121,8 +121,7 @@ namespace Reports.ReportLogic
                 dynamic keyvalue = new ExpandoObject();
 
                 keyvalue.ControllerID = ((BsonValue)item["_id"]).ToString();
-                BsonValue timeZone = item.GetValue("TimeZone", BsonNull.Value);
-                keyvalue.TimeZone = timeZone.IsBsonNull ? null : timeZone.ToString();
+                keyvalue.TimeZone = GetStringOrNull(item, "TimeZone");
 
                 // Only controllers with a time zone are added; Dictionary.Add throws on a repeated
                 // controller id.

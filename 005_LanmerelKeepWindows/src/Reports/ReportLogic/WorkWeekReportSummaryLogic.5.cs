@@ -142,7 +142,7 @@ namespace Reports.ReportLogic
                 BsonDocument doc = aggStream.Document;
                 dynamic item = new ExpandoObject();
                 item.ControllerID = doc["_id"].ToString();
-                item.TimeZone = doc.GetValue("TimeZone", BsonNull.Value) is BsonNull ? null : doc["TimeZone"].ToString();
+                item.TimeZone = GetStringOrNull(doc, "TimeZone");
                 // Controllers with no time zone value are not added.
                 if(item.TimeZone != null)
                 {
