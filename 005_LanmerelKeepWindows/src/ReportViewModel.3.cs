@@ -32,8 +32,7 @@ namespace Lanmerel.Keep.Windows
             {
                 if (AssociatedType == "People" && ReportFilterViewModel.CustomForm != null)
                 {
-                    IEnumerable<BsonDocument> documents = new List<BsonDocument>();
-                    var skipped = 0;
+                    List<BsonDocument> documents = new List<BsonDocument>();
 
                     while (!IsClosed)
                     {
@@ -44,7 +43,7 @@ namespace Lanmerel.Keep.Windows
                             {{"$sort", new BsonDocument {{"_id", 1}}}};
 
                         var skipPhase = new BsonDocument
-                            {{"$skip", skipped}};
+                            {{"$skip", documents.Count}};
 
                         var projectPhase = new BsonDocument
                         {
@@ -62,8 +61,7 @@ namespace Lanmerel.Keep.Windows
                             "KeepObjects",
                             new[] {matchPhase, sortPhase, skipPhase, projectPhase}, 30, false)).ToList();
 
-                        documents = documents.Concat(page).ToList();
-                        skipped += page.Count;
+                        documents.AddRange(page);
 
                         if (page.Count != 1000)
                         {
