@@ -689,11 +689,11 @@ namespace Reports.ReportLogic
 
                         // The controller is looked for in this person's rows of all weekday groups.
                         // If the person has no rows, controllerID stays empty and no time zone is found.
-                        var day = dailyResults.Values.SelectMany(v => v).Where(x =>  x["ObjectLinks"]["LinkedObjectId"].ToString() == person["_id"].ToString());
+                        var firstEvent = dailyResults.Values.SelectMany(v => v).FirstOrDefault(x =>  x["ObjectLinks"]["LinkedObjectId"].ToString() == person["_id"].ToString());
                         // This reads the first element of the Controller array that the normal
                         // pipeline adds. That array is only present when GetQuery ran in
                         // BucketEnum.normal mode.
-                        var controllerID = day.Count() > 0 ? day.AsEnumerable().Select(z => z["Controller"][0]["LinkedObjectId"]).FirstOrDefault().ToString() : "";
+                        var controllerID = firstEvent != null ? firstEvent["Controller"][0]["LinkedObjectId"].ToString() : "";
 
                         // The lookup falls back to an empty string when the controller is unknown,
                         // for example when LoadControllerTimeZones has not filled the cache or the

@@ -150,10 +150,10 @@ namespace Reports.ReportLogic
 
                     // The controller is looked up across all weekday groups. A person with no hit
                     // on any day gets an empty linked id, and so an empty time zone.
-                    var controllerEvent = dailyResults.Values.SelectMany(v => v).Where(x => x["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString());
+                    var controllerEvent = dailyResults.Values.SelectMany(v => v).FirstOrDefault(x => x["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString());
                     // Only the first controller link of the first matching event decides the
                     // controller.
-                    var linkedId = (controllerEvent.Count() > 0) ? controllerEvent.AsEnumerable().Select(z => z["Controller"][0]["LinkedObjectId"]).FirstOrDefault().ToString() : "";
+                    var linkedId = (controllerEvent != null) ? controllerEvent["Controller"][0]["LinkedObjectId"].ToString() : "";
 
                     // An empty id, or one missing from ControllerTimeZones, gives an empty time
                     // zone string.
@@ -260,8 +260,8 @@ namespace Reports.ReportLogic
                     report.FridayTotal = timeSpans[DayOfWeek.Friday].ToString();
                     report.SaturdayTotal = timeSpans[DayOfWeek.Saturday].ToString();
 
-                    var controllerEvent = dailyResults.Values.SelectMany(v => v).Where(x => x["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString());
-                    var linkedId = (controllerEvent.Count() > 0) ? controllerEvent.AsEnumerable().Select(z => z["Controller"][0]["LinkedObjectId"]).FirstOrDefault().ToString() : "";
+                    var controllerEvent = dailyResults.Values.SelectMany(v => v).FirstOrDefault(x => x["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString());
+                    var linkedId = (controllerEvent != null) ? controllerEvent["Controller"][0]["LinkedObjectId"].ToString() : "";
 
                     var controllerTimeZone = (ControllerTimeZones.TryGetValue(linkedId, out var timeZone)) ? timeZone.ToString() : "";
 
