@@ -121,7 +121,7 @@ public partial class WorkWeekReportLogic : BaseReportLogic
           
                         // Reads the weekday group for this row's day, or nothing if that day has
                         // no events.
-                        var result = from z in events.Where(g => g.Key == date).SelectMany(g => g.Value)
+                        var result = from z in (events.TryGetValue(date, out var dayEvents) ? dayEvents : new List<BsonDocument>())
                             where z["ObjectLinks"]["LinkedObjectId"].ToString() == item["_id"].ToString()
                             select z;
                         // A controller is looked up only when the person has an in time. Otherwise
@@ -205,7 +205,7 @@ public partial class WorkWeekReportLogic : BaseReportLogic
                     exObject2.Total = total2;
 
                     // As above, this reads only the weekday group for this row's day.
-                    var result2 = from z in events3.Where(g => g.Key == date2).SelectMany(g => g.Value)
+                    var result2 = from z in (events3.TryGetValue(date2, out var dayEvents2) ? dayEvents2 : new List<BsonDocument>())
                         where z["ObjectLinks"]["LinkedObjectId"].ToString() == item2["_id"].ToString()
                         select z;
 
