@@ -44,7 +44,7 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
-                global::DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(ActiveCardsLastUsedReportViewModel), "Initialize"), Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand, System.Windows.MessageBoxResult.OK);
+                GlobalContext.DisplayError(nameof(ActiveCardsLastUsedReportViewModel), "Initialize", ex);
             }
         }
 

@@ -53,7 +53,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // A failure while loading filters or generating the report is shown to the user in
                 // a message box.
-                DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(CardDeactivationReportViewModel), nameof(Initialize)), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                GlobalContext.DisplayError(nameof(CardDeactivationReportViewModel), nameof(Initialize), ex);
             }
             
         }

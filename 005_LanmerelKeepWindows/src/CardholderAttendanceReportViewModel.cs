@@ -79,7 +79,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // Errors here are written to the console and shown in a message box.
                 Console.WriteLine(ex);
-                DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(CardholderAttendanceReportViewModel), nameof(Initialize)), Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
+                GlobalContext.DisplayError(nameof(CardholderAttendanceReportViewModel), nameof(Initialize), ex);
             }
         }
 

@@ -48,8 +48,7 @@ namespace Lanmerel.Keep.Windows
             }catch(Exception e)
             {
                 Console.WriteLine(e);
-                DXMessageBox.Show(GlobalContext.HandleException(e, "CardholderTardinessReportViewModel", "Initialize"),
-                    Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                GlobalContext.DisplayError("CardholderTardinessReportViewModel", "Initialize", e);
             }
         }
 

@@ -340,7 +340,7 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
-                global::DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(ConfigureTwoFactorAuthenticationViewModel), nameof(Verify)), Windows.Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
+                GlobalContext.DisplayError(nameof(ConfigureTwoFactorAuthenticationViewModel), nameof(Verify), ex);
             }
         }
 
@@ -387,7 +387,7 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
-                global::DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(ConfigureTwoFactorAuthenticationViewModel), nameof(AddMissingMobilePhoneNumber)), Windows.Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
+                GlobalContext.DisplayError(nameof(ConfigureTwoFactorAuthenticationViewModel), nameof(AddMissingMobilePhoneNumber), ex);
                 return false;
             }
 

@@ -85,8 +85,7 @@ namespace Lanmerel.Keep.Windows
                     }
                     catch (Exception ex)
                     {
-                        DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(CustomResistorTableViewModel), nameof(RefreshRequired)), Resources.Error, MessageBoxButton.OK,
-                                MessageBoxImage.Error, MessageBoxResult.OK);
+                        GlobalContext.DisplayError(nameof(CustomResistorTableViewModel), nameof(RefreshRequired), ex);
                         return;
                     }
 

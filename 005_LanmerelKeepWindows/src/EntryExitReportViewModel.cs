@@ -69,10 +69,7 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception e)
             {
-                DXMessageBox.Show(GlobalContext.HandleException(e, nameof(EntryExitReportViewModel), nameof(Initialize)),
-                    Resources.Error,
-                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand,
-                    System.Windows.MessageBoxResult.OK);
+                GlobalContext.DisplayError(nameof(EntryExitReportViewModel), nameof(Initialize), e);
             }
         }
 

@@ -369,7 +369,7 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
-                DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EventDetailsViewModel), nameof(VideoPlayer)), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
+                GlobalContext.DisplayError(nameof(EventDetailsViewModel), nameof(VideoPlayer), ex);
             }
         }
 

@@ -52,7 +52,7 @@ namespace Lanmerel.Keep.Windows
                 await LoadFilters();
                 await GenerateReport();
             }
-            catch (Exception ex) { Console.WriteLine(ex); DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EventHistoryReportViewModel), nameof(Initialize)), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error); }
+            catch (Exception ex) { Console.WriteLine(ex); GlobalContext.DisplayError(nameof(EventHistoryReportViewModel), nameof(Initialize), ex); }
         }
 
         public override async Task LoadData()

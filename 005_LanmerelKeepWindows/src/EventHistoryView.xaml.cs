@@ -53,7 +53,7 @@ namespace Lanmerel.Keep.Windows
                         }
                         catch (Exception ex)
                         {
-                            DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EventHistoryView), nameof(Tokens.Print)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                            GlobalContext.DisplayError(nameof(EventHistoryView), nameof(Tokens.Print), ex);
                         }
                         finally
                         {

@@ -598,7 +598,7 @@ namespace Lanmerel.Keep.Windows {
 					}
 				}
 			} catch (Exception ex) {
-				DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EventHistoryViewModel), nameof(VideoPlayer)), Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
+				GlobalContext.DisplayError(nameof(EventHistoryViewModel), nameof(VideoPlayer), ex);
 			}
 		}
 

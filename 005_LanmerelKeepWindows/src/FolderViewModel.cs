@@ -148,7 +148,7 @@ namespace Lanmerel.Keep.Windows
                     }
                     catch (Exception e)
                     {
-                        DXMessageBox.Show(GlobalContext.HandleException(e, "FolderViewModel", "Delete"), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                        GlobalContext.DisplayError("FolderViewModel", "Delete", e);
                     }
                 }
             }

@@ -89,7 +89,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // A 404 means the user has no saved layouts yet, so the list stays empty.
                 if (!(ex is Lanmerel.Keep.WebApi.Wrapper.FailedOutcomeException f && f.HttpStatus == System.Net.HttpStatusCode.NotFound))
-                    DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(GridLayoutsViewModel), nameof(LoadData)), V.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                    GlobalContext.DisplayError(nameof(GridLayoutsViewModel), nameof(LoadData), ex);
             }
         }
 

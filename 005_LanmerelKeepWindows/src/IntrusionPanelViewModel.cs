@@ -721,7 +721,7 @@ namespace Lanmerel.Keep.Windows
 
                 catch (Exception ex)
                 {
-                    DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(IntrusionPanelViewModel), nameof(SetKeypad)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                    GlobalContext.DisplayError(nameof(IntrusionPanelViewModel), nameof(SetKeypad), ex);
                 }
             }
         }
@@ -741,7 +741,7 @@ namespace Lanmerel.Keep.Windows
 
                 catch (Exception ex)
                 {
-                    DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(IntrusionPanelViewModel), nameof(SetTime)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                    GlobalContext.DisplayError(nameof(IntrusionPanelViewModel), nameof(SetTime), ex);
                 }
             }
         }

@@ -1168,7 +1168,7 @@ namespace Lanmerel.Keep.Windows
                 }
                 else
                 {
-                    DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(ManageLicenseViewModel), nameof(Saving)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                    GlobalContext.DisplayError(nameof(ManageLicenseViewModel), nameof(Saving), ex);
                 }
             }
             catch (Exception ex)

@@ -359,7 +359,7 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
-                DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(ScheduleViewModel), nameof(Delete)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                GlobalContext.DisplayError(nameof(ScheduleViewModel), nameof(Delete), ex);
             }
 
         }

@@ -63,7 +63,7 @@ namespace Lanmerel.Keep.Windows
                 await LoadFilters();
                 await GenerateReport();
             }
-            catch (Exception ex) { Console.WriteLine(ex); DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(TimeAttendenceReportViewModel), nameof(Initialize)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand); }
+            catch (Exception ex) { Console.WriteLine(ex); GlobalContext.DisplayError(nameof(TimeAttendenceReportViewModel), nameof(Initialize), ex); }
         }
         #endregion
 

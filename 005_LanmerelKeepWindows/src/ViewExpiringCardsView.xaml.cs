@@ -280,7 +280,7 @@ namespace Lanmerel.Keep.Windows
                 }
                 else
                 {
-                    DXMessageBox.Show(GlobalContext.HandleException(flurlHttpException, nameof(ViewExpiringCardsViewModel), nameof(Extend)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                    GlobalContext.DisplayError(nameof(ViewExpiringCardsViewModel), nameof(Extend), flurlHttpException);
                 }
             }
             catch (Exception exception)

@@ -580,7 +580,7 @@ namespace Lanmerel.Keep.Windows
                     }
                     else
                     {
-                        DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(e, "VisitViewViewModel", nameof(Saving)), Windows.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                        GlobalContext.DisplayError("VisitViewViewModel", nameof(Saving), e);
 
                         failedVisitors.Add(visitor);
                     }

@@ -282,7 +282,7 @@ namespace Lanmerel.Keep.Windows
                         return;
                     }
                 }
-                DXMessageBox.Show(GlobalContext.HandleException(fex, nameof(VisitViewViewModel), nameof(Saving)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                GlobalContext.DisplayError(nameof(VisitViewViewModel), nameof(Saving), fex);
             }
             catch (Exception ex)
             {

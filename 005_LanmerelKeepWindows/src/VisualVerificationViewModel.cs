@@ -440,7 +440,7 @@ public class VisualVerificationViewModel : PanelViewModel
         }
         catch (Exception exception)
         {
-            DXMessageBox.Show(GlobalContext.HandleException(exception, nameof(VisualVerificationViewModel), nameof(VideoPlayer)), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
+            GlobalContext.DisplayError(nameof(VisualVerificationViewModel), nameof(VideoPlayer), exception);
         }
     }
     /// <summary>

@@ -47,7 +47,7 @@ namespace Lanmerel.Keep.Windows
             catch (Exception ex)
             { 
                 Console.WriteLine(ex); 
-                DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(WorkWeekReportViewModel), nameof(Initialize)), Properties.Resources.Error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
+                GlobalContext.DisplayError(nameof(WorkWeekReportViewModel), nameof(Initialize), ex);
             }
         }
 

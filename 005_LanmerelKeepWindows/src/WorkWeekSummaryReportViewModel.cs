@@ -68,7 +68,7 @@ namespace Lanmerel.Keep.Windows {
                 // Any failure in filter loading or report generation is logged and shown in a
                 // message box.
                 Console.WriteLine(ex);
-                DXMessageBox.Show(GlobalContext.HandleException(ex, "WorkWeekSummaryReportViewModel", "Initialize"), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                GlobalContext.DisplayError("WorkWeekSummaryReportViewModel", "Initialize", ex);
             }
 
         }
