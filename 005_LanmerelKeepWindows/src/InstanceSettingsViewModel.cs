@@ -282,26 +282,23 @@ namespace Lanmerel.Keep.Windows
             {
                 // A site with no saved settings gets these defaults instead of an error. Any other
                 // failed outcome goes to the general catch below.
-                if (f.HttpStatus == HttpStatusCode.NotFound)
+                Item = new InstanceSettingsInfo()
                 {
-                    Item = new InstanceSettingsInfo()
-                    {
-                        SecurityLevel = SecurityLevels.High,
-                        ElevatorRelayTime = 3,
-                        ElevatorPushButtonTime = 3,
-                        MaxCardHolders = 10000,
-                        MaxAccessLevelsPerCardHolder = 8,
-                        MaxAccessLevels = 128,
-                        MaxElevatorAccessLevels = 256,
-                        MaxElevatorFloors = 128,
-                        TransactionNumber = 10000,
-                        DisconnectTimeout = 60,
-                        IssueCodeSize = 0,
-                        PinLength = 4,
-                        DuressMode = 0,
-                        CharacterMask = 1
-                    };
-                }
+                    SecurityLevel = SecurityLevels.High,
+                    ElevatorRelayTime = 3,
+                    ElevatorPushButtonTime = 3,
+                    MaxCardHolders = 10000,
+                    MaxAccessLevelsPerCardHolder = 8,
+                    MaxAccessLevels = 128,
+                    MaxElevatorAccessLevels = 256,
+                    MaxElevatorFloors = 128,
+                    TransactionNumber = 10000,
+                    DisconnectTimeout = 60,
+                    IssueCodeSize = 0,
+                    PinLength = 4,
+                    DuressMode = 0,
+                    CharacterMask = 1
+                };
             }
             catch (Exception e)
             {
