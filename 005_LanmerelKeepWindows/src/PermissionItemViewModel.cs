@@ -234,7 +234,7 @@ namespace Lanmerel.Keep.Windows
             // A "*" action expands to the wildcard pair "AddLink:*" and "RemoveLink:*". Otherwise
             // Linking keeps only the AddLink and RemoveLink actions. Assigning it
             // rebuilds Item.Actions through SetActions.
-            Linking = operationRightActions.Any(x => x == "*") ? new string[] { "AddLink:*", "RemoveLink:*" } : operationRightActions.Where(x => x != "Create" && x != "Read" && x != "Update" && x != "Delete" && x != "Publish" && (x.Contains("AddLink") || x.Contains("RemoveLink"))).ToArray();
+            Linking = operationRightActions.Any(x => x == "*") ? new string[] { "AddLink:*", "RemoveLink:*" } : operationRightActions.Where(x => x.Contains("AddLink") || x.Contains("RemoveLink")).ToArray();
             AppliesTo = operationRight?.ObjectLinks.Where(x => x.Relation == nameof(AppliesTo)).Select(x => new BaseInfo
             {
                 Key = x.LinkedObjectKey,
