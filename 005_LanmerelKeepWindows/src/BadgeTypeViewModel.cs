@@ -47,10 +47,7 @@ namespace Lanmerel.Keep.Windows
             if (ExpiryDateType == ExpiryDateType.SlidingExpiry)
             {
                 Years = 1;
-                if (IsInitialized)
-                {
-                    SlidingExpirySpan = new TimeSpan((365 * Years) + Days, 0, 0, 0);
-                }
+                OnYearsChanged();
                 AbsoluteExpiryDate = null;
             }
             else
