@@ -178,9 +178,6 @@ namespace Lanmerel.Keep.Windows
                                 durationItem.StartingOn = GetHolidayDate(Year + addYear, MonthDictionary[Month], dayOfWeek, Itteration).Value;
                                 durationItem.EndingOn = durationItem.StartingOn.AddDays(1);
                                 HolidayDurationViewModels.Add(new HolidayDurationViewModel(durationItem));
-                                // The fields are cleared only after the last year, so every year
-                                // can look up Month and DayOfTheWeek.
-                                if (addYear == EndYear - Year) ResetFeilds();
                             }
                             else
                             {
@@ -188,6 +185,8 @@ namespace Lanmerel.Keep.Windows
                                               $"{Properties.Resources.There_Are_Not} {Itteration} {dayOfWeek}{Properties.Resources.S_In_Selected_Month}",
                                               title: Properties.Resources.Holiday_Generator_New, button: MessageBoxButton.OK, icon: MessageBoxImage.Asterisk);
                             }
+                            // The fields are cleared only after the last year, so every year
+                            // can look up Month and DayOfTheWeek.
                             if (addYear == EndYear - Year) ResetFeilds();
                         }
                     }
