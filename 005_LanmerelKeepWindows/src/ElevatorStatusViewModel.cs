@@ -438,6 +438,11 @@ namespace Lanmerel.Keep.Windows
             string canUnlock = "true";
             try
             {
+                if (alwaysSchedule == null)
+                {
+                    return;
+                }
+
                 if (alwaysSchedule != null && alwaysScheduleObjectLink != null)
                 {
                     var floorMeta = alwaysScheduleObjectLink.MetaDataBson.FromBson<ElevatorFloorsMeta>();
@@ -466,11 +471,6 @@ namespace Lanmerel.Keep.Windows
                     // gives Floors = [5].
                     var floorList = new List<int> { floor };
                     floorArray = ElevatorFloorEntryViewModel.Create(FloorMap, floorList);
-                }
-
-                if (alwaysSchedule == null)
-                {
-                    return;
                 }
 
                 if (elevatorSchedules!= null)
