@@ -154,9 +154,14 @@ namespace Lanmerel.Keep.Windows {
 							}
 						}
 						if (x.ForType == typeof(EventMessageData)) {
-							// Every loaded copy is updated, since the same event key can be loaded twice.
-							foreach (EventMessageViewModel eventMessage in ItemsCollection.Where(y => y.Item.Key == x.ItemKey).ToList()) {
-								eventMessage.AlarmAcknowledgements = (await GlobalContext.Client.GetByHrefAsync<EventMessageData>(eventMessage.Item.Href)).AlarmAcknowledgements;
+							// Every loaded copy is updated, since the same event key can be loaded twice. Copies
+							// of one key share its href, so the event is fetched once for all of them.
+							List<EventMessageViewModel> eventMessages = ItemsCollection.Where(y => y.Item.Key == x.ItemKey).ToList();
+							if (eventMessages.Count > 0) {
+								AlarmAcknowledgementItem[] alarmAcknowledgements = (await GlobalContext.Client.GetByHrefAsync<EventMessageData>(eventMessages[0].Item.Href)).AlarmAcknowledgements;
+								foreach (EventMessageViewModel eventMessage in eventMessages) {
+									eventMessage.AlarmAcknowledgements = alarmAcknowledgements;
+								}
 							}
 						}
 					}
