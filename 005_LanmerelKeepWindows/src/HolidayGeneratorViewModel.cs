@@ -268,11 +268,12 @@ namespace Lanmerel.Keep.Windows
                 if (TotalHolidayDays + validHolidays.Count < 255)
                 {
                     validHolidays = validHolidays.ToList();
+                    var currentHolidays = holidays.Where(x => x.CommonName == holiday.CommonName || x.CommonName == (holiday.LongName ?? holiday.CommonName));
                     foreach (var item in validHolidays)
                     {
                         // Matching is by name, exact date and ForDays. (item.Item2 - item.Item2)
                         // is always zero, so only existing single-day entries count as matches.
-                        var similarHolidays = holidays.Where(y => (y.CommonName == holiday.CommonName || y.CommonName == (holiday.LongName ?? holiday.CommonName)) && y.DayOfHoliday == item.Item2 && y.ForDays == (item.Item2 - item.Item2).TotalDays);
+                        var similarHolidays = currentHolidays.Where(y => y.DayOfHoliday == item.Item2 && y.ForDays == (item.Item2 - item.Item2).TotalDays);
                         if (similarHolidays.Any())
                         {
                             // For each duplicate, the existing group flags and the newly picked
@@ -290,7 +291,6 @@ namespace Lanmerel.Keep.Windows
                             }
                         }
                     }
-                    var currentHolidays = holidays.Where(x => x.CommonName == holiday.CommonName || x.CommonName == (holiday.LongName ?? holiday.CommonName));
                     // A date is added only when no stored day with the preset's CommonName or
                     // LongName already has that date. New records are named with LongName when it
                     // exists.
