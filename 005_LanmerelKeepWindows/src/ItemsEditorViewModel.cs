@@ -53,10 +53,11 @@ namespace Lanmerel.Keep.Windows
             // row keeps the window open.
             if (!Items.Any(x => x.HasErrors))
             {
-                if (IsDirty || (ComboBox.Items != null && !ComboBox.Items.SequenceEqual(Items.Select(x => x.Item))))
+                var items = Items.Select(x => x.Item);
+                if (IsDirty || (ComboBox.Items != null && !ComboBox.Items.SequenceEqual(items)))
                 {
                     // Rows added, removed or retyped replace the combo box's original array.
-                    ComboBox.Items = Items.Select(x => x.Item).ToArray();
+                    ComboBox.Items = items.ToArray();
                 }
                 ItemsEditorView.Close();
             }
