@@ -212,13 +212,7 @@ namespace Lanmerel.Keep.Windows
                     if (string.IsNullOrEmpty(Href))
                     {
                         Item = await GlobalContext.Client.AddMessageTemplateAsync(Folder, Item);
-                        var image = await GlobalContext.Client.AddImageToObjectAsync(Item, new ImageInfo()
-                        {
-                            CommonName = Item.CommonName,
-                            Category = "Email Template",
-                            Image = Encoding.UTF8.GetBytes(ConvertedHtml)
-                        }, false);
-                        Image = image;
+                        Image = await AddImageAsync();
                     }
                     else
                     {
@@ -227,12 +221,7 @@ namespace Lanmerel.Keep.Windows
                         // Otherwise the body is attached to the template now.
                         if (Image == null)
                         {
-                            Image = await GlobalContext.Client.AddImageToObjectAsync(Item, new ImageInfo()
-                            {
-                                CommonName = Item.CommonName,
-                                Category = "Email Template",
-                                Image = Encoding.UTF8.GetBytes(ConvertedHtml)
-                            }, false);
+                            Image = await AddImageAsync();
                         }
                         else
                         {
@@ -252,6 +241,20 @@ namespace Lanmerel.Keep.Windows
             {
                 DXMessageBox.Show(GlobalContext.HandleException(ex, nameof(EmailTemplateViewModel), nameof(Saving)), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
             }
+        }
+
+        /// <summary>
+        /// Attaches the converted body to Item as its "Email Template" image and returns the
+        /// stored image.
+        /// </summary>
+        private async Task<ImageInfo> AddImageAsync()
+        {
+            return await GlobalContext.Client.AddImageToObjectAsync(Item, new ImageInfo()
+            {
+                CommonName = Item.CommonName,
+                Category = "Email Template",
+                Image = Encoding.UTF8.GetBytes(ConvertedHtml)
+            }, false);
         }
         public override void Delete(Action action)
         {
