@@ -398,7 +398,7 @@ namespace Lanmerel.Keep.Windows
 
         public override bool CanSave() => (IsDirty || ChangeTrackers.Any() || IsCustomFormDirty) && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || Key != null && GlobalContext.HasUpdatePermission("Controller"));
 
-        public override bool CanSaveClose() => (IsDirty || ChangeTrackers.Any() || IsCustomFormDirty) && !IsSaving && !IsDeleting && (Key == null && GlobalContext.HasCreatePermission("Controller") || Key != null && GlobalContext.HasUpdatePermission("Controller"));
+        public override bool CanSaveClose() => CanSave();
 
         public override async Task Saving()
         {

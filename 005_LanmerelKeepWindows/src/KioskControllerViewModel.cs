@@ -229,8 +229,7 @@ namespace Lanmerel.Keep.Windows
 
         public override bool CanSaveClose()
         {
-            return (IsDirty || ChangeTrackers.Any() || IsCustomFormDirty) && (!IsSaving && !IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) ||
-                (Key != null && GlobalContext.HasUpdatePermission("Controller"))));
+            return CanSave();
         }
 
         public override async Task Saving()

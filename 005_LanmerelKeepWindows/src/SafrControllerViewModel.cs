@@ -323,7 +323,7 @@ namespace Lanmerel.Keep.Windows
 
         public override bool CanSaveClose()
         {
-            return (this.IsDirty || this.ChangeTrackers.Any() || this.IsCustomFormDirty) && (!this.IsSaving && !this.IsDeleting && ((Key == null && GlobalContext.HasCreatePermission("Controller")) || Key != null && GlobalContext.HasUpdatePermission("Controller")));
+            return CanSave();
         }
 
         public override async Task Saving()
