@@ -131,7 +131,7 @@ namespace Lanmerel.Keep.Origo
                 {
                     return ( false, null, new ErrorResponse(){ 
                         Error = "OrigoConfiguration", 
-                        Message = $"Failed to authenticate with HID. Status {ex1.Call.HttpStatus} Response: { await (ex1.Call.Response?.Content.ReadAsStringAsync() ?? Task.FromResult(string.Empty))}"
+                        Message = $"Failed to authenticate with HID. Status {ex1.Call.HttpStatus} Response: { await ex1.GetResponseStringAsync() ?? string.Empty}"
                         });
                 }
             }
@@ -241,7 +241,7 @@ namespace Lanmerel.Keep.Origo
             }
             catch( FlurlHttpException e)
             {
-                var responseBody = await (e.Call.Response?.Content.ReadAsStringAsync() ?? Task.FromResult(string.Empty));
+                var responseBody = await e.GetResponseStringAsync() ?? string.Empty;
                 // The provider's error body is reduced to scimType, detail and status so the
                 // message stays short.
                 var err = GetOrigioErrorFromResponse(responseBody);
@@ -315,7 +315,7 @@ namespace Lanmerel.Keep.Origo
             }
             catch (FlurlHttpException e)
             {
-                var responseBody = await (e.Call.Response?.Content.ReadAsStringAsync() ?? Task.FromResult(string.Empty));
+                var responseBody = await e.GetResponseStringAsync() ?? string.Empty;
                 var err = GetOrigioErrorFromResponse(responseBody);
 
                 return (false, null, new ErrorResponse { Error = "OrigoOperation", Message = $"Failed to send invite {err}" });
@@ -379,7 +379,7 @@ namespace Lanmerel.Keep.Origo
             }
             catch(FlurlHttpException e)
             {
-                var responseBody = await (e.Call.Response?.Content.ReadAsStringAsync() ?? Task.FromResult(string.Empty));
+                var responseBody = await e.GetResponseStringAsync() ?? string.Empty;
                 var err = GetOrigioErrorFromResponse(responseBody);
 
                 return (false, null, new ErrorResponse { Error = "OrigoOperation", Message = $"Failed to search for user {err}" });
@@ -463,7 +463,7 @@ namespace Lanmerel.Keep.Origo
             }
             catch (FlurlHttpException e)
             {
-                var responseBody = await (e.Call.Response?.Content.ReadAsStringAsync() ?? Task.FromResult(string.Empty));
+                var responseBody = await e.GetResponseStringAsync() ?? string.Empty;
                 var err = GetOrigioErrorFromResponse(responseBody);
 
                 return (false, new ErrorResponse { Error="OrigoOperation", Message = $"Failed to register callback. {err}" });
@@ -497,7 +497,7 @@ namespace Lanmerel.Keep.Origo
             }
             catch (FlurlHttpException e)
             {
-                var responseBody = await (e.Call.Response?.Content.ReadAsStringAsync() ?? Task.FromResult(string.Empty));
+                var responseBody = await e.GetResponseStringAsync() ?? string.Empty;
                 var err = GetOrigioErrorFromResponse(responseBody);
 
                 return (false, new ErrorResponse { Error = "OrigoOperation", Message = $"Failed to revoke mobile credential {err}" });
@@ -531,7 +531,7 @@ namespace Lanmerel.Keep.Origo
             }
             catch (FlurlHttpException e)
             {
-                var responseBody = await (e.Call.Response?.Content.ReadAsStringAsync() ?? Task.FromResult(string.Empty));
+                var responseBody = await e.GetResponseStringAsync() ?? string.Empty;
                 var err = GetOrigioErrorFromResponse(responseBody);
 
                 return (false, new ErrorResponse { Error = "OrigoOperation", Message = $"Failed to remove Mobile user {err}" });
@@ -574,7 +574,7 @@ namespace Lanmerel.Keep.Origo
             }
             catch (FlurlHttpException e)
             {
-                var responseBody = await (e.Call.Response?.Content.ReadAsStringAsync() ?? Task.FromResult(string.Empty));
+                var responseBody = await e.GetResponseStringAsync() ?? string.Empty;
                 var err = GetOrigioErrorFromResponse(responseBody);
 
                 return (false, new ErrorResponse { Error = "OrigoOperation", Message = $"Failed to unregister callback {err}" });

@@ -125,7 +125,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 catch (FlurlHttpException e)
                 {
                     Log.Error(e, "Unable to register site with Engage");
-                    var content = e.Call.Response == null ? null : await e.Call.Response.Content.ReadAsStringAsync();
+                    var content = await e.GetResponseStringAsync();
 
                     // When the remote call yields no HTTP status, 409 is returned. The service's
                     // response body is passed back in the message.
@@ -218,7 +218,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             catch (FlurlHttpException e)
             {
                 Log.Error(e, "Unable to invite user");
-                var content = e.Call.Response == null ? null : await e.Call.Response.Content.ReadAsStringAsync();
+                var content = await e.GetResponseStringAsync();
 
                 return this.StatusCodeWithContent(e.Call.HttpStatus ?? (HttpStatusCode)409, new
                 {
@@ -313,7 +313,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             catch (FlurlHttpException e)
             {
                 Log.Error(e, "Unable to update site name with Engage");
-                var content = e.Call.Response == null ? null : await e.Call.Response.Content.ReadAsStringAsync();
+                var content = await e.GetResponseStringAsync();
 
                 return this.StatusCodeWithContent(e.Call.HttpStatus ?? (HttpStatusCode)409, new
                 {
@@ -381,7 +381,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             catch (FlurlHttpException e)
             {
                 Log.Error(e, "Unable to delete site with Engage");
-                var content = e.Call.Response == null ? null : await e.Call.Response.Content.ReadAsStringAsync();
+                var content = await e.GetResponseStringAsync();
 
                 return this.StatusCodeWithContent(e.Call.HttpStatus ?? (HttpStatusCode)409, new
                 {
