@@ -242,7 +242,7 @@ namespace Lanmerel.Keep.DomainModel
             {
                 foreach (var operation in operations)
                 {
-                    if (operation.Count() != 1 || operation.Contains("$out") || operation.Contains("$lookup") || operation.Contains("$graphLookup") || operation.Contains("$merge") || ContainsForbiddenStage(operation) )
+                    if (operation.Count() != 1 || ContainsForbiddenStage(operation) )
                     {
                         throw new KeepException(KeepExceptionMessages.InvalidAggregateOperation, $"Unable to process aggreation operation {operation.ToJson()}");
                     }
