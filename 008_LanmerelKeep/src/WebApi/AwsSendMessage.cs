@@ -132,11 +132,7 @@ namespace Lanmerel.Keep.WebApi
                     }
 
                     // Both RecipientKeys and EventRecipientKeys are loaded, and each produces sends.
-                    var recipients = new List<KeepObject>();
-                    if (request.RecipientKeys != null && request.RecipientKeys.Any())
-                        recipients.AddRange(await repo.GetSetByIdsAsync<KeepObject>(request.RecipientKeys));
-                    if (request.EventRecipientKeys != null && request.EventRecipientKeys.Any())
-                        recipients.AddRange(await repo.GetSetByIdsAsync<KeepObject>(request.EventRecipientKeys));
+                    var recipients = await GetRecipientsAsync(repo, request);
 
                     var additionalContent = new List<BsonElement>();
                     // Metadata is added under its Application name only when Values parses as a

@@ -103,11 +103,7 @@ namespace Lanmerel.Keep.WebApi {
                 }
 
                 // Both RecipientKeys and EventRecipientKeys are loaded, and each produces sends.
-                var eventRecipients = new List<KeepObject>();
-                if (request.RecipientKeys != null && request.RecipientKeys.Any())
-                    eventRecipients.AddRange(await repo.GetSetByIdsAsync<KeepObject>(request.RecipientKeys));
-                if (request.EventRecipientKeys != null && request.EventRecipientKeys.Any())
-                    eventRecipients.AddRange(await repo.GetSetByIdsAsync<KeepObject>(request.EventRecipientKeys));
+                var eventRecipients = await GetRecipientsAsync(repo, request);
                 var extraMetaData = new List<BsonElement>();
                 BsonDocument parsedAppMeta;
                 // Metadata is added under the application name only when Values parses as a BSON
