@@ -71,14 +71,9 @@ namespace Lanmerel.Keep.WebApi.Controllers
                 var localTokenResponse = GenerateLocalAccessTokenResponse(user.Username, user.Id.ToString(), instance.Id.ToString(), instance.FullyQualifiedDomainName);
 
                 // Store refresh token in db
-                var refreshTokenBytes = new byte[12];
-                using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
-                {
-                    rng.GetBytes(refreshTokenBytes);
-                }
                 var refreshTokenEntity = new RefreshToken
                 {
-                    Id = new ObjectId(refreshTokenBytes),
+                    Id = OAuthProviders.SimpleRefreshTokenProvider.NewRefreshTokenId(),
                     ClientId = "consoleApp",
                     Subject = localTokenResponse["userName"].Value<string>(),
                     IssuedUtc = DateTime.UtcNow,

@@ -16,6 +16,19 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders
     /// </summary>
     public class SimpleRefreshTokenProvider : IAuthenticationTokenProvider
     {
+        /// <summary>
+        /// A refresh token id of 12 random bytes, which a client can't guess from another id.
+        /// </summary>
+        internal static ObjectId NewRefreshTokenId()
+        {
+            var refreshTokenBytes = new byte[12];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(refreshTokenBytes);
+            }
+            return new ObjectId(refreshTokenBytes);
+        }
+
         public async Task CreateAsync(AuthenticationTokenCreateContext context)
         {
             var clientid = context.Ticket.Properties.Dictionary["as:client_id"];
@@ -27,12 +40,7 @@ namespace Lanmerel.Keep.WebApi.OAuthProviders
                 return;
             }
 
-            var refreshTokenBytes = new byte[12];
-            using (var rng = RandomNumberGenerator.Create())
-            {
-                rng.GetBytes(refreshTokenBytes);
-            }
-            var refreshTokenId = new ObjectId(refreshTokenBytes);
+            var refreshTokenId = NewRefreshTokenId();
             // The lifetime is read as minutes; a null value converts to 0, making the token expire
             // as soon as it is issued.
             var refreshTokenLifeTime = context.OwinContext.Get<string>("as:clientRefreshTokenLifeTime");
