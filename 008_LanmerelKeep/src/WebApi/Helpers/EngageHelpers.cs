@@ -59,16 +59,9 @@ namespace Lanmerel.Keep.WebApi.Helpers
                 // SingleOrDefault throws if the X-Pagination header appears more than once.
                 var paging = response.Headers.SingleOrDefault(x => x.Key == "X-Pagination").Value?.SingleOrDefault();
 
-                // A response without paging data ends the loop after its body is read, so that
-                // page's items are still added.
-                if (paging == null)
-                {
-                    result.AddRange(JsonConvert.DeserializeObject<IEnumerable<T>>(await response.Content.ReadAsStringAsync()));
-                    // No further pages so return everthing we accumulated above
-                    return result;
-                }
-
-                var pagingData = JsonConvert.DeserializeAnonymousType(paging, new
+                // A response without paging data has no next page: it ends the loop after its body
+                // is read, so that page's items are still added.
+                var pagingData = paging == null ? null : JsonConvert.DeserializeAnonymousType(paging, new
                 {
                     totalItems = 0,
                     PagingLinks = new[] { new { Href = "", Rel = "" } },
@@ -79,7 +72,7 @@ namespace Lanmerel.Keep.WebApi.Helpers
                 });
 
                 // Only the link whose Rel is exactly "next" is followed.
-                var nextPageHref = pagingData.PagingLinks.SingleOrDefault(x => x.Rel == "next")?.Href;
+                var nextPageHref = paging == null ? null : pagingData.PagingLinks.SingleOrDefault(x => x.Rel == "next")?.Href;
 
                 var apiResult = JsonConvert.DeserializeObject<IEnumerable<T>>(await response.Content.ReadAsStringAsync());
                 result.AddRange(apiResult);
