@@ -143,6 +143,27 @@ function positional(dbName, doc, q, expr) {
   }
   return out;
 }
+// $pull tests each element against a condition whose first field is not an operator that follows a field name
+// ({ $or: [...] }, as the driver renders a PullFilter of m => a || b) as a query on that element, matching embedded
+// documents only, as MongoDB does; mingo compares the element itself with any condition holding an operator, so such
+// conditions (on a path without $) are applied here. Returns the rest of the $pull for mingo.
+const FIELD_OPERATORS = new Set(['$eq', '$ne', '$gt', '$gte', '$lt', '$lte', '$in', '$nin', '$all', '$size', '$exists', '$type', '$mod',
+  '$regex', '$options', '$elemMatch', '$not', '$within', '$geoWithin', '$geoIntersects', '$near', '$nearSphere', '$maxDistance',
+  '$minDistance', '$bitsAllSet', '$bitsAllClear', '$bitsAnySet', '$bitsAnyClear']);
+const isDocument = (v) => !!v && Object.getPrototypeOf(v) === Object.prototype;
+function pullByQuery(dbName, doc, expr) {
+  const rest = {};
+  for (const [path, cond] of Object.entries(expr)) {
+    const keys = isDocument(cond) ? Object.keys(cond) : [];
+    if (path.includes('$') || !keys.some((k) => k.startsWith('$')) || FIELD_OPERATORS.has(keys[0])) { rest[path] = cond; continue; }
+    const at = path.split('.'), last = at.pop(), parent = at.reduce((o, k) => (o == null ? o : o[k]), doc);
+    if (parent == null || parent[last] === undefined) continue;
+    if (!Array.isArray(parent[last])) throw new Error('Cannot apply $pull to a non-array value');
+    const query = new mingo.Query(cond, options(dbName));
+    parent[last] = parent[last].filter((e) => !(isDocument(e) && query.test(e)));
+  }
+  return rest;
+}
 function updated(dbName, doc, u, arrayFilters, inserting, q) {
   if (Array.isArray(u)) return new mingo.Aggregator(u, options(dbName)).run([doc])[0];
   const keys = Object.keys(u);
@@ -159,7 +180,10 @@ function updated(dbName, doc, u, arrayFilters, inserting, q) {
     delete ops.$currentDate;
   }
   const copy = clone(doc);
-  for (const [op, expr] of Object.entries(ops)) applyUpdate(copy, { [op]: inserting ? expr : positional(dbName, doc, q, expr) }, arrayFilters);
+  for (const [op, expr] of Object.entries(ops)) {
+    const e = inserting ? expr : positional(dbName, doc, q, expr);
+    applyUpdate(copy, { [op]: op === '$pull' ? pullByQuery(dbName, copy, e) : e }, arrayFilters);
+  }
   return copy;
 }
 function upsertSeed(q) {

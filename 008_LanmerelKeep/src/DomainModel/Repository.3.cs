@@ -254,18 +254,14 @@ namespace Lanmerel.Keep.DomainModel
             {
                 // Remove both the old versions of the namespace and nickname values,
                 // then add the new moniker
-                var pullBuilder = Builders<KeepObject>.Update.PullFilter(o => o.Monikers, m => m.Namespace == moniker.Namespace);
+                var pullBuilder = Builders<KeepObject>.Update.PullFilter(o => o.Monikers, m => m.Namespace == moniker.Namespace || m.Nickname == moniker.Nickname);
                 var addBuilder = Builders<KeepObject>.Update.AddToSet(o => o.Monikers, moniker);
-                // Pulls any moniker with the same namespace, then any with the same nickname, and
-                // the new moniker is then added. All three changes touch the same array, so each
-                // goes out as its own UpdateOneAsync call.
-                var combinedBuilder = Builders<KeepObject>.Update.PullFilter(o => o.Monikers, m => m.Nickname == moniker.Nickname);
+                // Pulls any moniker with the same namespace or the same nickname, and the new moniker
+                // is then added. Both changes touch the same array, so each goes out as its own
+                // UpdateOneAsync call.
                 await KeepObjects.UpdateOneAsync(
                     Builders<KeepObject>.Filter.Eq(p => p.Id, item.Id),
                     pullBuilder);
-                await KeepObjects.UpdateOneAsync(
-                    Builders<KeepObject>.Filter.Eq(p => p.Id, item.Id),
-                    combinedBuilder);
                 await KeepObjects.UpdateOneAsync(
                     Builders<KeepObject>.Filter.Eq(p => p.Id, item.Id),
                     addBuilder);
