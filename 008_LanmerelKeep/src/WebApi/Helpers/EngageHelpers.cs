@@ -72,7 +72,7 @@ namespace Lanmerel.Keep.WebApi.Helpers
                 });
 
                 // Only the link whose Rel is exactly "next" is followed.
-                var nextPageHref = paging == null ? null : pagingData.PagingLinks.SingleOrDefault(x => x.Rel == "next")?.Href;
+                var nextPageHref = pagingData?.PagingLinks.SingleOrDefault(x => x.Rel == "next")?.Href;
 
                 var apiResult = JsonConvert.DeserializeObject<IEnumerable<T>>(await response.Content.ReadAsStringAsync());
                 result.AddRange(apiResult);
