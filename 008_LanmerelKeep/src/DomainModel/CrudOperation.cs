@@ -26,7 +26,7 @@ namespace Lanmerel.Keep.DomainModel
 namespace Lanmerel.Keep.DomainModel
 {
     /// <summary>
-    /// The rights levels Repository.7.cs names, as action arguments.
+    /// The rights levels Repository.SearchAndInstances.cs names, as action arguments.
     /// </summary>
     public static class RightsLevels
     {
@@ -63,7 +63,7 @@ namespace Lanmerel.Keep.DomainModel
 namespace Lanmerel.Keep.DomainModel
 {
     /// <summary>
-    /// The actions Repository.9.cs names, as action arguments.
+    /// The actions Repository.OrigoAndPersonCards.cs names, as action arguments.
     /// </summary>
     public static class Actions
     {

@@ -487,7 +487,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="folderId">Id of the folder the user is a member of</param>
         /// <param name="batchId"></param>
         /// <returns></returns>
-#if false // other version (Person.Batches, EventBatch): forwarded to Repository.2.3.cs RelatedPersons in Repository.Core.cs
+#if false // other version (Person.Batches, EventBatch): forwarded to Repository.EventBatchPeople.cs RelatedPersons in Repository.Core.cs
         public async Task<IEnumerable<Person>> GetPeopleFromEventBatchAsync(string folderId, string batchId)
         {
             var people = await SecureQueryFor<Person>(Builders<Person>.Filter.And(Builders<Person>.Filter.ElemMatch(p => p.Batches, 
@@ -504,7 +504,7 @@ namespace Lanmerel.Keep.DomainModel
         /// </summary>
         /// <param name="id">Id of the DorveviaController</param>
         /// <returns>Enumerable of all attendees</returns>
-#if false // other version (SecurePipelineQuery, ControllerLinks): forwarded to Repository.18.cs GetAttendeesWithControllerAccessAsync in Repository.Core.cs
+#if false // other version (SecurePipelineQuery, ControllerLinks): forwarded to Repository.PeopleWithControllerAccess.cs GetAttendeesWithControllerAccessAsync in Repository.Core.cs
         public async Task<IEnumerable<Attendee>> GetAttendeesForDorveviaControllerAsync(string id)
         {
             var result = await SecurePipelineQuery<DorveviaController, ObjectLinkArray, Person>
@@ -525,7 +525,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="folderId">Id of the KeepFolder</param>
         /// <param name="id">Dorvevia controller to get people from</param>
         /// <returns>IEnumerable of Person associated with the controller</returns>
-#if false // other version (SecurePipelineQuery, ControllerLinks): forwarded to Repository.18.cs GetPeopleWithControllerAccessAsync in Repository.Core.cs
+#if false // other version (SecurePipelineQuery, ControllerLinks): forwarded to Repository.PeopleWithControllerAccess.cs GetPeopleWithControllerAccessAsync in Repository.Core.cs
         public async Task<IEnumerable<Person>> GetPeopleForDorveviaControllerAsync(string folderId, string id)
         {
             var result = await SecurePipelineQuery<DorveviaController, ObjectLinkArray, Person>
@@ -679,7 +679,7 @@ namespace Lanmerel.Keep.DomainModel
         /// </summary>
         /// <param name="id">keep object id of the local area to clear</param>
         /// <returns></returns>
-#if false // other version (numOfPeopleInArea, CannotClearRecords): forwarded to repository.21.cs ChangeLocationOfAreaAsync in Repository.Core.cs
+#if false // other version (numOfPeopleInArea, CannotClearRecords): forwarded to Repository.AreaHolidayMonikerUpdates.cs ChangeLocationOfAreaAsync in Repository.Core.cs
         public async Task<Tuple<LocalArea,long>> ClearAllPeopleFromAreaAsync(string id)
 
         {

@@ -74,7 +74,7 @@ namespace Lanmerel.Keep.DomainModel
         #endregion
 
         #region Dorvevia
-#if false // other version (Controllers collection, IsNull), nothing calls it; Repository.2.cs holds UpdateControllerStatusAsync
+#if false // other version (Controllers collection, IsNull), nothing calls it; Repository.AccessControl.cs holds UpdateControllerStatusAsync
         private async Task<bool> UpdateControllerStatusAsync(string id, ControllerStatus status)
         {
             var controller = await SingleByIdAsync<DorveviaController>(id);

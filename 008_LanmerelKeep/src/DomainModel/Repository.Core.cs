@@ -11,7 +11,7 @@ using Lanmerel.Keep.Origo;
 namespace Lanmerel.Keep.DomainModel
 {
     /// <summary>
-    /// The collections the static constructor (Repository.10.cs) opens from the settings'
+    /// The collections the static constructor (Repository.ConstructionAndObjectLinks.cs) opens from the settings'
     /// ConnectionString and DatabaseName, and the lookups every other piece starts from.
     /// </summary>
     public partial class Repository : IRepository
@@ -92,7 +92,7 @@ namespace Lanmerel.Keep.DomainModel
             LoginAsync(username, instanceFqdn, password, newPassword, oneTimePassword);
 
         /// <summary>
-        /// The user's mobile number and current one time password (Repository.42.cs
+        /// The user's mobile number and current one time password (Repository.LoginAndPasswordChange.cs
         /// GetUserTwoFactorInfoAsync).
         /// </summary>
         public static Task<Tuple<string, string>> GetMobileNumberAndOneTimePasswordForUserAsync(string instanceName, string username) =>
@@ -190,7 +190,7 @@ namespace Lanmerel.Keep.DomainModel
         #region Find in folder
 
         /// <summary>
-        /// The IRepository form of LiteralFindAsync (Repository.34.cs), over objects not deleted.
+        /// The IRepository form of LiteralFindAsync (Repository.LiteralFind.cs), over objects not deleted.
         /// </summary>
         public Task<IFindFluent<T, T>> GetInFolderAsync<T>(Collections collectionName, string folderId, bool includeChildFolders = false,
             bool includeParents = false, bool onlyInScope = true, bool onlyInInstance = true, bool includeRoot = false,
@@ -203,7 +203,7 @@ namespace Lanmerel.Keep.DomainModel
         #region Events
 
         /// <summary>
-        /// Publishes an event: the IRepository form of PublishEvent (Repository.24.cs).
+        /// Publishes an event: the IRepository form of PublishEvent (Repository.Events.cs).
         /// </summary>
         public Task<EventMessage> PublishEventAsync(string folderId, string appKey, Moniker moniker, DateTime occuredOn, string clientDeviceId,
             BsonDocument eventData, bool bypassPermissions, bool bypassPush, params ObjectLink[] objectLinks) =>
@@ -237,7 +237,7 @@ namespace Lanmerel.Keep.DomainModel
             GetReferencingObjectsAsync<Person>(folderId, id, "AccessLevel");
 
         /// <summary>
-        /// Takes everyone out of the area (repository.21.cs ChangeLocationOfAreaAsync).
+        /// Takes everyone out of the area (Repository.AreaHolidayMonikerUpdates.cs ChangeLocationOfAreaAsync).
         /// </summary>
         public Task<Tuple<LocalArea, long>> ClearAllPeopleFromAreaAsync(string id) => ChangeLocationOfAreaAsync(id, null);
 
@@ -253,7 +253,7 @@ namespace Lanmerel.Keep.DomainModel
             LicenseFeatureIsTrueAsync(feature, instanceId, test);
 
         /// <summary>
-        /// A free pin code between the bounds (Repository.27.cs GetNextFreePinCode).
+        /// A free pin code between the bounds (Repository.EventFeedAndFolders.cs GetNextFreePinCode).
         /// </summary>
         public Task<long> GetRandomPinAsync(string folderId, long lowValue, long highValue) =>
             GetNextFreePinCode(folderId, lowValue, highValue);

@@ -79,7 +79,7 @@ namespace Lanmerel.Keep.DomainModel
 		/// <summary>
 		/// Deletes the object lock, returns true if more than 0 object locks were deleted
 		/// </summary>
-#if false // other version: Repository.4.cs holds the ReleaseLockAsync in the build
+#if false // other version: Repository.TagsImagesSmtpAndLocks.cs holds the ReleaseLockAsync in the build
 		public async Task<bool> ReleaseLockAsync(ObjectLock objectLock)
 		{
 			var result = await ObjectLocks.DeleteOneAsync(x => x.Id == objectLock.Id);

@@ -187,7 +187,7 @@ namespace Lanmerel.Keep.DomainModel {
         }
 
 
-#if false // other version: Repository.25.cs holds the GetEventMessageAsync in the build
+#if false // other version: Repository.EventMessagesAndApps.cs holds the GetEventMessageAsync in the build
         public async Task<EventMessage> GetEventMessageAsync(string folderId, string id) {
             var folder = await SingleByIdAsync<Folder>(folderId, "Read");
             var match = Builders<EventMessage>.Filter.Eq(x => x.Id, ExtensionMethods.AsObjectId(id));
@@ -202,7 +202,7 @@ namespace Lanmerel.Keep.DomainModel {
         }
 #endif
 
-#if false // other version (Acknowledgements): Repository.Core.cs forwards SetHasImageFlagForAcknowledgementAsync to Repository.25.cs UpdateEventAsync
+#if false // other version (Acknowledgements): Repository.Core.cs forwards SetHasImageFlagForAcknowledgementAsync to Repository.EventMessagesAndApps.cs UpdateEventAsync
         public async Task SetHasImageFlagForAcknowledgementAsync(ObjectId eventId, ObjectId ackId, bool value) {
             var filter = Builders<EventMessage>.Filter.Eq(x => x.Id, eventId) & Builders<EventMessage>.Filter.ElemMatch(x => x.Acknowledgements, a => a.Id == ackId);
             var update = Builders<EventMessage>.Update.Set(x => x.Acknowledgements.FirstMatchingElement().HasImage, value);
@@ -210,7 +210,7 @@ namespace Lanmerel.Keep.DomainModel {
         }
 #endif
 
-#if false // other version (Acknowledgements): Repository.25.cs holds the AddAlarmAcknowledgementAsync in the build
+#if false // other version (Acknowledgements): Repository.EventMessagesAndApps.cs holds the AddAlarmAcknowledgementAsync in the build
         public async Task<ObjectId> AddAlarmAcknowledgementAsync(
             string eventId,
             AlarmAcknowlegement acknowledgement) {
@@ -223,7 +223,7 @@ namespace Lanmerel.Keep.DomainModel {
         }
 #endif
 
-#if false // other version: Repository.25.cs holds the GetAppsForFolderAsync in the build
+#if false // other version: Repository.EventMessagesAndApps.cs holds the GetAppsForFolderAsync in the build
         public async Task<IEnumerable<App>> GetAppsForFolderAsync(string folderId) {
             var folder = await SingleByIdAsync<Folder>(folderId, "Read");
             var rights = await GetRights(folder, false, "KeepApi", "Read");
@@ -236,7 +236,7 @@ namespace Lanmerel.Keep.DomainModel {
         }
 #endif
 
-#if false // other version: Repository.26.cs holds the GetEventTypesForAppByFolderAsync in the build
+#if false // other version: Repository.EventTypesAndRecentEvents.cs holds the GetEventTypesForAppByFolderAsync in the build
         public async Task<IEnumerable<EventType>> GetEventTypesForAppByFolderAsync(string folderId, string appId) {
             var folder = await SingleByIdAsync<Folder>(folderId, "Read");
             var rights = await GetRights(folder, false, "KeepApi", "Read");

@@ -528,7 +528,7 @@ namespace Lanmerel.Keep.DomainModel {
         /// Returns an unexecuted Find over undeleted objects whose Path contains folderId, plus the
         /// optional predicate. Only includeParents and predicate change the filter.
         /// </summary>
-#if false // other version (Path, Deleted): Repository.34.cs LiteralFindAsync holds this find, Repository.Core.cs forwards GetInFolderAsync to it
+#if false // other version (Path, Deleted): Repository.LiteralFind.cs LiteralFindAsync holds this find, Repository.Core.cs forwards GetInFolderAsync to it
         public async Task<IFindFluent<T, T>> GetInFolderAsync<T>(Collections collectionName, string folderId, bool includeChildFolders = false, bool includeParents = false, bool onlyInScope = true, bool onlyInInstance = true, bool includeRoot = false, FilterDefinition<T> predicate = null, string action = "Read", bool bypassPermissions = false) where T : Lanmerel.Keep.DomainModel.KeepObject {
 
             // Single throws if the folder does not exist.
@@ -585,7 +585,7 @@ namespace Lanmerel.Keep.DomainModel {
             return o;
         }
 
-#if false // other version (Right, UserRelativeObject): Repository.35.cs holds the GetRights in the build
+#if false // other version (Right, UserRelativeObject): Repository.SecureQueriesAndRights.cs holds the GetRights in the build
         public async Task<List<OperationRight>> GetRights(Folder folder, bool includeChildren, string appKey, string action) {
             List<OperationRight> rightList = new List<OperationRight>();
 
@@ -634,7 +634,7 @@ namespace Lanmerel.Keep.DomainModel {
         #endregion
 
         #region Adapted from original - context free
-#if false // other version: Repository.35.cs holds the SingleByIdAsync(ObjectId) in the build
+#if false // other version: Repository.SecureQueriesAndRights.cs holds the SingleByIdAsync(ObjectId) in the build
         public async Task<T> SingleByIdAsync<T>(ObjectId id, string action) where T : Lanmerel.Keep.DomainModel.KeepObject {
             return await KeepObjects.OfType<T>().Find(Builders<T>.Filter.Eq(x => x.Id, id)).SingleAsync();
         }

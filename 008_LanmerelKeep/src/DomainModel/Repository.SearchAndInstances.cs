@@ -15,7 +15,7 @@ namespace Lanmerel.Keep.DomainModel
 {
     public partial class Repository : IRepository
     {
-#if false // other version (LastKeepEventTimestamp, DateUtilities): forwarded to Repository.25.cs GetMostRecentEventMessageAsync in Repository.Core.cs
+#if false // other version (LastKeepEventTimestamp, DateUtilities): forwarded to Repository.EventTypesAndRecentEvents.cs GetMostRecentEventMessageAsync in Repository.Core.cs
         public async Task<IEnumerable<EventMessageSummary>> GetMostRecentEventMessageForLinkedObjects(string folderId, DateTime since, string[] keys)
         {
             var query = from e in KeepObjects.AsQueryable()
@@ -41,7 +41,7 @@ namespace Lanmerel.Keep.DomainModel
         }
 #endif
 
-#if false // other version (EventType, Location): forwarded to Repository.25.cs MobileEndPointsForEventMessageAsync in Repository.Core.cs
+#if false // other version (EventType, Location): forwarded to Repository.EventTypesAndRecentEvents.cs MobileEndPointsForEventMessageAsync in Repository.Core.cs
         public async Task<IEnumerable<MobilePlatformAppEndpoint>> GetMobilePlatformAppEndpointsSubscribedForEventAsync(EventMessage eventMessage)
         {
             var objectsSubscribedForEvent = (await KeepObjects.Find(Filters.NotDeleted & 
@@ -58,7 +58,7 @@ namespace Lanmerel.Keep.DomainModel
         }
 #endif
 
-#if false // other version: Repository.27.cs holds the GetMostRecentEventId in the build
+#if false // other version: Repository.EventFeedAndFolders.cs holds the GetMostRecentEventId in the build
         public static async Task<ObjectId > GetMostRecentEventId( System.Threading.CancellationToken token )
         {
             try
@@ -83,7 +83,7 @@ namespace Lanmerel.Keep.DomainModel
 #endif
 
 
-#if false // other version (IsCommitted, Timestamp): Repository.27.cs holds the GetEventsSince in the build
+#if false // other version (IsCommitted, Timestamp): Repository.EventFeedAndFolders.cs holds the GetEventsSince in the build
         public static async Task<IEnumerable<EventMessage>> GetEventsSince(ObjectId lastSeen, System.Threading.CancellationToken token)
         {
             try
@@ -509,7 +509,7 @@ namespace Lanmerel.Keep.DomainModel
             }
         }
 
-#if false // other version (RightsLevels): Repository.28.cs holds the GetLicensesForInstance in the build
+#if false // other version (RightsLevels): Repository.FoldersAndLicenses.cs holds the GetLicensesForInstance in the build
         public async Task<Tuple<Instance, IEnumerable<License>>> GetLicensesForInstance(string folderId)
         {
             var folder = await this.SingleByIdAsync<Folder>(folderId, RightsLevels.Read);
@@ -527,7 +527,7 @@ namespace Lanmerel.Keep.DomainModel
         }
 #endif
 
-#if false // other version (Instance.InstanceType): forwarded to Repository.28.cs GetInstanceTypeAsString in Repository.Core.cs
+#if false // other version (Instance.InstanceType): forwarded to Repository.FoldersAndLicenses.cs GetInstanceTypeAsString in Repository.Core.cs
         public async Task<string> GetInstanceTypeAsync(string instanceId)
         {
             var instance = await this.SingleByIdAsync<Instance>(instanceId, RightsLevels.Read);
@@ -542,7 +542,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <param name="instanceId">the instance for which to check</param>
         /// <param name="feature">the feature to check</param>
         /// <param name="test">the test to run</param>
-#if false // other version (InstanceTypes, License.Feature): forwarded to Repository.28.cs LicenseFeatureIsTrueAsync in Repository.Core.cs
+#if false // other version (InstanceTypes, License.Feature): forwarded to Repository.FoldersAndLicenses.cs LicenseFeatureIsTrueAsync in Repository.Core.cs
         public async Task<bool> VerifyInstanceLicense(string instanceId, string feature, Func<long, bool> test)
         {
             var instanceType = await GetInstanceTypeAsync(instanceId);

@@ -15,7 +15,7 @@ namespace Lanmerel.Keep.DomainModel
     {
         /// <summary>
         /// The repository of a service container's user, found by the container's MAC address
-        /// (Repository.30.cs GetRepositoryForMacAddressAsync).
+        /// (Repository.ServiceContainerAccount.cs GetRepositoryForMacAddressAsync).
         /// </summary>
         public static Task<IRepository> GetRepositoryForServiceContainerAsync(string macAddress) =>
             GetRepositoryForMacAddressAsync(macAddress);

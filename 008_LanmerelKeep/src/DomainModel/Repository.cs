@@ -596,7 +596,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <typeparam name="T"></typeparam>
         /// <param name="folderId">id of parent object</param>
         /// <param name="id">id of KeepObject.</param>
-#if false // other version (SingleForUser, DeleteForUserAsync, ObjectDeletedEvent): Repository.Core.cs forwards DeleteAsync to Repository.41.cs DeleteObjectAsync
+#if false // other version (SingleForUser, DeleteForUserAsync, ObjectDeletedEvent): Repository.Core.cs forwards DeleteAsync to Repository.LinkingAndDeletion.cs DeleteObjectAsync
         public async Task<T> DeleteAsync<T>(string folderId,
                                             string id,
                                             bool obliterate = false) where T : KeepObject
