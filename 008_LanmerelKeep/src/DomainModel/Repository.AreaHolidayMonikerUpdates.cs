@@ -111,7 +111,7 @@ namespace Lanmerel.Keep.DomainModel
                 // Captures the Before state from the copy read by the cursor, before this loop's
                 // update runs. When MapTo is set, the event carries the mapped form instead of the
                 // raw HolidayDay.
-                var toUpdate = MapTo == null ? (object)item : MapTo(item);
+                var toUpdate = MapTo == null ? item : MapTo(item);
                 await KeepObjects.OfType<HolidayDay>().UpdateOneAsync(
                     x => x.Id == item.Id,
                     Builders<HolidayDay>.Update.
@@ -124,11 +124,11 @@ namespace Lanmerel.Keep.DomainModel
                 // is what the database now holds. It is null if the holiday was deleted between
                 // the two calls.
                 var updated = await KeepObjects.OfType<HolidayDay>().Find(x => x.Id == item.Id).SingleOrDefaultAsync().ConfigureAwait(false);
-                var updatedMapToType = MapTo == null ? (object)updated : MapTo(updated);
+                var updatedMapToType = MapTo == null ? updated : MapTo(updated);
 
                 // Publishes the event with auth set to false, under the holiday's folder, and
                 // links it both to the holiday and to the current user as actor.
-                await (this as Repository).PublishEventAsync(
+                await PublishEventAsync(
                     item.InFolderId.ToString(),
                     "KeepApi",
                     new Moniker() { Nickname = "ObjectMod", Namespace = "KeepApiEvents" },
