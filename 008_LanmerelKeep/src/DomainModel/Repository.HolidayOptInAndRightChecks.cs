@@ -658,8 +658,7 @@ namespace Lanmerel.Keep.DomainModel {
         }
 
         public async Task<IEnumerable<T>> SecureQueryFor<T>(Expression<Func<T, bool>> predicate, string action) where T : Lanmerel.Keep.DomainModel.KeepObject {
-            var list = await KeepObjects.OfType<T>().Find(predicate, null).ToListAsync();
-            return list;
+            return await KeepObjects.OfType<T>().Find(predicate, null).ToListAsync();
         }
 
 
@@ -765,8 +764,7 @@ namespace Lanmerel.Keep.DomainModel {
                 throw new KeepException(KeepExceptionMessages.DuplicateOrigoConfiguration, "The ORIGO customer ID is already configured in a different instance");
 
             var instance = await this.SingleByIdAsync<Instance>(instanceId, ORIGOADMINACTION);
-            var result = await SetConfigurationAsync(new Configuration() { Setting = settings, InstanceId = instance.Id, System = ORIGOSYSTEM });
-            return result;
+            return await SetConfigurationAsync(new Configuration() { Setting = settings, InstanceId = instance.Id, System = ORIGOSYSTEM });
         }
         #endregion
     }

@@ -440,8 +440,7 @@ namespace Lanmerel.Keep.DomainModel
             settings.ParentFolderIds = existingSettings.ParentFolderIds;
             settings.ObjectLinks = existingSettings.ObjectLinks;
 
-            var result = await ReplaceOneAsync(settings, true);
-            return result;
+            return await ReplaceOneAsync(settings, true);
         }
 
         private async Task SetCurrentInstanceByPredicate(System.Linq.Expressions.Expression<Func<Instance, bool>> predicate)

@@ -38,8 +38,7 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<T> SingleByIdAsync<T>(ObjectId id, string action = CrudOperation.Read)
             where T : KeepObject
         {
-            var result = await SingleByPredicateAsync<T>(x => x.Id == id, action);
-            return result;
+            return await SingleByPredicateAsync<T>(x => x.Id == id, action);
         }
 
         /// <summary>

@@ -410,8 +410,7 @@ namespace Lanmerel.Keep.DomainModel
             var updated = await SingleByIdAsync<DorveviaDownstream>(downstreamId, "Read");
             // Matches peripherals linked to the downstream under any relation, not just
             // "Downstream".
-            var result = await SecureQueryFor<T>(x => x.ObjectLinks.Select(y => y.LinkedObjectId).Contains(updated.Id), "Read");
-            return result;
+            return await SecureQueryFor<T>(x => x.ObjectLinks.Select(y => y.LinkedObjectId).Contains(updated.Id), "Read");
         }
 
         /// <summary>
@@ -465,9 +464,7 @@ namespace Lanmerel.Keep.DomainModel
             }
 
             var peripheralId = tempPeripheralLink.LinkedObjectId;
-            var tupleResult = await SingleByIdAsync<DorveviaPeripheral>(peripheralId, "Read");
-
-            return tupleResult;
+            return await SingleByIdAsync<DorveviaPeripheral>(peripheralId, "Read");
         }
 
         /// <summary>
@@ -575,8 +572,7 @@ namespace Lanmerel.Keep.DomainModel
 
         public async Task<Tuple<T, T>> UpdateAsync<T>(T trigger) where T : KeepObject
         {
-            var result = await ReplaceOneAsync(trigger, true);
-            return result;
+            return await ReplaceOneAsync(trigger, true);
         }
 
         #endregion
@@ -679,8 +675,7 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<Controller> GetControllerByMacAddressAsync(string macAddress)
         {
             // Exact string match, as IsMacAddressAvailableAsync and Controller.BeforeAdd compare.
-            var result = await SingleByPredicateAsync<Controller>(x => x.MacAddress == macAddress, "Read");
-            return result;
+            return await SingleByPredicateAsync<Controller>(x => x.MacAddress == macAddress, "Read");
         }
 
         /// <summary>
@@ -765,9 +760,7 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<IEnumerable<Downstream>> GetDownstreamForController(string folderId, string id)
         {
             var updated = await SingleByIdAsync<Controller>(id, "Read");
-            var result = await SecureQueryFor<Downstream>(x => x.ObjectLinks.Select(y => y.LinkedObjectId).Contains(updated.Id), "Read");
-
-            return result;
+            return await SecureQueryFor<Downstream>(x => x.ObjectLinks.Select(y => y.LinkedObjectId).Contains(updated.Id), "Read");
         }
 
         /// <summary>
@@ -795,8 +788,7 @@ namespace Lanmerel.Keep.DomainModel
 #if false // other version (GetDownstreamKeys); the keys were not used
             var downstreamComKeys = controller.GetDownstreamKeys();
 #endif
-            Downstream downstream = (Downstream)ExtensionMethods.DeserializeKeepObjectById(KeepObjects, downstreamId);
-            return downstream;
+            return (Downstream)ExtensionMethods.DeserializeKeepObjectById(KeepObjects, downstreamId);
         }
 
         /// <summary>
@@ -805,9 +797,7 @@ namespace Lanmerel.Keep.DomainModel
         public async Task<CommunicationPortDefinition[]> GetDownstreamPortsForControllerById(string folderId, string id)
         {
             var controller = await SingleByIdAsync<DorveviaController>(id, "Read");
-            CommunicationPortDefinition[] da = controller.GetCommunicationPortDefinitions();
-
-            return da;
+            return controller.GetCommunicationPortDefinitions();
         }
 
         /// <summary>
