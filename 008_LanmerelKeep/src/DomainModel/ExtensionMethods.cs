@@ -18,7 +18,7 @@ namespace Lanmerel.Keep.DomainModel
         /// </summary>
         public static System.Collections.Generic.IEnumerable<long> Range(long start, long count)
         {
-            long max = ((long)start) + count - 1;
+            long max = start + count - 1;
             // Checked eagerly here so a bad count throws at the call, not on first enumeration.
             if (count < 0 || max > Int32.MaxValue) throw new ArgumentOutOfRangeException("count");
             return RangeIterator(start, count);

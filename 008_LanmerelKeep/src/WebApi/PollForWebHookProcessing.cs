@@ -184,8 +184,8 @@ namespace Lanmerel.Keep.WebApi
                                                 LinkedObjectKey = ObjectId.Empty.ToString(),
                                                 Relation = "User"
                                             },
-                                            BeforeData = Mapper.Map<WebHookInfo>((WebHook) oldHook),
-                                            AfterData = Mapper.Map<WebHookInfo>((WebHook) newHook)
+                                            BeforeData = Mapper.Map<WebHookInfo>(oldHook),
+                                            AfterData = Mapper.Map<WebHookInfo>(newHook)
                                         }.ToBsonDocument(),
                                         true,
                                         false,

@@ -30,8 +30,8 @@ namespace Lanmerel.Keep.WebApi.AutomapperConfig
                     // example when the map is applied again or runs through the Instance map that
                     // includes this one. The check looks at "Folders" alone, so a list with some
                     // other links but no "Folders" entry still gets the full set appended.
-                    if (((BaseInfo) d).Links.All(x => x.Relation != "Folders"))
-                        ((BaseInfo) d).Links.AddRange(new Link[]
+                    if (d.Links.All(x => x.Relation != "Folders"))
+                        d.Links.AddRange(new Link[]
                         {
                             new Link {Anchor = new Anchor {Href = "folders", Text = "Folders"}, Relation = "Folders"},
                             new Link {Anchor = new Anchor {Href = "instances", Text = "Instances"}, Relation = "Instances"},

@@ -105,7 +105,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                 new ObjectLinkItem {CommonName = fp.CommonName, Href = fp.Href, LinkedObjectKey = fp.Key, Relation = "Floorplan"},
                             },
                             User = new ObjectLinkItem {CommonName = repo.CurrentUser.CommonName, LinkedObjectKey = repo.CurrentUser.Id.ToString(), Relation = "User"},
-                            AfterData = (Item)Mapper.Map<FloorplanItemInfo>(floorplanAndFloorplanItem.Item2)
+                            AfterData = Mapper.Map<FloorplanItemInfo>(floorplanAndFloorplanItem.Item2)
                         }.ToBsonDocument(), true, false, item.AsObjectLink(item.GetType().Name), floorplanAndFloorplanItem.Item1.AsObjectLink("Floorplan"), repo.CurrentUser.AsObjectLink("User"));
 
 

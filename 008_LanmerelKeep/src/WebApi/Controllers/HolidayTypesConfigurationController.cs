@@ -52,7 +52,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
                 return Ok();
             }
             catch (KeepException ex) {
-                Log.Error(ex, "{module} Unexpected Keep exception", ((object) this).GetType().Name);
+                Log.Error(ex, "{module} Unexpected Keep exception", GetType().Name);
                 return this.StatusCodeWithContent(
                     HttpStatusCode.BadRequest,
                     new ErrorResponse {
@@ -60,7 +60,7 @@ namespace Lanmerel.Keep.WebApi.Controllers {
                     });
             }
             catch (Exception ex) {
-                Log.Error(ex, "{module} Unexpected general exception in put method", ((object) this).GetType().Name);
+                Log.Error(ex, "{module} Unexpected general exception in put method", GetType().Name);
                 return this.StatusCodeWithContent(
                     HttpStatusCode.BadRequest,
                     new ErrorResponse {
