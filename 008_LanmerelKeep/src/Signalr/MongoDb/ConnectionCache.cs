@@ -70,9 +70,7 @@
       public static async Task<Connection> GetConnectionAsync(string connectionId)
       {
         // Id is the document _id, so there is at most one match. Returns null when none is found.
-        var result = await Connections.Find(x => (x.Id == connectionId)).SingleOrDefaultAsync();
-
-        return result;
+        return await Connections.Find(x => (x.Id == connectionId)).SingleOrDefaultAsync();
       }
 
       public static async Task<IList<string>> GetConnectionsAsync(ObjectId[] folderIds, ObjectId appFilterId)

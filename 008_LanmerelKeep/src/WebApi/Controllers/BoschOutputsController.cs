@@ -28,8 +28,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
             // Only the first 1000 outputs linked to this panel are returned; the list has no
             // paging beyond that.
-            var result = await GetItems(folderId, false, x => x.ObjectLinks.Any(ol => ol.Relation == "BoschPanel" && ol.LinkedObjectId == panelId.AsObjectId()), 0, 1000);
-            return result;
+            return await GetItems(folderId, false, x => x.ObjectLinks.Any(ol => ol.Relation == "BoschPanel" && ol.LinkedObjectId == panelId.AsObjectId()), 0, 1000);
 
         }
 

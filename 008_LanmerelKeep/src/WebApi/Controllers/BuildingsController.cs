@@ -47,9 +47,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
         {
             // The route name must match the Name on the single-item GET so the Location header of
             // the created response resolves.
-            IHttpActionResult response = await PostItem("getBuilding", folderId, item);
-
-            return response;
+            return await PostItem("getBuilding", folderId, item);
         }
 
         #endregion POST methods
@@ -60,9 +58,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
         [HttpPut]
         public async Task<IHttpActionResult> Put([FromUri] string folderId, [FromUri] string id, [FromBody] BuildingInfo item)
         {
-            var result = await PutItem(folderId, id, item);
-
-            return result;
+            return await PutItem(folderId, id, item);
         }
         #endregion PUT methods
 

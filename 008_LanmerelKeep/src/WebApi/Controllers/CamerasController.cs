@@ -77,8 +77,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
         [HttpPut]
         public async Task<IHttpActionResult> Put([FromUri] string folderId, [FromUri] string id, [FromBody] CameraInfo item)
         {
-            var result = await PutItem(folderId, id, item);
-            return result;
+            return await PutItem(folderId, id, item);
         }
         #endregion PUT methods
 
