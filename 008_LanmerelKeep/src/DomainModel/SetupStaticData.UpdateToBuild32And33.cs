@@ -77,9 +77,9 @@ namespace Lanmerel.Keep.DomainModel
             );
 
             // Matches on the "_t" discriminator "App", so only documents stored exactly as App are
-            // touched; the filter on line 71 also requires it.
+            // touched; the filter above also requires it.
             await Repository.KeepObjects.OfType<App>().UpdateManyAsync(Builders<App>.Filter.Eq("_t", "App"), Builders<App>.Update.Set(x => x.IsServiceApp, true)).ConfigureAwait(false);
-            // Runs after the blanket set on line 77 so these three command apps, when filed
+            // Runs after the blanket set above so these three command apps, when filed
             // directly under the root folder, end up false; swapping the two updates would leave
             // every app flagged true.
             await Repository.KeepObjects.OfType<App>().UpdateManyAsync(filter, Builders<App>.Update.Set(x => x.IsServiceApp, false)).ConfigureAwait(false);
