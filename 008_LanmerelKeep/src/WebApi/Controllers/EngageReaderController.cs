@@ -58,8 +58,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
             // are dropped. For example 3 incoming durations give 3 values followed by 13 nulls,
             // and 20 give only the first 16. Later index-based updates on the schedules route rely
             // on this fixed length.
-            var tmp = item.ScheduleDurations.Concat(new EngageScheduleDurationItem[16]).Take(16);
-            item.ScheduleDurations = tmp.ToArray();
+            item.ScheduleDurations = item.ScheduleDurations.Concat(new EngageScheduleDurationItem[16]).Take(16).ToArray();
 
             // A null list becomes empty so padding produces 16 null slots.
             if (item.AutoUnlockSchedules == null)
@@ -69,8 +68,7 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
             // Same 16-slot rule for auto-unlock schedules: short lists are filled with nulls,
             // longer ones cut to the first 16.
-            var t2 = item.AutoUnlockSchedules.Concat(new AutoUnlockScheduleItem[16]).Take(16);
-            item.AutoUnlockSchedules = t2.ToArray();
+            item.AutoUnlockSchedules = item.AutoUnlockSchedules.Concat(new AutoUnlockScheduleItem[16]).Take(16).ToArray();
             // The route name lets the created response point at the single-reader GET route.
             return await this.PostItem("getEngageReader", folderId, item);
         }
