@@ -309,15 +309,15 @@ namespace Lanmerel.Keep.WebApi.Controllers
                                     if (template == null)
                                     {
                                         // load external template
-                                        var template2 =
+                                        var templateImage =
                                             (await repo.GetImagePointersForObjectAsync(messageTemplate.InFolderId.ToString(), messageTemplate.Id.ToString()))
                                                 .SingleOrDefault(x => x.Category == "Email Template");
-                                        if (template2 != null)
+                                        if (templateImage != null)
                                         {
                                             byte[] rawTemplate =
                                                 await
-                                                    repo.GetImageAsync(template2.InFolderId.ToString(),
-                                                        template2.Id.ToString());
+                                                    repo.GetImageAsync(templateImage.InFolderId.ToString(),
+                                                        templateImage.Id.ToString());
                                             template = System.Text.Encoding.UTF8.GetString(rawTemplate);
                                         }
                                     }
