@@ -157,16 +157,14 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 
     public async Task<OrigoCustomerConfiguration> GetOrigoCustomerConfiguration(InstanceInfo instanceInfo)
     {
-      OrigoCustomerConfiguration customerConfiguration;
       try
       {
-         customerConfiguration = await new Url(this.BaseAddress).AppendPathSegment(instanceInfo.Href).AppendPathSegment("origo").AppendPathSegment("configuration").WithClient(this.FlurlClient).GetJsonAsync<OrigoCustomerConfiguration>();
+         return await new Url(this.BaseAddress).AppendPathSegment(instanceInfo.Href).AppendPathSegment("origo").AppendPathSegment("configuration").WithClient(this.FlurlClient).GetJsonAsync<OrigoCustomerConfiguration>();
       }
       catch (FlurlHttpException ex)
       {
         throw new FailedOutcomeException(ex, null, "GetOrigoCustomerConfiguration");
       }
-      return customerConfiguration;
     }
 
     public async Task DeleteOrigoCustomerConfiguration(InstanceInfo instanceInfo)
@@ -206,16 +204,14 @@ namespace Lanmerel.Keep.WebApi.Wrapper
     /// </summary>
     public async Task<JObject> GetPersonFromOrigo(PersonInfo personInfo)
     {
-      JObject origoPerson;
       try
       {
-        origoPerson = await new Url(this.BaseAddress).AppendPathSegment(personInfo.Href).AppendPathSegment("origo").AppendPathSegment("lookup").WithClient(this.FlurlClient).GetJsonAsync<JObject>();
+        return await new Url(this.BaseAddress).AppendPathSegment(personInfo.Href).AppendPathSegment("origo").AppendPathSegment("lookup").WithClient(this.FlurlClient).GetJsonAsync<JObject>();
       }
       catch (FlurlHttpException ex)
       {
         throw new FailedOutcomeException(ex, null, "GetPersonFromOrigo");
       }
-      return origoPerson;
     }
 
     /// <summary>
@@ -263,62 +259,49 @@ namespace Lanmerel.Keep.WebApi.Wrapper
     }
     public async Task<PersonInfo> GetPersonByEmailAsync(FolderInfo folder,string email)
     {
-      PersonInfo person;
       try
       {
-        person = await new Url(this.BaseAddress).AppendPathSegment(folder.Href).AppendPathSegment(folder.Links.Single<Link>(x => x.Relation == "People")).SetQueryParam("email", email).WithClient(this.FlurlClient).GetJsonAsync<PersonInfo>();
+        return await new Url(this.BaseAddress).AppendPathSegment(folder.Href).AppendPathSegment(folder.Links.Single<Link>(x => x.Relation == "People")).SetQueryParam("email", email).WithClient(this.FlurlClient).GetJsonAsync<PersonInfo>();
       }
       catch (FlurlHttpException ex)
       {
         // A 404 from the email lookup means no such person, so it is returned as null instead of
         // an error; every other HTTP failure is wrapped in FailedOutcomeException.
-        HttpStatusCode? httpStatus = ex.Call.HttpStatus;
-        HttpStatusCode httpStatusCode = HttpStatusCode.NotFound;
-        // The generated-style check is simply "status is 404"; a missing status (no response, e.g.
-        // a network failure) has no value and falls through to the throw, so only a real 404 maps
-        // to null.
-        if (httpStatus.GetValueOrDefault() == httpStatusCode & httpStatus.HasValue)
+        // A missing status (no response, e.g. a network failure) is not 404 and falls through to
+        // the throw.
+        if (ex.Call.HttpStatus == HttpStatusCode.NotFound)
           return null;
         throw new FailedOutcomeException(ex, null, "GetPersonByEmailAsync");
       }
-      return person;
     }
     public async Task<PersonInfo> GetPersonByActiveCardAsync(FolderInfo folder,long card)
     {
-      PersonInfo person;
       try
       {
-        person = await new Url(this.BaseAddress).AppendPathSegment(folder.Href).AppendPathSegment(folder.Links.Single<Link>(x => x.Relation == "People")).SetQueryParam("card", card).WithClient(this.FlurlClient).GetJsonAsync<PersonInfo>();
+        return await new Url(this.BaseAddress).AppendPathSegment(folder.Href).AppendPathSegment(folder.Links.Single<Link>(x => x.Relation == "People")).SetQueryParam("card", card).WithClient(this.FlurlClient).GetJsonAsync<PersonInfo>();
       }
       catch (FlurlHttpException ex)
       {
         // Same 404-to-null rule as the email lookup: an unknown card yields null, other failures
         // throw.
-        HttpStatusCode? httpStatus = ex.Call.HttpStatus;
-        HttpStatusCode httpStatusCode = HttpStatusCode.NotFound;
-        if (httpStatus.GetValueOrDefault() == httpStatusCode & httpStatus.HasValue)
+        if (ex.Call.HttpStatus == HttpStatusCode.NotFound)
           return null;
         throw new FailedOutcomeException(ex, null, "GetPersonByActiveCardAsync");
       }
-      return person;
     }
     public async Task<PersonInfo> GetPersonByActiveCardRecordAsync(FolderInfo folder,int recordId)
     {
-      PersonInfo person;
       try
       {
-        person = await new Url(this.BaseAddress).AppendPathSegment(folder.Href).AppendPathSegment(folder.Links.Single<Link>(x => x.Relation == "People")).SetQueryParam("recordId", recordId).WithClient(this.FlurlClient).GetJsonAsync<PersonInfo>();
+        return await new Url(this.BaseAddress).AppendPathSegment(folder.Href).AppendPathSegment(folder.Links.Single<Link>(x => x.Relation == "People")).SetQueryParam("recordId", recordId).WithClient(this.FlurlClient).GetJsonAsync<PersonInfo>();
       }
       catch (FlurlHttpException ex)
       {
         // Same 404-to-null rule: an unknown record id yields null, other failures throw.
-        HttpStatusCode? httpStatus = ex.Call.HttpStatus;
-        HttpStatusCode httpStatusCode = HttpStatusCode.NotFound;
-        if (httpStatus.GetValueOrDefault() == httpStatusCode & httpStatus.HasValue)
+        if (ex.Call.HttpStatus == HttpStatusCode.NotFound)
           return null;
         throw new FailedOutcomeException(ex, null, "GetPersonByActiveCardRecordAsync");
       }
-      return person;
     }
     /// <summary>
     /// Both flags default to false and are sent as query parameters, so the person is created
