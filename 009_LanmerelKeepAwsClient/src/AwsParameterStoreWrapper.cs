@@ -64,9 +64,7 @@ namespace Lanmerel.Keep.AwsClient
 
             var parameterResponse = await ssmClient.GetParameterAsync(getParameterRequest);
 
-            var parameterValue = parameterResponse.Parameter.Value;
-
-            return parameterValue;
+            return parameterResponse.Parameter.Value;
         }
 
         public async Task<T> GetParameterAsync<T>(string region, string parameterName, bool isEncrypted)
@@ -75,9 +73,7 @@ namespace Lanmerel.Keep.AwsClient
 
             // The parameter text must be JSON that matches T. A value of "null" yields the default
             // of T.
-            var returnValue = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(parameterValue);
-
-            return returnValue;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(parameterValue);
         }
 
         #endregion Public Methods
