@@ -192,9 +192,9 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 
         public Task DeleteCardholderGroupAccessRightItemItemAsync(CardholderGroupInfo cardholderGroup, CardholderGroupAccessRightItem entryItem)
         {
-            // The cast to object picks the Delete overload that takes a body and path segments,
-            // and the task is returned without awaiting it.
-            return Delete((object)entryItem, cardholderGroup.Href, "accessrightentries");
+            // The entry goes as the body of a DELETE to the path segments, and the task is
+            // returned without awaiting it.
+            return Delete(entryItem, cardholderGroup.Href, "accessrightentries");
         }
 
         #endregion

@@ -443,12 +443,12 @@ namespace Lanmerel.Keep.WebApi.Wrapper
         }
 
         /// <summary>
-        /// The cast to object selects the overload that takes an explicit body and path, so the
-        /// duration is addressed under the schedule rather than by its own Href.
+        /// The duration goes as the body with an explicit path, so it is addressed under the
+        /// schedule rather than by its own Href.
         /// </summary>
         public Task DeleteScheduleDurationAsync(ScheduleInfo schedule, ScheduleDurationItem item)
         {
-            return Delete((object)item, schedule.Href, "scheduledurations");
+            return Delete(item, schedule.Href, "scheduledurations");
         }
 
         #endregion Schedules
