@@ -7,7 +7,7 @@ namespace Lanmerel.Keep.JobRunner.Jobs
     /// </summary>
     public class AreaMetadata : ReportMetadataBase
     {
-        private string timeFrame;
+        private string customFormTimeFrame;
 
         public string CustomForm { get; set; }
         public string CustomFormProperty { get; set; }
@@ -15,19 +15,18 @@ namespace Lanmerel.Keep.JobRunner.Jobs
         public DateTime? CustomFormStartDateFilter;
         public DateTime? CustomFormEndDateFilter;
         /// <summary>
-        /// The backing field is named timeFrame but holds only the custom form time frame. A failed
-        /// check throws before it is written.
+        /// A failed check throws before the backing field is written.
         /// </summary>
         public string CustomFormTimeFrame
         {
-            get { return timeFrame; }
+            get { return customFormTimeFrame; }
             set
             {
                 if (!IsValidTimeFrame(value))
                 {
                     throw new ArgumentException(value + " is not a valid time frame value");
                 }
-                timeFrame = value;
+                customFormTimeFrame = value;
             }
         }
         public bool IncludeChildFolders { get; set; }
