@@ -98,10 +98,10 @@ namespace Lanmerel.Keep.WebApi.Wrapper
 
             string returnValue = enumValue.ToString();
 
-            var enumType = enumValue.GetType().GetField(enumValue.ToString());
-            if (enumType != null)
+            var enumField = enumValue.GetType().GetField(enumValue.ToString());
+            if (enumField != null)
             {
-                var attributes = (DescriptionAttribute[])enumType.GetCustomAttributes(typeof(DescriptionAttribute), true);
+                var attributes = (DescriptionAttribute[])enumField.GetCustomAttributes(typeof(DescriptionAttribute), true);
                 if (attributes != null && attributes.Length > 0)
                 {
                     returnValue = attributes[0].Description;
