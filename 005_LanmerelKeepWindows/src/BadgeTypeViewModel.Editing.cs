@@ -247,7 +247,7 @@ namespace Lanmerel.Keep.Windows
             return Key != null && !IsSaving && !IsDeleting && !CanSave();
         }
 
-#if OTHER_VERSION // left out: another version's Copy()/Saving() (WindowService, FolderCache, GetItems, BadgeTypeLongevity, Link/UnlinkItemsAsync exist nowhere); Save() in .6 and SaveAndCopy() in .4 are this version's
+#if OTHER_VERSION // left out: another version's Copy()/Saving() (WindowService, FolderCache, GetItems, BadgeTypeLongevity, Link/UnlinkItemsAsync exist nowhere); Save() in BadgeTypeViewModel.Saving.cs and SaveAndCopy() in BadgeTypeViewModel.SaveAndCopy.cs are this version's
         public async Task Copy()
         {
             var sharedInstanceFolder = GlobalContext.FolderCache.GetFolder(f => f.InstanceType == InstanceTypes.SharedInstance);

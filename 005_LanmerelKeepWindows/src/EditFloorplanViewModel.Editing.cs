@@ -461,7 +461,7 @@ namespace Lanmerel.Keep.Windows
         #region BaseDocument
 
         /// <summary>
-        /// Saves through SaveItem (EditFloorplanViewModel.4.cs); IsSaving is cleared in every case.
+        /// Saves through SaveItem (EditFloorplanViewModel.Saving.cs); IsSaving is cleared in every case.
         /// </summary>
         public override async Task Saving()
         {

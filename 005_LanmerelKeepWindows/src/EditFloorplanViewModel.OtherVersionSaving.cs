@@ -1,4 +1,4 @@
-// Another version's Saving() of EditFloorplanViewModel (moved here out of EditFloorplanViewModel.3.cs; left out of the build:
+// Another version's Saving() of EditFloorplanViewModel (moved here out of EditFloorplanViewModel.Editing.cs; left out of the build:
 // it calls FloorplanInfo.FloorplanItems, Client.CreateFloorplanAsync/*FloorplanItemImageAsync/UpdateSystemSettingAsync and GlobalSettings, which no file holds).
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
