@@ -1,8 +1,0 @@
-using Lanmerel.Keep.WebApi.Model;
-
-namespace Lanmerel.Keep.Windows
-{
-    public partial class ReportViewModel : GenericDocumentViewModel<GenericInfo, ReportModel>
-    {
-    }
-}
