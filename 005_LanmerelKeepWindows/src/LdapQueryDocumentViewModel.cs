@@ -10,7 +10,7 @@ using System.ComponentModel;
 
 namespace Lanmerel.Keep.Windows
 {
-    public class LdapQueryViewModel2 : DocumentViewModel<LdapQueryInfo>, INotifyDataErrorInfo
+    public class LdapQueryDocumentViewModel : DocumentViewModel<LdapQueryInfo>, INotifyDataErrorInfo
     {
         bool isSubmitting;
         public virtual ObservableCollection<AssociationViewModel> CustomForms { get; set; }
@@ -337,7 +337,7 @@ namespace Lanmerel.Keep.Windows
             }
         }
 
-        protected LdapQueryViewModel2(LdapQueryInfo item) : base(item)
+        protected LdapQueryDocumentViewModel(LdapQueryInfo item) : base(item)
         {
             // Only a new query, with no key yet, starts with an empty mapping and an empty
             // assigned-forms list; an existing query uses the mapping already on the item.
@@ -395,16 +395,16 @@ namespace Lanmerel.Keep.Windows
             }
             catch (Exception ex)
             {
-                DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(ex, "LdapQueryViewModel2", "Initialize"), Properties.Resources.Error, System.Windows.MessageBoxButton.OK,
+                DevExpress.Xpf.Core.DXMessageBox.Show(GlobalContext.HandleException(ex, "LdapQueryDocumentViewModel", "Initialize"), Properties.Resources.Error, System.Windows.MessageBoxButton.OK,
                                            System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.OK);
                 Close();
             }
         }
-        public static Task<LdapQueryViewModel2> Create(FolderInfo folder, LdapQueryInfo item, LdapAgentInfo ldapAgent = null)
+        public static Task<LdapQueryDocumentViewModel> Create(FolderInfo folder, LdapQueryInfo item, LdapAgentInfo ldapAgent = null)
         {
             // A target folder can be chosen only for a new query in an enterprise instance; an
             // existing query stays in its folder.
-            return Task.FromResult(ViewModelSource.Create(() => new LdapQueryViewModel2(item) { Folder = folder, Agent = ldapAgent, SettingTargetInstanceEnabled = GlobalContext.IsEnterpriseInstance(folder) && item.Key == null,
+            return Task.FromResult(ViewModelSource.Create(() => new LdapQueryDocumentViewModel(item) { Folder = folder, Agent = ldapAgent, SettingTargetInstanceEnabled = GlobalContext.IsEnterpriseInstance(folder) && item.Key == null,
                 Caption = item.CommonName ?? Properties.Resources.New_LDAP_Query,
                 CaptionImage = DevExpress.Xpf.Core.DXImageHelper.GetImageSource("/Images/Setup/LoadPageSetup_16x16.png")
             }));

@@ -264,7 +264,7 @@ namespace Lanmerel.Keep.Windows
         public async Task AddLdapQuery()
         {
             // A new query opens with a Frequency of 15000 and Port 389, the standard LDAP port.
-            Messenger.Default.Send(new ShowDocumentRequest { Key = default(string), ViewModelFactory = async () => await LdapQueryViewModel2.Create(Folder, new LdapQueryInfo { Frequency = 15000, Port = 389}, Item) });
+            Messenger.Default.Send(new ShowDocumentRequest { Key = default(string), ViewModelFactory = async () => await LdapQueryDocumentViewModel.Create(Folder, new LdapQueryInfo { Frequency = 15000, Port = 389}, Item) });
             await Task.CompletedTask;
         }
 
