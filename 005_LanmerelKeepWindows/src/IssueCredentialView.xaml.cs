@@ -1,14 +1,17 @@
-using System.Windows;
-using System.Windows.Controls;
+using Lanmerel.Keep.WebApi.Model;
 
 namespace Lanmerel.Keep.Windows
 {
-    public partial class IssueCredentialView
-    {
-        public IssueCredentialView()
-        {
-            // Window settings come from the XAML; the view model supplies Owner and DataContext.
-            InitializeComponent();
-        }
-    }
+	public partial class IssueCredentialView : DialogWindow
+	{
+		#region Components
+		#endregion
+		/// <summary>
+		/// Builds the dialog from its XAML; named XAML elements stay null before this call.
+		/// </summary>
+		public IssueCredentialView()
+		{
+			InitializeComponent();
+		}
+	}
 }

@@ -1,30 +1,14 @@
-using DevExpress.Mvvm.POCO;
-
 namespace Lanmerel.Keep.Windows
 {
-    public class LicenseAgreementViewModel : ViewModel
+    public partial class LicenseAgreementView
     {
-        private LicenseAgreementView LicenseAgreementView { get; set; }
-        public bool IsAccepted { get; set; }
-
-        public static LicenseAgreementViewModel ShowDialog()
+        /// <summary>
+        /// Partial class; InitializeComponent is generated from the XAML and builds the licence
+        /// dialog's visual tree.
+        /// </summary>
+        public LicenseAgreementView()
         {
-          
-
-            // ShowDialog blocks, so IsAccepted is read only after the window closes; closing it
-            // any way other than Ok leaves it false.
-            LicenseAgreementViewModel viewModel = ViewModelSource.Create<LicenseAgreementViewModel>();
-            viewModel.LicenseAgreementView = new LicenseAgreementView { Owner = GlobalContext.MainView };
-            viewModel.LicenseAgreementView.DataContext = viewModel;
-            viewModel.LicenseAgreementView.ShowDialog();
-            return viewModel;
+            InitializeComponent();
         }
-
-        public void Ok()
-        {
-            IsAccepted = true;
-            LicenseAgreementView.Close();
-        }
-
     }
 }

@@ -1,31 +1,31 @@
-using DevExpress.Mvvm.POCO;
-using System.Threading.Tasks;
+using System.ComponentModel;
 using System.Windows;
+
+using DevExpress.Xpf.Core;
 
 namespace Lanmerel.Keep.Windows
 {
-    public class LockDownViewModel : PanelViewModel
+    public partial class LockDownView
     {
-        public LockDownView LockDownView { get;  set; }
-
-        public static LockDownViewModel ShowDialog()
+        public LockDownView()
         {
-            LockDownViewModel viewModel = ViewModelSource.Create<LockDownViewModel>();
-
-            viewModel.LockDownView = new LockDownView { Owner = GlobalContext.MainView };
-            viewModel.LockDownView.DataContext = viewModel;
-            // Shown modelessly; the notice stays open until OnlineMode closes it.
-            viewModel.LockDownView.Show();
-            return viewModel;
+            InitializeComponent();
         }
 
-        protected override Task Initialize()
+        /// <summary>
+        /// Assumes DataContext is a LockDownViewModel; any other type throws on the cast.
+        /// </summary>
+        private async void LockDownLoaded(object sender, RoutedEventArgs e)
         {
-             return Task.CompletedTask;
+            await ((LockDownViewModel)DataContext).Loaded();
         }
-        public void OnlineMode()
+
+        private void OnClosing(object sender, CancelEventArgs e)
         {
-            this.LockDownView.Close();
+            // Default button is No, so pressing Enter keeps the window open.
+            var result = DXMessageBox.Show(Windows.Properties.Resources.Would_you_like_to_return_to_online_mode, Windows.Properties.Resources.Attention, MessageBoxButton.YesNo, MessageBoxImage.Asterisk, MessageBoxResult.No);
+            // Answering No cancels the close.
+            e.Cancel = result == MessageBoxResult.No;
         }
     }
 }
