@@ -523,7 +523,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <summary>
         /// Publishes the parameterized event to the message queue
         /// </summary>
-#if false // other version (FolderId, AppKey, ShardingService, TracePusher): Repository.Events.cs holds the PublishEventAsync in the build
+#if false // other version (FolderId, AppKey, ShardingService, TracePusher): Repository.Core.cs holds the PublishEventAsync in the build
         public async Task<EventMessage> PublishEventAsync(string folderId, string appKey, Moniker moniker, DateTime occurredOn, string clientDeviceId,
             BsonDocument eventData, bool bypassPermissions, bool bypassPush, params ObjectLink[] objectLinks)
         {
