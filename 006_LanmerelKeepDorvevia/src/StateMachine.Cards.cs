@@ -9,7 +9,7 @@ using Lanmerel.Keep.WebApi.Model;
 namespace Lanmerel.Keep.Dorvevia
 {
    /// <summary>
-   /// Card and input scanner commands, moved out of the left-out StateMachine.14.cs (there the card command
+   /// Card and input scanner commands, moved out of the left-out StateMachine.OtherVersion.cs (there the card command
    /// was AddOrUpdateCard3304; its callers name it AddModCard7304).
    /// </summary>
    public partial class StateMachine

@@ -16,7 +16,7 @@ namespace Lanmerel.Keep.Dorvevia
 {
     /// <summary>
     /// The controller's device specification, the configuration commands the database push
-    /// (StateMachine.16) queues, and the stored database queue (image "DorveviaDatabase").
+    /// (StateMachine.DatabasePreparation.cs) queues, and the stored database queue (image "DorveviaDatabase").
     /// </summary>
     public partial class StateMachine
     {

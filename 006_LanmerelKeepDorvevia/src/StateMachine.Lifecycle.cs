@@ -300,7 +300,7 @@ namespace Lanmerel.Keep.Dorvevia
             }
         }
 
-        #region 501 - Elevator Access Level Specification (moved from StateMachine.14.cs, where it was SetElevatorAccessLevelConfiguration)
+        #region 501 - Elevator Access Level Specification (moved from StateMachine.OtherVersion.cs, where it was SetElevatorAccessLevelConfiguration)
 
         /// <summary>
         /// Configures the global card options for limiting access
