@@ -88,7 +88,7 @@ namespace Lanmerel.Keep.Dorvevia
                         DeviceInstance = document.GetValue("DeviceInstance", BsonValue.Create(0)).AsInt32,
                         BacnetPort = document.GetValue("BacnetPort", BsonValue.Create(47808)).AsInt32,
                         FdAddress = document.GetValue("FdAddress", BsonValue.Create("")).IsBsonNull ? "" : document.GetValue("FdAddress", BsonValue.Create("")).AsString,
-                        FdLifeTime = !document.GetValue("FdLifeTime", BsonValue.Create(null)).IsBsonNull ? (int?)document.GetValue("FdLifeTime", BsonValue.Create(null)).AsNullableInt32 : null
+                        FdLifeTime = !document.GetValue("FdLifeTime", BsonValue.Create(null)).IsBsonNull ? document.GetValue("FdLifeTime", BsonValue.Create(null)).AsNullableInt32 : null
                     };
 
                     var auxAuxiliaryAuthenticationModule = document.GetValue("AuxAuxiliaryAuthenticationModule", AuxAuxiliaryAuthenticationModule.None);
@@ -139,7 +139,7 @@ namespace Lanmerel.Keep.Dorvevia
                         DeviceInstance = document.GetValue("DeviceInstance", BsonValue.Create(0)).AsInt32,
                         BacnetPort = document.GetValue("BacnetPort", BsonValue.Create(47808)).AsInt32,
                         FdAddress = document.GetValue("FdAddress", BsonValue.Create("")).IsBsonNull ? "" : document.GetValue("FdAddress", BsonValue.Create("")).AsString,
-                        FdLifeTime = !document.GetValue("FdLifeTime", BsonValue.Create(null)).IsBsonNull ? (int?)document.GetValue("FdLifeTime", BsonValue.Create(null)).AsNullableInt32 : null
+                        FdLifeTime = !document.GetValue("FdLifeTime", BsonValue.Create(null)).IsBsonNull ? document.GetValue("FdLifeTime", BsonValue.Create(null)).AsNullableInt32 : null
                     };
                     break;
                 }
@@ -234,7 +234,7 @@ namespace Lanmerel.Keep.Dorvevia
                         DeviceInstance = document.GetValue("DeviceInstance", BsonValue.Create(0)).AsInt32,
                         BacnetPort = document.GetValue("BacnetPort", BsonValue.Create(47808)).AsInt32,
                         FdAddress = document.GetValue("FdAddress", BsonValue.Create("")).IsBsonNull ? "" : document.GetValue("FdAddress", BsonValue.Create("")).AsString,
-                        FdLifeTime = !document.GetValue("FdLifeTime", BsonValue.Create(null)).IsBsonNull ? (int?)document.GetValue("FdLifeTime", BsonValue.Create(null)).AsNullableInt32 : null
+                        FdLifeTime = !document.GetValue("FdLifeTime", BsonValue.Create(null)).IsBsonNull ? document.GetValue("FdLifeTime", BsonValue.Create(null)).AsNullableInt32 : null
                     };
 
                     var auxAuxiliaryAuthenticationModule = document.GetValue("AuxAuxiliaryAuthenticationModule", AuxAuxiliaryAuthenticationModule.None);

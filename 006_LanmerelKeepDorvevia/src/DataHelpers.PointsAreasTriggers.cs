@@ -196,7 +196,7 @@ namespace Lanmerel.Keep.Dorvevia
                 // A non-numeric value yields null instead of throwing. A double that is not a
                 // whole number may still fail in AsNullableInt32, since only the numeric check
                 // guards it.
-                info.HoldTime = hold_time.IsBsonNull || !hold_time.IsNumeric ? (int?)null : hold_time.AsNullableInt32;
+                info.HoldTime = hold_time.IsBsonNull || !hold_time.IsNumeric ? null : hold_time.AsNullableInt32;
 
                 // A non-boolean stored value reads as false rather than throwing.
                 var is_disabled = document.GetValue("IsDisabled", BsonBoolean.Create(false));

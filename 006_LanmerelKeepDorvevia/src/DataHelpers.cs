@@ -1098,19 +1098,19 @@ namespace Lanmerel.Keep.Dorvevia
             switch (nNakCode)
             {
                 case 0:
-                    return (String)("invalid header");
+                    return "invalid header";
                 case 1:
-                    return (String)("invalid command type");
+                    return "invalid command type";
                 case 2:
-                    return (String)("invalid command extension");
+                    return "invalid command extension";
                 case 3:
-                    return (String)("invalid spec block or record size");
+                    return "invalid spec block or record size";
                 case 4:
-                    return (String)("invalid data");
+                    return "invalid data";
                 case 5:
-                    return (String)("command requires LOG-ON");
+                    return "command requires LOG-ON";
                 case 6:
-                    return (String)("not accepted on STANDBY channel");
+                    return "not accepted on STANDBY channel";
                 default:
                     // Unlisted NAK codes, including negative ones, are shown with their raw
                     // number.

@@ -227,7 +227,7 @@ namespace Lanmerel.Keep.Dorvevia
             var mode = new CC_ACRMODE
             {
                 scp_number = (short)this.ScpId,
-                acr_number = (short)((DorveviaPeripheralInfo)reader).ControllerIndex,
+                acr_number = (short)reader.ControllerIndex,
                 acr_mode = (short)(
                 (short)accessMethod == 0 ? 5 :
                 (short)accessMethod == 1 ? 6 :

@@ -195,7 +195,7 @@ namespace Lanmerel.Keep.Dorvevia
             {
                 Command = 311,
                 CommandData = new CC_UNLOCK { scp_number = (short)ScpId, acr_number = (short)reader.ControllerIndex, floor_number = floor },
-                EventModel = floor > 0 ? new ElevatorMomentarilyUnlockEvent { Reader = reader.CommonName, Floor = floor } : (CommandEventModel)new MomentarilyUnlockEvent { Reader = reader.CommonName },
+                EventModel = floor > 0 ? new ElevatorMomentarilyUnlockEvent { Reader = reader.CommonName, Floor = floor } : new MomentarilyUnlockEvent { Reader = reader.CommonName },
                 LinkedItems = new[] { reader.AsObjectLink("Reader") }
             });
         }
@@ -214,7 +214,7 @@ namespace Lanmerel.Keep.Dorvevia
             {
                 Command = 312,
                 CommandData = new CC_PROCEDURE { scp_number = (short)ScpId, proc_number = (short)procedureIndex, command = start ? (int)prc_cmnd.prcSTART : (int)prc_cmnd.prcCANCEL },
-                EventModel = start ? new ActivateProcedureEvent { Procedure = procedure } : (CommandEventModel)new CanceleProcedureEvent { Procedure = procedure }
+                EventModel = start ? new ActivateProcedureEvent { Procedure = procedure } : new CanceleProcedureEvent { Procedure = procedure }
             });
         }
 
