@@ -188,8 +188,7 @@ namespace Lanmerel.Keep.Dorvevia
         return null;
       try
       {
-        var ai = BsonSerializer.Deserialize<AttendeeInfo>(document);
-        return ai;
+        return BsonSerializer.Deserialize<AttendeeInfo>(document);
       }
       catch (Exception)
       {
@@ -228,8 +227,7 @@ namespace Lanmerel.Keep.Dorvevia
 
       try
       {
-        var hol = BsonSerializer.Deserialize<HolidayDayInfo>(document);
-        return hol;
+        return BsonSerializer.Deserialize<HolidayDayInfo>(document);
       }
       catch (Exception)
       {}

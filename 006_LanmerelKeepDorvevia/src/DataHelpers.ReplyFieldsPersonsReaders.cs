@@ -262,8 +262,7 @@ namespace Lanmerel.Keep.Dorvevia
 		public static BsonDocument BsonBase64ToBsonDocument(this string source)
 		{
 			var bytes = Convert.FromBase64String(source);
-			var bson = BsonSerializer.Deserialize<BsonDocument>(bytes);
-			return bson;
+			return BsonSerializer.Deserialize<BsonDocument>(bytes);
 		}
 
 		/// <summary>

@@ -1135,9 +1135,7 @@ namespace Lanmerel.Keep.Dorvevia
 
             // The result is tagged Local, but no time-zone offset is applied. The epoch count is
             // read as local wall-clock time.
-            DateTime targetDate = new DateTime(baseFileTime, DateTimeKind.Local);
-
-            return targetDate;
+            return new DateTime(baseFileTime, DateTimeKind.Local);
         }
 
         /// <summary>
@@ -1153,9 +1151,7 @@ namespace Lanmerel.Keep.Dorvevia
             // For example, 0 gives 1970-01-01 00:00:00 UTC.
             long baseFileTime = e_sec * TimeSpan.TicksPerSecond + baseDate.Ticks;
 
-            DateTime targetDate = new DateTime(baseFileTime, DateTimeKind.Utc);
-
-            return targetDate;
+            return new DateTime(baseFileTime, DateTimeKind.Utc);
         }
 
         /// <summary>

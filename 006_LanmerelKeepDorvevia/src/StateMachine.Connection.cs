@@ -32,10 +32,9 @@ namespace Lanmerel.Keep.Dorvevia
             if (message.Status != CommunicationStatusEnum.Ok)
             {
                 Log.Information("{instance}/{macAddress} is now flagged as disconnected", AssignedToClient?.CommonName, (object)MacAddress);
-                StateMachine machine = this;
                 // Shutdown is started without being awaited, so it runs at the same time as the
                 // status update and event publishing below.
-                Task.Run(() => machine.Shutdown());
+                Task.Run(() => Shutdown());
                 // If no client is assigned, there is no instance or folder to report to, so
                 // nothing is published.
                 if (AssignedToClient == null)

@@ -380,8 +380,7 @@ namespace Lanmerel.Keep.Dorvevia
 
             // Skip(instance - 1) picks the nth matching weekday; only values 1 to 4 index
             // directly, and anything above 4 is clamped to the last occurrence instead.
-            var date = instance > 4 ? dates.Last().Day : dates.Skip(instance - 1).Take(1).First().Day;
-            return date;
+            return instance > 4 ? dates.Last().Day : dates.Skip(instance - 1).Take(1).First().Day;
         }
 
 

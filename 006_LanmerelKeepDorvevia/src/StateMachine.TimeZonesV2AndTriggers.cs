@@ -140,7 +140,7 @@ namespace Lanmerel.Keep.Dorvevia
             });
             // Union compares these anonymous items by value, so identical pieces from different
             // source rows collapse into one interval.
-            var total = test0.Union(test1).Union(test2).Select(ss => new ScheduleDurationItem
+            return test0.Union(test1).Union(test2).Select(ss => new ScheduleDurationItem
             {
                 DayMask = ss.D,
                 StartingAt = TimeSpan.FromMinutes(ss.H1 + ss.M1 + ss.S1),
@@ -148,7 +148,6 @@ namespace Lanmerel.Keep.Dorvevia
                 Holiday = ss.Holiday,
                 HolidayExceptions = ss.HolidayExceptions
             }).ToArray();
-            return total;
         }
         #endregion
 
