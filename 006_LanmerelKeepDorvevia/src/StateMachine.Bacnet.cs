@@ -9,7 +9,7 @@ namespace Lanmerel.Keep.Dorvevia
     public partial class StateMachine
     {
         #region Methods ([Utility])
-        public async Task UpdateThird1140(DateTime? lastUpdatedOn, bool isForDb = false)
+        public async Task UpdateBacnet(DateTime? lastUpdatedOn, bool isForDb = false)
         {
             // Errors from the refresh are swallowed, so the method goes on with the cached
             // ControllerModel, and a missing record leaves it unchanged.

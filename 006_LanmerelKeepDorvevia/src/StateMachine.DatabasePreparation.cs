@@ -435,7 +435,7 @@ namespace Lanmerel.Keep.Dorvevia
             {
             }
 
-            await this.UpdateThird1140(null, true);
+            await this.UpdateBacnet(null, true);
 
             // Time zones are queued after all other configuration and receive the same ordered
             // holidays used above.

@@ -81,7 +81,7 @@ namespace Lanmerel.Keep.Dorvevia
 
         private static ScheduleDurationItem[] GetDurations(ScheduleInfo schedule)
         {
-            var test = schedule.ScheduleDurations.Select(sd => new
+            var intervals = schedule.ScheduleDurations.Select(sd => new
             {
                 Day = sd.DayMask,
                 StartTimeSpan = sd.StartingAt,
@@ -93,7 +93,7 @@ namespace Lanmerel.Keep.Dorvevia
             // Intervals are split at midnight. Here an interval that ends before 24:00 is kept
             // whole. For these items the Duration field carries the end time of day, not the
             // length.
-            var test0 = test.Where(s => s.StartTimeSpan + s.Duration < new TimeSpan(1, 0, 0, 0)).Select(s => new
+            var sameDay = intervals.Where(s => s.StartTimeSpan + s.Duration < new TimeSpan(1, 0, 0, 0)).Select(s => new
             {
                 D = s.Day,
                 DR = 1,
@@ -109,7 +109,7 @@ namespace Lanmerel.Keep.Dorvevia
 
             // The first part of an interval that reaches or passes 24:00 is clipped to end at
             // 23:59:59. For example, a 22:00 start with 4h gives 22:00–23:59:59.
-            var test1 = test.Where(s => s.StartTimeSpan + s.Duration >= new TimeSpan(1, 0, 0, 0)).Select(s => new
+            var untilMidnight = intervals.Where(s => s.StartTimeSpan + s.Duration >= new TimeSpan(1, 0, 0, 0)).Select(s => new
             {
                 D = s.Day,
                 DR = 1,
@@ -125,7 +125,7 @@ namespace Lanmerel.Keep.Dorvevia
 
             // Moves each day bit one place up so the spilled part lands on the following day: 1→2,
             // 2→4 … 32→64, and 64 wraps to 1. For example, mask 64 becomes 1 and mask 3 becomes 6.
-            var test2 = test.Where(s => s.StartTimeSpan + s.Duration > new TimeSpan(1, 0, 0, 0)).Select(s => new
+            var nextDay = intervals.Where(s => s.StartTimeSpan + s.Duration > new TimeSpan(1, 0, 0, 0)).Select(s => new
             {
                 D = (Convert.ToBoolean(1 & s.Day) ? 2 : 0) + (Convert.ToBoolean(2 & s.Day) ? 4 : 0) + (Convert.ToBoolean(4 & s.Day) ? 8 : 0) + (Convert.ToBoolean(8 & s.Day) ? 16 : 0) + (Convert.ToBoolean(16 & s.Day) ? 32 : 0) + (Convert.ToBoolean(32 & s.Day) ? 64 : 0) + (Convert.ToBoolean(64 & s.Day) ? 1 : 0),
                 DR = 2,
@@ -140,7 +140,7 @@ namespace Lanmerel.Keep.Dorvevia
             });
             // Union compares these anonymous items by value, so identical pieces from different
             // source rows collapse into one interval.
-            return test0.Union(test1).Union(test2).Select(ss => new ScheduleDurationItem
+            return sameDay.Union(untilMidnight).Union(nextDay).Select(ss => new ScheduleDurationItem
             {
                 DayMask = ss.D,
                 StartingAt = TimeSpan.FromMinutes(ss.H1 + ss.M1 + ss.S1),
