@@ -170,8 +170,8 @@ namespace Reports.ReportLogic
                         // The Metadata entry whose Application matches AplicationName is the
                         // custom form; SingleOrDefault throws if two entries match, and the catch
                         // below then leaves the value empty.
-                        var customForm = ((BsonValue)item["Metadata"]).AsBsonArray.Any(a => a["Application"] == ((string)ReportPerams.AplicationName));
-                        var cf2 = customForm ? ((BsonValue)item["Metadata"]).AsBsonArray.SingleOrDefault(y => y["Application"] == ((string)ReportPerams.AplicationName)) : null;
+                        var customForm = item["Metadata"].AsBsonArray.Any(a => a["Application"] == ((string)ReportPerams.AplicationName));
+                        var cf2 = customForm ? item["Metadata"].AsBsonArray.SingleOrDefault(y => y["Application"] == ((string)ReportPerams.AplicationName)) : null;
 
 
                         if (cf2 != null)
@@ -206,7 +206,7 @@ namespace Reports.ReportLogic
                 {
                     // Each tag is followed by one space, so ["A","B"] gives "A B " with a trailing
                     // space.
-                    result.Tags = (BsonValue)item["Tags"] is BsonNull ? "" : string.Concat(((BsonValue)item["Tags"]).AsBsonArray.Select(y => $"{y} "));
+                    result.Tags = item["Tags"] is BsonNull ? "" : string.Concat(item["Tags"].AsBsonArray.Select(y => $"{y} "));
                 }
                 catch (Exception ex) 
                 {

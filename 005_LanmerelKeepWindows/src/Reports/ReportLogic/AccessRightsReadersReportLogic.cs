@@ -406,7 +406,7 @@ public class AccessRightsReadersReportLogic : BaseReportLogic
             (race as IDictionary<string, object>)[ReportPerams.CustomFormProperty] = cardCount;
             try
             {
-                race.Tags = (object)item["Tags"] is MongoDB.Bson.BsonNull ? "" : string.Concat(item["Tags"].AsBsonArray.Select(y => $"{y} " ));
+                race.Tags = item["Tags"] is MongoDB.Bson.BsonNull ? "" : string.Concat(item["Tags"].AsBsonArray.Select(y => $"{y} " ));
             }
             catch (Exception)
             {

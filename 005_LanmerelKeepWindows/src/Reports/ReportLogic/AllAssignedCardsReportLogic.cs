@@ -175,11 +175,11 @@ namespace Reports.ReportLogic
                 dynamic etoPerson = new ExpandoObject();
 
                 bool hidePersonDetails = ReportPerams.HidePersonDetails;
-                var personKey = ((BsonValue)item["_id"]).ToString();
+                var personKey = item["_id"].ToString();
 
                 // With HidePersonDetails the person's key stands in for the name and both contact
                 // fields are empty.
-                etoPerson.Person = hidePersonDetails ? personKey : (string)((BsonValue)item["CommonName"]).ToString();
+                etoPerson.Person = hidePersonDetails ? personKey : item["CommonName"].ToString();
                 // Takes the first address whose type list includes EmailAddress and whose Type is
                 // Work; null when there is none.
                 etoPerson.WorkEmail = hidePersonDetails
@@ -192,28 +192,28 @@ namespace Reports.ReportLogic
                     : personKey != null
                         ? item["Addresses"].AsBsonArray.Where(y => y["_t"].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Work").Select(z => z["Number"]).FirstOrDefault()?.ToString()
                         : string.Empty;
-                etoPerson.DisplayCardNumber = item.Contains("CardAssignments") ? ((BsonValue)item["CardAssignments"]["DisplayCardNumber"]).ToString() : "";
-                etoPerson.EncodedCardNumber = item.Contains("CardAssignments") ? ((BsonValue)item["CardAssignments"]["EncodedCardNumber"]).ToString() : "";
+                etoPerson.DisplayCardNumber = item.Contains("CardAssignments") ? item["CardAssignments"]["DisplayCardNumber"].ToString() : "";
+                etoPerson.EncodedCardNumber = item.Contains("CardAssignments") ? item["CardAssignments"]["EncodedCardNumber"].ToString() : "";
                 // Active is the inverse of IsDisabled, written as the text "True" or "False"; if
                 // IsDisabled is absent the result is an empty string.
-                etoPerson.Active = (!((BsonValue)item["CardAssignments"])?["IsDisabled"]?.ToBoolean()).ToString();
+                etoPerson.Active = (!item["CardAssignments"]?["IsDisabled"]?.ToBoolean()).ToString();
                 // Uses the CommonName of the first BadgeType link, or an empty string when the
                 // person has none.
                 etoPerson.BadgeType = ((IEnumerable<BsonValue>)item["ObjectLinks"]
                        .AsBsonArray)
                    .Where(a => a["Relation"] == "BadgeType")
-                    ?.Select(c => ((BsonValue)c["CommonName"]).ToString()).FirstOrDefault() ?? "";
+                    ?.Select(c => c["CommonName"].ToString()).FirstOrDefault() ?? "";
                 // Stored dates are read as UTC and then shifted into the time zone chosen for the
                 // report.
-                etoPerson.ActiveOn = item.Contains("CardAssignments") ? ConvertToLocal(((BsonValue)item["CardAssignments"])?["ActiveOn"]?.ToUniversalTime(), ReportPerams.TimeZone) : null;
-                etoPerson.ExpiresOn = item.Contains("CardAssignments") ? ConvertToLocal(((BsonValue)item["CardAssignments"])?["ExpiresOn"]?.ToUniversalTime(), ReportPerams.TimeZone) : null;
-                etoPerson.ManagerLevel = ((BsonValue)item["CardAssignments"]["ManagerLevel"]).ToString();
+                etoPerson.ActiveOn = item.Contains("CardAssignments") ? ConvertToLocal(item["CardAssignments"]?["ActiveOn"]?.ToUniversalTime(), ReportPerams.TimeZone) : null;
+                etoPerson.ExpiresOn = item.Contains("CardAssignments") ? ConvertToLocal(item["CardAssignments"]?["ExpiresOn"]?.ToUniversalTime(), ReportPerams.TimeZone) : null;
+                etoPerson.ManagerLevel = item["CardAssignments"]["ManagerLevel"].ToString();
                 {
                     try
                     {
                         // Tags are joined with a trailing space after each one, so ["a","b"]
                         // becomes "a b ". A null, absent or non-array Tags gives an empty string.
-                        etoPerson.Tags = (BsonValue)item["Tags"] is BsonNull ? "" : string.Concat(((BsonValue)item["Tags"]).AsBsonArray.Select(y => string.Format("{0} ", y)));
+                        etoPerson.Tags = item["Tags"] is BsonNull ? "" : string.Concat(item["Tags"].AsBsonArray.Select(y => string.Format("{0} ", y)));
                     }
                     catch (Exception)
                     {

@@ -212,30 +212,30 @@ namespace Reports.ReportLogic
                 string id = item["_id"].ToString();
                 // ObjectLinks holds the single access-level link by this point, because of the
                 // unwind in the pipeline.
-                row.AcessLevel = ((BsonValue)item["ObjectLinks"]["CommonName"]).ToString();
+                row.AcessLevel = item["ObjectLinks"]["CommonName"].ToString();
 
                 // TryGetValue is false for the rows kept for people without cards, so both card
                 // numbers fall back to an empty string.
-                row.DisplayCardNumber = item.TryGetValue("CardAssignments", out var value) ? (((BsonValue)value["DisplayCardNumber"]).ToString()) : "";
-                row.EncodedCardNumber = item.TryGetValue("CardAssignments", out var value1) ? (((BsonValue)value1["EncodedCardNumber"]).ToString()) : "";
+                row.DisplayCardNumber = item.TryGetValue("CardAssignments", out var value) ? (value["DisplayCardNumber"].ToString()) : "";
+                row.EncodedCardNumber = item.TryGetValue("CardAssignments", out var value1) ? (value1["EncodedCardNumber"].ToString()) : "";
 
                 // Hiding person details shows the person's document id instead of the name and
                 // leaves both work contacts empty.
-                row.Person = hideDetails ? ((BsonValue)item["_id"]).ToString() : ((BsonValue)item["CommonName"]).ToString();
+                row.Person = hideDetails ? item["_id"].ToString() : item["CommonName"].ToString();
                 // This takes the first address whose _t array includes "EmailAddress" and whose
                 // Type is "Work", or null if there is none.
-                row.WorkEmail = hideDetails ? string.Empty : id != null ? ((BsonValue)item["Addresses"].AsBsonArray.Where(y =>
-                    y["_t"].AsBsonArray.Any(t => t.ToString() == "EmailAddress") && y["Type"] == "Work").Select(z => z["MailTo"]).FirstOrDefault())?.ToString() : string.Empty;
-                row.WorkPhone = hideDetails ? string.Empty : id != null ? ((BsonValue)item["Addresses"].AsBsonArray.Where(y =>
-                    y["_t"].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Work").Select(z => z["Number"]).FirstOrDefault())?.ToString() : string.Empty;
-                row.BadgeType = (item.TryGetValue("BadgeType", out var badgeType) ? ((BsonValue)badgeType["CommonName"]).ToString(): string.Empty);
+                row.WorkEmail = hideDetails ? string.Empty : id != null ? item["Addresses"].AsBsonArray.Where(y =>
+                    y["_t"].AsBsonArray.Any(t => t.ToString() == "EmailAddress") && y["Type"] == "Work").Select(z => z["MailTo"]).FirstOrDefault()?.ToString() : string.Empty;
+                row.WorkPhone = hideDetails ? string.Empty : id != null ? item["Addresses"].AsBsonArray.Where(y =>
+                    y["_t"].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Work").Select(z => z["Number"]).FirstOrDefault()?.ToString() : string.Empty;
+                row.BadgeType = (item.TryGetValue("BadgeType", out var badgeType) ? badgeType["CommonName"].ToString(): string.Empty);
                 try
                 {
                     // Null Tags become an empty string, and otherwise each tag is followed by one
                     // space, so ["a","b"] becomes "a b ". A missing Tags field throws, and the
                     // catch turns that into an empty string as well.
-                    row.Tags = ((BsonValue)item["Tags"]) is BsonNull ? "" : 
-                        string.Concat(((BsonValue)item["Tags"]).AsBsonArray.Select(y => string.Format("{0} ", y)));
+                    row.Tags = item["Tags"] is BsonNull ? "" : 
+                        string.Concat(item["Tags"].AsBsonArray.Select(y => string.Format("{0} ", y)));
                 }
                 catch (Exception)
                 {

@@ -323,7 +323,7 @@ namespace Reports.ReportLogic
                                 .Deserialize<ExpandoObject>(relation["Values"].ToString())
                                 .ToDictionary(x => x.Key, y => y.Value is DateTime
                                     ? ((DateTime)y.Value).ToLocalTime()
-                                    : (object)y.Value)
+                                    : y.Value)
                                 .TryGetValue(ReportPerams.CustomFormProperty, out object temp)
                                 ? temp.ToString()
                                 : "";

@@ -147,7 +147,7 @@ namespace Reports.ReportLogic
                 // Dates are shown in the caller's time zone, though matching was done in UTC.
                 d.OccurredOn = ConvertToLocal(item["OccurredOn"]["Date"].ToUniversalTime(), ReportPerams.TimeZone);
                 d.Action = item["EventData"].AsBsonDocument.Contains("Action") ? ((dynamic)item["EventData"]["Action"]).ToString() : "";
-                d.Types = item["EventData"].AsBsonDocument.Contains("Types") ? string.Join(", ", ((BsonArray)item["EventData"]["Types"].AsBsonArray).Select(y => ((dynamic)y).ToString())) : "" ;
+                d.Types = item["EventData"].AsBsonDocument.Contains("Types") ? string.Join(", ", item["EventData"]["Types"].AsBsonArray.Select(y => ((dynamic)y).ToString())) : "" ;
                 // Only the first "User" link is shown; without one, User is empty.
                 d.User = item["ObjectLinks"].AsBsonArray.Where(y => y["Relation"] == "User").Select(c => c["CommonName"].AsString).FirstOrDefault() ?? "";
                 d.MessageShort = ((dynamic)item["MessageShort"]).ToString();

@@ -322,7 +322,7 @@ namespace Reports.ReportLogic
         {
             var results = await Connect(query);
             // If no result or no "Count" field comes back, this yields 0 rather than throwing.
-            return ((BsonDocument)results.FirstOrDefault())?["Count"]?.AsInt32 ?? default(int);
+            return results.FirstOrDefault()?["Count"]?.AsInt32 ?? default(int);
         }
 
         private async Task GetBuckets()
@@ -339,8 +339,8 @@ namespace Reports.ReportLogic
         {
             List<object> items = new List<object>();
 
-            ((dynamic)ReportPerams)["Start"] = Buckets.ElementAt(index)["_id"]["min"];
-            ((dynamic)ReportPerams)["End"] = Buckets.ElementAt(index)["_id"]["max"];
+            ReportPerams["Start"] = Buckets.ElementAt(index)["_id"]["min"];
+            ReportPerams["End"] = Buckets.ElementAt(index)["_id"]["max"];
 
             // Start and End were just written into ReportPerams from this bucket's min and max, so
             // GetQuery must read them to limit the query to this bucket. ReportPerams must accept

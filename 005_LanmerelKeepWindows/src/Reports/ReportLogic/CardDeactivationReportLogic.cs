@@ -147,8 +147,8 @@ namespace Reports.ReportLogic {
                 dynamic ret = new ExpandoObject();
                 // A null person id becomes an empty string, and the same goes for a null common
                 // name, so the Person column is never null.
-                string personKey = ((BsonValue)item["Person"]["_id"]) is BsonNull ? string.Empty : ((object)item["Person"]["_id"]).ToString();
-                ret.Person = showEverything ? personKey : ((BsonValue)item["Person"]["CommonName"]) is BsonNull ? string.Empty : ((object)item["Person"]["CommonName"]).ToString();
+                string personKey = item["Person"]["_id"] is BsonNull ? string.Empty : item["Person"]["_id"].ToString();
+                ret.Person = showEverything ? personKey : item["Person"]["CommonName"] is BsonNull ? string.Empty : item["Person"]["CommonName"].ToString();
                 // An address counts only if its _t array contains the type and it is marked Work.
                 // With no match the result is null instead of empty.
                 ret.WorkEmail = showEverything ? string.Empty
@@ -164,9 +164,9 @@ namespace Reports.ReportLogic {
                 ret.ActiveOn = ConvertToLocal((item["EventData"]["AfterData"]["ActiveOn"]).ToUniversalTime(), ReportPerams.TimeZone);
                 ret.DeactivatedOn = ConvertToLocal((item["OccurredOn"]["Date"].ToUniversalTime()), ReportPerams.TimeZone);
 
-                ret.User = showEverything ? ((BsonValue)item["EventData"]["User"]["LinkedObjectKey"]) is BsonNull ? "" : ((object)item["EventData"]["User"]["LinkedObjectKey"]).ToString()
-                    : ((object)item["EventData"]["User"]["CommonName"]).ToString();
-                ret.Note = ((BsonValue)item["EventData"]["AfterData"]["Note"]) is BsonNull ? "" : ((object)item["EventData"]["AfterData"]["Note"]).ToString();
+                ret.User = showEverything ? item["EventData"]["User"]["LinkedObjectKey"] is BsonNull ? "" : item["EventData"]["User"]["LinkedObjectKey"].ToString()
+                    : item["EventData"]["User"]["CommonName"].ToString();
+                ret.Note = item["EventData"]["AfterData"]["Note"] is BsonNull ? "" : item["EventData"]["AfterData"]["Note"].ToString();
                 // A person without a BadgeType link leaves BadgeType null.
                 ret.BadgeType = item["Person"]["ObjectLinks"].AsBsonArray.FirstOrDefault(z => z["Relation"].ToString() == "BadgeType")?["CommonName"].ToString();
                 ret.AccessLevels = string.Join(", ", item["Person"]["ObjectLinks"].AsBsonArray.Where(a => a["Relation"] == "AccessLevel").Select(x => x.AsBsonDocument).Select(c => c["CommonName"].AsString));

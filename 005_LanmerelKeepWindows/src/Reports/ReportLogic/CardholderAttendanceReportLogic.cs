@@ -250,14 +250,14 @@ namespace Reports.ReportLogic
                     dynamic data = new ExpandoObject();
                     // With details hidden, the person's id stands in for the name, and email and
                     // mobile are blanked.
-                    data.Person = hidePersonDetails ? ((BsonValue)item.Value["ObjectLinks"]["LinkedObjectId"])?.ToString() : item.Value["ObjectLinks"]["CommonName"] is BsonNull ? "" : ((BsonValue)item.Value["ObjectLinks"]["CommonName"])?.ToString();
+                    data.Person = hidePersonDetails ? item.Value["ObjectLinks"]["LinkedObjectId"]?.ToString() : item.Value["ObjectLinks"]["CommonName"] is BsonNull ? "" : item.Value["ObjectLinks"]["CommonName"]?.ToString();
                     // Only the first Work email and the first Mobile phone are reported.
                     data.Email = hidePersonDetails ? "" : norms.Key != null ? norms.Value["Addresses"].AsBsonArray.Where(y => y["_t"].AsBsonArray.Any(t => t.ToString() == "EmailAddress") && y["Type"] == "Work").Select(z => z["MailTo"]).FirstOrDefault()?.ToString() : string.Empty;
 
                     data.Mobile = hidePersonDetails ? "" : norms.Key != null ? norms.Value["Addresses"].AsBsonArray.Where(y => y["_t"].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Mobile").Select(z => z["Number"]).FirstOrDefault()?.ToString() : string.Empty;
                     data.ArrivalTime = (DateTime)item.Value["OccurredOn"]["Date"];
                     data.ArrivalTime_Local = (DateTime)item.Value["EventData"]["MessageTime"];
-                    string ControllerID = item.Value["Controller"].AsBsonArray.Select(z => ((BsonValue)z["LinkedObjectId"])?.ToString()).FirstOrDefault();
+                    string ControllerID = item.Value["Controller"].AsBsonArray.Select(z => z["LinkedObjectId"]?.ToString()).FirstOrDefault();
                     string ConTimeZone = "";
                     try
                     {
@@ -268,7 +268,7 @@ namespace Reports.ReportLogic
                         // link) makes TryGetValue throw, which the catch turns into an empty time
                         // zone.
                         var stored = ControllerTimeZones.TryGetValue(ControllerID, out string value) ? GetControllerTimeZoneAsync(value.ToString()) : "";
-                        ConTimeZone = item.Value["EventData"].AsBsonDocument.Contains("Timezone") && ((BsonValue)item.Value["EventData"]["Timezone"]) != null ? GetControllerTimeZoneAsync(((BsonValue)item.Value["EventData"]["Timezone"]).ToString()) : !string.IsNullOrEmpty(stored) ? stored : "Timezone Not Set";
+                        ConTimeZone = item.Value["EventData"].AsBsonDocument.Contains("Timezone") && item.Value["EventData"]["Timezone"] != null ? GetControllerTimeZoneAsync(item.Value["EventData"]["Timezone"].ToString()) : !string.IsNullOrEmpty(stored) ? stored : "Timezone Not Set";
 
                     }
                     catch (Exception ex)
@@ -284,14 +284,14 @@ namespace Reports.ReportLogic
                     // null.
                     data.BadgeType = norms.Key != null ? norms.Value["ObjectLinks"].AsBsonArray.SingleOrDefault(x => x["Relation"] == "BadgeType")?["CommonName"].ToString() : string.Empty;
 
-                    data.CardUsed = ((BsonValue)item.Value["EventData"]["DisplayedCardNumber"]).ToString();
+                    data.CardUsed = item.Value["EventData"]["DisplayedCardNumber"].ToString();
                     data.Reader = item.Value["EventData"].AsBsonDocument.GetValue("Reader", "").ToString();
                     (data as IDictionary<string, object>)[ReportPerams.CustomFormProperty] = customFormValue;
                     try
                     {
                         // Each tag is followed by a space, so a non-empty result ends with a
                         // trailing space.
-                        data.Tags = norms.Key != null ? norms.Value["Tags"] is BsonNull ? "" : string.Concat(((BsonValue)norms.Value["Tags"]).AsBsonArray.Select(y => $"{y} ")) : string.Empty;
+                        data.Tags = norms.Key != null ? norms.Value["Tags"] is BsonNull ? "" : string.Concat(norms.Value["Tags"].AsBsonArray.Select(y => $"{y} ")) : string.Empty;
 
                     }
                     catch (Exception)
@@ -373,7 +373,7 @@ namespace Reports.ReportLogic
             {
                 var document = aggStream.Document;
                 dynamic data = new ExpandoObject();
-                data.ControllerID = ((BsonValue)document["_id"]).ToString();
+                data.ControllerID = document["_id"].ToString();
                 data.TimeZone = GetStringOrNull(document, "TimeZone");
                 // Controllers without a TimeZone are left out of the cache. A duplicate controller
                 // id makes Add throw, which stops the load.

@@ -64,7 +64,7 @@ namespace Reports.ReportLogic
                   new BsonDocument {
                         {"$match",new BsonDocument{
                             {
-                                "InstanceScopeId",new BsonObjectId(new ObjectId(((ObjectLinkItem)Folder.ObjectLinks.SingleOrDefault(x=>x.Relation == "InstanceScope")).LinkedObjectKey))
+                                "InstanceScopeId",new BsonObjectId(new ObjectId(Folder.ObjectLinks.SingleOrDefault(x=>x.Relation == "InstanceScope").LinkedObjectKey))
                             }
                         }}
                     } :
@@ -73,7 +73,7 @@ namespace Reports.ReportLogic
                 {"$match", new BsonDocument{
                     {
 
-                        "ResourceInstanceId",new BsonObjectId(new ObjectId(((ObjectLinkItem)Folder.ObjectLinks.SingleOrDefault(x=>x.Relation == "InInstance")).LinkedObjectKey))}
+                        "ResourceInstanceId",new BsonObjectId(new ObjectId(Folder.ObjectLinks.SingleOrDefault(x=>x.Relation == "InInstance").LinkedObjectKey))}
                     }
                 }
             });

@@ -92,7 +92,7 @@ namespace Reports.ReportLogic
                                 {"ResourceInstanceId",
 
                                     new BsonObjectId(
-                                        new ObjectId( ((BaseInfo) Folder).ObjectLinks.SingleOrDefault(x => x.Relation == "InInstance").LinkedObjectKey)
+                                        new ObjectId( Folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InInstance").LinkedObjectKey)
                                     )
                                 }
                             }
@@ -108,7 +108,7 @@ namespace Reports.ReportLogic
                                 {"InstanceScopeId",
 
                                     new BsonObjectId(
-                                        new ObjectId( ((BaseInfo)Folder).ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                                        new ObjectId( Folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
                                     )
                                 }
                             }
@@ -189,7 +189,7 @@ namespace Reports.ReportLogic
                                 {"ResourceInstanceId",
 
                                     new BsonObjectId(
-                                        new ObjectId( ((BaseInfo) Folder).ObjectLinks.SingleOrDefault(x => x.Relation == "InInstance").LinkedObjectKey)
+                                        new ObjectId( Folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InInstance").LinkedObjectKey)
                                     )
                                 }
                             }
@@ -205,7 +205,7 @@ namespace Reports.ReportLogic
                                 {"InstanceScopeId",
 
                                     new BsonObjectId(
-                                        new ObjectId( ((BaseInfo)Folder).ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                                        new ObjectId( Folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
                                     )
                                 }
                             }
@@ -264,7 +264,7 @@ namespace Reports.ReportLogic
                                 {"ResourceInstanceId",
 
                                     new BsonObjectId(
-                                        new ObjectId( ((BaseInfo) Folder).ObjectLinks.SingleOrDefault(x => x.Relation == "InInstance").LinkedObjectKey)
+                                        new ObjectId( Folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InInstance").LinkedObjectKey)
                                     )
                                 }
                             }
@@ -280,7 +280,7 @@ namespace Reports.ReportLogic
                                 {"InstanceScopeId",
 
                                     new BsonObjectId(
-                                        new ObjectId( ((BaseInfo)Folder).ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
+                                        new ObjectId( Folder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope").LinkedObjectKey)
                                     )
                                 }
                             }

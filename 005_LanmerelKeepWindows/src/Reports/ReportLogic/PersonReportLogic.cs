@@ -255,10 +255,10 @@ namespace Reports.ReportLogic
 
                     CustomFormModel t = JsonConvert.DeserializeObject<CustomFormModel>(cf);
 
-                    if (t.ApplicationName == ((dynamic)ReportPerams).AplicationName)
+                    if (t.ApplicationName == ReportPerams.AplicationName)
                     {
-                        ((dynamic)ReportPerams).CustomFormProperty =
-                            this.ConvertToNamingConvention(((dynamic)ReportPerams).CustomFormProperty, t.NamingConvention);
+                        ReportPerams.CustomFormProperty =
+                            this.ConvertToNamingConvention(ReportPerams.CustomFormProperty, t.NamingConvention);
 
                         return;
                     }

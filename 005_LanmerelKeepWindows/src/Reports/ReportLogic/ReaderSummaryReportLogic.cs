@@ -80,8 +80,8 @@ namespace Reports.ReportLogic
                             { 
                                 "$match",(ReportPerams.SpanScope) ?
 
-                                new BsonDocument{ { "InstanceScopeId", new BsonObjectId(new ObjectId( ((BaseInfo)this.Folder).ObjectLinks.Where(x => x.Relation == "InstanceScope").SingleOrDefault().LinkedObjectKey)) } }:
-                                new BsonDocument{ { "ResourceInstanceId", new BsonObjectId(new ObjectId(((BaseInfo)this.Folder).ObjectLinks.Where(x => x.Relation == "InInstance").SingleOrDefault().LinkedObjectKey)) } }
+                                new BsonDocument{ { "InstanceScopeId", new BsonObjectId(new ObjectId( this.Folder.ObjectLinks.Where(x => x.Relation == "InstanceScope").SingleOrDefault().LinkedObjectKey)) } }:
+                                new BsonDocument{ { "ResourceInstanceId", new BsonObjectId(new ObjectId(this.Folder.ObjectLinks.Where(x => x.Relation == "InInstance").SingleOrDefault().LinkedObjectKey)) } }
                             }
                         },
                         new BsonDocument
@@ -160,8 +160,8 @@ namespace Reports.ReportLogic
                         {
                             {
                                 "$match",(ReportPerams.SpanScope) ?
-                                new BsonDocument{ { "InstanceScopeId", new BsonObjectId(new ObjectId( ((BaseInfo)this.Folder).ObjectLinks.Where(x => x.Relation == "InstanceScope").SingleOrDefault().LinkedObjectKey)) } }:
-                                new BsonDocument{ { "ResourceInstanceId", new BsonObjectId(new ObjectId(((BaseInfo)this.Folder).ObjectLinks.Where(x => x.Relation == "InInstance").SingleOrDefault().LinkedObjectKey)) }}
+                                new BsonDocument{ { "InstanceScopeId", new BsonObjectId(new ObjectId( this.Folder.ObjectLinks.Where(x => x.Relation == "InstanceScope").SingleOrDefault().LinkedObjectKey)) } }:
+                                new BsonDocument{ { "ResourceInstanceId", new BsonObjectId(new ObjectId(this.Folder.ObjectLinks.Where(x => x.Relation == "InInstance").SingleOrDefault().LinkedObjectKey)) }}
                             }
                         },
                         new BsonDocument
@@ -204,8 +204,8 @@ namespace Reports.ReportLogic
                         {
                             {
                                 "$match",(ReportPerams.SpanScope) ?
-                                new BsonDocument{ { "InstanceScopeId", new BsonObjectId(new ObjectId( ((BaseInfo)this.Folder).ObjectLinks.Where(x => x.Relation == "InstanceScope").SingleOrDefault().LinkedObjectKey)) } }:
-                                new BsonDocument{ { "ResourceInstanceId", new BsonObjectId(new ObjectId(((BaseInfo)this.Folder).ObjectLinks.Where(x => x.Relation == "InInstance").SingleOrDefault().LinkedObjectKey)) }}
+                                new BsonDocument{ { "InstanceScopeId", new BsonObjectId(new ObjectId( this.Folder.ObjectLinks.Where(x => x.Relation == "InstanceScope").SingleOrDefault().LinkedObjectKey)) } }:
+                                new BsonDocument{ { "ResourceInstanceId", new BsonObjectId(new ObjectId(this.Folder.ObjectLinks.Where(x => x.Relation == "InInstance").SingleOrDefault().LinkedObjectKey)) }}
                             }
                         },
                         new BsonDocument
