@@ -137,10 +137,10 @@ namespace Lanmerel.Keep.Windows
                 return IsElevatorReader
                     ? accessLevel.ElevatorAccessLevelEntries
                         .Where(x => x.ReaderId == Item.Key)
-                        .SelectMany(x => people.Select(y => new AccessRightsListItemViewModel(y, null, ((BaseInfo)accessLevel).CommonName, x.ElevatorAccessLevelCommonName)))
+                        .SelectMany(x => people.Select(y => new AccessRightsListItemViewModel(y, null, accessLevel.CommonName, x.ElevatorAccessLevelCommonName)))
                     : accessLevel.AccessLevelEntries
                         .Where(x => x.ReaderId == Item.Key)
-                        .SelectMany(x => people.Select(y => new AccessRightsListItemViewModel(y, x.ScheduleCommonName, ((BaseInfo)accessLevel).CommonName, null)));
+                        .SelectMany(x => people.Select(y => new AccessRightsListItemViewModel(y, x.ScheduleCommonName, accessLevel.CommonName, null)));
             }
             catch (Exception exc)
             {

@@ -35,11 +35,11 @@ namespace Lanmerel.Keep.Windows
 
         public bool IsLE => Item.EngageLockType == EngageLockTypes.LE;
 
-        public bool IsMb => ((EngageDeviceInfo)Item).DeviceType == "lebmb" || ((EngageDeviceInfo)Item).DeviceType == "lemb" || ((EngageDeviceInfo)Item).DeviceType == "ndeb";
+        public bool IsMb => Item.DeviceType == "lebmb" || Item.DeviceType == "lemb" || Item.DeviceType == "ndeb";
 
-        public bool IsMs => ((EngageDeviceInfo)Item).DeviceType == "lebms" || ((EngageDeviceInfo)Item).DeviceType == "lems";
+        public bool IsMs => Item.DeviceType == "lebms" || Item.DeviceType == "lems";
 
-        public bool IsMd => ((EngageDeviceInfo)Item).DeviceType == "lebmd" || ((EngageDeviceInfo)Item).DeviceType == "lemd";
+        public bool IsMd => Item.DeviceType == "lebmd" || Item.DeviceType == "lemd";
 
         public string SerialNumberShort
         {
@@ -47,7 +47,7 @@ namespace Lanmerel.Keep.Windows
             set
             {
                 SetItemProperty(() => SerialNumberShort, value);
-                ((EngageDeviceInfo)Item).SerialNumberLong = value.PadLeft(32, '0');
+                Item.SerialNumberLong = value.PadLeft(32, '0');
             }
         }
 
@@ -197,7 +197,7 @@ namespace Lanmerel.Keep.Windows
             set => SetItemProperty(() => BeeperEnabled, value);
         }
 
-        public string Version => ((EngageDeviceInfo)Item).Version ?? Properties.Resources.Unknown;
+        public string Version => Item.Version ?? Properties.Resources.Unknown;
 
         public bool CanUpdateFirmware => string.IsNullOrEmpty(Item.Status?.FirmwareUpdateStatus) || Item.Status?.FirmwareUpdateStatus == "completed" || Item.Status?.FirmwareUpdateStatus == "failed" || Item.Status?.FirmwareUpdateStatus == "canceled";
 
@@ -318,7 +318,7 @@ namespace Lanmerel.Keep.Windows
 
         public static Task<EngageReaderViewModel> Create(FolderInfo folder, EngageReaderInfo engageReader)
         {
-            EngageReaderViewModel engageReaderViewModel = (EngageReaderViewModel)ViewModelSource.Create(() => new EngageReaderViewModel(engageReader));
+            EngageReaderViewModel engageReaderViewModel = ViewModelSource.Create(() => new EngageReaderViewModel(engageReader));
             engageReaderViewModel.Caption = engageReaderViewModel.CommonName ?? Properties.Resources.New_Reader;
             engageReaderViewModel.CaptionImage = new BitmapImage(new Uri("pack://application:,,,/Lanmerel.Keep.Windows;component/Images/16/reader.png"));
             engageReaderViewModel.Folder = folder;
@@ -582,7 +582,7 @@ namespace Lanmerel.Keep.Windows
             {
                 // The firmware choices are fetched for this exact device type. The chosen version
                 // must appear exactly once in that list, because the lookup uses SingleOrDefault.
-                var firmwareSpecs = await GlobalContext.Client.GetEngageFirmwareSpecAsync(Folder, ((EngageDeviceInfo)Item).DeviceType);
+                var firmwareSpecs = await GlobalContext.Client.GetEngageFirmwareSpecAsync(Folder, Item.DeviceType);
                 var vm = UpdateFirmwareViewModel.ShowDialog(firmwareSpecs.Select(x => x.Version));
                 if (vm.ButtonResult == PromptButtons.Ok)
                 {
@@ -594,7 +594,7 @@ namespace Lanmerel.Keep.Windows
                     await GlobalContext.Client.PublishEventAsync(Folder, "EngageServiceCommands", new MonikerItem { Namespace = "EngageServiceCommands", Nickname = "engage-command:updateReader" }, DateTime.UtcNow, new
                     {
                         firmwareUrl = updateFirmwareVersion.Links.First().Href,
-                        deviceType = ((EngageDeviceInfo)Item).DeviceType,
+                        deviceType = Item.DeviceType,
                         version = vm.Version
                     }, Gateway.AsObjectLink("EngageGateway"));
                 }

@@ -38,7 +38,7 @@ namespace Lanmerel.Keep.Windows
         /// removed and spaces are added.
         /// </summary>
         public string TypeName
-            => ((KioskControllerInfo)Item).GetType().Name.Replace("Info", string.Empty).AddSpacesToSentence(true);
+            => Item.GetType().Name.Replace("Info", string.Empty).AddSpacesToSentence(true);
 
         public DateTime? LastUpdatedOn
         {

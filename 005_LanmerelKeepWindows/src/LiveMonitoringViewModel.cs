@@ -657,11 +657,11 @@ namespace Lanmerel.Keep.Windows
                 {
                     barItems.Add(new BarItem
                     {
-                        Glyph = ((BsonValue)((BsonDocument)cameraObjectLink["ObjectLinks"])["Relation"]).ToString() == "Camera" ? new BitmapImage(new Uri("pack://application:,,,/Lanmerel.Keep.Windows;component/Images/16/camera.png")) : new BitmapImage(new Uri("pack://application:,,,/Lanmerel.Keep.Windows;component/Images/16/view.png")),
-                        Content = ((BsonValue)((BsonDocument)cameraObjectLink["ObjectLinks"])["CommonName"])?.ToString(),
+                        Glyph = ((BsonDocument)cameraObjectLink["ObjectLinks"])["Relation"].ToString() == "Camera" ? new BitmapImage(new Uri("pack://application:,,,/Lanmerel.Keep.Windows;component/Images/16/camera.png")) : new BitmapImage(new Uri("pack://application:,,,/Lanmerel.Keep.Windows;component/Images/16/view.png")),
+                        Content = ((BsonDocument)cameraObjectLink["ObjectLinks"])["CommonName"]?.ToString(),
                         Command = new DelegateCommand(() =>
                         {
-                            VideoPlayer(eventMessage, ((BsonValue)((BsonDocument)cameraObjectLink["ObjectLinks"])["LinkedObjectId"]).ToString());
+                            VideoPlayer(eventMessage, ((BsonDocument)cameraObjectLink["ObjectLinks"])["LinkedObjectId"].ToString());
                         })
                     });
                 }

@@ -321,7 +321,7 @@ namespace Lanmerel.Keep.Windows
                     if (commonViewInfo.Value is IEnumerable<object> && ((IEnumerable<object>)commonViewInfo.Value).All(x => x is string))
                         propertyViewModel = new PropertyViewModel
                         {
-                            Property    = ((string)commonViewInfo.Key).AddSpacesToSentence(true),
+                            Property    = commonViewInfo.Key.AddSpacesToSentence(true),
                             Path        = path + $".{commonViewInfo.Key}",
                             Value       = string.Join(", ", ((IEnumerable<object>)commonViewInfo.Value).Select(x => (string)x))
                         };
@@ -331,7 +331,7 @@ namespace Lanmerel.Keep.Windows
 
                         propertyViewModel	                = new PropertyViewModel
                         {
-                            Property    = ((string)commonViewInfo.Key).AddSpacesToSentence(true),
+                            Property    = commonViewInfo.Key.AddSpacesToSentence(true),
                             Path        = path + $".{commonViewInfo.Key}",
                             Value       = ((DateTime)commonViewInfo.Value).ToLocalTime()
                         };
@@ -340,7 +340,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         propertyViewModel = new PropertyViewModel
                         {
-                            Property    = ((string)commonViewInfo.Key).AddSpacesToSentence(true),
+                            Property    = commonViewInfo.Key.AddSpacesToSentence(true),
                             Path        = path + $".{commonViewInfo.Key}",
                             Value       = commonViewInfo.Value
                         };

@@ -461,7 +461,7 @@ namespace Lanmerel.Keep.Windows
 
                     // The $project stage keeps only _id, so x[0] is the person's id, turned into
                     // its string key.
-                    keys = result.Select(x => ((BsonValue)x[0]).ToString()).ToArray();
+                    keys = result.Select(x => x[0].ToString()).ToArray();
                 }
                 else
                 if (ContactMethod == ContactMethod.BadgeType)
@@ -508,7 +508,7 @@ namespace Lanmerel.Keep.Windows
                         }
                     });
 
-                    keys = result.Select(x => ((BsonValue)x[0]).ToString()).ToArray();
+                    keys = result.Select(x => x[0].ToString()).ToArray();
                 }
                 else if (ContactMethod == ContactMethod.CustomForm)
                 {
@@ -580,7 +580,7 @@ namespace Lanmerel.Keep.Windows
                         }
                     });
 
-                    keys = result.Select(x => ((BsonValue)x[0]).ToString()).ToArray();
+                    keys = result.Select(x => x[0].ToString()).ToArray();
                 }
                 else if (ContactMethod == ContactMethod.Tags)
                 {
@@ -630,7 +630,7 @@ namespace Lanmerel.Keep.Windows
                         }
                     });
 
-                    keys = result.Select(x => ((BsonValue)x[0]).ToString()).ToArray();
+                    keys = result.Select(x => x[0].ToString()).ToArray();
                 }
                 else
                     keys = new[] { ContactKey };
