@@ -549,9 +549,9 @@ namespace Lanmerel.Keep.Windows
                                 // Controllers whose readers did not change keep their procedures
                                 // untouched.
                                 var readerGroupsByController = Readers.OfType<DorveviaReaderInfo>()
-                                 .Where(x => Item.AccessLevelEntries.Any(y => y.ReaderId == (x as BaseInfo).Key) || Item.ElevatorAccessLevelEntries.Any(y => y.ReaderId == (x as BaseInfo).Key))
-                                 .GroupBy(x => (x as DorveviaPeripheralInfo).ControllerHref)
-                                 .Where(x => ReadersAdded.OfType<DorveviaReaderInfo>().Any(y => (y as DorveviaPeripheralInfo).ControllerHref == x.Key) || ReadersRemoved.OfType<DorveviaReaderInfo>().Any(y => (y as DorveviaPeripheralInfo).ControllerHref == x.Key));
+                                 .Where(x => Item.AccessLevelEntries.Any(y => y.ReaderId == x.Key) || Item.ElevatorAccessLevelEntries.Any(y => y.ReaderId == x.Key))
+                                 .GroupBy(x => x.ControllerHref)
+                                 .Where(x => ReadersAdded.OfType<DorveviaReaderInfo>().Any(y => y.ControllerHref == x.Key) || ReadersRemoved.OfType<DorveviaReaderInfo>().Any(y => y.ControllerHref == x.Key));
 
                                 foreach (var readersByController in readerGroupsByController)
                                 {
@@ -640,7 +640,7 @@ namespace Lanmerel.Keep.Windows
                                     // was removed in this save. A controller with one reader that
                                     // stays, or with a removed reader that never had an entry
                                     // before, is not matched here.
-                                    var removedReaders = Readers.Where(x => previousAccessLevel.AccessLevelEntries.Select(y => y.ReaderId).Contains(x.Key)).OfType<DorveviaReaderInfo>().GroupBy(x => (x as DorveviaPeripheralInfo).ControllerHref).Where(x => x.All(y => ReadersRemoved.Exists(z => y.Key == z?.Key)));
+                                    var removedReaders = Readers.Where(x => previousAccessLevel.AccessLevelEntries.Select(y => y.ReaderId).Contains(x.Key)).OfType<DorveviaReaderInfo>().GroupBy(x => x.ControllerHref).Where(x => x.All(y => ReadersRemoved.Exists(z => y.Key == z?.Key)));
                                     foreach (var removedReaderByController in removedReaders)
                                     {
                                         var controller = await GlobalContext.Client.GetByHrefAsync<ControllerInfo>(removedReaderByController.Key);

@@ -79,7 +79,7 @@ namespace Lanmerel.Keep.Windows
 
         public override void LoadScheduledReportData()
         {
-            var Metadata = ReportItem as LocalMetadata;
+            var Metadata = ReportItem;
             if (Metadata != null)
             {
                 CurrentCardsOnly = Metadata.CurrentOnly;

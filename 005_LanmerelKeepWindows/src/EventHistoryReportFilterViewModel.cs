@@ -146,7 +146,7 @@ namespace Lanmerel.Keep.Windows {
         /// load the filter values of the scheduled report
         /// </summary>
         public override void LoadScheduledReportData() {
-            var item = ReportItem as EventHistoryMetadata;
+            var item = ReportItem;
             if (item is null) {
                 return;
             }
@@ -177,7 +177,7 @@ namespace Lanmerel.Keep.Windows {
         /// </summary>
         /// <returns></returns>
         public async Task LoadScheduledReportDataAsync() {
-            var item = ReportItem as EventHistoryMetadata;
+            var item = ReportItem;
             if(item is null) {
                 return;
             }
@@ -282,7 +282,7 @@ namespace Lanmerel.Keep.Windows {
         /// DateTime.MaxValue.
         /// </summary>
         private Tuple<DateTime, DateTime> GetDateRange() {
-            var reportItem = ReportItem as EventHistoryMetadata;
+            var reportItem = ReportItem;
             if (reportItem?.DateTimeFilterBy == EventHistoryDateFilter.TimeFrame) {
                 DateTimeFilter filter = new DateTimeFilter {
                     DateTimeFilterType = DateTimeFilterType.TimeFrame,

@@ -83,7 +83,7 @@ namespace Lanmerel.Keep.Windows
 
         public override void LoadScheduledReportData()
         {
-            var reportData = (ReportItem as LocalMetadata);
+            var reportData = ReportItem;
 
             if (reportData != null)
             {

@@ -226,13 +226,13 @@ namespace Lanmerel.Keep.Windows
             {
                 // Only whole numbers parse. A value with a fraction, such as "1.5", falls to the
                 // else branch and clears the value to zero or null.
-                if (int.TryParse((this.TimeFrame as TextEdit).Text, out int i))
+                if (int.TryParse(this.TimeFrame.Text, out int i))
                 {
                     TimeSpan ts = TimeSpan.Zero;
 
                     // enforce a maximum value
                     i = MaxTimeFrameValue < i ? MaxTimeFrameValue : i;
-                    (this.TimeFrame as TextEdit).Text = (this.TimeFrame as TextEdit).Text != i.ToString() ? i.ToString() : (this.TimeFrame as TextEdit).Text;
+                    this.TimeFrame.Text = this.TimeFrame.Text != i.ToString() ? i.ToString() : this.TimeFrame.Text;
                     // A value over the limit is clamped and written back into the box first. That
                     // write raises EditValueChanged again, and the second pass finds the same
                     // number and stops. For example, with a limit of 30, typing 45 under "Day"

@@ -92,7 +92,7 @@ namespace Lanmerel.Keep.Windows
 
         public override void LoadScheduledReportData()
         {
-            var saveData = ReportItem as DisasbleUnusedCardsMetadata;
+            var saveData = ReportItem;
             if (saveData is not null)
             {
                 CardMode = saveData.Action;
