@@ -102,8 +102,7 @@ namespace Lanmerel.Keep.Windows
 
                 // The definition is matched by assembly file name, which must equal the name
                 // written in SetScheduledReportData.
-                var jobDefinition = jobDefinitions.FirstOrDefault(x => x.AssemblyFileName == "ActiveCardsLastUsed.dll");
-                return jobDefinition;
+                return jobDefinitions.FirstOrDefault(x => x.AssemblyFileName == "ActiveCardsLastUsed.dll");
             }
             return null;
         }

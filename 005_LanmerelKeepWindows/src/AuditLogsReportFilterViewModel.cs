@@ -73,8 +73,7 @@ namespace Lanmerel.Keep.Windows
         {
             if (Folder is InstanceInfo instance)
             {
-                var jobDefinitionInfo = (await GlobalContext.Client.GetJobDefinitionsAsync(instance)).SingleOrDefault(x => x.AssemblyFileName == "AuditLogs.dll");
-                return jobDefinitionInfo;
+                return (await GlobalContext.Client.GetJobDefinitionsAsync(instance)).SingleOrDefault(x => x.AssemblyFileName == "AuditLogs.dll");
             }
             else
             {

@@ -94,8 +94,7 @@ namespace Lanmerel.Keep.Windows
 
         public static ReaderModeViewModel Create(ReaderModeModel readerMode)
         {
-            var viewModel = ViewModelSource.Create(() => new ReaderModeViewModel(readerMode));
-            return viewModel;
+            return ViewModelSource.Create(() => new ReaderModeViewModel(readerMode));
         }
 
         private bool isSubmitting;
