@@ -143,9 +143,9 @@ namespace Lanmerel.Keep.Windows
                 var selectedLayoutButtonItem = itemLinks.SingleOrDefault(x => x.Content == GridLayout.SelectedItem) ?? itemLinks.SingleOrDefault(x => x.Content == "Default" || x.Content == "Par défaut");
                 selectedLayoutButtonItem.IsChecked = true;
 
-                foreach (var avbl in itemLinks.Where(x => x != selectedLayoutButtonItem))
+                foreach (var itemLink in itemLinks.Where(x => x != selectedLayoutButtonItem))
                 {
-                    avbl.IsChecked = false;
+                    itemLink.IsChecked = false;
                 }
 
                 // Load the layout...

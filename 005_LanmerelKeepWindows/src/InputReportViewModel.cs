@@ -54,18 +54,18 @@ namespace Lanmerel.Keep.Windows
         {
             // A new client is made for each load from the shared base address, token and user
             // agent.
-            InputReportLogic ctskReportLogic = new InputReportLogic(new Client(GlobalContext.Client.BaseAddress,
+            InputReportLogic reportLogic = new InputReportLogic(new Client(GlobalContext.Client.BaseAddress,
                 GlobalContext.Client.TokenResponse,
                 null,
                 GlobalContext.USER_AGENT), Collection, Folder);
 
             // The two empty strings are passed as is; subfolders are included only when the report
             // item asks for it.
-            var ses = ctskReportLogic.CreateInputReportPerams(ReportItem.IncludeChildFolders, "", "");
+            var reportPerams = reportLogic.CreateInputReportPerams(ReportItem.IncludeChildFolders, "", "");
 
             // A failure while loading is not caught here and goes to the caller, which for
             // Initialize only writes it to the console.
-            List<dynamic> observableCollection = await ctskReportLogic.LoadData(ses);
+            List<dynamic> observableCollection = await reportLogic.LoadData(reportPerams);
 
             try
             {

@@ -285,10 +285,10 @@ namespace Lanmerel.Keep.Windows
                 var reportLogic = new Reports.ReportLogic.TimeAttendenceReportLogic(new Client(GlobalContext.Client.BaseAddress, GlobalContext.Client.TokenResponse, null, GlobalContext.USER_AGENT), "Events", Folder);
                 // Both access-granted event types are used when they are available, and any that
                 // are not loaded are left out.
-                var tandeems = new[] { GlobalContext.IntegrationServiceAccessGranted?.Key, GlobalContext.AccessGrantedEventType?.Key }.Where(x => x != null).ToArray();
+                var eventKeys = new[] { GlobalContext.IntegrationServiceAccessGranted?.Key, GlobalContext.AccessGrantedEventType?.Key }.Where(x => x != null).ToArray();
                 // A missing start or end date leaves that side of the range open by using
                 // DateTime.MinValue or DateTime.MaxValue.
-                dynamic exports = reportLogic.CreateTimeAndAttendanceReportPerams(HidePersonDetails, SpanScope, people, InReaders.Select(x => x.Item.Key).ToArray(), OutReaders.Select(x => x.Item.Key).ToArray(), tandeems, new Tuple<DateTime, DateTime>(ReportItem.StartDate ?? DateTime.MinValue, ReportItem.EndDate ?? DateTime.MaxValue), "", "");
+                dynamic exports = reportLogic.CreateTimeAndAttendanceReportPerams(HidePersonDetails, SpanScope, people, InReaders.Select(x => x.Item.Key).ToArray(), OutReaders.Select(x => x.Item.Key).ToArray(), eventKeys, new Tuple<DateTime, DateTime>(ReportItem.StartDate ?? DateTime.MinValue, ReportItem.EndDate ?? DateTime.MaxValue), "", "");
                 List<object> data = await reportLogic.LoadData(exports, true);
                 await GlobalContext.UnLoadedExport(data, ReportName ?? Properties.Resources.Time_and_Attendance_Report);
                 Exporting = false;

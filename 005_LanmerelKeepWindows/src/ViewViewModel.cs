@@ -542,7 +542,7 @@ namespace Lanmerel.Keep.Windows
                             var cameras = Item.ObjectLinks.Where(x => x.Relation.Contains("Camera"));
                             await GlobalContext.Client.UpdateGenericAsync(Item, false);
 
-                            var test = new ObjectLinkItem();
+                            var cameraLink = new ObjectLinkItem();
                             foreach (var key in AssignedCameraKeys)
                             {
                                 // A slot that is now empty but had a link loses that link, both on
@@ -557,10 +557,10 @@ namespace Lanmerel.Keep.Windows
                                     connectedObjects.Add(GlobalContext.Client.AssignConnectedObjectAsync(Item, Cameras.SingleOrDefault(c => c.Item.Key == key)?.Item, $"Camera{i}"));
                                     objectLinksToAdd.Add(Cameras.SingleOrDefault(c => c.Item.Key == key)?.Item?.AsObjectLink($"Camera{i}"));
                                 }
-                                else if (key != null && cameras.SingleOrDefaultAndCompare(out test, y => y.Relation == $"Camera{i}", y => y.LinkedObjectKey != key))
+                                else if (key != null && cameras.SingleOrDefaultAndCompare(out cameraLink, y => y.Relation == $"Camera{i}", y => y.LinkedObjectKey != key))
                                 {
                                     connectedObjects.Add(GlobalContext.Client.AssignConnectedObjectAsync(Item, Cameras.SingleOrDefault(c => c.Item.Key == key)?.Item, $"Camera{i}"));
-                                    test.LinkedObjectKey = key;
+                                    cameraLink.LinkedObjectKey = key;
                                 }
                                 i++;
                             }

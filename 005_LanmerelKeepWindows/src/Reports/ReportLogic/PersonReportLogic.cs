@@ -173,17 +173,17 @@ namespace Reports.ReportLogic
                     {
                         dynamic val = ReportPerams.CustomFormSelected;
 
-                        BsonValue metaracc = val && item["Metadata"].AsBsonArray.Any(a => a["Application"] == ReportPerams.AplicationName)
+                        BsonValue customForm = val && item["Metadata"].AsBsonArray.Any(a => a["Application"] == ReportPerams.AplicationName)
                             ? item["Metadata"].AsBsonArray
                                 .SingleOrDefault(y => y?["Application"] == ReportPerams.AplicationName)
                             : null;
 
-                        if (metaracc != null)
+                        if (customForm != null)
                         {
                             // Dates in the form values are shifted to local time before being
                             // turned into text.
                             Dictionary<string, dynamic> t = BsonSerializer
-                                .Deserialize<System.Dynamic.ExpandoObject>(metaracc["Values"].ToString()).ToDictionary(
+                                .Deserialize<System.Dynamic.ExpandoObject>(customForm["Values"].ToString()).ToDictionary(
                                     x => x.Key,
                                     y => y.Value is DateTime ? ((DateTime)y.Value).ToLocalTime() : y.Value
                                 );
