@@ -88,12 +88,12 @@ namespace Lanmerel.Keep.ActiveDirectory
                                 // Round-tripping the property collection through JSON turns each
                                 // attribute's value list into plain objects detached from the
                                 // search result, which is disposed when the using block ends.
-                                var test12 = JsonConvert.DeserializeObject<Dictionary<string, IEnumerable<object>>>(JsonConvert.SerializeObject(searchEntry.Properties));
+                                var properties = JsonConvert.DeserializeObject<Dictionary<string, IEnumerable<object>>>(JsonConvert.SerializeObject(searchEntry.Properties));
 
                                 // Copy with a case-insensitive comparer, because the directory may
                                 // report attribute names in a different case from the requested
                                 // ones, such as "usnchanged" and "usnChanged".
-                                users.Add(new Dictionary<string, IEnumerable<object>>(test12, StringComparer.InvariantCultureIgnoreCase));
+                                users.Add(new Dictionary<string, IEnumerable<object>>(properties, StringComparer.InvariantCultureIgnoreCase));
                             }
                         }
                     }
