@@ -105,14 +105,14 @@ namespace Lanmerel.Keep.Scanner
             {
                 throw new InvalidOperationException("Invalid State");
             }
-            string imagegeb;
-            i = CImageEx.GetImageBufferData("JPG",out imagegeb);
+            string imagebuf;
+            i = CImageEx.GetImageBufferData("JPG",out imagebuf);
             string imageb64 = string.Empty;
             // The images are optional: a failed or empty buffer leaves the field as "" and the
             // scan still succeeds.
-            if(i > -1 && !string.IsNullOrWhiteSpace(imagegeb))
+            if(i > -1 && !string.IsNullOrWhiteSpace(imagebuf))
             {
-                imageb64 = ImageHelper.ImageToBase64(ImageHelper.GetImageFromBuffer(imagegeb), System.Drawing.Imaging.ImageFormat.MemoryBmp);
+                imageb64 = ImageHelper.ImageToBase64(ImageHelper.GetImageFromBuffer(imagebuf), System.Drawing.Imaging.ImageFormat.MemoryBmp);
             }
             string facebuf;
             var p = IdDataEx.GetFaceImageBuffer("", out facebuf, "JPG", st);
