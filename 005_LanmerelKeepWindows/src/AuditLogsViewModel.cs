@@ -1026,7 +1026,7 @@ namespace Lanmerel.Keep.Windows
                         properties.Add(new PropertyViewModel { Property = Properties.Resources.Badge_Type, Value = personInfo.ObjectLinks.SingleOrDefault(x => x.Relation == "BadgeType")?.CommonName });
                         // The visitor classification is JSON inside the Visitor metadata entry. It
                         // is Normal when metadata is null or has no such entry.
-                        properties.Add(new PropertyViewModel { Property = Properties.Resources.Visitor_Classification, Value = personInfo.Metadata?.Any(x => x.Application == "Visitor") == true ? (VisitorClassificationType)JsonConvert.DeserializeObject<VisitorModel>(personInfo.Metadata.Single(x => x.Application == "Visitor").Values).VisitorClassification : VisitorClassificationType.Normal });
+                        properties.Add(new PropertyViewModel { Property = Properties.Resources.Visitor_Classification, Value = personInfo.Metadata?.Any(x => x.Application == "Visitor") == true ? JsonConvert.DeserializeObject<VisitorModel>(personInfo.Metadata.Single(x => x.Application == "Visitor").Values).VisitorClassification : VisitorClassificationType.Normal });
                         properties.Add(new PropertyViewModel
                         {
                             Property = Properties.Resources.Phone_Numbers,

@@ -80,7 +80,7 @@ namespace Lanmerel.Keep.Windows
                         // A reversed range such as "20-10" adds no users and raises no error.
                         if (firstVal <= secondVal)
                         {
-                            int count = (int)(secondVal - firstVal) + 1;
+                            int count = secondVal - firstVal + 1;
 
                             Users.AddRange(Enumerable.Range(firstVal, count));
                         }

@@ -227,7 +227,7 @@ namespace Lanmerel.Keep.Windows
                 if (IsSubmitting)
                 {
                     // A span of exactly 127 days passes; 128 fails.
-                    if (((TimeSpan)(EndDate - DayOfHoliday)).Days > 127)
+                    if ((EndDate - DayOfHoliday).Days > 127)
                         return new List<string>
                         {
                             Properties.Resources.A_holiday_must_be_less_than_127_days

@@ -99,7 +99,7 @@ namespace Lanmerel.Keep.Windows {
 				this.NumberOfFloors = (Reader.ElevatorType == DorveviaElevatorType.Ultralight || Reader.ElevatorType == DorveviaElevatorType.VR20 || Reader.ElevatorType == DorveviaElevatorType.VR40) ? (this.Settings?.MaxElevatorFloors ?? 128) : Reader.NumberOfFloors.GetValueOrDefault();
 				// Numbers without a named floor get their number as the label, e.g. named floor 3
 				// "Lobby" with 5 floors gives 1, 2, Lobby, 4, 5.
-				foreach (int i in Enumerable.Range(1, (int)this.NumberOfFloors))
+				foreach (int i in Enumerable.Range(1, this.NumberOfFloors))
 					if (floors.All(x => x.Item != i))
 						floors.Add(new TwoWayBindableTuple<int, string> { Item = i, Label = i.ToString() });
 				this.FloorNames = new ObservableCollection<TwoWayBindableTuple<int, string>>(floors.OrderBy(x => x.Item));
