@@ -1,25 +1,52 @@
-using System.Threading.Tasks;
+using DevExpress.Mvvm;
+using DevExpress.Mvvm.POCO;
 using Lanmerel.Keep.WebApi.Model;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace Lanmerel.Keep.Windows
 {
-    public abstract class ContainerNodeViewModel : NodeViewModel
+    /// <summary>
+    /// Base for tree nodes: a display name plus an observable child list.
+    /// </summary>
+    public class NodeViewModel : ViewModel
     {
-        protected ContainerNodeViewModel(FolderInfo folder)
+        #region Public properties
+
+        protected string Id { get; set; }
+        public virtual bool IsExpanded { get; set; }
+
+        private string commonName = null;
+
+        public string CommonName
         {
-            Folder = folder;
-            // The id combines the folder key with the node type, so different node types for the
-            // same folder get different ids.
-            Id = folder.Key + GetType().Name;
+            get
+            {
+                return commonName;
+            }
+            set
+            {
+                // Skips the change notification when the name is unchanged.
+                if (commonName == value)
+                    return;
+
+                commonName = value;
+                RaisePropertyChanged(() => CommonName);
+            }
         }
 
-        public FolderInfo Folder { get; set; }
+        public void ClearDummyNode()
+        {
+            // ToList takes a snapshot first, because removing while enumerating the live
+            // collection would throw.
+            Nodes.OfType<DummyNodeViewModel>().ToList().ForEach(x => Nodes.Remove(x));
+        }
 
-        public abstract Task ExpandingAsync();
-    }
 
-    public class DummyNodeViewModel : NodeViewModel
-    {
+        public virtual ObservableCollection<NodeViewModel> Nodes { get; set; } = new ObservableCollection<NodeViewModel>();
+
+        #endregion
 
     }
 }
