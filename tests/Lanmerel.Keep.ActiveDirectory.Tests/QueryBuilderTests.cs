@@ -16,6 +16,12 @@ namespace Lanmerel.Keep.ActiveDirectory.Tests
         }
 
         [Fact]
+        public void A_value_with_parentheses_is_escaped_and_the_filter_stays_balanced()
+        {
+            Assert.Equal("(&(objectClass=user)(department=Sales \\28EMEA\\29))", QueryBuilder.And("objectClass=user", QueryBuilder.ParseParmater("department", "Sales (EMEA)", "=")));
+        }
+
+        [Fact]
         public void An_unbalanced_query_is_returned_unchanged_and_Or_wraps_the_right_side_only_where_needed()
         {
             Assert.Equal("(&(objectClass=user)", QueryBuilder.And("(&(objectClass=user)", "(sn=Lee)"));

@@ -76,8 +76,8 @@ namespace Lanmerel.Keep.ActiveDirectory.Helpers
             if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(value) || string.IsNullOrEmpty(operation))
                 return string.Empty;
 
-            // For example ("sn", "Lee", "=") gives "(sn=Lee)"; the value is not escaped.
-            return "(" + name + operation + value + ")";
+            // For example ("sn", "Lee", "=") gives "(sn=Lee)"; the value is escaped as RFC 4515 asks.
+            return "(" + name + operation + value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00") + ")";
         }
 
     }
