@@ -453,7 +453,7 @@ namespace Lanmerel.Keep.ActiveDirectory
         /// The position only moves forward. A null position counts as -1, so any value of 0 or more
         /// replaces it. The lock matters because the handlers can update it from the person task.
         /// </summary>
-        private void UpdateLastUsnChanged(int usnChanged)
+        private void UpdateLastUsnChanged(long usnChanged)
         {
             lock (_usnChangedLock)
             {
@@ -500,7 +500,7 @@ namespace Lanmerel.Keep.ActiveDirectory
         /// Builds one batch of new people. Items with no possible nickname are left out entirely,
         /// because a person added without a moniker could not be matched to its record later.
         /// </summary>
-        public async Task BatchAddPeople(IEnumerable<Tuple<PersonInfo, Dictionary<string, IEnumerable<object>>, string>> items, List<string> errorsList, IEnumerable<GenericInfo> applications, int lastUsnChanged, IEnumerable<BadgeTypeInfo> allBadgeTypes = null, List<AccessLevelInfo> allAccessLevels = null)
+        public async Task BatchAddPeople(IEnumerable<Tuple<PersonInfo, Dictionary<string, IEnumerable<object>>, string>> items, List<string> errorsList, IEnumerable<GenericInfo> applications, long lastUsnChanged, IEnumerable<BadgeTypeInfo> allBadgeTypes = null, List<AccessLevelInfo> allAccessLevels = null)
         {
             var batchAddList = new List<PersonInfo>();
             foreach (var i in items)
@@ -545,7 +545,7 @@ namespace Lanmerel.Keep.ActiveDirectory
 
                     // This reuses the lastUsnChanged parameter as the out target, so the caller's
                     // value is overwritten here.
-                    if (Int32.TryParse(meta.uSnChanged, out lastUsnChanged))
+                    if (long.TryParse(meta.uSnChanged, out lastUsnChanged))
                         UpdateLastUsnChanged(lastUsnChanged);
                     
 
@@ -632,7 +632,7 @@ namespace Lanmerel.Keep.ActiveDirectory
         /// Adds people one at a time. Only items with no existing person are added, but the sync
         /// position is advanced for every item.
         /// </summary>
-        public async Task AddPeople(IEnumerable<Tuple<PersonInfo, Dictionary<string, IEnumerable<object>>, string>> items, List<string> errorsList,IEnumerable<GenericInfo> applications, int lastUsnChanged, IEnumerable<BadgeTypeInfo> allBadgeTypes = null, List<AccessLevelInfo> allAccessLevels = null)
+        public async Task AddPeople(IEnumerable<Tuple<PersonInfo, Dictionary<string, IEnumerable<object>>, string>> items, List<string> errorsList,IEnumerable<GenericInfo> applications, long lastUsnChanged, IEnumerable<BadgeTypeInfo> allBadgeTypes = null, List<AccessLevelInfo> allAccessLevels = null)
         {
             foreach (var item in items)
             {
@@ -683,7 +683,7 @@ namespace Lanmerel.Keep.ActiveDirectory
 
                     }
                 }
-                if (Int32.TryParse(Lanmerel.Keep.ActiveDirectory.Models.PersonMetaData.GetPersonMetaDataFromProperties(item.Item2).uSnChanged, out lastUsnChanged))
+                if (long.TryParse(Lanmerel.Keep.ActiveDirectory.Models.PersonMetaData.GetPersonMetaDataFromProperties(item.Item2).uSnChanged, out lastUsnChanged))
                     UpdateLastUsnChanged(lastUsnChanged);
             }
 
@@ -693,7 +693,7 @@ namespace Lanmerel.Keep.ActiveDirectory
         /// Each step reports whether it changed something, and the results are combined with |. The
         /// stored metadata, including usnChanged, is rewritten only when something changed.
         /// </summary>
-        public async Task UpdatePeople(IEnumerable<Tuple<PersonInfo, Dictionary<string, IEnumerable<object>>, string>> items, List<string> errorsList,IEnumerable<GenericInfo> applications, int lastUsnChanged, IEnumerable<BadgeTypeInfo> allBadgeTypes = null, List<AccessLevelInfo> allAccessLevels = null)
+        public async Task UpdatePeople(IEnumerable<Tuple<PersonInfo, Dictionary<string, IEnumerable<object>>, string>> items, List<string> errorsList,IEnumerable<GenericInfo> applications, long lastUsnChanged, IEnumerable<BadgeTypeInfo> allBadgeTypes = null, List<AccessLevelInfo> allAccessLevels = null)
         {
             foreach (var item in items)
             {
@@ -722,7 +722,7 @@ namespace Lanmerel.Keep.ActiveDirectory
                 {
                     Serilog.Log.Error(e.ToString());
                 }
-                if (Int32.TryParse(meta.uSnChanged, out lastUsnChanged))
+                if (long.TryParse(meta.uSnChanged, out lastUsnChanged))
                     UpdateLastUsnChanged(lastUsnChanged);
 
             }
@@ -732,7 +732,7 @@ namespace Lanmerel.Keep.ActiveDirectory
         /// Sorts records into new, updated and deleted. Item1 is the existing person, or null when
         /// none matches.
         /// </summary>
-        public async Task ProcessMultiResults(List<Dictionary<string, IEnumerable<object>>> items, List<string> errorsList, IEnumerable<GenericInfo> applications, int lastUsnChanged)
+        public async Task ProcessMultiResults(List<Dictionary<string, IEnumerable<object>>> items, List<string> errorsList, IEnumerable<GenericInfo> applications, long lastUsnChanged)
         {
             var peopleFromLdapInfoTuple = await GlobalContext.GlobalContext.GetPeopleFromLdapInfoAsync(items).ReportError(errorsList);
             if (!peopleFromLdapInfoTuple.Item1)
@@ -789,7 +789,7 @@ namespace Lanmerel.Keep.ActiveDirectory
                             await GlobalContext.GlobalContext.DeletePersonAsync(person.Item1).ConfigureAwait(false);
                             // The position is advanced only after a successful delete, so a failed
                             // deletion does not push it forward.
-                            if (int.TryParse(PersonMetaData.GetPersonMetaDataFromProperties(person.Item2).uSnChanged, out lastUsnChanged))
+                            if (long.TryParse(PersonMetaData.GetPersonMetaDataFromProperties(person.Item2).uSnChanged, out lastUsnChanged))
                                 UpdateLastUsnChanged(lastUsnChanged);
                        
                         }

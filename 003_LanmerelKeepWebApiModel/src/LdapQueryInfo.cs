@@ -15,7 +15,7 @@ namespace Lanmerel.Keep.WebApi.Model
         public string Query { get; set; }
         public Dictionary<string, string> PersonFieldsMapping { get; set; }
         public DateTime? LastSyncTime { get; set; }
-        public int? LastUsnChanged { get; set; }
+        public long? LastUsnChanged { get; set; }
         public bool? DirSync { get; set; }
         public bool? PreserveCards { get; set; }
         public bool? Disabled { get; set; }

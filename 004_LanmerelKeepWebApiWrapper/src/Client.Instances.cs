@@ -374,7 +374,7 @@ namespace Lanmerel.Keep.WebApi.Wrapper
             await Put(lastSyncTime, ldapQuery.Href, ldapQuery.Links.Single(x => x.Relation == "LastSyncTime"));
         }
 
-        public async Task UpdateLdapQueryLastUsnChanged(LdapQueryInfo ldapQuery, int lastUsnChanged)
+        public async Task UpdateLdapQueryLastUsnChanged(LdapQueryInfo ldapQuery, long lastUsnChanged)
         {
             // Only the number is sent, to the query's "LastUsnChanged" link; the query must carry
             // that link or Single throws before any request.

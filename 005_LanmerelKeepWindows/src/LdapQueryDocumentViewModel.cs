@@ -105,7 +105,7 @@ namespace Lanmerel.Keep.Windows
             // setter.
             get { return GetItemProperty(() => LastSyncTime)?.ToLocalTime(); }
         }
-        public int? LastUsnChanged
+        public long? LastUsnChanged
         {
             get { return GetItemProperty(() => LastUsnChanged); }
             set { SetItemProperty(() => LastUsnChanged, value); }

@@ -132,7 +132,7 @@ namespace Lanmerel.Keep.Windows
         /// </summary>
         public DateTime? LastSyncTime => GetItemProperty(() => LastSyncTime)?.ToLocalTime();
 
-        public int? LastUsnChanged
+        public long? LastUsnChanged
         {
             get { return GetItemProperty(() => LastUsnChanged); }
             set { SetItemProperty(() => LastUsnChanged, value); }

@@ -227,6 +227,17 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task An_ldap_query_keeps_a_usn_changed_past_the_32_bit_range()
+        {
+            var query = await Client.AddLdapQueryAsync(Root, new LdapQueryInfo { CommonName = Unique("Usn "), HostName = "127.0.0.1", Query = "(objectClass=user)" });
+
+            // Directory servers count usnChanged in 64 bits; the agent puts the bare number.
+            await (Client.BaseAddress.TrimEnd('/') + query.Href + "/lastusnchanged").WithClient(Client.FlurlClient).PutJsonAsync(5000000000);
+
+            Assert.Equal<long?>(5000000000, (await Client.GetByHrefAsync<LdapQueryInfo>(query.Href)).LastUsnChanged);
+        }
+
+        [Fact]
         public async Task A_moniker_set_again_in_its_namespace_replaces_the_old_one()
         {
             var person = await Client.AddPersonAsync(Root, new PersonInfo { CommonName = Unique("Mo "), GivenName = "Mo", Surname = "Niker" });

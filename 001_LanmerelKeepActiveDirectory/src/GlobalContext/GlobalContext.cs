@@ -318,7 +318,7 @@ namespace Lanmerel.Keep.ActiveDirectory.GlobalContext
             return allQueries.ToList();
         }
 
-        public static async Task UpdateLdapQueryLastUsnChanged(LdapQueryInfo ldapQuery, int lastUsnChanged)
+        public static async Task UpdateLdapQueryLastUsnChanged(LdapQueryInfo ldapQuery, long lastUsnChanged)
         {
             await Client.UpdateLdapQueryLastUsnChanged(ldapQuery, lastUsnChanged);
         }

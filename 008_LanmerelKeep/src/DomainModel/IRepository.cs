@@ -872,10 +872,9 @@ namespace Lanmerel.Keep.DomainModel
 		Task<bool> UpdateLdapAgentPingAsync(string folderId, string id);
 		Task<bool> UpdateLdapQueryLastSyncTimeAsync(string folderId, string id, DateTime dateTime);
 		/// <summary>
-		/// usnChanged is an int, so values past Int32.MaxValue cannot be passed through this
-		/// member.
+		/// usnChanged is a long, as directory servers count it in 64 bits.
 		/// </summary>
-		Task<bool> UpdateLdapQueryLastUsnChangedAsync(string folderId, string id, int usnChanged);
+		Task<bool> UpdateLdapQueryLastUsnChangedAsync(string folderId, string id, long usnChanged);
 
 		#region Fluent search
 		/// <summary>

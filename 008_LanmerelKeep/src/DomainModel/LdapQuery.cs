@@ -40,7 +40,7 @@ namespace Lanmerel.Keep.DomainModel
         /// <summary>
         /// Holds the last change number seen; it is null before the first sync.
         /// </summary>
-        public int? LastUsnChanged { get; set; }
+        public long? LastUsnChanged { get; set; }
 
         /// <summary>
         /// Each nullable flag stays null when it has never been set, so code reading them must

@@ -89,9 +89,9 @@ namespace Lanmerel.Keep.DomainModel
         }
 
         /// <summary>
-        /// Stored as int, so a change marker above int.MaxValue cannot be passed in.
+        /// Stored as long, as directory servers count the change marker in 64 bits.
         /// </summary>
-        public async Task<bool> UpdateLdapQueryUsnChangedAsync(string id, int usnChanged)
+        public async Task<bool> UpdateLdapQueryUsnChangedAsync(string id, long usnChanged)
         {
             var service = await this.SingleByIdAsync<LdapQuery>(id, "Update");
 

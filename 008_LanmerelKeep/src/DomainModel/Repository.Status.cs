@@ -59,8 +59,8 @@ namespace Lanmerel.Keep.DomainModel
         public Task<bool> UpdateLdapQueryLastSyncTimeAsync(string folderId, string id, DateTime dateTime) =>
             SetFieldAsync<LdapQuery, DateTime?>(folderId, id, x => x.LastSyncTime, dateTime);
 
-        public Task<bool> UpdateLdapQueryLastUsnChangedAsync(string folderId, string id, int usnChanged) =>
-            SetFieldAsync<LdapQuery, int?>(folderId, id, x => x.LastUsnChanged, usnChanged);
+        public Task<bool> UpdateLdapQueryLastUsnChangedAsync(string folderId, string id, long usnChanged) =>
+            SetFieldAsync<LdapQuery, long?>(folderId, id, x => x.LastUsnChanged, usnChanged);
 
         /// <summary>
         /// Adds a package to the controller's installed packages; returns the controller before and

@@ -87,14 +87,14 @@ namespace Lanmerel.Keep.WebApi.Controllers
 
 
         /// <summary>
-        /// Stores the last USN-changed value that the agent processed. The body is a bare 32-bit
-        /// int, so any value outside the int range fails to bind.
+        /// Stores the last USN-changed value that the agent processed. The body is a bare 64-bit
+        /// number, as directory servers count usnChanged.
         /// </summary>
         [Route("{id}/lastUsnChanged"), HttpPut]
         public async Task<IHttpActionResult> UpdateLdapQueryLastUsnChanged(
             [FromUri] string folderId,
             [FromUri] string id,
-            [FromBody] int usnChanged)
+            [FromBody] long usnChanged)
         {
             try
             {
