@@ -254,14 +254,14 @@ namespace Lanmerel.Keep.DomainModel
             if (keepObject is IVerifyInstance verify)
                 await verify.BeforeAdd(this);
 
-            await KeepObjects.InsertOneAsync(keepObject);
-
-            // This check runs after InsertOneAsync, so an object with an empty InstanceScopeId is
-            // already stored when the exception is thrown.
+            // This check runs before InsertOneAsync, so an object with an empty InstanceScopeId
+            // (an instance under a folder without scope links) is never stored.
             if (keepObject.InstanceScopeId == ObjectId.Empty)
             {
                 throw new KeepException(KeepExceptionMessages.UnexpectedGeneralException, "Object added is missing InstanceScopeId");
             }
+
+            await KeepObjects.InsertOneAsync(keepObject);
 
             return keepObject;
         }
