@@ -73,7 +73,8 @@ namespace Lanmerel.Keep.DomainModel
             List<OperationRight> rights = null;
             if (!bypassPermissions)
             {
-                rights = await this.Find<OperationRight>(Collections.OperationRights, x => x.UserIdentification.Equals("*") || x.UserIdentification.Equals(this.token.UserIdentification));
+                // Only rights that name the requested action, or every action ("*"), apply.
+                rights = await this.Find<OperationRight>(Collections.OperationRights, x => (x.UserIdentification.Equals("*") || x.UserIdentification.Equals(this.token.UserIdentification)) && (x.Actions.Contains("*") || x.Actions.Contains(action)));
             }
 
             var filter = Builders<T>.Filter.Empty;
