@@ -33,8 +33,8 @@ namespace Lanmerel.Keep.Windows
             // Create an IdPhoto field
             var identificationField = BadgeTypeIdPhotoFieldViewModel.Create(new BadgeTypeIdPhotoFieldInfo());
 
-            identificationField.CommonName = GlobalContext.GetNameWithNumber(identificationField.PhotoCategory,
-                BadgeTypeFields.OfType<BadgeTypeIdPhotoFieldInfo>().Select(x => x.CommonName));
+            identificationField.CommonName = GlobalContext.GetNameWithNumber(photoCategory,
+                BadgeTypeFields.OfType<BadgeTypeIdPhotoFieldViewModel>().Select(x => x.CommonName));
             identificationField.BadgeSide = IsBack ? BadgeSides.Back : BadgeSides.Front;
             identificationField.BadgeTypeOrientation = IsBack ? BackOrientation : FrontOrientation;
             identificationField.PhotoCategory = photoCategory;

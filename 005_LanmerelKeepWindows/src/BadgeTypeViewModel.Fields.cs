@@ -279,7 +279,7 @@ namespace Lanmerel.Keep.Windows
         public void AddText()
         {
             var badgeTypeTextField = BadgeTypeTextFieldViewModel.Create(new BadgeTypeTextFieldInfo());
-            badgeTypeTextField.CommonName = GlobalContext.GetNameWithNumber(Lanmerel.Keep.Windows.Properties.Resources.Text, from x in BadgeTypeFields.OfType<BadgeTypeTextFieldInfo>() select x.CommonName);
+            badgeTypeTextField.CommonName = GlobalContext.GetNameWithNumber(Lanmerel.Keep.Windows.Properties.Resources.Text, from x in BadgeTypeFields.OfType<BadgeTypeTextFieldViewModel>() select x.CommonName);
             // New fields go on the side currently shown, with that side's orientation, so they
             // appear in the filtered list at once.
             badgeTypeTextField.BadgeSide = IsBack ? BadgeSides.Back : BadgeSides.Front;
@@ -322,7 +322,7 @@ namespace Lanmerel.Keep.Windows
 
                         var badgeTypeImageField = BadgeTypeImageFieldViewModel.Create(new BadgeTypeImageFieldInfo());
 
-                        badgeTypeImageField.CommonName = GlobalContext.GetNameWithNumber(Lanmerel.Keep.Windows.Properties.Resources.Image, from x in BadgeTypeFields.OfType<BadgeTypeImageFieldInfo>() select x.CommonName);
+                        badgeTypeImageField.CommonName = GlobalContext.GetNameWithNumber(Lanmerel.Keep.Windows.Properties.Resources.Image, from x in BadgeTypeFields.OfType<BadgeTypeImageFieldViewModel>() select x.CommonName);
                         badgeTypeImageField.BadgeSide = IsBack ? BadgeSides.Back : BadgeSides.Front;
                         badgeTypeImageField.BadgeTypeOrientation = IsBack ? BackOrientation : FrontOrientation;
                         badgeTypeImageField.Image.Image = image;
@@ -350,7 +350,7 @@ namespace Lanmerel.Keep.Windows
                 if (!string.IsNullOrEmpty(barcodeSymbology))
                 {
                     var badgeTypeBarcodeField = BadgeTypeBarcodeFieldViewModel.Create(new BadgeTypeBarcodeFieldInfo());
-                    badgeTypeBarcodeField.CommonName = GlobalContext.GetNameWithNumber(GlobalContext.GetBarcodeName(barcodeSymbology), from x in BadgeTypeFields.OfType<BadgeTypeBarcodeFieldInfo>() select x.CommonName);
+                    badgeTypeBarcodeField.CommonName = GlobalContext.GetNameWithNumber(GlobalContext.GetBarcodeName(barcodeSymbology), from x in BadgeTypeFields.OfType<BadgeTypeBarcodeFieldViewModel>() select x.CommonName);
                     badgeTypeBarcodeField.BadgeSide = IsBack ? BadgeSides.Back : BadgeSides.Front;
                     badgeTypeBarcodeField.BadgeTypeOrientation = IsBack ? BackOrientation : FrontOrientation;
                     badgeTypeBarcodeField.PropertyChanged += BadgeTypeFieldPropertyChanged;

@@ -71,6 +71,19 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Photos_added_to_a_badge_type_are_named_after_their_category_and_numbered()
+        {
+            ReportLogicTests.OpenScreens((await _server.LoginAsync()).Item1);
+            var badgeType = await BadgeTypeViewModel.Create(new FolderInfo(), null);
+            badgeType.IdPhoto = new byte[0]; // as a loaded photo; the placeholder is a WPF resource
+
+            badgeType.AddIdentification("Photo");
+            badgeType.AddIdentification("Photo");
+
+            Assert.Equal(new[] { "Photo 1", "Photo 2" }, badgeType.BadgeTypeFields.Select(x => x.CommonName));
+        }
+
+        [Fact]
         public async Task An_exchange_saved_with_an_edited_mac_address_keeps_it()
         {
             var (client, root) = await _server.LoginAsync();
