@@ -18,12 +18,12 @@ namespace Lanmerel.Keep.Windows
         public static readonly DependencyProperty HasPermissionProperty = DependencyProperty.RegisterAttached("HasPermission", typeof(bool?),
             typeof(DocumentWindowService), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits, HasPermissionPropertyChanged));
 
-        public static BaseInfo GetHasPermission(DependencyObject o)
+        public static bool? GetHasPermission(DependencyObject o)
         {
-            return (BaseInfo) o.GetValue(HasPermissionProperty);
+            return (bool?) o.GetValue(HasPermissionProperty);
         }
 
-        public static void SetHasPermission(DependencyObject o, BaseInfo value)
+        public static void SetHasPermission(DependencyObject o, bool? value)
         {
             o.SetValue(HasPermissionProperty, value);
         }
