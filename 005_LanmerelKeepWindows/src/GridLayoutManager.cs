@@ -252,9 +252,10 @@ namespace Lanmerel.Keep.Windows
 
         private async Task ClearMetadata()
         {
-            // Writes an empty GridLayout and reloads; if the reload fails again the same way, this
-            // path runs again, so a persistent failure can repeat indefinitely.
-            await GlobalContext.Client.SetMetadataAsync(GlobalContext.CurrentUser, Application, new GridLayout(), false);
+            // Writes the layouts held here back with no selection, so the reload opens on Default
+            // and the saved layouts are kept; if the reload fails again the same way, this path
+            // runs again, so a persistent failure can repeat indefinitely.
+            await GlobalContext.Client.SetMetadataAsync(GlobalContext.CurrentUser, Application, new GridLayout { Items = GridLayout.Items }, false);
             await LoadGridLayout();
         }
 
