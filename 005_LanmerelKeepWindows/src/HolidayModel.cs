@@ -149,10 +149,6 @@ namespace Lanmerel.Keep.Windows
 
         private static DateTime NearestDayToDate(DateTime target, DayOfWeek dayOfWeek)
         {
-            // A target date that has already passed moves to next year. A day that does not exist
-            // next year, such as 29 February, becomes one day earlier.
-            if (target < DateTime.Now)
-                target = new DateTime(target.Year + 1, target.Month, target.Day <= DateTime.DaysInMonth(target.Year + 1, target.Month) ? target.Day : target.Day - 1);
             // Searches only within the month of the target. When two days are equally close, the
             // earlier one is kept, because the ordering is stable.
             return (from a in Enumerable.Range(1, DateTime.DaysInMonth(target.Year, target.Month)).Select(d => new { day = d, sample = new DateTime(target.Year, target.Month, d) }) where a.sample.DayOfWeek == dayOfWeek orderby Math.Abs(target.Subtract(a.sample).TotalDays) select a.sample).Take(1).First();
