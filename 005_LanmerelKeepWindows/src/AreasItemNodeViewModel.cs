@@ -24,11 +24,11 @@ namespace Lanmerel.Keep.Windows
 
         public virtual void DoubleClick()
         {
-            // The key depends only on the folder, so every area in a folder opens the same panel
-            // document.
+            // Keyed by the panel's key, as the panel node and the panel document are, so each
+            // panel opens its own editor document.
             Messenger.Default.Send(new ShowDocumentRequest
             {
-                Key = $"{nameof(IntrusionPanelViewModel)}{Folder.Key}",
+                Key = Panel.Key,
                 ViewModelFactory = async () => await IntrusionPanelViewModel.Create(Folder, Panel)
             });
         }

@@ -27,11 +27,11 @@ namespace Lanmerel.Keep.Windows
         }
         public virtual void DoubleClick()
         {
-            // The key depends on the folder alone, so every output and point double-click in a
-            // folder shares one panel document, whichever panel it belongs to.
+            // Keyed by the panel's key, as the panel node and the panel document are, so each
+            // panel opens its own editor document.
             Messenger.Default.Send(new ShowDocumentRequest
             {
-                Key = "IntrusionPanelViewModel" + Folder.Key,
+                Key = Panel.Key,
                 ViewModelFactory = async () =>
                 {
                     return await IntrusionPanelViewModel.Create(Folder, Panel);

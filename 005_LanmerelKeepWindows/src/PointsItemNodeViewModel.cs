@@ -25,11 +25,11 @@ namespace Lanmerel.Keep.Windows
         }
         public virtual void DoubleClick()
         {
-            // The key holds only the folder key, so a point of another panel in the same folder
-            // reuses that same document.
+            // Keyed by the panel's key, as the panel node and the panel document are, so each
+            // panel opens its own editor document.
             DevExpress.Mvvm.Messenger.Default.Send(new ShowDocumentRequest
             {
-                Key = "IntrusionPanelViewModel" + Folder.Key,
+                Key = Panel.Key,
                 ViewModelFactory = async () =>
                 {
                     return await IntrusionPanelViewModel.Create(Folder, Panel);

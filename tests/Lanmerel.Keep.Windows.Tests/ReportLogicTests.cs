@@ -378,6 +378,19 @@ namespace Lanmerel.Keep.Windows.Tests
             Assert.Same(player.EventMessage, ((EventDetailsViewModel)details).EventMessages.Single());
         }
 
+        [Fact]
+        public void Double_clicking_points_of_two_panels_in_one_folder_opens_each_panels_own_editor()
+        {
+            // The main window reuses an open document of the key asked for.
+            var keys = new List<string>();
+            Messenger.Default.Register<object>(this, true, x => keys.Add((string)x.GetType().GetProperty("Key").GetValue(x)));
+            foreach (var panel in new[] { NewKey(), NewKey() })
+                PointsItemNodeViewModel.Create(_root, new BoschPointInfo { Key = NewKey(), CommonName = "Point" }, new BoschPanelInfo { Key = panel }).DoubleClick();
+            Messenger.Default.Unregister(this);
+
+            Assert.Equal(2, keys.Distinct().Count());
+        }
+
         static int Timeout(string query) => int.Parse(Regex.Match(query, "queryTimeout=(\\d+)").Groups[1].Value);
 
         [Fact]
