@@ -129,7 +129,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         Reader = readerModeEntry.Reader,
                         Mode = readerModeEntry.DefaultReaderMode,
-                        DefaultReaderMode = false
+                        DefaultReaderMode = true
                     };
                     ReportData.Add(itemVm);
 
@@ -140,7 +140,7 @@ namespace Lanmerel.Keep.Windows
                     {
                         Reader = readerModeEntry.Reader,
                         Mode = procedure,
-                        DefaultReaderMode = true
+                        DefaultReaderMode = false
                     };
                     ReportData.Add(itemVm);
                 }

@@ -379,6 +379,22 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Reader_modes_report_flags_a_readers_default_mode_as_default_and_its_other_modes_as_not()
+        {
+            OpenScreens();
+            var report = await ReaderModesReportViewModel.Create(_root, new GenericInfo { CommonName = "Reader Modes" }, null, null);
+            HgProcedureInfo Mode(string name) => new HgProcedureInfo { Key = NewKey(), CommonName = name };
+            var defaultOnly = Mode("Card Only");
+            report.Readers.Add(new ReaderModesReportViewModel.ReaderModeDataItem { Reader = new DorveviaReaderInfo { Key = NewKey() }, DefaultReaderModeKey = defaultOnly.Key, DefaultReaderMode = defaultOnly, ReaderModes = new HgProcedureInfo[0] });
+            report.Readers.Add(new ReaderModesReportViewModel.ReaderModeDataItem { Reader = new DorveviaReaderInfo { Key = NewKey() }, ReaderModes = new[] { Mode("Unlocked") } });
+
+            // As GenerateReport builds the rows once the readers and their modes are loaded.
+            typeof(ReaderModesReportViewModel).GetMethod("AddReportData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, null);
+
+            Assert.Equal(new[] { ("Card Only", true), ("Unlocked", false) }, report.ReportData.Select(x => (x.Mode.CommonName, x.DefaultReaderMode)));
+        }
+
+        [Fact]
         public void Double_clicking_points_of_two_panels_in_one_folder_opens_each_panels_own_editor()
         {
             // The main window reuses an open document of the key asked for.
