@@ -10,19 +10,19 @@ using Lanmerel.Keep.WebApi.Model;
 namespace Lanmerel.Keep.Windows {
     public partial class ReaderViewModel : DocumentViewModel<DorveviaReaderInfo>, INotifyDataErrorInfo {
         /// <summary>
-        /// Reading this list also writes CallType, resetting it to the default of the chosen
-        /// operation group. Any binding refresh of CallTypes therefore discards the user's previous
-        /// call type.
+        /// Reading this list also writes CallType when the stored call type is not one the chosen
+        /// operation group offers, setting it to that group's default. A call type the group offers
+        /// is kept.
         /// </summary>
         public List<OperationCallTypes> CallTypes {
             get {
                 // Group and Dop offer standard and priority calls. Every other operation type
                 // offers fully reserved, guest and reserved calls.
                 if (OperationTypes == KoneOperationTypes.Group || OperationTypes == KoneOperationTypes.DestinationOperationPanel) {
-                    CallType = OperationCallTypes.StandartCall;
+                    if (CallType != OperationCallTypes.PriorityCall) CallType = OperationCallTypes.StandartCall;
                     return new List<OperationCallTypes> { OperationCallTypes.StandartCall, OperationCallTypes.PriorityCall };
                 }
-                CallType = OperationCallTypes.ReservedCall;
+                if (CallType != OperationCallTypes.FullyReservedCall && CallType != OperationCallTypes.Guest) CallType = OperationCallTypes.ReservedCall;
                 return new List<OperationCallTypes> { OperationCallTypes.FullyReservedCall, OperationCallTypes.Guest, OperationCallTypes.ReservedCall };
             }
         }
