@@ -86,15 +86,16 @@ namespace Lanmerel.Keep.Windows
                                 ReportFilterViewModel.AssignedPeople.Any() ? ReportFilterViewModel.AssignedPeople.Select(x => x.Key).ToArray() : null;
 
                             // The person filter runs on each page after it is fetched. The Count
-                            // check below is on these filtered rows.
-                            var items = (await GlobalContext.Client.GetEventsAsync(Folder, searchItemStart++, 1000, false, false, false, false, ReportFilterViewModel.StartDate?.ToUniversalTime(), ReportFilterViewModel.EndDate?.ToUniversalTime(), query: query, forKeys: new [] { GlobalContext.KeepApiApp.Key }))
+                            // check below is on the whole page, before the filter.
+                            var page = (await GlobalContext.Client.GetEventsAsync(Folder, searchItemStart++, 1000, false, false, false, false, ReportFilterViewModel.StartDate?.ToUniversalTime(), ReportFilterViewModel.EndDate?.ToUniversalTime(), query: query, forKeys: new [] { GlobalContext.KeepApiApp.Key })).ToList();
+                            var items = page
                                 .Where(x => keys == null || x.ObjectLinks.Any(y => y.Relation == "Person" && keys.Contains(y.LinkedObjectKey))).Select(x => new ReportItemViewModel { Object = x }).ToList();
 
                             // Builds a new collection rather than appending, so each page replaces
                             // the whole KeepObjects instance.
                             KeepObjects = new ObservableCollection<ReportItemViewModel>(KeepObjects.Concat(items));
 
-                            if (items.Count() != 1000 || KeepObjects.Count() >= 10000)
+                            if (page.Count != 1000 || KeepObjects.Count() >= 10000)
                             {
                                 break;
                             }

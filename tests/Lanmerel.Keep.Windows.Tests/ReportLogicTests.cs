@@ -379,6 +379,31 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Audit_log_report_of_a_person_loads_their_events_past_a_full_page_of_other_peoples()
+        {
+            var app = await _client.GetAppByApiKeyAsync(_root, AppKey);
+            PersonInfo person = await AddPersonAsync(), other = await AddPersonAsync();
+            var time = new DateTime(2026, 8, 3, 9, 0, 0, DateTimeKind.Utc);
+            Task Publish(PersonInfo who, DateTime at) => _client.PublishEventAsync(_root, AppKey, Granted, at, new { MessageTime = at }, who.AsObjectLink("Person"), app.AsObjectLink("App"));
+            // The newest 1000, a full first page, are of someone else; the person's comes on the second.
+            for (var i = 0; i < 1000; i += 50)
+                await Task.WhenAll(Enumerable.Range(i + 1, 50).Select(x => Publish(other, time.AddSeconds(x))));
+            await Publish(person, time);
+            await KeepServerFixture.Eventually(() => _client.GetEventsAsync(_root, 1, 1000, startingOn: time, endingOn: time.AddHours(1), forKeys: new[] { app.Key }), x => x.Count() == 1, 60);
+            OpenScreens();
+            typeof(GlobalContext).GetProperty(nameof(GlobalContext.KeepApiApp)).SetValue(null, app);
+            var report = await ReportViewModel.Create(_root, new GenericInfo { CommonName = "Audit Logs", Values = Newtonsoft.Json.JsonConvert.SerializeObject(new ReportModel { ReportType = "AuditLogs", AssociatedType = "None" }) });
+            report.ReportFilterViewModel = new ReportFilterViewModel { StartDate = time, EndDate = time.AddHours(1) };
+            report.ReportFilterViewModel.AssignedPeople.Add(new AssociationViewModel(person, true));
+
+            // As GenerateReport loads the report's rows once the filters are picked.
+            await (Task)typeof(ReportViewModel).GetMethod("LoadReportTypeData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, null);
+            var rows = (IEnumerable<ReportItemViewModel>)typeof(ReportViewModel).GetField("KeepObjects", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report);
+
+            Assert.Equal(person.Key, ((EventMessageData)rows.Single().Object).ObjectLinks.Single(x => x.Relation == "Person").LinkedObjectKey);
+        }
+
+        [Fact]
         public async Task Reader_modes_report_flags_a_readers_default_mode_as_default_and_its_other_modes_as_not()
         {
             OpenScreens();
