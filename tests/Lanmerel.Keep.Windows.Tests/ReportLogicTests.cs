@@ -424,7 +424,7 @@ namespace Lanmerel.Keep.Windows.Tests
         {
             // The main window reuses an open document of the key asked for.
             var keys = new List<string>();
-            Messenger.Default.Register<object>(this, true, x => keys.Add((string)x.GetType().GetProperty("Key").GetValue(x)));
+            Messenger.Default.Register<object>(this, true, x => { if (x.GetType().Name == "ShowDocumentRequest") keys.Add((string)x.GetType().GetProperty("Key").GetValue(x)); });
             foreach (var panel in new[] { NewKey(), NewKey() })
                 PointsItemNodeViewModel.Create(_root, new BoschPointInfo { Key = NewKey(), CommonName = "Point" }, new BoschPanelInfo { Key = panel }).DoubleClick();
             Messenger.Default.Unregister(this);
