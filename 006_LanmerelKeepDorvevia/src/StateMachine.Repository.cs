@@ -119,7 +119,7 @@ namespace Lanmerel.Keep.Dorvevia
                 // The fetches above already run in parallel; this single wait bounds them
                 // together, and each result below is read only if its task completed normally,
                 // otherwise the list falls back to empty.
-                await Task.WhenAny(Task.WhenAll(schedulesTask, holidaysTask, aclTask, cardFormatsTask, elevatorAclTask), this.CancellationTokenTask);
+                await Task.WhenAny(Task.WhenAll(schedulesTask, holidaysTask, aclTask, cardFormatsTask, localAreasTask, elevatorAclTask), this.CancellationTokenTask);
             }
             catch (Exception
 
@@ -168,8 +168,8 @@ namespace Lanmerel.Keep.Dorvevia
 
             try
             {
-                // Local areas are not part of the awaited group above, so a fetch still running at
-                // this point yields an empty list rather than blocking.
+                // Local areas are read once the awaited group above has finished; a fetch that
+                // failed, or was still running when cancellation won, yields an empty list.
                 this.LocalAreas = localAreasTask.IsCompleted && !localAreasTask.IsCanceled && !localAreasTask.IsFaulted
                                ? localAreasTask.Result.ToList()
                                : new List<LocalAreaInfo>();

@@ -207,6 +207,35 @@ namespace Lanmerel.Keep.Dorvevia.Tests
             Assert.Equal(new[] { (card: card.EncodedCardNumber, level: accessLevel.Index) }, sent);
         }
 
+        [Fact]
+        public async Task Repository_keeps_the_controllers_local_areas_when_their_fetch_comes_last()
+        {
+            var s = await started;
+            var controller = await s.Client.AddControllerAsync(s.Root, new Ep1502Info { CommonName = "Areas EP1502", MacAddress = "02:4B:45:45:50:04", TimeZone = "" });
+            var area = await s.Client.AddLocalAreaToControllerAsync(controller, new LocalAreaInfo { CommonName = "Lobby" });
+            // A machine of that controller that sends nothing to the device (disconnected), whose local area fetch answers after the others.
+            var machine = Machine.Create();
+            machine.ControllerModel = (DorveviaControllerInfo)controller;
+            machine.AssignedToClient = s.Root;
+            machine.IsDisconnected = true;
+            var settings = MessagePump.WebClient.FlurlClient.Settings;
+            var before = settings.BeforeCallAsync;
+            settings.BeforeCallAsync = async call =>
+            {
+                if (call.Request.RequestUri.AbsolutePath.Contains(controller.Key) && call.Request.RequestUri.AbsolutePath.EndsWith("/localareas")) await Task.Delay(2000);
+            };
+            try
+            {
+                await machine.InitializeRepository();
+            }
+            finally
+            {
+                settings.BeforeCallAsync = before;
+            }
+
+            Assert.Equal(new[] { area.Key }, machine.LocalAreas.Select(x => x.Key));
+        }
+
         // The card commands 8304 (CC_ADBC_I64DTIC32A255FF: card_number at 12, the first access level at 40) sent since before, once there are some.
         static Task<List<(long card, int level)>> CardsSentAsync(int before) => Eventually(() => Task.FromResult(Enumerable.Range(before, scpSimCommandCount() - before).Where(i => scpSimCommand(i) == 8304).Select(i =>
         {
