@@ -843,10 +843,10 @@ namespace Lanmerel.Keep.Windows
                         }
                         // Each person key is handled once, however many trackers touched it. If a
                         // row for that key still exists, the link is written again with its
-                        // selected schedules. If not, the link is removed. A key that was changed
-                        // away from a person leaves that person's old link in place, because only
-                        // keys that appear in the trackers are visited.
-                        foreach (var personKey in ChangeTrackers.Where(x => x.KeepObject is EngageAccessItemViewModel).Select(x => ((EngageAccessItemViewModel)x.KeepObject).PersonKey).Distinct())
+                        // selected schedules. If not, the link is removed. The person a row was
+                        // changed away from (its PreviousItem) is visited too, so that person's old
+                        // link is removed unless another row still holds them.
+                        foreach (var personKey in ChangeTrackers.Where(x => x.KeepObject is EngageAccessItemViewModel).SelectMany(x => new[] { ((EngageAccessItemViewModel)x.KeepObject).PersonKey, ((EngageAccessItemViewModel)x.KeepObject).Person.PreviousItem?.Key }).Where(x => x != null).Distinct())
                         {
                             var access = AssignedAccesses.FirstOrDefault(x => x.PersonKey == personKey);
                             if (access != null)
@@ -862,7 +862,9 @@ namespace Lanmerel.Keep.Windows
                         }
                         // This is cleared only after every call has succeeded. A failure partway
                         // through keeps the unsent trackers and the person trackers; a retry
-                        // writes those person links again from the current rows.
+                        // writes those person links again from the current rows. The previous
+                        // persons are cleared with them, so a later save does not remove them again.
+                        foreach (var access in AssignedAccesses) access.Person.PreviousItem = null;
                         ChangeTrackers.Clear();
                         Messenger.Default.Send(new RefreshRequired { FolderKey = Folder.Key, ForType = typeof(EngageReaderInfo), ItemKey = Item.Key, CommonName = Item.CommonName });
                         return;

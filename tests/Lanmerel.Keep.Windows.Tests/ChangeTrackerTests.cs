@@ -97,5 +97,25 @@ namespace Lanmerel.Keep.Windows.Tests
             var saved = (await client.GetByIdsAsync(stored.Key)).OfType<GenericInfo>().Single();
             Assert.Equal("00:11:22:33:44:66", new global::Keep.Zenitel.Model.ZenitelNodeInfo { Values = saved.Values }.MacAddress);
         }
+
+        [Fact]
+        public async Task A_person_swapped_out_of_an_engage_readers_access_row_loses_that_readers_access()
+        {
+            var (client, root) = await _server.LoginAsync();
+            ReportLogicTests.OpenScreens(client);
+            var first = await client.AddPersonAsync(root, new PersonInfo { CommonName = "Ray, Kim", GivenName = "Kim", Surname = "Ray" });
+            var second = await client.AddPersonAsync(root, new PersonInfo { CommonName = "Fox, Ada", GivenName = "Ada", Surname = "Fox" });
+            var reader = await client.AddEngageReaderAsync(root, new EngageReaderInfo { CommonName = "Side door" });
+            await client.AssignConnectedObjectAsync(reader, first, "Person", false, new AccessMetadata { Schedules = new[] { 0 } });
+            // Made as Create makes it, less its caption image (a pack URI, which Mono doesn't know).
+            var editor = (EngageReaderViewModel)Activator.CreateInstance(DevExpress.Mvvm.POCO.ViewModelSource.GetPOCOType(typeof(EngageReaderViewModel)), reader);
+            editor.Folder = root;
+            await editor.Loaded();
+            editor.AssignedAccesses.Single().PersonKey = second.Key; // as the row's person picker does
+
+            await editor.Saving();
+
+            Assert.Equal(new[] { second.Key }, (await client.GetConnectedObjectsAsync(reader, "Person")).Select(x => x.Key));
+        }
     }
 }
