@@ -89,10 +89,11 @@ namespace Lanmerel.Keep.Windows
             catch (FailedOutcomeException ex)
             {
                 // A 404 means the user has no saved layouts yet, so the empty GridLayout created
-                // at construction is kept; any other server failure resets the stored metadata.
+                // at construction is kept; any other server failure goes to the caller, so the
+                // layouts stored on the server are not overwritten with the ones held here.
                 if (ex.HttpStatus != System.Net.HttpStatusCode.NotFound)
                 {
-                    await ClearMetadata();
+                    throw;
                 }
             }
         }
