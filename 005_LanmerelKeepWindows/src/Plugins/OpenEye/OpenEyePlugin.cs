@@ -232,7 +232,7 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
             RenderPane = RenderSurface.CreateRenderPane();
 
             // The surface is rendered on every WPF frame. The null check covers frames that arrive
-            // before a surface exists.
+            // before a surface exists or after Disconnect has disposed it.
             RenderingHandler = (sender, e) => RenderSurface?.Render();
             CompositionTarget.Rendering += RenderingHandler;
         }
@@ -571,6 +571,7 @@ namespace Lanmerel.Keep.Windows.Plugins.OpenEye
                 OscarPlayer.Dispose();
                 OscarPlayer = null;
                 RenderSurface.Dispose();
+                RenderSurface = null;
                 RenderPane.Dispose();
                 VideoStream?.Dispose();
                 OscarCount--;
