@@ -28,6 +28,20 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task A_generic_saved_again_unchanged_is_accepted()
+        {
+            var typeName = Unique("Locker");
+            var generic = await Client.AddGenericAsync(Root, new GenericInfo { CommonName = "Locker 1", TypeName = typeName, Values = "{\"size\":1}" });
+
+            generic.Values = "{\"size\":2}";
+            await Client.UpdateGenericAsync(generic);
+            // The second save replaces the stored object with the same content.
+            await Client.UpdateGenericAsync(generic);
+
+            Assert.Contains("2", (await Client.GetByHrefAsync<GenericInfo>(generic.Href)).Values);
+        }
+
+        [Fact]
         public async Task A_camera_beyond_the_licence_is_refused()
         {
             // Cameras count against a licence feature; the root instance holds no licence.

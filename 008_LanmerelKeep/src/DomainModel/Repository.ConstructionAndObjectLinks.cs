@@ -174,11 +174,11 @@ namespace Lanmerel.Keep.DomainModel
             var ReplaceOneResult = await KeepObjects.ReplaceOneAsync(x => x.Id == keepObject.Id, keepObject);
 
             // MongoDB reports zero modified documents when the replacement matches the stored
-            // document exactly, so an unchanged object throws here as well as a missing one.
-            if (ReplaceOneResult.ModifiedCount != 1)
+            // document exactly, so the matched count tells a missing object from an unchanged one.
+            if (ReplaceOneResult.MatchedCount != 1)
             {
                 throw new KeepException(KeepExceptionMessages.UnexpectedModifiedCount,
-                    $"Replace A Single Object result in {ReplaceOneResult.ModifiedCount} changes");
+                    $"Replace A Single Object matched {ReplaceOneResult.MatchedCount} objects");
             };
 
             return new Tuple<T, T>(existingKeepObject, this.GetByIdAsync<T>(new[] {keepObject.Id}, true).Result);
