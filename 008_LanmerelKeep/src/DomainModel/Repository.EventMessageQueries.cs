@@ -241,11 +241,11 @@ namespace Lanmerel.Keep.DomainModel {
             var folder = await SingleByIdAsync<Folder>(folderId, "Read");
             var rights = await GetRights(folder, false, "KeepApi", "Read");
             if (rights.Any(x => x.ObjectLinks.Any(l => l.Relation == "InstanceOf" && l.Context == "All App Types"))) {
-                return await QueryFor<EventType>().Where(x => x.ObjectLinks.Any(l => l.Relation == "AppliesTo" && (l.LinkedObjectId == ObjectId.Empty || l.LinkedObjectId == appId.AsObjectId()))).ToListAsync();
+                return await QueryFor<EventType>().Where(x => x.ObjectLinks.Any(l => l.Relation == "App" && (l.LinkedObjectId == ObjectId.Empty || l.LinkedObjectId == appId.AsObjectId()))).ToListAsync();
             }
 
             var links = rights.SelectMany(x => x.ObjectLinks).Where(x => x.Relation == "InstanceOf" && x.Context == "Specific App Types").Select(x => x.LinkedObjectId);
-            return await QueryFor<EventType>().Where(x => links.Contains(x.Id) || x.ObjectLinks.Any(l => l.Relation == "AppliesTo" && l.LinkedObjectId == appId.AsObjectId())).ToListAsync();
+            return await QueryFor<EventType>().Where(x => links.Contains(x.Id) || x.ObjectLinks.Any(l => l.Relation == "App" && l.LinkedObjectId == appId.AsObjectId())).ToListAsync();
         }
 #endif
 
