@@ -59,6 +59,15 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task A_person_added_in_a_batch_is_listed_in_its_folder()
+        {
+            var surname = Unique("Batch");
+            Assert.Equal(1, await Client.AddPeopleBatchAsync(Root, new[] { new PersonInfo { CommonName = "Jane " + surname, GivenName = "Jane", Surname = surname } }));
+
+            Assert.Contains(await Client.GetPeopleAsync(Root), x => x.Surname == surname);
+        }
+
+        [Fact]
         public async Task The_search_finds_a_person_by_a_word_of_the_name_in_any_case()
         {
             var surname = Unique("Searched");

@@ -315,6 +315,8 @@ namespace Lanmerel.Keep.DomainModel
                 keepObject.InFolderId = parentFolder.Id;
                 keepObject.ParentFolderIds = (new[] { parentFolder.Id }).Concat(parentFolder.ParentFolderIds)
                     .ToArray();
+                keepObject.SetInstanceScope(parentFolder.ObjectLinks.SingleOrDefault(x => x.Relation == "InstanceScope"),
+                                            parentFolder.ObjectLinks.SingleOrDefault(x => x.Relation == "InInstance"));
             }
 
             await KeepObjects.InsertManyAsync(keepObjects);
