@@ -54,9 +54,9 @@ namespace Lanmerel.Keep.WebApi
         public override async Task Submit(bool byTimer = true)
         {
             Guid batchId = Guid.NewGuid();
-            try
+            using (var l = await _mutex.LockAsync())
             {
-                using (var l = await _mutex.LockAsync())
+                try
                 {
                     // An empty buffer returns without a call. The finally-free return also skips
                     // the buffer reset below, which is harmless because the buffer is already
@@ -101,16 +101,17 @@ namespace Lanmerel.Keep.WebApi
                         QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
                     };
                 }
-            }
-            catch (Exception ex)
-            {
-                Log.Error(ex, "{module} Unexpected error in Submit", nameof(AwsSqsDestinationProcessor));
-                // On an exception the whole buffer is dropped, including entries that were never
-                // sent, so the next Post starts a clean batch.
-                Buffer = new SendMessageBatchRequest()
+                catch (Exception ex)
                 {
-                    QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
-                };
+                    Log.Error(ex, "{module} Unexpected error in Submit", nameof(AwsSqsDestinationProcessor));
+                    // On an exception the whole buffer is dropped, including entries that were never
+                    // sent, so the next Post starts a clean batch. This runs under the lock, so a
+                    // Post waiting to add its entry adds it to the new buffer.
+                    Buffer = new SendMessageBatchRequest()
+                    {
+                        QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
+                    };
+                }
             }
         }
     }
