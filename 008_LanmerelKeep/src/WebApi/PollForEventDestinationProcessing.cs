@@ -286,9 +286,9 @@ namespace Lanmerel.Keep.WebApi
 
                     PutRecordsResponse successfulRecords = await client.PutRecordsAsync(Buffer);
 
-                    // Kinesis PutRecords can succeed as a call yet reject individual entries;
-                    // FailedRecordCount counts them. The loop resends only the rejected entries
-                    // until none fail, so a record that keeps failing is retried without bound.
+                    // Kinesis PutRecords can succeed as a call yet reject individual entries
+                    // (throttled or an internal failure); FailedRecordCount counts them. Only the
+                    // rejected entries are kept in the buffer, and the next Submit sends them again.
                     while (successfulRecords.FailedRecordCount > 0)
                     {
                         List<PutRecordsRequestEntry> failedPutRecords = new List<PutRecordsRequestEntry>();
@@ -314,8 +314,9 @@ namespace Lanmerel.Keep.WebApi
 
                         Log.Information("{module} Failed Posting {count} messages to Kinesis Stream {streamName} batchId {batchId}", nameof(PollForEventDestinationProcessing), failedPutRecords.Count, ((AwsKinesisEventDestination)Destination).StreamName, batchId.ToString());
 
-                        // The retry request holds only the failed records, so on the next pass
-                        // index j lines up with this smaller list and not with the original batch.
+                        // The buffer keeps only the failed records, which the next Submit (the
+                        // timer's within 10 seconds, or a Post's) sends, as after an exception, so
+                        // the lock is released meanwhile instead of resending them at once without end.
                         Buffer = new PutRecordsRequest
                         {
                             StreamName = ((AwsKinesisEventDestination)Destination).StreamName
@@ -323,7 +324,7 @@ namespace Lanmerel.Keep.WebApi
 
                         Buffer.Records.AddRange(failedPutRecords);
 
-                        successfulRecords = await client.PutRecordsAsync(Buffer);
+                        return;
                     }
 
                     // A fresh request is created only after every record has been accepted. If an
