@@ -72,9 +72,9 @@ namespace Lanmerel.Keep.WebApi
                         Buffer.Entries.Count, Destination.CommonName, byTimer, batchId.ToString());
 
                     var r = await ((AmazonSQSClient) DestinationClient).SendMessageBatchAsync(Buffer);
-                    // Only the failed entries are sent again, each with its original Id. The loop
-                    // has no attempt limit, so it keeps going for as long as SQS reports failures.
-                    while (r.Failed.Count() > 0)
+                    // Only the failed entries are sent again, once, each with its original Id.
+                    // Entries SQS fails again are dropped with the batch below, as on an exception.
+                    if (r.Failed.Count() > 0)
                     {
                         var sent = Buffer;
                         Buffer = new SendMessageBatchRequest();
