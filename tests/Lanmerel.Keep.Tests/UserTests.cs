@@ -79,5 +79,20 @@ namespace Lanmerel.Keep.Tests
             var second = await Assert.ThrowsAsync<FailedOutcomeException>(() => mo.DeleteMobilePlatformEndpointAsync(Root, arn));
             Assert.Equal(System.Net.HttpStatusCode.NotFound, second.HttpStatus);
         }
+
+        [Fact]
+        public async Task A_device_whose_endpoint_SNS_refuses_to_create_is_refused()
+        {
+            // A platform app recorded without its SNS ARN: SNS refuses to create an endpoint for it.
+            var appKey = Unique("mobile");
+            var mobileApp = (MobileAppInfo)await Client.AddAppAsync(Root, new MobileAppInfo { CommonName = appKey, ApiKey = appKey });
+            await Client.AddMobilePlatformAppAsync(mobileApp, new MobilePlatformAppInfo { CommonName = "Android", Platform = "GCM" });
+            var (user, _, ari) = await AddUserWithPersonAsync("Ari");
+            await Client.AddUserToGroupAsync(user, (await Client.GetGroupsAsync(Root)).Single(x => x.CommonName == "Administrators"));
+
+            var request = new MobilePlatformAppEndpointRegisterRequest { MobileAppKey = appKey, Platform = "GCM", DeviceName = "Phone", DeviceToken = Unique("token") };
+            var refused = await Assert.ThrowsAsync<Flurl.Http.FlurlHttpException>(() => ari.RegisterMobileAppEndpoint(Root, request));
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, refused.Call.HttpStatus);
+        }
     }
 }

@@ -210,6 +210,18 @@ namespace Lanmerel.Keep.WebApi.Controllers
                     }
                 );
 
+                // An empty ARN means the provider did not create the endpoint (the reason is
+                // logged), so nothing is saved and 400 is returned, as for a missing token.
+                if (string.IsNullOrEmpty(endpointArn))
+                    return this.StatusCodeWithContent(
+                       HttpStatusCode.BadRequest,
+                       new
+                       {
+                           Error = "UnableToCreateEndpoint",
+                           Message = "Unable to create SNS Platform Endpoint"
+                       }
+                    );
+
                 // The record is saved only after the provider call has produced an ARN value, and
                 // only when this person holds none with that ARN (the provider hands back the
                 // endpoint it already holds for the token): one already stored is only refreshed.
