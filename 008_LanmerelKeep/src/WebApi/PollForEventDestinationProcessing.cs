@@ -155,8 +155,8 @@ namespace Lanmerel.Keep.WebApi
 
 
             // Destination settings are compared through their JSON form. Any change re-runs
-            // Initialize, which builds a new client and timer; for Kinesis it also replaces the
-            // buffer, so records not yet sent are dropped.
+            // Initialize, which builds a new client and timer; the buffer and the records not yet
+            // sent are kept.
             if (value.Destination.ToJson() != destination.ToJson())
             {
                 value.Destination = destination;
@@ -243,10 +243,7 @@ namespace Lanmerel.Keep.WebApi
         {
             base.Initialize();
 
-            Buffer = new PutRecordsRequest
-            {
-                StreamName = ((AwsKinesisEventDestination)Destination).StreamName
-            };
+            Buffer.StreamName = ((AwsKinesisEventDestination)Destination).StreamName;
         }
 
         public override async Task Post(EventMessagePayload item)
