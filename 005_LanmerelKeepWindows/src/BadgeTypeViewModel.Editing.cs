@@ -252,8 +252,8 @@ namespace Lanmerel.Keep.Windows
         {
             var sharedInstanceFolder = GlobalContext.FolderCache.GetFolder(f => f.InstanceType == InstanceTypes.SharedInstance);
 
-            // The copy holds the same Item and BadgeTypeFields references as this view model, and
-            // it is placed in the shared instance folder.
+            // The copy holds the same Item reference as this view model and its own collection of
+            // the same fields, and it is placed in the shared instance folder.
             var newItem = new BadgeTypeViewModel
             {
                 Item = Item,
@@ -261,7 +261,7 @@ namespace Lanmerel.Keep.Windows
                 IsCopy = true,
                 CommonName = $"Copy of {CommonName}",
                 BackOrientation = BackOrientation,
-                BadgeTypeFields = BadgeTypeFields,
+                BadgeTypeFields = new ObservableCollection<IDragResize>(BadgeTypeFields),
                 FrontOrientation = FrontOrientation,
                 IsPortrait = IsPortrait
             };
