@@ -29,10 +29,10 @@ namespace Lanmerel.Keep.Windows
                 (DataContext as BuildingViewModel).IsPhotoDirty = true;
             }
 
-            (DataContext as BuildingViewModel).MapInfo = (DataContext as BuildingViewModel).MapInfo ?? new ImageInfo();
+            (DataContext as BuildingViewModel).MapInfo = (DataContext as BuildingViewModel).MapInfo ?? ((DataContext as BuildingViewModel).Map != null ? new ImageInfo() : null);
             // The flag is set whenever no key is stored, even if the dialog was cancelled, so a
             // map without a key is always marked for upload.
-            if (string.IsNullOrEmpty((DataContext as BuildingViewModel).MapInfo.Key))
+            if (string.IsNullOrEmpty((DataContext as BuildingViewModel).MapInfo?.Key))
             {
                 (DataContext as BuildingViewModel).IsPhotoDirty = true;
             }
