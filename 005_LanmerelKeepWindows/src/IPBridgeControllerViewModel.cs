@@ -1117,13 +1117,13 @@ namespace Lanmerel.Keep.Windows
                             {
                                 var dict2 = Item2.ObjectLinks.ToDictionary(x => x.Relation, y => y.LinkedObjectKey);
                                 await SaveAutoSchedule(dict, AutoUnlock, Item);
-                                await SaveAutoSchedule(dict2, AutoUnlock2, Item2);
+                                if (Item2.Key != null) await SaveAutoSchedule(dict2, AutoUnlock2, Item2);
                                 await SaveBadgeUnlockSchedule(dict, BadgeUnlock, Item);
-                                await SaveBadgeUnlockSchedule(dict2, BadgeUnlock2, Item2);
+                                if (Item2.Key != null) await SaveBadgeUnlockSchedule(dict2, BadgeUnlock2, Item2);
                                 await SaveDualAuthentication(dict, DualAuthentication, Item);
-                                await SaveDualAuthentication(dict2, DualAuthentication2, Item2);
+                                if (Item2.Key != null) await SaveDualAuthentication(dict2, DualAuthentication2, Item2);
                                 await SaveCardFormat(dict, CardFormat, Item);
-                                await SaveCardFormat(dict2, CardFormat2, Item2);
+                                if (Item2.Key != null) await SaveCardFormat(dict2, CardFormat2, Item2);
 
                             }
                             else if (AddingIPBridge3)

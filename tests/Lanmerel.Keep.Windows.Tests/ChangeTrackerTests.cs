@@ -117,5 +117,27 @@ namespace Lanmerel.Keep.Windows.Tests
 
             Assert.Equal(new[] { second.Key }, (await client.GetConnectedObjectsAsync(reader, "Person")).Select(x => x.Key));
         }
+
+        [Fact]
+        public async Task An_ip_bridge_saved_with_a_second_controller_schedule_keeps_its_own_schedules()
+        {
+            var (client, root) = await _server.LoginAsync();
+            ReportLogicTests.OpenScreens(client);
+            // The server here has no Isonas driver and hands the controller back as a plain one; the editor is given it as the type it was added as.
+            var stored = await client.AddControllerAsync(root, new IsonasIPBridge2Info { CommonName = "Bridge", MacAddress = "00:11:22:33:44:77;1", TimeZone = "" });
+            var schedule = await client.AddScheduleAsync(root, new ScheduleInfo { CommonName = "Always", IsAlways = true });
+            var item = Newtonsoft.Json.JsonConvert.DeserializeObject<IsonasIPBridge2Info>(Newtonsoft.Json.JsonConvert.SerializeObject(stored));
+            // Opened as IPBridgeControllerViewModel.Create(root, item) does, less its caption icon, a WPF image Mono can't make.
+            var editor = DevExpress.Mvvm.POCO.ViewModelSource.Create(() => new IPBridgeControllerViewModel(item) { Folder = root });
+            editor.CommonName2 = "Bridge 2"; // the second controller's tab, which an opened controller has no stored object for
+            editor.AutoUnlock2 = schedule;
+            editor.BadgeUnlock = schedule;
+            editor.IsDirty = true;
+
+            await editor.Saving();
+
+            var saved = (await client.GetByIdsAsync(stored.Key)).Single();
+            Assert.Contains(saved.ObjectLinks, x => x.Relation == "BadgeUnlock" && x.LinkedObjectKey == schedule.Key);
+        }
     }
 }
