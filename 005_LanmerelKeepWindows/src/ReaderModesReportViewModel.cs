@@ -199,7 +199,6 @@ namespace Lanmerel.Keep.Windows
                     {
                         entry.Action = Resources.Default_Action;
                         entry.AccessMethod = ((ReaderModeAccessMethod)Enum.ToObject(typeof(ReaderModeAccessMethod),(((ChangeACRMode)actionList).Mode))).GetDisplayName();
-                        entry.Action = Resources.Online_Access_Method;
                         entry.OnlineAccessMethod = GlobalContext.GetOnlineAccessMethod(entry.Reader) ?? string.Empty;
                     }
 

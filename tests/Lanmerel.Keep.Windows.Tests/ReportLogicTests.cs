@@ -420,6 +420,22 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Reader_modes_report_shows_the_default_action_for_a_mode_without_a_trigger()
+        {
+            OpenScreens();
+            var report = await ReaderModesReportViewModel.Create(_root, new GenericInfo { CommonName = "Reader Modes" }, null, null);
+            // As the reader screen saves a reader's default mode: one Change ACR mode action, and no trigger.
+            var actions = Newtonsoft.Json.JsonConvert.SerializeObject(new Lanmerel.Keep.Dorvevia.Actions.ActionList { Actions = new Lanmerel.Keep.Dorvevia.Actions.Action[] { new Lanmerel.Keep.Dorvevia.Actions.ChangeACRMode { Mode = 5 } } },
+                new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, TypeNameAssemblyFormatHandling = Newtonsoft.Json.TypeNameAssemblyFormatHandling.Simple });
+            var mode = new HgProcedureInfo { Key = NewKey(), CommonName = "Card Only", Actions = actions };
+            report.Readers.Add(new ReaderModesReportViewModel.ReaderModeDataItem { Reader = new DorveviaReaderInfo { Key = NewKey() }, DefaultReaderModeKey = mode.Key, DefaultReaderMode = mode, ReaderModes = new HgProcedureInfo[0] });
+
+            typeof(ReaderModesReportViewModel).GetMethod("AddReportData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, null);
+
+            Assert.Equal(Properties.Resources.Default_Action, report.ReportData.Single().Action);
+        }
+
+        [Fact]
         public void Double_clicking_points_of_two_panels_in_one_folder_opens_each_panels_own_editor()
         {
             // The main window reuses an open document of the key asked for.
