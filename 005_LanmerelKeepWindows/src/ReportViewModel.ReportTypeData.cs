@@ -104,31 +104,33 @@ namespace Lanmerel.Keep.Windows
                         // Card deactivation reports also need the people linked to the events.
                         if (Filters?.Any(x => x.Type == "CardDeactivation") == true)
                         {
-                            // People is rebuilt from scratch, and its count is the offset into the
-                            // linked person keys.
+                            // People is rebuilt from scratch; the batch counter is the offset into
+                            // the linked person keys.
                             People.Clear();
+                            searchItemStart = 0;
 
                             while (!IsClosed)
                             {
-                                // Collects every person link across all loaded events. Duplicates
-                                // are kept, so a person can be requested more than once.
+                                // Collects every person link across all loaded events, each person
+                                // once, so no person is requested twice.
                                 var linkedData =
                                     KeepObjects.SelectMany(x =>
                                     ((EventMessageData)x.Object).ObjectLinks
-                                    .Where(y => y.Relation == "Person"));
+                                    .Where(y => y.Relation == "Person")).Select(x => x.LinkedObjectKey).Distinct();
 
-                                // Asks for the next 1000 keys after those already loaded. For
-                                // example, 2500 links need batches of 1000, 1000 and 500. The loop
-                                // ends on the short batch.
-                                var keys = linkedData.Any() ?
-                                    (await GlobalContext.Client.GetByIdsAsync(linkedData
-                                        .Select(x => x.LinkedObjectKey).Skip(People.Count).Take(1000).ToArray()))
+                                // Asks for the next 1000 keys after those already asked for. For
+                                // example, 2500 people need batches of 1000, 1000 and 500. The loop
+                                // ends on the short batch of keys, whatever number of people it
+                                // finds.
+                                var batch = linkedData.Skip(searchItemStart++ * 1000).Take(1000).ToArray();
+                                var keys = batch.Any() ?
+                                    (await GlobalContext.Client.GetByIdsAsync(batch))
                                     .OfType<PersonInfo>()
                                     .ToArray() : Array.Empty<PersonInfo>();
 
                                 People = new ObservableCollection<PersonInfo>(People.Concat(keys));
 
-                                if (keys.Count() != 1000)
+                                if (batch.Length != 1000)
                                 {
                                     break;
                                 }

@@ -404,6 +404,32 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Card_deactivation_audit_log_loads_each_person_once_when_one_person_has_a_full_batch_of_events()
+        {
+            var app = await _client.GetAppByApiKeyAsync(_root, AppKey);
+            PersonInfo person = await AddPersonAsync(), other = await AddPersonAsync();
+            var time = new DateTime(2026, 8, 10, 9, 0, 0, DateTimeKind.Utc);
+            // A card deactivation as the server records it, for the person and the app.
+            Task Publish(PersonInfo who, DateTime at) => _client.PublishEventAsync(_root, AppKey, Granted, at, new { MessageTime = at, Action = "PUT", Types = new[] { "CardAssignment", "Person" }, AfterData = new { IsDisabled = true } }, who.AsObjectLink("Person"), app.AsObjectLink("App"));
+            // The newest 1000, the first 1000 person links, are of someone else; the person's is the 1001st.
+            for (var i = 0; i < 1000; i += 50)
+                await Task.WhenAll(Enumerable.Range(i + 1, 50).Select(x => Publish(other, time.AddSeconds(x))));
+            await Publish(person, time);
+            await KeepServerFixture.Eventually(() => _client.GetEventsAsync(_root, 1, 1000, startingOn: time, endingOn: time.AddHours(1), forKeys: new[] { app.Key }), x => x.Count() == 1, 60);
+            OpenScreens();
+            typeof(GlobalContext).GetProperty(nameof(GlobalContext.KeepApiApp)).SetValue(null, app);
+            var report = await ReportViewModel.Create(_root, new GenericInfo { CommonName = "Card Deactivations", Values = Newtonsoft.Json.JsonConvert.SerializeObject(new ReportModel { ReportType = "AuditLogs", AssociatedType = "None", Filters = new[] { new ReportFilterModel { Type = "CardDeactivation" } } }) });
+            report.ReportFilterViewModel = new ReportFilterViewModel { StartDate = time, EndDate = time.AddHours(1) };
+
+            // As GenerateReport loads the report's rows once the filters are picked.
+            await (Task)typeof(ReportViewModel).GetMethod("LoadReportTypeData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, null);
+            var people = (IEnumerable<PersonInfo>)typeof(ReportViewModel).GetField("People", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report);
+
+            Assert.Equal(1001, ((IEnumerable<ReportItemViewModel>)typeof(ReportViewModel).GetField("KeepObjects", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report)).Count());
+            Assert.Equal(new[] { other.Key, person.Key }.OrderBy(x => x), people.Select(x => x.Key).OrderBy(x => x));
+        }
+
+        [Fact]
         public async Task Reader_modes_report_flags_a_readers_default_mode_as_default_and_its_other_modes_as_not()
         {
             OpenScreens();
