@@ -350,6 +350,28 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Access_request_with_person_details_hidden_lists_the_events_of_a_deleted_person_by_their_key()
+        {
+            var requested = new MonikerItem { Namespace = "ReportTests", Nickname = "Access Request " + Guid.NewGuid().ToString("N").Substring(0, 6) };
+            var type = await _client.AddEventTypeToAppAsync(await _client.GetAppByApiKeyAsync(_root, AppKey), new EventTypeInfo { CommonName = requested.Nickname, MessageTemplateLong = "Access Granted - {Reason} at {Reader}", Monikers = new[] { requested } });
+            var person = await AddPersonAsync();
+            var time = new DateTime(2026, 7, 13, 9, 0, 0, DateTimeKind.Utc);
+            await _client.PublishEventAsync(_root, AppKey, requested, time, new { MessageTime = time, Reader = "Front", Reason = "Valid Card", EncodedCardNumber = 7006 },
+                new ObjectLinkItem { Relation = "Person", LinkedObjectKey = person.Key, CommonName = person.CommonName },
+                new ObjectLinkItem { Relation = "Controller", LinkedObjectKey = NewKey(), CommonName = "Panel" });
+            await _client.DeletePersonAsync(person); // the event stays; the people of the instance no longer hold them
+            OpenScreens();
+            var filter = await AccessRequestReportFilterViewModel.Create(_root, null, new AccessRequestMetadata());
+            filter.HidePersonDetails = true;
+            filter.AssignedEventTypes.Add(new AssociationViewModel(type, true));
+            filter.AssignedPeople.Add(new AssociationViewModel(person, true));
+
+            var rows = await RunAsync<AccessRequestReportItemModel>(filter.RunTask);
+
+            Assert.Equal(person.Key, (string)rows.Single().Person);
+        }
+
+        [Fact]
         public async Task Access_request_filter_opens_a_saved_job_on_its_custom_form_time_frame()
         {
             OpenScreens();

@@ -53,7 +53,7 @@ namespace Reports.ReportLogic
 
                 // With details hidden, the row shows the person key in place of the name, and
                 // e-mail and phone stay empty.
-                dynamicObject.Person = hidePersonDetails == true ? person.Key.ToString() : (item["ObjectLinks"]["CommonName"] == MongoDB.Bson.BsonNull.Value ? "" : item["ObjectLinks"]["CommonName"]?.ToString());
+                dynamicObject.Person = hidePersonDetails == true ? personKey : (item["ObjectLinks"]["CommonName"] == MongoDB.Bson.BsonNull.Value ? "" : item["ObjectLinks"]["CommonName"]?.ToString());
                 dynamicObject.WorkEmail = hidePersonDetails == true ? string.Empty : (person.Key != null ? person.Value["Addresses"].AsBsonArray.Where(y => y["_t"].AsBsonArray.Any(t => t.ToString() == "EmailAddress") && y["Type"] == "Work").Select(z => z["MailTo"]).FirstOrDefault()?.ToString() : string.Empty);
                 dynamicObject.WorkPhone = hidePersonDetails == true ? string.Empty : (person.Key != null ? person.Value["Addresses"].AsBsonArray.Where(y => y["_t"].AsBsonArray.Any(t => t.ToString() == "Phone") && y["Type"] == "Work").Select(z => z["Number"]).FirstOrDefault()?.ToString() : string.Empty);
                 dynamicObject.Time = (DateTime)item["EventData"]["MessageTime"];
