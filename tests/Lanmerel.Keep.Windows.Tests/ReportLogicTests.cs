@@ -372,6 +372,26 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Card_deactivation_lists_a_holder_whose_access_level_link_has_no_name()
+        {
+            var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Gate " + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            // A person added with a link to the level by its key alone, as the server stores it.
+            var holder = await _client.AddPersonAsync(_root, new PersonInfo { CommonName = "Pat " + Guid.NewGuid().ToString("N").Substring(0, 6), GivenName = "Pat", Surname = "Holder", ObjectLinks = new[] { new ObjectLinkItem { Relation = "AccessLevel", LinkedObjectKey = level.Key } } });
+            var monday = new DateTime(2026, 6, 29, 8, 0, 0, DateTimeKind.Utc);
+            var card = await _client.AddCardAssignmentAsync(holder, new CardAssignmentInfo { EncodedCardNumber = 7007, DisplayCardNumber = "7007", ActiveOn = monday, ExpiresOn = monday.AddYears(1) });
+            card.IsDisabled = true; // as the person screen's Deactivate and save
+            await _client.UpdateCardAssignmentAsync(card);
+            OpenScreens();
+            var deactivation = await CardDeactivationReportFilterViewModel.Create(_root, null, new CardDeactivationMetadata());
+            deactivation.PeopleFilterType = PeopleFilterType.AssignedPeople;
+            deactivation.AssignedPeople.Add(new AssociationViewModel(holder, true));
+
+            var rows = await RunAsync<CardDeactivationReportItemModel>(deactivation.RunTask);
+
+            Assert.Equal(new[] { (holder.CommonName, "") }, rows.Select(x => ((string)x.Person, (string)x.AccessLevels)));
+        }
+
+        [Fact]
         public async Task Access_request_filter_opens_a_saved_job_on_its_custom_form_time_frame()
         {
             OpenScreens();

@@ -169,7 +169,8 @@ namespace Reports.ReportLogic {
                 ret.Note = item["EventData"]["AfterData"]["Note"] is BsonNull ? "" : item["EventData"]["AfterData"]["Note"].ToString();
                 // A person without a BadgeType link leaves BadgeType null.
                 ret.BadgeType = item["Person"]["ObjectLinks"].AsBsonArray.FirstOrDefault(z => z["Relation"].ToString() == "BadgeType")?["CommonName"].ToString();
-                ret.AccessLevels = string.Join(", ", item["Person"]["ObjectLinks"].AsBsonArray.Where(a => a["Relation"] == "AccessLevel").Select(x => x.AsBsonDocument).Select(c => c["CommonName"].AsString));
+                // A link stored without a name adds nothing to the list.
+                ret.AccessLevels = string.Join(", ", item["Person"]["ObjectLinks"].AsBsonArray.Where(a => a["Relation"] == "AccessLevel" && a["CommonName"] != BsonNull.Value).Select(x => x.AsBsonDocument).Select(c => c["CommonName"].AsString));
                 // Any failure while reading the tags blanks only this field and keeps the row.
                 try { ret.Tags = (item["Person"]["Tags"]) is BsonNull ? "" :
                         string.Concat(item["Person"]["Tags"].AsBsonArray.Select(y => string.Format("{0} ", y))); }
