@@ -237,22 +237,17 @@ namespace Lanmerel.Keep.Windows {
 						eventMessage.FolderCommonName = Folders.FirstOrDefault(x => x.Key == eventMessage.InFolderKey)?.CommonName ?? eventMessage.InFolderKey;
 						// An unresolved folder falls back to its key as the display name; that
 						// equality is how events from folders outside the loaded folder list are
-						// detected, and they are all removed from the page below.
+						// detected, and they are all kept out of ItemsCollection below.
 						if (eventMessage.FolderCommonName == eventMessage.InFolderKey && !inFoldersNotFound.Contains(eventMessage.InFolderKey)) {
 							inFoldersNotFound.Add(eventMessage.InFolderKey);
 						}
 					}
 
-					// Because events are removed here, a page can return fewer than PAGE_SIZE
-					// items while a full page was fetched; the returned collection has already
-					// been filtered.
-					foreach (string inFolderKey in inFoldersNotFound) {
-						eventMessages.RemoveAll(x => x.InFolderKey == inFolderKey);
-					}
-
+					// The returned collection is the whole page as fetched, so callers judge the end
+					// of the history on its size; only the events of loaded folders are added.
 					// Items are appended here, before the caller checks the page size, so callers
 					// must not add the returned collection again.
-					ItemsCollection.AddRange(eventMessages);
+					ItemsCollection.AddRange(eventMessages.Where(x => !inFoldersNotFound.Contains(x.InFolderKey)));
 					return eventMessages;
 				}
 			}
@@ -285,14 +280,18 @@ namespace Lanmerel.Keep.Windows {
 				} 
 				else if (EventMax == EventMaximum.Infinite) {
 					if (ItemsCollection.Count() == itemCount) {
-						// In the unlimited mode the grid passes its current item count and the
-						// next page index follows from it; 400 loaded items give page 2. Nothing
-						// is fetched unless the count matches exactly, and LoadedPages keeps a
-						// repeated request for the same page from adding duplicates.
-						int page = itemCount / PAGE_SIZE;
+						// In the unlimited mode the grid passes its current item count; nothing
+						// is fetched unless the count matches exactly. The next page follows the
+						// pages loaded (events of unloaded folders leave fewer items than pages
+						// hold), and a short or missing page marks the end of the history, as above.
+						CancellationToken token = CancellationTokenSource.Token;
+						int page = LoadedPages.Count();
 						if (!LoadedPages.Contains(page)) {
 							LoadedPages.Add(page);
-							await LoadEvents(page);
+							ObservableCollection<EventMessageViewModel> eventMessages = await LoadEvents(page);
+							if (!token.IsCancellationRequested && (eventMessages == null || eventMessages.Count() != PAGE_SIZE)) {
+								IsAllEventsLoaded = true;
+							}
 						}
 					}
 				}

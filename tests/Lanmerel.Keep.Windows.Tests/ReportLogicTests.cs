@@ -547,6 +547,34 @@ namespace Lanmerel.Keep.Windows.Tests
 
             Assert.Equal("", (string)(await EventHistoryAsync(_root, new[] { person.Key }, time, 1)).Single().MessageShort);
         }
+
+        [Fact]
+        public async Task Event_history_loads_past_a_full_page_holding_an_event_of_a_folder_it_does_not_list()
+        {
+            var folder = await _client.AddChildFolderAsync(_root, "Site " + Guid.NewGuid().ToString("N").Substring(0, 6));
+            var person = await AddPersonAsync();
+            var time = new DateTime(2026, 9, 7, 9, 0, 0, DateTimeKind.Utc);
+            Task Publish(FolderInfo where, DateTime at) => _client.PublishEventAsync(where, AppKey, Granted, at, new { MessageTime = at }, person.AsObjectLink("Person"));
+            // The newest is of the other folder, so the first page of 200 holds 199 of the listed folder's; the 200th is on the next.
+            await Publish(folder, time.AddSeconds(201));
+            for (var i = 0; i < 200; i += 50)
+                await Task.WhenAll(Enumerable.Range(i + 1, 50).Select(x => Publish(_root, time.AddSeconds(x))));
+            await KeepServerFixture.Eventually(() => _client.GetEventsAsync(_root, 0, 1000, true, true, startingOn: time, endingOn: time.AddHours(1), forKeys: new[] { person.Key }), x => x.Count() == 201, 60);
+            OpenScreens();
+            var history = await EventHistoryViewModel.Create(_root, new BaseInfo[] { person });
+            history.StartDate = time;
+            history.EndDate = time.AddHours(1);
+            // As Initialize loads them: no floorplans or cameras, and the folders listed (not the other one).
+            typeof(EventHistoryViewModel).GetProperty("FloorplanHardwareItems", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(history, new FloorplanHardwareItemInfo[0]);
+            typeof(EventHistoryViewModel).GetField("CameraObjectLinksOnHardware", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(history, new BsonDocument[0]);
+            history.Folders = new System.Collections.ObjectModel.ObservableCollection<FolderInfo> { _root };
+            history.EventLimit = true;
+            history.IncludeChildFolders = true;
+
+            await history.Refresh();
+
+            Assert.Equal(200, history.Items.Count);
+        }
     }
 }
 
