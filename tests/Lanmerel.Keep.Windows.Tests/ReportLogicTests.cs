@@ -350,6 +350,48 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Access_request_with_person_details_hidden_lists_the_events_of_a_deleted_person_by_their_key()
+        {
+            var requested = new MonikerItem { Namespace = "ReportTests", Nickname = "Access Request " + Guid.NewGuid().ToString("N").Substring(0, 6) };
+            var type = await _client.AddEventTypeToAppAsync(await _client.GetAppByApiKeyAsync(_root, AppKey), new EventTypeInfo { CommonName = requested.Nickname, MessageTemplateLong = "Access Granted - {Reason} at {Reader}", Monikers = new[] { requested } });
+            var person = await AddPersonAsync();
+            var time = new DateTime(2026, 7, 13, 9, 0, 0, DateTimeKind.Utc);
+            await _client.PublishEventAsync(_root, AppKey, requested, time, new { MessageTime = time, Reader = "Front", Reason = "Valid Card", EncodedCardNumber = 7006 },
+                new ObjectLinkItem { Relation = "Person", LinkedObjectKey = person.Key, CommonName = person.CommonName },
+                new ObjectLinkItem { Relation = "Controller", LinkedObjectKey = NewKey(), CommonName = "Panel" });
+            await _client.DeletePersonAsync(person); // the event stays; the people of the instance no longer hold them
+            OpenScreens();
+            var filter = await AccessRequestReportFilterViewModel.Create(_root, null, new AccessRequestMetadata());
+            filter.HidePersonDetails = true;
+            filter.AssignedEventTypes.Add(new AssociationViewModel(type, true));
+            filter.AssignedPeople.Add(new AssociationViewModel(person, true));
+
+            var rows = await RunAsync<AccessRequestReportItemModel>(filter.RunTask);
+
+            Assert.Equal(person.Key, (string)rows.Single().Person);
+        }
+
+        [Fact]
+        public async Task Card_deactivation_lists_a_holder_whose_access_level_link_has_no_name()
+        {
+            var level = await _client.AddAccessLevelAsync(_root, new AccessLevelInfo { CommonName = "Gate " + Guid.NewGuid().ToString("N").Substring(0, 6) });
+            // A person added with a link to the level by its key alone, as the server stores it.
+            var holder = await _client.AddPersonAsync(_root, new PersonInfo { CommonName = "Pat " + Guid.NewGuid().ToString("N").Substring(0, 6), GivenName = "Pat", Surname = "Holder", ObjectLinks = new[] { new ObjectLinkItem { Relation = "AccessLevel", LinkedObjectKey = level.Key } } });
+            var monday = new DateTime(2026, 6, 29, 8, 0, 0, DateTimeKind.Utc);
+            var card = await _client.AddCardAssignmentAsync(holder, new CardAssignmentInfo { EncodedCardNumber = 7007, DisplayCardNumber = "7007", ActiveOn = monday, ExpiresOn = monday.AddYears(1) });
+            card.IsDisabled = true; // as the person screen's Deactivate and save
+            await _client.UpdateCardAssignmentAsync(card);
+            OpenScreens();
+            var deactivation = await CardDeactivationReportFilterViewModel.Create(_root, null, new CardDeactivationMetadata());
+            deactivation.PeopleFilterType = PeopleFilterType.AssignedPeople;
+            deactivation.AssignedPeople.Add(new AssociationViewModel(holder, true));
+
+            var rows = await RunAsync<CardDeactivationReportItemModel>(deactivation.RunTask);
+
+            Assert.Equal(new[] { (holder.CommonName, "") }, rows.Select(x => ((string)x.Person, (string)x.AccessLevels)));
+        }
+
+        [Fact]
         public async Task Access_request_filter_opens_a_saved_job_on_its_custom_form_time_frame()
         {
             OpenScreens();
@@ -404,6 +446,32 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task Card_deactivation_audit_log_loads_each_person_once_when_one_person_has_a_full_batch_of_events()
+        {
+            var app = await _client.GetAppByApiKeyAsync(_root, AppKey);
+            PersonInfo person = await AddPersonAsync(), other = await AddPersonAsync();
+            var time = new DateTime(2026, 8, 10, 9, 0, 0, DateTimeKind.Utc);
+            // A card deactivation as the server records it, for the person and the app.
+            Task Publish(PersonInfo who, DateTime at) => _client.PublishEventAsync(_root, AppKey, Granted, at, new { MessageTime = at, Action = "PUT", Types = new[] { "CardAssignment", "Person" }, AfterData = new { IsDisabled = true } }, who.AsObjectLink("Person"), app.AsObjectLink("App"));
+            // The newest 1000, the first 1000 person links, are of someone else; the person's is the 1001st.
+            for (var i = 0; i < 1000; i += 50)
+                await Task.WhenAll(Enumerable.Range(i + 1, 50).Select(x => Publish(other, time.AddSeconds(x))));
+            await Publish(person, time);
+            await KeepServerFixture.Eventually(() => _client.GetEventsAsync(_root, 1, 1000, startingOn: time, endingOn: time.AddHours(1), forKeys: new[] { app.Key }), x => x.Count() == 1, 60);
+            OpenScreens();
+            typeof(GlobalContext).GetProperty(nameof(GlobalContext.KeepApiApp)).SetValue(null, app);
+            var report = await ReportViewModel.Create(_root, new GenericInfo { CommonName = "Card Deactivations", Values = Newtonsoft.Json.JsonConvert.SerializeObject(new ReportModel { ReportType = "AuditLogs", AssociatedType = "None", Filters = new[] { new ReportFilterModel { Type = "CardDeactivation" } } }) });
+            report.ReportFilterViewModel = new ReportFilterViewModel { StartDate = time, EndDate = time.AddHours(1) };
+
+            // As GenerateReport loads the report's rows once the filters are picked.
+            await (Task)typeof(ReportViewModel).GetMethod("LoadReportTypeData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, null);
+            var people = (IEnumerable<PersonInfo>)typeof(ReportViewModel).GetField("People", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report);
+
+            Assert.Equal(1001, ((IEnumerable<ReportItemViewModel>)typeof(ReportViewModel).GetField("KeepObjects", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report)).Count());
+            Assert.Equal(new[] { other.Key, person.Key }.OrderBy(x => x), people.Select(x => x.Key).OrderBy(x => x));
+        }
+
+        [Fact]
         public async Task Reader_modes_report_flags_a_readers_default_mode_as_default_and_its_other_modes_as_not()
         {
             OpenScreens();
@@ -417,6 +485,22 @@ namespace Lanmerel.Keep.Windows.Tests
             typeof(ReaderModesReportViewModel).GetMethod("AddReportData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, null);
 
             Assert.Equal(new[] { ("Card Only", true), ("Unlocked", false) }, report.ReportData.Select(x => (x.Mode.CommonName, x.DefaultReaderMode)));
+        }
+
+        [Fact]
+        public async Task Reader_modes_report_shows_the_default_action_for_a_mode_without_a_trigger()
+        {
+            OpenScreens();
+            var report = await ReaderModesReportViewModel.Create(_root, new GenericInfo { CommonName = "Reader Modes" }, null, null);
+            // As the reader screen saves a reader's default mode: one Change ACR mode action, and no trigger.
+            var actions = Newtonsoft.Json.JsonConvert.SerializeObject(new Lanmerel.Keep.Dorvevia.Actions.ActionList { Actions = new Lanmerel.Keep.Dorvevia.Actions.Action[] { new Lanmerel.Keep.Dorvevia.Actions.ChangeACRMode { Mode = 5 } } },
+                new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, TypeNameAssemblyFormatHandling = Newtonsoft.Json.TypeNameAssemblyFormatHandling.Simple });
+            var mode = new HgProcedureInfo { Key = NewKey(), CommonName = "Card Only", Actions = actions };
+            report.Readers.Add(new ReaderModesReportViewModel.ReaderModeDataItem { Reader = new DorveviaReaderInfo { Key = NewKey() }, DefaultReaderModeKey = mode.Key, DefaultReaderMode = mode, ReaderModes = new HgProcedureInfo[0] });
+
+            typeof(ReaderModesReportViewModel).GetMethod("AddReportData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, null);
+
+            Assert.Equal(Properties.Resources.Default_Action, report.ReportData.Single().Action);
         }
 
         [Fact]
@@ -462,6 +546,34 @@ namespace Lanmerel.Keep.Windows.Tests
             await PublishAsync(person, NewKey(), NewKey(), time);
 
             Assert.Equal("", (string)(await EventHistoryAsync(_root, new[] { person.Key }, time, 1)).Single().MessageShort);
+        }
+
+        [Fact]
+        public async Task Event_history_loads_past_a_full_page_holding_an_event_of_a_folder_it_does_not_list()
+        {
+            var folder = await _client.AddChildFolderAsync(_root, "Site " + Guid.NewGuid().ToString("N").Substring(0, 6));
+            var person = await AddPersonAsync();
+            var time = new DateTime(2026, 9, 7, 9, 0, 0, DateTimeKind.Utc);
+            Task Publish(FolderInfo where, DateTime at) => _client.PublishEventAsync(where, AppKey, Granted, at, new { MessageTime = at }, person.AsObjectLink("Person"));
+            // The newest is of the other folder, so the first page of 200 holds 199 of the listed folder's; the 200th is on the next.
+            await Publish(folder, time.AddSeconds(201));
+            for (var i = 0; i < 200; i += 50)
+                await Task.WhenAll(Enumerable.Range(i + 1, 50).Select(x => Publish(_root, time.AddSeconds(x))));
+            await KeepServerFixture.Eventually(() => _client.GetEventsAsync(_root, 0, 1000, true, true, startingOn: time, endingOn: time.AddHours(1), forKeys: new[] { person.Key }), x => x.Count() == 201, 60);
+            OpenScreens();
+            var history = await EventHistoryViewModel.Create(_root, new BaseInfo[] { person });
+            history.StartDate = time;
+            history.EndDate = time.AddHours(1);
+            // As Initialize loads them: no floorplans or cameras, and the folders listed (not the other one).
+            typeof(EventHistoryViewModel).GetProperty("FloorplanHardwareItems", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(history, new FloorplanHardwareItemInfo[0]);
+            typeof(EventHistoryViewModel).GetField("CameraObjectLinksOnHardware", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(history, new BsonDocument[0]);
+            history.Folders = new System.Collections.ObjectModel.ObservableCollection<FolderInfo> { _root };
+            history.EventLimit = true;
+            history.IncludeChildFolders = true;
+
+            await history.Refresh();
+
+            Assert.Equal(200, history.Items.Count);
         }
     }
 }

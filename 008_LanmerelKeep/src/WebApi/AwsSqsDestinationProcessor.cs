@@ -54,9 +54,9 @@ namespace Lanmerel.Keep.WebApi
         public override async Task Submit(bool byTimer = true)
         {
             Guid batchId = Guid.NewGuid();
-            try
+            using (var l = await _mutex.LockAsync())
             {
-                using (var l = await _mutex.LockAsync())
+                try
                 {
                     // An empty buffer returns without a call. The finally-free return also skips
                     // the buffer reset below, which is harmless because the buffer is already
@@ -72,9 +72,9 @@ namespace Lanmerel.Keep.WebApi
                         Buffer.Entries.Count, Destination.CommonName, byTimer, batchId.ToString());
 
                     var r = await ((AmazonSQSClient) DestinationClient).SendMessageBatchAsync(Buffer);
-                    // Only the failed entries are sent again, each with its original Id. The loop
-                    // has no attempt limit, so it keeps going for as long as SQS reports failures.
-                    while (r.Failed.Count() > 0)
+                    // Only the failed entries are sent again, once, each with its original Id.
+                    // Entries SQS fails again are dropped with the batch below, as on an exception.
+                    if (r.Failed.Count() > 0)
                     {
                         var sent = Buffer;
                         Buffer = new SendMessageBatchRequest();
@@ -101,16 +101,17 @@ namespace Lanmerel.Keep.WebApi
                         QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
                     };
                 }
-            }
-            catch (Exception ex)
-            {
-                Log.Error(ex, "{module} Unexpected error in Submit", nameof(AwsSqsDestinationProcessor));
-                // On an exception the whole buffer is dropped, including entries that were never
-                // sent, so the next Post starts a clean batch.
-                Buffer = new SendMessageBatchRequest()
+                catch (Exception ex)
                 {
-                    QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
-                };
+                    Log.Error(ex, "{module} Unexpected error in Submit", nameof(AwsSqsDestinationProcessor));
+                    // On an exception the whole buffer is dropped, including entries that were never
+                    // sent, so the next Post starts a clean batch. This runs under the lock, so a
+                    // Post waiting to add its entry adds it to the new buffer.
+                    Buffer = new SendMessageBatchRequest()
+                    {
+                        QueueUrl = ((AwsSqsEventDestination) Destination).QueueUri
+                    };
+                }
             }
         }
     }

@@ -155,8 +155,8 @@ namespace Lanmerel.Keep.WebApi
 
 
             // Destination settings are compared through their JSON form. Any change re-runs
-            // Initialize, which builds a new client and timer; for Kinesis it also replaces the
-            // buffer, so records not yet sent are dropped.
+            // Initialize, which builds a new client and timer; the buffer and the records not yet
+            // sent are kept.
             if (value.Destination.ToJson() != destination.ToJson())
             {
                 value.Destination = destination;
@@ -243,10 +243,7 @@ namespace Lanmerel.Keep.WebApi
         {
             base.Initialize();
 
-            Buffer = new PutRecordsRequest
-            {
-                StreamName = ((AwsKinesisEventDestination)Destination).StreamName
-            };
+            Buffer.StreamName = ((AwsKinesisEventDestination)Destination).StreamName;
         }
 
         public override async Task Post(EventMessagePayload item)
@@ -286,9 +283,9 @@ namespace Lanmerel.Keep.WebApi
 
                     PutRecordsResponse successfulRecords = await client.PutRecordsAsync(Buffer);
 
-                    // Kinesis PutRecords can succeed as a call yet reject individual entries;
-                    // FailedRecordCount counts them. The loop resends only the rejected entries
-                    // until none fail, so a record that keeps failing is retried without bound.
+                    // Kinesis PutRecords can succeed as a call yet reject individual entries
+                    // (throttled or an internal failure); FailedRecordCount counts them. Only the
+                    // rejected entries are kept in the buffer, and the next Submit sends them again.
                     while (successfulRecords.FailedRecordCount > 0)
                     {
                         List<PutRecordsRequestEntry> failedPutRecords = new List<PutRecordsRequestEntry>();
@@ -314,8 +311,9 @@ namespace Lanmerel.Keep.WebApi
 
                         Log.Information("{module} Failed Posting {count} messages to Kinesis Stream {streamName} batchId {batchId}", nameof(PollForEventDestinationProcessing), failedPutRecords.Count, ((AwsKinesisEventDestination)Destination).StreamName, batchId.ToString());
 
-                        // The retry request holds only the failed records, so on the next pass
-                        // index j lines up with this smaller list and not with the original batch.
+                        // The buffer keeps only the failed records, which the next Submit (the
+                        // timer's within 10 seconds, or a Post's) sends, as after an exception, so
+                        // the lock is released meanwhile instead of resending them at once without end.
                         Buffer = new PutRecordsRequest
                         {
                             StreamName = ((AwsKinesisEventDestination)Destination).StreamName
@@ -323,7 +321,7 @@ namespace Lanmerel.Keep.WebApi
 
                         Buffer.Records.AddRange(failedPutRecords);
 
-                        successfulRecords = await client.PutRecordsAsync(Buffer);
+                        return;
                     }
 
                     // A fresh request is created only after every record has been accepted. If an
