@@ -846,7 +846,7 @@ namespace Lanmerel.Keep.Windows
                         // selected schedules. If not, the link is removed. The person a row was
                         // changed away from (its PreviousItem) is visited too, so that person's old
                         // link is removed unless another row still holds them.
-                        foreach (var personKey in ChangeTrackers.Where(x => x.KeepObject is EngageAccessItemViewModel).SelectMany(x => new[] { ((EngageAccessItemViewModel)x.KeepObject).PersonKey, ((EngageAccessItemViewModel)x.KeepObject).Person.PreviousItem?.Key }).Where(x => x != null).Distinct())
+                        foreach (var personKey in ChangeTrackers.Where(x => x.KeepObject is EngageAccessItemViewModel).Select(x => (EngageAccessItemViewModel)x.KeepObject).SelectMany(x => new[] { x.PersonKey, x.Person.PreviousItem?.Key }).Where(x => x != null).Distinct())
                         {
                             var access = AssignedAccesses.FirstOrDefault(x => x.PersonKey == personKey);
                             if (access != null)

@@ -93,6 +93,19 @@ namespace Lanmerel.Keep.Windows.Tests
                 new ObjectLinkItem { Relation = "Reader", LinkedObjectKey = reader, CommonName = "Door" },
                 new ObjectLinkItem { Relation = "Controller", LinkedObjectKey = controller, CommonName = "Panel" });
 
+        // An event type as the controller driver adds its Access Granted, whose text names the reason and the reader, and an
+        // event of it for the person at each reader.
+        async Task<EventTypeInfo> PublishAccessRequestsAsync(PersonInfo person, DateTime time, params string[] readers)
+        {
+            var requested = new MonikerItem { Namespace = "ReportTests", Nickname = "Access Request " + Guid.NewGuid().ToString("N").Substring(0, 6) };
+            var type = await _client.AddEventTypeToAppAsync(await _client.GetAppByApiKeyAsync(_root, AppKey), new EventTypeInfo { CommonName = requested.Nickname, MessageTemplateLong = "Access Granted - {Reason} at {Reader}", Monikers = new[] { requested } });
+            foreach (var reader in readers)
+                await _client.PublishEventAsync(_root, AppKey, requested, time, new { MessageTime = time, Reader = reader, Reason = "Valid Card", EncodedCardNumber = 7005 },
+                    new ObjectLinkItem { Relation = "Person", LinkedObjectKey = person.Key, CommonName = person.CommonName },
+                    new ObjectLinkItem { Relation = "Controller", LinkedObjectKey = NewKey(), CommonName = "Panel" });
+            return type;
+        }
+
         // The event history of the given keys around the time, once the events have been stored.
         async Task<List<dynamic>> EventHistoryAsync(FolderInfo folder, string[] keys, DateTime time, int rows, Client client = null)
         {
@@ -330,15 +343,8 @@ namespace Lanmerel.Keep.Windows.Tests
         [Fact]
         public async Task Access_request_lists_a_persons_events_with_their_text()
         {
-            // An event type as the controller driver adds its Access Granted, whose text names the reason and the reader.
-            var requested = new MonikerItem { Namespace = "ReportTests", Nickname = "Access Request " + Guid.NewGuid().ToString("N").Substring(0, 6) };
-            var type = await _client.AddEventTypeToAppAsync(await _client.GetAppByApiKeyAsync(_root, AppKey), new EventTypeInfo { CommonName = requested.Nickname, MessageTemplateLong = "Access Granted - {Reason} at {Reader}", Monikers = new[] { requested } });
             var person = await AddPersonAsync();
-            var time = new DateTime(2026, 7, 6, 9, 0, 0, DateTimeKind.Utc);
-            foreach (var reader in new[] { "Back", "Front" })
-                await _client.PublishEventAsync(_root, AppKey, requested, time, new { MessageTime = time, Reader = reader, Reason = "Valid Card", EncodedCardNumber = 7005 },
-                    new ObjectLinkItem { Relation = "Person", LinkedObjectKey = person.Key, CommonName = person.CommonName },
-                    new ObjectLinkItem { Relation = "Controller", LinkedObjectKey = NewKey(), CommonName = "Panel" });
+            var type = await PublishAccessRequestsAsync(person, new DateTime(2026, 7, 6, 9, 0, 0, DateTimeKind.Utc), "Back", "Front");
             OpenScreens();
             var filter = await AccessRequestReportFilterViewModel.Create(_root, null, new AccessRequestMetadata());
             filter.AssignedEventTypes.Add(new AssociationViewModel(type, true));
@@ -352,13 +358,8 @@ namespace Lanmerel.Keep.Windows.Tests
         [Fact]
         public async Task Access_request_with_person_details_hidden_lists_the_events_of_a_deleted_person_by_their_key()
         {
-            var requested = new MonikerItem { Namespace = "ReportTests", Nickname = "Access Request " + Guid.NewGuid().ToString("N").Substring(0, 6) };
-            var type = await _client.AddEventTypeToAppAsync(await _client.GetAppByApiKeyAsync(_root, AppKey), new EventTypeInfo { CommonName = requested.Nickname, MessageTemplateLong = "Access Granted - {Reason} at {Reader}", Monikers = new[] { requested } });
             var person = await AddPersonAsync();
-            var time = new DateTime(2026, 7, 13, 9, 0, 0, DateTimeKind.Utc);
-            await _client.PublishEventAsync(_root, AppKey, requested, time, new { MessageTime = time, Reader = "Front", Reason = "Valid Card", EncodedCardNumber = 7006 },
-                new ObjectLinkItem { Relation = "Person", LinkedObjectKey = person.Key, CommonName = person.CommonName },
-                new ObjectLinkItem { Relation = "Controller", LinkedObjectKey = NewKey(), CommonName = "Panel" });
+            var type = await PublishAccessRequestsAsync(person, new DateTime(2026, 7, 13, 9, 0, 0, DateTimeKind.Utc), "Front");
             await _client.DeletePersonAsync(person); // the event stays; the people of the instance no longer hold them
             OpenScreens();
             var filter = await AccessRequestReportFilterViewModel.Create(_root, null, new AccessRequestMetadata());
