@@ -525,8 +525,9 @@ namespace Lanmerel.Keep.DomainModel {
 
 
         /// <summary>
-        /// Returns an unexecuted Find over undeleted objects whose Path contains folderId, plus the
-        /// optional predicate. Only includeParents and predicate change the filter.
+        /// Returns an unexecuted Find over undeleted objects whose Path contains folderId (with
+        /// includeParents, objects in the folders in the folder's scope), plus the optional
+        /// predicate. Only includeParents and predicate change the filter.
         /// </summary>
 #if false // other version (Path, Deleted): Repository.LiteralFind.cs LiteralFindAsync holds this find, Repository.Core.cs forwards GetInFolderAsync to it
         public async Task<IFindFluent<T, T>> GetInFolderAsync<T>(Collections collectionName, string folderId, bool includeChildFolders = false, bool includeParents = false, bool onlyInScope = true, bool onlyInInstance = true, bool includeRoot = false, FilterDefinition<T> predicate = null, string action = "Read", bool bypassPermissions = false) where T : Lanmerel.Keep.DomainModel.KeepObject {
@@ -537,10 +538,9 @@ namespace Lanmerel.Keep.DomainModel {
 
             FilterDefinitionBuilder<T> builder = Builders<T>.Filter;
             FilterDefinition<T> filter = builder.Empty;
-            // With includeParents the path filter stays Empty, so it matches any undeleted object
-            // in the collection.
+            // With includeParents the path filter takes the folders in the folder's scope.
             if (includeParents) {
-                IsInFolder<T>();
+                filter = IsInFolder<T>(foldersInScope);
             }
             else {
                 filter = builder.AnyEq(o => o.Path, folderId);
@@ -641,8 +641,9 @@ namespace Lanmerel.Keep.DomainModel {
 #endif
 
         public async Task<T> SingleByPredicateAsync<T>(Expression<Func<T, bool>> predicate, string action) where T : Lanmerel.Keep.DomainModel.KeepObject {
-            // Passes includeParents as true, so the predicate alone selects the object, across the
-            // whole collection. More than one match throws.
+            // Passes includeChildFolders, includeParents and includeRoot as true, so the predicate
+            // selects the object among the instance, what is in it or below it and what is in its
+            // parent folders. More than one match throws.
             var o = await (
                 await GetInFolderAsync<T>(Collections.KeepObjects, CurrentInstance.Id.ToString(),
                     true, true, // includeChildFolders, includeParents
