@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using JsonConfig;
+using Lanmerel.Keep.DomainModel;
 using Lanmerel.Keep.Tests.Shared;
 using Lanmerel.Keep.WebApi.Model;
+using MongoDB.Bson;
+using MongoDB.Driver;
 using Xunit;
 
 namespace Lanmerel.Keep.Tests
@@ -42,6 +47,22 @@ namespace Lanmerel.Keep.Tests
             Assert.True(await Eventually(async () => (await Client.GetEventsAsync(Root, forKeys: new[] { user.Key })).Any(x => x.EventTypeKey == reset.Key && x.MessageLong.Contains(user.Username)), TimeSpan.FromSeconds(20)));
             Assert.All(new[] { "LoginFailed", "PasswordChanged", "EnabledTFA", "RemovedTFA", "AddedAlarmAck", "VisitorStatusChanged", "PushNotificationSent", "PushNotificationFailed" },
                 nickname => Assert.Single(types, x => x.Monikers.Any(m => m.Nickname == nickname)));
+        }
+
+        // Version32 (of the other version, out of the build) indexed the first moniker's nickname by the positional path
+        // Monikers.0.Nickname; Version33, run here on the server's database as an upgrade from build 33 runs it, drops that index.
+        [Fact]
+        public async Task Version33_drops_the_moniker_index_made_by_version32()
+        {
+            var keepObjects = new MongoClient(Server.ConnectionString).GetDatabase(Server.DatabaseName).GetCollection<BsonDocument>("KeepObjects");
+            await keepObjects.Indexes.CreateOneAsync(new CreateIndexModel<BsonDocument>(new BsonDocument { { "InstanceScopeId", 1 }, { "Monikers.0.Nickname", 1 } },
+                new CreateIndexOptions<BsonDocument> { Name = "InstanceScopeMonikers", Unique = true, PartialFilterExpression = "{ 'Monikers.Nickname': { $exists: true } }" }));
+
+            Config.SetUserConfig(Config.ParseJson(File.ReadAllText(Path.Combine(Server.Folder, "settings.conf"))));
+            await SetupStaticData.Version33();
+
+            var indexes = await (await keepObjects.Indexes.ListAsync()).ToListAsync();
+            Assert.DoesNotContain(indexes, x => x["key"].AsBsonDocument.Contains("Monikers.0.Nickname"));
         }
     }
 }

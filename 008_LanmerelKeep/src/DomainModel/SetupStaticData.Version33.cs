@@ -12,7 +12,8 @@ namespace Lanmerel.Keep.DomainModel
     public partial class SetupStaticData
     {
         /// <summary>
-        /// Drops every index that includes Monikers.Nickname, whatever its other keys.
+        /// Drops every index that includes Monikers.0.Nickname (the positional path Version32's
+        /// indexes name), whatever its other keys.
         /// </summary>
         public static async Task Version33()
         {
@@ -26,7 +27,7 @@ namespace Lanmerel.Keep.DomainModel
             foreach (var item in indexes)
             {
                 var keys = item["key"].AsBsonDocument;
-                if (keys.Contains("Monikers.Nickname"))
+                if (keys.Contains("Monikers.0.Nickname"))
                 {
                     Log.Information("Dropping monikers index of {index}", item["name"].AsString);
                     await Repository.KeepObjects.Indexes.DropOneAsync(item["name"].AsString);
