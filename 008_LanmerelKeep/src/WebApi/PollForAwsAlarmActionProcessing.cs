@@ -268,8 +268,7 @@ namespace Lanmerel.Keep.WebApi
                     Log.Debug("{module} Posting {count} messages to Kinesis Stream {streamName}",nameof(PollForAwsAlarmActionProcessing), Buffer.Records.Count, ((AwsKinesisAlarmAction)Destination).StreamName);
                     var wasFound = await ((Amazon.Kinesis.AmazonKinesisClient)DestinationClient).PutRecordsAsync(Buffer);
                     // Kinesis can accept a batch partially: entries with an ErrorCode are
-                    // collected and resent as a new request, repeating until the response reports
-                    // none failed. There is no retry cap or delay between attempts.
+                    // collected and kept in the buffer, and the next Submit sends them again.
                     while( wasFound.FailedRecordCount > 0)
                     {
                         var failedList = new List<PutRecordsRequestEntry>();
@@ -296,10 +295,12 @@ namespace Lanmerel.Keep.WebApi
                             StreamName = ((AwsKinesisAlarmAction)Destination).StreamName
                         };
                         Buffer.Records.AddRange(failedList);
-                        wasFound = await ((Amazon.Kinesis.AmazonKinesisClient)DestinationClient).PutRecordsAsync(Buffer);
+                        // The next Submit (the timer's within 10 seconds, or a Post's) sends them,
+                        // as after an exception, so the lock is released meanwhile.
+                        return;
                     }
-                    // Reached after every failed entry has been resent successfully, so a fresh
-                    // empty buffer starts the next batch.
+                    // Reached when every entry has been accepted, so a fresh empty buffer starts
+                    // the next batch.
                     Buffer = new PutRecordsRequest
                     {
                         StreamName = ((AwsKinesisAlarmAction)Destination).StreamName
@@ -358,9 +359,9 @@ namespace Lanmerel.Keep.WebApi
                     }
                     var result = await ((Amazon.SQS.AmazonSQSClient)DestinationClient).SendMessageBatchAsync(Buffer);
                     // SQS reports per-entry failures without throwing; only the failed entries are
-                    // rebuilt into a fresh request and resent, looping until none fail, with no
-                    // attempt cap.
-                    while (result.Failed.Count() > 0)
+                    // rebuilt into a fresh request and resent, once. Entries SQS fails again are
+                    // dropped with the buffer below.
+                    if (result.Failed.Count() > 0)
                     {
                         var failedBuffer = Buffer;
                         Buffer = new SendMessageBatchRequest();
