@@ -120,12 +120,11 @@ namespace Lanmerel.Keep.WebApi
 
             // A cached processor is rebuilt when the stored destination's serialized form differs
             // from the one passed in, so configuration changes such as a new role or stream
-            // replace the client, timer and buffer.
+            // replace the client and timer.
             if(processor.Destination.ToJson() != destination.ToJson())
             {
                 processor.Destination = destination;
-                // For Kinesis this discards any records still buffered, because Initialize
-                // replaces the buffer.
+                // The buffer and the records not yet sent are kept.
                 processor.Initialize();
             }
 
@@ -226,10 +225,7 @@ namespace Lanmerel.Keep.WebApi
         public override void Initialize()
         {
             base.Initialize();
-            Buffer = new PutRecordsRequest
-            {
-                StreamName = ((AwsKinesisAlarmAction)Destination).StreamName
-            };
+            Buffer.StreamName = ((AwsKinesisAlarmAction)Destination).StreamName;
         }
 
         public override async Task Post(EventMessageData item)
