@@ -112,6 +112,19 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
+        public async Task An_auto_unlock_schedule_is_set_on_a_reader_saved_without_schedules()
+        {
+            var reader = await Client.AddEngageReaderAsync(Root, new EngageReaderInfo { CommonName = Unique("Reader ") });
+            reader.AutoUnlockSchedules = null;
+            await Client.UpdateEngageReaderAsync(reader);
+
+            var updated = await Client.UpdateAutoUnlockScheduleAsync(reader, 3, new AutoUnlockScheduleItem { StartTime = TimeSpan.FromHours(8), DayMask = 62 });
+
+            Assert.Equal(16, updated.AutoUnlockSchedules.Length);
+            Assert.Equal(62, updated.AutoUnlockSchedules[3].DayMask);
+        }
+
+        [Fact]
         public async Task A_MAC_address_is_available_until_another_controller_holds_it()
         {
             string Mac() => string.Join(":", Guid.NewGuid().ToByteArray().Take(6).Select(b => b.ToString("X2")));

@@ -27,9 +27,11 @@ namespace Lanmerel.Keep.DomainModel
             var previousReader = await SingleByIdAsync<EngageReader>(id, "Update");
 
             var filter = Builders<EngageReader>.Filter.Eq(x => x.Id, previousReader.Id);
-            // Only the one array element is set, so the other fifteen schedules are left as
-            // stored.
-            var update = Builders<EngageReader>.Update.Set(x => x.AutoUnlockSchedules[index], schedule);
+            // The stored schedules padded to 16 slots (a reader with none starts from 16 empty
+            // ones), with the one slot replaced; the other fifteen keep their stored values.
+            var schedules = (previousReader.AutoUnlockSchedules ?? new AutoUnlockSchedule[16]).Concat(new AutoUnlockSchedule[16]).Take(16).ToArray();
+            schedules[index] = schedule;
+            var update = Builders<EngageReader>.Update.Set(x => x.AutoUnlockSchedules, schedules);
 
             await KeepObjects.OfType<EngageReader>().UpdateOneAsync(filter, update);
 

@@ -167,7 +167,9 @@ namespace Lanmerel.Keep.DomainModel
 
             var before = await SingleByIdAsync<EngageReader>(id);
             var filterDefinition = Builders<EngageReader>.Filter.Eq(x => x.Id, before.Id);
-            var schedules = before.AutoUnlockSchedules;
+            // A reader with no schedules yet starts from 16 empty slots; a shorter stored array is
+            // padded to 16 and a longer one cut to its first 16.
+            var schedules = (before.AutoUnlockSchedules ?? new AutoUnlockSchedule[16]).Concat(new AutoUnlockSchedule[16]).Take(16).ToArray();
 
 #if false // other version (AutoUnlockSchedule.RepeatInterval)
             foreach (var sched in schedules)
@@ -205,9 +207,9 @@ namespace Lanmerel.Keep.DomainModel
             }
 
             var before = await SingleByIdAsync<EngageReader>(id, "Update");
-            // ToArray copies the array, so nulling the slot leaves "before" with its original
-            // schedules in the returned pair.
-            var schedules = before.AutoUnlockSchedules.ToArray();
+            // A new array of 16 slots (a missing array gives 16 empty ones), so nulling the slot
+            // leaves "before" with its original schedules in the returned pair.
+            var schedules = (before.AutoUnlockSchedules ?? new AutoUnlockSchedule[16]).Concat(new AutoUnlockSchedule[16]).Take(16).ToArray();
             // The slot is cleared to null rather than removed, so later schedules keep their
             // indices.
             schedules[index] = null;
