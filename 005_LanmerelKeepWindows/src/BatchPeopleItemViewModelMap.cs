@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using CsvHelper.Configuration;
 
 namespace Lanmerel.Keep.Windows
@@ -13,8 +15,9 @@ namespace Lanmerel.Keep.Windows
             Map(m => m.FirstName);
             Map(m => m.LastName);
             Map(m => m.BadgeType);
-            // CardNumbers is a list, so CsvHelper's default conversion for that type is used.
-            Map(m => m.CardNumbers);
+            // CardNumbers is a list kept in one field, its numbers separated by ';' as in the upload template.
+            Map(m => m.CardNumbers).ConvertUsing(row => row.GetField(nameof(BatchPeopleItemViewModel.CardNumbers)).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim(' ')).ToList<object>())
+                .ConvertUsing(m => string.Join(";", m.CardNumbers));
             Map(m => m.ManagerLevel);
             Map(m => m.MobilePhone);
             Map(m => m.WorkPhone);

@@ -71,6 +71,27 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public void A_batch_row_with_two_card_numbers_written_to_csv_and_read_back_keeps_the_columns_after_them()
+        {
+            var text = new StringWriter();
+            using (var csv = new CsvHelper.CsvWriter(text, System.Globalization.CultureInfo.InvariantCulture))
+            {
+                csv.Configuration.RegisterClassMap<BatchPeopleItemViewModelMap>();
+                csv.WriteRecords(new[] { new BatchPeopleItemViewModel { FirstName = "Ann", LastName = "Smith", CardNumbers = new System.Collections.Generic.List<object> { "123", "456" }, ManagerLevel = "2", HomeEmail = "ann@home.com" } });
+            }
+
+            using (var csv = new CsvHelper.CsvReader(new StringReader(text.ToString()), System.Globalization.CultureInfo.InvariantCulture))
+            {
+                csv.Configuration.RegisterClassMap<BatchPeopleItemViewModelMap>();
+                var read = csv.GetRecords<BatchPeopleItemViewModel>().Single();
+
+                Assert.Equal(new object[] { "123", "456" }, read.CardNumbers);
+                Assert.Equal("2", read.ManagerLevel);
+                Assert.Equal("ann@home.com", read.HomeEmail);
+            }
+        }
+
+        [Fact]
         public async Task Photos_added_to_a_badge_type_are_named_after_their_category_and_numbered()
         {
             ReportLogicTests.OpenScreens((await _server.LoginAsync()).Item1);
