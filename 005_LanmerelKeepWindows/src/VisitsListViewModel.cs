@@ -163,18 +163,27 @@ namespace Lanmerel.Keep.Windows
             }
         }
 
+        // The range LoadData asks the server for: starting from FromDate up to the day after ToDate.
+        private bool IsInRange(VisitInfo visit) => visit != null && visit.StartingOn.ToLocalTime() >= FromDate && visit.StartingOn.ToLocalTime() <= ToDate.AddDays(1);
+
         public async Task UpdateVisit(string key)
         {
             try
             {
                 IsLoading = true;
                 // A known key refreshes the existing row in place, which keeps its row view model.
-                // An unknown key adds a new row. Neither path checks whether the visit falls
-                // inside FromDate–ToDate.
+                // An unknown key adds a new row. A visit that is gone or starts outside
+                // FromDate–ToDate (the range LoadData asks for) loses its row or adds none.
                 if (ItemsCollection.Any(x => x.Item.Key == key))
                 {
                     var visit =
                         (await GlobalContext.Client.GetByIdsAsync(new[] {key})).FirstOrDefault() as VisitInfo;
+                    if (!IsInRange(visit))
+                    {
+                        ItemsCollection.Remove(ItemsCollection.FirstOrDefault(x => x.Item.Key == key));
+                        IsLoading = false;
+                        return;
+                    }
                     // Unlike the other fetches, this one asks for every connected object and then
                     // keeps only the attendees.
                     var visitors = (await GlobalContext.Client.GetConnectedObjectsAsync(visit)).Where(x => x is AttendeeInfo).OfType<AttendeeInfo>();
@@ -199,9 +208,12 @@ namespace Lanmerel.Keep.Windows
                 {
                     var visit =
                         (await GlobalContext.Client.GetByIdsAsync(new[] {key})).FirstOrDefault() as VisitInfo;
-                    var visitors = (await GlobalContext.Client.GetConnectedObjectsAsync(visit, "Visitor")).OfType<AttendeeInfo>();
-                    
-                    ItemsCollection.Add(new VisitsListItemViewModel(visit, visitors));
+                    if (IsInRange(visit))
+                    {
+                        var visitors = (await GlobalContext.Client.GetConnectedObjectsAsync(visit, "Visitor")).OfType<AttendeeInfo>();
+
+                        ItemsCollection.Add(new VisitsListItemViewModel(visit, visitors));
+                    }
                 }
                 
                 IsLoading = false;

@@ -550,6 +550,24 @@ namespace Lanmerel.Keep.Windows.Tests
         }
 
         [Fact]
+        public async Task A_visit_list_given_the_change_notice_of_a_visit_outside_its_dates_adds_no_row()
+        {
+            var start = new DateTime(2026, 5, 4, 9, 0, 0, DateTimeKind.Utc);
+            var visit = await _client.AddVisitAsync(_root, new VisitInfo { CommonName = "Visit " + Guid.NewGuid().ToString("N").Substring(0, 6), StartingOn = start, EndingOn = start.AddHours(2), Location = "Lobby" });
+            OpenScreens();
+            // The list queues change notices on the UI thread's context; the test's thread has none of its own.
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Threading.SynchronizationContext());
+            var list = await VisitsListViewModel.Create(_root);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            list.FromDate = list.ToDate = new DateTime(2026, 5, 11); // the week after
+
+            await list.UpdateVisit(visit.Key); // as the visit's change notice has it done
+
+            Assert.Empty(list.Items);
+        }
+
+        [Fact]
         public async Task Event_history_loads_past_a_full_page_holding_an_event_of_a_folder_it_does_not_list()
         {
             var folder = await _client.AddChildFolderAsync(_root, "Site " + Guid.NewGuid().ToString("N").Substring(0, 6));
