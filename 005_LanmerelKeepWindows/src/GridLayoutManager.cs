@@ -328,9 +328,9 @@ namespace Lanmerel.Keep.Windows
                 }
                 catch (Exception ex)
                 {
-                    // Save errors are only written to the debug output; the user gets no message
-                    // and the layout is not stored.
-                    System.Diagnostics.Debug.WriteLine(ex.Message);
+                    // A failed save is shown to the user, as the Manage dialog's save does; the
+                    // layout is not stored on the server.
+                    GlobalContext.DisplayError(nameof(GridLayoutManager), nameof(SaveLayout), ex);
                 }
             }
         }
