@@ -476,7 +476,7 @@ namespace Lanmerel.Keep.Dorvevia
 
          return await EnqueueCommand(new CommandEntry
          {
-            Command = 0x0458,
+            Command = 1108,
             CommandData = data,
             EventModel = new DorveviaOutputEvent { OutputName = output.CommonName, PulseWidth = output.PulseWidth },
             LinkedItems = new[] { output.AsObjectLink("Output") },
