@@ -112,16 +112,20 @@ namespace Lanmerel.Keep.Tests
         }
 
         [Fact]
-        public async Task An_auto_unlock_schedule_is_set_on_a_reader_saved_without_schedules()
+        public async Task A_reader_saved_without_auto_unlock_schedules_or_holidays_takes_them_by_slot()
         {
             var reader = await Client.AddEngageReaderAsync(Root, new EngageReaderInfo { CommonName = Unique("Reader ") });
             reader.AutoUnlockSchedules = null;
+            reader.ReaderHolidays = new EngageReaderHolidayItem[0];
             await Client.UpdateEngageReaderAsync(reader);
 
             var updated = await Client.UpdateAutoUnlockScheduleAsync(reader, 3, new AutoUnlockScheduleItem { StartTime = TimeSpan.FromHours(8), DayMask = 62 });
 
             Assert.Equal(16, updated.AutoUnlockSchedules.Length);
             Assert.Equal(62, updated.AutoUnlockSchedules[3].DayMask);
+            // The same for holidays, on a reader saved with none.
+            await Client.DeleteEngageReaderHolidayAsync(reader, 3);
+            Assert.Equal(32, (await Client.UpdateEngageReaderHolidayAsync(reader, 20, new EngageReaderHolidayItem { StartingDate = DateTime.Today, EndingDate = DateTime.Today })).ReaderHolidays.Length);
         }
 
         [Fact]

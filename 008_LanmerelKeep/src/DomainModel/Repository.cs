@@ -137,9 +137,9 @@ namespace Lanmerel.Keep.DomainModel
             // A reader with no holidays yet starts from 32 empty slots, the full range the index
             // check allows.
             var holidays = before.ReaderHolidays ?? new EngageReaderHoliday[32];
-            // Pads with 16 empty slots and then trims to 32. A stored array of 20 holidays becomes
+            // Pads with 32 empty slots and then trims to 32. A stored array of 20 holidays becomes
             // 32 slots (20 plus 12 nulls), and one of 40 is cut to its first 32.
-            holidays = holidays.Concat(new EngageReaderHoliday[16]).Take(32).ToArray();
+            holidays = holidays.Concat(new EngageReaderHoliday[32]).Take(32).ToArray();
             holidays[index] = holiday;
             var updateSet = Builders<EngageReader>.Update.Set(x => x.ReaderHolidays, holidays);
             await KeepObjects.OfType<EngageReader>().UpdateOneAsync(filterDefinition, updateSet);
@@ -239,8 +239,9 @@ namespace Lanmerel.Keep.DomainModel
 
             var before = await SingleByIdAsync<EngageReader>(id, "Update");
 
-            // Copied so that "before" still shows the holiday being cleared.
-            var holidays = before.ReaderHolidays.ToArray();
+            // A new array of 32 slots (a missing or shorter one is padded), so "before" still
+            // shows the holiday being cleared.
+            var holidays = (before.ReaderHolidays ?? new EngageReaderHoliday[32]).Concat(new EngageReaderHoliday[32]).Take(32).ToArray();
             // Cleared rather than removed, so the other holidays keep their indices.
             holidays[index] = null;
 
