@@ -120,12 +120,11 @@ namespace Lanmerel.Keep.WebApi
 
             // A cached processor is rebuilt when the stored destination's serialized form differs
             // from the one passed in, so configuration changes such as a new role or stream
-            // replace the client, timer and buffer.
+            // replace the client and timer.
             if(processor.Destination.ToJson() != destination.ToJson())
             {
                 processor.Destination = destination;
-                // For Kinesis this discards any records still buffered, because Initialize
-                // replaces the buffer.
+                // The buffer and the records not yet sent are kept.
                 processor.Initialize();
             }
 
@@ -226,10 +225,7 @@ namespace Lanmerel.Keep.WebApi
         public override void Initialize()
         {
             base.Initialize();
-            Buffer = new PutRecordsRequest
-            {
-                StreamName = ((AwsKinesisAlarmAction)Destination).StreamName
-            };
+            Buffer.StreamName = ((AwsKinesisAlarmAction)Destination).StreamName;
         }
 
         public override async Task Post(EventMessageData item)
@@ -268,8 +264,7 @@ namespace Lanmerel.Keep.WebApi
                     Log.Debug("{module} Posting {count} messages to Kinesis Stream {streamName}",nameof(PollForAwsAlarmActionProcessing), Buffer.Records.Count, ((AwsKinesisAlarmAction)Destination).StreamName);
                     var wasFound = await ((Amazon.Kinesis.AmazonKinesisClient)DestinationClient).PutRecordsAsync(Buffer);
                     // Kinesis can accept a batch partially: entries with an ErrorCode are
-                    // collected and resent as a new request, repeating until the response reports
-                    // none failed. There is no retry cap or delay between attempts.
+                    // collected and kept in the buffer, and the next Submit sends them again.
                     while( wasFound.FailedRecordCount > 0)
                     {
                         var failedList = new List<PutRecordsRequestEntry>();
@@ -296,10 +291,12 @@ namespace Lanmerel.Keep.WebApi
                             StreamName = ((AwsKinesisAlarmAction)Destination).StreamName
                         };
                         Buffer.Records.AddRange(failedList);
-                        wasFound = await ((Amazon.Kinesis.AmazonKinesisClient)DestinationClient).PutRecordsAsync(Buffer);
+                        // The next Submit (the timer's within 10 seconds, or a Post's) sends them,
+                        // as after an exception, so the lock is released meanwhile.
+                        return;
                     }
-                    // Reached after every failed entry has been resent successfully, so a fresh
-                    // empty buffer starts the next batch.
+                    // Reached when every entry has been accepted, so a fresh empty buffer starts
+                    // the next batch.
                     Buffer = new PutRecordsRequest
                     {
                         StreamName = ((AwsKinesisAlarmAction)Destination).StreamName
@@ -358,9 +355,9 @@ namespace Lanmerel.Keep.WebApi
                     }
                     var result = await ((Amazon.SQS.AmazonSQSClient)DestinationClient).SendMessageBatchAsync(Buffer);
                     // SQS reports per-entry failures without throwing; only the failed entries are
-                    // rebuilt into a fresh request and resent, looping until none fail, with no
-                    // attempt cap.
-                    while (result.Failed.Count() > 0)
+                    // rebuilt into a fresh request and resent, once. Entries SQS fails again are
+                    // dropped with the buffer below.
+                    if (result.Failed.Count() > 0)
                     {
                         var failedBuffer = Buffer;
                         Buffer = new SendMessageBatchRequest();
