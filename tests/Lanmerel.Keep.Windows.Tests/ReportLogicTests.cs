@@ -106,6 +106,18 @@ namespace Lanmerel.Keep.Windows.Tests
             return type;
         }
 
+        // A full first page of the app's events, the newest 1000, of someone else, then one of the person behind it; waits for
+        // all and opens the screens as the app.
+        async Task PublishBehindAFullPageAsync(Func<PersonInfo, DateTime, Task> publish, PersonInfo person, PersonInfo other, DateTime time, AppInfo app)
+        {
+            for (var i = 0; i < 1000; i += 50)
+                await Task.WhenAll(Enumerable.Range(i + 1, 50).Select(x => publish(other, time.AddSeconds(x))));
+            await publish(person, time);
+            await KeepServerFixture.Eventually(() => _client.GetEventsAsync(_root, 1, 1000, startingOn: time, endingOn: time.AddHours(1), forKeys: new[] { app.Key }), x => x.Count() == 1, 60);
+            OpenScreens();
+            typeof(GlobalContext).GetProperty(nameof(GlobalContext.KeepApiApp)).SetValue(null, app);
+        }
+
         // The event history of the given keys around the time, once the events have been stored.
         async Task<List<dynamic>> EventHistoryAsync(FolderInfo folder, string[] keys, DateTime time, int rows, Client client = null)
         {
@@ -429,12 +441,7 @@ namespace Lanmerel.Keep.Windows.Tests
             var time = new DateTime(2026, 8, 3, 9, 0, 0, DateTimeKind.Utc);
             Task Publish(PersonInfo who, DateTime at) => _client.PublishEventAsync(_root, AppKey, Granted, at, new { MessageTime = at }, who.AsObjectLink("Person"), app.AsObjectLink("App"));
             // The newest 1000, a full first page, are of someone else; the person's comes on the second.
-            for (var i = 0; i < 1000; i += 50)
-                await Task.WhenAll(Enumerable.Range(i + 1, 50).Select(x => Publish(other, time.AddSeconds(x))));
-            await Publish(person, time);
-            await KeepServerFixture.Eventually(() => _client.GetEventsAsync(_root, 1, 1000, startingOn: time, endingOn: time.AddHours(1), forKeys: new[] { app.Key }), x => x.Count() == 1, 60);
-            OpenScreens();
-            typeof(GlobalContext).GetProperty(nameof(GlobalContext.KeepApiApp)).SetValue(null, app);
+            await PublishBehindAFullPageAsync(Publish, person, other, time, app);
             var report = await ReportViewModel.Create(_root, new GenericInfo { CommonName = "Audit Logs", Values = Newtonsoft.Json.JsonConvert.SerializeObject(new ReportModel { ReportType = "AuditLogs", AssociatedType = "None" }) });
             report.ReportFilterViewModel = new ReportFilterViewModel { StartDate = time, EndDate = time.AddHours(1) };
             report.ReportFilterViewModel.AssignedPeople.Add(new AssociationViewModel(person, true));
@@ -455,12 +462,7 @@ namespace Lanmerel.Keep.Windows.Tests
             // A card deactivation as the server records it, for the person and the app.
             Task Publish(PersonInfo who, DateTime at) => _client.PublishEventAsync(_root, AppKey, Granted, at, new { MessageTime = at, Action = "PUT", Types = new[] { "CardAssignment", "Person" }, AfterData = new { IsDisabled = true } }, who.AsObjectLink("Person"), app.AsObjectLink("App"));
             // The newest 1000, the first 1000 person links, are of someone else; the person's is the 1001st.
-            for (var i = 0; i < 1000; i += 50)
-                await Task.WhenAll(Enumerable.Range(i + 1, 50).Select(x => Publish(other, time.AddSeconds(x))));
-            await Publish(person, time);
-            await KeepServerFixture.Eventually(() => _client.GetEventsAsync(_root, 1, 1000, startingOn: time, endingOn: time.AddHours(1), forKeys: new[] { app.Key }), x => x.Count() == 1, 60);
-            OpenScreens();
-            typeof(GlobalContext).GetProperty(nameof(GlobalContext.KeepApiApp)).SetValue(null, app);
+            await PublishBehindAFullPageAsync(Publish, person, other, time, app);
             var report = await ReportViewModel.Create(_root, new GenericInfo { CommonName = "Card Deactivations", Values = Newtonsoft.Json.JsonConvert.SerializeObject(new ReportModel { ReportType = "AuditLogs", AssociatedType = "None", Filters = new[] { new ReportFilterModel { Type = "CardDeactivation" } } }) });
             report.ReportFilterViewModel = new ReportFilterViewModel { StartDate = time, EndDate = time.AddHours(1) };
 
